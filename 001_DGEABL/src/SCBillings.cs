@@ -1,0 +1,32 @@
+using System.Xml.XPath;
+using priviLix.Common;
+using DG.Model;
+using DG.EA.BL;
+using DG.DBUTIL;
+using Syrovio.Util;
+using Syrovio.BusinessImpl;
+
+namespace DG.EA.BL
+{
+    internal partial class SCBillings
+    {
+        private const string ME_NAME = "SCBillings";
+        /// <summary>
+        /// Static, so shared by every SCBillings use in the process; each read returns whatever the
+        /// last write left.
+        /// </summary>
+        private static bool _bNoContractBilled;
+
+        private const int MODE_BILLING = 1;
+        private const int MODE_ACCRUAL = 2;
+
+        /// <summary>
+        /// Despite the name, this reports only whether the last run billed no contract, not other
+        /// errors.
+        /// </summary>
+        public static bool SC_GetContractError()
+        {
+            return _bNoContractBilled;
+        }
+    }
+}
