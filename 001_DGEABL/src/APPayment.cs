@@ -9,7 +9,6 @@ using privilix.mivonex.common;
 using static DG.DB.Utils.Basic;
 using static DG.DB.Utils.Core;
 using static DG.Utils.Consts;
-using static DG.Utils.Enum.LiteralEnums;
 
 namespace DG.EA.BL
 {

@@ -10,7 +10,6 @@ using DG.DB.Query.Builder.QueryParts;
 using EACT = DG.DB.Utils.DBMessageManager;
 using static DG.DB.Utils.Basic;
 using static DG.DB.Utils.UtilityFuns;
-using DG.Utils.JSON;
 
 namespace DG.EA.BL
 {

@@ -1,7 +1,6 @@
 using DG.DB;
 using DG.DB.Utils;
-using DG.Utils.Consts;
-using DG.Utils.Data;
+using static DG.Utils.Consts;
 using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;

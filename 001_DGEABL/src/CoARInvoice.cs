@@ -16,7 +16,6 @@ using static DG.DB.Utils.Basic;
 using static DG.DB.Utils.Core;
 using static DG.Resources.Strings;
 using static DG.Utils.Consts;
-using static DG.Utils.Obsolete.BitWiseLib;
 using CoTransactionTypes = DG.EA.Common.Transactions.CoTransactionTypes;
 using static DG.DB.Utils.Obsolete.OldResults;
 using DG.DB.Utils.Obsolete;

@@ -245,7 +245,7 @@ SELECT SERVERPROPERTY('IsIntegratedSecurityOnly') AS [Authentication Mode]");
             }
 
             // A missing country script is skipped without an error.
-            if (File.Exists(fileName))
+            if (System.IO.File.Exists(fileName))
             {
                 AuDDL.Au_ExecSQLFile(fileName);
             }

@@ -4,7 +4,7 @@ using DG.DB.Utils;
 using DG.Environment;
 using DG.Exceptions;
 using System;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using System.Runtime.InteropServices;
 using CoGLPeriod = DG.GL.Common.CoGLPeriod;
 

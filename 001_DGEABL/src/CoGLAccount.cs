@@ -6,7 +6,7 @@ using DG.Utils.Obsolete.Conversion;
 using DG.Exceptions;
 using System;
 using System.Data;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using System.Runtime.InteropServices;
 
 namespace DG.EA.BL

@@ -101,9 +101,9 @@ namespace DG.EA.BL
 
                     _lngDeptID = objResults.FieldValueInt( "DeptID" );
                     // Null columns come back as empty strings.
-                    _strDeptNumber = Conversion.ConvertNull.Zns( objResults.FieldValueString( "DeptNumber" ) );
-                    _strDeptName = Conversion.ConvertNull.Zns( objResults.FieldValueString( "DeptName" ) );
-                    _strRemarks = Conversion.ConvertNull.Zns( objResults.FieldValueString( "Remarks" ) );
+                    _strDeptNumber = DG.Utils.Obsolete.Conversion.ConvertNull.Zns( objResults.FieldValueString( "DeptNumber" ) );
+                    _strDeptName = DG.Utils.Obsolete.Conversion.ConvertNull.Zns( objResults.FieldValueString( "DeptName" ) );
+                    _strRemarks = DG.Utils.Obsolete.Conversion.ConvertNull.Zns( objResults.FieldValueString( "Remarks" ) );
                     _blnActive = objResults.FieldValueBool( "Active" );
                     _lNoteID = objResults.NZFieldValueInt( "NoteID" );
                     _lNoteFlag = objResults.FieldValueInt( "NoteFlag" );

@@ -8,8 +8,7 @@ using DG.Exceptions;
 using DG.Environment;
 using DG.Utils;
 using DG.Utils.Conversion;
-using DG.Utils.String;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using cc = DG.EA.Client.Common;
 
 namespace DG.EA.BL

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Utils;
-using DG.Utils.Forms;
 using DG.DB;
 using DG.DB.Utils;
 using System.Runtime.InteropServices;

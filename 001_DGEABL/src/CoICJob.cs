@@ -80,9 +80,9 @@ namespace DG.EA.BL
 			else
 			{
 				_lngJobID				= rs.FieldValueInt("JobID");
-				_strJobNumber			= Conversion.ConvertNull.Zns(rs.FieldValueString("JobNumber"));
-				_strDescription			= Conversion.ConvertNull.Zns(rs.FieldValueString("Description"));
-				_strPONumber			= Conversion.ConvertNull.Zns(rs.FieldValueString("PONumber"));
+				_strJobNumber			= DG.Utils.Obsolete.Conversion.ConvertNull.Zns(rs.FieldValueString("JobNumber"));
+				_strDescription			= DG.Utils.Obsolete.Conversion.ConvertNull.Zns(rs.FieldValueString("Description"));
+				_strPONumber			= DG.Utils.Obsolete.Conversion.ConvertNull.Zns(rs.FieldValueString("PONumber"));
 				_vntReqDate				= rs.NZFieldValueDateTime("ReqDate");
 				_vntEstOpenDate			= rs.NZFieldValueDateTime("EstOpenDate");
 				_vntEstCloseDate		= rs.NZFieldValueDateTime("EstCloseDate");

@@ -5,7 +5,7 @@ using DG.DB;
 using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using DG.DB.Utils;
 using static DG.DB.Utils.Basic;
 namespace DG.EA.BL

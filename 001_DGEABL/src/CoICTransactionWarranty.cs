@@ -4,7 +4,6 @@ namespace DG.EA.BL
 	using System.Runtime.InteropServices;
 	using DG;
 	using DG.DB.Utils;
-	using DG.Utils.Expressions;
 	using DG.EA;
 	using DG.EA.Utils;
 	using DG.EA.Environment;

@@ -85,7 +85,7 @@ namespace DG.EA.BL
 
             // The bookmark is rebuilt on every load, so it tells rows apart within this session,
             // including new rows that share the null detail ID.
-            this._strBookmark = DG.Utils.CoDBUtilities.MakeRandomKey(new object[] { this._lngItemID, this._lngDetailID });
+            this._strBookmark = CoDBUtilities.MakeRandomKey(new object[] { this._lngItemID, this._lngDetailID });
 
             // Cached item and sub-order objects are dropped so that they reload lazily for the new
             // key values.

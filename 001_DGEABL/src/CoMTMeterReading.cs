@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils.Obsolete.Conversion;
-using DG.Utils.Obsolete.Misc;
-using DG.Utils.Obsolete.Validators;
 using DG.Utils;
 using DG.Environment;
 using DG.Exceptions;

@@ -4,7 +4,6 @@ using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Environment;
-using DG.Utils.Database;
 
 
 namespace DG.EA.BL

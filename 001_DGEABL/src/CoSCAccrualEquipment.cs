@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.EA.IF;
 using DG.Entities;
-using DG.Utils.XML;
 using DG.DB.Utils;
 using DG.Environment;
 using DG.Utils;

@@ -1,7 +1,5 @@
 using DG.Utils;
-using DG.Utils.DBUTL;
 using DBI=shDBI.CoConstants;
-using EUtil = DG.Utils.DBUTL.ExceptionUtils;
 
 namespace DG.EA.BL
 {

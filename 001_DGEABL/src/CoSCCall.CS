@@ -7,7 +7,6 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Resources;
 using DG.Utils;
-using DG.Utils.DateTime;
 using DG.Utils.Obsolete;
 using DG.Utils.Obsolete.Conversion;
 using DG.Environment;

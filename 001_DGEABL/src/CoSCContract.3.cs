@@ -6,7 +6,6 @@ using DG.EA.COMM;
 using DG.EA.BL.Interfaces;
 using DG.EA.UTL;
 using DG.EA.UTL.ExtensionMethods;
-using DG.Utils.Arrays;
 using DG.Utils;
 using DG.EA.DTO;
 using Jalvira.Xeroifier.Samber.CCP;
@@ -202,16 +201,16 @@ namespace DG.EA.BL {
                 GroupInvoices = rs.FieldValueBool("GroupInvoices");
                 // The PO number, misc charge description and remarks go through Zns so that a null
                 // column is turned into a string value rather than left null.
-                PONumber = Conversion.ConvertNull.Zns(rs.FieldValueString("PONumber"));
+                PONumber = DG.Utils.Obsolete.Conversion.ConvertNull.Zns(rs.FieldValueString("PONumber"));
                 MiscChargeAmount = rs.FieldValueCurrency("MiscChargeAmount");
                 MiscChargeDeptID = rs.NZFieldValueInt("MiscChargeDeptID");
                 MiscChargeGLID = rs.NZFieldValueInt("MiscChargeGLID");
-                MiscChargeDescription = Conversion.ConvertNull.Zns(rs.FieldValueString("MiscChargeDescription"));
+                MiscChargeDescription = DG.Utils.Obsolete.Conversion.ConvertNull.Zns(rs.FieldValueString("MiscChargeDescription"));
                 MiscChargeTaxFlagID = rs.FieldValueInt("MiscChargeTaxFlagID");
                 MiscChargeTaxFlag = rs.FieldValueInt("MiscChargeTaxFlag");
                 MiscChargeBillCycleFlag = rs.FieldValueInt("MiscChargeBillCycleFlag");
                 MiscContinuous = rs.FieldValueBool("MiscContinuous");
-                Remarks = Conversion.ConvertNull.Zns(rs.FieldValueString("Remarks"));
+                Remarks = DG.Utils.Obsolete.Conversion.ConvertNull.Zns(rs.FieldValueString("Remarks"));
                 RemarksInternal = rs.FieldValueString("RemarksInternal");
                 Message = rs.FieldValueString("Message");
                 MessageRequireAcknowledgment = rs.FieldValueBool("MessReqAcknowledgment");

@@ -7,11 +7,7 @@ using DG.EA.BL;
 using DG.EA.DAL;
 using DG.ThreeTier.BLL;
 using DG.Utils;
-using DG.Utils.COM;
-using DG.Utils.Consts;
-using DG.Utils.COM.Logging;
-using DG.Utils.Math;
-using DG.Utils.WebApi;
+using static DG.Utils.Consts;
 using System.Xml.Xsl;
 
 

@@ -6,7 +6,6 @@ using System.Text;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Utils.Text;
 using DG.Tracking.DB;
 using DG.Exceptions;
 using DG.Environment;

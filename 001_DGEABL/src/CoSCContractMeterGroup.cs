@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using DG.Utils;
-using DG.Utils.ComponentModel;
 using DG.DB;
 using DG.DB.Utils;
 using DG.EA.Consts;

@@ -3381,7 +3381,7 @@ namespace DG.EA.BL
         /// </summary>
         public int[] GetTaxCodeIDArray()
         {
-            return General.ConvertCommaSepStringToIntArray(GetTaxCodeIDString());
+            return DG.Utils.Conversion.General.ConvertCommaSepStringToIntArray(GetTaxCodeIDString());
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using DG.EA.DB;
 using DG.EA.Utils;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Utils.Expressions;
 using DG.Utils.Obsolete.Conversion;
 
 using CoDBUtilities;

@@ -8,7 +8,6 @@ using System.Data;
 using DG.DB;
 using DG.DB.Utils;
 using DG.DB.SQLDocDOM;
-using DG.Utils.Logging;
 using DG.Environment;
 
 namespace DG.EA.BL

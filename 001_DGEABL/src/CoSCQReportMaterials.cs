@@ -6,7 +6,6 @@ using DG.DB.Utils;
 using DG.DB.SQLDocDOM;
 using DG.Utils;
 using DG.Exceptions;
-using DG.Utils.Logging;
 using DG.Environment;
 using DG.EA.BL;
 

@@ -8,7 +8,6 @@ using DG.DB.SQLDocDOM;
 using DG.Utils;
 using DG.Exceptions;
 
-using DG.Utils.Logging;
 using DG.Environment;
 
 namespace DG.EA.BL

@@ -2,7 +2,6 @@ using DG.Utils;
 using DG.DB;
 using DG.EA.Utils.Business;
 using DG.Utils.Obsolete.Conversion;
-using DG.Utils.Exceptions;
 
 namespace DG.EA.BL
 {

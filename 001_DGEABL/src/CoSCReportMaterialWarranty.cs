@@ -2,9 +2,7 @@ using System;
 using DG.Utils;
 using DG.API;
 using DG.DB;
-using DG.Utils.Obsolete.Assign;
 using DG.Utils.Obsolete.Conversion;
-using DG.Utils.Exceptions;
 
 namespace DG.EA.BL
 {

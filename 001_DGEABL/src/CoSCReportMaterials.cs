@@ -1,4 +1,3 @@
-using DG.Utils.Exceptions;
 using DG.Utils;
 
 namespace DG.EA.BL

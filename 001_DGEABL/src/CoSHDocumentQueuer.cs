@@ -104,13 +104,13 @@ namespace DG.EA.BL
 				objDQ.addBool("Approved", bApprove);
 				objDQ.addInt("TypeID", TypeID);
 				objDQ.addString("Reference", Reference);
-				objDQ.addZNInt("DocumentID", General.NegOneToZero(DocumentID));
-				objDQ.addZNInt("ContactID", General.NegOneToZero(ContactID));
+				objDQ.addZNInt("DocumentID", DG.Utils.Conversion.General.NegOneToZero(DocumentID));
+				objDQ.addZNInt("ContactID", DG.Utils.Conversion.General.NegOneToZero(ContactID));
 				objDQ.addInt("DocSendMethodID", DocSendMethodID);
 				objDQ.addString("Address", Address);
-				objDQ.addZNInt("CustomerID", General.NegOneToZero(CustomerID));
-				objDQ.addZNInt("VendorID", General.NegOneToZero(VendorID));
-				objDQ.addZNInt("ExportModuleID", General.NegOneToZero(ExportModuleID));
+				objDQ.addZNInt("CustomerID", DG.Utils.Conversion.General.NegOneToZero(CustomerID));
+				objDQ.addZNInt("VendorID", DG.Utils.Conversion.General.NegOneToZero(VendorID));
+				objDQ.addZNInt("ExportModuleID", DG.Utils.Conversion.General.NegOneToZero(ExportModuleID));
 				objDQ.addInt("BranchID", BranchID);
 				objDQ.addString("UpdatorID", Common.AppUserName);
 				objDQ.addPreparedString("LastUpdate", "GETDATE()");
@@ -150,7 +150,7 @@ namespace DG.EA.BL
 
 				objDQ = new SQLStatement();
 				objDQ.Reset("SHDocumentQueue");
-				objDQ.addZNInt("ContactID", General.NegOneToZero(ContactID));
+				objDQ.addZNInt("ContactID", DG.Utils.Conversion.General.NegOneToZero(ContactID));
 				objDQ.addInt("DocSendMethodID", DocSendMethodID);
 				objDQ.addString("Address", Address);
 				objDQ.addString("UpdatorID", Common.AppUserName);

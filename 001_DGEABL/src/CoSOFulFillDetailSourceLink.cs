@@ -2,7 +2,6 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Utils.Validation;
 using shCCP;
 
 namespace DG.EA.BL

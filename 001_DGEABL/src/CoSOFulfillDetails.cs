@@ -6,7 +6,6 @@ using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Security;
-using DG.Utils.Expressions;
 using DG.EA.RSRCT;
 
 namespace DG.EA.BL

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;  
 using DG.Utils;
-using DG.Utils.Typed;
 using DG.EA.DataLayer.DataObjects;
 using DG.EA.DataLayer.BusinessObjects;
 using DG.Settings;

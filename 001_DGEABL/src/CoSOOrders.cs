@@ -2,8 +2,6 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Utils.Calendar;
-using DG.Utils.Typed;
 using DG.EA.DataLayer.DataObjects;
 using DG.EA.DataLayer.BusinessObjects;
 using DG.Settings;

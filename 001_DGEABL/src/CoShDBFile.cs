@@ -11,8 +11,7 @@ using DG.EA.BL;
 using DG.Environment.EA;
 using DG.Exceptions;
 using DG.Resources;
-using DG.Utils.Consts;
-using DG.Utils.dotnetbl;
+using static DG.Utils.Consts;
 using DG.Utils.operatingsystem;
 
 // SIGA-48 BEGIN

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Environment;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 
 namespace DG.EA.BL
 {

@@ -6,7 +6,7 @@ using DG.DB;
 using DG.DB.Enums;
 using DG.DB.Interfaces;
 using DG.DB.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using DG.Utils;
 using DG.UTL;
 

@@ -4,7 +4,6 @@ namespace DG.EA.BL
   using System.Collections.Generic;
 
   using DG.Utils;
-  using DG.Utils.Collections;
   using DG.Utils.LBI;
   using DG.DB;
 

@@ -1525,7 +1525,7 @@ namespace DG.EA.BL
 
         public CoShTGEntryTypes CreateEntryType(int iDisplayMode, Utils.Consts.DialogOpenMode enmOpenMode, int lEntryTypeID
                                                 , int lTrackingValueGroupID, int lTrackingConfigID, int lTrackingGroupID, int lLinkID
-                                                , int lHistoryID, DG.Utils.ITGParent oParent, object oMasterParent)
+                                                , int lHistoryID, ITGParent oParent, object oMasterParent)
         {
             CoShTGEntryTypes oEntryType = null;
             var rsData = (DB.Results)null;
@@ -1939,7 +1939,7 @@ namespace DG.EA.BL
 
         public CoShTGEntryTypes CreateEntryType(int iDisplayMode, Utils.Consts.DialogOpenMode enmOpenMode, int lEntryTypeID
                                                 , int lTrackingValueGroupID, int lTrackingConfigID, int lTrackingGroupID, int lLinkID
-                                                , int lHistoryID, DG.Utils.ITGParent oParent)
+                                                , int lHistoryID, ITGParent oParent)
         {
             return CreateEntryType(iDisplayMode, enmOpenMode, lEntryTypeID, lTrackingValueGroupID, lTrackingConfigID, lTrackingGroupID, lLinkID, lHistoryID, oParent, null);
         }

@@ -9,7 +9,7 @@ namespace DG.EA.BL
     /// A named permission template. Permissions starts empty.
     /// </summary>
     [ProgId("CoTemplate_NET.CoTemplate")]
-    public class CoTemplate  : ICoCollectable
+    public class CoTemplate  : DG.Utils.ICoCollectable
     {
         public string TemplateName { get; set; } = string.Empty;
         public bool UserDefined { get; set; } = false;

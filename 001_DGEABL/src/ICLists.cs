@@ -11,7 +11,6 @@ using System.Text;
 using DG.Utils;
 using Newtonsoft.Json;
 using Microsoft.VisualBasic;
-using DG.Utils.Transactions;
 
 namespace DG.EA.BL
 {

@@ -1,8 +1,6 @@
 using System;
 
 using DG.Utils;
-using DG.Utils.Logs;
-using DG.Utils.FileNames;
 using DG.Resources;
 using DG.DB;
 using DG.DB.Utils;

@@ -6,7 +6,7 @@ using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
 using Consts = DG.DB.Utils.Basic;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using DG.EA.BL;
 using DG.DataTransferObjects.Billing;
 namespace DG.EA.BL

@@ -14,8 +14,6 @@ using DG.PRIVILIX;
 //Utilities
 using DG.Utils;
 
-using DG.Utils.DatePeriods;
-using DG.Utils.Logging;
 
 namespace DG.EA.BL
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 using DG;
 using DG.Utils;
-using DG.Utils.Dates;
 using DG.Resources;
-using DG.Utils.Net;
 
 using DG.Application;
 using DG.BL;
@@ -23,7 +21,6 @@ using shCOMM;
 
 using Newtonsoft.Json.Linq;
 using shUTL;
-using DG.Utils.JSON;
 
 namespace DG.EA.BL
 {

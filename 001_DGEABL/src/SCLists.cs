@@ -1691,7 +1691,7 @@ namespace DG.EA.BL
                 cmd.addString("Description", IC.Description);
                 cmd.addString("Category", IC.Category);
                 // NegOneToZero turns an OnHoldID of -1 into 0 before it reaches addZNInt.
-                cmd.addZNInt("OnHoldCodeID", Conversion.General.NegOneToZero(IC.OnHoldID));
+                cmd.addZNInt("OnHoldCodeID", DG.Utils.Conversion.General.NegOneToZero(IC.OnHoldID));
                 cmd.addBool("Active", IC.Active);
                 cmd.addString("UpdatorID", Common.AppUserName);
                 cmd.addPreparedString("LastUpdate", "GETDATE()");

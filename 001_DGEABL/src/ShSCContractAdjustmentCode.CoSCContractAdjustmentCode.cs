@@ -12,7 +12,7 @@ using Views = DG.DB.Views;
 using Microsoft.VisualBasic;
 using Core = DG.DB.Utils.Core;
 using DG.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 
 namespace DG.EA.BL
 {

@@ -5,7 +5,6 @@ namespace DG.EA.BL
 
   using DG.DB;
   using DG.Exceptions;
-  using DG.Utils.Collections;
   using DG.Utils.LBI;
 
   public class TaxEngine

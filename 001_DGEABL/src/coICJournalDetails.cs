@@ -7,8 +7,7 @@ using DG.EnvironmentBL.Common;
 using DG.Exceptions;
 using DG.Monitor;
 using DG.Utils;
-using DG.Utils.Consts;
-using DG.Utils.Constants;
+using static DG.Utils.Consts;
 using coIC=DG.EA.BL.IC;
 using shCostingBL=DG.SH.BL.Costing;
 namespace DG.EA.BL

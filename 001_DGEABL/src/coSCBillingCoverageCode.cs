@@ -10,8 +10,6 @@ using DG.DB.Exceptions;
 using DG.DB.Utils;
 
 using DG.Utils;
-using DG.Utils.Exceptions;
-using DG.Utils.DataTypes;
 
 using DG.EA.DAL;
 using DG.EA.BL;

@@ -476,7 +476,7 @@ namespace DG.EA.BL
                 InvoiceType = rstReceipt.FieldValueString("Type").TrimEnd();
                 Total = -rstReceipt.FieldValueCurrency("Amount");
                 // change to negative
-                Amount = -DG.Utils.Math.MinAbs(curRemainder, rstReceipt.FieldValueCurrency("OpenAmount"));
+                Amount = -DG.Utils.Numeric.MinAbs(curRemainder, rstReceipt.FieldValueCurrency("OpenAmount"));
                 ReceivablePayableApplication.ApplyToTransactionTypeID = rstReceipt.FieldValueInt("TransactionTypeID");
                 ReceivablePayableApplication.ApplyToBaseTypeID = CoARAPReceivablePayable.enumBaseTypeID.btARReceipt;
                 ReceivablePayableApplication.ApplyToReceivablePayableID = rstReceipt.FieldValueInt("ReceivablePayableID");
@@ -525,7 +525,7 @@ WHERE p.PaymentID = [@PaymentID]");
                 InvoiceType = rstPayment.FieldValueString("Type").TrimEnd();
                 Total = rstPayment.FieldValueCurrency("Amount");
                 // change to negative
-                Amount = DG.Utils.Math.MinAbs(-curRemainder, rstPayment.FieldValueCurrency("OpenAmount"));
+                Amount = DG.Utils.Numeric.MinAbs(-curRemainder, rstPayment.FieldValueCurrency("OpenAmount"));
                 ReceivablePayableApplication.ApplyToTransactionTypeID = rstPayment.FieldValueInt("TransactionTypeID");
                 ReceivablePayableApplication.ApplyToBaseTypeID = CoARAPReceivablePayable.enumBaseTypeID.btAPPayment;
                 ReceivablePayableApplication.ApplyToReceivablePayableID = rstPayment.FieldValueInt("ReceivablePayableID");
@@ -687,7 +687,7 @@ WHERE i.InvoiceID = [@InvoiceID]");
                 {
                     // Example: with a remainder of 300.00 and Due 500.00 less discount 10.00, the
                     // applied amount is 300.00.
-                    Amount = DG.Utils.Math.MinAbs(curRemainder, rstInvoice.FieldValueCurrency("Due") - TermDiscount);
+                    Amount = DG.Utils.Numeric.MinAbs(curRemainder, rstInvoice.FieldValueCurrency("Due") - TermDiscount);
                 }
                 else
                 {
@@ -797,7 +797,7 @@ WHERE i.VoucherID = [@InvoiceID]");
                     {
                         // The cash still unapplied caps the amount, as does the due amount net of
                         // the term discount. MinAbs chooses between them by absolute value.
-                        Amount = DG.Utils.Math.MinAbs(curRemainder, rstInvoice.FieldValueCurrency("Due") - TermDiscount);
+                        Amount = DG.Utils.Numeric.MinAbs(curRemainder, rstInvoice.FieldValueCurrency("Due") - TermDiscount);
                     }
                     else
                     {

@@ -5,7 +5,6 @@ using DG.DB;
 using DG.DB.Utils;
 using System.Runtime.InteropServices;
 using DG.EA.DAL;
-using DG.Utils.Forms;
 
 namespace DG.EA.BL
 {

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;  
 using DG.Utils;
-using DG.Utils.Typed;
 using DG.Settings;
 
 
