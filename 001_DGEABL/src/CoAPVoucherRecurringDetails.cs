@@ -4,7 +4,7 @@ using DG.Resources;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 using DG.Exceptions;
 

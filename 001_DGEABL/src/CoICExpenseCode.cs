@@ -1,7 +1,7 @@
 using System;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using DG.DB.Utils;
 using DG.DB.Extenders;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 using DG.Utils;
 using DG.Exceptions;
 using DG.DB;

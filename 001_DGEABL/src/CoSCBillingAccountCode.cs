@@ -3,7 +3,7 @@ using DG.Utils;
 using DG.Utils.Conversion;
 using DG.Environment;
 using System.Runtime.InteropServices;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {

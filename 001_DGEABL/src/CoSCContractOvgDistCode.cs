@@ -9,7 +9,7 @@ using DG.Utils;
 using DG.Environment;
 using DG.Exceptions;
 
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {

@@ -8,7 +8,7 @@ using DG.Resources;
 using DG.Interface.LongBL.Core;
 using DG.Interface.SC.PR;
 using DG.Interface.SC.BL;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {

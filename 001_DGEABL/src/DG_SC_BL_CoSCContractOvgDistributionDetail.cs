@@ -7,7 +7,7 @@ using DG.Utils;
 using DG.Environment;
 using DG.Interface.Finance.GL;
 using DG.Interface.SC.BL;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {

@@ -6,7 +6,7 @@ namespace DG.EA.BL
 
 	using DG.DB;
 	using DG.DB.Utils;
-	using DG.DB.Utils.Core;
+	using static DG.DB.Utils.Core;
 	using DG.Environment;
 	using DG.Exceptions;
 	using DG.Logging;

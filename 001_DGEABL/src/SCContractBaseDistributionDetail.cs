@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Environment;

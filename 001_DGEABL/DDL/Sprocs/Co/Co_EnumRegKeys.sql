@@ -1,0 +1,2 @@
+-- Co_EnumRegKeys: no code of this program calls this procedure.
+GO

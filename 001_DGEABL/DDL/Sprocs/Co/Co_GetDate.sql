@@ -1,0 +1,2 @@
+-- Co_GetDate: no code of this program calls this procedure.
+GO

@@ -1,0 +1,2 @@
+-- Co_GetRegParentID: no code of this program calls this procedure.
+GO

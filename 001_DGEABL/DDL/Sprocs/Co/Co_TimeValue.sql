@@ -1,0 +1,2 @@
+-- Co_TimeValue: no code of this program calls this procedure.
+GO

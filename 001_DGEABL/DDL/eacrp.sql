@@ -1,0 +1,2 @@
+-- eacrp.sql: no code of this program uses objects of this script.
+GO
