@@ -281,7 +281,7 @@ namespace DG.EA.BL
                 mobjComm = new Command();
                 // Runs after all rows are inserted and inside the same transaction, so the
                 // procedure sees them and is rolled back with them on failure.
-                mobjComm.SetProcedure("CB_PostJournal", Command.CommandType.STORED_PROCEDURE);
+                mobjComm.SetProcedure("CB_PostJournal");
                 //set Params
                 mobjComm.AddID("@vi_JournalID", levIndex);
 

@@ -302,11 +302,11 @@ WHERE TypeID NOT IN (1,2)
         /// <param name="iRecordID">The ID to save the note under.</param>
         /// <returns>The NoteID saved.</returns>
         private int RemarkSave(CoShNote note, int iRecordID, int iAdditionalRecordID) {
-            
+            bool bTrans = false;
             try {
                 SQLStatement oStmt = null;
 
-                Connection.BeginTrans("UpdateRemarks");
+                Connection.BeginTrans("UpdateRemarks", ref bTrans);
 
                 if (iRecordID != Basic.IDNull) {
                     oStmt = new SQLStatement(this.sNotesModuleWithS);
@@ -316,11 +316,11 @@ WHERE TypeID NOT IN (1,2)
                     Connection.ExecuteStatement(oStmt, SQLStatement.StatementType.Update);
                 }
 
-                Connection.CommitTrans("UpdateRemarks");
+                Connection.CommitTrans("UpdateRemarks", ref bTrans);
                 return note.NoteID;
             }
             catch {
-                Connection.RollbackTrans("UpdateRemarks");
+                Connection.RollbackTrans("UpdateRemarks", bTrans);
                 return Basic.IDNull;
             }
         }

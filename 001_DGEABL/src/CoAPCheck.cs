@@ -139,7 +139,7 @@ namespace DG.EA.BL
 					iCheckID = CheckID;
 
 					objCommand = new DG.DB.Command();
-					objCommand.SetProcedure("AP_DeleteCheck", CommandExecuteOption.TEXT_AS_PROCEDURE);
+					objCommand.SetProcedure("AP_DeleteCheck");
 					objCommand.AddID("@vi_CheckID", iCheckID);
 					DG.DB.Connection.ExecuteCommand(objCommand);
 					objCommand = null;
@@ -219,7 +219,7 @@ namespace DG.EA.BL
 				// AP_InsertCheck runs after the APChecks row exists, matching AP_DeleteCheck which
 				// ran at the start for updated checks.
 				objCommand = new DG.DB.Command();
-				objCommand.SetProcedure("AP_InsertCheck", CommandExecuteOption.TEXT_AS_PROCEDURE);
+				objCommand.SetProcedure("AP_InsertCheck");
 				objCommand.AddID("@vi_CheckID", iCheckID);
 				DG.DB.Connection.ExecuteCommand(objCommand);
 				objCommand = null;
@@ -254,7 +254,7 @@ namespace DG.EA.BL
 
 				DG.DB.Connection.BeginTrans("AP_DeleteCheck", ref bTransStarted);
 
-				objCommand.SetProcedure("AP_DeleteCheck", CommandExecuteOption.TEXT_AS_PROCEDURE);
+				objCommand.SetProcedure("AP_DeleteCheck");
 				objCommand.AddID("@vi_CheckID", iCheckID);
 				DG.DB.Connection.ExecuteCommand(objCommand);
 				objCommand = null;

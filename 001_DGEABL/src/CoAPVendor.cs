@@ -1227,7 +1227,7 @@ namespace DG.EA.BL
 				Connection.BeginTrans("CoAPVendor.Merge", ref blnInTrans);
 
 				objCommand = new DG.DB.Command();
-				objCommand.SetProcedure("AP_Vendors_Merge", (int)Command.CommandType.WithResults);
+				objCommand.SetProcedure("AP_Vendors_Merge");
 				objCommand.AddID("@vi_MergeID", lMergeID);
 				objCommand.AddID("@vi_MergeIntoID", lMergeIntoID);
 				objCommand.AddBool("@vb_VerifyMode", bVerifyMode);

@@ -2102,7 +2102,7 @@ EXECUTE(@Query)
                 Connection.BeginTrans("CoARCustomer.Merge", ref bBeginTrans);
 
                 cc = new Command();
-                cc.SetProcedure("AR_Customers_Merge", Command.StatementType.StoredProcNoReturn);
+                cc.SetProcedure("AR_Customers_Merge");
                 cc.AddID("@vi_MergeID", lMergeID);
                 cc.AddID("@vi_MergeIntoID", lMergeIntoID);
                 cc.AddBool("@vb_VerifyMode", bVerifyMode);
@@ -2512,7 +2512,7 @@ EXECUTE(@Query)
             if(lCustomerID == Basic.IDNull)
                 lCustomerID = _lngCustomerID;
 
-            objComm.SetProcedure("AR_Customer_ValidateInActivation", Command.StatementType.StoredProc);
+            objComm.SetProcedure("AR_Customer_ValidateInActivation");
             objComm.AddID("@vi_CustomerID", lCustomerID);
             objComm.AddString("@rs_Msg", "", 2000, Command.ParameterDirection.Output);
             objComm.AddInt("@ri_Msg_Severity", 0, Command.ParameterDirection.Output);

@@ -346,7 +346,7 @@ namespace DG.EA.BL
                 // Posting runs only after all header, detail and bin rows exist in this
                 // transaction, since it is given only the JournalID.
                 oCommand = new Command();
-                oCommand.SetProcedure("IC_PostJournal", CommandExecutionTypeEnum.CommandExecutionWrite);
+                oCommand.SetProcedure("IC_PostJournal");
                 oCommand.AddID("@vi_JournalID", lngRetID);
                 Connection.ExecuteCommand(oCommand);
                 oCommand = null;

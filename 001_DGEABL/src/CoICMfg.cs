@@ -1484,7 +1484,7 @@ namespace DG.EA.BL
                 objCommand = new DG.DB.Command();
                 // Posting runs inside the same transaction as the inserts, so an error during
                 // posting also removes the stored rows.
-                objCommand.SetProcedure("IC_PostMfg", DG.DB.Command.ReturnTypes.coNothing);
+                objCommand.SetProcedure("IC_PostMfg");
                 objCommand.AddID("@vi_mfgID", lngMfgID);
                 DG.DB.Connection.ExecuteCommand(objCommand);
                 objCommand = null;

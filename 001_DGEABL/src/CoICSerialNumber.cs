@@ -135,7 +135,7 @@ namespace DG.EA.BL
 				Connection.BeginTrans( "CoICSerialNumber.Save", ref bTransactionActive );
 
 				oCommand = new Command();
-				oCommand.SetProcedure("IC_SerialNumber_Save", Command.CommandProcedureType.SetProcedure);
+				oCommand.SetProcedure("IC_SerialNumber_Save");
 				oCommand.AddID("@vi_LookupID", this._lLookupID);
 				oCommand.AddString("@vs_NewSerialNumber", this._strSerialNumber , 32);
 				Connection.ExecuteCommand(oCommand);

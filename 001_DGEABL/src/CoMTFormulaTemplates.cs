@@ -30,7 +30,7 @@ namespace DG.EA.BL
                 Command oCmd = null;
                 CoMTFormulaTemplate oMTFT = null;
                 oCmd = new Command();
-                oCmd.SetProcedure("MT_FormulaTemplates_List", Command.CommandType.STOREDPROC);
+                oCmd.SetProcedure("MT_FormulaTemplates_List");
                 oCmd.AddZNID("@vi_FormulaTemplateID", 0);
                 if(Connection.ExecuteCommandWithRs(oCmd, out oRs))
                 {

@@ -128,7 +128,7 @@ namespace DG.EA.BL
             else
             {
                 oCmd = new Command();
-                oCmd.SetProcedure("MT_Meters_Load", Command.CommandType.STOREDPROC);
+                oCmd.SetProcedure("MT_Meters_Load");
                 oCmd.AddID("@vi_MeterID", lMeterID);
 
                 if (!(Connection.ExecuteCommandWithRs(oCmd, out oRs)))
@@ -207,7 +207,7 @@ namespace DG.EA.BL
             else
             {
                 oCmd = new Command();
-                oCmd.SetProcedure("MT_ModelMeters_Load", Command.CommandType.STOREDPROC);
+                oCmd.SetProcedure("MT_ModelMeters_Load");
                 oCmd.AddID("@vi_ModelMeterID", lModelMeterID);
 
                 if (!(Connection.ExecuteCommandWithRs(oCmd, out oRs)))
@@ -271,7 +271,7 @@ namespace DG.EA.BL
                 sSQL = "MT_ModelMeters_Delete";
             }
             oCmd = new Command();
-            oCmd.SetProcedure(sSQL, Command.CommandType.OUTPARAMS);
+            oCmd.SetProcedure(sSQL);
 
             switch (sSQL)
             {

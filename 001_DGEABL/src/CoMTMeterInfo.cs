@@ -36,7 +36,7 @@ namespace DG.EA.BL
                     return;
                 }
                 oCmd = new Command();
-                oCmd.SetProcedure("MT_MeterInfo", Command.CommandType.STOREDPROC);
+                oCmd.SetProcedure("MT_MeterInfo");
                 oCmd.AddID("@vi_MeterID", lMeterID);
                 if (Connection.ExecuteCommandWithRs(oCmd, out oRs))
                 {

@@ -180,7 +180,7 @@ namespace DG.EA.BL
 					EquipmentIDs.Remove(EquipmentIDs.Length - 1, 1);
 
 				cmd = new Command();
-				cmd.SetProcedure("SC_PostLease", Command.CommandTypeEnum.ctStoredProcedure);
+				cmd.SetProcedure("SC_PostLease");
 				cmd.AddID("@vi_LeaseID", lLeaseID);
 				// The list is sent as a single string of at most 8000 characters.
 				cmd.AddAnsiString("@vs_ExistingEquipmentIDs", EquipmentIDs.ToString(), 8000);

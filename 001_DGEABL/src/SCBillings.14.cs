@@ -673,7 +673,7 @@ namespace DG.EA.BL
                 oCmd = new Command();
 
                 // Cleanup is scoped to the current Common.LeaseID.
-                oCmd.SetProcedure("SC_ContractInvoicePreviewCleanup", CommandQueryType.ecqtExistsInDB);
+                oCmd.SetProcedure("SC_ContractInvoicePreviewCleanup");
                 oCmd.AddZNInt("@LeaseID", Common.LeaseID);
 
                 Connection.ExecuteCommand(oCmd);
@@ -697,7 +697,7 @@ namespace DG.EA.BL
             {
                 oCommand = new Command();
 
-                oCommand.SetProcedure("SC_ContractInvoicePreviewBillingDateGet", CommandQueryType.ecqtExistsInDB);
+                oCommand.SetProcedure("SC_ContractInvoicePreviewBillingDateGet");
                 oCommand.AddID("@vi_ContractID", lContractID);
 
                 if (Connection.ExecuteCommandWithRs(oCommand, out oResults)) 
@@ -727,7 +727,7 @@ namespace DG.EA.BL
             {
                 oCommand = new Command();
 
-                oCommand.SetProcedure("SC_ContractInvoicePreviewBillingGetInitialGroup", CommandQueryType.ecqtCreateInDB);
+                oCommand.SetProcedure("SC_ContractInvoicePreviewBillingGetInitialGroup");
                 oCommand.AddID("@vi_ContractID", lContractID);
                 oCommand.AddDate("@vd_BillingCutoffDate", dtBilling);
 

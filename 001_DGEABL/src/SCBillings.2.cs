@@ -897,7 +897,7 @@ FROM SCContractMeterGroups c
                 Command c = new Command();
                 // The procedure runs after every copied row is in place inside the same
                 // transaction, and it receives the reset flag as well.
-                c.SetProcedure("SC_PostBillingVoid", Enums.COM_CommandPool.SmallPool);
+                c.SetProcedure("SC_PostBillingVoid");
 
                 //add parameters
                 c.AddID("@vi_InvoiceID", lngInvoiceID);

@@ -1832,7 +1832,7 @@ namespace DG.EA.BL
       }
 
       // Post the receipt through the stored procedure
-      cmd.SetProcedure("PO_PostReceipt", Command.cmOptions.WithRecordSet);
+      cmd.SetProcedure("PO_PostReceipt");
       cmd.AddInt("@vi_ReceiptID", lDocID);
 
         // The receipt is posted inside the transaction, so a posting failure rolls back the whole
@@ -1862,7 +1862,7 @@ namespace DG.EA.BL
     // ------------------------------------------------
     // EXECUTE THE POSTING ROUTINE TO THE INVENTORY
     cmd = new Command();
-    cmd.SetProcedure("IC_PostTransactionLinks", Command.cmOptions.NoRecordSet);
+    cmd.SetProcedure("IC_PostTransactionLinks");
     cmd.AddInt("@vi_ReceiptID", lDocID);
     cmd.AddInt("@vi_TransferID", -1);
 
