@@ -27,7 +27,7 @@ namespace DG.EA.BL
 
 			string strSQLString = string.Empty;
             string strIn;
-			FileInfo objF = new FileInfo(strFilename);
+			FileInfo objF = new FileInfo(strFilename.Replace('\\', Path.DirectorySeparatorChar));
 
 			// A missing or zero-length file throws instead of running nothing.
 			if (!objF.Exists || objF.Length <= 0)
