@@ -6,8 +6,9 @@ using DG.DB.Utils;
 namespace DG.DB {
     /// <summary>
     /// The rows that a query returned, read in full when it ran, one result set after the other.
-    /// The FieldValue* readers need the column and a value; the NZ readers give 0, "", false,
-    /// DateNull or IDNull for a NULL or a column that is not in the result.
+    /// The FieldValue* readers need the column, and a value except for text (NULL gives "") and
+    /// IDs (NULL gives IDNull). The NZ readers give 0, "", false, DateNull or IDNull for a NULL or
+    /// for a column that is not in the result.
     /// </summary>
     public class Results {
         /// <summary>The result sets, one table each.</summary>
@@ -73,7 +74,7 @@ namespace DG.DB {
         public DateTime FieldValueDateTime(string name) => ToDateTime(FieldValue(name));
 
         public string NZFieldValueString(string name) => Convert.ToString(NZ(name), CultureInfo.InvariantCulture);
-        public string NZFieldValueString(int i) => Convert.ToString(FieldValue(i) is DBNull ? null : FieldValue(i), CultureInfo.InvariantCulture);
+        public string NZFieldValueString(int i) => Convert.ToString(FieldValue(i), CultureInfo.InvariantCulture);
         public int NZFieldValueInt(string name) => Convert.ToInt32(NZ(name), CultureInfo.InvariantCulture);
         public long NZFieldValueLong(string name) => Convert.ToInt64(NZ(name), CultureInfo.InvariantCulture);
         public int NZFieldValueForceInt(string name) => NZ(name) == null ? 0 : ToForceInt(NZ(name));
