@@ -1,5 +1,4 @@
 using DG.DB;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.ProgressIndicatorUtils;
@@ -9,6 +8,7 @@ using System.Data;
 
 namespace DG.EA.BL
 {
+     using DG.Environment;
     
      class ARLibrary
     {

@@ -1,10 +1,10 @@
 using DG.DB;
-using DG.Environment;
 using DG.Utils;
 using System;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     
     class ARLists
     {

@@ -3,13 +3,13 @@ using System.Data.SqlTypes;
 using DG.DB;
 using DG.Utils;
 using DG.Exceptions;
-using DG.Environment;
 using DG.DB.Utils;
 using System.Text;
 using DG.Resources;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Posts cashbook journals and updates the cleared flag on cashbook register rows.
     /// </summary>

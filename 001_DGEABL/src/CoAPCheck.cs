@@ -2,11 +2,11 @@ using System;
 using DG;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	[System.Runtime.InteropServices.ProgId("CoAPCheck_NET.CoAPCheck")]
 	public class CoAPCheck : DG.Utils.ICoCollectable
 	{

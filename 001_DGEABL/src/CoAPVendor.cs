@@ -2,7 +2,6 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils.Consts;
 using DG.Utils.Data;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 
@@ -13,6 +12,7 @@ using System.Text;
 
 namespace DG.EA.BL
 {	
+    using DG.Environment;
     /// <summary>
     /// Business object for Purchase Order Vendors (AP Vendors)
     /// </summary>

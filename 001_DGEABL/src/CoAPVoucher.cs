@@ -6,7 +6,6 @@ using System.Text;
 using DG.DB;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Environment;
 using DG.DB.Caches;
 using static DG.DB.Utils.Core;
 using static DG.DB.Utils.Basic;
@@ -15,6 +14,7 @@ using Newtonsoft.Json;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	public class CoAPVoucher : CoDGInvoiceBase, ICoCollectable, CoObject
 	{
 		private const string ME_NAME = "CoAPVoucher";

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 using DG.Utils;
-using DG.Environment;
 using DG.Resources;
 using DG.DB;
 using DG.DB.Utils;
@@ -11,6 +10,7 @@ using CCPInterface;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [ProgId("CoARChargeAccount_NET.CoARChargeAccount")]
     public class CoARChargeAccount : ICoCollectable
     {

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.EA.BL.DataStore;
 using DG.Exceptions;
 using DG.Utils;
@@ -20,6 +19,7 @@ using DG.EA.BL.AR.mappers;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary> CDG EABL Class </summary>
     [System.Runtime.InteropServices.ProgId("CoARCustomer_NET.CoARCustomer")]
     public class CoARCustomer : ITGParent, CoObject, IMergeable

@@ -2,11 +2,11 @@ using System;
 using DG.DB;
 using DG.DB.Utils;
 using static DG.DB.Utils.Core;
-using DG.Environment;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+  using DG.Environment;
   /// -----------------------------------------------------------------------------
   /// <summary> CoARFinCharge </summary>
   /// -----------------------------------------------------------------------------

@@ -4,10 +4,10 @@ using DG.DB;
 using DG.Utils;
 using DG.DB.Utils;
 using DG.Utils.Obsolete.Conversion;
-using DG.Environment;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// A cash book account.
 	/// </summary>

@@ -3,10 +3,10 @@ using System.Data;
 using DG.Utils;
 using DG.DB;
 using DG.Exceptions;
-using DG.Environment;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	[System.Runtime.InteropServices.ProgId("CoCBInstantCheckAudit_NET.CoCBInstantCheckAudit")]
 	public class CoCBInstantCheckAudit
 	{

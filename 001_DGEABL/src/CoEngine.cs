@@ -5,12 +5,12 @@ using System.IO.Compression;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Exposed to COM under the ProgID CoEngine_NET.CoEngine. Most methods share the static
     /// Connection, so the current database left by one call affects the next.

@@ -1,7 +1,6 @@
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils.Obsolete.Conversion;
 using DG.Exceptions;
 using System;
@@ -11,6 +10,7 @@ using System.Runtime.InteropServices;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// One ledger account row in GLAccounts, plus its tracking properties, which are created
     /// lazily.

@@ -2,11 +2,11 @@ using DG.EA.BL;
 using DG.DB;
 using System.Runtime.InteropServices;
 using DG.DB.Utils;
-using DG.Environment;
 // Manages the GLAssetDeprCodeDetails table.
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// One distribution line of a depreciation code: a GL account, an optional department and a
 	/// distribution share.

@@ -4,10 +4,10 @@
   using DG.DB;
   using DG.DB.Utils;
   using DG.Utils;
-  using DG.Environment;
   using static DG.DB.Utils.Basic;
 
 namespace DG.EA.BL {
+  using DG.Environment;
   /// <summary>
   /// Summary description for CoGLAssetJournal.
   /// Handles the interface between database / app  for the collection object of GL batch

@@ -1,11 +1,11 @@
 using System;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Main class for Balance Sheet Group
     /// </summary>

@@ -4,9 +4,9 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Environment;
 
 namespace DG.EA.BL {
+    using DG.Environment;
     /// <summary>
     /// The EA CoGLDivision data class
     /// </summary>

@@ -2,13 +2,13 @@ using System;
 using System.Runtime.InteropServices;
 
 using DG.Utils;
-using DG.Environment;
 using DG.DB;
 using DG.DB.Utils;
 
 
 namespace  DG.EA.BL
 	{
+	using DG.Environment;
 
 	#region CoGLStandard Class
 

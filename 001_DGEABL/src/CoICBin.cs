@@ -3,13 +3,13 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using static DG.DB.Utils.Core;
 using Core = DG.DB.Utils.Core;
-using DG.Environment;
 using DG.Utils.Obsolete.Conversion;
 using DG.Exceptions;
 using System.Linq;
 
 namespace DG.EA.BL
 {
+  using DG.Environment;
   /// <summary>
   /// One storage bin in a warehouse. BinID 0 means the bin has not been saved yet.
   /// </summary>

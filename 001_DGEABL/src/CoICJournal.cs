@@ -1,6 +1,5 @@
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using System;
@@ -9,6 +8,7 @@ using System.Data;
 using System.Runtime.InteropServices;
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Journal of inventory adjustments of type "R", "I" or "CA", each line holding a quantity that
     /// is split across one or more warehouse bins.

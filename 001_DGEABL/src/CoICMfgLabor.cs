@@ -1,13 +1,13 @@
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using static DG.DB.Utils.Basic;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// One labour line of a manufacturing job: an employee, the hours worked and the hourly rate,
     /// with the amount derived from them.

@@ -1,13 +1,13 @@
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using static DG.DB.Utils.Basic;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// One material line of a manufacturing job, with its cost accounts and the warehouse bins the
     /// quantity is drawn from.

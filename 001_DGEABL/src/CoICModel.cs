@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Consts;
@@ -10,6 +9,7 @@ using DG.DB.Utils;
 using static DG.DB.Utils.Basic;
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// COM-visible device model; loads, saves and merges ICModels rows and lazily builds its
 	/// meters, custom properties and attached files.

@@ -1,12 +1,12 @@
 using System.Data;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.Environment;
 using DG.Exceptions;
 using static DG.DB.Utils.Basic;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// COM-visible model category saved through stored procedures; IDNull as the ID marks a new
 	/// record.

@@ -3,13 +3,13 @@ using System.Data;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Exceptions;
 using static DG.DB.Utils.Basic;
 
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	
 	/// <summary>
 	/// COM-visible outside cost code stored in ICOutCostCodes; IDNull as the ID marks a new record.

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Consts;
@@ -11,6 +10,7 @@ using static DG.DB.Utils.Basic;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
 
     /// <summary>
     /// COM-visible outside cost group stored in ICOutCostGroups; IDNull as the ID marks a new

@@ -5,10 +5,10 @@ using DG.Utils;
 using DG.DB;
 using DG.BIComponent;
 using DG.DB.Utils;
-using DG.Environment;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// One warranty group per sold or serviced item or piece of equipment. It holds the transaction
     /// warranties and voids, and writes them in one database transaction.

@@ -3,12 +3,12 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.EXCEPTIONS;
-using DG.Environment;
 using DG.STD;
 using shDBI;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// Business object for one ICWarrantyCodes row, exposed to COM under this ProgId. Setters mark
 	/// the object dirty, and Save writes only when it is dirty.

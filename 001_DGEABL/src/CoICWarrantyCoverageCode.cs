@@ -3,11 +3,11 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.EXCEPTIONS;
-using DG.Environment;
 using DG.STD;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// Business object for one ICWarrantyCoverageCodes row, exposed to COM under this ProgId.
 	/// Unlike CoICWarrantyCode, it uses 0 rather than Basic.IDNull to mean no ID.

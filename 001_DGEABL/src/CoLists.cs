@@ -4,10 +4,10 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Environment;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	public class CoLists
 	{
 

@@ -2,13 +2,13 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using DG.DB;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Resources;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// One usage meter, owned either by a piece of equipment or by an equipment model (a model
     /// meter). A non-empty MeterFormula makes it a virtual meter built from other meters in the

@@ -4,11 +4,11 @@ using System.Data;
 using DG.Utils;
 using DG.Utils.Obsolete.Conversion;
 using DG.DB;
-using DG.Environment;
 using DG.DB.Utils;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// Payroll settings for one agent; the row key EmployeeID is the agent's ID, so an employee
 	/// record exists only for an existing agent.

@@ -3,10 +3,10 @@ using DG.Utils;
 using DG.Utils.Obsolete.Conversion;
 using DG.DB.Utils;
 using DG.DB;
-using DG.Environment;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// A pay period belonging to a payroll group; the saved end date covers the whole final day.
 	/// </summary>

@@ -3,12 +3,12 @@ using System;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils.Database;
 
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// A payroll payment with its ledger lines, saved in one transaction and posted to G/L by
 	/// PR_PostPayment.

@@ -2,10 +2,10 @@ using DG.Utils;
 using DG.Utils.Obsolete.Conversion;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// A named payroll group; an ID of 0 marks an unsaved group.
 	/// </summary>

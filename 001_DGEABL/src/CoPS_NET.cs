@@ -2,11 +2,11 @@ using System;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// COM-visible entry point for tills. Each public method checks the user's rights on its table
     /// first, so a denied call fails before any counter is taken or any SQL runs.

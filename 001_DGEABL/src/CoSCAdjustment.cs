@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Runtime.InteropServices;
 
-using DG.Environment;
 using DG.DB;
 using DG.DB.Utils;
 using DG.EA.IF;
@@ -12,6 +11,7 @@ using DG.EA.BL;
 // CoSCAdjustment_NET.CoSCAdjustment
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// Adjustment record that loads, saves and deletes its own SCAdjustment row and computes a
 	/// clamped charge.

@@ -1,12 +1,12 @@
 using DG.DB;
 using DG.Utils;
 using DG.Utils.Conversion;
-using DG.Environment;
 using System.Runtime.InteropServices;
 using DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Holds one billing account code: its ledger accounts and departments for labor, travel,
     /// mileage, miscellaneous and included items. It also holds per-activity labor overrides and

@@ -10,12 +10,12 @@ using DG.Utils;
 using DG.Utils.DateTime;
 using DG.Utils.Obsolete;
 using DG.Utils.Obsolete.Conversion;
-using DG.Environment;
 using DG.Environment.eAutomate;
 using DG.Exceptions;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	[ProgId("CoSCCall_NET.CoSCCall")]
 	public class CoSCCall : CoObject, DG.Utils.ICoCollectable
 	{

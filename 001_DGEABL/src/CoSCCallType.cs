@@ -1,4 +1,3 @@
-using DG.Environment;
 using DG.DB;
 using DG.Utils;
 using System;
@@ -7,6 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [ProgId("CoSCCallType_NET.CoSCCallType")]
     public class CoSCCallType
     {

@@ -1,4 +1,3 @@
-using DG.Environment;
 using DG.DB;
 using DG.Utils;
 using System;
@@ -8,6 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [ProgId("CoSCCancelCode_NET.CoSCCancelCode")]
     public class CoSCCancelCode
     {

@@ -2,11 +2,11 @@ using System;
 using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
 
     #region Contracts
     public partial class CoSCContract : ITGParent, CoObject, ICoSCContractBaseRateScheduler, ICoSCContractOvgRateScheduler, ICoDirtyable

@@ -1,7 +1,6 @@
 using System.Linq;
 using coshDBUTL;
 using DG.EA.BL.Support;
-using DG.Environment;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
@@ -12,6 +11,7 @@ using DG.Utils.Obsolete;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// A base distribution code splits contract charges across ledger accounts; its detail lines in
     /// BaseDistributions carry the shares, and Save refuses to write a code whose shares fail the

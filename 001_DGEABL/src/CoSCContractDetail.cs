@@ -9,7 +9,6 @@ using DG.Utils;
 using DG.Utils.Text;
 using DG.Tracking.DB;
 using DG.Exceptions;
-using DG.Environment;
 using DG.Environment.Cache;
 
 using STG.Common;
@@ -19,6 +18,7 @@ using static DG.DB.Utils.Basic;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// One line of a service agreement: rental (type 1) or lease (type 2). Child details are
     /// sub-leases of a parent detail within the same contract.

@@ -2,11 +2,11 @@ using System;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// One usage limit on a contract item, stored as one row of SCContractItemLimits. LimitType 1
     /// is a fixed quantity; any other value means one item per UsageLimit meter units.

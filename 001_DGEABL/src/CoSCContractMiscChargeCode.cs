@@ -1,13 +1,13 @@
 using coshDBUTL;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Resources;
 using DG.UI.CommonServices.Serialization;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Miscellaneous charge code with ledger account, department, tax flag and optional minimum and
     /// maximum charges.

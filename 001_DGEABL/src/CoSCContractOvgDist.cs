@@ -5,13 +5,13 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Environment;
 using DG.Exceptions;
 
 using DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	[ProgId("CoSCContractOvgTypeDist_NET.CoSCContractOvgTypeDist")]
 	public class CoSCContractOvgDist : CoSCContractGLDistParent, ICoCollectable
 	{

@@ -6,13 +6,13 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Environment;
 using DG.Exceptions;
 
 using DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	[ProgId("CoSCContractOvgType_NET.CoSCContractOvgType")]
 	public class CoSCContractOvgDistCode 
 	{

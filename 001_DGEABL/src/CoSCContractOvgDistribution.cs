@@ -3,7 +3,6 @@ using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Environment;
 using DG.Resources;
 using DG.Interface.LongBL.Core;
 using DG.Interface.SC.PR;
@@ -12,6 +11,7 @@ using DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     // ContractOvgType object instance
     [System.Runtime.InteropServices.ProgId("CoSCContractOvgType_NET.CoSCContractOvgType")]
     public class CoSCContractOvgDistribution

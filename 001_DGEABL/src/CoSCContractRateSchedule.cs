@@ -4,10 +4,10 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
 using DG.Exceptions;
-using DG.Environment;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [System.Runtime.InteropServices.ProgId("CoSCContractRateSchedule_NET.CoSCContractRateSchedule")]
     public class CoSCContractRateSchedule : ICoCollectable
     {

@@ -2,7 +2,6 @@ using System;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Exceptions;
 using DG.EA.Utils;
 
@@ -11,6 +10,7 @@ using static DG.DB.Command;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Contains the equipment build header information
     /// </summary>

@@ -2,13 +2,13 @@ using System;
 using System.Linq;
 using DG.Utils;
 using DG.DB;
-using DG.Environment;
 using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Resources;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// CoSCMiscChargeDetail is an object version of a row record in the SCContractMiscCharges table.
     /// </summary>

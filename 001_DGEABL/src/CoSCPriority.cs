@@ -1,12 +1,12 @@
 using DG;
 using DG.DB;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using System.Runtime.InteropServices;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// ProgId exposes this class to COM callers.
     /// </summary>

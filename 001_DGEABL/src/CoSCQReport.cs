@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using DG.DB;
 using System.Collections.Generic;
-using DG.Environment;
 using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
@@ -12,6 +11,7 @@ using DG.EA.BL;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Registered under this ProgId so COM clients can create the report by name.
     /// </summary>

@@ -2,7 +2,6 @@ using DG.Utils;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Resources;
 using System;
 using System.Text;
@@ -13,6 +12,7 @@ using Newtonsoft.Json;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [ProgId("CoSCQReportMaterial_NET.CoSCQReportMaterial")]
     public class CoSCQReportMaterial : CoSalesItemDetail, ICoCollectable
     {

@@ -1,11 +1,11 @@
 using System.Runtime.InteropServices;
 using DG.EA.BL;
-using DG.Environment;
 using DG.DB;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	//----------------------------------------------------------
 	// Stand-alone collection
 	// Interfaces:

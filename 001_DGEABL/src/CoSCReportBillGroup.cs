@@ -8,7 +8,6 @@ using DG.Common.Diagnostics;
 using DG.Utils;
 using DG.Utils.Conversion;
 using DG.DB;
-using DG.Environment;
 using DG.Exceptions;
 using System.Runtime.InteropServices;
 
@@ -16,6 +15,7 @@ using System.Runtime.InteropServices;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
 #region Class Code
 	/// <summary>
 	/// Summary description for CoSCReportBillGroup.

@@ -1,6 +1,5 @@
 using System;
 using DG.DB;
-using DG.Environment;
 using DG.Utils;
 using DG.DB.Utils;
 using DG.Exceptions;
@@ -8,6 +7,7 @@ using DG.Resources;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// CoSCSLACode handles interaction with the SCSLACodes table.
     /// </summary>

@@ -1,11 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
 using DG.Utils;
-using DG.Environment;
 using DG.DB;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
 
     /// <summary>
     /// One period an agent is away, with an optional backup technician and an activity code. Save

@@ -4,13 +4,13 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.EA.BL;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Resources;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     #region Change Order Type ------------------------------------------------------------------------------------
     /// <summary>
     /// A change-order type record in SHChangeOrderTypes. The ID stays IDNull until the first Save

@@ -2,10 +2,10 @@ using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
-using DG.Environment;
 using DG.Resources;
 
 namespace DG.EA.BL {
+    using DG.Environment;
     /// <summary>
     /// Status row in SHChangeOrderStatuses. System statuses can be loaded but never deleted, and
     /// Save always writes SystemStatus as false.

@@ -3,12 +3,12 @@ using System.Data;
 using System.Text;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using Err = DG.Exceptions.Utils;
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	// ## CoSHDBFiles
 	// Collection of database file attachments linked to a parent record.
 	public class CoSHDBFiles : ICoCollectable, IDisposable

@@ -4,11 +4,11 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
 using DG.Utils.Conversion;
-using DG.Environment;
 using DG.Resources;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	///	The CoSHDocumentQueuer object handles the queuing and de-queuing of
 	///	Service Hub related documents. The class is a partner to the SHDocumentQueue

@@ -1,10 +1,10 @@
 using System;
 using DG.DB.Utils;
 using DG.DB;
-using DG.Environment;
 using DG.Utils;
 
 namespace DG.EA.BL {
+  using DG.Environment;
   /// <summary>
   /// A named group of report definitions; the group row and its detail rows are saved and deleted
   /// together.

@@ -1,8 +1,8 @@
-using DG.Environment;
 using DG.DB;
 using DG.DB.Utils;
 
 namespace DG.EA.BL {
+  using DG.Environment;
   /// <summary>
   /// A tax-exempt code record; a null ID means it is not yet in the database.
   /// </summary>

@@ -1,7 +1,6 @@
 using DG.DataAccess.EA;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 using DG.Utils.Conversion;
 using System;
@@ -15,6 +14,7 @@ using DG.Data.Finance.DataAccessObjects;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 
 	/// <summary>
 	/// Fulfillment object

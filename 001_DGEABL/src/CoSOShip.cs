@@ -7,7 +7,6 @@ using DG.EA.BL.Sales.models;
 using DG.DB;
 using DG.DB.Utils;
 using DG.EA.BL;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Resources;
 using DG.Utils;
@@ -28,6 +27,7 @@ using NCurrency = DG.DB.currency;
 using Constants = DG.Utils.Consts;
 
 namespace DG.EA.BL { 
+    using DG.Environment;
 [ProgId("CoSOShip_NET.CoSOShip")]
 	public class CoSOShip
 	{

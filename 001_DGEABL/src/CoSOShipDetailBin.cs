@@ -1,10 +1,10 @@
 using DG;
 using DG.DB;
-using DG.Environment;
 
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	[System.Runtime.InteropServices.ProgId("CoSOShipDetailBin_NET.CoSOShipDetailBin")]
 	public class CoSOShipDetailBin
 	{

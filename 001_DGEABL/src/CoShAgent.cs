@@ -4,13 +4,13 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 using DG.Utils.Obsolete.Conversion;
 using Newtonsoft.Json.Linq;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [ProgId("CoShAgent_NET.CoShAgent")]
     public class CoShAgent: ITGParent
     {

@@ -1,12 +1,12 @@
 using System;
 using DG.DB;
-using DG.Environment;
 using DG.Utils.Conversion;
 using static DG.Utils.Numeric;
 using static DG.DB.Utils.Basic;
 
 namespace DG.EA.BL
 {
+		using DG.Environment;
 		/// <summary>
 		/// The ProgId exposes this class to COM callers under this name, so renaming it breaks
 		/// those callers.

@@ -3,10 +3,10 @@ using DG.DB;
 using DG.DB.Utils;
 using static DG.DB.Utils.Core;
 using static DG.DB.Utils.Basic;
-using DG.Environment;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// The ProgId exposes this class to COM callers under this name, so renaming it breaks those
 	/// callers.

@@ -2,11 +2,11 @@ using System;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils.Consts;
 
 namespace DG.EA.BL
 {
+   using DG.Environment;
    // Keep the following line EXACTLY as-is for backwards compatibility w/unmanaged C++ API
    [ProgId("CoShTGDataManager_NET.CoShTGDataManager")]
    public class CoShTGDataManager

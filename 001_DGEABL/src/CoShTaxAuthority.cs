@@ -2,7 +2,6 @@ using System;
 using DG.DB;
 using DG.DB.Utils;
 using DG.EA.BL;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Obsolete.Conversion;
@@ -13,6 +12,7 @@ using System.Runtime.InteropServices;
 #nullable disable
 namespace DG.EA.BL
 {
+  using DG.Environment;
   /// <summary>
   /// Business object for one row of SHTaxAuthorities together with its assigned tax flags, which
   /// are held in Details and saved in the same transaction as the header.

@@ -1,7 +1,6 @@
 using DG.DB;
 using DG.DB.Utils;
 using DG.EA.BL;
-using DG.Environment;
 using DG.Utils;
 using System.Runtime.InteropServices;
 
@@ -9,6 +8,7 @@ using System.Runtime.InteropServices;
 #nullable disable
 namespace DG.EA.BL
 {
+  using DG.Environment;
   [ProgId("CoSHTaxAuthorityTaxFlag_NET.CoSHTaxAuthorityTaxFlag")]
   public class CoSHTaxAuthorityTaxFlag : ICoCollectable
   {

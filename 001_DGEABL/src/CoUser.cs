@@ -1,5 +1,4 @@
 using System;
-using DG.Environment;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
@@ -8,6 +7,7 @@ using DG.Exceptions;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Holds one user's account row, agent link, permissions and group memberships, and writes the
     /// account row back to CoUsers.

@@ -4,13 +4,13 @@ using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Environment;
 using DG.Interface.Finance.GL;
 using DG.Interface.SC.BL;
 using DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     // Contract Distribution object instance 
     [System.Runtime.InteropServices.ProgId("CoSCContractOvgTypeDist_NET.CoSCContractOvgTypeDist")]
     public class CoSCContractOvgDistributionDetail : CoSCContractGLDistParent, ICoCollectable

@@ -3,12 +3,12 @@ using DG.DB.Utils;
 using DG.DB;
 using DG.Utils;
 using DG.Utils.Conversion;
-using DG.Environment;
 using System.Collections;
 
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// General Ledger Library
     /// </summary>

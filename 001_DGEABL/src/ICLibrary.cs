@@ -1,4 +1,3 @@
-using DG.Environment;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Resources;
@@ -6,6 +5,7 @@ using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     internal class ICLibrary
     {
         #region Named Constants

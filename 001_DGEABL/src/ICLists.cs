@@ -1,7 +1,6 @@
 using System.Linq;
 using DG.EA.BL;
 using DG.EA.DAL;
-using DG.Environment;
 using DG.Utils.Obsolete;
 using DG.Utils.Obsolete.Conversion;
 using frmReports = DG.EA.BL.Reporting;
@@ -15,6 +14,7 @@ using DG.Utils.Transactions;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Keeps jobs, inventory, expense, equipment, category, adjustment, make and model codes and
     /// physical-count rows. Each public method wraps its writes in one transaction named after the

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using DG.DB;
@@ -11,6 +10,7 @@ using DG.EA.BL;
 using DG.DataTransferObjects.Billing;
 namespace DG.EA.BL
 {
+    using DG.Environment;
     internal partial class SCBillings
     {
         #region Instance Methods

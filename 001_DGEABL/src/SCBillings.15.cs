@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Environment;
 using DG.Resources;
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	internal partial class SCBillings
 	{
 		private const string ME_NAME = "SCBillings";

@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using DG.DB;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     internal class SCBillings
     {
         static int InsertQBilling(CoSCQBilling SCQBilling, Consts.enumBilling_Q_Modes qMode)

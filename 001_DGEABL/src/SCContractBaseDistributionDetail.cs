@@ -4,12 +4,12 @@ using System.Runtime.InteropServices;
 using DG.DB.Utils.Core;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Resources; // Strings
 using DG.Utils; // CoCollection
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [ProgId("CoSCContractCodeBase_NET.CoSCContractCodeBase")]
     public class CoSCContractBaseDistributionDetail : CoSCContractGLDistParent, ICoCollectable
     {

@@ -5,12 +5,12 @@ using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Obsolete;
-using DG.Environment;
 using DG.Environment.eAutomate;
 using System.Collections.Generic;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// eAutomate Service subsystem service procedures and functions
     /// </summary>

@@ -5,11 +5,11 @@ using System.Data;
 
 using DG.Utils;
 using DG.DB;
-using DG.Environment;
 using DG.DB.Utils;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Business-layer writes for the service-contract lookup lists. Most methods follow one
     /// pattern: BeginTrans sets fTrans, CommitTrans receives it by ref, and the finally block rolls

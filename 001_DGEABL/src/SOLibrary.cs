@@ -1,11 +1,11 @@
 using System;
-using DG.Environment;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	internal class SOLibrary
 	{
         //Module name used for error handling

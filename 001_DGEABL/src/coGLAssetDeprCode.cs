@@ -4,13 +4,13 @@ using DG.DB;
 
 using DG.DB.Utils;
 using DG.EA.BL;
-using DG.Environment;
 
 using System.Runtime.InteropServices;
 // Manages the GLAssetDeprCodes table and its detail table.
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// COM-visible business object for a GLAssetDeprCodes row, which owns a collection of
 	/// distribution detail lines.

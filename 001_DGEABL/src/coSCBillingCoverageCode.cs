@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Data;
 
-using DG.Environment;
 using DG.DB;
 using DG.DB.Exceptions;
 using DG.DB.Utils;
@@ -19,6 +18,7 @@ using DG.EA.BL;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// The ProgId keeps this class reachable from COM callers by that name.
     /// </summary>

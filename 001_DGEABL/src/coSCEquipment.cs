@@ -7,7 +7,6 @@ using System.Data;
 using DG.DB.Utils;
 using DG.EA.BL.US.OLD;
 using DG.EA.COM;
-using DG.Environment;
 using System.Runtime.InteropServices;
 using CoXMBI = DG.EA.BL.US;
 using Microsoft.Win32.SafeHandles;
@@ -15,6 +14,7 @@ using System.Data.Common;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [ProgId("CoSCEquipment_NET.CoSCEquipment")]
     public class CoSCEquipment : DG.EA.COM.ITGParent, CoObject, DG.Utils.ICoCollectable, IMergeable
     {

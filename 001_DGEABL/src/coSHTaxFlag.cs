@@ -1,10 +1,10 @@
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 using System.Text;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [System.Runtime.InteropServices.ProgId("CoSHTaxFlag_NET.CoSHTaxFlag")]
     public class CoSHTaxFlag : ICoCollectable
     {

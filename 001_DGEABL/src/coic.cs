@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using DG.Environment;
 using DG.DB;
 using DG.DB.Utils;
 using DG.DataConnector.ADO;
@@ -8,6 +7,7 @@ using DG.Maps;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     //############################################################################
     // Description  : CoIC class
     //############################################################################

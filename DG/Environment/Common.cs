@@ -12,7 +12,6 @@ namespace DG.Environment {
         public const string DEFAULTSQLEXECUSERNAME = "DGEAExec";
         public const string DEFAULTSQLREADUSERNAME = "DGEARead";
 
-        public enum WarehouseCostingChoice { Average = 0, LIFO = 1, FIFO = 2 }
         public enum EATables { EATableICWarehouse = 509 }
 
         public static string AppUserName { get; set; } = string.Empty;

@@ -4,10 +4,10 @@ using System.Linq;
 using DG.EA.BL.Sales.DTOs;
 using DG.EA.BL.Sales.ports;
 using privilix.mivonex.common;
-using Common = DG.Environment.Common;
 
 namespace DG.EA.BL.Sales.Services
 {
+    using Common = DG.Environment.Common;
     /// <summary>
     /// Keeps each sales order's currency keyed by SO number in a JSON file beside the running
     /// application.
