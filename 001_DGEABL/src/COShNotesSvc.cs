@@ -5,7 +5,6 @@ using System;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Common.Utils.Encryption;
-using DG.EA.DB;
 using DG.Environment;
 
 #endregion

@@ -531,7 +531,7 @@ namespace DG.EA.BL
 				objPayment.DivisionID = DivisionID;
 				// Throws when the branch and division do not map to a balance sheet group, before
 				// any transaction starts.
-				objPayment.BalanceSheetGroupID = DG.Ent.BusObj.GL.CoBalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(objPayment.BranchID, objPayment.DivisionID, "PostPayment");
+				objPayment.BalanceSheetGroupID = CoConnection.Instance.GL.BalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(objPayment.BranchID, objPayment.DivisionID, "PostPayment");
 				objPayment.CashbookBalanceSheetGroupID = iCashbookBalanceSheetGroupID;
 
 				ReceivablePayable.CashbookBalanceSheetGroupID = objPayment.CashbookBalanceSheetGroupID;

@@ -2,10 +2,6 @@ using System;
 using System.Linq;
 using DG.DB;
 using DG.Utils;
-using DG.EA.AP;
-using DG.EA.Vendor;
-using Empn = DG.EA.Empn;
-using DG.EA.CO.AP;
 using System.Runtime.InteropServices;
 
 namespace DG.EA.BL

@@ -186,7 +186,7 @@ namespace DG.EA.BL
                 if (_oTGProperties == null & !_bCreateTGPropertiesCalled)
                 {
                     oTG = new CoTG();
-                    _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.EA.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, TrackingConfigID, (int)DG.EA.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
+                    _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, TrackingConfigID, (int)DG.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
                     if (_oTGProperties != null)
                     {
                         _oTGProperties.Parent = this;
@@ -232,7 +232,7 @@ namespace DG.EA.BL
                         if (_oTGProperties.TrackingConfigID != _lDefaultConfigID)
                         {
                             oTG = new CoTG();
-                            _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.EA.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, value, (int)DG.EA.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
+                            _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, value, (int)DG.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
                             if (_oTGProperties != null)
                             {
                                 _oTGProperties.Parent = this;
@@ -243,7 +243,7 @@ namespace DG.EA.BL
                     else
                     {
                         oTG = new CoTG();
-                        _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.EA.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, value, (int)DG.EA.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
+                        _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, value, (int)DG.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
                         if (_oTGProperties != null)
                         {
                             _oTGProperties.Parent = this;
@@ -257,7 +257,7 @@ namespace DG.EA.BL
                     // values from the old configuration are not carried across. Parent is not set
                     // on this path; Save sets it before saving.
                     oTG = new CoTG();
-                    _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.EA.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, DG.DB.Utils.Basic.IDNull, value, (int)DG.EA.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
+                    _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, DG.DB.Utils.Basic.IDNull, value, (int)DG.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
                 }
             }
         }

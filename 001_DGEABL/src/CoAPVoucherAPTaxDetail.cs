@@ -6,7 +6,6 @@ using DG.DB.Utils.Core;
 
 using DG.Exceptions;
 
-using DG.Loaders;
 using DG.Utils;
 
 namespace DG.EA.BL

@@ -7,7 +7,6 @@ using static DG.DB.Utils.Core;
 using DG.DB.Utils;
 using DG.DB.Utils.COA.GL;
 using System.Linq;
-using coshUTL;
 using DG.Environment;
 using static DG.Environment.Common;
 using DG.Utils;

@@ -4,11 +4,9 @@ using System.Runtime.InteropServices;
 
 using DG.DB;
 using DG.Exceptions;
-using DG.Instrumentation;
 using DG.EA;
 
 using DG.DB.Utils;
-using DG.Assert;
 using DG.Utils;
 
 namespace DG.EA.BL
@@ -735,7 +733,7 @@ namespace DG.EA.BL
 						if (oReceipt.ChargeAccountInfo.Length > 0) 
                         {
 							oReceipt.LoadChargeAccountInfo(lngReceiptID);
-                            oReceipt.ChargeAccount.SetNewChargeAccountDest((int)DG.Collect.ChargeAccount.ChargeAccount_DestEnum.CHARGE_DEST_ORIGINAL_PAYMENT_SENT, true);
+                            oReceipt.ChargeAccount.SetNewChargeAccountDest((int)CoARChargeAccount.enumChargeAccountDestType.cadtARReceiptTransaction, true);
 						}
 				        oReceipt.EFTReference = orsReceipt.FieldValueString("EFTReference");
 				        oReceipt.GLID = orsReceipt.FieldValueInt("GLID");

@@ -5,7 +5,6 @@ namespace DG.EA.BL{
     using DG.DB.Utils;
     using DG.DB.Utils.Audit;
     using DG.Utils;
-    using DG.COMM;
     using DG.EA.BL;
 
     /// <summary>

@@ -5,11 +5,9 @@ namespace DG.EA.BL
 	using System.Linq;
 	using DG.DB;
 	using DG.DB.Dal;
-	using DG.DBI;
 	using DG.DB.Utils;
 	using DG.Utils;
 	using DG.Exceptions;
-	using DG.LBI;
 	/// <summary>
 	/// A Receivable/Payable application together with its application distributions
 	/// </summary>

@@ -3,7 +3,6 @@ using System;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
-using DG.IDL;
 using DG.Utils;
 
 namespace DG.EA.BL
@@ -100,7 +99,7 @@ namespace DG.EA.BL
             }
             catch (Exception ex)
             {
-                DG.Exceptions.Utils.ReissueException(ex);
+                throw DG.Exceptions.Utils.ReissuedException(ex);
             }
 
             return ReceivablePayableApplicationID;

@@ -4,7 +4,6 @@ using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
-using DG.IDL;
 using DG.Utils;
 
 namespace DG.EA.BL

@@ -4,7 +4,6 @@ using DG.Resources;
 using DG.Environment;
 
 using DG.Exceptions;
-using DG.Loaders;
 
 namespace DG.EA.BL
 {

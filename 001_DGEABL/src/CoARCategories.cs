@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.Exceptions;
-using DG.Instrumentation;
 using DG.EA;
 using DG.DB.Utils;
 

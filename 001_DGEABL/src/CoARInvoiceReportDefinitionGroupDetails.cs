@@ -1,7 +1,6 @@
 using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
-using DG.IDL;
 using DG.Utils;
 
 namespace DG.EA.BL

@@ -1,4 +1,3 @@
-using DG.EA.Common.Utilities;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;

@@ -1,7 +1,6 @@
 namespace DG.EA.BL
 {
     using System.Runtime.InteropServices;
-    using DG.EA.DB;
 
 
     //////////////////////////////////////////////////////////////////////

@@ -7,7 +7,6 @@ namespace DG.EA.BL
     using DG.DB.Utils;
     using DG.Exceptions;
     using DG.Utils;
-    using DG.EA.DB;
     using DG.Environment;
     using static DG.DB.Utils.Core;
     using Collections = System.Collections;  // for SortedList

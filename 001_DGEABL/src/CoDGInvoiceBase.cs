@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using DG.IDL;
 using DG.DB;
 using DG.DB.Utils;
 

@@ -6,7 +6,6 @@ using DG.Exceptions;
 using System;
 using DG.Utils.Consts;
 using System.Runtime.InteropServices;
-using CoGLPeriod = DG.GL.Common.CoGLPeriod;
 
 
 

@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using DG.DB;
-using DG.CommUtil;
 
 namespace DG.EA.BL
 {

@@ -1,5 +1,4 @@
 using DG.DB;
-using DG.CommUtil;
 using System.Data.SqlClient;
 
 namespace DG.EA.BL

@@ -4,7 +4,6 @@ using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using System.Runtime.InteropServices;
-using DG.Security;
 
 namespace DG.EA.BL {
     /// <summary>

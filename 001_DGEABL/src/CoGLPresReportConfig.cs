@@ -6,7 +6,6 @@ using DG.Exceptions;
 using DG.Utils;
 
 using System.Runtime.InteropServices;
-using DG.Security;
 
 
 namespace DG.EA.BL {

@@ -1,7 +1,6 @@
 using System;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Logger;
 using DG.Utils;
 
 namespace DG.EA.BL

@@ -2,7 +2,6 @@ using System;
 using DG.DB;
 using DG.DB.Utils;
 using DG.DB.Utils.Core;
-using DG.Logger;
 
 namespace DG.EA.BL
 {

@@ -5,11 +5,7 @@ using System.Windows.Forms;
 using DG;
 using DG.DB;
 using DG.DB.Utils;
-using DG.UTL;
-using DG.LBI;
 using DG.EA.BL;
-using DG.EA.UTL;
-using DG.EA.CCP;
 
 
 namespace DG.EA.BL

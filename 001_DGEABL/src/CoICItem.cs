@@ -10,7 +10,6 @@ using DG.Utils;
 using DG.Utils.Conversion;
 using DG.Utils.String;
 using DG.Utils.Consts;
-using cc = DG.EA.Client.Common;
 
 namespace DG.EA.BL
 {

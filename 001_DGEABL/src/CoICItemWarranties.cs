@@ -5,7 +5,6 @@ using DG.Utils.Forms;
 using DG.DB;
 using DG.DB.Utils;
 using System.Runtime.InteropServices;
-using DG.EA.DAL;
 
 namespace DG.EA.BL
 {

@@ -6,9 +6,6 @@ namespace DG.EA.BL
 	using DG.DB.Utils;
 	using DG.Utils.Expressions;
 	using DG.EA;
-	using DG.EA.Utils;
-	using DG.EA.Environment;
-	using DG.EA.Interfaces;
 	using DG.Environment;
 	using System.Data;
 	using DG.DB;

@@ -3,7 +3,6 @@ using System.Text;
 using System.Runtime.InteropServices;
 using DG.Utils;
 using DG.DB;
-using DG.BIComponent;
 using DG.DB.Utils;
 
 namespace DG.EA.BL

@@ -6,8 +6,6 @@ using DG.DB.Utils.Core;
 using DG.Utils;
 using DG.Exceptions;
 using DG.DB;
-using eaBL;
-using SBShared;
 
 namespace DG.EA.BL
 {

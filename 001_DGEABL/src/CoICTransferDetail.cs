@@ -1,7 +1,6 @@
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Res.Exceptions;
 using DG.Resources;
 using Newtonsoft.Json;
 

@@ -1,7 +1,6 @@
 using System;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Res.Exceptions;
 using DG.Resources;
 
 namespace DG.EA.BL

@@ -2,7 +2,6 @@ using System;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Res.Exceptions;
 
 namespace DG.EA.BL
 {

@@ -2,9 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.EXCEPTIONS;
-using DG.STD;
-using shDBI;
 
 namespace DG.EA.BL
 {

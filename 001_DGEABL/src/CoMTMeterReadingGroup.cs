@@ -1,6 +1,5 @@
 using DG.DB;
 using DG.DB.Utils;
-using DG.EA.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using System;

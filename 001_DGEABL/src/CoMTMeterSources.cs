@@ -2,9 +2,7 @@ using System;
 using DG.DB;
 using DG.Utils;
 using DG.Exceptions;
-using DG.Localization.Language;
 using DG.Resources;
-using ADODB;
 using DG.DB.Utils;
 
 namespace DG.EA.BL

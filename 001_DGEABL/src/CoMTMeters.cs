@@ -2,11 +2,9 @@ using System;
 using DG.Utils;
 using DG.DB;
 using DG.Exceptions;
-using DG.Localization.Language;
 using DG.Resources;
 using System.Text;
 using DG.DB.Utils;
-using ADODB;
 
 namespace DG.EA.BL
 {

@@ -1,7 +1,5 @@
 using System;
-using DG.CoTool.FieldInfo;
 using DG.Environment;
-using DG.Xml;
 
 namespace DG.EA.BL
 {

@@ -1,11 +1,8 @@
 using DG.DB;
 using DG.DB.Utils;
-using DG.ErrorTracker;
 using DG.EA.BL;
 using DG.Utils;
 using DG.Exceptions;
-using ADODB;
-using DG.Localization.Language;
 using DG.Resources;
 
 namespace DG.EA.BL

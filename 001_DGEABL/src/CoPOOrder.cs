@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using DG.DB;
 using DG.Exceptions;
 using DG.Environment;
-using DG.GeneralLedger;
-using DG.TrackingConfig;
 using DG.DB.Utils;
 using DG.Utils;
 using System.Resources;

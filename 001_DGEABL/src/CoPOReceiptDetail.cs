@@ -1,5 +1,4 @@
 using DG.DB;
-using DG.EA.CO;
 using DG.Resources;
 using DG.Utils;
 using System;

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Data;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment.eAutomate;
+using static DG.Environment.eAutomate;
 using DG.Exceptions;
 using DG.Utils;
 using static DG.DB.Utils.Basic;

@@ -4,11 +4,8 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Environment;
-using DG.EA.IF;
 using DG.EA.BL;
-using DG.Entities;
 using DG.Utils;
-using DG.SC.BL;
 
 // CoSCAccrualContract_NET.CoSCAccrualContract
 namespace DG.EA.BL

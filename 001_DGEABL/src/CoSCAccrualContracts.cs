@@ -1,10 +1,8 @@
 using System.Runtime.InteropServices;
 
 using DG.DB;
-using DG.VA.IF;
 using DG.Utils;
 using DG.DB.Utils;
-using DG.Entities;
 using DG.Environment;
 
 // CoSCAccrualContracts_NET.CoSCAccrualContracts

@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.EA.IF;
 using DG.Utils;
 
 // CoSCAccrualDistribution_NET.CoSCAccrualDistribution

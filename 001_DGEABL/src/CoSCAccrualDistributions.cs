@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.VA.IF;
 using DG.Utils;
 using DG.DB.Utils;
 

@@ -2,13 +2,10 @@ using System;
 using System.Runtime.InteropServices;
 
 using DG.DB;
-using DG.EA.IF;
-using DG.Entities;
 using DG.Utils.XML;
 using DG.DB.Utils;
 using DG.Environment;
 using DG.Utils;
-using DG.SC.BL;
 
 // CoSCAccrualEquipment_NET.CoSCAccrualEquipment
 namespace DG.EA.BL

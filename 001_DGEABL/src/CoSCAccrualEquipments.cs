@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 
 using DG.DB;
-using DG.VA.IF;
 using DG.Utils;
 using DG.DB.Utils;
 using DG.Environment;

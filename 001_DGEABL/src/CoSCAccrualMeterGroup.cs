@@ -1,6 +1,5 @@
 using DG.DB;
 using DG.DB.Utils;
-using DG.UI.CommonServices.Serialization;
 using DG.Utils;
 
 namespace DG.EA.BL

@@ -2,7 +2,6 @@ using DG.EA.BL.Support;
 using DG.DB;
 using DG.Exceptions;
 using DG.Resources;
-using DG.UI.CommonServices.Serialization;
 using DG.Utils;
 using System;
 

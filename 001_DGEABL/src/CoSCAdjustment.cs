@@ -4,8 +4,6 @@ using System.Runtime.InteropServices;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.EA.IF;
-using DG.Entities;
 using DG.EA.BL;
 
 // CoSCAdjustment_NET.CoSCAdjustment

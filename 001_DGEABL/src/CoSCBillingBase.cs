@@ -2,7 +2,6 @@ using System.Data.SqlTypes;
 using System.Security.Claims;
 
 using DG.DB;
-using DG.EA.EO;
 
 namespace DG.EA.BL
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
 using DG.DB.DAL;
-using DG.EA.Common;
 using DG.Utils;
 
 namespace DG.EA.BL

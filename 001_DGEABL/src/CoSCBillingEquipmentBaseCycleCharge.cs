@@ -2,11 +2,8 @@ using System;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.Desc;
 using DG.Utils;
 using DG.EA.BL.Constants;
-using DG.EA.Common;
-using DG.EA.Common.CollectionBases;
 using DG.Exceptions;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using DG.EA.DB;
 using DG.Utils;
 
 namespace DG.EA.BL

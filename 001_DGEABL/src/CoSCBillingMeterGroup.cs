@@ -3,13 +3,9 @@ using System.Text;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.Desc;
 using DG.Utils;
 using DG.Exceptions;
-using DG.EA.Common;
-using DG.EA.Common.CollectionBases;
 using DG.EA.BL.Constants;
-using DG.LandBridge;
 
 
 namespace DG.EA.BL

@@ -1,6 +1,5 @@
 using DG.DB;
 using DG.DB.Utils;
-using DG.INF;
 using DG.Utils;
 using System;
 

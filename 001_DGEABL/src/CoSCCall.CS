@@ -10,7 +10,7 @@ using DG.Utils;
 using DG.Utils.DateTime;
 using DG.Utils.Obsolete;
 using DG.Utils.Obsolete.Conversion;
-using DG.Environment.eAutomate;
+using static DG.Environment.eAutomate;
 using DG.Exceptions;
 
 namespace DG.EA.BL

@@ -1,23 +1,9 @@
 using DG.DB;
 using DG.DB.Utils;
 using DG.DB.Utils.Basic;
-using DG.Services.NamingServices;
-using DG.EA.COMM;
 using DG.EA.BL.Interfaces;
-using DG.EA.UTL;
-using DG.EA.UTL.ExtensionMethods;
 using DG.Utils.Arrays;
 using DG.Utils;
-using DG.EA.DTO;
-using Jalvira.Xeroifier.Samber.CCP;
-using DG.EA.Contracts.ExtendedTypes;
-using DG.Rsrc;
-using Jalvira.Stargate.Common.Constants.DistributionCode;
-using Jalvira.Xeroifier.Samber.CCP.Commands;
-using DG.Services.SettingsServices;
-using DG.Services.DataServices.SettingsService;
-using DG.Services.DataServices.SQLModel.BL.SCContractSModel;
-using DG.Services.DataServices.SQLModel.BL.Enums;
 using DG.Utils.Obsolete;
 
 

@@ -1,11 +1,8 @@
 using System;
 using DG.DB.Utils;
 using DG.DB.Utils.DataAlias;
-using DG.DBI;
 using DG.EA;
 using DG.EA.BL;
-using DG.EA.DAL;
-using DG.ThreeTier.BLL;
 using DG.Utils;
 using DG.Utils.COM;
 using DG.Utils.Consts;

@@ -3,7 +3,6 @@ using DG.DB.Utils;
 using DG.EA.BL.Interfaces;
 using DG.Utils;
 using DG.Utils.DesignPatterns;
-using privilix.mivonex.common.Entity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;

@@ -1,17 +1,15 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
-using DG.Interfaces.Controls;
 using DG.DB;
 using DG.DB.Connections;
 using DG.DB.Utils;
-using DG.Interfaces;
 using DG.Utils;
 using System.Text;
 
 namespace DG.EA.BL
 {
-	public partial class CoSCContract : ITGParent, DG.Interfaces.CoObject, DG.EA.BL.Interfaces.ICoSCContractBaseRateScheduler, DG.EA.BL.Interfaces.ICoSCContractOvgRateScheduler, DG.Interfaces.ICoDirtyable
+	public partial class CoSCContract : ITGParent, CoObject, DG.EA.BL.Interfaces.ICoSCContractBaseRateScheduler, DG.EA.BL.Interfaces.ICoSCContractOvgRateScheduler, ICoDirtyable
 	{
 		public bool HasOverageMeterGroups()
 		{

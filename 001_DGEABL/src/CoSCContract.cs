@@ -1,33 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Dialog.Objects.Core.Base;
-using Dialog.Objects.Comm;
-using Dialog.Objects.Core.Win;
-using Dialog.Objects;
-using Dialog.Objects.Common;
-using Dialog.Objects.Core;
-using Dialog.Objects.DB;
-using Dialog.Objects.Session;
-using Dialog.Objects.SC;
-using Dialog.Objects.Shared;
-using Dialog.Objects.UTL;
-using Dialog.Objects.Core.Data;
-using Dialog.Objects.Finance;
-using Dialog.Objects.DB.Utils.Core;
-using Dialog.Objects.CCP;
-using Dialog.Objects.Core.Win32;
-using Objects.Shared;
-using Dialog.Objects.DB.Utils.Troi;
-using Dialog.Objects.Core.Dialogs;
-using Dialog.Objects.Service.Contract;
-using Dialog.Objects.UTL.Utils;
 using DG_SC_BL = Dialog.Common.Connection.BL;
-using DG.Objects.DB.Utils;
-using Dialog.Common.Connection.BL.ServiceInvoices.Contract;
 using DG.EA.BL.Interfaces;
 using DG.EA.BL.Structures;
 using DG.EA.BL.Helpers.Service;
-using Dialog.Common.Connection.BL.Service.Contract;
 
 
 namespace DG.EA.BL

@@ -1,9 +1,6 @@
-using DG.Contracts;
 using DG.DB;
 using DG.DB.Queries;
 using DG.DB.Utils;
-using DG.INF;
-using DG.Thermal.Contracts;
 using DG.Utils;
 using System;
 

@@ -1,12 +1,10 @@
 using System.Linq;
-using coshDBUTL;
 using DG.EA.BL.Support;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Resources;
-using DG.UI.CommonServices.Serialization;
 using DG.Utils.Obsolete;
 
 namespace DG.EA.BL

@@ -9,10 +9,7 @@ using DG.Utils;
 using DG.Utils.Text;
 using DG.Tracking.DB;
 using DG.Exceptions;
-using DG.Environment.Cache;
 
-using STG.Common;
-using DG.BL.Utils.Extensions;
 
 using static DG.DB.Utils.Basic;
 

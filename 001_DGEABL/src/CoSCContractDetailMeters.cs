@@ -1,7 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using shCOMM;
-using shDBI;
 
 namespace DG.EA.BL
 {

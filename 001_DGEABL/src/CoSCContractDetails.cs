@@ -4,8 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.Utils;
-using DG.EA.Base.Consts.SC;
-using DG.EA.Base.Consts;
 using DG.DB.Utils;
 
 namespace DG.EA.BL

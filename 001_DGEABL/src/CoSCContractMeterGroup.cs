@@ -4,7 +4,6 @@ using DG.Utils;
 using DG.Utils.ComponentModel;
 using DG.DB;
 using DG.DB.Utils;
-using DG.EA.Consts;
 
 namespace DG.EA.BL
 {

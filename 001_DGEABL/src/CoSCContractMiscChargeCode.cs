@@ -1,8 +1,6 @@
-using coshDBUTL;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Resources;
-using DG.UI.CommonServices.Serialization;
 using DG.Utils;
 
 namespace DG.EA.BL

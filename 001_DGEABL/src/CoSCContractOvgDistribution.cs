@@ -4,9 +4,6 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
 using DG.Resources;
-using DG.Interface.LongBL.Core;
-using DG.Interface.SC.PR;
-using DG.Interface.SC.BL;
 using DG.DB.Utils.Core;
 
 namespace DG.EA.BL

@@ -3,7 +3,6 @@ using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
-using DG.EA.Utils;
 
 using static DG.DB.Connection;
 using static DG.DB.Command;

@@ -6,7 +6,6 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Environment;
 using DG.Exceptions;
-using DG.EA.Utils;
 
 using static DG.DB.Utils.Basic;
 

@@ -2,14 +2,11 @@ using System;
 using System.Runtime.InteropServices;
 
 using DG.DB;
-using DG.EA.DB;
-using DG.EA.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Expressions;
 using DG.Utils.Obsolete.Conversion;
 
-using CoDBUtilities;
 
 namespace DG.EA.BL
 {

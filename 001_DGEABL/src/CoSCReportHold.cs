@@ -6,7 +6,6 @@ using DG.DB;
 using DG.DB.Utils;
 
 using DG.Exceptions;
-using DG.Loaders;
 
 using DG.Utils;
 

@@ -1,6 +1,5 @@
 using DG.Utils;
 using DG.DB;
-using DG.EA.Utils.Business;
 using DG.Utils.Obsolete.Conversion;
 using DG.Utils.Exceptions;
 

@@ -1,6 +1,5 @@
 using System;
 using DG.Utils;
-using DG.API;
 using DG.DB;
 using DG.Utils.Obsolete.Assign;
 using DG.Utils.Obsolete.Conversion;

@@ -1,7 +1,5 @@
-using DG.API;
 using DG.DB;
 using DG.Utils.Obsolete.Assign;
-using DG.EA.Utils.Business;
 
 namespace DG.EA.BL
 {

@@ -3,7 +3,6 @@ using DG.DB;
 using DG.Utils;
 using DG.Exceptions;
 using DG.Environment;
-using DG.StringHandling;
 
 namespace DG.EA.BL
 {

@@ -7,7 +7,7 @@ using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Obsolete;
-using DG.Environment.eAutomate;
+using static DG.Environment.eAutomate;
 using DG.Resources;
 using static DG.DB.Utils.Basic;
 

@@ -3,7 +3,6 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
 using DG.Utils.Validation;
-using shCCP;
 
 namespace DG.EA.BL
 {

@@ -1,10 +1,8 @@
 using System;
 using DG.DB;
 using DG.DB.Utils;
-using DG.EA.DB;
 using DG.Utils;
 using DG.Exceptions;
-using DG.EA.DB.Utils;
 using System.Linq;
 
 namespace DG.EA.BL

@@ -1,4 +1,3 @@
-using DG.DataAccess.EA;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
@@ -9,8 +8,6 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.Text;
 using Newtonsoft.Json;
-using DG.Data.Finance.ValueObjects;
-using DG.Data.Finance.DataAccessObjects;
 
 namespace DG.EA.BL
 {

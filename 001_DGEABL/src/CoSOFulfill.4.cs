@@ -5,9 +5,7 @@ using System.Data;
 using System.Text;
 
 using Newtonsoft.Json;
-using DG.Common.Concurrency;
 using DG.Common.Diagnostics;
-using DG.Common.Exceptions;
 using DG.DB;
 using DG.DB.Contracts;
 using DG.DB.Objects;
@@ -18,9 +16,7 @@ using DG.Resources;
 using DG.Utils;
 using static DG.DB.Utils.Core;
 using static DG.DB.Utils.Basic;
-using static DG.FW.COMM.Accounts;
 
-using coshUTL.Sales;
 
 namespace DG.EA.BL
 {

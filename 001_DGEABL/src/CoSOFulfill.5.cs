@@ -2,13 +2,6 @@ using DG.Utils;
 using DG.DB.Utils;
 using DG.Resources;
 using DG.EA.BL.Utils;
-using DG.EA.Common;
-using DG.EA.Common.Utils;
-using DG.EA.CoSO;
-using DG.EA.CoGL;
-using DG.EA.CoIC;
-using DG.EA.EI;
-using DG.EA.CoAR;
 using System;
 using DG.DB;
 

@@ -1,14 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using DG.Business.EA.ItemBranch;
 using DG.DB;
 using DG.DB.sqlite;
 using DG.DB.Utils;
 using DG.EA.BL.MultiPart;
 using DG.EA.BL.ParentDetail;
 using DG.EA.BL.ParentDetail.Generic;
-using DG.EA.DL;
-using DG.EA.Items.ItemUOM;
 using DG.Utils;
 
 namespace DG.EA.BL {

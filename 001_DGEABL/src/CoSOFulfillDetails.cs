@@ -5,9 +5,7 @@ using System.Runtime.InteropServices;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Security;
 using DG.Utils.Expressions;
-using DG.EA.RSRCT;
 
 namespace DG.EA.BL
 {

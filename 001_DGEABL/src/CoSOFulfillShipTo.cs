@@ -1,5 +1,4 @@
 using System;
-using DG.DataAccess;
 using DG.Utils;
 using DG.Environment;
 using DG.DB;

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
-using coShDBI;
 using privilix.mivonex.common;
 using DG.EA.BL.Sales.domain.usecases;
 using DG.EA.BL.Sales.mappers;
 using DG.EA.BL.Sales.ports;
 using DG.EA.BL.Sales.Services;
 using DG.EA.BL.Sales.adapters.queries;
-using DG.EA.Common.BL;
 
 namespace DG.EA.BL
 {

@@ -7,7 +7,6 @@ using DG.DB.Utils;
 using DG.Utils;
 using DG.Exceptions;
 using DG.Resources;
-using DG.Resources.Brokers;
 
 namespace DG.EA.BL
 {

@@ -4,11 +4,8 @@ using DG.DB.Utils;
 using DG.Utils;
 using DG.Utils.Calendar;
 using DG.Utils.Typed;
-using DG.EA.DataLayer.DataObjects;
 using DG.EA.DataLayer.BusinessObjects;
-using DG.Settings;
 using DG.Environment;
-using DG.Context;
 
 
 

@@ -8,7 +8,6 @@ using System.Threading;
 using DG.DB;
 using DG.DB.Utils;
 using DG.EA.BL;
-using DG.Environment.EA;
 using DG.Exceptions;
 using DG.Resources;
 using DG.Utils.Consts;
@@ -932,7 +931,7 @@ namespace DG.EA.BL
     /// </summary>
     public string GetTempFileWithPath(string sExtension)
     {
-      string sTempFilePath = DG.Environment.Path.TempFilenameGet();
+      string sTempFilePath = System.IO.Path.GetTempFileName();
       if (sTempFilePath.Length > 260)
         throw new ApplicationException("Temporary file path too long. Must be shorter than " + 260.ToString() + " characters.");
       _sTempFile = Path.ChangeExtension(sTempFilePath, sExtension);

@@ -1,14 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using DG.CCP;
-using DG.CCP.Interface;
 using DG.DB;
 using DG.DB.Enums;
 using DG.DB.Interfaces;
 using DG.DB.Utils;
 using DG.Utils.Consts;
 using DG.Utils;
-using DG.UTL;
 
 namespace DG.EA.BL
 {

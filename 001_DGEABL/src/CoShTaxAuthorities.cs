@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DG.DB;
-using DG.DG_Global;
 using System.Runtime.InteropServices;
 using DG.Utils;
 

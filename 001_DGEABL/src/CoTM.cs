@@ -1,14 +1,8 @@
 using System;
 using System.Data.SqlClient;
 using DG.Resources;
-using DG.RSRCT;
-using DG.UTL;
 using DG.DB;
-using DG.TSTR;
 using DG.Utils;
-using REG = DG.GLBL.Registry;
-using DG.APP;
-using DG.ENV;
 
 namespace DG.EA.BL
 {

@@ -1,11 +1,7 @@
 using System.Data.SqlClient;
 using DG.Resources;
-using DG.RSRCT;
-using DG.UTL;
 using DG.Utils;
-using DG.CCP;
 using DG.DB;
-using DG.ENV;
 
 namespace DG.EA.BL
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using DG.UTL;
 using DG.DB;
 
 namespace DG.EA.BL

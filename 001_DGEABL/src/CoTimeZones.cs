@@ -1,13 +1,8 @@
 using System;
 using System.Data.SqlClient;
 using DG.Resources;
-using DG.RSRCT;
-using DG.UTL;
 using DG.Utils;
 using DG.DB;
-using DG.DBI;
-using DG.CCP;
-using DG.ENV;
 
 namespace DG.EA.BL
 {

@@ -4,8 +4,6 @@ using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.Interface.Finance.GL;
-using DG.Interface.SC.BL;
 using DG.DB.Utils.Core;
 
 namespace DG.EA.BL

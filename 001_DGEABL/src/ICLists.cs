@@ -1,6 +1,5 @@
 using System.Linq;
 using DG.EA.BL;
-using DG.EA.DAL;
 using DG.Utils.Obsolete;
 using DG.Utils.Obsolete.Conversion;
 using frmReports = DG.EA.BL.Reporting;

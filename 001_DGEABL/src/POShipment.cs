@@ -4,15 +4,12 @@ using System.Security.Cryptography;
 
 using DG.DB;
 using DG.EA.BL.Shared;
-using DG.EA.Library;
 using DG.Environment;
 using DG.Utils;
 using DG.DB.Utils;
 using System.Linq;
 
 using Newtonsoft.Json.Linq;
-using DG.IV.BL;
-using DG.EHTracking.BL;
 
 namespace DG.EA.BL {
 	#region CoPOShipDetail Class

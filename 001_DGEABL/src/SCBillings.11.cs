@@ -8,18 +8,9 @@ using DG.DB;
 using DG.DB.Utils;
 
 using DG.EA;
-using DG.EA.Utils;
-using DG.BL.Utils;
-using DG.UTL;
-using DG.UTL.LCS;
 using DG.EA.BL.Utils;
-using DG.RSRCT;
-using DG.CCP;
 
-using privilix.mivonex.common.Maintenance;
 using System.Linq;
-using privilix.mivonex.common.Logging;
-using DG.DBI;
 
 namespace DG.EA.BL
 {

@@ -273,10 +273,10 @@ namespace DG.EA.BL
                     if (distTotalDistributedThusFarOnBaseTrueUp != 0 || distTotalDistributedSumMoneyThusFarOnBaseTrueUp != 0)
                     {
                         throw new ApplicationException("True up of meter group base rates has some issues for " + 
-                            Environment.NewLine + "Contract: " + oBillingContract.ContractNumber +
-                            Environment.NewLine + "Meter Group: " + mg.ContractMeterGroup +
-                            Environment.NewLine + "Undistributed Copies: " + distTotalDistributedThusFarOnBaseTrueUp.ToString() +
-                            Environment.NewLine + "Undistributed Amount: " + distTotalDistributedSumMoneyThusFarOnBaseTrueUp.ToString());
+                            System.Environment.NewLine + "Contract: " + oBillingContract.ContractNumber +
+                            System.Environment.NewLine + "Meter Group: " + mg.ContractMeterGroup +
+                            System.Environment.NewLine + "Undistributed Copies: " + distTotalDistributedThusFarOnBaseTrueUp.ToString() +
+                            System.Environment.NewLine + "Undistributed Amount: " + distTotalDistributedSumMoneyThusFarOnBaseTrueUp.ToString());
                     }
                 }
             }

@@ -7,7 +7,6 @@ using DG.DB.Utils;
 using Consts = DG.DB.Utils.Basic;
 using DG.Utils.Consts;
 using DG.EA.BL;
-using DG.DataTransferObjects.Billing;
 namespace DG.EA.BL
 {
     using DG.Environment;

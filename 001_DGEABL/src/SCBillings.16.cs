@@ -4,12 +4,10 @@ using System.Data;
 //Database Library
 using DG.DB;
 using DG.DB.Utils;
-using DG.DBI;
 
 //Environment
 using DG.Environment;
 using static DG.Environment.Common;
-using DG.PRIVILIX;
 
 //Utilities
 using DG.Utils;

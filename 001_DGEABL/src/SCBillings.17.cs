@@ -10,8 +10,6 @@ using static DG.Environment.Common;
 using DG.Common;
 using DG.Common.Diagnostics;
 
-using coshDBUTL.Enums;
-using coshLBI.Enums;
 
 using DG.Utils;
 using DG.Resources;

@@ -1,14 +1,8 @@
 using System;
 using DG.DB;
-using DG.EA.CO;
-using DG.EA.LBI;
 using DG.EA.BL;
 using DG.Environment;
 using DG.DB.Search;
-using DG.PRIVILIX;
-using DG.HR.BL;
-using DG.OEM.Connectivity;
-using DG.Reporting;
 using DG.Common.Diagnostics;
 
 namespace DG.EA.BL

@@ -2,7 +2,6 @@ using System;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
-using DG.UTIL.Common;
 using DG.Utils;
 using static DG.DB.Utils.Basic;
 

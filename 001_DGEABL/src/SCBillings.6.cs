@@ -2,7 +2,6 @@ using System;
 using DG.DB;
 using DG.Utils;
 using DG.DB.Utils;
-using DG.DGCUtils;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using DG.DB.Utils.Basic;

@@ -7,22 +7,13 @@ using DG.Utils.Dates;
 using DG.Resources;
 using DG.Utils.Net;
 
-using DG.Application;
-using DG.BL;
 using DG.DB.Utils;
-using coshDBUTL;
-using CoSHApplicationBase;
 
 using DG.DB;
 
-using coshEABL;
-using coshLBI;
-using shEACL;
 using DG.Exceptions;
-using shCOMM;
 
 using Newtonsoft.Json.Linq;
-using shUTL;
 using DG.Utils.JSON;
 
 namespace DG.EA.BL

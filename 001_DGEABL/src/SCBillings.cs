@@ -1,10 +1,5 @@
 using System.Xml.XPath;
-using priviLix.Common;
-using DG.Model;
 using DG.EA.BL;
-using DG.DBUTIL;
-using Syrovio.Util;
-using Syrovio.BusinessImpl;
 
 namespace DG.EA.BL
 {

@@ -3,11 +3,7 @@ using DG.Exceptions;
 using DG.Resources;
 using DG.DB;
 using DG.DB.Logging;
-using DG.Logging;
-using DG.Logging.Constants;
 using DG.Utils;
-using DG.GVarStore;
-using DG.WIP;
 using Strings = DG.Resources.Strings;
 using Z_Basic = DG.DB.Utils.Basic;
 

@@ -2,7 +2,6 @@ using System;
 using DG.Utils;
 using DG.DB;
 using DG.Exceptions;
-using DG.EA.ECIMET;
 
 namespace DG.EA.BL
 {

@@ -9,7 +9,6 @@ namespace DG.EA.BL
 	using DG.DB.Utils.Core;
 	using DG.Environment;
 	using DG.Exceptions;
-	using DG.Logging;
 	using DG.Utils;
 	using DG.Resources;
 

@@ -1,7 +1,6 @@
 using DG.DB;
 using DG.DB.Utils;
 using DG.DB.Utils.Core;
-using DG.GK;
 using DG.Utils;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

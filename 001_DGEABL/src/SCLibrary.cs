@@ -5,7 +5,7 @@ using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Obsolete;
-using DG.Environment.eAutomate;
+using static DG.Environment.eAutomate;
 using System.Collections.Generic;
 
 namespace DG.EA.BL

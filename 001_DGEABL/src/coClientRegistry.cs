@@ -6,7 +6,6 @@ using DG.DB.Utils.Consts;
 using DG.DB.Utils.Datatypes;
 using DG.Utils.Obsolete.Conversion;
 using static DG.DB.Utils.Core;
-using CoDBUtilities;
 
 namespace DG.EA.BL
 {

@@ -2,15 +2,11 @@ using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Constants;
-using DG.Environment.Common;
-using DG.EnvironmentBL.Common;
 using DG.Exceptions;
-using DG.Monitor;
 using DG.Utils;
 using DG.Utils.Consts;
 using DG.Utils.Constants;
 using coIC=DG.EA.BL.IC;
-using shCostingBL=DG.SH.BL.Costing;
 namespace DG.EA.BL
 {
     [ProgId("CoICJournalDetails_NET.CoICJournalDetails")]

@@ -4,18 +4,11 @@ using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Constants;
-using DG.DBI.Constants;
-using DG.Environment.Common;
-using DG.EnvironmentBL.Common;
 using DG.DB.Utils;
 using DG.Exceptions;
-using DG.Monitor;
 using DG.Utils;
 using DG.Utils.Consts;
 using DG.Utils.Constants;
-using DG.Server.Interfaces;
-using shME=DG.SH.BL.Constants.ME;
-using eiShared=DG.EI.BL.Constants.Shared;
 
 namespace DG.EA.BL
 {

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using DG.EA.DL;
 using DG.DB;
 using DG.DB.Utils;
-using DG.ClientData;
-using DG.Collections;
-using DG.ClientData.Structured;
-using DG.Data.FixedSize;
 using DG.Resources;
 using DG.Utils;
 using DG.Exceptions;

@@ -12,7 +12,6 @@ using DG.Utils;
 using DG.Utils.Exceptions;
 using DG.Utils.DataTypes;
 
-using DG.EA.DAL;
 using DG.EA.BL;
 
 

@@ -6,7 +6,6 @@ using DG.DB;
 using System.Data;
 using DG.DB.Utils;
 using DG.EA.BL.US.OLD;
-using DG.EA.COM;
 using System.Runtime.InteropServices;
 using CoXMBI = DG.EA.BL.US;
 using Microsoft.Win32.SafeHandles;
@@ -16,7 +15,7 @@ namespace DG.EA.BL
 {
     using DG.Environment;
     [ProgId("CoSCEquipment_NET.CoSCEquipment")]
-    public class CoSCEquipment : DG.EA.COM.ITGParent, CoObject, DG.Utils.ICoCollectable, IMergeable
+    public class CoSCEquipment : ITGParent, CoObject, DG.Utils.ICoCollectable, IMergeable
     {
         #region Native Attributes
         int _lEquipmentID = Basic.IDNull;
@@ -614,7 +613,7 @@ namespace DG.EA.BL
         /// Built at most once per instance, and a null result is retried on the next access. The
         /// flag is set only on success, which is what makes Save persist these properties.
         /// </summary>
-        public DG.EA.COM.CoShTGEntryTypes TGProperties
+        public CoShTGEntryTypes TGProperties
         {
             get
             {

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DataConnector.ADO;
-using DG.Maps;
 
 namespace DG.EA.BL
 {

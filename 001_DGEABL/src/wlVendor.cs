@@ -4,7 +4,6 @@ using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
 using System.Runtime.InteropServices;
-using DG.EA.DAL;
 using DG.Utils.Forms;
 
 namespace DG.EA.BL

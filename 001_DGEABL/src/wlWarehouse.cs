@@ -4,8 +4,6 @@ using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
 using System.Runtime.InteropServices;
-using DG.EA.DAL;
-using DG.EA.DAL.DOTNET;
 
 namespace DG.EA.BL
 {

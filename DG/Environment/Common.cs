@@ -12,7 +12,7 @@ namespace DG.Environment {
         public const string DEFAULTSQLEXECUSERNAME = "DGEAExec";
         public const string DEFAULTSQLREADUSERNAME = "DGEARead";
 
-        public enum EATables { EATableICWarehouse = 509 }
+        public enum EATables { EATableICWarehouse = 10 }
 
         public static string AppUserName { get; set; } = string.Empty;
         public static string Company { get; set; } = string.Empty;

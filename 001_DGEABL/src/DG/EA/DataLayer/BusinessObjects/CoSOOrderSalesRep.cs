@@ -4,7 +4,6 @@ using DG.DB;
 using DG.DB.Utils;  
 using DG.Utils;
 using DG.Utils.Typed;
-using DG.Settings;
 
 
 namespace DG.EA.DataLayer.BusinessObjects

@@ -3,7 +3,6 @@ using DG.DB;
 using DG.DB.Utils;  
 using DG.Utils;
 using DG.Utils.Typed;
-using DG.Settings;
 
 namespace DG.EA.DataLayer.BusinessObjects
 {
