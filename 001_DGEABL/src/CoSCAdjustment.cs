@@ -2,16 +2,14 @@ using System;
 using System.Data;
 using System.Runtime.InteropServices;
 
-using DG.Environment;
 using DG.DB;
 using DG.DB.Utils;
-using DG.EA.IF;
-using DG.Entities;
 using DG.EA.BL;
 
 // CoSCAdjustment_NET.CoSCAdjustment
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	/// <summary>
 	/// Adjustment record that loads, saves and deletes its own SCAdjustment row and computes a
 	/// clamped charge.

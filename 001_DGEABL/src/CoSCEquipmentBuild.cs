@@ -2,15 +2,14 @@ using System;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Exceptions;
-using DG.EA.Utils;
 
 using static DG.DB.Connection;
 using static DG.DB.Command;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Contains the equipment build header information
     /// </summary>

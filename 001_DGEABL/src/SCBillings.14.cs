@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using DG.DB;
@@ -8,9 +7,9 @@ using DG.DB.Utils;
 using Consts = DG.DB.Utils.Basic;
 using DG.Utils.Consts;
 using DG.EA.BL;
-using DG.DataTransferObjects.Billing;
 namespace DG.EA.BL
 {
+    using DG.Environment;
     internal partial class SCBillings
     {
         #region Instance Methods
