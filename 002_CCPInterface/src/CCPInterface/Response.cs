@@ -7,16 +7,6 @@ using System.Web;
 using System.Collections.Concurrent;
 using System.Dynamic;
 using System.Security.Cryptography;
-using coshmisc;
-using coshmisc.Interface;
-using coshmisc.Extend;
-using coshmisc.Settings;
-using Globals;
-using Globals.Settings;
-using Iqs.Database;
-using coshUTL;
-using shCOMM;
-using shDBIUTL;
 
 namespace CCPInterface
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
+using System.Data.Common;
 using System.Windows.Forms;
 using System.Net;
 using System.Text;
@@ -79,7 +79,7 @@ namespace CCPInterface {
         /// </summary>
         /// <param name="con">Connection to the database</param>
         /// <param name="sCompanyID">Company ID</param>
-        public void GetSettings(SqlConnection con, String sCompanyID) {
+        public void GetSettings(DbConnection con, String sCompanyID) {
             DG.DB.Results rs = null;
 
             try {
@@ -160,7 +160,7 @@ namespace CCPInterface {
         /// </summary>
         /// <param name="con">Connection to the database</param>
         /// <param name="sCompanyID">Company ID</param>
-        private void SaveSettings(SqlConnection con, String sCompanyID) {
+        private void SaveSettings(DbConnection con, String sCompanyID) {
             try {
 
                 string strSQL;
@@ -179,7 +179,7 @@ namespace CCPInterface {
                 strSQL = strSQL + Utils.SetRegValue(sCompanyID + "_SageEIN", _sEIN, sCompanyID) + "\r\n";
                 strSQL = strSQL + Utils.SetRegValue("SID", Utils.GetSID(con), sCompanyID) + "\r\n";
 
-                SqlCommand cmdSQL = new SqlCommand();
+                DbCommand cmdSQL = con.CreateCommand();
                 cmdSQL.CommandText = strSQL; cmdSQL.CommandType = CommandType.Text; cmdSQL.Connection = con;
                 cmdSQL.ExecuteNonQuery();
             } catch (Exception ex) {
@@ -192,7 +192,7 @@ namespace CCPInterface {
         /// <param name="con">Conection to the database</param>
         /// <param name="sCompanyID">Company ID</param>
         /// <returns>True/False if the settings were saved</returns>
-        public bool ShowSettings(System.Data.SqlClient.SqlConnection con, String sCompanyID) {
+        public bool ShowSettings(DbConnection con, String sCompanyID) {
             bool rc = false;
 
             // Reloads the stored values first so the form shows what is in the database. A
