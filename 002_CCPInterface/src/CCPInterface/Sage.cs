@@ -91,7 +91,7 @@ namespace CCPInterface {
                 sqlString.Append("SELECT * FROM CoSystem..CoCompanyRegValues WHERE [Name] LIKE '[@CompanyID]_Sage%'");
                 sqlString.addPreparedString("@CompanyID", sCompanyID.Replace("'", "''"));
 
-                if (DG.DB.Connection.ExecuteSQLStringWithRs(sqlString, ref rs)) {
+                if (DG.DB.Connection.ExecuteSQLStringWithRs(sqlString, out rs)) {
                     while (rs.HasMoreRecords()) {
                         // Both sides are lower-cased, so key case in the table does not matter.
                         // Unknown names are ignored, and when a name repeats, the last row wins.
