@@ -49,8 +49,8 @@ namespace DG.Controls {
         protected override void OnPaint(PaintEventArgs e) {
             base.OnPaint(e);
             if (_bRequired) {
-                Size textSize = TextRenderer.MeasureText(e.Graphics, Text.Replace("&", ""), Font);
-                TextRenderer.DrawText(e.Graphics, REQUIRED_MARK, Font, new Point(Padding.Left + textSize.Width, Padding.Top), Color.Red);
+                Size textSize = TextRenderer.MeasureText(e.Graphics, Text.Replace("&", ""), Font, Size.Empty, TextFormatFlags.NoPadding);
+                TextRenderer.DrawText(e.Graphics, REQUIRED_MARK, Font, new Point(Padding.Left + textSize.Width, Padding.Top), Color.Red, TextFormatFlags.NoPadding);
             }
         }
     }
