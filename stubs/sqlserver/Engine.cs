@@ -269,8 +269,9 @@ namespace SqlServerStandIn
             if (tr.InsertTable != null && changes > 0)
             {
                 string schema = tr.InsertSchema != null ? "[" + tr.InsertSchema + "]." : tr.InsertTable.StartsWith("#") ? "temp." : "";
-                var id = s.Scalar("SELECT last_insert_rowid() WHERE EXISTS (SELECT 1 FROM " + schema + "sqlite_master WHERE name = 'sqlite_sequence') AND EXISTS (SELECT 1 FROM " + schema + "sqlite_sequence WHERE name = @p0 COLLATE NOCASE)", tr.InsertTable);
-                if (id != null) s.LastIdentity = Convert.ToInt32(id);
+                if (s.Scalar("SELECT 1 FROM " + schema + "sqlite_master WHERE name = 'sqlite_sequence'") != null
+                    && s.Scalar("SELECT 1 FROM " + schema + "sqlite_sequence WHERE name = @p0 COLLATE NOCASE", tr.InsertTable) != null)
+                    s.LastIdentity = Convert.ToInt32(s.Scalar("SELECT last_insert_rowid()"));
             }
             return result;
         }

@@ -584,18 +584,34 @@ namespace SqlServerStandIn
             int fromEnd = where < 0 ? L.Count : where;
             string target = L[set - 1].T.Name;
             if (!FindSource(L, from + 1, fromEnd, target, out var table, out var alias)) return;
+            // SQLite's UPDATE ... FROM hides the rowid of the FROM tables, so each value comes from a correlated sub-query.
+            var source = L.GetRange(from, L.Count - from);
+            var match = Lexer.Tree(Lexer.Lex("[" + alias + "].rowid = __u.rowid"), 0, 7);
+            if (where >= 0) { match.Add(Node.W("AND")); match.Add(Node.G(L.GetRange(where + 1, L.Count - where - 1))); }
             var o = new List<Node> { L[0] };
             o.AddRange(table.Select(n => n.IsGroup ? n : new Node(n.T)));
             o.Add(Node.W("AS"));
             o.Add(Node.W("__u"));
-            o.AddRange(L.GetRange(set, fromEnd - set));
-            o.Add(Node.W("WHERE"));
-            o.AddRange(Lexer.Tree(Lexer.Lex("__u.rowid = [" + alias + "].rowid"), 0, 7));
-            if (where >= 0)
+            o.Add(Node.W("SET"));
+            foreach (var item in Lexer.SplitCommas(L.GetRange(set + 1, from - set - 1)))
             {
-                o.Add(Node.W("AND"));
-                o.Add(Node.G(L.GetRange(where + 1, L.Count - where - 1)));
+                if (o.Count > 5) o.Add(Node.O(","));
+                o.AddRange(item.Take(2));
+                var value = item.Skip(2).ToList();
+                if (value.Count == 1 && !value[0].IsGroup && !value[0].IsName) { o.Add(value[0]); continue; }
+                var sub = new List<Node> { Node.W("SELECT") };
+                sub.AddRange(value);
+                sub.AddRange(source.Take(fromEnd - from));
+                sub.Add(Node.W("WHERE"));
+                sub.AddRange(match);
+                o.Add(Node.G(sub));
             }
+            o.Add(Node.W("WHERE"));
+            o.Add(Node.W("__u.rowid"));
+            o.Add(Node.W("IN"));
+            var ids = new List<Node> { Node.W("SELECT"), Node.W("[" + alias + "].rowid") };
+            ids.AddRange(source);
+            o.Add(Node.G(ids));
             L.Clear();
             L.AddRange(o);
         }
