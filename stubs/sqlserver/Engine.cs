@@ -113,7 +113,7 @@ namespace SqlServerStandIn
                         break;
                     }
                 case "return":
-                    sc.Return = st.T == null ? 0 : V.Coerce("int", Eval(st.T, sc));
+                    sc.Return = st.T == null ? 0 : Eval(st.T, sc);
                     return Flow.Return;
                 case "break": return Flow.Break;
                 case "continue": return Flow.Continue;
@@ -252,6 +252,8 @@ namespace SqlServerStandIn
                         }
                         cmd.Parameters.Add(new SqliteParameter(name, V.ToDb(value)));
                     }
+                    var outer = Current;
+                    Current = this;
                     try
                     {
                         using (var r = cmd.ExecuteReader())
@@ -263,6 +265,10 @@ namespace SqlServerStandIn
                     catch (SqliteException e)
                     {
                         throw new StandInException(e.Message.Replace("\r", "").Replace("\n", " ") + " [" + sql + "]", e);
+                    }
+                    finally
+                    {
+                        Current = outer;
                     }
                 }
             }
@@ -362,6 +368,33 @@ namespace SqlServerStandIn
             }
         }
 
+        [ThreadStatic] internal static Engine Current;
+
+        ProcDef Definition(string name)
+        {
+            var text = s.Scalar("SELECT definition FROM tsql_procs WHERE name = @p0", name) as string
+                ?? throw new StandInException("Could not find stored procedure '" + name + "'.");
+            if (!s.Procs.TryGetValue(text, out var def)) s.Procs[text] = def = new Parser(text).Procedure();
+            return def;
+        }
+
+        /// <summary>A scalar user function called from SQL (dbo.name(args)).</summary>
+        internal object CallFunction(string name, object[] values)
+        {
+            var def = Definition(name);
+            if (values.Length != def.Params.Count) throw new StandInException("An insufficient number of arguments were supplied for the function " + name + ".");
+            var scope = new Scope();
+            for (int i = 0; i < values.Length; i++)
+            {
+                scope.Vars[def.Params[i].Name] = new Var(def.Params[i].Type, DBNull.Value);
+                Assign(scope, def.Params[i].Name, values[i]);
+            }
+            var saved = s.LastRowCount;
+            RunList(def.Body, scope);
+            s.LastRowCount = saved;
+            return Typed(def.ReturnType, scope.Return);
+        }
+
         /// <summary>Runs a stored procedure (or a system procedure); returns its return value.</summary>
         int Call(string name, string db, List<ArgValue> args, Scope caller)
         {
@@ -371,9 +404,7 @@ namespace SqlServerStandIn
             if (db != null && db.Length > 0) s.ChangeDatabase(db);
             try
             {
-                var text = s.Scalar("SELECT definition FROM tsql_procs WHERE name = @p0", name) as string
-                    ?? throw new StandInException("Could not find stored procedure '" + name + "'.");
-                if (!s.Procs.TryGetValue(text, out var def)) s.Procs[text] = def = new Parser(text).Procedure();
+                var def = Definition(name);
                 var scope = new Scope { Depth = caller.Depth + 1 };
                 var bound = new Dictionary<string, ArgValue>();
                 for (int i = 0; i < args.Count; i++)
@@ -393,7 +424,7 @@ namespace SqlServerStandIn
                 RunList(def.Body, scope);
                 foreach (var p in def.Params)
                     if (p.Output && bound.TryGetValue(p.Name, out var a) && a.Output && a.Var != null) Assign(caller, a.Var, scope.Vars[p.Name].Value);
-                return scope.Return == null || scope.Return is DBNull ? 0 : Convert.ToInt32(scope.Return);
+                return scope.Return == null || scope.Return is DBNull ? 0 : (int)V.Coerce("int", scope.Return);
             }
             finally
             {

@@ -1,6 +1,7 @@
 // Stand-in for SQL Server: the T-SQL built-in functions and the case-insensitive collation, as SQLite functions.
 using System;
 using System.Globalization;
+using System.Linq;
 using Mono.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -195,6 +196,13 @@ namespace SqlServerStandIn
                     : (truncate ? Math.Truncate(m / scale) : Math.Round(m / scale, MidpointRounding.AwayFromZero)) * scale;
                 return n is long ? (object)(long)r : (double)r;
             }
+        }
+
+        /// <summary>A scalar user function: TSQL_UDF('name', args...).</summary>
+        [SqliteFunction(Name = "TSQL_UDF", Arguments = -1, FuncType = FunctionType.Scalar)]
+        sealed class Udf : SqliteFunction
+        {
+            public override object Invoke(object[] a) => V.ToDb(Engine.Current.CallFunction(S(a[0]), a.Skip(1).ToArray()));
         }
 
         /// <summary>T-SQL '+': numbers add, strings join, a date plus a number adds days.</summary>

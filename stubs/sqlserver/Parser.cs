@@ -22,7 +22,7 @@ namespace SqlServerStandIn
 
     sealed class Arg { public string Name; public List<Tok> Value; public bool Output; }
 
-    sealed class ProcDef { public string Name; public List<Decl> Params; public List<St> Body; }
+    sealed class ProcDef { public string Name, ReturnType; public List<Decl> Params; public List<St> Body; }
 
     sealed class Parser
     {
@@ -173,7 +173,7 @@ namespace SqlServerStandIn
                 case "ALTER":
                     {
                         string what = p + 1 < t.Count ? t[p + 1].Text.ToUpperInvariant() : "";
-                        if (what == "PROC" || what == "PROCEDURE")
+                        if (what == "PROC" || what == "PROCEDURE" || what == "FUNCTION")
                         {
                             var st = new St { K = "proc", Text = "CREATE" + text.Substring(t[p].End) };
                             p += 2;
@@ -194,7 +194,7 @@ namespace SqlServerStandIn
                 case "DROP":
                     {
                         string what = p + 1 < t.Count ? t[p + 1].Text.ToUpperInvariant() : "";
-                        if (what == "DATABASE" || what == "PROC" || what == "PROCEDURE")
+                        if (what == "DATABASE" || what == "PROC" || what == "PROCEDURE" || what == "FUNCTION")
                         {
                             p += 2;
                             var st = new St { K = what == "DATABASE" ? "dropdb" : "dropproc", Name = DottedName(out var db), Db = db };
@@ -378,6 +378,7 @@ namespace SqlServerStandIn
                 if (AtOp(",")) p++;
             }
             if (paren && AtOp(")")) p++;
+            if (At("RETURNS")) { p++; def.ReturnType = TypeName(); }
             while (p < t.Count && !At("AS")) p++;
             p++;
             def.Body = new List<St>();

@@ -48,8 +48,8 @@ namespace SqlServerStandIn
             }
             else if (first.Is("DROP") && L.Count > 2 && L[1].Is("INDEX")) DropIndex(L);
             else if (first.Is("UPDATE")) Update(L);
-            else if (first.Is("DELETE")) Delete(L);
-            else if (first.Is("INSERT"))
+            else if (first.Is("DELETE") && L.Count > 1) Delete(L);
+            else if (first.Is("INSERT") && L.Count > 2)
             {
                 if (!L[1].Is("INTO")) L.Insert(1, Node.W("INTO"));
                 int e = NameEnd(L, 2);
@@ -113,7 +113,16 @@ namespace SqlServerStandIn
                 if (dot1 && i + 2 < L.Count && L[i + 2].IsName && (t.Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) || (t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase) && SysViews.ContainsKey(L[i + 2].T.Name))))
                 {
                     var name = new Tok(L[i + 2].T.Kind, L[i + 2].T.Text, t.Space);
+                    bool call = i + 3 < L.Count && L[i + 3].IsGroup && !(i > 0 && (L[i - 1].Is("INTO") || L[i - 1].Is("TABLE") || L[i - 1].Is("ON") || L[i - 1].Is("REFERENCES")));
                     L.RemoveRange(i, 3);
+                    if (call)
+                    {
+                        var kids = L[i].Kids;
+                        if (kids.Count > 0) kids.Insert(0, Node.O(","));
+                        kids.Insert(0, Node.S(name.Name));
+                        L.Insert(i, new Node(new Tok(TokKind.Word, "TSQL_UDF", t.Space)));
+                        continue;
+                    }
                     if (t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase)) name = new Tok(TokKind.Word, SysViews[name.Name], t.Space);
                     L.Insert(i, new Node(name));
                     i--;
@@ -234,7 +243,10 @@ namespace SqlServerStandIn
                         Literal(L, i, new Tok(TokKind.Num, "1"));
                         break;
                     case "SERVERPROPERTY":
-                        Literal(L, i, Str(s.ServerProperty(kids.Count > 0 ? kids[0].T.Value : "")));
+                        {
+                            var v = s.ServerProperty(kids.Count > 0 ? kids[0].T.Value : "");
+                            Literal(L, i, v != null && v.All(char.IsDigit) ? new Tok(TokKind.Num, v) : Str(v));
+                        }
                         break;
                     case "DB_NAME":
                         if (kids.Count == 0) Literal(L, i, Str(s.Database));
