@@ -131,6 +131,8 @@ namespace SqlServerStandIn
                 case "use": s.ChangeDatabase(st.Name); break;
                 case "raise":
                     {
+                        var parts = Lexer.SplitCommas(Lexer.Tree(st.T, 0, st.T.Count));
+                        if (parts.Count > 1 && parts[1].Count == 1 && int.TryParse(parts[1][0].T.Text, out var severity) && severity < 11) break;
                         int c = st.T.FindIndex(x => x.IsOp(","));
                         throw new StandInException(V.Text(Eval(c < 0 ? st.T : st.T.GetRange(0, c), sc)));
                     }
@@ -174,6 +176,7 @@ namespace SqlServerStandIn
             if (toks.Count == 0) return;
             if (toks[0].Is("SELECT") && SelectAssign(toks, sc)) return;
             var rs = Query(toks, sc, out int changes);
+            if (toks[0].Is("DROP") && toks.Count > 2 && toks[1].Is("VIEW")) s.Exec("DELETE FROM tsql_views WHERE name = @p0", toks[toks.Count - 1].Name);
             if (rs != null && rs.Names.Length > 0) { Results.Add(rs); s.LastRowCount = rs.Rows.Count; }
             else
             {
@@ -261,6 +264,10 @@ namespace SqlServerStandIn
                             if (r.FieldCount > 0 && result == null) result = Read(r);
                             changes = r.RecordsAffected;
                         }
+                    }
+                    catch (SqliteException e) when (e.Message.Contains("cannot reference objects in database") && toks[0].Is("CREATE") && toks[1].Is("VIEW"))
+                    {
+                        s.CrossDatabaseView(toks[2].Name, sql, tr.Databases);
                     }
                     catch (SqliteException e)
                     {

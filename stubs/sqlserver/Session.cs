@@ -59,6 +59,23 @@ namespace SqlServerStandIn
             Database = Path.GetFileNameWithoutExtension(path);
             attached.Clear();
             Exec("CREATE TEMP TABLE IF NOT EXISTS tsql_sysdatabases (name varchar COLLATE TSQL, dbid int, filename varchar, crdate datetime)");
+            Tables(sql => Exec(sql), "main", Database.Equals("master", StringComparison.OrdinalIgnoreCase));
+            var views = new List<string[]>();
+            using (var cmd = Db.CreateCommand())
+            {
+                cmd.CommandText = "SELECT dbs, definition FROM tsql_views";
+                using (var r = cmd.ExecuteReader()) while (r.Read()) views.Add(new[] { r.GetString(0), r.GetString(1) });
+            }
+            foreach (var v in views)
+                if (v[0].Split(',').All(db => FindFile(db) != null && SchemaFor(db) != null)) Exec(v[1]);
+        }
+
+        /// <summary>SQLite keeps no view in one file over tables of another, so such a view is stored and made a TEMP view on each open.</summary>
+        public void CrossDatabaseView(string name, string sql, IEnumerable<string> dbs)
+        {
+            sql = "CREATE TEMP VIEW" + sql.Substring("CREATE VIEW".Length);
+            Exec(sql);
+            Exec("INSERT OR REPLACE INTO tsql_views (name, dbs, definition) VALUES (@p0, @p1, @p2)", name, string.Join(",", dbs), sql);
         }
 
         public void ChangeDatabase(string db)
@@ -101,6 +118,7 @@ namespace SqlServerStandIn
         {
             exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_procs (name varchar PRIMARY KEY COLLATE TSQL, definition text)");
             exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_principals (name varchar PRIMARY KEY COLLATE TSQL, login varchar COLLATE TSQL, isrole int)");
+            exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_views (name varchar PRIMARY KEY COLLATE TSQL, dbs varchar, definition text)");
             exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_rolemembers (role varchar COLLATE TSQL, member varchar COLLATE TSQL, PRIMARY KEY (role, member))");
             if (master) exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_logins (name varchar PRIMARY KEY COLLATE TSQL, password varchar, dbname varchar, createdate datetime)");
         }
@@ -202,7 +220,7 @@ namespace SqlServerStandIn
                 case "sysobjects":
                     return "SELECT name COLLATE TSQL AS name, rowid AS id, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS xtype, 1 AS uid FROM ["
                         + schema + "].sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE 'tsql!_%' ESCAPE '!'"
-                        + (schema == "temp" ? "" : " UNION ALL SELECT name, -rowid, 'P', 'P', 1 FROM [" + schema + "].tsql_procs");
+                        + (schema == "temp" ? "" : " UNION ALL SELECT name, -rowid, 'P', 'P', 1 FROM [" + schema + "].tsql_procs UNION ALL SELECT name, -100000 - rowid, 'V', 'V', 1 FROM [" + schema + "].tsql_views");
                 case "syscolumns":
                     return "SELECT p.name COLLATE TSQL AS name, m.rowid AS id, p.cid + 1 AS colid, p.type AS typename FROM [" + schema
                         + "].sqlite_master m JOIN pragma_table_info(m.name, '" + schema + "') p WHERE m.type IN ('table', 'view')";

@@ -27,6 +27,8 @@ namespace SqlServerStandIn
         public bool NeedsDatabases;
         /// <summary>The table an INSERT writes to (schema, name), for @@IDENTITY.</summary>
         public string InsertSchema, InsertTable;
+        /// <summary>The other databases that the statement reaches.</summary>
+        public readonly HashSet<string> Databases = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public Translator(Session session) { s = session; }
 
@@ -173,6 +175,7 @@ namespace SqlServerStandIn
         List<Node> TableRef(string db, Tok table, List<Node> L, int next)
         {
             string schema = db == null ? null : s.SchemaFor(db);
+            if (schema != null && schema != "temp") Databases.Add(schema);
             var result = new List<Node>();
             if (table.Kind == TokKind.Word && SystemTables.Contains(table.Text))
             {
