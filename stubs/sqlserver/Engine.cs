@@ -19,7 +19,7 @@ namespace SqlServerStandIn
     sealed class Scope
     {
         public readonly Dictionary<string, Var> Vars = new Dictionary<string, Var>();
-        public object Return;
+        public object Return, Identity = DBNull.Value;
         public int Depth;
     }
 
@@ -245,6 +245,7 @@ namespace SqlServerStandIn
                         switch (name)
                         {
                             case "@__identity": value = s.LastIdentity; break;
+                            case "@__scope_identity": value = sc.Identity; break;
                             case "@__rowcount": value = s.LastRowCount; break;
                             case "@__trancount": value = s.TranCount; break;
                             case "@__version": value = "Microsoft SQL Server stand-in " + Session.Version + " (SQLite " + s.Db.ServerVersion + ")"; break;
@@ -284,7 +285,7 @@ namespace SqlServerStandIn
                 string schema = tr.InsertSchema != null ? "[" + tr.InsertSchema + "]." : tr.InsertTable.StartsWith("#") ? "temp." : "";
                 if (s.Scalar("SELECT 1 FROM " + schema + "sqlite_master WHERE name = 'sqlite_sequence'") != null
                     && s.Scalar("SELECT 1 FROM " + schema + "sqlite_sequence WHERE name = @p0 COLLATE NOCASE", tr.InsertTable) != null)
-                    s.LastIdentity = Convert.ToInt32(s.Scalar("SELECT last_insert_rowid()"));
+                    sc.Identity = s.LastIdentity = Convert.ToInt32(s.Scalar("SELECT last_insert_rowid()"));
             }
             return result;
         }

@@ -260,7 +260,7 @@ namespace SqlServerStandIn
                 if (u == "SELECT" && (prev.Is("UNION") || prev.Is("ALL") || prev.Is("EXCEPT") || prev.Is("INTERSECT") || createView || (kw == "INSERT" && !seenSelect))) { seenSelect = true; continue; }
                 if ((u == "EXEC" || u == "EXECUTE") && kw == "INSERT" && !seenSelect) { seenSelect = true; continue; }
                 if (u == "SET" && ((kw == "UPDATE" && !seenSet) || kw == "ALTER")) { seenSet = true; continue; }
-                if (u == "IF" && kw == "DROP") continue;
+                if ((u == "IF" && kw == "DROP") || (u == "ROLLBACK" && prev.Is("WITH"))) continue;
                 if ((kw == "GRANT" || kw == "REVOKE" || kw == "DENY") && (u == "EXEC" || u == "EXECUTE" || u == "SELECT" || u == "INSERT" || u == "UPDATE" || u == "DELETE" || u == "CREATE" || u == "ALTER")) continue;
                 return i;
             }

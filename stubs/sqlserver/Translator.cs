@@ -216,7 +216,8 @@ namespace SqlServerStandIn
                     case "DATALENGTH": Rename(L, i, "length"); break;
                     case "SCOPE_IDENTITY":
                         L.RemoveAt(i + 1);
-                        L[i] = Variable(new Tok(TokKind.Var, "@@IDENTITY", n.T.Space));
+                        L[i] = new Node(new Tok(TokKind.Var, "@__scope_identity", n.T.Space));
+                        Vars.Add("@__scope_identity");
                         break;
                     case "DATEADD": case "DATEDIFF": case "DATEPART":
                         if (kids.Count > 0 && kids[0].T.Kind == TokKind.Word && !kids[0].IsGroup) kids[0] = Node.S(kids[0].T.Text);
