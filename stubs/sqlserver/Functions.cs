@@ -254,7 +254,7 @@ namespace SqlServerStandIn
                     var d = (DateTime)V.Coerce("date", v);
                     return V.DateText(type.Trim().Equals("date", StringComparison.OrdinalIgnoreCase) ? d.Date : d);
                 }
-                if (family == "decimal" || family == "float")
+                if (family == "decimal" || family == "float" || family == "real")
                 {
                     if (v is string s0 && s0.Trim().Length == 0) return 0.0;
                     double f = Convert.ToDouble(V.Coerce("float", v), CultureInfo.InvariantCulture);

@@ -68,7 +68,8 @@ namespace SqlServerStandIn
                 case "tinyint": return "tinyint";
                 case "bit": case "boolean": return "bit";
                 case "money": case "smallmoney": case "decimal": case "numeric": return "decimal";
-                case "float": case "real": case "double": return "float";
+                case "float": case "double": return "float";
+                case "real": return "real";
                 case "datetime": case "smalldatetime": case "date": case "datetime2": case "time": return "date";
                 case "uniqueidentifier": case "guid": return "guid";
                 case "image": case "varbinary": case "binary": case "blob": case "timestamp": case "rowversion": return "binary";
@@ -87,6 +88,7 @@ namespace SqlServerStandIn
                 case "bit": return typeof(bool);
                 case "decimal": return typeof(decimal);
                 case "float": return typeof(double);
+                case "real": return typeof(float);
                 case "date": return typeof(DateTime);
                 case "guid": return typeof(Guid);
                 case "binary": return typeof(byte[]);
@@ -111,6 +113,7 @@ namespace SqlServerStandIn
                         return Convert.ToDecimal(v, Inv) != 0;
                     case "decimal": return v is bool bd ? (bd ? 1m : 0m) : v is string sd ? decimal.Parse(sd.Trim(), NumberStyles.Float, Inv) : Convert.ToDecimal(v, Inv);
                     case "float": return v is string sf ? double.Parse(sf.Trim(), NumberStyles.Float, Inv) : Convert.ToDouble(v, Inv);
+                    case "real": return v is string sr ? float.Parse(sr.Trim(), NumberStyles.Float, Inv) : Convert.ToSingle(v, Inv);
                     case "date":
                         if (TryDate(v, out var d)) return d;
                         throw new StandInException("Conversion failed when converting date and/or time from character string.");
