@@ -333,6 +333,7 @@ namespace SqlServerStandIn
 
         void CreateProc(St st)
         {
+            s.Procs[st.Text] = new Parser(st.Text).Procedure();
             s.Exec("INSERT OR REPLACE INTO tsql_procs (name, definition) VALUES (@p0, @p1)", st.Name, st.Text);
         }
 
