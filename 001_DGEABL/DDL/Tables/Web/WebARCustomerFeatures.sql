@@ -1,0 +1,5 @@
+CREATE TABLE WebARCustomerFeatures (
+	CustomerID int NOT NULL PRIMARY KEY,
+	Features int NULL DEFAULT (0)
+);
+GO

@@ -1,0 +1,2 @@
+-- The web customer users table is not used by this code.
+GO
