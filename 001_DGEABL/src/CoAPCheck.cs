@@ -2,11 +2,11 @@ using System;
 using DG;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	[System.Runtime.InteropServices.ProgId("CoAPCheck_NET.CoAPCheck")]
 	public class CoAPCheck : DG.Utils.ICoCollectable
 	{
@@ -139,7 +139,7 @@ namespace DG.EA.BL
 					iCheckID = CheckID;
 
 					objCommand = new DG.DB.Command();
-					objCommand.SetProcedure("AP_DeleteCheck", CommandExecuteOption.TEXT_AS_PROCEDURE);
+					objCommand.SetProcedure("AP_DeleteCheck");
 					objCommand.AddID("@vi_CheckID", iCheckID);
 					DG.DB.Connection.ExecuteCommand(objCommand);
 					objCommand = null;
@@ -219,7 +219,7 @@ namespace DG.EA.BL
 				// AP_InsertCheck runs after the APChecks row exists, matching AP_DeleteCheck which
 				// ran at the start for updated checks.
 				objCommand = new DG.DB.Command();
-				objCommand.SetProcedure("AP_InsertCheck", CommandExecuteOption.TEXT_AS_PROCEDURE);
+				objCommand.SetProcedure("AP_InsertCheck");
 				objCommand.AddID("@vi_CheckID", iCheckID);
 				DG.DB.Connection.ExecuteCommand(objCommand);
 				objCommand = null;
@@ -254,7 +254,7 @@ namespace DG.EA.BL
 
 				DG.DB.Connection.BeginTrans("AP_DeleteCheck", ref bTransStarted);
 
-				objCommand.SetProcedure("AP_DeleteCheck", CommandExecuteOption.TEXT_AS_PROCEDURE);
+				objCommand.SetProcedure("AP_DeleteCheck");
 				objCommand.AddID("@vi_CheckID", iCheckID);
 				DG.DB.Connection.ExecuteCommand(objCommand);
 				objCommand = null;
@@ -531,7 +531,7 @@ namespace DG.EA.BL
 				objPayment.DivisionID = DivisionID;
 				// Throws when the branch and division do not map to a balance sheet group, before
 				// any transaction starts.
-				objPayment.BalanceSheetGroupID = DG.Ent.BusObj.GL.CoBalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(objPayment.BranchID, objPayment.DivisionID, "PostPayment");
+				objPayment.BalanceSheetGroupID = CoConnection.Instance.GL.BalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(objPayment.BranchID, objPayment.DivisionID, "PostPayment");
 				objPayment.CashbookBalanceSheetGroupID = iCashbookBalanceSheetGroupID;
 
 				ReceivablePayable.CashbookBalanceSheetGroupID = objPayment.CashbookBalanceSheetGroupID;

@@ -1,14 +1,8 @@
 using System;
 using DG.DB;
-using DG.EA.CO;
-using DG.EA.LBI;
 using DG.EA.BL;
 using DG.Environment;
 using DG.DB.Search;
-using DG.PRIVILIX;
-using DG.HR.BL;
-using DG.OEM.Connectivity;
-using DG.Reporting;
 using DG.Common.Diagnostics;
 
 namespace DG.EA.BL
@@ -897,7 +891,7 @@ FROM SCContractMeterGroups c
                 Command c = new Command();
                 // The procedure runs after every copied row is in place inside the same
                 // transaction, and it receives the reset flag as well.
-                c.SetProcedure("SC_PostBillingVoid", Enums.COM_CommandPool.SmallPool);
+                c.SetProcedure("SC_PostBillingVoid");
 
                 //add parameters
                 c.AddID("@vi_InvoiceID", lngInvoiceID);

@@ -1,13 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using DG.Environment;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DataConnector.ADO;
-using DG.Maps;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     //############################################################################
     // Description  : CoIC class
     //############################################################################

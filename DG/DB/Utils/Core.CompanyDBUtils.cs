@@ -2,10 +2,11 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using DG.Environment;
 
 namespace DG.DB.Utils
 {
+    using Common = DG.Environment.Common;
+
     public static partial class Core
     {
         public enum DatabaseType

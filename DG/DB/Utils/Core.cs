@@ -1,11 +1,12 @@
 using System;
 using System.Globalization;
 using System.Text;
-using DG.Environment;
 using DG.Exceptions;
 
 namespace DG.DB.Utils
 {
+    using Common = DG.Environment.Common;
+
     /// <summary>
     /// Company settings ("registry"), counters, rights and the sign-in of the application user.
     /// The registry is a tree of keys (CoRegKeys, root parent 0) holding named, typed values
@@ -441,20 +442,14 @@ namespace DG.DB.Utils
             get { return GetRegValueEZBool(REG_SUBKEY_ENUM.REG_SUBKEY_BRANCH, "UseBranches") && Cache.BranchIDList.Length > 0; }
         }
 
-        /// <summary>Adds a saved filter of a list dialog (ListDialogFilters); strUserID limits it to one user.</summary>
+        /// <summary>Adds a saved filter of a list dialog (ListDialogFilters). The filters are shared by all users, so strUserID is not stored.</summary>
         public static void AddListFilter(string strDialogType, string strFilterName, string strFilterString, string strUserID, bool bComplex)
         {
-            SQLString sql = new SQLString(strUserID == null
-                ? "INSERT INTO ListDialogFilters (DialogType, FilterName, FilterString, Complex) VALUES ([@DialogType], [@FilterName], [@FilterString], [@Complex])"
-                : "INSERT INTO ListDialogFilters (DialogType, FilterName, FilterString, Complex, UserID) VALUES ([@DialogType], [@FilterName], [@FilterString], [@Complex], [@UserID])");
+            SQLString sql = new SQLString("INSERT INTO ListDialogFilters (DialogType, FilterName, FilterString, Complex) VALUES ([@DialogType], [@FilterName], [@FilterString], [@Complex])");
             sql.addString("@DialogType", strDialogType);
             sql.addString("@FilterName", strFilterName);
             sql.addString("@FilterString", strFilterString);
             sql.addBool("@Complex", bComplex);
-            if (strUserID != null)
-            {
-                sql.addString("@UserID", strUserID);
-            }
             Connection.ExecuteSQLString(sql);
         }
 
@@ -542,7 +537,7 @@ namespace DG.DB.Utils
             }
             var objStored = DGProtectedData.Instance.Get(DGProtectedDataValue.enmCategory.CoUserPassword, sUserID);
             var objContext = DGProtectedData.ParseContext(Common.ExecutingAppName);
-            return objStored != null && DGProtectedData.Instance.TestValue(objContext, sUserID, objStored, sPassword) ? sUserID : null;
+            return DGProtectedData.Instance.TestValue(objContext, sUserID, objStored, sPassword) ? sUserID : null;
         }
 
         /// <summary>Signs the app user out: closes the connection and clears what EALogin filled.</summary>
