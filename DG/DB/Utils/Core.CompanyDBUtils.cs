@@ -18,7 +18,7 @@ namespace DG.DB.Utils
         /// <summary>Where the DDL files are, and the database users of a company database.</summary>
         public static class CompanyDBUtils
         {
-            public const string DB_READ_ROLE = "DGEAReadRole";
+            private const string DB_READ_ROLE = "DGEAReadRole";
 
             /// <summary>
             /// The folder of the DDL files, ending in a separator: appSettings DG.DDLPath, else the

@@ -66,7 +66,6 @@ namespace DG.DB.Utils
         public enum CO_RIGHTS_ENUM
         {
             CO_SELECT = 1, CO_INSERT = 2, CO_UPDATE = 4, CO_DELETE = 8, CO_VOID = 16, CO_POST = 32,
-            CO_ALL = CO_SELECT | CO_INSERT | CO_UPDATE | CO_DELETE | CO_VOID | CO_POST,
 
             CO_READ = CO_SELECT, CO_RIGHTS_RETRIEVE = CO_SELECT, READ = CO_SELECT, Read = CO_SELECT, View = CO_SELECT, VIEW = CO_SELECT,
             SEL = CO_SELECT, RO = CO_SELECT, Browse = CO_SELECT, coRgBrowse = CO_SELECT, coRgView = CO_SELECT, cor_READ = CO_SELECT,
