@@ -5,7 +5,6 @@ namespace DG.EA.BL
     using System.Collections.Generic;
     using DG.DB;
     using DG.DB.Utils;
-    using DG.Exceptions;
     using DG.Utils;
     using DG.Environment;
     using static DG.DB.Utils.Core;

@@ -38,7 +38,7 @@ namespace DG.Exceptions {
         /// exception of the same kind (user-facing or not) whose message adds that text and whose
         /// inner exception is ex.
         /// </summary>
-        public static Exception ReissuedException(Exception ex, string sAdditionalInfo = null) {
+        public static Exception ReissuedException(this Exception ex, string sAdditionalInfo = null) {
             if (string.IsNullOrEmpty(sAdditionalInfo)) return ex;
             string sMessage = ex.Message + sAdditionalInfo;
             return ex is InformationalException ? new InformationalException(sMessage, ex) : new ApplicationException(sMessage, ex);
