@@ -617,11 +617,11 @@ namespace DG.EA.BL
         {
             get
             {
-                COM.CoTG oTG = null;
+                CoTG oTG = null;
 
                 if (_oTGProperties == null && !_bCreateTGPropertiesCalled)
                 {
-                    oTG = new COM.CoTG();
+                    oTG = new CoTG();
                     _oTGProperties = oTG.CreateEntryType(3, Consts.DialogOpenMode.Edit, 500, TrackingValueGroupID, TrackingConfigID, 4, _lEquipmentID, Basic.IDNull, null, this);
                     if (_oTGProperties != null)
                     {
@@ -656,7 +656,7 @@ namespace DG.EA.BL
             // stored values belong to the old config.
             set
             {
-                COM.CoTG oTG = null;
+                CoTG oTG = null;
                 if (value == Basic.IDNull)
                 {
                     _oTGProperties = null;
@@ -668,21 +668,21 @@ namespace DG.EA.BL
                     {
                         if (_oTGProperties.TrackingConfigID != _lDefaultConfigID)
                         {
-                            oTG = new COM.CoTG();
+                            oTG = new CoTG();
                             _oTGProperties = oTG.CreateEntryType(3, Consts.DialogOpenMode.Edit, 500, TrackingValueGroupID, value, 4, _lEquipmentID, Basic.IDNull, null, this);
                             if (_oTGProperties != null) _oTGProperties.Parent = this;
                         }
                     }
                     else
                     {
-                        oTG = new COM.CoTG();
+                        oTG = new CoTG();
                         _oTGProperties = oTG.CreateEntryType(3, Consts.DialogOpenMode.Edit, 500, TrackingValueGroupID, value, 4, _lEquipmentID, Basic.IDNull, null, this);
                         if (_oTGProperties != null) _oTGProperties.Parent = this;
                     }
                 }
                 else
                 {
-                    oTG = new COM.CoTG();
+                    oTG = new CoTG();
                     _oTGProperties = oTG.CreateEntryType(3, Consts.DialogOpenMode.Edit, 500, Basic.IDNull, value, 4, _lEquipmentID, Basic.IDNull, null, this);
                 }
                 oTG = null;
@@ -1165,7 +1165,7 @@ namespace DG.EA.BL
         public CoShTGEntryTypes TGHistoryProperties(int lEntryType_ID, int lHistoryID, bool bDisableGenericNodeCheck)
         {
             CoShTGEntryTypes result = null;
-            COM.CoTG oTG = null;
+            CoTG oTG = null;
             int lTrackingValueGroupID = Basic.IDNull;
 
             if (lHistoryID != Basic.IDNull)
@@ -1177,7 +1177,7 @@ namespace DG.EA.BL
             }
             if (_oTGHistoryProperties == null && !_bCreateTGHistoryPropertiesCalled)
             {
-                oTG = new COM.CoTG();
+                oTG = new CoTG();
                 if (lEntryType_ID == Basic.IDNull && lHistoryID == Basic.IDNull)
                 {
                     _oTGHistoryProperties = null;
@@ -1566,7 +1566,7 @@ namespace DG.EA.BL
             bool bTransStarted = false;
             Results oRs = null;
             bool bNoDups = false;
-            COM.CoTG oTG;
+            CoTG oTG;
             CoSCEquipmentSubComponent oSubComponent = null;
             bool bNewEquipmentRecord = false;
             SQLStatement oSqlStatement = null;
@@ -1847,7 +1847,7 @@ namespace DG.EA.BL
                     }
                     else
                     {
-                        oTG = new COM.CoTG();
+                        oTG = new CoTG();
                         oTG.UpdateTrackingConfigLink(Basic.IDNull, _lEquipmentID, 4);
                         oTG = null;
                     }
