@@ -53,7 +53,7 @@ namespace DG.EA.BL
             catch (Exception oEx)
             {
                 Connection.CloseResults(oRs);
-                throw Utils.ReissuedException(oEx);
+                throw Exceptions.Utils.ReissuedException(oEx);
             }
         }
 

@@ -54,7 +54,7 @@ namespace DG.EA.BL
             {
                 Connection.CloseResults(oRs);
                 oCmd = null;
-                throw Utils.ReissuedException(oEx);
+                throw Exceptions.Utils.ReissuedException(oEx);
             }
         }
     }
