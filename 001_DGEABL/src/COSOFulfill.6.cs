@@ -2,14 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.DB;
-using Name = DG.DB.Name;
 using DG.Utils;
-using DG.DB.Operators;
-using DG.DB.Query.Builder;
-using DG.DB.Query.Builder.QueryParts;
-using EACT = DG.DB.Utils.DBMessageManager;
 using static DG.DB.Utils.Basic;
-using static DG.DB.Utils.UtilityFuns;
 using DG.Utils.JSON;
 
 namespace DG.EA.BL

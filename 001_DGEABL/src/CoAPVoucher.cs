@@ -6,7 +6,6 @@ using System.Text;
 using DG.DB;
 using DG.Exceptions;
 using DG.Utils;
-using DG.DB.Caches;
 using static DG.DB.Utils.Core;
 using static DG.DB.Utils.Basic;
 using DG.DB.Utils;

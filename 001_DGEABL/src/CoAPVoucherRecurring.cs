@@ -5,7 +5,6 @@ using System.Data;
 using DG.DB;
 using static DG.DB.Utils.Core;
 using DG.DB.Utils;
-using DG.DB.Utils.COA.GL;
 using System.Linq;
 using DG.Environment;
 using static DG.Environment.Common;

@@ -1,9 +1,7 @@
 namespace DG.EA.BL{
     using System;
-    using DG.DB.Parms;
     using DG.DB;
     using DG.DB.Utils;
-    using DG.DB.Utils.Audit;
     using DG.Utils;
     using DG.EA.BL;
 

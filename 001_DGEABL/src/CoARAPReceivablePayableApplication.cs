@@ -4,7 +4,6 @@ namespace DG.EA.BL
 	using System.Collections.Generic;
 	using System.Linq;
 	using DG.DB;
-	using DG.DB.Dal;
 	using DG.DB.Utils;
 	using DG.Utils;
 	using DG.Exceptions;

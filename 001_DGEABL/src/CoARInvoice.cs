@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Utils.Logging;
-using DG.DB.Utils.Obsolete.Exceptions;
 using DG.Utils;
 using Environment = DG.Environment;
 using static DG.DB.Utils.Basic;
@@ -16,10 +14,7 @@ using static DG.Resources.Strings;
 using static DG.Utils.Consts;
 using static DG.Utils.Obsolete.BitWiseLib;
 using static DG.DB.Utils.Obsolete.OldResults;
-using DG.DB.Utils.Obsolete;
 using DG.Common.Diagnostics;
-using DG.DB.Utils.Obsolete.Ado;
-using DG.DB.Tax;
 using DG.Exceptions;
 
 namespace DG.EA.BL

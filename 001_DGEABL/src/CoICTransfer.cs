@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using DG.DB.Utils;
-using DG.DB.Extenders;
 using DG.DB.Utils.Core;
 using DG.Utils;
 using DG.Exceptions;

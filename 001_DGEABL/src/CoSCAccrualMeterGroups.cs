@@ -1,4 +1,3 @@
-using DG.EA.BL.Support;
 using DG.DB;
 using DG.Exceptions;
 using DG.Resources;

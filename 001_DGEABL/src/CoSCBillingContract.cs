@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.DAL;
 using DG.Utils;
 
 namespace DG.EA.BL

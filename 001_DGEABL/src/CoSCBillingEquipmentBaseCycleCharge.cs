@@ -3,7 +3,6 @@ using System;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.EA.BL.Constants;
 using DG.Exceptions;
 
 

@@ -5,7 +5,6 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
 using DG.Exceptions;
-using DG.EA.BL.Constants;
 
 
 namespace DG.EA.BL

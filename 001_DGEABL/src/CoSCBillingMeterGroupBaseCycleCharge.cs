@@ -1,5 +1,4 @@
 using DG.DB;
-using DG.DB.Queries;
 using DG.DB.Utils;
 using DG.Utils;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using DG.DB.Utils;
-using DG.DB.Utils.DataAlias;
 using DG.EA;
 using DG.EA.BL;
 using DG.Utils;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using DG.DB;
-using DG.DB.Connections;
 using DG.DB.Utils;
 using DG.Utils;
 using System.Text;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG_SC_BL = Dialog.Common.Connection.BL;
 using DG.EA.BL.Interfaces;
 using DG.EA.BL.Structures;
 using DG.EA.BL.Helpers.Service;

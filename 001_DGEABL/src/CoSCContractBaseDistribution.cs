@@ -1,5 +1,4 @@
 using System.Linq;
-using DG.EA.BL.Support;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;

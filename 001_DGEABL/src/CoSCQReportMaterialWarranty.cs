@@ -7,7 +7,6 @@ using DG.Exceptions;
 using System.Data;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.SQLDocDOM;
 using DG.Utils.Logging;
 using DG.Environment;
 

@@ -3,7 +3,6 @@ using System.Data;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.SQLDocDOM;
 
 using DG.Utils;
 using DG.Exceptions;

@@ -7,8 +7,6 @@ using System.Text;
 using Newtonsoft.Json;
 using DG.Common.Diagnostics;
 using DG.DB;
-using DG.DB.Contracts;
-using DG.DB.Objects;
 using DG.DB.Utils;
 using DG.Environment;
 using DG.Exceptions;

@@ -1,7 +1,6 @@
 using DG.Utils;
 using DG.DB.Utils;
 using DG.Resources;
-using DG.EA.BL.Utils;
 using System;
 using DG.DB;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.DB.sqlite;
 using DG.DB.Utils;
 using DG.EA.BL.MultiPart;
 using DG.EA.BL.ParentDetail;

@@ -7,7 +7,6 @@ using DG.Utils.Calendar;
 using DG.Utils.Typed;
 using DG.EA.DataLayer.BusinessObjects;
 using DG.Environment;
-using DG.DB.Interfaces;
 
 
 namespace DG.EA.BL

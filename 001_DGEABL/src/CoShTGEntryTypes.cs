@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.DB.Enums;
-using DG.DB.Interfaces;
 using DG.DB.Utils;
 using DG.Utils.Consts;
 using DG.Utils;

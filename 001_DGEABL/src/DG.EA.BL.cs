@@ -10,7 +10,6 @@ using System.Resources;
 using DG.DB;
 using DG.Utils;
 using DG.EA.BL;
-using DG.EA.BL.Enumerations;
 using privilix.mivonex.bl.currency;
 
 

@@ -4,7 +4,6 @@ using DG.DB.Utils;
 using DG.Utils;
 using DG.Resources;
 using DG.Exceptions;
-using DG.DB.SELECTHelper;
 
 namespace DG.EA.BL
 {

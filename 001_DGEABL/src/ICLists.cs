@@ -2,7 +2,6 @@ using System.Linq;
 using DG.EA.BL;
 using DG.Utils.Obsolete;
 using DG.Utils.Obsolete.Conversion;
-using frmReports = DG.EA.BL.Reporting;
 using DG.DB;
 using DG.DB.Utils;
 using System.Text;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 
 using DG.DB;
-using DG.EA.BL.Shared;
 using DG.Environment;
 using DG.Utils;
 using DG.DB.Utils;

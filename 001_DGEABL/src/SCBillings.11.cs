@@ -8,7 +8,6 @@ using DG.DB;
 using DG.DB.Utils;
 
 using DG.EA;
-using DG.EA.BL.Utils;
 
 using System.Linq;
 

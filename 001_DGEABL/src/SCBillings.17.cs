@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Libraries;
 
 using static DG.Environment.Common;
 

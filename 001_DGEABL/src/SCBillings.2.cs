@@ -2,7 +2,6 @@ using System;
 using DG.DB;
 using DG.EA.BL;
 using DG.Environment;
-using DG.DB.Search;
 using DG.Common.Diagnostics;
 
 namespace DG.EA.BL

@@ -5,7 +5,6 @@ using DG.DB.Utils;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using DG.DB.Utils.Basic;
-using DG.DB.ADO;
 
 namespace DG.EA.BL
 {

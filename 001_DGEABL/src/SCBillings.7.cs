@@ -1,5 +1,4 @@
 using DG.DB;
-using DG.DB.Sources;
 using DG.DB.Utils;
 using DG.EA.BL;
 using DG.Utils;
@@ -14,9 +13,6 @@ using DG.Utils.XML;
 using DG.Utils.XML.StrictInterpreter;
 using Newtonsoft.Json.Linq;
 using System;
-using static DG.DB.GeneratedExtendableIE;
-using static DG.DB.GeneratedExtendableMA;
-using static DG.EA.BL.GeneratedExtendableIE;
 
 namespace DG.EA.BL
 {

@@ -2,7 +2,6 @@ using System;
 using DG.Exceptions;
 using DG.Resources;
 using DG.DB;
-using DG.DB.Logging;
 using DG.Utils;
 using Strings = DG.Resources.Strings;
 using Z_Basic = DG.DB.Utils.Basic;

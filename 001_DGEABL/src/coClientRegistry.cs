@@ -2,8 +2,6 @@ using System;
 using Microsoft.Win32;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Utils.Consts;
-using DG.DB.Utils.Datatypes;
 using DG.Utils.Obsolete.Conversion;
 using static DG.DB.Utils.Core;
 

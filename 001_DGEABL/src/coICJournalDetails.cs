@@ -1,12 +1,10 @@
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.DB.Constants;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Consts;
 using DG.Utils.Constants;
-using coIC=DG.EA.BL.IC;
 namespace DG.EA.BL
 {
     [ProgId("CoICJournalDetails_NET.CoICJournalDetails")]

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.DB.Constants;
 using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;

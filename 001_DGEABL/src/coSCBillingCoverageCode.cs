@@ -5,7 +5,6 @@ using System.Text;
 using System.Data;
 
 using DG.DB;
-using DG.DB.Exceptions;
 using DG.DB.Utils;
 
 using DG.Utils;

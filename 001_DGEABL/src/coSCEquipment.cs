@@ -5,9 +5,7 @@ using DG.Utils;
 using DG.DB;
 using System.Data;
 using DG.DB.Utils;
-using DG.EA.BL.US.OLD;
 using System.Runtime.InteropServices;
-using CoXMBI = DG.EA.BL.US;
 using Microsoft.Win32.SafeHandles;
 using System.Data.Common;
 

@@ -1,5 +1,4 @@
 using System;
-using DG.EA.BL.domain.validation;
 using DG.EA.BL.ports;
 
 namespace DG.EA.BL.domain.usecases

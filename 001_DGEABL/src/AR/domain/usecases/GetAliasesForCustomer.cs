@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.EA.BL.domain.exceptions;
-using DG.EA.BL.domain.source;
 using DG.EA.BL.domain.usecases;
 using DG.EA.BL.ports;
 
