@@ -13,7 +13,6 @@ using static DG.DB.Utils.Core;
 using static DG.Resources.Strings;
 using static DG.Utils.Consts;
 using static DG.Utils.Obsolete.BitWiseLib;
-using static DG.DB.Utils.Obsolete.OldResults;
 using DG.Common.Diagnostics;
 using DG.Exceptions;
 

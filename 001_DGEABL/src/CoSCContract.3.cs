@@ -1,6 +1,5 @@
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Utils.Basic;
 using DG.EA.BL.Interfaces;
 using DG.Utils.Arrays;
 using DG.Utils;

@@ -4,7 +4,6 @@ using DG.Utils;
 using DG.DB.Utils;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using DG.DB.Utils.Basic;
 
 namespace DG.EA.BL
 {
