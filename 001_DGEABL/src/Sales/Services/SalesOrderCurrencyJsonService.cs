@@ -23,7 +23,7 @@ namespace DG.EA.BL.Sales.Services
 
         private static string JsonDataStorePath
         {
-            get { return Path.GetFullPath(Common.ExecutingAppPath + @"\SalesOrderCurrencyStore.json"); }
+            get { return Path.GetFullPath(Path.GetDirectoryName(Common.ExecutingAppPath) + @"\SalesOrderCurrencyStore.json"); }
         }
 
         public SalesOrderCurrencyJsonService(IDictionaryDataStore<string, SalesOrderCurrencyModel> dataStore)

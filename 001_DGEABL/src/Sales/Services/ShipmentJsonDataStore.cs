@@ -16,7 +16,7 @@ namespace DG.EA.BL.Sales.Services
 
         private static string JsonDataStorePath
         {
-            get { return System.IO.Path.GetFullPath(Environment.Common.ExecutingAppPath + @"\ShipmentStore.json"); }
+            get { return System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(Environment.Common.ExecutingAppPath) + @"\ShipmentStore.json"); }
         }
     }
 }
