@@ -19,6 +19,7 @@ namespace SqlServerStandIn
         { "LIMIT", "OFFSET", "GLOB", "REGEXP", "NOTNULL", "ISNULL", "RETURNING", "INDEXED", "AUTOINCREMENT", "DEFERRABLE", "NOTHING" };
         static readonly HashSet<string> SelectEnd = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         { "FROM", "INTO", "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "EXCEPT", "INTERSECT", "LIMIT" };
+        static readonly string[] TablePlace = { "FROM", "JOIN", "INTO", "UPDATE", "TABLE", "VIEW", "DELETE" };
         static readonly HashSet<string> ColumnWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         { "NOT", "NULL", "CONSTRAINT", "PRIMARY", "UNIQUE", "CHECK", "REFERENCES", "COLLATE", "IDENTITY", "DEFAULT", "ROWGUIDCOL", "CLUSTERED", "NONCLUSTERED", "FOREIGN" };
 
@@ -128,6 +129,14 @@ namespace SqlServerStandIn
                     if (t.Name.Equals("sys", StringComparison.OrdinalIgnoreCase)) name = new Tok(TokKind.Word, SysViews[name.Name], t.Space);
                     L.Insert(i, new Node(name));
                     i--;
+                    continue;
+                }
+                if (dot1 && i + 2 < L.Count && L[i + 2].IsName && !(i + 3 < L.Count && L[i + 3].IsOp(".")) && i > 0 && TablePlace.Any(L[i - 1].Is))
+                {
+                    // schema.table (a schema other than dbo) names one table "schema.table"
+                    var merged = new Tok(TokKind.Quoted, "[" + t.Name + "." + L[i + 2].T.Name + "]", t.Space);
+                    L.RemoveRange(i, 3);
+                    L.Insert(i, new Node(merged));
                     continue;
                 }
                 if (!dot1 && t.Kind == TokKind.Word && SystemTables.Contains(t.Text))
