@@ -252,6 +252,7 @@ namespace SqlServerStandIn
                 if (depth > 0) continue;
                 if (x.IsOp(";")) return i + 1;
                 if (x.Kind != TokKind.Word) continue;
+                if (x.Is("VALUES")) seenSelect = true;
                 if (x.Is("CASE")) { cases++; continue; }
                 if (cases > 0) { if (x.Is("END")) cases--; continue; }
                 if (!Starters.Contains(x.Text)) continue;
