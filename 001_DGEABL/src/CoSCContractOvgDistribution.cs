@@ -4,7 +4,7 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
 using DG.Resources;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {
