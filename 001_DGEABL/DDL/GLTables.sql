@@ -207,6 +207,8 @@ CREATE TABLE GLJournalDetails (
 	Amount money NULL DEFAULT (0),
 	CreatorID varchar(255) NULL,
 	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE()),
 	CONSTRAINT PK_GLJournalDetails PRIMARY KEY (JournalID, DetailID)
 );
 GO
@@ -447,6 +449,7 @@ CREATE TABLE GLAssetJournalDetails (
 );
 GO
 CREATE TABLE GLAssetJournalDetailDists (
+	DistID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	JournalID int NULL,
 	DetailID int NULL,
 	Amount money NULL DEFAULT (0),
@@ -470,7 +473,9 @@ CREATE TABLE GLAssetLedger (
 	Amount money NULL DEFAULT (0),
 	AccumDepAmount money NULL DEFAULT (0),
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE GLQAssetJournalDetails (
@@ -486,7 +491,9 @@ CREATE TABLE GLQAssetJournalDetails (
 	AccumDepAmount money NULL DEFAULT (0),
 	AccumDepGLID int NULL,
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE GLQAssetJournalDetailDists (
@@ -496,6 +503,8 @@ CREATE TABLE GLQAssetJournalDetailDists (
 	GLID int NULL,
 	DeptID int NULL,
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
