@@ -3,13 +3,13 @@ using System.Data.SqlTypes;
 using DG.DB;
 using DG.Utils;
 using DG.Exceptions;
-using DG.Environment;
 using DG.DB.Utils;
 using System.Text;
 using DG.Resources;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Posts cashbook journals and updates the cleared flag on cashbook register rows.
     /// </summary>
@@ -281,7 +281,7 @@ namespace DG.EA.BL
                 mobjComm = new Command();
                 // Runs after all rows are inserted and inside the same transaction, so the
                 // procedure sees them and is rolled back with them on failure.
-                mobjComm.SetProcedure("CB_PostJournal", Command.CommandType.STORED_PROCEDURE);
+                mobjComm.SetProcedure("CB_PostJournal");
                 //set Params
                 mobjComm.AddID("@vi_JournalID", levIndex);
 

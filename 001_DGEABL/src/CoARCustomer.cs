@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.EA.BL.DataStore;
 using DG.Exceptions;
 using DG.Utils;
@@ -20,6 +19,7 @@ using DG.EA.BL.AR.mappers;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary> CDG EABL Class </summary>
     [System.Runtime.InteropServices.ProgId("CoARCustomer_NET.CoARCustomer")]
     public class CoARCustomer : ITGParent, CoObject, IMergeable
@@ -2102,7 +2102,7 @@ EXECUTE(@Query)
                 Connection.BeginTrans("CoARCustomer.Merge", ref bBeginTrans);
 
                 cc = new Command();
-                cc.SetProcedure("AR_Customers_Merge", Command.StatementType.StoredProcNoReturn);
+                cc.SetProcedure("AR_Customers_Merge");
                 cc.AddID("@vi_MergeID", lMergeID);
                 cc.AddID("@vi_MergeIntoID", lMergeIntoID);
                 cc.AddBool("@vb_VerifyMode", bVerifyMode);
@@ -2512,7 +2512,7 @@ EXECUTE(@Query)
             if(lCustomerID == Basic.IDNull)
                 lCustomerID = _lngCustomerID;
 
-            objComm.SetProcedure("AR_Customer_ValidateInActivation", Command.StatementType.StoredProc);
+            objComm.SetProcedure("AR_Customer_ValidateInActivation");
             objComm.AddID("@vi_CustomerID", lCustomerID);
             objComm.AddString("@rs_Msg", "", 2000, Command.ParameterDirection.Output);
             objComm.AddInt("@ri_Msg_Severity", 0, Command.ParameterDirection.Output);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 using DG.DB;
@@ -8,9 +7,9 @@ using DG.DB.Utils;
 using Consts = DG.DB.Utils.Basic;
 using DG.Utils.Consts;
 using DG.EA.BL;
-using DG.DataTransferObjects.Billing;
 namespace DG.EA.BL
 {
+    using DG.Environment;
     internal partial class SCBillings
     {
         #region Instance Methods
@@ -673,7 +672,7 @@ namespace DG.EA.BL
                 oCmd = new Command();
 
                 // Cleanup is scoped to the current Common.LeaseID.
-                oCmd.SetProcedure("SC_ContractInvoicePreviewCleanup", CommandQueryType.ecqtExistsInDB);
+                oCmd.SetProcedure("SC_ContractInvoicePreviewCleanup");
                 oCmd.AddZNInt("@LeaseID", Common.LeaseID);
 
                 Connection.ExecuteCommand(oCmd);
@@ -697,7 +696,7 @@ namespace DG.EA.BL
             {
                 oCommand = new Command();
 
-                oCommand.SetProcedure("SC_ContractInvoicePreviewBillingDateGet", CommandQueryType.ecqtExistsInDB);
+                oCommand.SetProcedure("SC_ContractInvoicePreviewBillingDateGet");
                 oCommand.AddID("@vi_ContractID", lContractID);
 
                 if (Connection.ExecuteCommandWithRs(oCommand, out oResults)) 
@@ -727,7 +726,7 @@ namespace DG.EA.BL
             {
                 oCommand = new Command();
 
-                oCommand.SetProcedure("SC_ContractInvoicePreviewBillingGetInitialGroup", CommandQueryType.ecqtCreateInDB);
+                oCommand.SetProcedure("SC_ContractInvoicePreviewBillingGetInitialGroup");
                 oCommand.AddID("@vi_ContractID", lContractID);
                 oCommand.AddDate("@vd_BillingCutoffDate", dtBilling);
 
