@@ -1,6 +1,12 @@
 CREATE TABLE ICAdjustmentCodes (
     AdjustmentCodeID int NOT NULL PRIMARY KEY,
-    AdjustmentCode varchar(255) NULL
+    AdjustmentCode varchar(255) NULL,
+    Description varchar(255) NULL,
+    UseOverrideGLID bit NULL DEFAULT (0),
+    GLID int NULL,
+    UseOverrideDeptID bit NULL DEFAULT (0),
+    DeptID int NULL,
+    Active bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICBarCodePrintList (
@@ -14,7 +20,8 @@ CREATE TABLE ICBarcodeTypeDetails (
     DetailID int NULL,
     BarcodeSegmentID int NULL,
     CharStart int NULL DEFAULT (0),
-    CharEnd int NULL DEFAULT (0)
+    CharEnd int NULL DEFAULT (0),
+    BarcodeSegment varchar(255) NULL
 );
 GO
 CREATE TABLE ICBarcodeTypes (
@@ -28,7 +35,7 @@ CREATE TABLE ICBarcodeTypes (
 );
 GO
 CREATE TABLE ICBins (
-    BinID float NOT NULL PRIMARY KEY,
+    BinID int NOT NULL PRIMARY KEY,
     Bin varchar(255) NULL,
     Description varchar(255) NULL,
     StockTypeID int NULL,
@@ -36,9 +43,10 @@ CREATE TABLE ICBins (
     PickOrder int NULL DEFAULT (0),
     Active bit NULL DEFAULT (0),
     UpdatorID varchar(255) NULL,
-    WarehouseID float NULL DEFAULT (0),
+    WarehouseID int NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    IsDefault int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICCategories (
@@ -57,12 +65,14 @@ GO
 CREATE TABLE ICCostPoolItems (
     AvgCost money NULL DEFAULT (0),
     CostPoolID int NULL,
-    ItemID int NULL
+    ItemID int NULL,
+    Quantity float NULL DEFAULT (0),
+    TotalCost money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICCostPools (
     CostPoolID int NOT NULL PRIMARY KEY,
-    CostPool varchar(255) NULL,
+    CostPool varchar(50) NULL,
     Description varchar(255) NULL,
     WarehouseID int NULL
 );
@@ -88,16 +98,22 @@ CREATE TABLE ICExpenseCodes (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    code varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICInventory (
-    SerialNumber varchar(255) NULL,
+    InventoryID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    SerialNumber varchar(50) NULL,
     Quantity float NULL DEFAULT (0),
     BinID int NULL,
     ItemID int NULL,
-    WarehouseID int NULL
+    WarehouseID int NULL,
+    StockTypeID int NULL,
+    LookupID int NULL,
+    Cost money NULL DEFAULT (0),
+    ReceiptDate datetime NULL,
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICInventoryCodes (
@@ -112,11 +128,20 @@ CREATE TABLE ICInventoryCodes (
     UpdatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    item varchar(255) NULL,
-    expensecodeid int NULL,
-    avgcost money NULL DEFAULT (0),
     OEMNumber varchar(255) NULL,
-    UMID int NULL
+    UMID int NULL,
+    OnHandCost money NULL DEFAULT (0),
+    Ordered float NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    DefectiveQty float NULL DEFAULT (0),
+    UnavailableQty float NULL DEFAULT (0),
+    LastCost money NULL DEFAULT (0),
+    LastCostDate datetime NULL,
+    DBFileHeaderID int NULL,
+    Make varchar(255) NULL,
+    SUMPrice money NULL DEFAULT (0),
+    COUNTPrice int NULL DEFAULT (0),
+    AvailableQty float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICItemBinDefaults (
@@ -132,7 +157,17 @@ CREATE TABLE ICItemBinDefaults (
     Active bit NULL DEFAULT (0),
     ProtectionFlag int NULL DEFAULT (0),
     StockTypeID int NULL,
-    bin varchar(255) NULL
+    OnHandCost money NULL DEFAULT (0),
+    Ordered float NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    DefectiveQty float NULL DEFAULT (0),
+    UnavailableQty float NULL DEFAULT (0),
+    LastCost money NULL DEFAULT (0),
+    LastCostDate datetime NULL,
+    DBFileHeaderID int NULL,
+    Make varchar(255) NULL,
+    SUMPrice money NULL DEFAULT (0),
+    COUNTPrice int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICItemBins (
@@ -152,7 +187,10 @@ CREATE TABLE ICItemContractRates (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    BillCodeDesc varchar(255) NULL,
+    BillingCycleDesc varchar(255) NULL,
+    ServiceHourCodeDesc varchar(255) NULL
 );
 GO
 CREATE TABLE ICItemMaterials (
@@ -178,7 +216,18 @@ CREATE TABLE ICItemPrices (
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    CustomerID int NULL
+    CustomerID int NULL,
+    OnHandCost money NULL DEFAULT (0),
+    Ordered float NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    DefectiveQty float NULL DEFAULT (0),
+    UnavailableQty float NULL DEFAULT (0),
+    LastCost money NULL DEFAULT (0),
+    LastCostDate datetime NULL,
+    DBFileHeaderID int NULL,
+    Make varchar(255) NULL,
+    SUMPrice money NULL DEFAULT (0),
+    COUNTPrice int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICItemRelatedItems (
@@ -188,7 +237,18 @@ CREATE TABLE ICItemRelatedItems (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    OnHandCost money NULL DEFAULT (0),
+    Ordered float NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    DefectiveQty float NULL DEFAULT (0),
+    UnavailableQty float NULL DEFAULT (0),
+    LastCost money NULL DEFAULT (0),
+    LastCostDate datetime NULL,
+    DBFileHeaderID int NULL,
+    Make varchar(255) NULL,
+    SUMPrice money NULL DEFAULT (0),
+    COUNTPrice int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICItems (
@@ -261,7 +321,22 @@ CREATE TABLE ICItems (
     SerialNumberID int NULL,
     PrefVendorID int NULL,
     OnHandQty float NULL DEFAULT (0),
-    EquipmentID int NULL
+    EquipmentID int NULL,
+    OnHandCost money NULL DEFAULT (0),
+    Ordered float NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    DefectiveQty float NULL DEFAULT (0),
+    UnavailableQty float NULL DEFAULT (0),
+    LastCost money NULL DEFAULT (0),
+    LastCostDate datetime NULL,
+    DBFileHeaderID int NULL,
+    Make varchar(255) NULL,
+    SUMPrice money NULL DEFAULT (0),
+    COUNTPrice int NULL DEFAULT (0),
+    BillCodeDesc varchar(255) NULL,
+    BillingCycleDesc varchar(255) NULL,
+    ServiceHourCodeDesc varchar(255) NULL,
+    YieldOverride int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICItemSubstitutes (
@@ -270,7 +345,18 @@ CREATE TABLE ICItemSubstitutes (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    OnHandCost money NULL DEFAULT (0),
+    Ordered float NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    DefectiveQty float NULL DEFAULT (0),
+    UnavailableQty float NULL DEFAULT (0),
+    LastCost money NULL DEFAULT (0),
+    LastCostDate datetime NULL,
+    DBFileHeaderID int NULL,
+    Make varchar(255) NULL,
+    SUMPrice money NULL DEFAULT (0),
+    COUNTPrice int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICItemUnits (
@@ -309,7 +395,25 @@ CREATE TABLE ICItemVendors (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    OnHandCost money NULL DEFAULT (0),
+    Ordered float NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    DefectiveQty float NULL DEFAULT (0),
+    UnavailableQty float NULL DEFAULT (0),
+    LastCost money NULL DEFAULT (0),
+    LastCostDate datetime NULL,
+    DBFileHeaderID int NULL,
+    Make varchar(255) NULL,
+    SUMPrice money NULL DEFAULT (0),
+    COUNTPrice int NULL DEFAULT (0),
+    ItemVendorsCount int NULL DEFAULT (0),
+    VendorItemNumber varchar(255) NULL,
+    DisplayAmount money NULL DEFAULT (0),
+    DetailStatus varchar(255) NULL,
+    DetailStatusID int NULL,
+    SerialNumber varchar(255) NULL,
+    WarehouseBranchID int NULL
 );
 GO
 CREATE TABLE ICItemWarehouses (
@@ -317,17 +421,30 @@ CREATE TABLE ICItemWarehouses (
     StockMin float NULL DEFAULT (0),
     StockMax float NULL DEFAULT (0),
     AllowAutoStockQtyUpdates bit NULL DEFAULT (0),
-    UpdatorID varchar(255) NULL,
+    UpdatorID varchar(50) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     ItemID int NULL,
     WarehouseID int NULL,
-    CreatorID varchar(255) NULL,
+    CreatorID varchar(50) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     OnHandQty float NULL DEFAULT (0),
     StandardQty float NULL DEFAULT (0),
     Allocated float NULL DEFAULT (0),
     TransferAllocated float NULL DEFAULT (0),
-    PendingAllocated float NULL DEFAULT (0)
+    PendingAllocated float NULL DEFAULT (0),
+    OnHandCost money NULL DEFAULT (0),
+    Ordered float NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    DefectiveQty float NULL DEFAULT (0),
+    UnavailableQty float NULL DEFAULT (0),
+    LastCost money NULL DEFAULT (0),
+    LastCostDate datetime NULL,
+    DBFileHeaderID int NULL,
+    Make varchar(255) NULL,
+    SUMPrice money NULL DEFAULT (0),
+    COUNTPrice int NULL DEFAULT (0),
+    TransferOrdered float NULL DEFAULT (0),
+    TransferBackOrdered float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICItemWarranties (
@@ -430,22 +547,48 @@ CREATE TABLE ICJournalDetails (
     IntercompanyGLID int NULL,
     EntryModeFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    BinQty float NULL DEFAULT (0),
+    WarehouseBranchID int NULL,
+    WarehouseDivisionID int NULL,
+    WarehouseBalanceSheetGroupID int NULL,
+    ItemDescription varchar(255) NULL
 );
 GO
 CREATE TABLE ICLayers (
-    LayerID int NOT NULL PRIMARY KEY,
+    LayerID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     Quantity float NULL DEFAULT (0),
     Cost money NULL DEFAULT (0),
     ItemID int NULL,
     CostPoolID int NULL,
     TotalCost money NULL DEFAULT (0),
-    SourceReference varchar(255) NULL
+    SourceReference varchar(50) NULL,
+    Date datetime NULL,
+    SourceTransactionTypeID int NULL
 );
 GO
 CREATE TABLE ICLedger (
-    cnt float NULL DEFAULT (0),
-    ItemID int NULL
+    LedgerID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    ItemID int NULL,
+    WarehouseID int NULL,
+    BinID int NULL,
+    StockTypeID int NULL,
+    SerialNumber varchar(50) NULL,
+    CostPoolID int NULL,
+    Date datetime NULL,
+    Period int NULL DEFAULT (0),
+    TransactionTypeID int NULL,
+    TransactionID int NULL,
+    DetailID int NULL,
+    TransactionNumber varchar(50) NULL,
+    Description varchar(255) NULL,
+    Quantity float NULL DEFAULT (0),
+    Cost money NULL DEFAULT (0),
+    TotalCost money NULL DEFAULT (0),
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICMakeCustomProperties (
@@ -488,7 +631,11 @@ CREATE TABLE ICMfgLabors (
     Rate money NULL DEFAULT (0),
     Amount money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    AdjAmount money NULL DEFAULT (0),
+    Material money NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL
 );
 GO
 CREATE TABLE ICMfgMaterialBins (
@@ -522,7 +669,12 @@ CREATE TABLE ICMfgMaterials (
     OverrideCost bit NULL DEFAULT (0),
     InventoryRemovalCost money NULL DEFAULT (0),
     AssetCostOrBasisRemovalCost money NULL DEFAULT (0),
-    AssetAccumDeprRemovalCost money NULL DEFAULT (0)
+    AssetAccumDeprRemovalCost money NULL DEFAULT (0),
+    AdjAmount money NULL DEFAULT (0),
+    Material money NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    Cost money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICMfgs (
@@ -559,12 +711,18 @@ CREATE TABLE ICMfgs (
     AssetGLID int NULL,
     AccumDeprGLID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    AdjAmount money NULL DEFAULT (0),
+    Material money NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL
 );
 GO
 CREATE TABLE ICModelCategories (
     ModelCategoryID int NOT NULL PRIMARY KEY,
-    ModelCategory varchar(255) NULL
+    ModelCategory varchar(255) NULL,
+    Description varchar(255) NULL,
+    Active bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICModelCustomProperties (
@@ -601,7 +759,8 @@ CREATE TABLE ICModels (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    DBFileHeaderID int NULL
 );
 GO
 CREATE TABLE ICOutCostCodes (
@@ -748,7 +907,20 @@ CREATE TABLE ICSalesCodes (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    OnHandCost money NULL DEFAULT (0),
+    Ordered float NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    DefectiveQty float NULL DEFAULT (0),
+    UnavailableQty float NULL DEFAULT (0),
+    LastCost money NULL DEFAULT (0),
+    LastCostDate datetime NULL,
+    DBFileHeaderID int NULL,
+    Make varchar(255) NULL,
+    SUMPrice money NULL DEFAULT (0),
+    COUNTPrice int NULL DEFAULT (0),
+    AvailableQty float NULL DEFAULT (0),
+    SalesGLIDProtectionTypeID int NULL
 );
 GO
 CREATE TABLE ICSalesServiceLedger (
@@ -766,23 +938,22 @@ CREATE TABLE ICSalesServiceLedgerDetails (
 );
 GO
 CREATE TABLE ICSerialNumbers (
-    SerialNumberID int NOT NULL PRIMARY KEY,
-    SerialNumber varchar(255) NULL,
+    LookupID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    SerialNumber varchar(50) NULL,
     AssetID int NULL,
     Cost money NULL DEFAULT (0),
     ItemID int NULL,
     WarehouseID int NULL,
     BinID int NULL,
-    LookupID int NULL,
-    inventory money NULL DEFAULT (0),
-    EquipmentID int NULL,
-    item varchar(255) NULL,
-    Status varchar(255) NULL,
+    Status varchar(1) NULL,
     GroupReservationID int NULL,
-    SubStatus varchar(255) NULL,
-    LinkedTransactionNumber varchar(255) NULL,
+    SubStatus varchar(1) NULL,
+    LinkedTransactionNumber varchar(50) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    StatusID int NULL
+    StockTypeID int NULL,
+    CreatorID varchar(50) NULL,
+    UpdatorID varchar(50) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICServiceCodes (
@@ -799,7 +970,12 @@ CREATE TABLE ICServiceCodes (
     UpdatorId varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    AvailableQty float NULL DEFAULT (0),
+    RelatedItemID int NULL,
+    ItemDescription varchar(255) NULL,
+    CategoryDescription varchar(255) NULL,
+    ServiceCodeDescription varchar(255) NULL
 );
 GO
 CREATE TABLE ICStockingCodes (
@@ -848,7 +1024,9 @@ CREATE TABLE ICTransactionWarrantyGroups (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    TransactionWarrantyGroupID int NULL
+    TransactionWarrantyGroupID int NULL,
+    Item varchar(255) NULL,
+    Description varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransactionWarrantyVoids (
@@ -858,7 +1036,9 @@ CREATE TABLE ICTransactionWarrantyVoids (
     IsVoid bit NULL DEFAULT (0),
     VoidingReason varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    Item varchar(255) NULL,
+    Description varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransferDetailBins (
@@ -872,7 +1052,10 @@ CREATE TABLE ICTransferDetailBins (
     BalanceSheetGroupID int NULL,
     IntercompanyGLID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    DBranchID int NULL
 );
 GO
 CREATE TABLE ICTransferDetails (
@@ -913,7 +1096,10 @@ CREATE TABLE ICTransferDetails (
     LinkedTransactionNewBinID int NULL,
     LinkedTransactionTransferredTo bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    DBranchID int NULL
 );
 GO
 CREATE TABLE ICTransferOrderDetails (
@@ -1015,7 +1201,10 @@ CREATE TABLE ICTransfers (
     UpdatorID varchar(255) NULL,
     VoidID int NULL,
     AssetID int NULL,
-    LookupID int NULL
+    LookupID int NULL,
+    ItemDesc varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    DBranchID int NULL
 );
 GO
 CREATE TABLE ICUnits (
@@ -1090,12 +1279,27 @@ CREATE TABLE ICWarehouses (
     DefectiveCostPoolID int NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ItemID int NULL
+    ItemID int NULL,
+    AvailableQty float NULL DEFAULT (0),
+    TrackCostsSeparately bit NULL DEFAULT (0),
+    ExcludeFromAvgCost bit NULL DEFAULT (0),
+    ExcludeFromOnHandQty bit NULL DEFAULT (0),
+    ShTrackingConfigID int NULL,
+    TransferOrdered float NULL DEFAULT (0),
+    TransferBackOrdered float NULL DEFAULT (0),
+    SODetailBinQuantity float NULL DEFAULT (0),
+    SODetailBinCanceled float NULL DEFAULT (0),
+    SODetailBinShipped float NULL DEFAULT (0),
+    SODetailBinBackOrdered float NULL DEFAULT (0),
+    WareDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL
 );
 GO
 CREATE TABLE ICWarehouseTypes (
     WarehouseTypeID int NOT NULL PRIMARY KEY,
-    ProtectionFlag int NULL DEFAULT (0)
+    ProtectionFlag int NULL DEFAULT (0),
+    WarehouseType varchar(50) NULL,
+    Description varchar(255) NULL
 );
 GO
 CREATE TABLE ICWarrantyBillingCodes (

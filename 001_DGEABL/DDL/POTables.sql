@@ -33,7 +33,15 @@ CREATE TABLE POOrderDetailBins (
     POID int NULL,
     Disposed float NULL DEFAULT (0),
     Shipped float NULL DEFAULT (0),
-    TransferredAndShipped float NULL DEFAULT (0)
+    TransferredAndShipped float NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    DetDesc varchar(255) NULL,
+    PODET_BRANCHID int NULL,
+    POGLID int NULL,
+    ReceiptDetailBinID int NULL,
+    WHDesc varchar(255) NULL
 );
 GO
 CREATE TABLE POOrderDetails (
@@ -87,7 +95,16 @@ CREATE TABLE POOrderDetails (
     POOrderDetailID int NULL,
     Disposed float NULL DEFAULT (0),
     Transferred float NULL DEFAULT (0),
-    TransferredAndShipped float NULL DEFAULT (0)
+    TransferredAndShipped float NULL DEFAULT (0),
+    VendorConfirmationNumber varchar(255) NULL,
+    DBFileHeaderID int NULL,
+    MaxPOMinor varchar(255) NULL,
+    VendorItemNumber varchar(255) NULL,
+    DisplayAmount money NULL DEFAULT (0),
+    DetailStatus varchar(255) NULL,
+    DetailStatusID int NULL,
+    SerialNumber varchar(255) NULL,
+    WarehouseBranchID int NULL
 );
 GO
 CREATE TABLE POOrderMessages (
@@ -99,7 +116,8 @@ CREATE TABLE POOrderMessages (
     ExpDate datetime NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    CreatorID varchar(255) NULL
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE POOrders (
@@ -179,7 +197,15 @@ CREATE TABLE POOrders (
     Revised bit NULL DEFAULT (0),
     SONumber varchar(255) NULL,
     SOID int NULL,
-    POBranchID int NULL
+    POBranchID int NULL,
+    VendorConfirmationNumber varchar(255) NULL,
+    DBFileHeaderID int NULL,
+    MaxPOMinor varchar(255) NULL,
+    DetDesc varchar(255) NULL,
+    PODET_BRANCHID int NULL,
+    POGLID int NULL,
+    ReceiptDetailBinID int NULL,
+    WHDesc varchar(255) NULL
 );
 GO
 CREATE TABLE POOrderTypes (
@@ -192,7 +218,8 @@ CREATE TABLE POOrderTypes (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    IsSystemType bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE POQOrderDetailBins (
@@ -220,7 +247,13 @@ CREATE TABLE POQOrderDetailBins (
     ItemID int NULL,
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    POQID int NULL
+    POQID int NULL,
+    VendorItemNumber varchar(255) NULL,
+    DisplayAmount money NULL DEFAULT (0),
+    DetailStatus varchar(255) NULL,
+    DetailStatusID int NULL,
+    SerialNumber varchar(255) NULL,
+    WarehouseBranchID int NULL
 );
 GO
 CREATE TABLE POQOrderDetails (
@@ -344,7 +377,9 @@ CREATE TABLE POQOrders (
 GO
 CREATE TABLE POQReceiptDetails (
     POID int NULL,
-    ItemID int NULL
+    ItemID int NULL,
+    SerialNumber varchar(255) NULL,
+    Quantity int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE POQuoteDetails (
@@ -361,7 +396,11 @@ CREATE TABLE POQuoteDetails (
     Stocked bit NULL DEFAULT (0),
     Amount money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    VendorConfirmationNumber varchar(255) NULL,
+    DBFileHeaderID int NULL,
+    MaxPOMinor varchar(255) NULL
 );
 GO
 CREATE TABLE POQuotes (
@@ -397,7 +436,11 @@ CREATE TABLE POQuotes (
     UpdatorID varchar(255) NULL,
     QuoteNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    ItemDesc varchar(255) NULL,
+    VendorConfirmationNumber varchar(255) NULL,
+    DBFileHeaderID int NULL,
+    MaxPOMinor varchar(255) NULL
 );
 GO
 CREATE TABLE POReceiptDetailBins (
@@ -423,7 +466,12 @@ CREATE TABLE POReceiptDetailBins (
     OrigReceiptDetailBinID int NULL,
     Notes varchar(max) NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    DetDesc varchar(255) NULL,
+    PODET_BRANCHID int NULL,
+    POGLID int NULL,
+    ReceiptDetailBinID int NULL,
+    WHDesc varchar(255) NULL
 );
 GO
 CREATE TABLE POReceiptDetailCosts (
@@ -452,7 +500,8 @@ CREATE TABLE POReceiptDetailCosts (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     ReceiptDetailCostID int NULL,
-    Vouchered float NULL DEFAULT (0)
+    Vouchered float NULL DEFAULT (0),
+    WarehouseBranchID int NULL
 );
 GO
 CREATE TABLE POReceiptDetails (
@@ -535,7 +584,20 @@ CREATE TABLE POReceipts (
     NoteFlag int NULL DEFAULT (0),
     Reversal bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    ApplyToInvoiceNumber varchar(255) NULL,
+    VendorMfgNumber varchar(255) NULL,
+    ReceiptQuantity float NULL DEFAULT (0),
+    WarehouseBranchID int NULL,
+    ReceiptAmount money NULL DEFAULT (0),
+    TaxAuthorityDescription varchar(255) NULL,
+    TaxFlagCode varchar(255) NULL,
+    PORDesc varchar(255) NULL,
+    DetDesc varchar(255) NULL,
+    PODET_BRANCHID int NULL,
+    POGLID int NULL,
+    ReceiptDetailBinID int NULL,
+    WHDesc varchar(255) NULL
 );
 GO
 CREATE TABLE POReservations (
@@ -570,7 +632,24 @@ CREATE TABLE POShipmentDetailBins (
     QuantityReversed float NULL DEFAULT (0),
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    QuantityReceived float NULL DEFAULT (0)
+    QuantityReceived float NULL DEFAULT (0),
+    LineNumber varchar(255) NULL,
+    Item varchar(255) NULL,
+    POCanceled float NULL DEFAULT (0),
+    POQuantity float NULL DEFAULT (0),
+    POShipped float NULL DEFAULT (0),
+    POArrived float NULL DEFAULT (0),
+    PODisposed float NULL DEFAULT (0),
+    POTransferred float NULL DEFAULT (0),
+    PODetailBinQty float NULL DEFAULT (0),
+    PODetailBinCanceledQty float NULL DEFAULT (0),
+    PODetailBinShippedQty float NULL DEFAULT (0),
+    POShipmentDetailBinID int NULL,
+    DetDesc varchar(255) NULL,
+    PODET_BRANCHID int NULL,
+    POGLID int NULL,
+    ReceiptDetailBinID int NULL,
+    WHDesc varchar(255) NULL
 );
 GO
 CREATE TABLE POShipmentDetails (
@@ -595,7 +674,15 @@ CREATE TABLE POShipmentDetails (
     IsRTVReturn bit NULL DEFAULT (0),
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    QuantityReceived float NULL DEFAULT (0)
+    QuantityReceived float NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    DetDesc varchar(255) NULL,
+    PODET_BRANCHID int NULL,
+    POGLID int NULL,
+    ReceiptDetailBinID int NULL,
+    WHDesc varchar(255) NULL
 );
 GO
 CREATE TABLE POShipmentDetailSourceLinks (
@@ -614,7 +701,22 @@ CREATE TABLE POShipmentPackages (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    POShipmentPackageID int NULL
+    POShipmentPackageID int NULL,
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    LineNumber varchar(255) NULL,
+    Item varchar(255) NULL,
+    POCanceled float NULL DEFAULT (0),
+    POQuantity float NULL DEFAULT (0),
+    POShipped float NULL DEFAULT (0),
+    POArrived float NULL DEFAULT (0),
+    PODisposed float NULL DEFAULT (0),
+    POTransferred float NULL DEFAULT (0),
+    PODetailBinQty float NULL DEFAULT (0),
+    PODetailBinCanceledQty float NULL DEFAULT (0),
+    PODetailBinShippedQty float NULL DEFAULT (0),
+    POShipmentDetailBinID int NULL
 );
 GO
 CREATE TABLE POShipments (
@@ -647,7 +749,10 @@ CREATE TABLE POShipments (
     FreightCost money NULL DEFAULT (0),
     Weight float NULL DEFAULT (0),
     TransactionTypeID int NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    ItemDesc varchar(255) NULL
 );
 GO
 CREATE TABLE POStatuses (
@@ -659,7 +764,8 @@ CREATE TABLE POStatuses (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    StatusID int NULL
+    StatusID int NULL,
+    IsSystemStatus bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE POVoucherDetailCosts (
@@ -685,7 +791,15 @@ CREATE TABLE POVoucherDetailCosts (
     Quantity float NULL DEFAULT (0),
     Amount money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    ApplyToInvoiceNumber varchar(255) NULL,
+    VendorMfgNumber varchar(255) NULL,
+    ReceiptQuantity float NULL DEFAULT (0),
+    WarehouseBranchID int NULL,
+    ReceiptAmount money NULL DEFAULT (0),
+    TaxAuthorityDescription varchar(255) NULL,
+    TaxFlagCode varchar(255) NULL,
+    PORDesc varchar(255) NULL
 );
 GO
 CREATE TABLE POVoucherDetails (
@@ -735,6 +849,14 @@ CREATE TABLE POVoucherDetails (
     TaxFlag int NULL DEFAULT (0),
     Taxable bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    ApplyToInvoiceNumber varchar(255) NULL,
+    VendorMfgNumber varchar(255) NULL,
+    ReceiptQuantity float NULL DEFAULT (0),
+    WarehouseBranchID int NULL,
+    ReceiptAmount money NULL DEFAULT (0),
+    TaxAuthorityDescription varchar(255) NULL,
+    TaxFlagCode varchar(255) NULL,
+    PORDesc varchar(255) NULL
 );
 GO

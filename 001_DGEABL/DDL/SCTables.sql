@@ -32,7 +32,15 @@ CREATE TABLE SCAccrualContractBaseCycleCharges (
     BaseRatePeriodType float NULL DEFAULT (0),
     AccumulatedCopies float NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    DetailID int NULL,
+    Method int NULL DEFAULT (0),
+    RateIncreaseValue float NULL DEFAULT (0),
+    RoundNoDigits int NULL DEFAULT (0),
+    BeginDate datetime NULL,
+    CycleMethod int NULL DEFAULT (0),
+    BilledBaseAmount money NULL DEFAULT (0),
+    MinBaseFromDate datetime NULL
 );
 GO
 CREATE TABLE SCAccrualContracts (
@@ -212,7 +220,15 @@ CREATE TABLE SCAccruals (
     Batch varchar(255) NULL,
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    VoidID int NULL
+    VoidID int NULL,
+    DetailID int NULL,
+    Method int NULL DEFAULT (0),
+    RateIncreaseValue float NULL DEFAULT (0),
+    RoundNoDigits int NULL DEFAULT (0),
+    BeginDate datetime NULL,
+    CycleMethod int NULL DEFAULT (0),
+    BilledBaseAmount money NULL DEFAULT (0),
+    MinBaseFromDate datetime NULL
 );
 GO
 CREATE TABLE SCAdjustment (
@@ -277,8 +293,7 @@ CREATE TABLE SCBillCodes (
     CurrentRev int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    NoteID int NULL,
-    code varchar(255) NULL
+    NoteID int NULL
 );
 GO
 CREATE TABLE SCBillingAccountCodeIncludes (
@@ -340,7 +355,13 @@ CREATE TABLE SCBillingAccountCodes (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LaborAccountName varchar(255) NULL,
+    LaborDeptName varchar(255) NULL,
+    LaborCostAccountName varchar(255) NULL,
+    LaborCostDeptName varchar(255) NULL,
+    LaborCostAppliedAccountName varchar(255) NULL,
+    LaborCostAppliedDeptName varchar(255) NULL
 );
 GO
 CREATE TABLE SCBillingBases (
@@ -374,7 +395,17 @@ CREATE TABLE SCBillingBases (
     BaseLevel int NULL DEFAULT (0),
     Accrual bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    TotalAmount float NULL DEFAULT (0),
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingContractBaseCycleCharges (
@@ -395,7 +426,16 @@ CREATE TABLE SCBillingContractBaseCycleCharges (
     BaseBillingStartDate datetime NULL,
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    AccrualID int NULL
+    AccrualID int NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingContractMiscChargeCycleCharges (
@@ -412,7 +452,16 @@ CREATE TABLE SCBillingContractMiscChargeCycleCharges (
     ToDate datetime NULL,
     BillWithID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingContractMiscCharges (
@@ -452,7 +501,16 @@ CREATE TABLE SCBillingContractMiscCharges (
     PercentMinimumAmount money NULL DEFAULT (0),
     PercentMaximumAmount money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingContractOverageMinimumDetails (
@@ -483,7 +541,16 @@ CREATE TABLE SCBillingContractOverageMinimumDistributions (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingContractOverageMinimumMeterGroups (
@@ -499,7 +566,16 @@ CREATE TABLE SCBillingContractOverageMinimums (
     InvoiceID int NULL,
     ContractID int NULL,
     ContractDetailID int NULL,
-    MinimumTypeID int NULL
+    MinimumTypeID int NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingContracts (
@@ -575,7 +651,16 @@ CREATE TABLE SCBillingContracts (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    AccrualID int NULL
+    AccrualID int NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingCycles (
@@ -618,7 +703,16 @@ CREATE TABLE SCBillingEquipmentBaseCycleCharges (
     BaseBillingStartDate datetime NULL,
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    AccrualID int NULL
+    AccrualID int NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingEquipmentMiscChargeCycleCharges (
@@ -636,7 +730,16 @@ CREATE TABLE SCBillingEquipmentMiscChargeCycleCharges (
     ToDate datetime NULL,
     BillWithID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingEquipmentMiscCharges (
@@ -678,7 +781,16 @@ CREATE TABLE SCBillingEquipmentMiscCharges (
     PercentMinimumAmount money NULL DEFAULT (0),
     PercentMaximumAmount money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingEquipments (
@@ -735,7 +847,16 @@ CREATE TABLE SCBillingEquipments (
     LeaseDivisionID int NULL,
     LeaseBalanceSheetGroupID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingLaborCodeOverrides (
@@ -802,7 +923,16 @@ CREATE TABLE SCBillingLeases (
     Distribution float NULL DEFAULT (0),
     Accrual bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingMeterBaseCycleCharges (
@@ -824,7 +954,8 @@ CREATE TABLE SCBillingMeterGroupBaseCycleCharges (
     BaseRatePerCopy float NULL DEFAULT (0),
     AccrualMeterGroupID int NULL,
     BaseToDate datetime NULL,
-    NonAdjustedBaseRatePerCopy float NULL DEFAULT (0)
+    NonAdjustedBaseRatePerCopy float NULL DEFAULT (0),
+    SumBilledCoveredCopies float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingMeterGroupOverageCycleCharges (
@@ -877,7 +1008,16 @@ CREATE TABLE SCBillingMeters (
 GO
 CREATE TABLE SCBillingOverages (
     InvoiceID int NULL,
-    ContractDetailID int NULL
+    ContractDetailID int NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingPartsCoverageCodeItemExceptions (
@@ -956,7 +1096,9 @@ CREATE TABLE SCBillingSupplyCoverageCodes (
     CreateDate datetime NULL DEFAULT (GETDATE()),
     ServiceCodeID int NULL,
     IsAllowed bit NULL DEFAULT (0),
-    IsCovered bit NULL DEFAULT (0)
+    IsCovered bit NULL DEFAULT (0),
+    CoverageCode varchar(255) NULL,
+    ID int NULL
 );
 GO
 CREATE TABLE SCBillingSupplyCoverageCodeServiceCodeOptions (
@@ -1061,7 +1203,63 @@ CREATE TABLE SCCalls (
     OnHoldReleaseDate datetime NULL,
     OnHoldReleaserID varchar(255) NULL,
     CancelCodeID int NULL,
-    DBFileHeaderID int NULL
+    DBFileHeaderID int NULL,
+    Cnt int NULL DEFAULT (0),
+    CancelReason varchar(255) NULL,
+    CancelDescription varchar(255) NULL,
+    AddressAttn varchar(255) NULL,
+    LocationTaxCodeID int NULL,
+    LocationTaxExemptCodeID int NULL,
+    LocationTaxable bit NULL DEFAULT (0),
+    LocationTimeZoneCodeID int NULL,
+    LastCallDate datetime NULL,
+    LastCallType varchar(255) NULL,
+    EquipContactPhone varchar(255) NULL,
+    DispatchDate datetime NULL,
+    Dispatcher varchar(255) NULL,
+    DispatcherID varchar(255) NULL,
+    CurrentEquipAddressStreet varchar(255) NULL,
+    CurrentEquipAddressCity varchar(255) NULL,
+    CurrentEquipAddressState varchar(255) NULL,
+    CurrentEquipAddressZip varchar(255) NULL,
+    CurrentEquipAddressCountry varchar(255) NULL,
+    OnHoldCode varchar(255) NULL,
+    EquipItemDescription varchar(255) NULL,
+    EquipMake varchar(255) NULL,
+    EquipModel varchar(255) NULL,
+    EquipLocation varchar(255) NULL,
+    EquipNumber varchar(255) NULL,
+    EquipRemarks varchar(max) NULL,
+    ResponseTime float NULL DEFAULT (0),
+    EquipContact varchar(255) NULL,
+    EquipContactFax varchar(255) NULL,
+    EquipContactEmail varchar(255) NULL,
+    EquipOfficeOpen varchar(255) NULL,
+    EquipOfficeClose varchar(255) NULL,
+    EquipLastServiceMeterDate datetime NULL,
+    EquipLastServiceMeter int NULL DEFAULT (0),
+    EquipLastReadingMeterDate datetime NULL,
+    EquipLastReadingMeter float NULL DEFAULT (0),
+    EquipPMDateDue datetime NULL,
+    EquipPMMeterDue int NULL DEFAULT (0),
+    EquipRequireMeterReading bit NULL DEFAULT (0),
+    EquipBillCodeID int NULL,
+    EquipBranchID int NULL,
+    EquipTimeZoneCodeID int NULL,
+    EquipOnSiteWarehouseID int NULL,
+    Item varchar(255) NULL,
+    EquipWarrantyDate datetime NULL,
+    EquipWarrantyMeter int NULL DEFAULT (0),
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0),
+    QueryAlias varchar(255) NULL
 );
 GO
 CREATE TABLE SCCallStatusTypes (
@@ -1160,7 +1358,23 @@ CREATE TABLE SCContractBaseDistCodeDetails (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     BaseDistCodeDetailTypeID int NULL,
     BillingBranchID int NULL,
-    BillingDivisionID int NULL
+    BillingDivisionID int NULL,
+    BillingAcctNumber varchar(255) NULL,
+    BillingAcctName varchar(255) NULL,
+    BillingDeptNumber varchar(255) NULL,
+    BillingDeptName varchar(255) NULL,
+    BillingDiscAcctNumber varchar(255) NULL,
+    BillingDiscAcctName varchar(255) NULL,
+    AccrualAcctNumber varchar(255) NULL,
+    AccrualAcctName varchar(255) NULL,
+    AccrualDeptNumber varchar(255) NULL,
+    AccrualDeptName varchar(255) NULL,
+    AccrualDiscAcctNumber varchar(255) NULL,
+    AccrualDiscAcctName varchar(255) NULL,
+    BillingBranchName varchar(255) NULL,
+    BillingBranchNumber varchar(255) NULL,
+    BillingDivisionName varchar(255) NULL,
+    BillingDivisionNumber varchar(255) NULL
 );
 GO
 CREATE TABLE SCContractBaseDistCodeDetailTypes (
@@ -1179,7 +1393,8 @@ CREATE TABLE SCContractBaseDistCodes (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     IsCustomDistributionCode bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    Code varchar(255) NULL
 );
 GO
 CREATE TABLE SCContractBillGroups (
@@ -1253,7 +1468,15 @@ CREATE TABLE SCContractDetailMiscCharges (
     UpdatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ContractID int NULL
+    ContractID int NULL,
+    MiscChargeCode varchar(255) NULL,
+    BranchName varchar(255) NULL,
+    BranchNumber varchar(255) NULL,
+    DivisionName varchar(255) NULL,
+    DivisionNumber varchar(255) NULL,
+    BalanceSheetGroupName varchar(255) NULL,
+    BalanceSheetGroupNumber varchar(255) NULL,
+    TaxCode varchar(255) NULL
 );
 GO
 CREATE TABLE SCContractDetailNoteDetails (
@@ -1351,7 +1574,15 @@ CREATE TABLE SCContractDetails (
     UnearnedLeaseBalance money NULL DEFAULT (0),
     UnearnedLeasePostTermBalance money NULL DEFAULT (0),
     LeasePrincipalBalance money NULL DEFAULT (0),
-    ContractMeterGroupID int NULL
+    ContractMeterGroupID int NULL,
+    NoteCount int NULL DEFAULT (0),
+    BillCode varchar(255) NULL,
+    EquipItem varchar(255) NULL,
+    EquipItemID int NULL,
+    EquipItemDescription varchar(255) NULL,
+    BaseBillingCycledThruDate datetime NULL,
+    BaseAccrualCycledThruDate datetime NULL,
+    ParentIndexID int NULL
 );
 GO
 CREATE TABLE SCContractItemLimits (
@@ -1379,7 +1610,9 @@ CREATE TABLE SCContractLeaseDetails (
     ContractLeaseID int NULL,
     EquipmentID int NULL,
     ItemID int NULL,
-    SCContractDetailInstance float NULL DEFAULT (0)
+    SCContractDetailInstance float NULL DEFAULT (0),
+    ItemNumber varchar(255) NULL,
+    LocationName varchar(255) NULL
 );
 GO
 CREATE TABLE SCContractLeases (
@@ -1404,7 +1637,6 @@ CREATE TABLE SCContractLeases (
     BuyoutLeaseID int NULL,
     TerminationDate datetime NULL,
     Purchases money NULL DEFAULT (0),
-    Inventory money NULL DEFAULT (0),
     Notes varchar(max) NULL,
     Locked bit NULL DEFAULT (0),
     Active bit NULL DEFAULT (0),
@@ -1463,7 +1695,12 @@ CREATE TABLE SCContractMiscChargeCodes (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    CodeCount int NULL DEFAULT (0)
+    CodeCount int NULL DEFAULT (0),
+    GLAccountName varchar(255) NULL,
+    GLAccountNumber varchar(255) NULL,
+    DepartmentName varchar(255) NULL,
+    DepartmentNumber varchar(255) NULL,
+    TaxFlagName varchar(255) NULL
 );
 GO
 CREATE TABLE SCContractMiscCharges (
@@ -1700,7 +1937,18 @@ CREATE TABLE SCContracts (
     BaseAccruedThruDate datetime NULL,
     ContractDetailID int NULL,
     Reference varchar(255) NULL,
-    MeterReadingGroupID int NULL
+    MeterReadingGroupID int NULL,
+    AccumCopies int NULL DEFAULT (0),
+    MaxExpCopyReadingDate datetime NULL,
+    BillToName varchar(255) NULL,
+    OvgBillToName varchar(255) NULL,
+    UnearnedLeaseBalance money NULL DEFAULT (0),
+    UnearnedInterestBalance money NULL DEFAULT (0),
+    UnearnedLeasePostTermBalance money NULL DEFAULT (0),
+    DBFileHeaderID int NULL,
+    ServiceHourCodeID int NULL,
+    UseContractMinimum bit NULL DEFAULT (0),
+    IsCustomDistributionCode bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCContractScheduleRates (
@@ -1733,8 +1981,7 @@ GO
 CREATE TABLE SCDispatches (
     CallID int NULL,
     TechnicianID int NULL,
-    ReportLaborID int NULL,
-    canceled float NULL DEFAULT (0)
+    ReportLaborID int NULL
 );
 GO
 CREATE TABLE SCEquipmentBuildDetails (
@@ -1753,7 +2000,11 @@ CREATE TABLE SCEquipmentBuildDetails (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    ItemDescription varchar(255) NULL,
+    EquipmentSN varchar(255) NULL,
+    MakeName varchar(255) NULL,
+    ModelName varchar(255) NULL
 );
 GO
 CREATE TABLE SCEquipmentBuilds (
@@ -1773,12 +2024,18 @@ CREATE TABLE SCEquipmentBuilds (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    ItemDescription varchar(255) NULL,
+    EquipmentSN varchar(255) NULL,
+    MakeName varchar(255) NULL,
+    ModelName varchar(255) NULL
 );
 GO
 CREATE TABLE SCEquipmentConditions (
     SCEquipmentConditionID int NULL,
-    ConditionName varchar(255) NULL
+    ConditionName varchar(255) NULL,
+    Description varchar(255) NULL,
+    IsActive bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCEquipmentHistory (
@@ -1893,7 +2150,30 @@ CREATE TABLE SCEquipments (
     IsMetered bit NULL DEFAULT (0),
     LeaseID int NULL,
     CountOfSerial int NULL DEFAULT (0),
-    LastMeterRequest datetime NULL
+    LastMeterRequest datetime NULL,
+    ModelDesc varchar(255) NULL,
+    MakeDesc varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    ModelIsHost bit NULL DEFAULT (0),
+    ModelIsAccessory bit NULL DEFAULT (0),
+    ModelIsMetered bit NULL DEFAULT (0),
+    CurrentStatusHistoryID int NULL,
+    MostRecentDefaultMeterReadingID int NULL,
+    Condition varchar(255) NULL,
+    MostRecentDefaultMeterReadingDisplay varchar(255) NULL,
+    MostRecentDefaultMeterReadingDate datetime NULL,
+    Warehouse varchar(255) NULL,
+    Bin varchar(255) NULL,
+    ContractBaseDistributionCodeID int NULL,
+    OverageFromDate datetime NULL,
+    OverageToDate datetime NULL,
+    QueryAlias varchar(255) NULL,
+    LookupID int NULL,
+    Status varchar(255) NULL,
+    StatusDesc varchar(255) NULL,
+    Cost money NULL DEFAULT (0),
+    Item varchar(255) NULL,
+    WarehouseID int NULL
 );
 GO
 CREATE TABLE SCEquipmentSubcomponents (
@@ -1906,7 +2186,13 @@ CREATE TABLE SCEquipmentSubcomponents (
     SerialNumber varchar(255) NULL,
     Consumed bit NULL DEFAULT (0),
     Cost money NULL DEFAULT (0),
-    ItemID int NULL
+    ItemID int NULL,
+    EquipmentNumber varchar(255) NULL,
+    Make varchar(255) NULL,
+    Model varchar(255) NULL,
+    Serialized bit NULL DEFAULT (0),
+    SerialID int NULL,
+    ParentEquipmentNumber varchar(255) NULL
 );
 GO
 CREATE TABLE SCExtendedContractTypes (
@@ -1944,7 +2230,10 @@ CREATE TABLE SCLeaseAmortizations (
     LinkID int NULL,
     ExpectedDate datetime NULL,
     ContractLeaseID int NULL,
-    ReceiptID int NULL
+    ReceiptID int NULL,
+    DateCount int NULL DEFAULT (0),
+    InterestLeft money NULL DEFAULT (0),
+    EndBalance money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCLeaseCodes (
@@ -1955,7 +2244,8 @@ CREATE TABLE SCLeaseCodes (
 GO
 CREATE TABLE SCMessageFormat (
     Label varchar(255) NULL,
-    Description varchar(255) NULL
+    Description varchar(255) NULL,
+    QueryAlias varchar(255) NULL
 );
 GO
 CREATE TABLE SCMeterSources (
@@ -2966,7 +3256,53 @@ CREATE TABLE SCQBillings (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     TaxCodeID int NULL,
     DivisionID int NULL,
-    BalanceSheetGroupID int NULL
+    BalanceSheetGroupID int NULL,
+    Cnt int NULL DEFAULT (0),
+    BaseCycleMonths int NULL DEFAULT (0),
+    OverageCycleMonths int NULL DEFAULT (0),
+    IsBaseBillingWithSeparateOvgBillToBilling bit NULL DEFAULT (0),
+    OvgBillToOverageFromDate datetime NULL,
+    OvgBillToOverageToDate datetime NULL,
+    ContractAdjBaseRate money NULL DEFAULT (0),
+    ContractAdjBasePercent float NULL DEFAULT (0),
+    ContractAdjBaseMaximumFee money NULL DEFAULT (0),
+    ContractAdjBaseMinimumFee money NULL DEFAULT (0),
+    ContractAdjOverageRate money NULL DEFAULT (0),
+    ContractAdjOveragePercent float NULL DEFAULT (0),
+    ContractAdjOverageMinimumFee money NULL DEFAULT (0),
+    ContractAdjOverageMaximumFee money NULL DEFAULT (0),
+    UseContractMinimums bit NULL DEFAULT (0),
+    BaseBillingCycleMonths int NULL DEFAULT (0),
+    BaseBillingCycleDays int NULL DEFAULT (0),
+    NonAdjustedBaseAmount money NULL DEFAULT (0),
+    NonAdjustedLeaseAmount money NULL DEFAULT (0),
+    MiscChargeCode varchar(255) NULL,
+    MiscChargeCodeDescription varchar(255) NULL,
+    BillStartDate datetime NULL,
+    EndDate datetime NULL,
+    BillEndDate datetime NULL,
+    PrincipalAmount money NULL DEFAULT (0),
+    InterestAmount money NULL DEFAULT (0),
+    OvgBillToUsedCoveredCopies float NULL DEFAULT (0),
+    CreditRate float NULL DEFAULT (0),
+    RangeEnding float NULL DEFAULT (0),
+    BeginMeterActual float NULL DEFAULT (0),
+    BeginMeterDate datetime NULL,
+    EndMeterActual float NULL DEFAULT (0),
+    EndMeterDate datetime NULL,
+    DifferenceCopies float NULL DEFAULT (0),
+    CreditCopies float NULL DEFAULT (0),
+    OvgBillToCountedCopies float NULL DEFAULT (0),
+    ProrateStartAutoCalculate bit NULL DEFAULT (0),
+    StartCoveredCopies float NULL DEFAULT (0),
+    ProrateStartCoveredCopies float NULL DEFAULT (0),
+    ProrateEndAutoCalculate bit NULL DEFAULT (0),
+    EndCoveredCopies float NULL DEFAULT (0),
+    ProrateEndCoveredCopies float NULL DEFAULT (0),
+    FirstBilledMeterReadingActual float NULL DEFAULT (0),
+    FirstBilledMeterReadingDate datetime NULL,
+    LastBilledMeterReadingActual float NULL DEFAULT (0),
+    LastBilledMeterReadingDate datetime NULL
 );
 GO
 CREATE TABLE SCQBillingTaxDetails (
@@ -3052,7 +3388,11 @@ CREATE TABLE SCQReportLabors (
     LaborGroupID int NULL,
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    ActivityCodeDescription varchar(255) NULL,
+    ReportID int NULL,
+    InterruptCode varchar(255) NULL,
+    IntCodeDesc varchar(255) NULL
 );
 GO
 CREATE TABLE SCQReportMaterialBins (
@@ -3117,7 +3457,26 @@ CREATE TABLE SCQReportMaterials (
     MoveOrderLocation varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    CreatorID varchar(255) NULL
+    CreatorID varchar(255) NULL,
+    Item varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    Serialized bit NULL DEFAULT (0),
+    UsageStatus varchar(255) NULL,
+    InventoryCodeID int NULL,
+    ServiceCodeID int NULL,
+    IsReturnable bit NULL DEFAULT (0),
+    ReportID int NULL,
+    MoveOrderLinkedDetailCount int NULL DEFAULT (0),
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    WarehouseBranchID int NULL,
+    Bin varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    Ordered float NULL DEFAULT (0),
+    Received float NULL DEFAULT (0),
+    LinkedPurchaseOrderExists bit NULL DEFAULT (0),
+    TransferOrdered float NULL DEFAULT (0),
+    LinkedTransferOrderExists bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCQReportMaterialWarranties (
@@ -3212,7 +3571,19 @@ CREATE TABLE SCQReports (
     DelayCodeID int NULL,
     ReCalcNeeded bit NULL DEFAULT (0),
     UpdatorID varchar(255) NULL,
-    CreatorID varchar(255) NULL
+    CreatorID varchar(255) NULL,
+    MiscTaxFlagID int NULL,
+    MiscTaxFlag int NULL DEFAULT (0),
+    TravelTaxFlagID int NULL,
+    TravelTaxFlag int NULL DEFAULT (0),
+    ProblemCode varchar(255) NULL,
+    BypassMeterReadingRequirement bit NULL DEFAULT (0),
+    RepairCode varchar(255) NULL,
+    TaxAuthorityDescription varchar(255) NULL,
+    TaxFlagCode varchar(255) NULL,
+    InvoiceExceptionID int NULL,
+    ItemUnitExceptionID int NULL,
+    TaxFlagExceptionID int NULL
 );
 GO
 CREATE TABLE SCQReportTaxDetails (
@@ -3761,7 +4132,8 @@ CREATE TABLE SCTechnicians (
     HideInEInfo bit NULL DEFAULT (0),
     Remarks varchar(max) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    ShTrackingConfigID int NULL
 );
 GO
 CREATE TABLE SCTerminationCodes (
@@ -3833,7 +4205,20 @@ CREATE TABLE SCWorkOrders (
     CreateDate datetime NULL DEFAULT (GETDATE()),
     InvoiceTo varchar(255) NULL,
     InvoiceMethod int NULL DEFAULT (0),
-    CallID int NULL
+    CallID int NULL,
+    OverageLevel int NULL DEFAULT (0),
+    RemainingInvoices int NULL DEFAULT (0),
+    RecordID int NULL,
+    OldTechWarehouseID int NULL,
+    ReceivedQty float NULL DEFAULT (0),
+    TransferedQty float NULL DEFAULT (0),
+    PicketedQty float NULL DEFAULT (0),
+    PORemainingLink float NULL DEFAULT (0),
+    TORemainingLink float NULL DEFAULT (0),
+    UserName varchar(255) NULL,
+    TechID int NULL,
+    Dispatch datetime NULL,
+    Depart datetime NULL
 );
 GO
 CREATE TABLE SCWorkOrderStatusTypes (

@@ -42,7 +42,13 @@ CREATE TABLE SOFulFillDetailBins (
     IntercompanyGLID int NULL,
     ShippedBinID int NULL,
     ShipQuantityReversed float NULL DEFAULT (0),
-    FulfillDetailBinID int NULL
+    FulfillDetailBinID int NULL,
+    SOLineNumber varchar(255) NULL,
+    Item varchar(255) NULL,
+    SOCanceled float NULL DEFAULT (0),
+    SOBackOrdered float NULL DEFAULT (0),
+    SOQuantity float NULL DEFAULT (0),
+    SOShipped float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOFulFillDetails (
@@ -127,7 +133,13 @@ CREATE TABLE SOFulFillDetails (
     ShipToDetailID int NULL,
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    ShipQuantityReversed float NULL DEFAULT (0)
+    ShipQuantityReversed float NULL DEFAULT (0),
+    LinkedQty float NULL DEFAULT (0),
+    SODetailBinQuantity float NULL DEFAULT (0),
+    SODetailBinCanceled float NULL DEFAULT (0),
+    SODetailBinShipped float NULL DEFAULT (0),
+    SODetailBinBackOrdered float NULL DEFAULT (0),
+    WAREDESC varchar(255) NULL
 );
 GO
 CREATE TABLE SOFulFillDetailSourceLinks (
@@ -137,7 +149,8 @@ CREATE TABLE SOFulFillDetailSourceLinks (
     SourceDetailID int NULL,
     SourceFulFillDetailBinID int NULL,
     ShipQuantityFulfilled float NULL DEFAULT (0),
-    ShipQuantityReversed float NULL DEFAULT (0)
+    ShipQuantityReversed float NULL DEFAULT (0),
+    LinkedQty float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOFulFills (
@@ -181,7 +194,9 @@ CREATE TABLE SOFulFills (
     ShipMethodID int NULL,
     Freight money NULL DEFAULT (0),
     TaxExemptCodeID int NULL,
-    ShipmentID int NULL
+    ShipmentID int NULL,
+    SOShippedAssembledBinStockTypeID int NULL,
+    SOShippedBinStockTypeID int NULL
 );
 GO
 CREATE TABLE SOFulfillsAccrualBases (
@@ -206,7 +221,147 @@ CREATE TABLE SOFulfillsAccrualBases (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    FulfillNumber varchar(255) NULL,
+    CustomerID int NULL,
+    DatePeriod int NULL DEFAULT (0),
+    Period int NULL DEFAULT (0),
+    PONumber varchar(255) NULL,
+    Void bit NULL DEFAULT (0),
+    NoteFlag int NULL DEFAULT (0),
+    OutCostNotes varchar(max) NULL,
+    SendShippingNotifications bit NULL DEFAULT (0),
+    SendShippingNotificationToOrderByContact bit NULL DEFAULT (0),
+    ShippingNotificationAdditionalEmails varchar(255) NULL,
+    DiscountRate float NULL DEFAULT (0),
+    Discount money NULL DEFAULT (0),
+    DueDate datetime NULL,
+    GLID int NULL,
+    ARBranchID int NULL,
+    InvoiceNumber varchar(255) NULL,
+    Type varchar(255) NULL,
+    MailToAttn varchar(255) NULL,
+    MailToAddress varchar(255) NULL,
+    MailToCity varchar(255) NULL,
+    MailToCountry varchar(255) NULL,
+    MailToName varchar(255) NULL,
+    MailToState varchar(255) NULL,
+    MailToZip varchar(255) NULL,
+    Remarks varchar(max) NULL,
+    TermDiscountDate datetime NULL,
+    TermDiscountRate float NULL DEFAULT (0),
+    Total money NULL DEFAULT (0),
+    Tax money NULL DEFAULT (0),
+    Taxable bit NULL DEFAULT (0),
+    ChargeAccountInfo varchar(255) NULL,
+    ReceivablePayableID int NULL,
+    SendContactID int NULL,
+    UserStr1 varchar(255) NULL,
+    UserStr2 varchar(255) NULL,
+    DetailIndex int NULL DEFAULT (0),
+    ShiptoIdentifier varchar(255) NULL,
+    SOID int NULL,
+    CustomerNumber varchar(255) NULL,
+    ShipToName varchar(255) NULL,
+    Attn varchar(255) NULL,
+    Address varchar(255) NULL,
+    City varchar(255) NULL,
+    State varchar(255) NULL,
+    Zip varchar(255) NULL,
+    Country varchar(255) NULL,
+    BranchName varchar(255) NULL,
+    ShipMethodID int NULL,
+    ShipMethod varchar(255) NULL,
+    TaxCodeID int NULL,
+    TaxCode varchar(255) NULL,
+    TaxExemptCodeID int NULL,
+    Freight money NULL DEFAULT (0),
+    FreightTaxFlag int NULL DEFAULT (0),
+    FreightTaxFlagID int NULL,
+    IsDefault bit NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    Bill bit NULL DEFAULT (0),
+    BSABillForServices bit NULL DEFAULT (0),
+    Canceled float NULL DEFAULT (0),
+    ContractDetailLinkFlag int NULL DEFAULT (0),
+    ConvFactor float NULL DEFAULT (0),
+    Cost money NULL DEFAULT (0),
+    UnitCost money NULL DEFAULT (0),
+    LocationNotes varchar(max) NULL,
+    ShipToAttention varchar(255) NULL,
+    Item varchar(255) NULL,
+    StockTypeID int NULL,
+    Price money NULL DEFAULT (0),
+    Quantity float NULL DEFAULT (0),
+    BillQuantity float NULL DEFAULT (0),
+    ShipQuantity float NULL DEFAULT (0),
+    SerialNumber varchar(255) NULL,
+    Serialized bit NULL DEFAULT (0),
+    SONumber varchar(255) NULL,
+    Stocked bit NULL DEFAULT (0),
+    UM varchar(255) NULL,
+    UMID int NULL,
+    PriceSourceID int NULL,
+    SystemComputedPrice money NULL DEFAULT (0),
+    OutCostRate float NULL DEFAULT (0),
+    CalculatedOutCost money NULL DEFAULT (0),
+    OutCost money NULL DEFAULT (0),
+    OutCostExtended money NULL DEFAULT (0),
+    UseBaseOutCost bit NULL DEFAULT (0),
+    OverrideOutCost bit NULL DEFAULT (0),
+    IsReturn bit NULL DEFAULT (0),
+    ISRMAReturn bit NULL DEFAULT (0),
+    SerialNumberWasAllocated bit NULL DEFAULT (0),
+    Notes varchar(max) NULL,
+    RollUpPrice bit NULL DEFAULT (0),
+    Hidden bit NULL DEFAULT (0),
+    SortOrder int NULL DEFAULT (0),
+    Depth int NULL DEFAULT (0),
+    LineNumber varchar(255) NULL,
+    KitComponentQuantity float NULL DEFAULT (0),
+    KitComponentWeighting float NULL DEFAULT (0),
+    DisplayPrice money NULL DEFAULT (0),
+    TrackKitDiscount bit NULL DEFAULT (0),
+    ShipToIndex int NULL DEFAULT (0),
+    FulfillDetailBinID int NULL,
+    WarehouseID int NULL,
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    BinID int NULL,
+    Bin varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    SODetailBinID int NULL,
+    SODetailBinQty float NULL DEFAULT (0),
+    SODetailBinBackOrderedQty float NULL DEFAULT (0),
+    SODetailBinCanceledQty float NULL DEFAULT (0),
+    ReturnCodeID int NULL,
+    OverriddenCost bit NULL DEFAULT (0),
+    ReturnCost money NULL DEFAULT (0),
+    OrigCost money NULL DEFAULT (0),
+    OrigVendorID int NULL,
+    OrigReceiptDetailBinID int NULL,
+    OrigReceiptCost money NULL DEFAULT (0),
+    OrigFulfillDetailBinID int NULL,
+    AppliedFulfillDetailBinID int NULL,
+    OrigReportMaterialBinID int NULL,
+    AppliedReportMaterialBinID int NULL,
+    QuantityReversed float NULL DEFAULT (0),
+    TaxAuthorityID int NULL,
+    TaxFlags int NULL DEFAULT (0),
+    DetailType int NULL DEFAULT (0),
+    TaxAuthorityDescription varchar(255) NULL,
+    TaxFlagCode varchar(255) NULL,
+    Rate float NULL DEFAULT (0),
+    InvoiceExceptionID int NULL,
+    ItemUnitExceptionID int NULL,
+    TaxFlagExceptionID int NULL,
+    Taxed money NULL DEFAULT (0),
+    NonTaxed money NULL DEFAULT (0),
+    Category varchar(255) NULL,
+    CategoryID int NULL,
+    AgentNumber varchar(255) NULL,
+    PrefFullName varchar(255) NULL,
+    SalesRepID int NULL
 );
 GO
 CREATE TABLE SOFulfillShipTos (
@@ -245,7 +400,18 @@ CREATE TABLE SOOrderCategories (
     DetailID int NULL,
     CategoryID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    Total money NULL DEFAULT (0),
+    BilledFreight money NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    ReceivedDate datetime NULL,
+    FulfillID int NULL,
+    SourceDetailID int NULL,
+    SourceFulfillID int NULL,
+    SourceFulFillDetailBinID int NULL,
+    ShipQuantityFulfilled float NULL DEFAULT (0),
+    ShipQuantityReversed float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOOrderChargeTransactions (
@@ -284,7 +450,28 @@ CREATE TABLE SOOrderDetailBins (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    Shipped float NULL DEFAULT (0)
+    Shipped float NULL DEFAULT (0),
+    Stocked bit NULL DEFAULT (0),
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    WarehouseTypeID int NULL,
+    Bin varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    BinStockTypeID int NULL,
+    BinQuantity float NULL DEFAULT (0),
+    SOBinQuantity float NULL DEFAULT (0),
+    SOBinCanceled float NULL DEFAULT (0),
+    SOBinFulfilled float NULL DEFAULT (0),
+    SOBinShipped float NULL DEFAULT (0),
+    SOBinBackOrdered float NULL DEFAULT (0),
+    BinNotes varchar(max) NULL,
+    WarehouseBranchID int NULL,
+    Fulfilled float NULL DEFAULT (0),
+    SODetailBinQuantity float NULL DEFAULT (0),
+    SODetailBinCanceled float NULL DEFAULT (0),
+    SODetailBinShipped float NULL DEFAULT (0),
+    SODetailBinBackOrdered float NULL DEFAULT (0),
+    WAREDESC varchar(255) NULL
 );
 GO
 CREATE TABLE SOOrderDetails (
@@ -358,7 +545,25 @@ CREATE TABLE SOOrderDetails (
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Ratio float NULL DEFAULT (0),
-    Shipped float NULL DEFAULT (0)
+    Shipped float NULL DEFAULT (0),
+    Total money NULL DEFAULT (0),
+    BilledFreight money NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    ReceivedDate datetime NULL,
+    StockingCode varchar(255) NULL,
+    Picketed float NULL DEFAULT (0),
+    Received float NULL DEFAULT (0),
+    LinkedPurchaseOrderExists bit NULL DEFAULT (0),
+    TransferOrdered float NULL DEFAULT (0),
+    Transfered float NULL DEFAULT (0),
+    LinkedTransferOrderExists bit NULL DEFAULT (0),
+    DefaultAssembledBinID int NULL,
+    DetailStatus varchar(255) NULL,
+    Amount money NULL DEFAULT (0),
+    Billed float NULL DEFAULT (0),
+    SODBranchName varchar(255) NULL,
+    ShipToAttention varchar(255) NULL
 );
 GO
 CREATE TABLE SOOrders (
@@ -436,7 +641,73 @@ CREATE TABLE SOOrders (
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     ResponseCalcOverrideDate datetime NULL,
-    required bit NULL DEFAULT (0)
+    ShipToID int NULL,
+    ShipToNumber varchar(255) NULL,
+    GroupTypeID int NULL,
+    DetailGroupID varchar(255) NULL,
+    Serialized bit NULL DEFAULT (0),
+    BinQuantity float NULL DEFAULT (0),
+    GroupIndex int NULL DEFAULT (0),
+    GroupNumber varchar(255) NULL,
+    IsReturn bit NULL DEFAULT (0),
+    IsRMAReturn bit NULL DEFAULT (0),
+    ItemID int NULL,
+    Item varchar(255) NULL,
+    SOBackOrdered float NULL DEFAULT (0),
+    SOCanceled float NULL DEFAULT (0),
+    SOShipped float NULL DEFAULT (0),
+    SOFulfilled float NULL DEFAULT (0),
+    SOQuantity float NULL DEFAULT (0),
+    SOOrderCanceled float NULL DEFAULT (0),
+    SOOrderShipped float NULL DEFAULT (0),
+    SOOrderFulfilled float NULL DEFAULT (0),
+    SOOrderBilled float NULL DEFAULT (0),
+    SOOrderPreBilled float NULL DEFAULT (0),
+    SOOrderQuantity float NULL DEFAULT (0),
+    SerialNumber varchar(255) NULL,
+    WarehouseTypeID int NULL,
+    SODetailBinID int NULL,
+    Quantity float NULL DEFAULT (0),
+    UMID int NULL,
+    UM varchar(255) NULL,
+    Price money NULL DEFAULT (0),
+    Discount float NULL DEFAULT (0),
+    TaxFlagID int NULL,
+    TaxFlag int NULL DEFAULT (0),
+    ContractDetailLinkFlag int NULL DEFAULT (0),
+    LocationNotes varchar(max) NULL,
+    BSABillForServices bit NULL DEFAULT (0),
+    Bill bit NULL DEFAULT (0),
+    ConvFactor float NULL DEFAULT (0),
+    Stocked bit NULL DEFAULT (0),
+    BackOrdered float NULL DEFAULT (0),
+    PriceSourceID int NULL,
+    SystemComputedPrice money NULL DEFAULT (0),
+    OutCostRate float NULL DEFAULT (0),
+    UseBaseOutCost bit NULL DEFAULT (0),
+    CalculatedOutCost money NULL DEFAULT (0),
+    OutCost money NULL DEFAULT (0),
+    OverrideOutCost bit NULL DEFAULT (0),
+    UnitCost money NULL DEFAULT (0),
+    Cost money NULL DEFAULT (0),
+    StandardQty float NULL DEFAULT (0),
+    StockTypeID int NULL,
+    Notes varchar(max) NULL,
+    RollUpPrice bit NULL DEFAULT (0),
+    Hidden bit NULL DEFAULT (0),
+    SortOrder int NULL DEFAULT (0),
+    Depth int NULL DEFAULT (0),
+    LineNumber varchar(255) NULL,
+    ParentKitID int NULL,
+    DisplayPrice money NULL DEFAULT (0),
+    KitComponentQuantity float NULL DEFAULT (0),
+    KitComponentWeighting float NULL DEFAULT (0),
+    TrackKitDiscount bit NULL DEFAULT (0),
+    Total money NULL DEFAULT (0),
+    BilledFreight money NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    ReceivedDate datetime NULL
 );
 GO
 CREATE TABLE SOOrderSalesReps (
@@ -444,7 +715,12 @@ CREATE TABLE SOOrderSalesReps (
     DetailID int NULL,
     SalesRepID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    Total money NULL DEFAULT (0),
+    BilledFreight money NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    ReceivedDate datetime NULL
 );
 GO
 CREATE TABLE SOOrderTaxDetails (
@@ -478,7 +754,8 @@ CREATE TABLE SOOrderTypes (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    IsSystemType bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOOrderUserFields (
@@ -494,7 +771,12 @@ CREATE TABLE SOPickets (
 );
 GO
 CREATE TABLE SOQOrderDetails (
-    SOID int NULL
+    SOID int NULL,
+    SODetailBinQuantity float NULL DEFAULT (0),
+    SODetailBinCanceled float NULL DEFAULT (0),
+    SODetailBinShipped float NULL DEFAULT (0),
+    SODetailBinBackOrdered float NULL DEFAULT (0),
+    WAREDESC varchar(255) NULL
 );
 GO
 CREATE TABLE SOQuoteDetails (
@@ -526,7 +808,12 @@ CREATE TABLE SOQuoteDetails (
     ShipToContactID int NULL,
     LineNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    ShipToAttention varchar(255) NULL,
+    TaxAuthorityDescription varchar(255) NULL,
+    TaxFlagCode varchar(255) NULL,
+    SaveMe bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOQuotes (
@@ -580,7 +867,12 @@ CREATE TABLE SOQuotes (
     ShippingNotificationAdditionalEmails varchar(255) NULL,
     QuoteNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    ItemDesc varchar(255) NULL,
+    ShipToAttention varchar(255) NULL,
+    TaxAuthorityDescription varchar(255) NULL,
+    TaxFlagCode varchar(255) NULL,
+    SaveMe bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOQuoteTaxDetails (
@@ -612,7 +904,8 @@ CREATE TABLE SOShipDetailBins (
     SODetailBinCanceled float NULL DEFAULT (0),
     SODetailBinID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL
+    UpdatorID varchar(255) NULL,
+    ShipQuantity float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOShipmentPackages (
@@ -623,7 +916,12 @@ CREATE TABLE SOShipmentPackages (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ShipmentPackageID int NULL
+    ShipmentPackageID int NULL,
+    SODetailBinQuantity float NULL DEFAULT (0),
+    SODetailBinCanceled float NULL DEFAULT (0),
+    SODetailBinShipped float NULL DEFAULT (0),
+    SODetailBinBackOrdered float NULL DEFAULT (0),
+    WAREDESC varchar(255) NULL
 );
 GO
 CREATE TABLE SOShipments (
@@ -669,6 +967,7 @@ CREATE TABLE SOStatuses (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    IsSystemStatus bit NULL DEFAULT (0)
 );
 GO
