@@ -1,12 +1,16 @@
 CREATE TABLE ICAdjustmentCodes (
-    AdjustmentCodeID int NOT NULL PRIMARY KEY,
+    AdjustmentCodeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     AdjustmentCode varchar(255) NULL,
     Description varchar(255) NULL,
     UseOverrideGLID bit NULL DEFAULT (0),
     GLID int NULL,
     UseOverrideDeptID bit NULL DEFAULT (0),
     DeptID int NULL,
-    Active bit NULL DEFAULT (0)
+    Active bit NULL DEFAULT (0),
+    CreatorID varchar(50) NULL,
+    UpdatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICBarCodePrintList (
@@ -101,6 +105,13 @@ CREATE TABLE ICExpenseCodes (
     LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
+CREATE TABLE ICGroupReservations (
+    GroupReservationID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    TransactionTypeID int NULL,
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
+);
+GO
 CREATE TABLE ICInventory (
     InventoryID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     SerialNumber varchar(50) NULL,
@@ -167,7 +178,10 @@ CREATE TABLE ICItemBinDefaults (
     DBFileHeaderID int NULL,
     Make varchar(255) NULL,
     SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0)
+    COUNTPrice int NULL DEFAULT (0),
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL
 );
 GO
 CREATE TABLE ICItemBins (
@@ -201,7 +215,9 @@ CREATE TABLE ICItemMaterials (
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    UM varchar(255) NULL
+    UM varchar(255) NULL,
+    Item varchar(255) NULL,
+    Description varchar(255) NULL
 );
 GO
 CREATE TABLE ICItemPrices (
@@ -209,7 +225,7 @@ CREATE TABLE ICItemPrices (
     PriceLevelID int NULL,
     Quantity float NULL DEFAULT (0),
     Method varchar(255) NULL,
-    Price float NULL DEFAULT (0),
+    Price money NULL DEFAULT (0),
     StartDate datetime NULL,
     EndDate datetime NULL,
     CreatorID varchar(255) NULL,
@@ -227,7 +243,16 @@ CREATE TABLE ICItemPrices (
     DBFileHeaderID int NULL,
     Make varchar(255) NULL,
     SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0)
+    COUNTPrice int NULL DEFAULT (0),
+    ItemPriceID int NULL,
+    PriceLevel varchar(255) NULL,
+    Description varchar(255) NULL,
+    CodeDescription varchar(255) NULL,
+    DefPrice bit NULL DEFAULT (0),
+    HierarchyLevel int NULL DEFAULT (0),
+    MasterBasePriceLevelID int NULL,
+    MasterBasePriceLevel varchar(255) NULL,
+    MasterBasePriceLevelDesc varchar(255) NULL
 );
 GO
 CREATE TABLE ICItemRelatedItems (
@@ -356,7 +381,9 @@ CREATE TABLE ICItemSubstitutes (
     DBFileHeaderID int NULL,
     Make varchar(255) NULL,
     SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0)
+    COUNTPrice int NULL DEFAULT (0),
+    Item varchar(255) NULL,
+    Description varchar(255) NULL
 );
 GO
 CREATE TABLE ICItemUnits (
@@ -366,7 +393,9 @@ CREATE TABLE ICItemUnits (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    TextID varchar(255) NULL,
+    Description varchar(255) NULL
 );
 GO
 CREATE TABLE ICItemVendorMfgNumbers (
@@ -511,6 +540,7 @@ CREATE TABLE ICJournal (
 );
 GO
 CREATE TABLE ICJournalDetailBins (
+    JournalDetailBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     JournalID int NULL,
     DetailID int NULL,
     WarehouseID int NULL,
@@ -611,6 +641,7 @@ CREATE TABLE ICMakes (
 );
 GO
 CREATE TABLE ICMfgBins (
+    MfgBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     MfgID int NULL,
     WarehouseID int NULL,
     BinID int NULL,
@@ -639,6 +670,7 @@ CREATE TABLE ICMfgLabors (
 );
 GO
 CREATE TABLE ICMfgMaterialBins (
+    MfgMaterialBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     MfgID int NULL,
     DetailID int NULL,
     WarehouseID int NULL,
@@ -719,10 +751,14 @@ CREATE TABLE ICMfgs (
 );
 GO
 CREATE TABLE ICModelCategories (
-    ModelCategoryID int NOT NULL PRIMARY KEY,
+    ModelCategoryID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ModelCategory varchar(255) NULL,
     Description varchar(255) NULL,
-    Active bit NULL DEFAULT (0)
+    Active bit NULL DEFAULT (0),
+    CreatorID varchar(50) NULL,
+    UpdatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICModelCustomProperties (
@@ -801,7 +837,17 @@ CREATE TABLE ICPhysicalInventory (
 );
 GO
 CREATE TABLE ICPickets (
-    PicketNumber varchar(255) NULL
+    PicketID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    PicketNumber varchar(15) NULL,
+    TOID int NULL,
+    WarehouseID int NULL,
+    Batch varchar(15) NULL,
+    Date datetime NULL,
+    Status varchar(2) NULL,
+    CreatorID varchar(50) NULL,
+    UpdatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICQOrders (
@@ -856,7 +902,7 @@ CREATE TABLE ICQTransferOrders (
     LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
-CREATE TABLE ICRequestDetails (
+CREATE TABLE icrequestdetails (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Canceled float NULL DEFAULT (0),
@@ -865,7 +911,20 @@ CREATE TABLE ICRequestDetails (
     Picketed float NULL DEFAULT (0),
     TransferOrdered float NULL DEFAULT (0),
     PurchaseOrdered float NULL DEFAULT (0),
-    RequestID int NULL
+    RequestID int NULL,
+    DetailID int NULL,
+    ItemID int NULL,
+    Item varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    UM varchar(255) NULL,
+    WarehouseID int NULL,
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    BinID int NULL,
+    Bin varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    OnHandQty float NULL DEFAULT (0),
+    RequestDetailID int NULL
 );
 GO
 CREATE TABLE ICRequests (
@@ -887,9 +946,18 @@ CREATE TABLE ICReservations (
     CreatorID varchar(255) NULL
 );
 GO
-CREATE TABLE ICReturnCodes (
-    ReturnCodeID int NOT NULL PRIMARY KEY,
-    Description varchar(255) NULL
+CREATE TABLE icreturncodes (
+    ReturnCodeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Description varchar(50) NULL,
+    ReturnCode varchar(15) NULL,
+    StockTypeID int NULL,
+    AllowCostOverride bit NULL DEFAULT (0),
+    Active bit NULL DEFAULT (0),
+    CostingTypeFlag int NULL DEFAULT (0),
+    CreatorID varchar(50) NULL,
+    UpdatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICSalesCodes (
@@ -1042,6 +1110,7 @@ CREATE TABLE ICTransactionWarrantyVoids (
 );
 GO
 CREATE TABLE ICTransferDetailBins (
+    TransferDetailBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     TransferID int NULL,
     DetailID int NULL,
     WarehouseID int NULL,
@@ -1123,7 +1192,14 @@ CREATE TABLE ICTransferOrderDetails (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
-    TOID int NULL
+    TOID int NULL,
+    Item varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    Bin varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    OnHandQty float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICTransferOrderReservations (
@@ -1170,7 +1246,8 @@ CREATE TABLE ICTransferOrders (
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    DetailID int NULL
+    DetailID int NULL,
+    PicketID int NULL
 );
 GO
 CREATE TABLE ICTransfers (
@@ -1292,6 +1369,7 @@ CREATE TABLE ICWarehouses (
     SODetailBinShipped float NULL DEFAULT (0),
     SODetailBinBackOrdered float NULL DEFAULT (0),
     WareDesc varchar(255) NULL,
+    WarehouseBranchID int NULL,
     BinDesc varchar(255) NULL
 );
 GO
@@ -1405,4 +1483,9 @@ GO
 CREATE TABLE ICWorkOrders (
     WorkOrderID int NOT NULL PRIMARY KEY
 );
+GO
+INSERT INTO ICCostPools (CostPoolID, CostPool, Description, WarehouseID) VALUES (1, 'Default', 'Default cost pool', NULL);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (1, 'Standard', 'Standard inventory', 1);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (2, 'Defective', 'Defective inventory', 2);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (3, 'Unavailable', 'Unavailable inventory', 4);
 GO

@@ -41,7 +41,8 @@ CREATE TABLE POOrderDetailBins (
     PODET_BRANCHID int NULL,
     POGLID int NULL,
     ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL
+    WHDesc varchar(255) NULL,
+    Transferred float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE POOrderDetails (

@@ -32,15 +32,7 @@ CREATE TABLE SCAccrualContractBaseCycleCharges (
     BaseRatePeriodType float NULL DEFAULT (0),
     AccumulatedCopies float NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    DetailID int NULL,
-    Method int NULL DEFAULT (0),
-    RateIncreaseValue float NULL DEFAULT (0),
-    RoundNoDigits int NULL DEFAULT (0),
-    BeginDate datetime NULL,
-    CycleMethod int NULL DEFAULT (0),
-    BilledBaseAmount money NULL DEFAULT (0),
-    MinBaseFromDate datetime NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE SCAccrualContracts (
@@ -220,15 +212,7 @@ CREATE TABLE SCAccruals (
     Batch varchar(255) NULL,
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    VoidID int NULL,
-    DetailID int NULL,
-    Method int NULL DEFAULT (0),
-    RateIncreaseValue float NULL DEFAULT (0),
-    RoundNoDigits int NULL DEFAULT (0),
-    BeginDate datetime NULL,
-    CycleMethod int NULL DEFAULT (0),
-    BilledBaseAmount money NULL DEFAULT (0),
-    MinBaseFromDate datetime NULL
+    VoidID int NULL
 );
 GO
 CREATE TABLE SCAdjustment (
@@ -396,7 +380,6 @@ CREATE TABLE SCBillingBases (
     Accrual bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    TotalAmount float NULL DEFAULT (0),
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
     RecordID int NULL,
@@ -435,7 +418,15 @@ CREATE TABLE SCBillingContractBaseCycleCharges (
     TransferedQty float NULL DEFAULT (0),
     PicketedQty float NULL DEFAULT (0),
     PORemainingLink float NULL DEFAULT (0),
-    TORemainingLink float NULL DEFAULT (0)
+    TORemainingLink float NULL DEFAULT (0),
+    EstCopies float NULL DEFAULT (0),
+    BilledAmount money NULL DEFAULT (0),
+    BilledMonths int NULL DEFAULT (0),
+    BilledDays int NULL DEFAULT (0),
+    UseAccrueToDays bit NULL DEFAULT (0),
+    UseBilledDays bit NULL DEFAULT (0),
+    AccrueToMonths int NULL DEFAULT (0),
+    AccrueToDays int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCBillingContractMiscChargeCycleCharges (
@@ -652,6 +643,7 @@ CREATE TABLE SCBillingContracts (
     UpdatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     AccrualID int NULL,
+    TotalAmount float NULL DEFAULT (0),
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
     RecordID int NULL,
@@ -660,7 +652,15 @@ CREATE TABLE SCBillingContracts (
     TransferedQty float NULL DEFAULT (0),
     PicketedQty float NULL DEFAULT (0),
     PORemainingLink float NULL DEFAULT (0),
-    TORemainingLink float NULL DEFAULT (0)
+    TORemainingLink float NULL DEFAULT (0),
+    DetailID int NULL,
+    Method int NULL DEFAULT (0),
+    RateIncreaseValue float NULL DEFAULT (0),
+    RoundNoDigits int NULL DEFAULT (0),
+    BeginDate datetime NULL,
+    CycleMethod int NULL DEFAULT (0),
+    BilledBaseAmount money NULL DEFAULT (0),
+    MinBaseFromDate datetime NULL
 );
 GO
 CREATE TABLE SCBillingCycles (
@@ -1264,7 +1264,7 @@ CREATE TABLE SCCalls (
 GO
 CREATE TABLE SCCallStatusTypes (
     TypeID int NULL,
-    Type int NULL DEFAULT (0),
+    Type varchar(255) NULL,
     Description varchar(255) NULL
 );
 GO
@@ -1393,8 +1393,7 @@ CREATE TABLE SCContractBaseDistCodes (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     IsCustomDistributionCode bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE()),
-    Code varchar(255) NULL
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractBillGroups (
@@ -1437,7 +1436,15 @@ CREATE TABLE SCContractDetailMeters (
     ContractMeterGroupID int NULL,
     MeterID int NULL,
     ContractDetailID int NULL,
-    ContractID int NULL
+    ContractID int NULL,
+    EquipmentID int NULL,
+    ExpectedMonthlyVolume float NULL DEFAULT (0),
+    TargetMonthlyVolume float NULL DEFAULT (0),
+    ActualMonthlyVolume float NULL DEFAULT (0),
+    MeterType varchar(255) NULL,
+    SequentialMeter bit NULL DEFAULT (0),
+    Active bit NULL DEFAULT (0),
+    ContractDetailIndex int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCContractDetailMiscCharges (
@@ -1573,7 +1580,7 @@ CREATE TABLE SCContractDetails (
     UnearnedInterestBalance money NULL DEFAULT (0),
     UnearnedLeaseBalance money NULL DEFAULT (0),
     UnearnedLeasePostTermBalance money NULL DEFAULT (0),
-    LeasePrincipalBalance money NULL DEFAULT (0),
+    LeasePrincipalBalance float NULL DEFAULT (0),
     ContractMeterGroupID int NULL,
     NoteCount int NULL DEFAULT (0),
     BillCode varchar(255) NULL,
@@ -1673,7 +1680,39 @@ CREATE TABLE SCContractMeterGroups (
     ContractMeterGroup varchar(255) NULL,
     UnearnedBalance money NULL DEFAULT (0),
     BillMeterGroupBaseAmount bit NULL DEFAULT (0),
-    ContractDetailID int NULL
+    ContractDetailID int NULL,
+    Description varchar(255) NULL,
+    ApplyToExpiration bit NULL DEFAULT (0),
+    OverageTypeID int NULL,
+    BaseDistributionCodeID int NULL,
+    BilledCoveredCopiesBalance float NULL DEFAULT (0),
+    BilledCoveredCopiesBalanceAdjustment float NULL DEFAULT (0),
+    NextCoveredCopies float NULL DEFAULT (0),
+    NextCoveredCopiesDate datetime NULL,
+    CoveredCopiesPer int NULL DEFAULT (0),
+    BaseRatePerCopy float NULL DEFAULT (0),
+    RoundBaseAmountDigits int NULL DEFAULT (0),
+    OverageMethodID int NULL,
+    ContractOverageType varchar(255) NULL,
+    BaseDistributionCode varchar(255) NULL,
+    UseOverages bit NULL DEFAULT (0),
+    OvgRateScheduleIsRenewalType bit NULL DEFAULT (0),
+    OvgRateScheduleStartDate datetime NULL,
+    OvgRateScheduleStartDateType int NULL DEFAULT (0),
+    NextOvgIncreaseDate datetime NULL,
+    NextOvgScheduleDetailID int NULL,
+    BaseRateScheduleIsRenewalType bit NULL DEFAULT (0),
+    BaseRateScheduleStartDate datetime NULL,
+    BaseRateScheduleStartDateType int NULL DEFAULT (0),
+    NextBaseIncreaseDate datetime NULL,
+    NextBaseScheduleDetailID int NULL,
+    CoveredCopies float NULL DEFAULT (0),
+    CreditRate float NULL DEFAULT (0),
+    MeterCount int NULL DEFAULT (0),
+    OverageBilledThruDateInitial datetime NULL,
+    ApplyToMinimumBilling bit NULL DEFAULT (0),
+    IsCustomDistributionCodeForBase bit NULL DEFAULT (0),
+    IsCustomDistributionCodeForOverage bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCContractMiscChargeCodes (
@@ -1754,7 +1793,8 @@ GO
 CREATE TABLE SCContractOverageTypes (
     ContractOverageTypeID int NOT NULL PRIMARY KEY,
     ContractOverageType varchar(255) NULL,
-    IsCustomDistributionCode bit NULL DEFAULT (0)
+    IsCustomDistributionCode bit NULL DEFAULT (0),
+    Code varchar(255) NULL
 );
 GO
 CREATE TABLE SCContracts (
@@ -1874,10 +1914,10 @@ CREATE TABLE SCContracts (
     LeaseSchedule varchar(255) NULL,
     BaseRateScheduleIsRenewalType bit NULL DEFAULT (0),
     BaseRateScheduleStartDate datetime NULL,
-    BaseRateScheduleStartDateType bit NULL DEFAULT (0),
+    BaseRateScheduleStartDateType int NULL DEFAULT (0),
     MGBaseRateScheduleIsRenewalType bit NULL DEFAULT (0),
     MGBaseRateScheduleStartDate datetime NULL,
-    MGBaseRateScheduleStartDateType bit NULL DEFAULT (0),
+    MGBaseRateScheduleStartDateType int NULL DEFAULT (0),
     OvgRateScheduleIsRenewalType bit NULL DEFAULT (0),
     OvgRateScheduleStartDate datetime NULL,
     OvgRateScheduleStartDateType int NULL DEFAULT (0),
@@ -1948,7 +1988,31 @@ CREATE TABLE SCContracts (
     DBFileHeaderID int NULL,
     ServiceHourCodeID int NULL,
     UseContractMinimum bit NULL DEFAULT (0),
-    IsCustomDistributionCode bit NULL DEFAULT (0)
+    IsCustomDistributionCode bit NULL DEFAULT (0),
+    ContractMeterGroupID int NULL,
+    ContractMeterGroupIndex int NULL DEFAULT (0),
+    EquipmentID int NULL,
+    MeterID int NULL,
+    MeterType varchar(255) NULL,
+    ExpectedMonthlyVolume float NULL DEFAULT (0),
+    TargetMonthlyVolume float NULL DEFAULT (0),
+    ActualMonthlyVolume float NULL DEFAULT (0),
+    StartCoveredCopies float NULL DEFAULT (0),
+    ProrateStartAutoCalculate bit NULL DEFAULT (0),
+    ProrateStartCoveredCopies float NULL DEFAULT (0),
+    EndCoveredCopies float NULL DEFAULT (0),
+    ProrateEndAutoCalculate bit NULL DEFAULT (0),
+    ProrateEndCoveredCopies float NULL DEFAULT (0),
+    BilledCoveredCopiesBalance float NULL DEFAULT (0),
+    BilledCoveredCopiesBalanceAdjustment float NULL DEFAULT (0),
+    UnearnedCoveredCopiesBalance float NULL DEFAULT (0),
+    StartCoveredCopiesHasBeenSet bit NULL DEFAULT (0),
+    EndCoveredCopiesHasBeenSet bit NULL DEFAULT (0),
+    SequentialMeter bit NULL DEFAULT (0),
+    ContractDetailIndex int NULL DEFAULT (0),
+    OverageDetailID int NULL,
+    RangeEnding float NULL DEFAULT (0),
+    Rate float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCContractScheduleRates (
@@ -2182,7 +2246,7 @@ CREATE TABLE SCEquipmentSubcomponents (
     SubcomponentID int NULL,
     ParentEquipmentID int NULL,
     Permanent bit NULL DEFAULT (0),
-    Quantity float NULL DEFAULT (0),
+    Quantity int NULL DEFAULT (0),
     SerialNumber varchar(255) NULL,
     Consumed bit NULL DEFAULT (0),
     Cost money NULL DEFAULT (0),
@@ -2293,6 +2357,7 @@ CREATE TABLE SCPriorities (
     PriorityID int NOT NULL PRIMARY KEY,
     Priority varchar(255) NULL,
     Description varchar(255) NULL,
+    Rank int NULL DEFAULT (0),
     Color int NULL DEFAULT (0),
     Active bit NULL DEFAULT (0),
     UpdatorID varchar(255) NULL,
@@ -2699,7 +2764,7 @@ CREATE TABLE SCQBillingContractOverageMinimumDistributions (
     CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
-CREATE TABLE SCQBillingContractOverageMinimumMeterGroups (
+CREATE TABLE scqbillingcontractoverageminimummetergroups (
     BillingID int NULL,
     ContractID int NULL,
     DetailID int NULL,
@@ -2707,7 +2772,7 @@ CREATE TABLE SCQBillingContractOverageMinimumMeterGroups (
     MeterGroupID int NULL
 );
 GO
-CREATE TABLE SCQBillingContractOverageMinimums (
+CREATE TABLE scqbillingcontractoverageminimums (
     BillingID int NULL,
     ContractID int NULL,
     ContractDetailID int NULL,
@@ -2817,7 +2882,8 @@ CREATE TABLE SCQBillingContracts (
     OverageAmount money NULL DEFAULT (0),
     ContractAdjBaseAmount money NULL DEFAULT (0),
     ContractAdjOverageAmount money NULL DEFAULT (0),
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    Cnt int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCQBillingEquipmentBaseCycleCharges (
@@ -3257,7 +3323,6 @@ CREATE TABLE SCQBillings (
     TaxCodeID int NULL,
     DivisionID int NULL,
     BalanceSheetGroupID int NULL,
-    Cnt int NULL DEFAULT (0),
     BaseCycleMonths int NULL DEFAULT (0),
     OverageCycleMonths int NULL DEFAULT (0),
     IsBaseBillingWithSeparateOvgBillToBilling bit NULL DEFAULT (0),

@@ -48,7 +48,15 @@ CREATE TABLE SOFulFillDetailBins (
     SOCanceled float NULL DEFAULT (0),
     SOBackOrdered float NULL DEFAULT (0),
     SOQuantity float NULL DEFAULT (0),
-    SOShipped float NULL DEFAULT (0)
+    SOShipped float NULL DEFAULT (0),
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    Bin varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    SODetailBinQty float NULL DEFAULT (0),
+    SODetailBinBackOrderedQty float NULL DEFAULT (0),
+    SODetailBinCanceledQty float NULL DEFAULT (0),
+    Cost money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOFulFillDetails (
@@ -516,7 +524,7 @@ CREATE TABLE SOOrderDetails (
     SystemComputedPrice money NULL DEFAULT (0),
     IsReturn bit NULL DEFAULT (0),
     IsRMAReturn bit NULL DEFAULT (0),
-    OutCostRate float NULL DEFAULT (0),
+    OutCostRate money NULL DEFAULT (0),
     CalculatedOutCost money NULL DEFAULT (0),
     OutCost money NULL DEFAULT (0),
     OutCostExtended money NULL DEFAULT (0),
@@ -895,7 +903,7 @@ CREATE TABLE SOQuoteTaxDetails (
     UpdatorID varchar(255) NULL
 );
 GO
-CREATE TABLE SOShipDetailBins (
+CREATE TABLE soshipdetailbins (
     DetailID int NULL,
     ShipmentID int NULL,
     WarehouseID int NULL,
@@ -905,7 +913,37 @@ CREATE TABLE SOShipDetailBins (
     SODetailBinID int NULL,
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    ShipQuantity float NULL DEFAULT (0)
+    ShipQuantity float NULL DEFAULT (0),
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    Bin varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    StockTypeID int NULL,
+    ShippedBinID int NULL,
+    ConvFactor float NULL DEFAULT (0),
+    Notes varchar(max) NULL,
+    ReturnCodeID int NULL,
+    OverriddenCost bit NULL DEFAULT (0),
+    ReturnCost money NULL DEFAULT (0),
+    OrigCost money NULL DEFAULT (0),
+    OrigVendorID int NULL,
+    OrigReceiptDetailBinID int NULL,
+    OrigReceiptCost money NULL DEFAULT (0),
+    OrigFulfillDetailBinID int NULL,
+    OrigReportMaterialBinID int NULL,
+    OutCost money NULL DEFAULT (0),
+    CalculatedOutCost money NULL DEFAULT (0),
+    OverrideOutCost bit NULL DEFAULT (0),
+    BranchID int NULL,
+    DivisionID int NULL,
+    BalanceSheetGroupID int NULL,
+    SODetailBinQty float NULL DEFAULT (0),
+    SODetailBinCanceledQty float NULL DEFAULT (0),
+    SODetailBinBackOrderedQty float NULL DEFAULT (0),
+    SODetailBinShippedQty float NULL DEFAULT (0),
+    ShipQuantityFulFilled float NULL DEFAULT (0),
+    ShipQuantityReversed float NULL DEFAULT (0),
+    FulFillDetailBinID int NULL
 );
 GO
 CREATE TABLE SOShipmentPackages (

@@ -1,0 +1,1 @@
+-- IC_ComputePrice: nothing in this code calls this procedure.

@@ -1,0 +1,1 @@
+-- IC_Issue: nothing in this code calls this procedure.

@@ -1,0 +1,1 @@
+-- IC_PostMfgHelper: nothing in this code calls this procedure.

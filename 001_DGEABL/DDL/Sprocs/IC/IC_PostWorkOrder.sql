@@ -1,0 +1,1 @@
+-- IC_PostWorkOrder: nothing in this code calls this procedure.

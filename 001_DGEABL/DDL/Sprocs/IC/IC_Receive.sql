@@ -1,0 +1,1 @@
+-- IC_Receive: nothing in this code calls this procedure.
