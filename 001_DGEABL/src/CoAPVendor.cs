@@ -1,7 +1,6 @@
 using DG.DB;
 using DG.DB.Utils;
 using static DG.Utils.Consts;
-using DG.Environment;
 using DG.Exceptions;
 using DG.Utils;
 
@@ -12,6 +11,7 @@ using System.Text;
 
 namespace DG.EA.BL
 {	
+    using DG.Environment;
     /// <summary>
     /// Business object for Purchase Order Vendors (AP Vendors)
     /// </summary>
@@ -185,7 +185,7 @@ namespace DG.EA.BL
                 if (_oTGProperties == null & !_bCreateTGPropertiesCalled)
                 {
                     oTG = new CoTG();
-                    _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.EA.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, TrackingConfigID, (int)DG.EA.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
+                    _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, TrackingConfigID, (int)DG.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
                     if (_oTGProperties != null)
                     {
                         _oTGProperties.Parent = this;
@@ -231,7 +231,7 @@ namespace DG.EA.BL
                         if (_oTGProperties.TrackingConfigID != _lDefaultConfigID)
                         {
                             oTG = new CoTG();
-                            _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.EA.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, value, (int)DG.EA.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
+                            _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, value, (int)DG.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
                             if (_oTGProperties != null)
                             {
                                 _oTGProperties.Parent = this;
@@ -242,7 +242,7 @@ namespace DG.EA.BL
                     else
                     {
                         oTG = new CoTG();
-                        _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.EA.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, value, (int)DG.EA.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
+                        _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, TrackingValueGroupID, value, (int)DG.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
                         if (_oTGProperties != null)
                         {
                             _oTGProperties.Parent = this;
@@ -256,7 +256,7 @@ namespace DG.EA.BL
                     // values from the old configuration are not carried across. Parent is not set
                     // on this path; Save sets it before saving.
                     oTG = new CoTG();
-                    _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.EA.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, DG.DB.Utils.Basic.IDNull, value, (int)DG.EA.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
+                    _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, DG.DB.Utils.Basic.IDNull, value, (int)DG.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
                 }
             }
         }
@@ -1226,7 +1226,7 @@ namespace DG.EA.BL
 				Connection.BeginTrans("CoAPVendor.Merge", ref blnInTrans);
 
 				objCommand = new DG.DB.Command();
-				objCommand.SetProcedure("AP_Vendors_Merge", (int)Command.CommandType.WithResults);
+				objCommand.SetProcedure("AP_Vendors_Merge");
 				objCommand.AddID("@vi_MergeID", lMergeID);
 				objCommand.AddID("@vi_MergeIntoID", lMergeIntoID);
 				objCommand.AddBool("@vb_VerifyMode", bVerifyMode);

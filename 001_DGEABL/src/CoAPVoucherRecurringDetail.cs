@@ -5,11 +5,10 @@ using DG.Resources;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 using DG.Exceptions;
 
-using DG.Loaders;
 using DG.Utils;
 
 namespace DG.EA.BL

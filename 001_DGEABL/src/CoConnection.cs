@@ -5,9 +5,7 @@ namespace DG.EA.BL
     using System.Collections.Generic;
     using DG.DB;
     using DG.DB.Utils;
-    using DG.Exceptions;
     using DG.Utils;
-    using DG.EA.DB;
     using DG.Environment;
     using static DG.DB.Utils.Core;
     using Collections = System.Collections;  // for SortedList

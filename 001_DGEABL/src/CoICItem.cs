@@ -9,7 +9,6 @@ using DG.Environment;
 using DG.Utils;
 using DG.Utils.Conversion;
 using static DG.Utils.Consts;
-using cc = DG.EA.Client.Common;
 
 namespace DG.EA.BL
 {

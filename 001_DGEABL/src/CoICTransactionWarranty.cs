@@ -5,9 +5,6 @@ namespace DG.EA.BL
 	using DG;
 	using DG.DB.Utils;
 	using DG.EA;
-	using DG.EA.Utils;
-	using DG.EA.Environment;
-	using DG.EA.Interfaces;
 	using DG.Environment;
 	using System.Data;
 	using DG.DB;

@@ -2,12 +2,9 @@ using System;
 using System.Runtime.InteropServices;
 
 using DG.DB;
-using DG.EA.IF;
-using DG.Entities;
 using DG.DB.Utils;
 using DG.Environment;
 using DG.Utils;
-using DG.SC.BL;
 
 // CoSCAccrualEquipment_NET.CoSCAccrualEquipment
 namespace DG.EA.BL

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.DAL;
-using DG.EA.Common;
 using DG.Utils;
 
 namespace DG.EA.BL

@@ -9,12 +9,12 @@ using DG.Resources;
 using DG.Utils;
 using DG.Utils.Obsolete;
 using DG.Utils.Obsolete.Conversion;
-using DG.Environment;
-using DG.Environment.eAutomate;
+using static DG.Environment.eAutomate;
 using DG.Exceptions;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 	[ProgId("CoSCCall_NET.CoSCCall")]
 	public class CoSCCall : CoObject, DG.Utils.ICoCollectable
 	{

@@ -1,11 +1,7 @@
 using System;
 using DG.DB.Utils;
-using DG.DB.Utils.DataAlias;
-using DG.DBI;
 using DG.EA;
 using DG.EA.BL;
-using DG.EA.DAL;
-using DG.ThreeTier.BLL;
 using DG.Utils;
 using static DG.Utils.Consts;
 using System.Xml.Xsl;

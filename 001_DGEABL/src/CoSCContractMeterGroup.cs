@@ -3,7 +3,6 @@ using System.Data;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.EA.Consts;
 
 namespace DG.EA.BL
 {

@@ -2,13 +2,10 @@ using System;
 using System.Runtime.InteropServices;
 
 using DG.DB;
-using DG.EA.DB;
-using DG.EA.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Obsolete.Conversion;
 
-using CoDBUtilities;
 
 namespace DG.EA.BL
 {

@@ -1,6 +1,4 @@
-using DG.API;
 using DG.DB;
-using DG.EA.Utils.Business;
 
 namespace DG.EA.BL
 {

@@ -1,7 +1,5 @@
-using DG.DataAccess.EA;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 using DG.Utils;
 using DG.Utils.Conversion;
 using System;
@@ -10,11 +8,10 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.Text;
 using Newtonsoft.Json;
-using DG.Data.Finance.ValueObjects;
-using DG.Data.Finance.DataAccessObjects;
 
 namespace DG.EA.BL
 {
+	using DG.Environment;
 
 	/// <summary>
 	/// Fulfillment object

@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Security;
-using DG.EA.RSRCT;
 
 namespace DG.EA.BL
 {

@@ -3,14 +3,8 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;  
 using DG.Utils;
-using DG.EA.DataLayer.DataObjects;
 using DG.EA.DataLayer.BusinessObjects;
-using DG.Settings;
 using DG.Environment;
-using DG.Context;
-using DG.DB.Interfaces;
-using DG.Settings.Interfaces;
-using DG.Context.Interfaces;
 
 
 namespace DG.EA.BL

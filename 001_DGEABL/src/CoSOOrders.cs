@@ -2,11 +2,8 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.EA.DataLayer.DataObjects;
 using DG.EA.DataLayer.BusinessObjects;
-using DG.Settings;
 using DG.Environment;
-using DG.Context;
 
 
 

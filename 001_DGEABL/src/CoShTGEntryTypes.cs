@@ -1,14 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
-using DG.CCP;
-using DG.CCP.Interface;
 using DG.DB;
-using DG.DB.Enums;
-using DG.DB.Interfaces;
 using DG.DB.Utils;
 using static DG.Utils.Consts;
 using DG.Utils;
-using DG.UTL;
 
 namespace DG.EA.BL
 {

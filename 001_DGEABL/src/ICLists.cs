@@ -1,10 +1,7 @@
 using System.Linq;
 using DG.EA.BL;
-using DG.EA.DAL;
-using DG.Environment;
 using DG.Utils.Obsolete;
 using DG.Utils.Obsolete.Conversion;
-using frmReports = DG.EA.BL.Reporting;
 using DG.DB;
 using DG.DB.Utils;
 using System.Text;
@@ -14,6 +11,7 @@ using Microsoft.VisualBasic;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// Keeps jobs, inventory, expense, equipment, category, adjustment, make and model codes and
     /// physical-count rows. Each public method wraps its writes in one transaction named after the

@@ -3,15 +3,12 @@ using System.Collections.Generic;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Libraries;
 
 using static DG.Environment.Common;
 
 using DG.Common;
 using DG.Common.Diagnostics;
 
-using coshDBUTL.Enums;
-using coshLBI.Enums;
 
 using DG.Utils;
 using DG.Resources;

@@ -2,11 +2,8 @@ using System;
 using DG.DB;
 using DG.Utils;
 using DG.DB.Utils;
-using DG.DGCUtils;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using DG.DB.Utils.Basic;
-using DG.DB.ADO;
 
 namespace DG.EA.BL
 {

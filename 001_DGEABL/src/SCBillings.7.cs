@@ -1,30 +1,9 @@
-using DG.DataBridge.AI.Internal;
 using DG.DB;
-using DG.DB.Sources;
 using DG.DB.Utils;
 using DG.EA.BL;
-using DG.EA.MAActivity;
-using DG.EA.MAActivityThread;
-using DG.EA.MASite;
-using DG.EA.MASiteAccountMap;
-using DG.EA.MProductCategory;
-using DG.EA.MProductSubCategory;
-using DG.EA.MProductUnitOfMeasure;
-using DG.Services;
-using DG.Services.AI.Abstract;
-using DG.SystemCore;
-using DG.SystemCore.LBC;
-using DG.SystemCore.UTILS;
 using DG.Utils;
 using Newtonsoft.Json.Linq;
-using SFTP;
-using SFTP.ListingJsonExport;
-using SFTP.ReceiveStatusJsonExport;
-using SFTP.StatusJsonExport;
 using System;
-using static DG.DB.GeneratedExtendableIE;
-using static DG.DB.GeneratedExtendableMA;
-using static DG.EA.BL.GeneratedExtendableIE;
 
 namespace DG.EA.BL
 {

@@ -5,22 +5,13 @@ using DG;
 using DG.Utils;
 using DG.Resources;
 
-using DG.Application;
-using DG.BL;
 using DG.DB.Utils;
-using coshDBUTL;
-using CoSHApplicationBase;
 
 using DG.DB;
 
-using coshEABL;
-using coshLBI;
-using shEACL;
 using DG.Exceptions;
-using shCOMM;
 
 using Newtonsoft.Json.Linq;
-using shUTL;
 
 namespace DG.EA.BL
 {

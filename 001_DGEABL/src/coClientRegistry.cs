@@ -2,11 +2,8 @@ using System;
 using Microsoft.Win32;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Utils.Consts;
-using DG.DB.Utils.Datatypes;
 using DG.Utils.Obsolete.Conversion;
 using static DG.DB.Utils.Core;
-using CoDBUtilities;
 
 namespace DG.EA.BL
 {

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using DG.EA.DL;
 using DG.DB;
 using DG.DB.Utils;
-using DG.ClientData;
-using DG.Collections;
-using DG.ClientData.Structured;
-using DG.Data.FixedSize;
 using DG.Resources;
 using DG.Utils;
 using DG.Exceptions;
@@ -1832,7 +1827,7 @@ namespace DG.EA.BL
       }
 
       // Post the receipt through the stored procedure
-      cmd.SetProcedure("PO_PostReceipt", Command.cmOptions.WithRecordSet);
+      cmd.SetProcedure("PO_PostReceipt");
       cmd.AddInt("@vi_ReceiptID", lDocID);
 
         // The receipt is posted inside the transaction, so a posting failure rolls back the whole
@@ -1862,7 +1857,7 @@ namespace DG.EA.BL
     // ------------------------------------------------
     // EXECUTE THE POSTING ROUTINE TO THE INVENTORY
     cmd = new Command();
-    cmd.SetProcedure("IC_PostTransactionLinks", Command.cmOptions.NoRecordSet);
+    cmd.SetProcedure("IC_PostTransactionLinks");
     cmd.AddInt("@vi_ReceiptID", lDocID);
     cmd.AddInt("@vi_TransferID", -1);
 

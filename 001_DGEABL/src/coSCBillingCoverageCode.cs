@@ -4,19 +4,17 @@ using System.Linq;
 using System.Text;
 using System.Data;
 
-using DG.Environment;
 using DG.DB;
-using DG.DB.Exceptions;
 using DG.DB.Utils;
 
 using DG.Utils;
 
-using DG.EA.DAL;
 using DG.EA.BL;
 
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     /// <summary>
     /// The ProgId keeps this class reachable from COM callers by that name.
     /// </summary>

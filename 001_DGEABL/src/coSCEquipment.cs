@@ -5,18 +5,15 @@ using DG.Utils;
 using DG.DB;
 using System.Data;
 using DG.DB.Utils;
-using DG.EA.BL.US.OLD;
-using DG.EA.COM;
-using DG.Environment;
 using System.Runtime.InteropServices;
-using CoXMBI = DG.EA.BL.US;
 using Microsoft.Win32.SafeHandles;
 using System.Data.Common;
 
 namespace DG.EA.BL
 {
+    using DG.Environment;
     [ProgId("CoSCEquipment_NET.CoSCEquipment")]
-    public class CoSCEquipment : DG.EA.COM.ITGParent, CoObject, DG.Utils.ICoCollectable, IMergeable
+    public class CoSCEquipment : ITGParent, CoObject, DG.Utils.ICoCollectable, IMergeable
     {
         #region Native Attributes
         int _lEquipmentID = Basic.IDNull;
@@ -614,15 +611,15 @@ namespace DG.EA.BL
         /// Built at most once per instance, and a null result is retried on the next access. The
         /// flag is set only on success, which is what makes Save persist these properties.
         /// </summary>
-        public DG.EA.COM.CoShTGEntryTypes TGProperties
+        public CoShTGEntryTypes TGProperties
         {
             get
             {
-                COM.CoTG oTG = null;
+                CoTG oTG = null;
 
                 if (_oTGProperties == null && !_bCreateTGPropertiesCalled)
                 {
-                    oTG = new COM.CoTG();
+                    oTG = new CoTG();
                     _oTGProperties = oTG.CreateEntryType(3, Consts.DialogOpenMode.Edit, 500, TrackingValueGroupID, TrackingConfigID, 4, _lEquipmentID, Basic.IDNull, null, this);
                     if (_oTGProperties != null)
                     {
@@ -657,7 +654,7 @@ namespace DG.EA.BL
             // stored values belong to the old config.
             set
             {
-                COM.CoTG oTG = null;
+                CoTG oTG = null;
                 if (value == Basic.IDNull)
                 {
                     _oTGProperties = null;
@@ -669,21 +666,21 @@ namespace DG.EA.BL
                     {
                         if (_oTGProperties.TrackingConfigID != _lDefaultConfigID)
                         {
-                            oTG = new COM.CoTG();
+                            oTG = new CoTG();
                             _oTGProperties = oTG.CreateEntryType(3, Consts.DialogOpenMode.Edit, 500, TrackingValueGroupID, value, 4, _lEquipmentID, Basic.IDNull, null, this);
                             if (_oTGProperties != null) _oTGProperties.Parent = this;
                         }
                     }
                     else
                     {
-                        oTG = new COM.CoTG();
+                        oTG = new CoTG();
                         _oTGProperties = oTG.CreateEntryType(3, Consts.DialogOpenMode.Edit, 500, TrackingValueGroupID, value, 4, _lEquipmentID, Basic.IDNull, null, this);
                         if (_oTGProperties != null) _oTGProperties.Parent = this;
                     }
                 }
                 else
                 {
-                    oTG = new COM.CoTG();
+                    oTG = new CoTG();
                     _oTGProperties = oTG.CreateEntryType(3, Consts.DialogOpenMode.Edit, 500, Basic.IDNull, value, 4, _lEquipmentID, Basic.IDNull, null, this);
                 }
                 oTG = null;
@@ -1166,7 +1163,7 @@ namespace DG.EA.BL
         public CoShTGEntryTypes TGHistoryProperties(int lEntryType_ID, int lHistoryID, bool bDisableGenericNodeCheck)
         {
             CoShTGEntryTypes result = null;
-            COM.CoTG oTG = null;
+            CoTG oTG = null;
             int lTrackingValueGroupID = Basic.IDNull;
 
             if (lHistoryID != Basic.IDNull)
@@ -1178,7 +1175,7 @@ namespace DG.EA.BL
             }
             if (_oTGHistoryProperties == null && !_bCreateTGHistoryPropertiesCalled)
             {
-                oTG = new COM.CoTG();
+                oTG = new CoTG();
                 if (lEntryType_ID == Basic.IDNull && lHistoryID == Basic.IDNull)
                 {
                     _oTGHistoryProperties = null;
@@ -1567,7 +1564,7 @@ namespace DG.EA.BL
             bool bTransStarted = false;
             Results oRs = null;
             bool bNoDups = false;
-            COM.CoTG oTG;
+            CoTG oTG;
             CoSCEquipmentSubComponent oSubComponent = null;
             bool bNewEquipmentRecord = false;
             SQLStatement oSqlStatement = null;
@@ -1848,7 +1845,7 @@ namespace DG.EA.BL
                     }
                     else
                     {
-                        oTG = new COM.CoTG();
+                        oTG = new CoTG();
                         oTG.UpdateTrackingConfigLink(Basic.IDNull, _lEquipmentID, 4);
                         oTG = null;
                     }
