@@ -2,9 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.EA.BL.MultiPart;
-using DG.EA.BL.ParentDetail;
-using DG.EA.BL.ParentDetail.Generic;
 using DG.Utils;
 
 namespace DG.EA.BL {

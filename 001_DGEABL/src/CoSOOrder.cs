@@ -9,6 +9,7 @@ using DG.EA.BL.Sales.mappers;
 using DG.EA.BL.Sales.ports;
 using DG.EA.BL.Sales.Services;
 using DG.EA.BL.Sales.adapters.queries;
+using DG.EA.DataLayer.BusinessObjects;
 
 namespace DG.EA.BL
 {
