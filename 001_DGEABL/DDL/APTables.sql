@@ -542,3 +542,16 @@ CREATE TABLE APQVoucherARTaxDetails (
 	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
+CREATE TABLE APVendorCustomProperties (
+	VendorCustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	VendorID int NULL,
+	ShAttributeID int NULL,
+	IDVal int NULL,
+	TextVal varchar(max) NULL,
+	Required bit NULL DEFAULT (0),
+	CreatorID varchar(255) NULL,
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
+);
+GO

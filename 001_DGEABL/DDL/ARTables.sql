@@ -327,9 +327,8 @@ CREATE TABLE ARCustomerContact (
 );
 GO
 CREATE TABLE ARCustomerCustomProperties (
-	CustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	CustomerCustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	CustomerID int NULL,
-	ShTrackingGroupID int NULL,
 	ShAttributeID int NULL,
 	IDVal int NULL,
 	TextVal varchar(max) NULL,
@@ -838,7 +837,9 @@ CREATE TABLE ARQFinChargeDetails (
 	DoFinCharges bit NULL DEFAULT (1),
 	Notes varchar(max) NULL,
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ARQFinChargeDetailDistributions (
@@ -856,6 +857,12 @@ CREATE TABLE ARQFinChargeDetailDistributions (
 	BranchID int NULL,
 	DivisionID int NULL,
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
+GO
+INSERT INTO ARChargeMethods (ChargeMethodID, ChargeMethod) VALUES (1, 'Charge Account');
+INSERT INTO ARMerchantServices (MerchantServiceID, MerchantService, MerchantServiceFileName, ConfigureClass, ProcessClass, AccountTypeFlag) VALUES (1, 'Sage', 'CCPInterface', 'Sage', 'Sage', 3);
+INSERT INTO ARCCVaults (CCVaultID, CCVaultName, CCVaultFileName, ConfigureClass, AccountTypeFlag) VALUES (1, 'Sage', 'CCPInterface', 'Sage', 3);
 GO

@@ -61,3 +61,37 @@ CREATE TABLE DBFileLinkTypes (
 	DisplayColumnName varchar(255) NULL
 );
 GO
+CREATE TABLE DBFileRevisions (
+	DBFileRevisionID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	DBFileID int NULL,
+	Revision int NULL,
+	DBFileContentID int NULL,
+	Filename varchar(255) NULL,
+	UploadComputer varchar(255) NULL,
+	UploadPath varchar(255) NULL,
+	FileSize int NULL,
+	NetworkFilePath varchar(255) NULL,
+	CreatorID varchar(255) NULL,
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
+);
+GO
+SET IDENTITY_INSERT DBFileHeader ON;
+INSERT INTO DBFileHeader (DBFileHeaderID, NumAttachments, Description) VALUES (1, 0, 'No attachments');
+SET IDENTITY_INSERT DBFileHeader OFF;
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (2, 'Service Call', 'SCCalls', 'CallID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (3, 'Vendor', 'APVendors', 'VendorID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (4, 'Customer', 'ARCustomers', 'CustomerID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (5, 'Model', 'ICModels', 'ModelID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (6, 'Item', 'ICItems', 'ItemID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (7, 'Contract', 'SCContracts', 'ContractID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (8, 'Equipment', 'SCEquipments', 'EquipmentID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (9, 'Warranty Code', 'ICWarrantyCodes', 'WarrantyCodeID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (10, 'PO Receipt', 'POOrders', 'POID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (11, 'Sales Order', 'SOOrders', 'SOID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (12, 'Contract Lease', 'SCContractLeases', 'ContractLeaseID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (13, 'RMA', 'SOOrders', 'SOID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (14, 'Return to Vendor', 'POOrders', 'POID');
+INSERT INTO DBFileLinkTypes (DBFileLinkTypeID, LinkType, TableName, IDColumnName) VALUES (15, 'General Journal', 'GLJournal', 'JournalID');
+GO

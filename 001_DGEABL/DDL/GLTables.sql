@@ -23,9 +23,8 @@ CREATE TABLE GLAccounts (
 );
 GO
 CREATE TABLE GLAccountCustomProperties (
-	CustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	AccountCustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	AccountID int NULL,
-	ShTrackingGroupID int NULL,
 	ShAttributeID int NULL,
 	IDVal int NULL,
 	TextVal varchar(max) NULL,
@@ -507,4 +506,25 @@ CREATE TABLE GLQAssetJournalDetailDists (
 	UpdatorID varchar(255) NULL,
 	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
+GO
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (1, 'Cash', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (2, 'Accounts Receivable', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (3, 'Inventory', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (4, 'Other Current Asset', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (5, 'Fixed Asset', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (6, 'Accumulated Depreciation', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (7, 'Other Asset', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (8, 'Accounts Payable', 'L');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (9, 'Other Current Liability', 'L');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (10, 'Sales Tax Payable', 'L');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (11, 'Long Term Liability', 'L');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (12, 'Equity', 'Q');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (13, 'Capital Stock', 'Q');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (14, 'Retained Earnings', 'Q');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (15, 'Dividends', 'D');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (16, 'Revenue', 'R');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (17, 'Other Income', 'R');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (18, 'Cost of Sales', 'E');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (19, 'Expense', 'E');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (20, 'Other Expense', 'E');
 GO

@@ -48,44 +48,6 @@ CREATE TABLE SHAgentUnavailableHistory (
 	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
-CREATE TABLE ShAttributeGroups (
-	ShAttributeID int NULL,
-	ShTrackingGroupID int NULL
-);
-GO
-CREATE TABLE ShAttributes (
-	SystemDefinitionID int NULL,
-	ShAttributeID int NULL,
-	AttributeName varchar(255) NULL,
-	Description varchar(255) NULL,
-	SHAttributeDataTypeID int NULL,
-	IsActive bit NULL DEFAULT (0),
-	LookupCtrlType varchar(255) NULL,
-	ResponseConstraint varchar(255) NULL,
-	UpdateDate datetime NULL,
-	DefaultValue bit NULL DEFAULT (0),
-	Hidden bit NULL DEFAULT (0),
-	Required bit NULL DEFAULT (0),
-	ShTrackingConfigAttributeID int NULL,
-	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE()),
-	UpdatorID varchar(255) NULL,
-	LastUpdate datetime NULL DEFAULT (GETDATE())
-);
-GO
-CREATE TABLE ShAttributesSystemDefinitions (
-	ShowUser varchar(255) NULL,
-	SystemDefinitionID int NULL
-);
-GO
-CREATE TABLE ShAttributeValues (
-	TextVal varchar(255) NULL,
-	IDVal varchar(255) NULL,
-	MeterReadingGroupID int NULL,
-	ShAttributeID int NULL,
-	ShTrackingValueGroupID int NULL
-);
-GO
 CREATE TABLE SHChangeOrders (
 	ChangeOrderID int NOT NULL PRIMARY KEY,
 	ChangeOrderNumber varchar(255) NULL,
@@ -188,27 +150,6 @@ CREATE TABLE SHDocumentQueueHistory (
 	VendorID int NULL,
 	ExportModuleID int NULL,
 	BranchID int NULL,
-	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE()),
-	UpdatorID varchar(255) NULL,
-	LastUpdate datetime NULL DEFAULT (GETDATE())
-);
-GO
-CREATE TABLE ShEntryTypeGroups (
-	ShEntryTypeID int NULL,
-	ShTrackingGroupID int NULL
-);
-GO
-CREATE TABLE ShEntryTypes (
-	BaseTypeID int NULL,
-	ShEntryTypeID int NULL,
-	TransActionTypeID int NULL,
-	EntryName varchar(255) NULL,
-	Description varchar(255) NULL,
-	TypeID int NULL,
-	EquipmentHistoryDescription varchar(255) NULL,
-	Active bit NULL DEFAULT (0),
-	UpdateDate datetime NULL,
 	CreatorID varchar(255) NULL,
 	CreateDate datetime NULL DEFAULT (GETDATE()),
 	UpdatorID varchar(255) NULL,
@@ -318,14 +259,14 @@ CREATE TABLE SHServiceHourCodes (
 );
 GO
 CREATE TABLE shServiceHours (
-	ServiceHourID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	DayID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	ServiceHourCodeID int NULL,
 	DayOfWeek int NULL,
 	OpeningTime datetime NULL,
 	ClosingTime datetime NULL,
-	DayID int NULL,
 	DateOfHoliday datetime NULL,
-	Description varchar(255) NULL
+	Description varchar(255) NULL,
+	[Open] bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ShShipMethods (
@@ -509,20 +450,100 @@ CREATE TABLE ShTimeZoneTransitions (
 	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
+CREATE TABLE ShTransactionTypes (
+	TransactionTypeID int NOT NULL PRIMARY KEY,
+	TransactionType varchar(255) NULL,
+	Description varchar(255) NULL,
+	Module varchar(50) NULL,
+	BaseTypeID int NULL
+);
+GO
+CREATE TABLE ShTrackingGroups (
+	ShTrackingGroupID int NOT NULL PRIMARY KEY,
+	GroupName varchar(255) NULL,
+	TypeID int NULL,
+	TableName varchar(255) NULL,
+	ColumnName varchar(255) NULL,
+	UseLinkID bit NULL DEFAULT (0)
+);
+GO
+CREATE TABLE ShAttributesSystemDefinitions (
+	SystemDefinitionID int NOT NULL PRIMARY KEY,
+	SystemDefinition varchar(255) NULL,
+	ShowUser bit NULL DEFAULT (1)
+);
+GO
+CREATE TABLE ShAttributes (
+	ShAttributeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	AttributeName varchar(255) NULL,
+	Description varchar(255) NULL,
+	SystemDefinitionID int NULL DEFAULT (1),
+	SHAttributeDataTypeID int NULL,
+	LookupCtrlType varchar(255) NULL,
+	ResponseConstraint varchar(max) NULL,
+	IsActive bit NULL DEFAULT (1),
+	UpdateDate datetime NULL,
+	CreatorID varchar(255) NULL,
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
+);
+GO
+CREATE TABLE ShAttributeGroups (
+	ShAttributeID int NULL,
+	ShTrackingGroupID int NULL
+);
+GO
+CREATE TABLE ShEntryTypes (
+	ShEntryTypeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	EntryName varchar(255) NULL,
+	Description varchar(255) NULL,
+	TypeID int NULL,
+	EquipmentHistoryDescription varchar(255) NULL,
+	TransActionTypeID int NULL,
+	BaseTypeID int NULL,
+	Active bit NULL DEFAULT (1),
+	UpdateDate datetime NULL,
+	CreatorID varchar(255) NULL,
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
+);
+GO
+CREATE TABLE ShEntryTypeGroups (
+	ShEntryTypeID int NULL,
+	ShTrackingGroupID int NULL
+);
+GO
+CREATE TABLE ShTrackingConfigs (
+	ShTrackingConfigID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	TrackingConfigName varchar(255) NULL,
+	Description varchar(255) NULL,
+	ShTrackingGroupID int NULL,
+	IsActive bit NULL DEFAULT (1),
+	CreatorID varchar(255) NULL,
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
+);
+GO
+CREATE TABLE ShTrackingConfigEntryTypes (
+	ShTrackingConfigEntryTypeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	ShTrackingConfigID int NULL,
+	ShEntryTypeID int NULL
+);
+GO
 CREATE TABLE ShTrackingConfigAttributes (
-	ShTrackingConfigAttributeID int NULL,
+	ShTrackingConfigAttributeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	ShTrackingConfigEntryTypeID int NULL,
-	ShAttributeID int NULL
+	ShAttributeID int NULL,
+	DefaultValue varchar(max) NULL,
+	Hidden bit NULL DEFAULT (0),
+	Required bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ShTrackingConfigAttributeStatuses (
 	ShTrackingConfigAttributeID int NULL,
-	ShEntryTypeID int NULL
-);
-GO
-CREATE TABLE ShTrackingConfigEntryTypes (
-	ShTrackingConfigEntryTypeID int NULL,
-	ShTrackingConfigID int NULL,
 	ShEntryTypeID int NULL
 );
 GO
@@ -533,34 +554,68 @@ CREATE TABLE ShTrackingConfigLinks (
 	ShTrackingGroupID int NULL
 );
 GO
-CREATE TABLE ShTrackingConfigs (
-	ShTrackingGroupID int NULL,
-	TrackingConfigName varchar(255) NULL,
-	ShtrackingConfigID int NULL,
-	IsActive bit NULL DEFAULT (0),
-	Description varchar(255) NULL
-);
-GO
-CREATE TABLE ShTrackingGroups (
-	TypeID float NULL,
-	TableName varchar(255) NULL,
-	ColumnName varchar(255) NULL,
-	ShTrackingGroupID int NULL,
-	UseLinkID bit NULL DEFAULT (0),
-	GroupName varchar(255) NULL,
-	ShAttributeValueID int NULL
-);
-GO
 CREATE TABLE ShTrackingValueGroups (
-	ShTrackingValueGroupID int NULL,
-	ShEntryTypeID int NULL
+	ShTrackingValueGroupID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	ShEntryTypeID int NULL,
+	ShTrackingGroupID int NULL,
+	LinkID int NULL,
+	OLDShTrackingValueGroupID int NULL,
+	Posted bit NULL DEFAULT (0),
+	CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
-CREATE TABLE ShTransactionTypes (
-	TransactionTypeID int NOT NULL PRIMARY KEY,
-	TransactionType varchar(255) NULL,
-	Description varchar(255) NULL,
-	Module varchar(50) NULL,
-	BaseTypeID int NULL
+CREATE TABLE ShAttributeValues (
+	ShAttributeValueID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	ShTrackingValueGroupID int NULL,
+	ShAttributeID int NULL,
+	IDVal int NULL,
+	TextVal varchar(max) NULL,
+	MeterReadingGroupID int NULL,
+	Required bit NULL DEFAULT (0),
+	CreatorID varchar(255) NULL,
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
+GO
+INSERT INTO SHInvoiceTypes (Type, Description) VALUES ('I', 'Invoice');
+INSERT INTO SHInvoiceTypes (Type, Description) VALUES ('DM', 'Debit Memo');
+INSERT INTO SHInvoiceTypes (Type, Description) VALUES ('CM', 'Credit Memo');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (1, 'Sales Invoice', 'S/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (2, 'Sales Credit Memo', 'S/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (3, 'Sales Debit Memo', 'S/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (4, 'Invoice', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (5, 'Debit Memo', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (6, 'Credit Memo', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (7, 'Service Contract Invoice', 'S/C');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (8, 'Service Contract Credit Memo', 'S/C');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (9, 'Contract Renewal Invoice', 'S/C');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (10, 'Contract Renewal Credit Memo', 'S/C');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (11, 'Project Billing Invoice', 'S/C');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (12, 'Project Billing Credit Memo', 'S/C');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (14, 'Customer Payment', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (15, 'Customer Payment Reversal', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (16, 'Applied Customer Payment', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (17, 'Applied Customer Payment Reversal', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (18, 'Customer Refund', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (19, 'Customer Refund Reversal', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (20, 'Applied Customer Refund', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (21, 'Applied Customer Refund Reversal', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (31, 'Sales Order Fulfillment', 'S/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (40, 'Vendor Invoice', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (41, 'Vendor Invoice Void', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (42, 'Vendor Invoice Void Reversal', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (43, 'Vendor Debit Memo', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (44, 'Vendor Debit Memo Void', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (45, 'Vendor Debit Memo Void Reversal', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (52, 'Meter Reading', 'M/T');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (55, 'Shipment', 'S/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (56, 'Shipment Void', 'S/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (57, 'Asset Depreciation', 'G/L');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (58, 'Asset Adjustment', 'G/L');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (62, 'Drop Shipment', 'S/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (63, 'Drop Shipment Void', 'S/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (109, 'Applied Invoice', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (110, 'Applied Invoice Reversal', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (111, 'Vendor Check', 'A/P');
 GO

@@ -1,0 +1,2 @@
+-- The AP constraints are not used by this code.
+GO

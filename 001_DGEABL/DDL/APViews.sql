@@ -1,0 +1,2 @@
+-- The AP views are not used by this code.
+GO

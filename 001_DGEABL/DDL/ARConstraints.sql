@@ -1,0 +1,2 @@
+-- The AR constraints are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The AR views are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The CB constraints are not used by this code.
+GO

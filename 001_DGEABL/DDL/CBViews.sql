@@ -1,0 +1,4 @@
+CREATE VIEW CBReceiptDistributions AS
+SELECT r.ReceiptID, ISNULL(r.CashbookBalanceSheetGroupID, r.BalanceSheetGroupID) AS BalanceSheetGroupID, r.Amount
+FROM ARReceipts r;
+GO

@@ -1,0 +1,2 @@
+-- The CM constraints are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The CM views are not used by this code.
+GO

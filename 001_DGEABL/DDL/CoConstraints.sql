@@ -1,0 +1,2 @@
+-- The Co constraints are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- No Irish defaults beyond the registry values that SetNewCountryDefaults writes are used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The code list settings are not used by this code.
+GO

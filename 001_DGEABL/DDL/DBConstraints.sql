@@ -1,0 +1,2 @@
+-- The DB constraints are not used by this code.
+GO

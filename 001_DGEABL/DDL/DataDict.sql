@@ -1,0 +1,2 @@
+-- The data dictionary is not used by this code.
+GO

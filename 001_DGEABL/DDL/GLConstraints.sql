@@ -1,0 +1,2 @@
+-- The GL constraints are not used by this code.
+GO

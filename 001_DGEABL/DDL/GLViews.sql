@@ -1,0 +1,2 @@
+-- The GL views are not used by this code.
+GO

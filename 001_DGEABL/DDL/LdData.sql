@@ -1,0 +1,2 @@
+-- The data loader data is not used by this code.
+GO

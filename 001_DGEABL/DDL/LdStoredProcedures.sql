@@ -1,0 +1,2 @@
+-- The data loader procedures are not used by this code.
+GO

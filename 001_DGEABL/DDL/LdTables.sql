@@ -1,0 +1,2 @@
+-- The data loader tables are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The data loader views are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The list types are not used by this code.
+GO

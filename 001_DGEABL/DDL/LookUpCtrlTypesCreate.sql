@@ -1,0 +1,2 @@
+-- The lookup control types are not used by this code.
+GO

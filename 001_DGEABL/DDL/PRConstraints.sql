@@ -1,0 +1,2 @@
+-- The PR constraints are not used by this code.
+GO

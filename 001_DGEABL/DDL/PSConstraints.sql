@@ -1,0 +1,2 @@
+-- The PS constraints are not used by this code.
+GO

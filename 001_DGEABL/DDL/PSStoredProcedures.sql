@@ -1,0 +1,2 @@
+-- The point of sale procedures are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The presentation tables used by this code are created in RPTables.sql.
+GO

@@ -1,0 +1,2 @@
+-- The RP views are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The AP report data is not used by this code.
+GO

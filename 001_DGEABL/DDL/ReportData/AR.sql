@@ -1,0 +1,2 @@
+-- The AR report data is not used by this code.
+GO

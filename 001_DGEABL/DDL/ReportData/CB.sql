@@ -1,0 +1,2 @@
+-- The CB report data is not used by this code.
+GO

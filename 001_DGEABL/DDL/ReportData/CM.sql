@@ -1,0 +1,2 @@
+-- The CM report data is not used by this code.
+GO

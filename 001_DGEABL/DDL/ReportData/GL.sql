@@ -1,0 +1,2 @@
+-- The GL report data is not used by this code.
+GO

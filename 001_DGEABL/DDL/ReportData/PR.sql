@@ -1,0 +1,2 @@
+-- The PR report data is not used by this code.
+GO

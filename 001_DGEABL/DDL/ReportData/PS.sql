@@ -1,0 +1,2 @@
+-- The PS report data is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The SA report data is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The SYS report data is not used by this code.
+GO

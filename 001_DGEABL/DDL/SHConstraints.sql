@@ -1,0 +1,2 @@
+-- The SH constraints are not used by this code.
+GO

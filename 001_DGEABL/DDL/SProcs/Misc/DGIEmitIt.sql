@@ -1,0 +1,2 @@
+-- DGIEmitIt is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The Sh views are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- AP_PostCheckToPayment is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- AR_AgingCurrent is not used by this code.
+GO

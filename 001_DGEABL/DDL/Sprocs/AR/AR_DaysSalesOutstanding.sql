@@ -1,0 +1,2 @@
+-- AR_DaysSalesOutstanding is not used by this code.
+GO

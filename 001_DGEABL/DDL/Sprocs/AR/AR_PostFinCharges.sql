@@ -1,0 +1,2 @@
+-- AR_PostFinCharges is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- CB_PostReceipt is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- CB_PostRegister is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- PR_ClockInOut is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- PR_PostCheckToPayment is not used by this code.
+GO

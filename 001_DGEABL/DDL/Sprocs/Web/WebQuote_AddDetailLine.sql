@@ -1,0 +1,2 @@
+-- WebQuote_AddDetailLine is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- WebUtil_GetWorkingTime is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- Web_ARAging is not used by this code.
+GO

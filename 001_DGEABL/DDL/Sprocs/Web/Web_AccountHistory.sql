@@ -1,0 +1,2 @@
+-- Web_AccountHistory is not used by this code.
+GO

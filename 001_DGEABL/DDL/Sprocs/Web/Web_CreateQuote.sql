@@ -1,0 +1,2 @@
+-- Web_CreateQuote is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- Web_FindItems is not used by this code.
+GO

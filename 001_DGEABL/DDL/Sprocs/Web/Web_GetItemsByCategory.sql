@@ -1,0 +1,2 @@
+-- Web_GetItemsByCategory is not used by this code.
+GO

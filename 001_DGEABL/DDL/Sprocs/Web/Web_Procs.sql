@@ -1,0 +1,2 @@
+-- Web_Procs is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- Web_QuoteDetailItems is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- Web_SCInsertServiceCall is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- Web_SOCalculateItemPrice is not used by this code.
+GO

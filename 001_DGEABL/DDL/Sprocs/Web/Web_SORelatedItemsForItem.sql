@@ -1,0 +1,2 @@
+-- Web_SORelatedItemsForItem is not used by this code.
+GO

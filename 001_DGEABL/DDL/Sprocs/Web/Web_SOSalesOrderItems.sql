@@ -1,0 +1,2 @@
+-- Web_SOSalesOrderItems is not used by this code.
+GO

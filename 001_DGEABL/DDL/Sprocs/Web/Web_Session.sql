@@ -1,0 +1,2 @@
+-- Web_Session is not used by this code.
+GO

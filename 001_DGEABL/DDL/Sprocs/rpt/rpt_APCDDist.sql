@@ -1,0 +1,2 @@
+-- rpt_APCDDist is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_APCDJournal is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_APCashRequirements is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_APCheckAuthorization is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_APVendTrialBalDet is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_APVendorSummary is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_APVoucherDist is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_ARCRDist is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_ARCRJournal is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_ARFCDist is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_ARInvDist is not used by this code.
+GO

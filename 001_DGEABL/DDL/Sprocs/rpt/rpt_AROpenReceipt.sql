@@ -1,0 +1,2 @@
+-- rpt_AROpenReceipt is not used by this code.
+GO

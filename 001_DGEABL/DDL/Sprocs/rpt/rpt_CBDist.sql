@@ -1,0 +1,2 @@
+-- rpt_CBDist is not used by this code.
+GO

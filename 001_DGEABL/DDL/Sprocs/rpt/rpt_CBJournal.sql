@@ -1,0 +1,2 @@
+-- rpt_CBJournal is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_CBRegister is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_CMContactbyCategory is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_Configuration is not used by this code.
+GO

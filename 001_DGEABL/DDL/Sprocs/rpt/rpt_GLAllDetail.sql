@@ -1,0 +1,2 @@
+-- rpt_GLAllDetail is not used by this code.
+GO

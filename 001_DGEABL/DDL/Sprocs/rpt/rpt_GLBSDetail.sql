@@ -1,0 +1,2 @@
+-- rpt_GLBSDetail is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_GLBSDetailRec is not used by this code.
+GO

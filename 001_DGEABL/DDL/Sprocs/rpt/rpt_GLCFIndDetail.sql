@@ -1,0 +1,2 @@
+-- rpt_GLCFIndDetail is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_GLGetFilteredGLDetails is not used by this code.
+GO

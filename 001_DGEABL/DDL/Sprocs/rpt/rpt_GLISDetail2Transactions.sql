@@ -1,0 +1,2 @@
+-- rpt_GLISDetail2Transactions is not used by this code.
+GO

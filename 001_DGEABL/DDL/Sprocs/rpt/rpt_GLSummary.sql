@@ -1,0 +1,2 @@
+-- rpt_GLSummary is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_GLTBBegBal is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_GLTBSummary is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_PRChecks is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_PRDist is not used by this code.
+GO

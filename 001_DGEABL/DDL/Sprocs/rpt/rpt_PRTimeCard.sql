@@ -1,0 +1,2 @@
+-- rpt_PRTimeCard is not used by this code.
+GO

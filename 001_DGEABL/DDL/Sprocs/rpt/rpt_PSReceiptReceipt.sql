@@ -1,0 +1,2 @@
+-- rpt_PSReceiptReceipt is not used by this code.
+GO

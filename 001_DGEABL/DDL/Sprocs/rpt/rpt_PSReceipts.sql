@@ -1,0 +1,2 @@
+-- rpt_PSReceipts is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_PSRegisterJournal is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_PresidentsRpt is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_UserRights is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- No system code rows are read by this code.
+GO

@@ -1,0 +1,2 @@
+-- The control updates are not used by this code.
+GO

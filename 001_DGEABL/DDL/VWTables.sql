@@ -1,0 +1,2 @@
+-- The VW tables are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The e-agent procedures are not used by this code.
+GO
