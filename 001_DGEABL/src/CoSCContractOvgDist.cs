@@ -7,7 +7,7 @@ using DG.DB.Utils;
 using DG.Utils;
 using DG.Exceptions;
 
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {

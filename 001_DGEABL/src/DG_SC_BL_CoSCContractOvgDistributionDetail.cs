@@ -4,7 +4,7 @@ using System.Linq;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {
