@@ -54,7 +54,7 @@ CREATE TABLE CBJournal (
 	CheckNumber varchar(255) NULL,
 	CheckDate datetime NULL,
 	CardNumber varchar(255) NULL,
-	BnCdNumber varchar(255) NULL,
+	BnCdNumber varbinary(max) NULL,
 	CardExpDate datetime NULL,
 	EFTReference varchar(255) NULL,
 	Description varchar(255) NULL,
