@@ -856,13 +856,13 @@ CREATE TABLE ICQOrders (
 );
 GO
 CREATE TABLE ICQTransferOrderDetails (
+    WarehouseID int NULL,
+    BinID int NULL,
     DetailID int NULL,
     ItemID int NULL,
     Quantity float NULL DEFAULT (0),
     Canceled float NULL DEFAULT (0),
     UM varchar(255) NULL,
-    WarehouseID int NULL,
-    BinID int NULL,
     SourceWarehouseID int NULL,
     RequestID int NULL,
     RequestDetailID int NULL,
@@ -873,11 +873,21 @@ CREATE TABLE ICQTransferOrderDetails (
     LinkedTransactionNumber varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    Transfered float NULL DEFAULT (0),
+    Picketed float NULL DEFAULT (0),
+    TOQID int NULL,
+    Item varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    Bin varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    OnHandQty float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICQTransferOrders (
-    TOID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    TOQID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     TONumber varchar(255) NULL,
     AgentID int NULL,
     BranchID int NULL,
@@ -899,7 +909,9 @@ CREATE TABLE ICQTransferOrders (
     UpdatorID varchar(255) NULL,
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    DetailID int NULL,
+    PicketID int NULL
 );
 GO
 CREATE TABLE icrequestdetails (

@@ -1,6 +1,6 @@
 CREATE TABLE PODetailStatuses (
-    DetailStatus varchar(255) NULL,
-    DetailStatusID int NULL
+    DetailStatusID int NOT NULL PRIMARY KEY,
+    DetailStatus varchar(50) NULL
 );
 GO
 CREATE TABLE POOrderDetailBins (
@@ -224,7 +224,7 @@ CREATE TABLE POOrderTypes (
 );
 GO
 CREATE TABLE POQOrderDetailBins (
-    PODetailBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    POQDetailBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     WarehouseID int NULL,
     BinID int NULL,
     StockTypeID int NULL,
@@ -248,7 +248,21 @@ CREATE TABLE POQOrderDetailBins (
     ItemID int NULL,
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
+    Received float NULL DEFAULT (0),
+    Arrived float NULL DEFAULT (0),
     POQID int NULL,
+    Disposed float NULL DEFAULT (0),
+    Shipped float NULL DEFAULT (0),
+    TransferredAndShipped float NULL DEFAULT (0),
+    WarehouseDesc varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    DetDesc varchar(255) NULL,
+    PODET_BRANCHID int NULL,
+    POGLID int NULL,
+    ReceiptDetailBinID int NULL,
+    WHDesc varchar(255) NULL,
+    Transferred float NULL DEFAULT (0),
     VendorItemNumber varchar(255) NULL,
     DisplayAmount money NULL DEFAULT (0),
     DetailStatus varchar(255) NULL,
@@ -300,10 +314,29 @@ CREATE TABLE POQOrderDetails (
     DetailID int NULL,
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    Received float NULL DEFAULT (0),
+    Arrived float NULL DEFAULT (0),
+    Shipped float NULL DEFAULT (0),
+    POQID int NULL,
+    POOrderDetailID int NULL,
+    Disposed float NULL DEFAULT (0),
+    Transferred float NULL DEFAULT (0),
+    TransferredAndShipped float NULL DEFAULT (0),
+    VendorConfirmationNumber varchar(255) NULL,
+    DBFileHeaderID int NULL,
+    MaxPOMinor varchar(255) NULL,
+    VendorItemNumber varchar(255) NULL,
+    DisplayAmount money NULL DEFAULT (0),
+    DetailStatus varchar(255) NULL,
+    DetailStatusID int NULL,
+    SerialNumber varchar(255) NULL,
+    WarehouseBranchID int NULL
 );
 GO
 CREATE TABLE POQOrders (
+    BaseTypeID int NULL,
+    POQID int NULL,
     PONumber varchar(255) NULL,
     POMajor varchar(255) NULL,
     POMinor varchar(255) NULL,
@@ -352,9 +385,8 @@ CREATE TABLE POQOrders (
     DoSend bit NULL DEFAULT (0),
     NoteID int NULL,
     NoteFlag int NULL DEFAULT (0),
-    BaseTypeID int NULL,
     OnHoldCodeID int NULL,
-    OnHold bit NULL DEFAULT (0),
+    OnHold int NULL DEFAULT (0),
     ReturnMethodID int NULL,
     ReturnWarehouseID int NULL,
     VendorRMANumber varchar(255) NULL,
@@ -373,7 +405,21 @@ CREATE TABLE POQOrders (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    SendStatusID int NULL,
+    Sent bit NULL DEFAULT (0),
+    Revised bit NULL DEFAULT (0),
+    SONumber varchar(255) NULL,
+    SOID int NULL,
+    POBranchID int NULL,
+    VendorConfirmationNumber varchar(255) NULL,
+    DBFileHeaderID int NULL,
+    MaxPOMinor varchar(255) NULL,
+    DetDesc varchar(255) NULL,
+    PODET_BRANCHID int NULL,
+    POGLID int NULL,
+    ReceiptDetailBinID int NULL,
+    WHDesc varchar(255) NULL
 );
 GO
 CREATE TABLE POQReceiptDetails (
@@ -476,6 +522,7 @@ CREATE TABLE POReceiptDetailBins (
 );
 GO
 CREATE TABLE POReceiptDetailCosts (
+    ReceiptDetailCostID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ReceiptID int NULL,
     DetailID int NULL,
     ItemID int NULL,
@@ -500,7 +547,6 @@ CREATE TABLE POReceiptDetailCosts (
     UnVouchered money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    ReceiptDetailCostID int NULL,
     Vouchered float NULL DEFAULT (0),
     WarehouseBranchID int NULL
 );
@@ -622,6 +668,7 @@ CREATE TABLE POReservations (
 );
 GO
 CREATE TABLE POShipmentDetailBins (
+    POShipmentDetailBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ShipmentID int NULL,
     DetailID int NULL,
     WarehouseID int NULL,
@@ -645,7 +692,6 @@ CREATE TABLE POShipmentDetailBins (
     PODetailBinQty float NULL DEFAULT (0),
     PODetailBinCanceledQty float NULL DEFAULT (0),
     PODetailBinShippedQty float NULL DEFAULT (0),
-    POShipmentDetailBinID int NULL,
     DetDesc varchar(255) NULL,
     PODET_BRANCHID int NULL,
     POGLID int NULL,
@@ -757,19 +803,20 @@ CREATE TABLE POShipments (
 );
 GO
 CREATE TABLE POStatuses (
-    Status varchar(255) NULL,
+    StatusID int NOT NULL PRIMARY KEY,
+    Status varchar(50) NULL,
     Description varchar(255) NULL,
     TypeFlag int NULL DEFAULT (0),
     Active bit NULL DEFAULT (0),
-    UpdatorID varchar(255) NULL,
+    UpdatorID varchar(50) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    CreatorID varchar(255) NULL,
+    CreatorID varchar(50) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    StatusID int NULL,
     IsSystemStatus bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE POVoucherDetailCosts (
+    VoucherDetailCostID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     VoucherID int NULL,
     DetailID int NULL,
     ReceiptDetailCostID int NULL,
@@ -860,4 +907,12 @@ CREATE TABLE POVoucherDetails (
     TaxFlagCode varchar(255) NULL,
     PORDesc varchar(255) NULL
 );
+GO
+INSERT INTO POStatuses (StatusID, Status, Description, TypeFlag, Active, IsSystemStatus) VALUES (1, 'Open', 'Open', 0, 1, 1);
+INSERT INTO POStatuses (StatusID, Status, Description, TypeFlag, Active, IsSystemStatus) VALUES (2, 'Canceled', 'Canceled', 0, 1, 1);
+INSERT INTO POStatuses (StatusID, Status, Description, TypeFlag, Active, IsSystemStatus) VALUES (3, 'Closed', 'Closed', 0, 1, 1);
+INSERT INTO PODetailStatuses (DetailStatusID, DetailStatus) VALUES (1, 'Open');
+INSERT INTO PODetailStatuses (DetailStatusID, DetailStatus) VALUES (2, 'Partially received');
+INSERT INTO PODetailStatuses (DetailStatusID, DetailStatus) VALUES (3, 'Received');
+INSERT INTO PODetailStatuses (DetailStatusID, DetailStatus) VALUES (4, 'Canceled');
 GO

@@ -1,6 +1,6 @@
 CREATE TABLE SODetailStatuses (
-    DetailStatus varchar(255) NULL,
-    DetailStatusID int NULL
+    DetailStatusID int NOT NULL PRIMARY KEY,
+    DetailStatus varchar(50) NULL
 );
 GO
 CREATE TABLE SOFulFillDetailBins (
@@ -1008,4 +1008,8 @@ CREATE TABLE SOStatuses (
     CreateDate datetime NULL DEFAULT (GETDATE()),
     IsSystemStatus bit NULL DEFAULT (0)
 );
+GO
+INSERT INTO SODetailStatuses (DetailStatusID, DetailStatus) VALUES (1, 'Active');
+INSERT INTO SODetailStatuses (DetailStatusID, DetailStatus) VALUES (2, 'Closed');
+INSERT INTO SODetailStatuses (DetailStatusID, DetailStatus) VALUES (3, 'Canceled');
 GO
