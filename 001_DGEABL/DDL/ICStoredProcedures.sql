@@ -329,7 +329,6 @@ BEGIN
         UPDATE POOrderDetails SET ItemID = @vi_MergeIntoID WHERE ItemID = @vi_MergeID;
         UPDATE SCEquipments SET ItemID = @vi_MergeIntoID WHERE ItemID = @vi_MergeID;
         UPDATE SCContractDetails SET ItemID = @vi_MergeIntoID WHERE ItemID = @vi_MergeID;
-        UPDATE ARInvoiceDetails SET ItemID = @vi_MergeIntoID WHERE ItemID = @vi_MergeID;
         UPDATE ICItemMaterials SET ItemID = @vi_MergeIntoID WHERE ItemID = @vi_MergeID;
         UPDATE ICItemMaterials SET MaterialID = @vi_MergeIntoID WHERE MaterialID = @vi_MergeID;
         UPDATE ICItemWarehouses SET
@@ -379,14 +378,18 @@ GO
 CREATE PROCEDURE IC_GetLastSalesServiceInvoiceInfo @TransDate datetime, @CustomerId int, @ItemId int, @EquipmentId int = NULL
 AS
 BEGIN
-    SELECT MAX(i.Date) AS Date,
-        SUM(CASE WHEN i.CallID IS NULL THEN 1 ELSE 0 END) AS Sales,
-        SUM(CASE WHEN i.CallID IS NULL THEN 0 ELSE 1 END) AS Service,
-        ISNULL(SUM(d.Quantity), 0) AS AdjustedQuantity,
-        CASE WHEN SUM(d.Quantity) <> 0 THEN SUM(d.Quantity * d.Price) / SUM(d.Quantity) ELSE 0 END AS AveragePrice
-    FROM ARInvoices i INNER JOIN ARInvoiceDetails d ON d.InvoiceID = i.InvoiceID
-    WHERE i.CustomerID = @CustomerId AND d.ItemID = @ItemId AND i.Date <= @TransDate
-        AND (@EquipmentId IS NULL OR d.EquipmentID = @EquipmentId)
+    -- sales come from posted fulfillments, service from posted service reports
+    SELECT MAX(t.Date) AS Date, SUM(t.IsSale) AS Sales, SUM(1 - t.IsSale) AS Service, ISNULL(SUM(t.Quantity), 0) AS AdjustedQuantity,
+        CASE WHEN SUM(t.Quantity) <> 0 THEN SUM(t.Amount) / SUM(t.Quantity) ELSE 0 END AS AveragePrice
+    FROM (SELECT f.Date, 1 AS IsSale, d.Quantity, d.Quantity * d.Price AS Amount
+            FROM SOFulfills f INNER JOIN SOFulFillDetails d ON d.FulfillID = f.FulfillID
+            WHERE f.CustomerID = @CustomerId AND d.ItemID = @ItemId AND f.Date <= @TransDate AND ISNULL(f.Void, 0) = 0
+                AND (@EquipmentId IS NULL OR d.EquipmentID = @EquipmentId)
+          UNION ALL
+          SELECT r.Date, 0 AS IsSale, m.Quantity, m.Quantity * m.Price AS Amount
+            FROM SCReports r INNER JOIN SCReportMaterials m ON m.ReportID = r.ReportID
+            WHERE r.CustomerID = @CustomerId AND m.ItemID = @ItemId AND r.Date <= @TransDate
+                AND (@EquipmentId IS NULL OR r.EquipmentID = @EquipmentId)) t
     HAVING COUNT(*) > 0;
 END
 GO

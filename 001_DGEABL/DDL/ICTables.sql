@@ -1060,7 +1060,8 @@ CREATE TABLE ICServiceCodes (
 GO
 CREATE TABLE ICStockingCodes (
     StockingCodeID int NOT NULL PRIMARY KEY,
-    StockingCode varchar(255) NULL
+    StockingCode varchar(50) NULL,
+    Description varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransactionWarranties (

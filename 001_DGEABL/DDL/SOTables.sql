@@ -4,6 +4,7 @@ CREATE TABLE SODetailStatuses (
 );
 GO
 CREATE TABLE SOFulFillDetailBins (
+    FulfillDetailBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     OverrideOutCost bit NULL DEFAULT (0),
     OutCost money NULL DEFAULT (0),
     OutCostExtended money NULL DEFAULT (0),
@@ -42,7 +43,6 @@ CREATE TABLE SOFulFillDetailBins (
     IntercompanyGLID int NULL,
     ShippedBinID int NULL,
     ShipQuantityReversed float NULL DEFAULT (0),
-    FulfillDetailBinID int NULL,
     SOLineNumber varchar(255) NULL,
     Item varchar(255) NULL,
     SOCanceled float NULL DEFAULT (0),
@@ -479,7 +479,8 @@ CREATE TABLE SOOrderDetailBins (
     SODetailBinCanceled float NULL DEFAULT (0),
     SODetailBinShipped float NULL DEFAULT (0),
     SODetailBinBackOrdered float NULL DEFAULT (0),
-    WAREDESC varchar(255) NULL
+    WAREDESC varchar(255) NULL,
+    PicketID int NULL
 );
 GO
 CREATE TABLE SOOrderDetails (
@@ -774,8 +775,17 @@ CREATE TABLE SOOrderUserFields (
 );
 GO
 CREATE TABLE SOPickets (
-    Batch varchar(255) NULL,
-    PicketNumber varchar(255) NULL
+    PicketID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Batch varchar(15) NULL,
+    PicketNumber varchar(15) NULL,
+    SOID int NULL,
+    WarehouseID int NULL,
+    Date datetime NULL,
+    Status varchar(2) NULL,
+    CreatorID varchar(50) NULL,
+    UpdatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SOQOrderDetails (

@@ -1,0 +1,1 @@
+-- SO_ComputeOrderTotal: nothing in this code calls this procedure.

@@ -1,0 +1,1 @@
+-- SO_ComputeOrderUnshipped: nothing in this code calls this procedure.

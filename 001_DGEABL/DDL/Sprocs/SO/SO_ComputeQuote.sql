@@ -1,0 +1,1 @@
+-- SO_ComputeQuote: nothing in this code calls this procedure.

@@ -1,0 +1,1 @@
+-- SO_PostInvoice: nothing in this code calls this procedure.

@@ -1,0 +1,1 @@
+-- SO_PostToICLedger: nothing in this code calls this procedure.

@@ -1,0 +1,1 @@
+-- SO_PostToICMoves: nothing in this code calls this procedure.

@@ -1,0 +1,1 @@
+-- SO_UpdateOrders: nothing in this code calls this procedure.

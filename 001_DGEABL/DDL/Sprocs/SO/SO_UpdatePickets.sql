@@ -1,0 +1,1 @@
+-- SO_UpdatePickets: nothing in this code calls this procedure.
