@@ -12,7 +12,7 @@ namespace SqlServerStandIn
         public TokKind Kind;
         public string Text;
         public bool Space;
-        public int Pos, End;
+        public int End;
 
         public Tok(TokKind kind, string text, bool space = true) { Kind = kind; Text = text; Space = space; }
 
@@ -128,7 +128,7 @@ namespace SqlServerStandIn
                     i += text.Length;
                     kind = TokKind.Op;
                 }
-                list.Add(new Tok(kind, text, space) { Pos = start, End = i });
+                list.Add(new Tok(kind, text, space) { End = i });
                 space = false;
             }
             return list;
