@@ -152,7 +152,7 @@ namespace DG.EA.BL
                 {
                     oReceipts = objReceipts[i];
 
-                    if (oReceipts.BranchID == Utils.Basic.IDNull)
+                    if (oReceipts.BranchID == DG.DB.Utils.Basic.IDNull)
                         oReceipts.BranchID = CoConnection.Instance.GL.Branches.DefaultBranchID;
 
                     oReceipts.ReceivablePayable.CustomerID = oReceipts.CustomerID;
@@ -182,7 +182,7 @@ namespace DG.EA.BL
                     }
                     else
                     {
-                        if (lVoidID == Utils.Basic.IDNull)
+                        if (lVoidID == DG.DB.Utils.Basic.IDNull)
                             oReceipts.ReceivablePayable.OpenAmount = (double)-oReceipts.Unapplied;
                         else
                             oReceipts.ReceivablePayable.OpenAmount = 0;
@@ -190,14 +190,14 @@ namespace DG.EA.BL
 
                     // A void takes its original unapplied amount from UnappliedForVoids rather
                     // than Unapplied.
-                    if (lVoidID == Utils.Basic.IDNull)
+                    if (lVoidID == DG.DB.Utils.Basic.IDNull)
                         oReceipts.ReceivablePayable.OrigUnappliedAmount = (double)-oReceipts.Unapplied;
                     else
                         oReceipts.ReceivablePayable.OrigUnappliedAmount = (double)-oReceipts.UnappliedForVoids;
 
                     // Distributions are built only for new postings; a void uses whatever
                     // distributions the receipts already carry.
-                    if (lVoidID == Utils.Basic.IDNull)
+                    if (lVoidID == DG.DB.Utils.Basic.IDNull)
                         oReceipts.PopulateReceivablePayableDistributions();
 
                     // Master IDs are kept only for type AD and AI receipts and cleared for every
@@ -206,7 +206,7 @@ namespace DG.EA.BL
                         oReceipts.ReceiptType != CoARReceipts.ReceiptTypeCode.AI.ToString())
                         oReceipts.ReceivablePayable.ClearMasterIDs();
 
-                    oReceipts.ReceivablePayable.SetUpForIntercompanyEntriesForDistributions(lVoidID != Utils.Basic.IDNull);
+                    oReceipts.ReceivablePayable.SetUpForIntercompanyEntriesForDistributions(lVoidID != DG.DB.Utils.Basic.IDNull);
 
                     oReceipts.ReceivablePayable.PrepareAppliedToSqlUpdateStatementForOpenAmounts();
                 }
@@ -265,7 +265,7 @@ namespace DG.EA.BL
                         sReceiptNumber = oReceipts.ReceiptNumber;
                     }
 
-                    if (oReceipts.BranchID == Utils.Basic.IDNull)
+                    if (oReceipts.BranchID == DG.DB.Utils.Basic.IDNull)
                         oReceipts.BranchID = CoConnection.Instance.GL.Branches.DefaultBranchID;
 
 
@@ -306,8 +306,8 @@ namespace DG.EA.BL
                     sqlStmt.addInt(ColumnName.ReceivablePayableID, oReceipts.ReceivablePayableID);
                     // A receipt that is itself applied to a receivable/payable record has no open
                     // amount.
-                    sqlStmt.addCurrency(ColumnName.OpenAmount, oReceipts.AppliedReceivablePayableID != Utils.Basic.IDNull ? 0 : oReceipts.Unapplied);
-                    sqlStmt.addCurrency(ColumnName.Unapplied, lVoidID == Utils.Basic.IDNull ? oReceipts.Unapplied : oReceipts.UnappliedForVoids);
+                    sqlStmt.addCurrency(ColumnName.OpenAmount, oReceipts.AppliedReceivablePayableID != DG.DB.Utils.Basic.IDNull ? 0 : oReceipts.Unapplied);
+                    sqlStmt.addCurrency(ColumnName.Unapplied, lVoidID == DG.DB.Utils.Basic.IDNull ? oReceipts.Unapplied : oReceipts.UnappliedForVoids);
 
                     // An AD receipt posted while voiding a non-AD receipt is linked to the credit
                     // memo created earlier in this batch. In every other case the receipt's own
@@ -487,7 +487,7 @@ namespace DG.EA.BL
 
             try
             {
-                int EndCustomerID = Utils.Basic.IDNull;
+                int EndCustomerID = DG.DB.Utils.Basic.IDNull;
                 SQLString sql = new SQLString();
 
                 // Both queue tables are emptied for every customer before any range is processed,
@@ -566,7 +566,7 @@ WHERE InvoiceID = " + lngVoidID.ToString();
             Connection.CloseResults(rs);
 
             throw new InformationalException(
-                "This " + Connection.GetSingleDBValueString("Description", TableName.SHInvoiceTypes, "Type = " + Utils.Basic.SQLQuotedString(strType)).ToLower() +
+                "This " + Connection.GetSingleDBValueString("Description", TableName.SHInvoiceTypes, "Type = " + DG.DB.Utils.Basic.SQLQuotedString(strType)).ToLower() +
                 " has already been voided by " + sVoidedCaption + ".");
         }
 

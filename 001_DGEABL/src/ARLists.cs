@@ -26,7 +26,7 @@ namespace DG.EA.BL
                 sSQL = "UPDATE ARCustomers SET ";
                 sSQL = sSQL + "Hold = " + (bStatus ? -1 : 0).ToString() + ",";
                 sSQL = sSQL + "OnHoldCodeID = " + (bStatus ? 1.ToString() + "," : "NULL,");
-                sSQL = sSQL + "UpdatorID = " + Utils.Basic.SQLQuotedString(Common.AppUserName) + ",";
+                sSQL = sSQL + "UpdatorID = " + DG.DB.Utils.Basic.SQLQuotedString(Common.AppUserName) + ",";
                 sSQL = sSQL + "LastUpdate = getdate() ";
                 sSQL = sSQL + "WHERE CustomerID = " + lCustomerID.ToString() + "; ";
 
@@ -56,7 +56,7 @@ namespace DG.EA.BL
 
                 sSQL = "UPDATE ARCustomers SET ";
                 sSQL = sSQL + "Active = " + (bStatus ? -1 : 0).ToString() + ",";
-                sSQL = sSQL + "UpdatorID = " + Utils.Basic.SQLQuotedString(Common.AppUserName) + ",";
+                sSQL = sSQL + "UpdatorID = " + DG.DB.Utils.Basic.SQLQuotedString(Common.AppUserName) + ",";
                 sSQL = sSQL + "LastUpdate = getdate() ";
                 sSQL = sSQL + "WHERE CustomerID = " + lCustomerID.ToString() + "; ";
 

@@ -14,14 +14,14 @@ namespace DG.EA.BL
 		/// IDNull marks a check not yet saved; Save inserts when CheckID is IDNull and updates
 		/// otherwise.
 		/// </summary>
-		public int CheckID { get; set; } = Utils.Basic.IDNull;
-		public int VendorID { get; set; } = Utils.Basic.IDNull;
+		public int CheckID { get; set; } = DG.DB.Utils.Basic.IDNull;
+		public int VendorID { get; set; } = DG.DB.Utils.Basic.IDNull;
 		public string VendorNumber { get; set; } = "";
 		public string VendorName { get; set; } = "";
 		public string VendorPhone { get; set; } = "";
 		public bool VendorEFTEnabled { get; set; }
 		public bool VendorPendingPrenote { get; set; }
-		public DateTime VendorActivePrenoteDate { get; set; } = Utils.Basic.DateNull;
+		public DateTime VendorActivePrenoteDate { get; set; } = DG.DB.Utils.Basic.DateNull;
 		public string Name { get; set; } = string.Empty;
 		public string Address { get; set; } = string.Empty;
 		public string City { get; set; } = string.Empty;
@@ -30,11 +30,11 @@ namespace DG.EA.BL
 		public string Country { get; set; } = string.Empty;
 		public currency Amount { get; set; } = currency.ConvertTo(0);
 		public currency Unapplied { get; set; } = currency.ConvertTo(0);
-		public int UnappliedGLID { get; set; } = Utils.Basic.IDNull;
-		public int BranchID { get; set; } = Utils.Basic.IDNull;
-		public int DivisionID { get; set; } = Utils.Basic.IDNull;
-		public int BalanceSheetGroupID { get; set; } = Utils.Basic.IDNull;
-		public int ReceivablePayableID { get; set; } = Utils.Basic.IDNull;
+		public int UnappliedGLID { get; set; } = DG.DB.Utils.Basic.IDNull;
+		public int BranchID { get; set; } = DG.DB.Utils.Basic.IDNull;
+		public int DivisionID { get; set; } = DG.DB.Utils.Basic.IDNull;
+		public int BalanceSheetGroupID { get; set; } = DG.DB.Utils.Basic.IDNull;
+		public int ReceivablePayableID { get; set; } = DG.DB.Utils.Basic.IDNull;
 		public string Description { get; set; } = string.Empty;
 		public bool EFT { get; set; }
 		public CoARAPReceivablePayable _objReceivablePayable { get; set; }
@@ -113,7 +113,7 @@ namespace DG.EA.BL
 
 			// The receivable/payable is only loaded when the check row held one; otherwise the
 			// lazily created empty one is used.
-			if (ReceivablePayableID != Utils.Basic.IDNull)
+			if (ReceivablePayableID != DG.DB.Utils.Basic.IDNull)
 			{
 				ReceivablePayable.Load(ReceivablePayableID, CoARAPReceivablePayable.enumBaseTypeID.btAPPayment);
 			}
@@ -134,7 +134,7 @@ namespace DG.EA.BL
 				// An existing check is rebuilt rather than patched: its side effects and queued
 				// applications and distributions are removed first, then everything is written
 				// again inside the same transaction.
-				if (CheckID != Utils.Basic.IDNull)
+				if (CheckID != DG.DB.Utils.Basic.IDNull)
 				{
 					iCheckID = CheckID;
 
@@ -202,7 +202,7 @@ namespace DG.EA.BL
 				objSQLStatement.addBool("EFT", EFT);
 				objSQLStatement.addString("UpdatorID", Common.AppUserName);
 
-				if (CheckID == Utils.Basic.IDNull)
+				if (CheckID == DG.DB.Utils.Basic.IDNull)
 				{
 					objSQLStatement.addString("CreatorID", Common.AppUserName);
 					DG.DB.Connection.ExecuteStatement(objSQLStatement, SQLStatement.StatementType.INSERT, false);
@@ -247,7 +247,7 @@ namespace DG.EA.BL
 			{
 				// The receivable/payable ID is needed for the cleanup deletes, so an unloaded
 				// instance loads the check first.
-				if (CheckID == Utils.Basic.IDNull)
+				if (CheckID == DG.DB.Utils.Basic.IDNull)
 				{
 					Load(iCheckID);
 				}

@@ -19,8 +19,8 @@ namespace DG.EA.BL
             get { return _sCheckNumber; }
             set { _sCheckNumber = value; }
         }
-        public DateTime transdate { get; set; } = Utils.Basic.DateNull;
-        public DateTime CheckDate { get; set; } = Utils.Basic.DateNull;
+        public DateTime transdate { get; set; } = DG.DB.Utils.Basic.DateNull;
+        public DateTime CheckDate { get; set; } = DG.DB.Utils.Basic.DateNull;
         public String Description { get; set; } = String.Empty;
         public currency Amount { get; set; } = 0;
 

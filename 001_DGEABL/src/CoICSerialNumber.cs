@@ -4,7 +4,6 @@ using DG.DB.Utils.LinkedBE;
 using DG.DB.Utils;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.DB.Data.Query;
 using static DG.DB.Utils.Basic;
 
 namespace DG.EA.BL

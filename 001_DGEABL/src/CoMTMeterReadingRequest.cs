@@ -7,7 +7,6 @@ using System.Xml.Xsl;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Utils.Definitions;
 
 namespace DG.EA.BL {
 	/// <summary>

@@ -7,6 +7,7 @@ using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Conversion;
+using General = DG.Utils.Conversion.General;
 using DG.EA.BL.HoldingDispenser;
 using DG.EA.BL.Tax;
 

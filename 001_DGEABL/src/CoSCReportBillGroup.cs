@@ -7,6 +7,7 @@ using DG.Common;
 using DG.Common.Diagnostics;
 using DG.Utils;
 using DG.Utils.Conversion;
+using General = DG.Utils.Conversion.General;
 using DG.DB;
 using DG.Exceptions;
 using System.Runtime.InteropServices;

@@ -4,6 +4,7 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
 using DG.Utils.Conversion;
+using General = DG.Utils.Conversion.General;
 using DG.Resources;
 
 namespace DG.EA.BL

@@ -2,6 +2,7 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
 using DG.Utils.Conversion;
+using General = DG.Utils.Conversion.General;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -28,7 +28,7 @@ namespace DG.EA.BL
               CoSOFulfillDetailGroups oFulfillDetailGroups = null;
               Results rs = null;
               string sSQL = string.Empty;
-              DBI_Long iDetailID = Utils.Basic.IDNull;
+              DBI_Long iDetailID = DG.DB.Utils.Basic.IDNull;
               string sDetailID = string.Empty;
               string sDetailID_Prev = string.Empty;
               CoIC objIC = new CoIC();
@@ -113,7 +113,7 @@ WHERE SOID = " + lSOID.ToString();
                           objFulfillDetailGroup.TypeID = rs.FieldValueID("GroupTypeID");
                           objFulfillDetailGroup.ShipmentID = rs.NZFieldValueID("ShipmentID");
                           objFulfillDetailGroup.SONumber = rs.NZFieldValueString("SONumber");
-                          if (objFulfillDetailGroup.ShipmentID == Utils.Basic.IDNull)
+                          if (objFulfillDetailGroup.ShipmentID == DG.DB.Utils.Basic.IDNull)
                           {
                                 // Groups without a shipment share a single ship-to built from the
                                 // order header. It gets an identifier and is added to the
@@ -274,7 +274,7 @@ WHERE SOID = " + lSOID.ToString();
             // ----------------------
             Results rs = null;
             string sSQL = string.Empty;
-            DBI_Long iDetailID = Utils.Basic.IDNull;
+            DBI_Long iDetailID = DG.DB.Utils.Basic.IDNull;
             string sDetailID = string.Empty;
             string sDetailID_Prev = string.Empty;
             CoIC objIC = new CoIC();
@@ -337,7 +337,7 @@ WHERE SOID = " + lngSOID.ToString();
                 SOID = lngSOID;
                 SalesRepID = rs.NZFieldValueID("SalesRepID");
 
-                PicketID = Utils.Basic.IDNull;
+                PicketID = DG.DB.Utils.Basic.IDNull;
                 JobID = rs.NZFieldValueID("JobID");
 
                 BranchID = rs.FieldValueID("BranchID");
@@ -390,7 +390,7 @@ WHERE SOID = " + lngSOID.ToString();
                     ConsolidateBill = true;
                     ConsolidatedBillingDefaultMin = rs.FieldValueCurrency("ConsolidatedBillingDefaultMin");
                     System.DateTime ndt = rs.NZFieldValueDateTime("ConsolidatedBillingNextBillingDate");
-                    ConsolidatedBillingNextBillingDate = Utils.Basic.IsDateNull(ndt) ? General.GetServerDate() : ndt;
+                    ConsolidatedBillingNextBillingDate = DG.DB.Utils.Basic.IsDateNull(ndt) ? General.GetServerDate() : ndt;
                 }
                 else if (rs.FieldValueBool("ConsolidatedBillingEnabled"))
                 {
@@ -399,7 +399,7 @@ WHERE SOID = " + lngSOID.ToString();
                     ConsolidateBill = false;
                     ConsolidatedBillingDefaultMin = 0;
                     System.DateTime ndt = rs.NZFieldValueDateTime("ConsolidatedBillingNextBillingDate");
-                    ConsolidatedBillingNextBillingDate = Utils.Basic.IsDateNull(ndt) ? General.GetServerDate() : ndt;
+                    ConsolidatedBillingNextBillingDate = DG.DB.Utils.Basic.IsDateNull(ndt) ? General.GetServerDate() : ndt;
                 }
                 else
                 {
@@ -408,7 +408,7 @@ WHERE SOID = " + lngSOID.ToString();
                     ConsolidateBill = false;
                     ConsolidatedBillingDefaultMin = 0;
                     System.DateTime ndt = rs.NZFieldValueDateTime("ConsolidatedBillingNextBillingDate");
-                    ConsolidatedBillingNextBillingDate = Utils.Basic.IsDateNull(ndt) ? General.GetServerDate() : ndt;
+                    ConsolidatedBillingNextBillingDate = DG.DB.Utils.Basic.IsDateNull(ndt) ? General.GetServerDate() : ndt;
                 }
 
             }
@@ -416,7 +416,7 @@ WHERE SOID = " + lngSOID.ToString();
 
             // Now retrieve the Items
 
-            sSQL = "EXEC [SO_GetItemsToFulfill] " + lngSOID.ToString() + "," + System.Convert.ToString(CoDBUtilities.cocn.GetDefaultWarehouseID(this.BranchID)) + (lPicketID != Utils.Basic.IDNull ? "," + lPicketID.ToString() : "");
+            sSQL = "EXEC [SO_GetItemsToFulfill] " + lngSOID.ToString() + "," + System.Convert.ToString(CoDBUtilities.cocn.GetDefaultWarehouseID(this.BranchID)) + (lPicketID != DG.DB.Utils.Basic.IDNull ? "," + lPicketID.ToString() : "");
             int iCount = 0;
             if (Connection.GetResults(sSQL, out rs))
             {
@@ -426,7 +426,7 @@ WHERE SOID = " + lngSOID.ToString();
                     objFulfillDetailGroup.TypeID = rs.FieldValueID("GroupTypeID");
                     objFulfillDetailGroup.ShipmentID = rs.NZFieldValueID("ShipmentID");
                     objFulfillDetailGroup.SONumber = rs.NZFieldValueString("SONumber");
-                    if (objFulfillDetailGroup.ShipmentID == Utils.Basic.IDNull)
+                    if (objFulfillDetailGroup.ShipmentID == DG.DB.Utils.Basic.IDNull)
                     {
                         // Groups without a shipment share a single ship-to built from the order
                         // header. It gets an identifier and is added to the collection only once.
@@ -489,7 +489,7 @@ WHERE SOID = " + lngSOID.ToString();
                             objFulfillDetail = CreateFulfillDetailFromRS(rs, ref objIC);
 
                             Details.Add(objFulfillDetail);
-                            if (objFulfillDetail.ContractDetailLinkFlag == 1 && objFulfillDetail.ContractDetailID == Utils.Basic.IDNull)
+                            if (objFulfillDetail.ContractDetailLinkFlag == 1 && objFulfillDetail.ContractDetailID == DG.DB.Utils.Basic.IDNull)
                             {
                                 _bHasPrincipalReceivableItemWithoutSubLease = true;
                             }
@@ -509,7 +509,7 @@ WHERE SOID = " + lngSOID.ToString();
                     else if (sDetailID != sDetailID_Prev)
                     {
                         objFulfillDetail = CreateFulfillDetailFromRS(rs, ref objIC);
-                        if (objFulfillDetail.ContractDetailLinkFlag == 1 && objFulfillDetail.ContractDetailID == Utils.Basic.IDNull)
+                        if (objFulfillDetail.ContractDetailLinkFlag == 1 && objFulfillDetail.ContractDetailID == DG.DB.Utils.Basic.IDNull)
                         {
                             _bHasPrincipalReceivableItemWithoutSubLease = true;
                         }
@@ -537,7 +537,7 @@ WHERE SOID = " + lngSOID.ToString();
                             objFulfillDetail.SOCanceled += objBin.SourceDetailBinCanceledQty;
                             objFulfillDetail.SOBackOrdered += objBin.SourceDetailBinBackOrderedQty;
                         }
-                        if (objFulfillDetail.ContractDetailLinkFlag == 1 && objFulfillDetail.ContractDetailID == Utils.Basic.IDNull)
+                        if (objFulfillDetail.ContractDetailLinkFlag == 1 && objFulfillDetail.ContractDetailID == DG.DB.Utils.Basic.IDNull)
                         {
                             _bHasPrincipalReceivableItemWithoutSubLease = true;
                         }
@@ -631,7 +631,7 @@ WHERE SOID = " + lngSOID.ToString();
                     // RTV-allocated.
                     if (objFulfillDetail.IsRMAReturn && rs.FieldValueID("WarehouseTypeID") == Enums.ICWarehouseTypes.DefectiveInventory)
                     {
-                          if (Connection.GetSingleDBValueNZDouble("SUM(pdb.Shipped)", "POOrderDetailBins pdb", "pdb.SODetailBinID = " + rs.FieldValueID("SODetailBinID").ToString()) == Utils.Basic.IDNull)
+                          if (Connection.GetSingleDBValueNZDouble("SUM(pdb.Shipped)", "POOrderDetailBins pdb", "pdb.SODetailBinID = " + rs.FieldValueID("SODetailBinID").ToString()) == DG.DB.Utils.Basic.IDNull)
                           {
                                 objFulfillDetail.SerialNumberIsRTVShipped = true;
                           }
@@ -670,7 +670,7 @@ WHERE SOID = " + lngSOID.ToString();
               objFulfillDetail.Stocked = rs.FieldValueBool("Stocked");
               objFulfillDetail.Canceled = 0;
               objFulfillDetail.BackOrdered = rs.FieldValueDouble("BackOrdered");
-              objFulfillDetail.EmployeeID = Utils.Basic.IDNull;
+              objFulfillDetail.EmployeeID = DG.DB.Utils.Basic.IDNull;
 
               objFulfillDetail.PriceManager.PriceSourceID = rs.FieldValueID("PriceSourceID");
               objFulfillDetail.PriceManager.SystemComputedPrice = rs.FieldValueCurrency("SystemComputedPrice");
@@ -683,9 +683,9 @@ WHERE SOID = " + lngSOID.ToString();
               objFulfillDetail.CostAppliedGLID = rs.NZFieldValueID("CostAppliedGLID");
               // The cost account is taken only when a cost-applied account exists. The departments
               // are kept only when their accounts are set.
-              objFulfillDetail.CostGLID = (objFulfillDetail.CostAppliedGLID != Utils.Basic.IDNull ? rs.NZFieldValueID("CostGLID") : Utils.Basic.IDNull);
-              objFulfillDetail.DeptID = (objFulfillDetail.GLID != Utils.Basic.IDNull ? rs.NZFieldValueID("DeptID") : Utils.Basic.IDNull);
-              objFulfillDetail.CostDeptID = (objFulfillDetail.CostGLID != Utils.Basic.IDNull ? rs.NZFieldValueID("CostDeptID") : Utils.Basic.IDNull);
+              objFulfillDetail.CostGLID = (objFulfillDetail.CostAppliedGLID != DG.DB.Utils.Basic.IDNull ? rs.NZFieldValueID("CostGLID") : DG.DB.Utils.Basic.IDNull);
+              objFulfillDetail.DeptID = (objFulfillDetail.GLID != DG.DB.Utils.Basic.IDNull ? rs.NZFieldValueID("DeptID") : DG.DB.Utils.Basic.IDNull);
+              objFulfillDetail.CostDeptID = (objFulfillDetail.CostGLID != DG.DB.Utils.Basic.IDNull ? rs.NZFieldValueID("CostDeptID") : DG.DB.Utils.Basic.IDNull);
 
               objFulfillDetail.ResetItemDataToProtectInventorySubsidiaryLedger(rs.NZFieldValueID("InventoryCodeID"), rs.NZFieldValueID("SalesCodeID"), false);
 
@@ -700,7 +700,7 @@ WHERE SOID = " + lngSOID.ToString();
               // With costing for non-inventory items turned on, the cost is the unit cost times
               // the quantity, rounded to 2 places. Example: 2.345 × 3 gives 7.04. Otherwise the
               // stored cost is used and the unit cost is 0.
-              if (CoDBUtilities.ClientRegistry.EnableCostingOnNonInventorySalesItems && !objFulfillDetail.Stocked && objFulfillDetail.CostAppliedGLID != Utils.Basic.IDNull)
+              if (CoDBUtilities.ClientRegistry.EnableCostingOnNonInventorySalesItems && !objFulfillDetail.Stocked && objFulfillDetail.CostAppliedGLID != DG.DB.Utils.Basic.IDNull)
               {
                     objFulfillDetail.UnitCost = rs.FieldValueCurrency("UnitCost");
                     objFulfillDetail.Cost = (currency)Math.Round((double)objFulfillDetail.UnitCost * objFulfillDetail.Quantity, 2);
@@ -722,7 +722,7 @@ WHERE SOID = " + lngSOID.ToString();
               objFulfillDetail.SOParentID = rs.NZFieldValueID("ParentID");
               objFulfillDetail.ParentID = rs.NZFieldValueID("ParentID");
               // RollUpPrice applies only to child lines.
-              objFulfillDetail.RollUpPrice = (objFulfillDetail.ParentID != Utils.Basic.IDNull ? rs.FieldValueBool("RollUpPrice") : false);
+              objFulfillDetail.RollUpPrice = (objFulfillDetail.ParentID != DG.DB.Utils.Basic.IDNull ? rs.FieldValueBool("RollUpPrice") : false);
               objFulfillDetail.Hidden = rs.FieldValueBool("Hidden");
               objFulfillDetail.SortOrder = rs.FieldValueInt("SortOrder");
               objFulfillDetail.Depth = rs.FieldValueForceInt("Depth");

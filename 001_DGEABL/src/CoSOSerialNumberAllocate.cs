@@ -27,7 +27,7 @@ namespace DG.EA.BL
         public string WarehouseDesc { get; set; } = string.Empty;
         public string BinDesc { get; set; } = string.Empty;
         public Int32 BinLineNumber { get; set; } = 0;
-        public DateTime ReceivedDate { get; set; } = Utils.Basic.DateNull;
+        public DateTime ReceivedDate { get; set; } = DG.DB.Utils.Basic.DateNull;
         public bool LockedSN { get; set; } = false;
         public Int32 BaseTypeID { get; set; } = 1;
         public Int32 BinID { get; set; } = 0;

@@ -26,7 +26,7 @@ namespace DG.EA.BL
 			int lngInvoiceID = 0;
 			int lngDetailID = 0;
 			int lngContractDetailID = 0;
-            int iVoidBillingEquipID = Utils.Basic.IDNull;
+            int iVoidBillingEquipID = DG.DB.Utils.Basic.IDNull;
             bool blnCommitted = false;
 
             // bTaxChanged is set only when tax calculation is delayed to the external engine and
@@ -366,7 +366,7 @@ FROM SCContractMeterGroups c
                     }
 
                     //reset misc charge if this is a non-continuous contract
-                    if ((blnReset) && (!b.Contracts[i].MiscContinuous) && (b.Contracts[i].MiscChargeGLID != Utils.Basic.IDNull))
+                    if ((blnReset) && (!b.Contracts[i].MiscContinuous) && (b.Contracts[i].MiscChargeGLID != DG.DB.Utils.Basic.IDNull))
                     {
                         s.Reset("SCContracts");
                         s.addCurrency("MiscChargeAmount", -(b.Contracts[i].MiscChargeAmount));
@@ -464,19 +464,19 @@ FROM SCContractMeterGroups c
                         // A misc charge that has neither a base nor an overage from-date is
                         // skipped, and its cycle charges are skipped with it. Each date pair is
                         // written only when its from-date is set.
-                        if (bcmc.BaseFromDate != Utils.Basic.DateNull || bcmc.OverageFromDate != Utils.Basic.DateNull)
+                        if (bcmc.BaseFromDate != DG.DB.Utils.Basic.DateNull || bcmc.OverageFromDate != DG.DB.Utils.Basic.DateNull)
                         {
                             s.Reset("SCBillingContractMiscCharges");
                             s.addInt("InvoiceID", lngInvoiceID);
                             s.addInt("ContractDetailID", i + 1);
 
-                            if (bcmc.BaseFromDate != Utils.Basic.DateNull)
+                            if (bcmc.BaseFromDate != DG.DB.Utils.Basic.DateNull)
                             {
                                 s.addZNDateTime("BaseFromDate", bcmc.BaseFromDate);
                                 s.addZNDateTime("BaseToDate", bcmc.BaseToDate);
                             }
 
-                            if (bcmc.OverageFromDate != Utils.Basic.DateNull)
+                            if (bcmc.OverageFromDate != DG.DB.Utils.Basic.DateNull)
                             {
                                 s.addZNDateTime("OverageFromDate", bcmc.OverageFromDate);
                                 s.addZNDateTime("OverageToDate", bcmc.OverageToDate);
@@ -556,7 +556,7 @@ FROM SCContractMeterGroups c
                     }
 
                     //equipments
-                    int iParentBillingEquipID = Utils.Basic.IDNull;
+                    int iParentBillingEquipID = DG.DB.Utils.Basic.IDNull;
                     for (int j = 0; j < b.Contracts[i].Equipments.Count; j++)
                     {
                         s.Reset("SCBillingEquipments");
@@ -570,7 +570,7 @@ FROM SCContractMeterGroups c
                         s.addInt("ContractDetailTypeID", b.Contracts[i].Equipments[j].ContractDetailTypeID);
                         s.addZNInt("SCContractDetailID", b.Contracts[i].Equipments[j].SCContractDetailID);
 
-                        if (b.Contracts[i].Equipments[j].ParentSCContractDetailID != Utils.Basic.IDNull)
+                        if (b.Contracts[i].Equipments[j].ParentSCContractDetailID != DG.DB.Utils.Basic.IDNull)
                         {
                             s.addZNInt("ParentBillingEquipmentID", iParentBillingEquipID);
                             s.addZNDouble("ParentSCContractDetailID", b.Contracts[i].Equipments[j].ParentSCContractDetailID);
@@ -624,7 +624,7 @@ FROM SCContractMeterGroups c
                         iVoidBillingEquipID = Connection.ExecuteStatement(s, SQLStatement.StatementType.Normal, true);
                         // Only rows without a parent contract detail become the parent for the
                         // children that follow.
-                        if (b.Contracts[i].Equipments[j].ParentSCContractDetailID == Utils.Basic.IDNull)
+                        if (b.Contracts[i].Equipments[j].ParentSCContractDetailID == DG.DB.Utils.Basic.IDNull)
                         {
                             iParentBillingEquipID = iVoidBillingEquipID;
                         }
@@ -675,7 +675,7 @@ FROM SCContractMeterGroups c
                             CoSCBillingContractMiscCharge bcmc = new CoSCBillingContractMiscCharge();
                             bcmc = b.Contracts[i].Equipments[j].MiscCharges[x];
 
-                            if (bcmc.BaseFromDate != Utils.Basic.DateNull || bcmc.OverageFromDate != Utils.Basic.DateNull)
+                            if (bcmc.BaseFromDate != DG.DB.Utils.Basic.DateNull || bcmc.OverageFromDate != DG.DB.Utils.Basic.DateNull)
                             {
                                 s.Reset("SCBillingEquipmentMiscCharges");
                                 s.addInt("InvoiceID", lngInvoiceID);
@@ -683,13 +683,13 @@ FROM SCContractMeterGroups c
                                 s.addInt("EquipmentDetailID", j + 1);
                                 s.addInt("BillingEquipmentID", iVoidBillingEquipID);
 
-                                if (bcmc.BaseFromDate != Utils.Basic.DateNull)
+                                if (bcmc.BaseFromDate != DG.DB.Utils.Basic.DateNull)
                                 {
                                     s.addZNDateTime("BaseFromDate", bcmc.BaseFromDate);
                                     s.addZNDateTime("BaseToDate", bcmc.BaseToDate);
                                 }
 
-                                if (bcmc.OverageFromDate != Utils.Basic.DateNull)
+                                if (bcmc.OverageFromDate != DG.DB.Utils.Basic.DateNull)
                                 {
                                     s.addZNDateTime("OverageFromDate", bcmc.OverageFromDate);
                                     s.addZNDateTime("OverageToDate", bcmc.OverageToDate);

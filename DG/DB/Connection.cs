@@ -20,11 +20,12 @@ namespace DG.DB {
         public static bool IsOpen() => _cn.IsOpen();
         public static string Database => _cn.Database;
         public static void ChangeDatabase(string sDatabase) => _cn.ChangeDatabase(sDatabase);
-        public static void SetCommandTimeout(int iSeconds) => _cn.SetCommandTimeout(iSeconds);
+        /// <summary>Sets the timeout of the commands that follow and returns the one it replaces.</summary>
+        public static int SetCommandTimeout(int iSeconds) => _cn.SetCommandTimeout(iSeconds);
 
         public static void BeginTrans(string sName, ref bool bStarted) => _cn.BeginTrans(sName, ref bStarted);
         public static void CommitTrans(string sName, ref bool bStarted) => _cn.CommitTrans(sName, ref bStarted);
-        public static void RollbackTrans(string sName, bool bStarted) => _cn.RollbackTrans(sName, bStarted);
+        public static bool RollbackTrans(string sName, bool bStarted) => _cn.RollbackTrans(sName, bStarted);
         public static void AfterCommit_HandlerAdd(EventHandler h) => _cn.AfterCommit_HandlerAdd(h);
         public static void AfterRollback_HandlerAdd(EventHandler h) => _cn.AfterRollback_HandlerAdd(h);
 
@@ -34,11 +35,11 @@ namespace DG.DB {
             _cn.ExecuteCommand(cmd, out Results rs);
             CloseResults(rs);
         }
-        public static int ExecuteStatement(SQLStatement s, SQLStatement.StatementType t = SQLStatement.StatementType.Insert, bool bReturnIdentity = true) =>
-            _cn.ExecuteStatement(s, t, bReturnIdentity, false);
+        public static int ExecuteStatement(SQLStatement s, SQLStatement.StatementType t = SQLStatement.StatementType.Insert, bool bUseIdentityForResult = true) =>
+            _cn.ExecuteStatement(s, t, bUseIdentityForResult, false);
         /// <summary>Like ExecuteStatement, but an update or delete without a WHERE clause acts on every row.</summary>
-        public static int ExecuteStatementIgnoreWhere(SQLStatement s, SQLStatement.StatementType t, bool bReturnIdentity = true) =>
-            _cn.ExecuteStatement(s, t, bReturnIdentity, true);
+        public static int ExecuteStatementIgnoreWhere(SQLStatement s, SQLStatement.StatementType t, bool bUseIdentityForResult = true) =>
+            _cn.ExecuteStatement(s, t, bUseIdentityForResult, true);
 
         public static bool GetResults(string sql, out Results rs) => _cn.GetResults(sql, out rs);
         public static bool GetResults(SQLString sql, out Results rs) => _cn.ExecuteSQLStringWithRs(sql, out rs);
@@ -48,7 +49,11 @@ namespace DG.DB {
         public static bool GetNestedResults(string sql, out Results rs) => _cn.GetResults(sql, out rs);
         public static bool ExecuteNestedSQLStringWithRs(SQLString sql, out Results rs) => _cn.ExecuteSQLStringWithRs(sql, out rs);
         public static bool ExecuteNestedCommandWithRs(Command cmd, out Results rs) => _cn.ExecuteCommand(cmd, out rs);
-        public static void CloseResults(Results rs) => rs?.Close();
+        /// <summary>Releases the results; false when there were none (null).</summary>
+        public static bool CloseResults(Results rs) {
+            rs?.Close();
+            return rs != null;
+        }
 
         internal static object GetSingleDBValue(string sql) => _cn.GetSingleDBValue(sql);
         private static object Value(string sql) => GetSingleDBValue(sql) is object v && !(v is DBNull) ? v : null;

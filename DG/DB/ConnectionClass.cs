@@ -71,7 +71,11 @@ namespace DG.DB {
 
         public string Database => Cn.Database;
         public void ChangeDatabase(string sDatabase) => Cn.ChangeDatabase(sDatabase);
-        public void SetCommandTimeout(int iSeconds) => _iCommandTimeout = iSeconds;
+        public int SetCommandTimeout(int iSeconds) {
+            int iOld = _iCommandTimeout;
+            _iCommandTimeout = iSeconds;
+            return iOld;
+        }
 
         /// <summary>A new connection to the same server and database, for look-ups beside this one.</summary>
         internal ConnectionClass NewInstance() {
@@ -100,14 +104,15 @@ namespace DG.DB {
             EndTrans(_afterCommit);
         }
 
-        /// <summary>Rolls the open transaction back when bStarted (this caller began it).</summary>
-        public void RollbackTrans(string sName, bool bStarted) {
-            if (!bStarted || _tx == null) return;
+        /// <summary>Rolls the open transaction back when bStarted (this caller began it); true when it did.</summary>
+        public bool RollbackTrans(string sName, bool bStarted) {
+            if (!bStarted || _tx == null) return false;
             try {
                 _tx.Rollback();
             } finally {
                 EndTrans(_afterRollback);
             }
+            return true;
         }
 
         private void EndTrans(List<EventHandler> run) {

@@ -72,6 +72,7 @@ namespace DG.DB {
         public float FieldValueSingle(string name) => Convert.ToSingle(FieldValue(name), CultureInfo.InvariantCulture);
         public currency FieldValueCurrency(string name) => ToCurrency(FieldValue(name));
         public DateTime FieldValueDateTime(string name) => ToDateTime(FieldValue(name));
+        public DateTime FieldValueDateTime(int i) => ToDateTime(FieldValue(i));
 
         public string NZFieldValueString(string name) => Convert.ToString(NZ(name), CultureInfo.InvariantCulture);
         public string NZFieldValueString(int i) => Convert.ToString(FieldValue(i), CultureInfo.InvariantCulture);

@@ -61,6 +61,8 @@ namespace DG.DB {
         internal static object ZN(bool isNull, object value) => isNull ? DBNull.Value : value;
 
         public void addString(string name, string value) => Set(name, value ?? string.Empty, DbType.String);
+        /// <summary>The text cut to the column's iMaxLength characters.</summary>
+        public void addString(string name, string value, int iMaxLength) => addString(name, Basic.EnsureLength(value, iMaxLength));
         public void addZNString(string name, string value) => Set(name, ZN(string.IsNullOrEmpty(value), value), DbType.String);
         public void addInt(string name, int value) => Set(name, value, DbType.Int32);
         public void addZNInt(string name, int value) => Set(name, ZN(value == 0 || value == Basic.IDNull, value), DbType.Int32);
