@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using Utils = DG.DB.Utils.Basic;
 using DGConsts = DG.Utils.Consts;
 using EnvCommon = DG.Environment.Common;
-using eUtils = DG.Utils.Basic;
 using Conn = DG.DB.Connection;
 using Views = DG.DB.Views;
 using Microsoft.VisualBasic;
