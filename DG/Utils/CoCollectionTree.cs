@@ -5,7 +5,7 @@ namespace DG.Utils {
     /// Lines kept both as a flat list, in the order they were added (read by position), and as a
     /// tree under an empty Root node (a line under another line, such as a kit part under its kit).
     /// A parent is named by a number: the DetailID of a line in the list, or else the 1-based
-    /// position of a line; 0 or less means the Root.
+    /// position of a line that has no DetailID yet; 0 or less, or no such line, means the Root.
     /// </summary>
     public class CoCollectionTree<T> where T : ICoTreeCollectable {
         private readonly List<CoCollectionTreeNode<T>> _nodes = new List<CoCollectionTreeNode<T>>();
@@ -95,7 +95,9 @@ namespace DG.Utils {
             if (lParentID <= 0) return Root;
             foreach (CoCollectionTreeNode<T> n in _nodes)
                 if (n != node && n.oData.DetailID == lParentID) return n;
-            if (lParentID <= _nodes.Count && _nodes[lParentID - 1] != node) return _nodes[lParentID - 1];
+            // Lines not saved yet have no DetailID; then the number is the parent's position.
+            if (lParentID <= _nodes.Count && _nodes[lParentID - 1] != node && _nodes[lParentID - 1].oData.DetailID <= 0)
+                return _nodes[lParentID - 1];
             return Root;
         }
 
