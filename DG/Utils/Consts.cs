@@ -20,17 +20,15 @@ namespace DG.Utils {
         public const int CoBASEAttributeGroupEASENTRY = 1;
 
         /// <summary>The registry key under which the client keeps its settings (ends with a separator).</summary>
-        public const string EAUTOMATE_HOME_REGKEY = @"Software\DG\eAutomate\";
+        public const string EAUTOMATE_HOME_REGKEY = @"Software\DG\EA\";
 
         /// <summary>The range of the SQL Server datetime type.</summary>
         public static readonly DateTime SQLSERVER_MIN_DATE = new DateTime(1753, 1, 1);
         public static readonly DateTime SQLSERVER_MAX_DATE = new DateTime(9999, 12, 31, 23, 59, 59, 997);
 
-        /// <summary>The text that a new document number holds until the next counter value is drawn for it.</summary>
-        public const string NEXT_REG_COUNTER_KEY = "(Next)";
-
+        /// <summary>True for "(Next)", the text a new document number holds until the next counter value is drawn for it.</summary>
         public static bool IsNextRegCounterKey(string sNumber) =>
-            sNumber != null && string.Equals(sNumber.Trim(), NEXT_REG_COUNTER_KEY, StringComparison.OrdinalIgnoreCase);
+            sNumber != null && string.Equals(sNumber.Trim(), "(Next)", StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// How a dialog or tracking object is opened. The names of one kind share a value: Add,

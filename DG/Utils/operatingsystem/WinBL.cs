@@ -34,13 +34,12 @@ namespace DG.Utils.operatingsystem {
         private static extern IntPtr NativeSHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
 
         public struct SYSTEMTIME {
-            public short wYear, wMonth, wDayOfWeek, wDay, wHour, wMinute, wSecond, wMilliseconds;
+            public short wMonth;
         }
 
         /// <summary>The machine's time zone: Bias in minutes (UTC = local time + Bias) and the start of daylight time.</summary>
         public class TIME_ZONE_INFORMATION {
             public int Bias;
-            public int DaylightBias;
             public SYSTEMTIME DaylightDate;
 
             /// <summary>Reads the zone; returns 0 (no daylight time), 1 (standard time now) or 2 (daylight time now).</summary>
@@ -48,13 +47,9 @@ namespace DG.Utils.operatingsystem {
                 TimeZoneInfo tz = TimeZoneInfo.Local;
                 DateTime now = DateTime.Now;
                 Bias = -(int)tz.BaseUtcOffset.TotalMinutes;
-                DaylightBias = 0;
                 DaylightDate = new SYSTEMTIME();
-                foreach (TimeZoneInfo.AdjustmentRule r in tz.GetAdjustmentRules()) {
-                    if (r.DateStart > now || r.DateEnd < now) continue;
-                    DaylightBias = -(int)r.DaylightDelta.TotalMinutes;
-                    DaylightDate.wMonth = (short)r.DaylightTransitionStart.Month;
-                }
+                foreach (TimeZoneInfo.AdjustmentRule r in tz.GetAdjustmentRules())
+                    if (r.DateStart <= now && r.DateEnd >= now) DaylightDate.wMonth = (short)r.DaylightTransitionStart.Month;
                 if (DaylightDate.wMonth == 0) return 0;
                 return tz.IsDaylightSavingTime(now) ? 2 : 1;
             }
