@@ -48,6 +48,9 @@ namespace DG.Utils {
             AssociateRecords = 7,
         }
 
+        /// <summary>A yes/no setting that may not be worked out yet (Old: not worked out).</summary>
+        public enum DGTriState { Old }
+
         /// <summary>The kind of tracking dialog (display mode).</summary>
         public enum CeDialogSpecialization { CO_COLLECT = 1, CO_DEFINE = 4, CO_ADD_IN = 8 }
 
