@@ -1,7 +1,7 @@
 using DG.DB;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Utils.ProgressIndicatorUtils;
+using static DG.Utils.ProgressIndicatorUtils;
 using System;
 using System.Collections.Generic;
 using System.Data;

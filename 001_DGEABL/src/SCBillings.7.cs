@@ -2,15 +2,6 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.EA.BL;
 using DG.Utils;
-using DG.Utils.Collections;
-using DG.Utils.Collections2;
-using DG.Utils.Formatting;
-using DG.Utils.MethodResults;
-using DG.Utils.Tables;
-using DG.Utils.UI;
-using DG.Utils.Web;
-using DG.Utils.XML;
-using DG.Utils.XML.StrictInterpreter;
 using Newtonsoft.Json.Linq;
 using System;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 using DG;
 using DG.Utils;
-using DG.Utils.Dates;
 using DG.Resources;
-using DG.Utils.Net;
 
 using DG.DB.Utils;
 
@@ -14,7 +12,6 @@ using DG.DB;
 using DG.Exceptions;
 
 using Newtonsoft.Json.Linq;
-using DG.Utils.JSON;
 
 namespace DG.EA.BL
 {

@@ -7,22 +7,20 @@ using System.Linq;
 using Microsoft.VisualBasic.CompilerServices;
 using Utils = DG.DB.Utils.Basic;
 using EnvCommon = DG.Environment.Common;
-using eUtils = DG.Utils.Basic;
 using Conn = DG.DB.Connection;
 using Views = DG.DB.Views;
 using WorkOrders = DG.EA.BL;
 using DG.EA.BL.Interfaces;
 using Microsoft.VisualBasic;
 using DG.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using static DG.Utils.Consts.enumAccrualCode;
 using static Microsoft.VisualBasic.Interaction;
 
 namespace DG.EA.BL
 {
-	public partial class CoSCContract : WorkOrders.ITGParent, DG.Utils.CoObject, DG.EA.BL.Interfaces.ICoSCContractBaseRateScheduler, ICoSCContractOvgRateScheduler, ICoDirtyable
+	public partial class CoSCContract : WorkOrders.ITGParent, CoObject, DG.EA.BL.Interfaces.ICoSCContractBaseRateScheduler, ICoSCContractOvgRateScheduler, ICoDirtyable
 	{
 		public enum ContractOverageMinimumTypes
 		{

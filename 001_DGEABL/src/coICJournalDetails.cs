@@ -3,8 +3,7 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Utils.Consts;
-using DG.Utils.Constants;
+using static DG.Utils.Consts;
 namespace DG.EA.BL
 {
     [ProgId("CoICJournalDetails_NET.CoICJournalDetails")]
