@@ -12,7 +12,7 @@ namespace DG.EA.BL
     /// Summary description for CoICDetailBins.
     /// </summary>
     [System.Runtime.InteropServices.ProgId("CoICDetailBins_NET.CoICDetailBins")]
-    public class CoICDetailBins : DG.Utils.ICoCollection<CoICDetailBin>
+    public class CoICDetailBins : DG.Utils.ICoCollection<CoICDetailBin>, IEnumerable<CoICDetailBin>
     {
         private const string ME_NAME = "CoICDetailBins";
 

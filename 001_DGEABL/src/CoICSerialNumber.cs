@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using DG.DB.Utils.LinkedBE;
 using DG.DB.Utils;
 using System.Runtime.InteropServices;
 using DG.DB;

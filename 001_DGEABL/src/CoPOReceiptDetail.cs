@@ -525,7 +525,7 @@ namespace DG.EA.BL
     }
 
     [ProgId("CoPOReceiptDetails_NET.CoPOReceiptDetails")]
-    public class CoPOReceiptDetails : ICoCollection<CoPOReceiptDetail>
+    public class CoPOReceiptDetails : ICoCollection<CoPOReceiptDetail>, IEnumerable<CoPOReceiptDetail>
     {
         const string ME_NAME = "CoPOReceiptDetails";
         CoCollection<CoPOReceiptDetail> _m_col;

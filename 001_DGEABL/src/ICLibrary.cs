@@ -12,6 +12,15 @@ namespace DG.EA.BL
 
         private const string ME_NAME = "ICLibrary";
 
+        /// <summary>ICBins.StockTypeID.</summary>
+        internal enum IC_STOCK_TYPES { IC_Normal_Type = 1, IC_Defective_Type = 2, IC_Unavailable_Type = 3 }
+        /// <summary>Masks over ICWarehouseTypes.ProtectionFlag (1 standard, 2 defective, 4 unavailable).</summary>
+        internal enum IC_WAREHOUSE_PROTECTION_FLAG { IC_Allow_All = 7 }
+        /// <summary>Masks over ICBins.ProtectionFlag.</summary>
+        internal enum IC_BIN_PROTECTION_FLAG { IC_Normal_Bin = 1 }
+        /// <summary>ICWarehouses.WarehouseTypeID of the dummy (drop-ship) warehouse.</summary>
+        internal enum IC_WAREHOUSE_TYPE { IC_DUMMY_TYPE = 6 }
+
         #endregion
 
         /// <summary>

@@ -640,7 +640,7 @@ namespace DG.EA.BL
             // ref the caller's variable is updated to that value too.
             if (lStockTypeID == Basic.IDNull)
             {
-                lStockTypeID = (int)GBL.MapsNET.ICLibrary.IC_STOCK_TYPES.IC_Normal_Type;
+                lStockTypeID = (int)ICLibrary.IC_STOCK_TYPES.IC_Normal_Type;
             }
             return FindItemDefaultBinIDBase(lStockTypeID, strTranType, lngItemID, ref lWarehouseID);
         }
@@ -744,7 +744,7 @@ namespace DG.EA.BL
             ref int lBranchID,
             bool bRequireBin)
         {
-            return FindItemDefaultBinBase((int)GBL.MapsNET.ICLibrary.IC_STOCK_TYPES.IC_Normal_Type, strTranType, lngItemID, ref lWarehouseID, ref lBranchID, bRequireBin);
+            return FindItemDefaultBinBase((int)ICLibrary.IC_STOCK_TYPES.IC_Normal_Type, strTranType, lngItemID, ref lWarehouseID, ref lBranchID, bRequireBin);
         }
         public CoICDetailBin FindItemDefaultBin(
             string strTranType,
@@ -958,7 +958,7 @@ namespace DG.EA.BL
                     {
                         lStockingCodeID = (int)IC_STOCKING_CODE.ICSTOCK_NEW_SPECIAL_ORDER;
                     }
-                    else if (lBinID == objResults.NZFieldValueInt("DropShipBinID") || objResults.FieldValueInt("WarehouseTypeID") == (int)GBL.MapsNET.ICLibrary.IC_WAREHOUSE_TYPE.IC_DUMMY_TYPE)
+                    else if (lBinID == objResults.NZFieldValueInt("DropShipBinID") || objResults.FieldValueInt("WarehouseTypeID") == (int)ICLibrary.IC_WAREHOUSE_TYPE.IC_DUMMY_TYPE)
                     {
                         lStockingCodeID = (int)IC_STOCKING_CODE.ICSTOCK_NEW_DROP_SHIP;
                     }
@@ -1079,7 +1079,7 @@ namespace DG.EA.BL
 
             // Item-specific and transaction-type defaults apply only to the normal stock type.
             // Other stock types go straight to their per-type warehouse bins.
-            if ((lStockTypeID == (int)GBL.MapsNET.ICLibrary.IC_STOCK_TYPES.IC_Normal_Type) && objDetailBin.BinID == Basic.IDNull)
+            if ((lStockTypeID == (int)ICLibrary.IC_STOCK_TYPES.IC_Normal_Type) && objDetailBin.BinID == Basic.IDNull)
             {
                 if (lWarehouseID != Basic.IDNull)
                 {
@@ -1143,10 +1143,10 @@ namespace DG.EA.BL
                 // go on to the single protected bin check.
                 switch (lStockTypeID)
                 {
-                    case (int)GBL.MapsNET.ICLibrary.IC_STOCK_TYPES.IC_Defective_Type:
+                    case (int)ICLibrary.IC_STOCK_TYPES.IC_Defective_Type:
                         objDetailBin.BinID = objWarehouse.DefaultDefectiveBinID;
                         break;
-                    case (int)GBL.MapsNET.ICLibrary.IC_STOCK_TYPES.IC_Unavailable_Type:
+                    case (int)ICLibrary.IC_STOCK_TYPES.IC_Unavailable_Type:
                         objDetailBin.BinID = objWarehouse.DefaultUnavailableBinID;
                         break;
                 }
@@ -1409,7 +1409,7 @@ namespace DG.EA.BL
             // Zero means no filter was given and is widened to allow all warehouse types.
             if (lProtectionFlag == 0)
             {
-                lProtectionFlag = (int)GBL.MapsNET.ICLibrary.IC_WAREHOUSE_PROTECTION_FLAG.IC_Allow_All; //WH TYPES ALLOW ALL
+                lProtectionFlag = (int)ICLibrary.IC_WAREHOUSE_PROTECTION_FLAG.IC_Allow_All; //WH TYPES ALLOW ALL
             }
 
             strSQL = " w.Active = 1 ";
@@ -1443,12 +1443,12 @@ namespace DG.EA.BL
             // using some defaults if they're not populated
             if (lWarehouseProtectionFlag == 0)
             {
-                lWarehouseProtectionFlag = (int)GBL.MapsNET.ICLibrary.IC_WAREHOUSE_PROTECTION_FLAG.IC_Allow_All; //WH TYPES ALLOW ALL
+                lWarehouseProtectionFlag = (int)ICLibrary.IC_WAREHOUSE_PROTECTION_FLAG.IC_Allow_All; //WH TYPES ALLOW ALL
             }
             // Zero bin protection is widened to the normal bin flag, not to all bins.
             if (lBinProtectionFlag == 0)
             {
-                lBinProtectionFlag = (int)GBL.MapsNET.ICLibrary.IC_BIN_PROTECTION_FLAG.IC_Normal_Bin; // Normal Bin
+                lBinProtectionFlag = (int)ICLibrary.IC_BIN_PROTECTION_FLAG.IC_Normal_Bin; // Normal Bin
             }
 
             objSQLString.Reset();
@@ -1760,19 +1760,19 @@ namespace DG.EA.BL
 
         public double GetOnHandQuantitybyWarehouse(int lngItemID, int lngWarehouseID, int lngBinID)
         {
-            return GetOnHandQuantitybyWarehouse(lngItemID, lngWarehouseID, lngBinID, (int)GBL.MapsNET.ICLibrary.IC_STOCK_TYPES.IC_Normal_Type);
+            return GetOnHandQuantitybyWarehouse(lngItemID, lngWarehouseID, lngBinID, (int)ICLibrary.IC_STOCK_TYPES.IC_Normal_Type);
         }
 
         public double GetOnHandQuantitybyWarehouse(int lngItemID, int lngWarehouseID)
         {
             // Passing IDNull for the bin or warehouse lets the procedure widen the scope. The
             // stock type is always normal in these overloads.
-            return GetOnHandQuantitybyWarehouse(lngItemID, lngWarehouseID, Basic.IDNull, (int)GBL.MapsNET.ICLibrary.IC_STOCK_TYPES.IC_Normal_Type);
+            return GetOnHandQuantitybyWarehouse(lngItemID, lngWarehouseID, Basic.IDNull, (int)ICLibrary.IC_STOCK_TYPES.IC_Normal_Type);
         }
 
         public double GetOnHandQuantitybyWarehouse(int lngItemID)
         {
-            return GetOnHandQuantitybyWarehouse(lngItemID, Basic.IDNull, Basic.IDNull, (int)GBL.MapsNET.ICLibrary.IC_STOCK_TYPES.IC_Normal_Type);
+            return GetOnHandQuantitybyWarehouse(lngItemID, Basic.IDNull, Basic.IDNull, (int)ICLibrary.IC_STOCK_TYPES.IC_Normal_Type);
         }
 
         public void einfoEnableItem(int lItemID, bool bEnable)
@@ -1867,5 +1867,14 @@ namespace DG.EA.BL
             return strSerialNumberToExclude;
         }
         #endregion Factory methods
+
+        /// <summary>ICBins.ProtectionFlag bits: standard storage bins, and bins kept out of use (shipped bins).</summary>
+        public enum eProtectionFlag { pfStandardStorageBin = 1, pfProtectedNotUsable = 2 }
+        /// <summary>ICBins.StockTypeID (as ICLibrary.IC_STOCK_TYPES).</summary>
+        public enum eStockTypes { stDefective = 2 }
+        /// <summary>ICWarehouses.WarehouseCostingTypeID.</summary>
+        public enum eCostingTypes { ctAverageCost = 1 }
+        /// <summary>StockingCodeID of ICItems, ICItemWarehouses and detail bins (ICStockingCodes).</summary>
+        public enum IC_STOCKING_CODE { ICSTOCK_STANDARD = 1, ICSTOCK_NEW_SPECIAL_ORDER = 2, ICSTOCK_NEW_DROP_SHIP = 3 }
     }//end class
 }//end namespace

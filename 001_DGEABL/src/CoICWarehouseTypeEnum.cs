@@ -1,0 +1,11 @@
+namespace DG.EA.BL
+{
+    /// <summary>
+    /// ICWarehouses.WarehouseTypeID: 1 standard, 2 defective, 3 unavailable, 6 drop ship (dummy),
+    /// 8 fixed asset, 9 return to vendor.
+    /// </summary>
+    public static class CoICWarehouseTypeEnum
+    {
+        public const int FixedAsset = 8;
+    }
+}
