@@ -1492,7 +1492,7 @@ namespace DG.EA.BL
 			}
 			else	//Use the object....
 			{
-				if (!_dCachedReadingDate.IsDateNull())
+				if (!Basic.IsDateNull(_dCachedReadingDate))
 				{
 				bRet = true;
 				dblActual = _dblCachedActual;

@@ -17,7 +17,7 @@ namespace DG.DB {
         private const string DefaultFactory = "System.Data.SqlClient.SqlClientFactory, System.Data, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089";
         private static DbProviderFactory _factory;
 
-        private DbConnection _cn;
+        private System.Data.Common.DbConnection _cn;
         private DbTransaction _tx;
         private int _iCommandTimeout = 30;
         private readonly List<EventHandler> _afterCommit = new List<EventHandler>();
@@ -67,7 +67,7 @@ namespace DG.DB {
 
         public bool IsOpen() => _cn != null && _cn.State == ConnectionState.Open;
 
-        private DbConnection Cn => IsOpen() ? _cn : throw new InvalidOperationException("The database connection is not open.");
+        private System.Data.Common.DbConnection Cn => IsOpen() ? _cn : throw new InvalidOperationException("The database connection is not open.");
 
         public string Database => Cn.Database;
         public void ChangeDatabase(string sDatabase) => Cn.ChangeDatabase(sDatabase);

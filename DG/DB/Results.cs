@@ -10,7 +10,7 @@ namespace DG.DB {
     /// IDs (NULL gives IDNull). The NZ readers give 0, "", false, DateNull or IDNull for a NULL or
     /// for a column that is not in the result.
     /// </summary>
-    public class Results {
+    public class Results : IDisposable {
         /// <summary>The result sets, one table each.</summary>
         public DataSet _InternalRs;
         private int _iTable;
@@ -44,6 +44,7 @@ namespace DG.DB {
         public string FieldName(int i) => Table.Columns[i].ColumnName;
 
         internal void Close() => _InternalRs.Dispose();
+        public void Dispose() => Close();
 
         /// <summary>The value of the current row; a column that is not in the result throws.</summary>
         public object FieldValue(string name) {

@@ -31,6 +31,8 @@ namespace DG.DB {
             Auto = 4, AutoInsertOrUpdate = 4, Normal = 4, Delta = 4
         }
 
+        public const StatementType StGenTypeInsert = StatementType.Insert, StGenTypeUpdate = StatementType.Update, StGenTypeDelete = StatementType.Delete;
+
         public string TableName { get; private set; }
         public SQLString Where { get; private set; } = new SQLString();
 

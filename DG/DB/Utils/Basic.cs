@@ -11,7 +11,7 @@ namespace DG.DB.Utils {
         /// <summary>A date that is not set (the OLE zero date).</summary>
         public static readonly DateTime DateNull = new DateTime(1899, 12, 30);
 
-        public static bool IsDateNull(this DateTime d) => d == DateNull || d == DateTime.MinValue;
+        public static bool IsDateNull(DateTime d) => d == DateNull || d == DateTime.MinValue;
 
         /// <summary>The first date that is set, else DateNull.</summary>
         public static DateTime DateCoalesce(params DateTime[] dates) {
