@@ -9,7 +9,6 @@ using Utils = DG.DB.Utils.Basic;
 using EnvCommon = DG.Environment.Common;
 using eUtils = DG.Utils.Basic;
 using Conn = DG.DB.Connection;
-using Views = DG.DB.Views;
 using WorkOrders = DG.EA.BL;
 using DG.EA.BL.Interfaces;
 using Microsoft.VisualBasic;

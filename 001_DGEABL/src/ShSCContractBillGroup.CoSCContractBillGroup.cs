@@ -7,7 +7,6 @@ using DGConsts = DG.Utils.Consts;
 using EnvCommon = DG.Environment.Common;
 using eUtils = DG.Utils.Basic;
 using Conn = DG.DB.Connection;
-using Views = DG.DB.Views;
 using Microsoft.VisualBasic;
 using Core = DG.DB.Utils.Core;
 using DG.Utils;
