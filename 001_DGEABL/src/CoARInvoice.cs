@@ -12,7 +12,6 @@ using static DG.DB.Utils.Basic;
 using static DG.DB.Utils.Core;
 using static DG.Resources.Strings;
 using static DG.Utils.Consts;
-using static DG.Utils.Obsolete.BitWiseLib;
 using DG.Common.Diagnostics;
 using DG.Exceptions;
 

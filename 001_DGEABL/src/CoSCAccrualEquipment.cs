@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 
 using DG.DB;
-using DG.Utils.XML;
 using DG.DB.Utils;
 using DG.Environment;
 using DG.Utils;

@@ -3,11 +3,7 @@ using DG.DB.Utils;
 using DG.EA;
 using DG.EA.BL;
 using DG.Utils;
-using DG.Utils.COM;
-using DG.Utils.Consts;
-using DG.Utils.COM.Logging;
-using DG.Utils.Math;
-using DG.Utils.WebApi;
+using static DG.Utils.Consts;
 using System.Xml.Xsl;
 
 

@@ -7,7 +7,6 @@ using DG.DB.Utils;
 using DG.Utils;
 using DG.Exceptions;
 
-using DG.Utils.Logging;
 using DG.Environment;
 
 namespace DG.EA.BL

@@ -1,5 +1,4 @@
 using DG.DB;
-using DG.Utils.Obsolete.Assign;
 
 namespace DG.EA.BL
 {

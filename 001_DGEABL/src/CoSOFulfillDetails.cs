@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Utils.Expressions;
 
 namespace DG.EA.BL
 {

@@ -12,8 +12,6 @@ using static DG.Environment.Common;
 //Utilities
 using DG.Utils;
 
-using DG.Utils.DatePeriods;
-using DG.Utils.Logging;
 
 namespace DG.EA.BL
 {
