@@ -189,7 +189,7 @@ namespace DG.EA.BL
 
 					// Update errors are not raised here, so a failed update still commits and
 					// returns the existing ID.
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate, Raise: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate, bUseIdentityForResult: false);
 				}
 
 				DG.DB.Connection.CommitTrans("SCContractAdjustmentCode", ref bTransactionOurs);

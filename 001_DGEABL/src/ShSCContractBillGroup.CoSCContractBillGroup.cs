@@ -99,7 +99,7 @@ namespace DG.EA.BL
 					sql.addString("CreatorID", EnvCommon.AppUserName);
 					sql.addPreparedString("CreateDate", "GETDATE()");
 
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert, Raise: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert, bUseIdentityForResult: false);
 				}
 				else
 				{

@@ -175,7 +175,7 @@ namespace DG.EA.BL
 				if (ContractCodeID > 0)
 				{
 					// UPDATE add last update
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate, Raise: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate, bUseIdentityForResult: false);
 				}
 				else
 				{
@@ -185,7 +185,7 @@ namespace DG.EA.BL
 					sql.addString("CreatorID", EnvCommon.AppUserName);
 					sql.addPreparedString("CreateDate", "GETDATE()");
 
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert, Raise: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert, bUseIdentityForResult: false);
 					// Only after the insert succeeds does the object take on the new ID, so a
 					// retry after a failure requests a new counter.
 					ContractCodeID = lCounter;
@@ -230,7 +230,7 @@ namespace DG.EA.BL
 				sql.Where.Append("ContractCodeID = [@ContractCodeID]");
 				sql.Where.addInt("@ContractCodeID", lContractCodeID);
 
-				Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stDelete, Raise: false);
+				Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stDelete, bUseIdentityForResult: false);
 				sql = null;
 
 				// ------- commit/rollback transaction -------
