@@ -18,6 +18,7 @@ namespace DG.DB {
         private static DbProviderFactory _factory;
 
         private System.Data.Common.DbConnection _cn;
+        private string _sConnectionString;
         private DbTransaction _tx;
         private int _iCommandTimeout = 30;
         private readonly List<EventHandler> _afterCommit = new List<EventHandler>();
@@ -53,7 +54,7 @@ namespace DG.DB {
         private void Open(string sConnectionString) {
             CloseConnection();
             _cn = Factory.CreateConnection();
-            _cn.ConnectionString = sConnectionString;
+            _cn.ConnectionString = _sConnectionString = sConnectionString;
             _cn.Open();
         }
 
@@ -80,7 +81,7 @@ namespace DG.DB {
         /// <summary>A new connection to the same server and database, for look-ups beside this one.</summary>
         internal ConnectionClass NewInstance() {
             var c = new ConnectionClass();
-            if (IsOpen()) c.Open(_cn.ConnectionString);
+            if (IsOpen()) c.Open(_sConnectionString);
             return c;
         }
 
@@ -215,17 +216,17 @@ namespace DG.DB {
         }
 
         /// <summary>
-        /// Runs the statement. An insert returns the new identity when bReturnIdentity is set
+        /// Runs the statement. An insert returns the new identity when bUseIdentityForResult is set
         /// (IDNull when the table has none); otherwise the number of rows affected is returned.
         /// An update or delete without a WHERE clause is refused unless bIgnoreWhere.
         /// </summary>
-        internal int ExecuteStatement(SQLStatement s, SQLStatement.StatementType t, bool bReturnIdentity, bool bIgnoreWhere) {
+        internal int ExecuteStatement(SQLStatement s, SQLStatement.StatementType t, bool bUseIdentityForResult, bool bIgnoreWhere) {
             t = s.Resolve(t);
             if (t != SQLStatement.StatementType.Insert && s.Where.IsEmpty && !bIgnoreWhere)
-                throw new InvalidOperationException("An " + t + " of " + s.TableName + " needs a WHERE clause.");
+                throw new InvalidOperationException("An update or delete of " + s.TableName + " needs a WHERE clause.");
             var parameters = new List<DBParam>();
             string sql = s.Build(t, false, parameters);
-            if (t != SQLStatement.StatementType.Insert || !bReturnIdentity) {
+            if (t != SQLStatement.StatementType.Insert || !bUseIdentityForResult) {
                 using (DbCommand cmd = NewCommand(sql, CommandType.Text, parameters)) return cmd.ExecuteNonQuery();
             }
             using (DbCommand cmd = NewCommand(sql + "\r\nSELECT SCOPE_IDENTITY()", CommandType.Text, parameters))
