@@ -242,7 +242,7 @@ namespace DG.EA.BL
                         while (bIsNewRegCounterItem)
                         {
                             oReceipts.ReceiptNumber = Core.GetRegCounterEZ(Core.REG_SUBKEY_ENUM.RSK_AR, oReceipts.ReceiptType);
-                            SQL = "SELECT 1 FROM ARReceipts WHERE Type = " + Basic.SQLQuotedString(oReceipts.ReceiptType) + " AND ReceiptNumber = " + Basic.SQLQuotedString(oReceipts.ReceiptNumber);
+                            SQL = "SELECT 1 FROM ARReceipts WHERE Type = " + DG.DB.Utils.Basic.SQLQuotedString(oReceipts.ReceiptType) + " AND ReceiptNumber = " + DG.DB.Utils.Basic.SQLQuotedString(oReceipts.ReceiptNumber);
 
                             if (!Connection.GetResults(SQL, out oResults))
                             {
