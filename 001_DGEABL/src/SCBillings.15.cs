@@ -9,10 +9,6 @@ namespace DG.EA.BL
 	using DG.Environment;
 	internal partial class SCBillings
 	{
-		private const string ME_NAME = "SCBillings";
-
-		private static bool _bNoContractBilled;
-
 		public static int SC_InsertAutoQBillings(DateTime dtBilling, int lGLID, List<int> colContractIDs, Consts.enumBilling_Q_Modes qMode, IProgressIndicator oProgressListener, int iSizeOfProgressSteps)
 		{
 			int num = 0;

@@ -18,8 +18,6 @@ namespace DG.EA.BL
 {
     partial class SCBillings
     {
-        private const string ME_NAME = "SCBillings";
-
         /// <summary>
         /// Returns the proposal ID from SC_PostQBillingToProposal. Returns 0, with nothing changed,
         /// when the billing is not assigned to the current user or cannot be read. Returns -1 when

@@ -7,7 +7,7 @@ using DG.Utils;
 namespace DG.EA.BL
 {
     using DG.Environment;
-    internal class SCBillings
+    internal partial class SCBillings
     {
         static int InsertQBilling(CoSCQBilling SCQBilling, Consts.enumBilling_Q_Modes qMode)
         {

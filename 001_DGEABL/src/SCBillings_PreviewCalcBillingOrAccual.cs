@@ -10,8 +10,6 @@ namespace DG.EA.BL
 {
     internal partial class SCBillings
     {
-        private const string ME_NAME = "SCBillings";
-
         /// <summary>
         /// This method builds a billing equipment record from one contract detail for a billing or
         /// accrual preview. It throws InformationalException when the equipment's dates fall
