@@ -8,7 +8,7 @@ using System.Text;
 
 namespace DG.EA.BL
 {
-	public partial class CoSCContract : ITGParent, CoObject, DG.EA.BL.Interfaces.ICoSCContractBaseRateScheduler, DG.EA.BL.Interfaces.ICoSCContractOvgRateScheduler, ICoDirtyable
+	public partial class CoSCContract : ITGParent, CoObject, ICoSCContractBaseRateScheduler, ICoSCContractOvgRateScheduler, ICoDirtyable
 	{
 		public bool HasOverageMeterGroups()
 		{

@@ -10,7 +10,7 @@ namespace DG.EA.BL
 {
     //	CoSCContractMeterGroupMeters Class
 	[ProgId("CoSCContractMeterGroupMeters_NET.CoSCContractMeterGroupMeters")]
-	public class CoSCContractMeterGroupMeters : ICoDirtyable, ICoCollection<CoSCContractDetailMeter>
+	public class CoSCContractMeterGroupMeters : ICoDirtyable, ICoCollection<CoSCContractDetailMeter>, IEnumerable<CoSCContractDetailMeter>
 	{
 		const string ME_NAME = "CoSCContractMeterGroupMeters";
 
@@ -773,7 +773,7 @@ namespace DG.EA.BL
 
 	//	CoSCContractMeterGroups Class
 	[ProgId("CoSCContractMeterGroups_NET.CoSCContractMeterGroups")]
-	public class CoSCContractMeterGroups : ICoCollection<CoSCContractMeterGroup>
+	public class CoSCContractMeterGroups : ICoCollection<CoSCContractMeterGroup>, IEnumerable<CoSCContractMeterGroup>
 	{
 		const string ME_NAME = "CoSCContractMeterGroups";
 

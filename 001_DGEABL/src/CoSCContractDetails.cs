@@ -14,7 +14,7 @@ namespace DG.EA.BL
     /// get_EquipmentOnContractSQLStatement.
     /// </summary>
     [ProgId("CoSCContractDetails_NET.CoSCContractDetails")]
-    public class CoSCContractDetails : IListRemovableObject, ICoCollection<CoSCContractDetail>
+    public class CoSCContractDetails : IListRemovableObject, ICoCollection<CoSCContractDetail>, System.Collections.Generic.IEnumerable<CoSCContractDetail>
     {
         private const string ME_NAME = "CoSCContractDetails";
         private const int REMOVE_ARRAY_WIDTH = 2;

@@ -7,9 +7,7 @@ using System.Linq;
 using Microsoft.VisualBasic.CompilerServices;
 using Utils = DG.DB.Utils.Basic;
 using EnvCommon = DG.Environment.Common;
-using eUtils = DG.Utils.Basic;
 using Conn = DG.DB.Connection;
-using Views = DG.DB.Views;
 using WorkOrders = DG.EA.BL;
 using DG.EA.BL.Interfaces;
 using Microsoft.VisualBasic;
@@ -22,7 +20,7 @@ using static Microsoft.VisualBasic.Interaction;
 
 namespace DG.EA.BL
 {
-	public partial class CoSCContract : WorkOrders.ITGParent, DG.Utils.CoObject, DG.EA.BL.Interfaces.ICoSCContractBaseRateScheduler, ICoSCContractOvgRateScheduler, ICoDirtyable
+	public partial class CoSCContract : WorkOrders.ITGParent, CoObject, ICoSCContractBaseRateScheduler, ICoSCContractOvgRateScheduler, ICoDirtyable
 	{
 		public enum ContractOverageMinimumTypes
 		{

@@ -6,9 +6,7 @@ using Microsoft.VisualBasic.CompilerServices;
 using Utils = DG.DB.Utils.Basic;
 using DGConsts = DG.Utils.Consts;
 using EnvCommon = DG.Environment.Common;
-using eUtils = DG.Utils.Basic;
 using Conn = DG.DB.Connection;
-using Views = DG.DB.Views;
 using Microsoft.VisualBasic;
 using Core = DG.DB.Utils.Core;
 using DG.Utils;
@@ -191,7 +189,7 @@ namespace DG.EA.BL
 
 					// Update errors are not raised here, so a failed update still commits and
 					// returns the existing ID.
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate, Raise: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate);
 				}
 
 				DG.DB.Connection.CommitTrans("SCContractAdjustmentCode", ref bTransactionOurs);

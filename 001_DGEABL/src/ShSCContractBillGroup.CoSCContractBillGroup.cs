@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using Utils = DG.DB.Utils.Basic;
 using DGConsts = DG.Utils.Consts;
 using EnvCommon = DG.Environment.Common;
-using eUtils = DG.Utils.Basic;
 using Conn = DG.DB.Connection;
-using Views = DG.DB.Views;
 using Microsoft.VisualBasic;
 using Core = DG.DB.Utils.Core;
 using DG.Utils;
@@ -50,7 +48,7 @@ namespace DG.EA.BL
 			}
 			else
 			{
-				GroupID = Utils.IDNull;
+				GroupID = DG.DB.Utils.Basic.IDNull;
 				BillGroup = "";
 				Description = "";
 				Active = true;
@@ -70,7 +68,7 @@ namespace DG.EA.BL
 				sql = new DG.DB.SQLStatement();
 
 				// save either as update or new record insert?
-				if (GroupID == Utils.IDNull)
+				if (GroupID == DG.DB.Utils.Basic.IDNull)
 				{
 					Core.CheckRights("SCContractBillGroups", DG.DB.Utils.Core.CO_RIGHTS_ENUM.RIGHT_INSERT);
 				}
@@ -92,7 +90,7 @@ namespace DG.EA.BL
 				// ------- begin transaction -------
 				DG.DB.Connection.BeginTrans("CoSCContractBillGroup.Save", ref bTransactionOurs);
 
-				if (GroupID == Utils.IDNull)
+				if (GroupID == DG.DB.Utils.Basic.IDNull)
 				{
 					// New IDs come from the counter table, not from the database on insert.
 					lReturn = Core.GetCounter("SCContractBillGroups", "GroupID");
@@ -101,7 +99,7 @@ namespace DG.EA.BL
 					sql.addString("CreatorID", EnvCommon.AppUserName);
 					sql.addPreparedString("CreateDate", "GETDATE()");
 
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert, Raise: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert);
 				}
 				else
 				{

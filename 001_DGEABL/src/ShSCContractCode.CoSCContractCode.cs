@@ -4,9 +4,7 @@ using System.Runtime.InteropServices;
 using Utils = DG.DB.Utils.Basic;
 using DGConsts = DG.Utils.Consts;
 using EnvCommon = DG.Environment.Common;
-using eUtils = DG.Utils.Basic;
 using Conn = DG.DB.Connection;
-using Views = DG.DB.Views;
 using Microsoft.VisualBasic;
 
 namespace DG.EA.BL
@@ -177,7 +175,7 @@ namespace DG.EA.BL
 				if (ContractCodeID > 0)
 				{
 					// UPDATE add last update
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate, Raise: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate);
 				}
 				else
 				{
@@ -187,7 +185,7 @@ namespace DG.EA.BL
 					sql.addString("CreatorID", EnvCommon.AppUserName);
 					sql.addPreparedString("CreateDate", "GETDATE()");
 
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert, Raise: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert);
 					// Only after the insert succeeds does the object take on the new ID, so a
 					// retry after a failure requests a new counter.
 					ContractCodeID = lCounter;
@@ -232,7 +230,7 @@ namespace DG.EA.BL
 				sql.Where.Append("ContractCodeID = [@ContractCodeID]");
 				sql.Where.addInt("@ContractCodeID", lContractCodeID);
 
-				Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stDelete, Raise: false);
+				Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stDelete);
 				sql = null;
 
 				// ------- commit/rollback transaction -------
