@@ -10,7 +10,7 @@ using Conn = DG.DB.Connection;
 using Microsoft.VisualBasic;
 using Core = DG.DB.Utils.Core;
 using DG.Utils;
-using static DG.Utils.Consts;
+using DG.Utils.Consts;
 
 namespace DG.EA.BL
 {
@@ -189,7 +189,7 @@ namespace DG.EA.BL
 
 					// Update errors are not raised here, so a failed update still commits and
 					// returns the existing ID.
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate, bUseIdentityForResult: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stUpdate);
 				}
 
 				DG.DB.Connection.CommitTrans("SCContractAdjustmentCode", ref bTransactionOurs);
