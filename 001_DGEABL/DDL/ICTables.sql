@@ -526,6 +526,7 @@ CREATE TABLE ICJournal (
     JournalNumber varchar(255) NULL,
     Type varchar(255) NULL,
     TransactionTypeID int NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     Description varchar(255) NULL,
@@ -593,9 +594,9 @@ CREATE TABLE ICLayers (
     Cost money NULL DEFAULT (0),
     ItemID int NULL,
     CostPoolID int NULL,
+    Date datetime NULL,
     TotalCost money NULL DEFAULT (0),
     SourceReference varchar(50) NULL,
-    Date datetime NULL,
     SourceTransactionTypeID int NULL
 );
 GO
@@ -714,6 +715,7 @@ CREATE TABLE ICMfgs (
     MfgNumber varchar(255) NULL,
     Type varchar(255) NULL,
     TransactionTypeID int NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     WorkOrderID int NULL,
@@ -893,6 +895,7 @@ CREATE TABLE ICQTransferOrders (
     BranchID int NULL,
     SourceWarehouseID int NULL,
     DestWarehouseID int NULL,
+    Date datetime NULL,
     Description varchar(255) NULL,
     ReqDate datetime NULL,
     Remarks varchar(max) NULL,
@@ -1242,6 +1245,7 @@ CREATE TABLE ICTransferOrders (
     BranchID int NULL,
     SourceWarehouseID int NULL,
     DestWarehouseID int NULL,
+    Date datetime NULL,
     Description varchar(255) NULL,
     ReqDate datetime NULL,
     Remarks varchar(max) NULL,
@@ -1268,6 +1272,7 @@ CREATE TABLE ICTransfers (
     TransferNumber varchar(255) NULL,
     TransactionTypeID int NULL,
     BranchID int NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     Description varchar(255) NULL,
@@ -1298,6 +1303,7 @@ CREATE TABLE ICTransfers (
 );
 GO
 CREATE TABLE ICUnits (
+    ID int NOT NULL PRIMARY KEY,
     TextID varchar(255) NULL,
     Description varchar(255) NULL,
     Type varchar(255) NULL,
@@ -1315,7 +1321,6 @@ CREATE TABLE ICUnits (
     Active bit NULL DEFAULT (0),
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ID int NULL,
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE())
 );

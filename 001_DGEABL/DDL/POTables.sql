@@ -122,14 +122,15 @@ CREATE TABLE POOrderMessages (
 );
 GO
 CREATE TABLE POOrders (
+    POID int NOT NULL PRIMARY KEY,
     BaseTypeID int NULL,
-    POID int NULL,
     PONumber varchar(255) NULL,
     POMajor varchar(255) NULL,
     POMinor varchar(255) NULL,
     OrderTypeID int NULL,
     StatusID int NULL,
     VendorID int NULL,
+    Date datetime NULL,
     Description varchar(255) NULL,
     ReqDate datetime NULL,
     TermID int NULL,
@@ -343,6 +344,7 @@ CREATE TABLE POQOrders (
     OrderTypeID int NULL,
     StatusID int NULL,
     VendorID int NULL,
+    Date datetime NULL,
     Description varchar(255) NULL,
     ReqDate datetime NULL,
     TermID int NULL,
@@ -454,6 +456,7 @@ CREATE TABLE POQuotes (
     QuoteID int NOT NULL PRIMARY KEY,
     VendorID int NULL,
     BranchID int NULL,
+    Date datetime NULL,
     Description varchar(255) NULL,
     ReqDate datetime NULL,
     TermID int NULL,
@@ -621,6 +624,7 @@ CREATE TABLE POReceipts (
     ReceiptNumber varchar(255) NULL,
     VendorID int NULL,
     JobID int NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     Description varchar(255) NULL,
@@ -769,6 +773,7 @@ GO
 CREATE TABLE POShipments (
     ShipmentID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ShipmentNumber varchar(255) NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     VendorID int NULL,
