@@ -1490,7 +1490,7 @@ namespace DG.EA.BL
 			}
 			else	//Use the object....
 			{
-				if (!_dCachedReadingDate.IsDateNull())
+				if (!Basic.IsDateNull(_dCachedReadingDate))
 				{
 				bRet = true;
 				dblActual = _dblCachedActual;

@@ -6,7 +6,6 @@ using Utils = DG.DB.Utils.Basic;
 using DGConsts = DG.Utils.Consts;
 using EnvCommon = DG.Environment.Common;
 using Conn = DG.DB.Connection;
-using Views = DG.DB.Views;
 using Microsoft.VisualBasic;
 using Core = DG.DB.Utils.Core;
 using DG.Utils;
@@ -100,7 +99,7 @@ namespace DG.EA.BL
 					sql.addString("CreatorID", EnvCommon.AppUserName);
 					sql.addPreparedString("CreateDate", "GETDATE()");
 
-					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert, Raise: false);
+					Conn.ExecuteStatement(sql, DG.DB.SQLStatement.StatementType.stInsert);
 				}
 				else
 				{
