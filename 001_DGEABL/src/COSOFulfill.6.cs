@@ -781,7 +781,7 @@ namespace DG.EA.BL
                                 if (_objDetails[i].InInvoiceEditMode && _objDetails[i].SerialNumber == _objDetails[i].OrigSerialNumber)
                                 {
                                     objTrackingEquipment.SetToInsertEzHistory(_objDetails[i].Serialized_EntryTypeID,
-                                            "Invoice " + _strOrigInvoiceNumber + " Edited");
+                                            "Invoice " + _strOrigInvoiceNumber + " Edited", "");
                                 }
 
                                 _objTrEquipments.Add(objTrackingEquipment);
@@ -817,7 +817,7 @@ namespace DG.EA.BL
                 {
                     //add lines
                     objFulfillDetail = Details.Create();
-                    AssignNextLineNumber(objFulfillDetail);
+                    AssignNextLineNumber(objFulfillDetail, Consts.INDEX_INVALID, IDNull);
                     objFulfillDetail.ItemID = oTransactionLinks[i].ItemID;
                     objFulfillDetail.ConvFactor = oTransactionLinks[i].ConvFactor;
                     // The description starts from the item so that a wrong description is still

@@ -2345,5 +2345,15 @@ namespace DG.EA.BL
                 OverrideOutCost = false;
             }
         }
+
+        /// <summary>
+        /// The sales forms that a bin's transaction links and reservations belong to: the
+        /// fulfillment and the order cancellation (source forms of the SO link procedures).
+        /// </summary>
+        public enum CoTransactionType
+        {
+            SOF = 210,
+            ORDER_CANCELLATION = 212
+        }
     }
 }

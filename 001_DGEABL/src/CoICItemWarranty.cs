@@ -564,5 +564,11 @@ namespace DG.EA.BL
 			return this.LoadAdditionalValues(null);
 		}
 
+
+		/// <summary>ICItemWarrantyTypes.ItemWarrantyTypeID.</summary>
+		public enum enumWarrantyType
+		{
+			EQUIPMENT_MANUFACTURER_WARRANTY = 2
+		}
 	}
 }

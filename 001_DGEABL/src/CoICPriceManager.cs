@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Environment;
 
 namespace DG.EA.BL
 {
@@ -192,9 +191,9 @@ namespace DG.EA.BL
                 stmt.addDouble("Quantity", 0);
                 stmt.addString("Method", "A");
                 stmt.addCurrency("Price", (currency)((double)curPrice / _dblConvFactor));
-                stmt.addString("CreatorID", Common.AppUserName);
+                stmt.addString("CreatorID", DG.Environment.Common.AppUserName);
                 stmt.addPreparedString("CreateDate", "GETDATE()");
-                stmt.addString("UpdatorID", Common.AppUserName);
+                stmt.addString("UpdatorID", DG.Environment.Common.AppUserName);
                 stmt.addPreparedString("LastUpdate", "GETDATE()");
                 Connection.ExecuteStatement(stmt, SQLStatement.StatementType.Insert, false);
                 Connection.CommitTrans("CoICPriceManager.SavePrice", ref bTrans);

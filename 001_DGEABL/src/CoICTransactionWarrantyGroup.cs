@@ -1430,5 +1430,12 @@ namespace DG.EA.BL
         #endregion
 
 
+        /// <summary>Types that AddInvalidConfigurationNote takes.</summary>
+        public static class InvalidConfigurationNoteType
+        {
+            /// <summary>The source equipment has no history tracking.</summary>
+            public const int Source = 2;
+        }
+
     }
 }

@@ -745,8 +745,8 @@ namespace DG.EA.BL
 			var accrualBases = GetFulfillmentAccrualBases();
 			// Amount and DiscAmount are both negated in place, which flips the sign of each
 			// accrual posting. Calling this twice restores the original values.
-			accrualBases.ForEach(accrualBase => accrualBase.Amount = -accrualBase.Amount);
-			accrualBases.ForEach(accrualBase => accrualBase.DiscAmount = -accrualBase.DiscAmount);
+			foreach (var accrualBase in accrualBases) accrualBase.Amount = -accrualBase.Amount;
+			foreach (var accrualBase in accrualBases) accrualBase.DiscAmount = -accrualBase.DiscAmount;
 		}
 
 		internal CoSCContractBaseDistributionDetailList LoadAccrualBases(int lFulfillID)

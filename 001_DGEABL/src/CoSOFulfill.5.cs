@@ -8,6 +8,7 @@ using DataSourceAccessStringType = System.Byte;
 using TraceType = System.Int32;
 
 using ProcessTypeEnum = System.Int32;
+using DBI_Long = System.Int32;
 
 #region SOFulfill
 

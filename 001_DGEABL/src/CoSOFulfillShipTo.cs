@@ -233,5 +233,11 @@ namespace DG.EA.BL {
     }
 
     #endregion
+
+    /// <summary>The state of a fulfillment line group (GroupTypeID): still to ship, or shipped.</summary>
+    public enum ShipState {
+      InDesign = 1,
+      Shipped = 3
+    }
   }
 }

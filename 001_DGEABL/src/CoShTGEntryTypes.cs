@@ -1267,5 +1267,8 @@ namespace DG.EA.BL
 		{
 			return _AttributeList.MovePrevious();
 		}
+
+		/// <summary>ShTrackingGroupID of properties kept per entry type (makes).</summary>
+		public enum ebtrackingConfigLevels { etrackTypeSpecific = 10 }
 	}
 }

@@ -6,10 +6,10 @@ namespace DG.EA.BL
     /// </summary>
     public static partial class Enums
     {
-        /// <summary>Fulfillment line group types (GroupTypeID; 2 is a return).</summary>
+        /// <summary>Fulfillment line group types (GroupTypeID: 1 and 3 are CoSOFulfillShipTo.ShipState, 2 a return).</summary>
         public static class ARItemType
         {
-            public const int Service = 3;
+            public const int Service = 4;
         }
 
         /// <summary>ICWarehouses.WarehouseTypeID, as CoICWarehouseTypeEnum.</summary>

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;  
 using DG.Utils;
+using DG.EA.BL;
 
 
 namespace DG.EA.DataLayer.BusinessObjects

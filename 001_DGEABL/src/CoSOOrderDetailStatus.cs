@@ -1,0 +1,10 @@
+namespace DG.EA.BL
+{
+    /// <summary>
+    /// SODetailStatuses.DetailStatusID.
+    /// </summary>
+    public enum CoSOOrderDetailStatus
+    {
+        ACTIVE = 1
+    }
+}
