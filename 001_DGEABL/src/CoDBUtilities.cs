@@ -1056,12 +1056,5 @@ namespace DG.EA.BL
     {
       CreateEventNote(sModuleName, sPKFieldName, lID, sNote, false, true);
     }
-
-    /// <summary>Purchase return types: the RTV order's base type (POOrders.BaseTypeID) and the ShTransactionTypes of its shipments.</summary>
-    public enum POTransactionTypeEnum { RTVOrder = 2, RTVShipment = CoConstPurchases.TRANSACTIONTYPEID_RTVSHIPMENT, RTVReturn = 35 }
-    /// <summary>ShTransactionTypes ID that a voided inventory fulfillment is recorded under.</summary>
-    public enum TRANSACTION_TYPE_EMun { ttSoObsShipAndInvFulfill = (int)TransactionTypeIDEnum.PackSlipTransaction }
-    /// <summary>Severity of a message an action returns: a warning may be accepted, an error stops it.</summary>
-    public enum SelveliaDBActionResult { adrWarning = 1, adrError = 2 }
   }
 }

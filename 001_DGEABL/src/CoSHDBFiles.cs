@@ -1005,11 +1005,6 @@ namespace DG.EA.BL
 			}
 			return iPrintID;
 		}
-
-		public static int getNZInt(object v)
-		{
-			return v == null || v is System.DBNull ? 0 : System.Convert.ToInt32(v);
-		}
 	}
 	#endregion
 }

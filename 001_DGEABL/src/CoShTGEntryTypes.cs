@@ -1267,8 +1267,5 @@ namespace DG.EA.BL
 		{
 			return _AttributeList.MovePrevious();
 		}
-
-		/// <summary>ShTrackingGroupID of properties kept per entry type (makes).</summary>
-		public enum ebtrackingConfigLevels { etrackTypeSpecific = 10 }
 	}
 }

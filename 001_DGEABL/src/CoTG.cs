@@ -2474,10 +2474,5 @@ namespace DG.EA.BL
         }
 
         #endregion
-
-        /// <summary>Display mode of the tracking properties a warehouse builds (CO_COLLECT | CO_UPDATE).</summary>
-        public enum eTGOwnerType { tgotWarehouse = 3 }
-        /// <summary>ShEntryTypes IDs of the custom properties of makes.</summary>
-        public enum TGIconTypes { TG_MAKE = 510 }
     }
 }
