@@ -16,6 +16,9 @@ namespace DG.EA.BL
     {
         private const string ME_NAME = "CoMTMeterSource";
 
+        /// <summary>The system meter sources (MeterSourceID below 100).</summary>
+        public enum ENUM { MTMeterSourceContract = 2 }
+
         /// <summary>
         /// ID starts as Basic.IDNull, which Save reads as a new record.
         /// </summary>

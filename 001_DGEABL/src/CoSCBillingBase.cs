@@ -7,6 +7,14 @@ namespace DG.EA.BL
 {
     public abstract class CoSCBillingBase : CoARInvoiceBase
     {
+        /// <summary>A cycle charge's CalculationFlag.</summary>
+        public enum enumCalculationType { enTerminated = 1 }
+
+        /// <summary>The run that a calculation serves, as DG.EA.EA.btBase and btAccrual.</summary>
+        public static class enumChargeType
+        {
+            public const int enCharge = DG.EA.EA.btAccrual;
+        }
 
         protected CoSCBillingBase()
         {

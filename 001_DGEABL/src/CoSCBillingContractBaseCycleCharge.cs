@@ -94,6 +94,12 @@ namespace DG.EA.BL
             enAccrual = 2
 	    };
 
+        /// <summary>CalculationFlag values after CoSCBillingBase.enumCalculationType.enTerminated.</summary>
+        public enum enumCalculationType { enEarlyUsageSpecialCase1 = 2, enEarlyUsageSpecialCase2 = 3, enEarlyUsageSpecialCase3 = 4, enEarlyUsageSpecialCase4 = 5 }
+
+        /// <summary>An equipment's BaseBillingTypeID: 2 reverses what was billed ahead.</summary>
+        public enum enumBaseBillingType { ebbtPrepaidToLivePost = DG.EA.ContractDetailBaseBillingType.P2PreBilled }
+
         /// <summary>
         /// Leaves every property at its default without pulling cycle settings from any source.
         /// </summary>

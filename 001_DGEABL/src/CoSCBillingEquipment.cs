@@ -16,6 +16,12 @@ namespace DG.EA.BL
     public class CoSCBillingEquipment : ICoCollectable
     {
         private const string ME_NAME = "CoSCBillingEquipment";
+
+        /// <summary>BaseBillingTypeID: 1 is a plain base billing.</summary>
+        public static class enumBaseBillingType
+        {
+            public const int enBaseBillingBase = 1;
+        }
         private CoSCContractAmortization _oAmortizationSchedule;
 
         #region Public Properties

@@ -383,7 +383,7 @@ namespace DG.EA.BL
                     // never loses files. If deleting the files fails, the database rows are
                     // already gone and are not restored.
                     files = new CoSHDBFiles();
-                    files.DeleteAllFiles(CoSHDBFiles.FileTypeEnum.Contract, lContractID);
+                    files.DeleteAllFiles(7, lContractID);
                     files.Dispose();
                     files = null;
 
@@ -435,14 +435,14 @@ namespace DG.EA.BL
                 if (ContractCode.NewContractStatusID != Basic.IDNull)
                     _lContractStatusID = ContractCode.NewContractStatusID;
                 else
-                    _lContractStatusID = (int)CoSCContractStatuses.DEFAULT_CONTRACT_STATUS.Pending;
+                    _lContractStatusID = (int)CoSCContracts.contractStatusEnum.csPending;
             }
             else
             {
                 if (ContractCode.RenewalContractStatusID > 0)
                     this.ContractStatusID = ContractCode.RenewalContractStatusID;
                 else
-                    this.ContractStatusID = (int)CoSCContractStatuses.DEFAULT_CONTRACT_STATUS.Pending;
+                    this.ContractStatusID = (int)CoSCContracts.contractStatusEnum.csPending;
             }
 
             // The schedules have to be loaded before they are marked dirty below. Otherwise the

@@ -1091,7 +1091,7 @@ namespace DG.EA.BL
 					objTempTG = new CoTG();
 
 					_oTGProperties = objTempTG.CreateEntryType((int)TGEntryType.TG_ET_MEASURE,
-						(DG.Utils.Consts.DialogOpenMode) DialogOpenMode.COP_CREATE,
+						DG.Utils.Consts.DialogOpenMode.CO_OPENADDNEW,
 						505, TrackingValueGroupID, TrackingConfigID, (int)TrackingInputs.TI_CONTRACT, _lngContractID);
 
 					if (_oTGProperties != null)
@@ -1145,7 +1145,7 @@ namespace DG.EA.BL
 						{
 							objTempTG = new CoTG();
 							_oTGProperties = objTempTG.CreateEntryType((int)TGEntryType.TG_ET_MEASURE,
-								(DG.Utils.Consts.DialogOpenMode)DialogOpenMode.COP_CREATE,
+								DG.Utils.Consts.DialogOpenMode.CO_OPENADDNEW,
 								505, this.TrackingValueGroupID, value, (int)TrackingInputs.TI_CONTRACT, _lngContractID);
 
 							if (_oTGProperties != null)
@@ -1158,7 +1158,7 @@ namespace DG.EA.BL
 					{
 						 objTempTG = new CoTG();
 						_oTGProperties = objTempTG.CreateEntryType((int)TGEntryType.TG_ET_MEASURE,
-							(DG.Utils.Consts.DialogOpenMode)DialogOpenMode.COP_CREATE,
+							DG.Utils.Consts.DialogOpenMode.CO_OPENADDNEW,
 							505, this.TrackingValueGroupID, value, (int)TrackingInputs.TI_CONTRACT, _lngContractID);
 
 						if (_oTGProperties != null)
@@ -1174,7 +1174,7 @@ namespace DG.EA.BL
 					// A non-default configuration is created with a value group of -1 and is not
 					// linked to this contract as its parent, unlike the other branches.
 					_oTGProperties = objTempTG.CreateEntryType((int)TGEntryType.TG_ET_MEASURE,
-						(DG.Utils.Consts.DialogOpenMode) DialogOpenMode.COP_CREATE,
+						DG.Utils.Consts.DialogOpenMode.CO_OPENADDNEW,
 						505, -1, value, (int)TrackingInputs.TI_CONTRACT, _lngContractID);
 				}
 

@@ -25,6 +25,9 @@ namespace DG.EA.BL
     {
         private const string ME_NAME = "CoSCContractDetail";
 
+        /// <summary>ContractDetailTypeID: a service (equipment) line, a lease (sublease) line, or a repair agreement line.</summary>
+        public enum enumCDType { cdServiceAgreement = CONTRACTDETAILTYPES.EQUIPMENT, cdLease = CONTRACTDETAILTYPES.SUBLEASE, cdRepairAgreement = 3 }
+
         private string _strEquipmentNumber = string.Empty;
         private string _strItemNumber = string.Empty;
 

@@ -668,7 +668,7 @@ namespace DG.EA.BL
                         cc.Amount = 0;
                         // BillWithID is a bit mask, so one cycle charge can take a percentage of
                         // base, lease and overage together, each rounded separately.
-                        if ((cc.BillWithID & (int)Types.BillingContractCycleType.BASE) == (int)Types.BillingContractCycleType.BASE)
+                        if (((int)cc.BillWithID & (int)Types.BillingContractCycleType.BASE) == (int)Types.BillingContractCycleType.BASE)
                         {
                             // With no base at all and a percentage minimum set, the minimum amount
                             // is used in place of the percentage.
@@ -682,11 +682,11 @@ namespace DG.EA.BL
                                                                               (oBillingContract.BaseAmount + oBillingContract.MGBaseAmount));
                             }
                         }
-                        if ((cc.BillWithID & (int)Types.BillingContractCycleType.LEASE) == (int)Types.BillingContractCycleType.LEASE)
+                        if (((int)cc.BillWithID & (int)Types.BillingContractCycleType.LEASE) == (int)Types.BillingContractCycleType.LEASE)
                         {
                             cc.Amount = cc.Amount + Numeric.RoundCurrency(mc.Rate * oBillingContract.LeaseAmount);
                         }
-                        if ((cc.BillWithID & (int)Types.BillingContractCycleType.OVERAGE) == (int)Types.BillingContractCycleType.OVERAGE)
+                        if (((int)cc.BillWithID & (int)Types.BillingContractCycleType.OVERAGE) == (int)Types.BillingContractCycleType.OVERAGE)
                         {
                             cc.Amount = cc.Amount + Numeric.RoundCurrency(mc.Rate * oBillingContract.OverageAmount);
                         }
@@ -722,16 +722,16 @@ namespace DG.EA.BL
                             CoSCBillingContractMiscChargeCycleCharge cc = mc.CycleCharges[k];
 
                             cc.Amount = 0;
-                            if ((cc.BillWithID & (int)Types.BillingContractCycleType.BASE) == (int)Types.BillingContractCycleType.BASE)
+                            if (((int)cc.BillWithID & (int)Types.BillingContractCycleType.BASE) == (int)Types.BillingContractCycleType.BASE)
                             {
                                 cc.Amount = cc.Amount + Numeric.RoundCurrency(mc.Rate * 
                                                                               (e.BaseAmount + e.DistMGBaseAmount));
                             }
-                            if ((cc.BillWithID & (int)Types.BillingContractCycleType.LEASE) == (int)Types.BillingContractCycleType.LEASE)
+                            if (((int)cc.BillWithID & (int)Types.BillingContractCycleType.LEASE) == (int)Types.BillingContractCycleType.LEASE)
                             {
                                 cc.Amount = cc.Amount + Numeric.RoundCurrency(mc.Rate * e.TotalLeaseAmount);
                             }
-                            if ((cc.BillWithID & (int)Types.BillingContractCycleType.OVERAGE) == (int)Types.BillingContractCycleType.OVERAGE)
+                            if (((int)cc.BillWithID & (int)Types.BillingContractCycleType.OVERAGE) == (int)Types.BillingContractCycleType.OVERAGE)
                             {
                                 // Equipment overage here is the amount handed out to its meters by
                                 // the distribution step, so that step must run first.

@@ -116,9 +116,9 @@ namespace DG.EA.BL
 
                         // Only Active contracts move to Pending. Contracts in any other status get
                         // no UPDATE.
-                        if (rsQBill.FieldValueInt("ContractStatusID") == (int)SCEnums.ContractStatus.Active)
+                        if (rsQBill.FieldValueInt("ContractStatusID") == (int)CoSCContracts.contractStatusEnum.csAcitve)
                         {
-                            stSCStatement.addInt("ContractStatusID", (int)SCEnums.ContractStatus.Pending);
+                            stSCStatement.addInt("ContractStatusID", (int)CoSCContracts.contractStatusEnum.csPending);
                             updateContract = true;
                         }
 

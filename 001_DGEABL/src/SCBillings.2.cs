@@ -111,7 +111,7 @@ FROM SCContractMeterGroups c
                     // ApplyToID is the original invoice, so the reset reads the rows of the
                     // billing being voided, not the credit memo created below.
                     sqlReset.addInt("@InvoiceID", b.ApplyToID);
-                    sqlReset.addInt("@ProposalStatus", SCContractStatusType.Proposal);
+                    sqlReset.addInt("@ProposalStatus", (int)CoSCContracts.contractStatusEnum.csProposal);
                     Connection.ExecuteSQLString(sqlReset);
                 }
 
@@ -916,14 +916,14 @@ FROM SCContractMeterGroups c
                     // Notes and remarks are both saved as internal notes on the original invoice's
                     // NoteID. The last argument, false for notes and true for remarks, is what
                     // tells them apart. Empty or null text is skipped.
-                    CoShNote n = new CoShNote(sVoidNotes, invoice.NoteID, (Int32)CoShNote.NoteType.InternalNote, false);
+                    CoShNote n = new CoShNote(sVoidNotes, invoice.NoteID, (Int32)CoShNote.NoteType.VOID, false);
                     bbl.SaveNoteForSCContractInvoice(n, lngInvoiceID, lngVoidID);
                 }
 
                 //save void remarks
                 if (!String.IsNullOrEmpty(sVoidRemarks))
                 {
-                    CoShNote n = new CoShNote(sVoidRemarks, invoice.NoteID, (Int32)CoShNote.NoteType.InternalNote, true);
+                    CoShNote n = new CoShNote(sVoidRemarks, invoice.NoteID, (Int32)CoShNote.NoteType.VOID, true);
                     bbl.SaveNoteForSCContractInvoice(n, lngInvoiceID, lngVoidID);
                 }
 

@@ -544,7 +544,7 @@ namespace DG.EA.BL
 				cmd.AddDate("@vd_OverageLastBillingDate", (oBillingContract.NonAdjustedOverageLastBillingDate != Basic.DateNull) ? oBillingContract.NonAdjustedOverageLastBillingDate : Consts.SQLSERVER_MIN_DATE.AddDays(1));
 				cmd.AddDate("@vd_BaseLastAccrualDate", (oBillingContract.NonAdjustedBaseLastAccrualDate != Basic.DateNull) ? oBillingContract.NonAdjustedBaseLastAccrualDate : Consts.SQLSERVER_MIN_DATE);
 				cmd.AddInt("@vi_LeaseID", oBillingContract.LeaseID); //RevLease only
-				cmd.AddInt("@vi_MiscChargeBillFrequencyID", (int)MiscChargeBillFrequencies.enOnceAMonth);
+				cmd.AddInt("@vi_MiscChargeBillFrequencyID", (int)MiscChargeBillFrequencies.BillOnce);
 				cmd.AddBool("@vb_DoBase", bDoBase);
 				cmd.AddBool("@vb_DoOverage", bDoOverage);
 				cmd.AddBool("@vb_BillForServices", oBillingContract.BillForServices);
@@ -948,7 +948,7 @@ namespace DG.EA.BL
 					oBE.BillCodeID = oBE.BillCodeID != Basic.IDNull ? oBE.BillCodeID : oBillingContract.BillCodeID;
 					oBE.ServiceHourCodeID = rs2.NZFieldValueInt("ServiceHourCodeID");
 					oBE.ServiceHourCodeID = oBE.ServiceHourCodeID != Basic.IDNull ? oBE.ServiceHourCodeID : oBillingContract.ServiceHourCodeID;
-					oBE.BaseBillingTypeID = (int)CoServiceCode.enumBaseBillingType.enEquipBaseAccrualAmounts; //default
+					oBE.BaseBillingTypeID = CoSCBillingEquipment.enumBaseBillingType.enBaseBillingBase; //default
 					oBE.NextContractRateScheduleIndexToCheck = 0;
 					oBE.NextEquipmentRateScheduleIndexToCheck = 0;
 					oBE.CombineWithParentBaseAmount = rs2.FieldValueBool("CombineWithParentBaseAmount");

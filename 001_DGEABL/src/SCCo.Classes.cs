@@ -14,6 +14,9 @@ namespace DG.EA.BL
     public class CoSCContracts {
 
         const string ME_NAME = "CoSCContracts";
+
+        /// <summary>SCContracts.ContractStatusID: 2 is a proposal pending approval, 4 an approved one.</summary>
+        public enum contractStatusEnum { csPending = 1, csProposal = 3, csAcitve = 6 }
         /// <summary>
         /// Create a new Contract
         /// </summary>

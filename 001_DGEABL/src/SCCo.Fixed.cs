@@ -707,7 +707,7 @@ namespace DG.EA.BL
 
             dResult = dLastBilledFromDate;
             // Anniversary scheduling skips the search and uses the last billed-from date.
-            if (iScheduleStartDateType == ContractScheduleStartDateTypeEnum.CONTRACT_ANNIV)
+            if (iScheduleStartDateType == (int)ScheduleStartDateType.CONTRACT_ANNIV)
             {
                 return dResult;
             }

@@ -51,6 +51,35 @@ namespace DG.EA.BL
 			enEarlyExpirationIssueCredit = 3
 		}
 
+		/// <summary>A contract detail's ContractDetailTypeID.</summary>
+		public static class enumDetailType
+		{
+			public const int enBase = (int)CONTRACTDETAILTYPES.EQUIPMENT;
+			public const int enSublease = (int)CONTRACTDETAILTYPES.SUBLEASE;
+		}
+
+		public enum enumContractType { enService = CONTRACTDETAILTYPES.EQUIPMENT }
+
+		/// <summary>ExtendedTypeID: 3 and 4 bill the lease payment; 5 sums its sublease lines.</summary>
+		public enum enumExtendedTypeID
+		{
+			etLease = CoSCContractExtendedTypes.Type.Lease,
+			etLeaseRental = CoSCContractExtendedTypes.Type.MasterLease,
+			etEasternAL = CoSCContractExtendedTypes.Type.PerExposureLease
+		}
+
+		public enum enumExtendedType
+		{
+			enPostSale = CoSCContractExtendedTypes.Type.Lease,
+			enPreSalePostSale = CoSCContractExtendedTypes.Type.MasterLease
+		}
+
+		/// <summary>A rate schedule's CycleMethod: 1 takes the new rate from its begin date, 0 from the next cycle.</summary>
+		public enum enumBaseBillingCycleMethodType { EnteredRate = 0, RateScheduleBilledThroughDate = 1 }
+
+		/// <summary>BSARebillType: 2 rebills the unearned balance.</summary>
+		public enum enumBSARebillTypeID { btUnearnedRateBalance = 2 }
+
 		/// <summary>
 		/// Replaces all stored overage minimum details for the contract: existing rows are deleted
 		/// first, then only details with a positive amount and at least one meter group are written
