@@ -192,15 +192,15 @@ CREATE TABLE ARChargeAccounts (
 	State varchar(255) NULL,
 	Zip varchar(255) NULL,
 	Phone varchar(255) NULL,
-	BnCdNumber varchar(255) NULL,
+	BnCdNumber varbinary(max) NULL,
 	CardNumber varchar(255) NULL,
 	ChargeAccountInfo varchar(255) NULL,
 	ExpDate datetime NULL,
 	SecurityCode varchar(255) NULL,
-	BnRoutingNumber varchar(255) NULL,
+	BnRoutingNumber varbinary(max) NULL,
 	RoutingNumber varchar(255) NULL,
 	BankName varchar(255) NULL,
-	BnPaymentAccountID int NULL,
+	BnPaymentAccountID varbinary(max) NULL,
 	CCVaultID int NULL,
 	Remarks varchar(max) NULL,
 	Active bit NULL DEFAULT (0),
@@ -220,15 +220,15 @@ CREATE TABLE ARChargeAccountTransactions (
 	State varchar(255) NULL,
 	Zip varchar(255) NULL,
 	Phone varchar(255) NULL,
-	BnCdNumber varchar(255) NULL,
+	BnCdNumber varbinary(max) NULL,
 	CardNumber varchar(255) NULL,
 	ChargeAccountInfo varchar(255) NULL,
 	ExpDate datetime NULL,
 	SecurityCode varchar(255) NULL,
-	BnRoutingNumber varchar(255) NULL,
+	BnRoutingNumber varbinary(max) NULL,
 	RoutingNumber varchar(255) NULL,
 	BankName varchar(255) NULL,
-	BnPaymentAccountID int NULL,
+	BnPaymentAccountID varbinary(max) NULL,
 	CCVaultID int NULL,
 	AuthorizationNumber varchar(255) NULL,
 	PNREF varchar(255) NULL,
@@ -327,9 +327,8 @@ CREATE TABLE ARCustomerContact (
 );
 GO
 CREATE TABLE ARCustomerCustomProperties (
-	CustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	CustomerCustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	CustomerID int NULL,
-	ShTrackingGroupID int NULL,
 	ShAttributeID int NULL,
 	IDVal int NULL,
 	TextVal varchar(max) NULL,
@@ -838,7 +837,9 @@ CREATE TABLE ARQFinChargeDetails (
 	DoFinCharges bit NULL DEFAULT (1),
 	Notes varchar(max) NULL,
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ARQFinChargeDetailDistributions (
@@ -856,6 +857,12 @@ CREATE TABLE ARQFinChargeDetailDistributions (
 	BranchID int NULL,
 	DivisionID int NULL,
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
+GO
+INSERT INTO ARChargeMethods (ChargeMethodID, ChargeMethod) VALUES (1, 'Charge Account');
+INSERT INTO ARMerchantServices (MerchantServiceID, MerchantService, MerchantServiceFileName, ConfigureClass, ProcessClass, AccountTypeFlag) VALUES (1, 'Sage', 'CCPInterface', 'Sage', 'Sage', 3);
+INSERT INTO ARCCVaults (CCVaultID, CCVaultName, CCVaultFileName, ConfigureClass, AccountTypeFlag) VALUES (1, 'Sage', 'CCPInterface', 'Sage', 3);
 GO

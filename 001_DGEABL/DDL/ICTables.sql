@@ -526,6 +526,7 @@ CREATE TABLE ICJournal (
     JournalNumber varchar(255) NULL,
     Type varchar(255) NULL,
     TransactionTypeID int NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     Description varchar(255) NULL,
@@ -593,9 +594,9 @@ CREATE TABLE ICLayers (
     Cost money NULL DEFAULT (0),
     ItemID int NULL,
     CostPoolID int NULL,
+    Date datetime NULL,
     TotalCost money NULL DEFAULT (0),
     SourceReference varchar(50) NULL,
-    Date datetime NULL,
     SourceTransactionTypeID int NULL
 );
 GO
@@ -714,6 +715,7 @@ CREATE TABLE ICMfgs (
     MfgNumber varchar(255) NULL,
     Type varchar(255) NULL,
     TransactionTypeID int NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     WorkOrderID int NULL,
@@ -856,13 +858,13 @@ CREATE TABLE ICQOrders (
 );
 GO
 CREATE TABLE ICQTransferOrderDetails (
+    WarehouseID int NULL,
+    BinID int NULL,
     DetailID int NULL,
     ItemID int NULL,
     Quantity float NULL DEFAULT (0),
     Canceled float NULL DEFAULT (0),
     UM varchar(255) NULL,
-    WarehouseID int NULL,
-    BinID int NULL,
     SourceWarehouseID int NULL,
     RequestID int NULL,
     RequestDetailID int NULL,
@@ -873,16 +875,27 @@ CREATE TABLE ICQTransferOrderDetails (
     LinkedTransactionNumber varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    Transfered float NULL DEFAULT (0),
+    Picketed float NULL DEFAULT (0),
+    TOQID int NULL,
+    Item varchar(255) NULL,
+    ItemDesc varchar(255) NULL,
+    Warehouse varchar(255) NULL,
+    WarehouseDesc varchar(255) NULL,
+    Bin varchar(255) NULL,
+    BinDesc varchar(255) NULL,
+    OnHandQty float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICQTransferOrders (
-    TOID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    TOQID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     TONumber varchar(255) NULL,
     AgentID int NULL,
     BranchID int NULL,
     SourceWarehouseID int NULL,
     DestWarehouseID int NULL,
+    Date datetime NULL,
     Description varchar(255) NULL,
     ReqDate datetime NULL,
     Remarks varchar(max) NULL,
@@ -899,7 +912,9 @@ CREATE TABLE ICQTransferOrders (
     UpdatorID varchar(255) NULL,
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    DetailID int NULL,
+    PicketID int NULL
 );
 GO
 CREATE TABLE icrequestdetails (
@@ -1048,7 +1063,8 @@ CREATE TABLE ICServiceCodes (
 GO
 CREATE TABLE ICStockingCodes (
     StockingCodeID int NOT NULL PRIMARY KEY,
-    StockingCode varchar(255) NULL
+    StockingCode varchar(50) NULL,
+    Description varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransactionWarranties (
@@ -1229,6 +1245,7 @@ CREATE TABLE ICTransferOrders (
     BranchID int NULL,
     SourceWarehouseID int NULL,
     DestWarehouseID int NULL,
+    Date datetime NULL,
     Description varchar(255) NULL,
     ReqDate datetime NULL,
     Remarks varchar(max) NULL,
@@ -1255,6 +1272,7 @@ CREATE TABLE ICTransfers (
     TransferNumber varchar(255) NULL,
     TransactionTypeID int NULL,
     BranchID int NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     Description varchar(255) NULL,
@@ -1285,6 +1303,7 @@ CREATE TABLE ICTransfers (
 );
 GO
 CREATE TABLE ICUnits (
+    ID int NOT NULL PRIMARY KEY,
     TextID varchar(255) NULL,
     Description varchar(255) NULL,
     Type varchar(255) NULL,
@@ -1302,7 +1321,6 @@ CREATE TABLE ICUnits (
     Active bit NULL DEFAULT (0),
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ID int NULL,
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE())
 );

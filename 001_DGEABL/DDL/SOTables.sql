@@ -1,9 +1,10 @@
 CREATE TABLE SODetailStatuses (
-    DetailStatus varchar(255) NULL,
-    DetailStatusID int NULL
+    DetailStatusID int NOT NULL PRIMARY KEY,
+    DetailStatus varchar(50) NULL
 );
 GO
 CREATE TABLE SOFulFillDetailBins (
+    FulfillDetailBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     OverrideOutCost bit NULL DEFAULT (0),
     OutCost money NULL DEFAULT (0),
     OutCostExtended money NULL DEFAULT (0),
@@ -42,7 +43,6 @@ CREATE TABLE SOFulFillDetailBins (
     IntercompanyGLID int NULL,
     ShippedBinID int NULL,
     ShipQuantityReversed float NULL DEFAULT (0),
-    FulfillDetailBinID int NULL,
     SOLineNumber varchar(255) NULL,
     Item varchar(255) NULL,
     SOCanceled float NULL DEFAULT (0),
@@ -173,6 +173,7 @@ CREATE TABLE SOFulFills (
     FulFillNumber varchar(255) NULL,
     InvoiceID int NULL,
     TransactionTypeID int NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     CustomerID int NULL,
@@ -232,6 +233,7 @@ CREATE TABLE SOFulfillsAccrualBases (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     FulfillNumber varchar(255) NULL,
     CustomerID int NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     PONumber varchar(255) NULL,
@@ -479,7 +481,8 @@ CREATE TABLE SOOrderDetailBins (
     SODetailBinCanceled float NULL DEFAULT (0),
     SODetailBinShipped float NULL DEFAULT (0),
     SODetailBinBackOrdered float NULL DEFAULT (0),
-    WAREDESC varchar(255) NULL
+    WAREDESC varchar(255) NULL,
+    PicketID int NULL
 );
 GO
 CREATE TABLE SOOrderDetails (
@@ -575,8 +578,8 @@ CREATE TABLE SOOrderDetails (
 );
 GO
 CREATE TABLE SOOrders (
+    SOID int NOT NULL PRIMARY KEY,
     BaseTypeID int NULL,
-    SOID int NULL,
     SONumber varchar(255) NULL,
     StatusID int NULL,
     OrderTypeID int NULL,
@@ -584,6 +587,7 @@ CREATE TABLE SOOrders (
     CustomerID int NULL,
     BillToID int NULL,
     LocationID int NULL,
+    Date datetime NULL,
     Description varchar(255) NULL,
     PONumber varchar(255) NULL,
     ReqDate datetime NULL,
@@ -774,8 +778,17 @@ CREATE TABLE SOOrderUserFields (
 );
 GO
 CREATE TABLE SOPickets (
-    Batch varchar(255) NULL,
-    PicketNumber varchar(255) NULL
+    PicketID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Batch varchar(15) NULL,
+    PicketNumber varchar(15) NULL,
+    SOID int NULL,
+    WarehouseID int NULL,
+    Date datetime NULL,
+    Status varchar(2) NULL,
+    CreatorID varchar(50) NULL,
+    UpdatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SOQOrderDetails (
@@ -830,6 +843,7 @@ CREATE TABLE SOQuotes (
     CustomerID int NULL,
     BillToID int NULL,
     LocationID int NULL,
+    Date datetime NULL,
     Description varchar(255) NULL,
     PONumber varchar(255) NULL,
     ReqDate datetime NULL,
@@ -966,6 +980,7 @@ CREATE TABLE SOShipments (
     ShipmentID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     FulFillID int NULL,
     ShipmentNumber varchar(255) NULL,
+    Date datetime NULL,
     DatePeriod int NULL DEFAULT (0),
     Period int NULL DEFAULT (0),
     DeliveryDate datetime NULL,
@@ -1008,4 +1023,8 @@ CREATE TABLE SOStatuses (
     CreateDate datetime NULL DEFAULT (GETDATE()),
     IsSystemStatus bit NULL DEFAULT (0)
 );
+GO
+INSERT INTO SODetailStatuses (DetailStatusID, DetailStatus) VALUES (1, 'Active');
+INSERT INTO SODetailStatuses (DetailStatusID, DetailStatus) VALUES (2, 'Closed');
+INSERT INTO SODetailStatuses (DetailStatusID, DetailStatus) VALUES (3, 'Canceled');
 GO

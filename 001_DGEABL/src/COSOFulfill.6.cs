@@ -4,7 +4,6 @@ using System.Linq;
 using DG.DB;
 using DG.Utils;
 using static DG.DB.Utils.Basic;
-using DG.Utils.JSON;
 
 namespace DG.EA.BL
 {

@@ -3,7 +3,6 @@ using System;
 using DG.Utils;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Utils.Database;
 
 
 namespace DG.EA.BL

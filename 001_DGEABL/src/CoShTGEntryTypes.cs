@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using DG.Utils;
 
 namespace DG.EA.BL

@@ -6,8 +6,7 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Utils.Consts;
-using DG.Utils.Constants;
+using static DG.Utils.Consts;
 
 namespace DG.EA.BL
 {

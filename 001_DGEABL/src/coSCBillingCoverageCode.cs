@@ -8,8 +8,6 @@ using DG.DB;
 using DG.DB.Utils;
 
 using DG.Utils;
-using DG.Utils.Exceptions;
-using DG.Utils.DataTypes;
 
 using DG.EA.BL;
 
