@@ -1,5 +1,4 @@
 using DG.Utils;
-using DBI=shDBI.CoConstants;
 
 namespace DG.EA.BL
 {

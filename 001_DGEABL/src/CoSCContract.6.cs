@@ -7,7 +7,7 @@ using Newtonsoft.Json.Converters;
 using System;
 using System.Data.Common;
 using System.Globalization;
-using cocn = CoDBUtilities.cocn;
+using static DG.EA.BL.CoDBUtilities;
 
 namespace DG.EA.BL
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.EA.BL.Interfaces;
-using DG.EA.BL.Structures;
-using DG.EA.BL.Helpers.Service;
 
 
 namespace DG.EA.BL

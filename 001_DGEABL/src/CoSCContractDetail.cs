@@ -3136,7 +3136,7 @@ WHERE cd.ParentContractDetailID IS NOT NULL ");
                 if (_oTGProperties == null && !_bCreateTGPropertiesCalled)
                 {
                     oTG = new CoTG();
-                    _oTGProperties = oTG.CreateEntryType(CoTG.enUseMode.Edit, DG.Utils.Consts.DialogOpenMode.Modal, 516, this.TrackingValueGroupID, this.TrackingConfigID, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL, this.ContractDetailID);
+                    _oTGProperties = oTG.CreateEntryType(DG.Utils.Consts.CO_COLLECT | DG.Utils.Consts.CO_UPDATE, DG.Utils.Consts.DialogOpenMode.Modal, 516, this.TrackingValueGroupID, this.TrackingConfigID, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL, this.ContractDetailID);
                     if (_oTGProperties != null)
                     {
                         _oTGProperties.Parent = this;
@@ -3178,7 +3178,7 @@ WHERE cd.ParentContractDetailID IS NOT NULL ");
                         if (_oTGProperties.TrackingConfigID != _lDefaultConfigID)
                         {
                             oTG = new CoTG();
-                            _oTGProperties = oTG.CreateEntryType(CoTG.enUseMode.Edit, DG.Utils.Consts.DialogOpenMode.Modal, 516, this.TrackingValueGroupID, value, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL, this.ContractDetailID);
+                            _oTGProperties = oTG.CreateEntryType(DG.Utils.Consts.CO_COLLECT | DG.Utils.Consts.CO_UPDATE, DG.Utils.Consts.DialogOpenMode.Modal, 516, this.TrackingValueGroupID, value, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL, this.ContractDetailID);
                             if (_oTGProperties != null)
                             {
                                 _oTGProperties.Parent = this;
@@ -3188,7 +3188,7 @@ WHERE cd.ParentContractDetailID IS NOT NULL ");
                     else
                     {
                         oTG = new CoTG();
-                        _oTGProperties = oTG.CreateEntryType(CoTG.enUseMode.Edit, DG.Utils.Consts.DialogOpenMode.Modal, 516, this.TrackingValueGroupID, value, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL, this.ContractDetailID);
+                        _oTGProperties = oTG.CreateEntryType(DG.Utils.Consts.CO_COLLECT | DG.Utils.Consts.CO_UPDATE, DG.Utils.Consts.DialogOpenMode.Modal, 516, this.TrackingValueGroupID, value, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL, this.ContractDetailID);
                         if (_oTGProperties != null)
                         {
                             _oTGProperties.Parent = this;
@@ -3199,7 +3199,7 @@ WHERE cd.ParentContractDetailID IS NOT NULL ");
                 {
                     oTG = new CoTG();
                     // A non-default config starts from an empty value group (-1).
-                    _oTGProperties = oTG.CreateEntryType(CoTG.enUseMode.Edit, DG.Utils.Consts.DialogOpenMode.Modal, 516, -1, value, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL, this.ContractDetailID);
+                    _oTGProperties = oTG.CreateEntryType(DG.Utils.Consts.CO_COLLECT | DG.Utils.Consts.CO_UPDATE, DG.Utils.Consts.DialogOpenMode.Modal, 516, -1, value, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL, this.ContractDetailID);
                 }
             }
         }

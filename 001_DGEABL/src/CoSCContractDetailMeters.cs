@@ -275,9 +275,9 @@ namespace DG.EA.BL
 
 			if(oEquip != null)
 			{
-				for(int i = 0; i < oEquip.Meters.Count; i++)
+				for(int i = 0; i < oEquip.get_Meters().Count; i++)
 				{
-					lTmpMeterID = oEquip.Meters[i].ID;
+					lTmpMeterID = oEquip.get_Meters()[i].ID;
 					//'Now see if this is already part of the contract detail equipment meters
 					bFoundMeter = false;
 					for(int j = 0; j < oContractDetailMeters.Count; j++)
@@ -306,9 +306,9 @@ namespace DG.EA.BL
 					{
 						//'a new group was added - add a contract detail group meter
 						//'set inactive until Shift From active
-						if(oEquip.Meters[i].Active)
+						if(oEquip.get_Meters()[i].Active)
 						{
-							CoMTMeter oMeter = oEquip.Meters[i];
+							CoMTMeter oMeter = oEquip.get_Meters()[i];
 							oNewCoSCContractDetailMeter = new CoSCContractDetailMeter();
 							oNewCoSCContractDetailMeter.ContractDetailID = 0;
 							oNewCoSCContractDetailMeter.LoadingClass = true;
@@ -360,10 +360,10 @@ namespace DG.EA.BL
 			{
 				oContractDetailMeter = oContractDetailMeters[i];
 				bFoundMeter = false;
-				for(int j = 0; j < oEquip.Meters.Count; j++)
+				for(int j = 0; j < oEquip.get_Meters().Count; j++)
 				{
 					//'look for a match on meterID
-						if(oContractDetailMeter.MeterID == oEquip.Meters[j].ID)
+						if(oContractDetailMeter.MeterID == oEquip.get_Meters()[j].ID)
 						{
 							bFoundMeter = true;
 							break;

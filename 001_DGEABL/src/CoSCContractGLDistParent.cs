@@ -35,6 +35,14 @@ namespace DG.EA.BL
         public int BalanceSheetGroupID { get; set; } = Basic.IDNull;
         public double DistributionFixedAmount { get; set; }
 
+        // The contract code lines name the distribution account their billing account.
+        public int BillingGLID { get => DistributionGLID; set => DistributionGLID = value; }
+        public string BillingAcctNumber { get => DistributionGLAccountNumber; set => DistributionGLAccountNumber = value; }
+        public string BillingAcctName { get => DistributionGLAccountName; set => DistributionGLAccountName = value; }
+        public int BillingDeptID { get => DistributionDeptID; set => DistributionDeptID = value; }
+        public string BillingDeptNumber { get => DistributionDeptNumber; set => DistributionDeptNumber = value; }
+        public string BillingDeptName { get => DistributionDeptName; set => DistributionDeptName = value; }
+
         public abstract CoGLAcctProtection AcctProtection_DistributionGLID
         {
             get;

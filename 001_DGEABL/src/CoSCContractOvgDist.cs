@@ -43,7 +43,7 @@ namespace DG.EA.BL
 		}
 
 		// *** AcctProtection_BillingGLID ***
-		public override CoGLAcctProtection AcctProtection_BillingGLID
+		public override CoGLAcctProtection AcctProtection_DistributionGLID
 		{
 			get
 			{

@@ -331,9 +331,9 @@ namespace DG.EA.BL
 				if ((Item(i).SerialID > 0) && !Item(i).Deleted)
 				{
 					sb.Append(Basic.SQLQuotedString(Item(i).SerialNumber) + ",");
-					if (Item(i).ChildSubcomponents != null)
+					if (Item(i).get_ChildSubcomponents() != null)
 					{
-						sb.Append(Item(i).ChildSubcomponents.GetCommaSepSerials());
+						sb.Append(Item(i).get_ChildSubcomponents().GetCommaSepSerials());
 					}
 				}
 			}
@@ -380,9 +380,9 @@ namespace DG.EA.BL
 				if ((oSubcomponent.ChildEquipmentID > 0) && !oSubcomponent.Deleted)
 				{
 					sb.Append($" {oSubcomponent.ChildEquipmentID.ToString()},");
-					if (oSubcomponent.ChildSubcomponents != null)
+					if (oSubcomponent.get_ChildSubcomponents() != null)
 					{
-						sb.Append(oSubcomponent.ChildSubcomponents.GetCommaSepEquips());
+						sb.Append(oSubcomponent.get_ChildSubcomponents().GetCommaSepEquips());
 					}
 				}
 				oSubcomponent = null;
@@ -509,9 +509,9 @@ namespace DG.EA.BL
 						break;
 					}
 
-					if (oSubcomponent.ChildSubcomponents != null)
+					if (oSubcomponent.get_ChildSubcomponents() != null)
 					{
-						lIndex = oSubcomponent.ChildSubcomponents.FindDeepSubcomponent(lSubcomponentID);
+						lIndex = oSubcomponent.get_ChildSubcomponents().FindDeepSubcomponent(lSubcomponentID);
 
 						if (lIndex > 0)
 						{

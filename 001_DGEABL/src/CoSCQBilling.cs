@@ -8,8 +8,6 @@ using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Conversion;
 using General = DG.Utils.Conversion.General;
-using DG.EA.BL.HoldingDispenser;
-using DG.EA.BL.Tax;
 
 namespace DG.EA.BL
 {

@@ -108,7 +108,7 @@ namespace DG.EA.BL
           cSql.addPreparedString("CreateDate", "GETDATE()");
 
           // The returned identity value becomes this object's ID.
-          _lTerminationCodeID = Connection.ExecuteStatement(cSql, SQLStatement.StatementType.stInsert, bReturnIdentity: true);
+          _lTerminationCodeID = Connection.ExecuteStatement(cSql, SQLStatement.StatementType.stInsert, bUseIdentityForResult: true);
         }
         else
         {

@@ -73,7 +73,7 @@ namespace DG.EA.BL
                 //this means we need to skip the equipment balance checks and this means that we may get to this point without have anymore data to distribute
                 if (!bPreviewMode)
                 {
-                    bDidTrueup = mg.DoMeterGroupBaseAmountTrueUpOnMeters(oBillingContract, out bBaseNeedsTrueup);
+                    bDidTrueup = mg.DoMeterGroupBaseAmountTrueUpOnMeters(oBillingContract, ref bBaseNeedsTrueup);
                 }
 
                 // In preview mode, a group with no meters ends the whole method, not just this

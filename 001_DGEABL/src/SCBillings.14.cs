@@ -280,7 +280,7 @@ namespace DG.EA.BL
             return CalcBaseProratedPercent(dtStartDate, dtEndDate, dtCycleStartDate, dtCycleEndDate, dtBaseBillingStartDate, iCycleMonths, iCycleDays, dblBaseRatePeriod, enBaseRatePeriodType, out bProrated, false);
         }
 
-        private static double CalcBaseProratedPercent(DateTime dtStartDate, DateTime dtEndDate, DateTime dtCycleStartDate, DateTime dtCycleEndDate, DateTime dtBaseBillingStartDate, int iCycleMonths, int iCycleDays, double dblBaseRatePeriod, CoSCContract.enumBaseRatePeriodType enBaseRatePeriodType, out bool bProrated, bool bCompareToDaysInEndMonth)
+        private static double CalcBaseProratedPercent(DateTime dtStartDate, DateTime dtEndDate, DateTime dtCycleStartDate, DateTime dtCycleEndDate, DateTime dtBaseBillingStartDate, int iCycleMonths, int iCycleDays, double dblBaseRatePeriod, CoSCContract.enumBaseRatePeriodType enBaseRatePeriodType, out bool bProrated, bool bCompareToDaysInEndMonth = false)
         {
             double dblPercent = 0;
             double dblMonthFraction = 0;

@@ -103,7 +103,7 @@ namespace DG.EA.BL
         /// <summary>
         /// Calculate the next rate according to the percent or the next rate was got from the contract detail object
         /// </summary>
-        private static currency CalcNextRate(double dbCurRate, double dbCurUnitRate, int iRateDetailID, int iMethod, double dbRateIncreaseValue, int iRoundNoDigits, int lContractDetailID, double dblQuantity, CoSCBillingContract oBillingContract, CoSCBillingEquipment oBillingEquipment)
+        private static currency CalcNextRate(double dbCurRate, double dbCurUnitRate, int iRateDetailID, int iMethod, double dbRateIncreaseValue, int iRoundNoDigits, int lContractDetailID, double dblQuantity, CoSCBillingContract oBillingContract, CoSCBillingEquipment oBillingEquipment = null)
         {
             currency dbRate = (currency)0;
             DG.DB.Command oDGCommand = null;

@@ -325,7 +325,7 @@ namespace DG.EA.BL
             bExpCopiesOnly = false;
             // All three cycle lists are filled here and must exist before any equipment or meter
             // group is populated. Equipment population receives the base cycles.
-            SC_BillOrAccrueContract_PopulateCycles(oBillingContract, dtBillingDate, iMode, bFirstCycleOnly, ref oBaseCycles, ref oOverageCycles, ref oAccrualCycles, bSkipEquipmentWarningCheck: true, dtCycleBillFromDate: ref dtEarliestCycleBillFromDate, dtCycleBillToDate: ref dtEarliestCycleBillToDate);
+            SC_BillOrAccrueContract_PopulateCycles(oBillingContract, dtBillingDate, iMode, bFirstCycleOnly, ref oBaseCycles, ref oOverageCycles, ref oAccrualCycles, bPreviewMode: true, dOuterMinCutoffDate: ref dtEarliestCycleBillFromDate, dOuterMaxCutoffDate: ref dtEarliestCycleBillToDate);
             // This flag is true whenever cycle population produced at least one overage cycle.
             bExpCopiesOnly = oOverageCycles.Count > 0;
             // BaseAmount is cleared before the contract is populated. Past this point, the
@@ -516,11 +516,11 @@ namespace DG.EA.BL
             }
             // Phase 1 must run before Phase 2. Accrual runs last, after both phases, and only in
             // accrual mode.
-            SC_CalcBillingForContract_Phase1(oBillingContract, dtBillingDate, iMode, oBaseCycles, bCycleBased, bCalcUnearnedRevenue, oOverageCycles, bPeriodBased, bExpCopiesOnly, bSkipEquipmentWarningCheck: true);
-            SC_CalcBillingForContract_Phase2(oBillingContract, bSkipEquipmentWarningCheck: true);
+            SC_CalcBillingForContract_Phase1(oBillingContract, dtBillingDate, iMode, oBaseCycles, bCycleBased, bCalcUnearnedRevenue, oOverageCycles, bPeriodBased, bExpCopiesOnly, bPreviewMode: true);
+            SC_CalcBillingForContract_Phase2(oBillingContract, bPreviewMode: true);
             if (iMode == 2)
             {
-                SC_CalcAccrualForContract(oBillingContract, dtBillingDate, oAccrualCycles, oBaseCycles, bCycleBased, bCalcUnearnedRevenue, oOverageCycles, bSkipEquipmentWarningCheck: true);
+                SC_CalcAccrualForContract(oBillingContract, dtBillingDate, oAccrualCycles, oBaseCycles, bCycleBased, bCalcUnearnedRevenue, oOverageCycles, bPreviewMode: true);
             }
             return oBillingContract;
         }

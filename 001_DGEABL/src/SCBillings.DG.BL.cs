@@ -483,13 +483,13 @@ namespace DG.EA.BL
 						oBillingContract: oBillingContract,
 						dtBillingDate: dtBillingDate,
 						iMode: iMode,
-						bBillSingleCycleAtATime: false,
-						colBaseCycleCharges: ref colBaseCycleCharges,
-						colOvgCycleCharges: ref colOvgCycleCharges,
-						colAccrualCycleCharges: ref colAccrualCycleCharges,
-						bHistorical: false,
-						dtMinUnexpiredPreCutoffBeginDate: ref dtMinUnexpiredPreCutoffBeginDate,
-						dtMaxUnexpiredPostCutoffEndDate: ref dtMaxUnexpiredPostCutoffEndDate
+						bFirstCycleOnly: false,
+						oBaseCycles: ref colBaseCycleCharges,
+						oOverageCycles: ref colOvgCycleCharges,
+						oAccrualCycles: ref colAccrualCycleCharges,
+						bPreviewMode: false,
+						dOuterMinCutoffDate: ref dtMinUnexpiredPreCutoffBeginDate,
+						dOuterMaxCutoffDate: ref dtMaxUnexpiredPostCutoffEndDate
 					);
 
 
@@ -1627,31 +1627,31 @@ namespace DG.EA.BL
 				#endregion
 			}
 
-			// bDoOverage is passed as both the overage flag and the historical flag.
+			// bDoOverage is passed as both overage flags.
 			SC_CalcBillingForContract_Phase1(
 											 oBillingContract: oBillingContract,
 											 dtBillingDate: dtBillingDate,
 											 iMode: iMode,
-											 colAccrualCycleCharges: colAccrualCycleCharges,
-											 bDoBase: bDoBase,
-											 bDoAccrual: bDoAccrual,
-											 colBaseCycleCharges: colBaseCycleCharges,
-											 bDoOverage: bDoOverage,
-											 bDoHistorical: bDoOverage,
-											 cHistoricalBillAmountUsedForDerivingQCC: false);
+											 oBaseCycles: colBaseCycleCharges,
+											 bTryToBillBase: bDoBase,
+											 bDoBase: bDoAccrual,
+											 oOverageCycles: colOvgCycleCharges,
+											 bTryToBillOverages: bDoOverage,
+											 bDoOverages: bDoOverage,
+											 bPreviewMode: false);
 
 			if (iMode == cintDateModeAccrual)
 			{
 				SC_CalcBillingForContract_Phase2(oBillingContract);
 				SC_CalcAccrualForContract(
-										  oBillingContract: oBillingContract,
+										  oAccrualContract: oBillingContract,
 										  dtBillingDate: dtBillingDate,
-										  colAccrualCycleCharges: colAccrualCycleCharges,
-										  colBaseCycleCharges: colBaseCycleCharges,
-										  bDoBase: bDoBase,
-										  bDoAccrual: bDoAccrual,
-										  hasUnbilledMeterGroup: bDoOverage,
-										  hasAnyRevLeaseEquipment: false);
+										  oAccrualCycles: colAccrualCycleCharges,
+										  oBaseBillingCycles: colBaseCycleCharges,
+										  bTryToBillBase: bDoBase,
+										  bDoBase: bDoAccrual,
+										  oOverageCycles: colOvgCycleCharges,
+										  bPreviewMode: false);
 			}
 			return oBillingContract;
 		}

@@ -150,7 +150,7 @@ namespace DG.EA.BL
 		/// Each account protection object is loaded once per instance on first access and then
 		/// reused.
 		/// </summary>
-		public override CoGLAcctProtection AcctProtection_BillingGLID
+		public override CoGLAcctProtection AcctProtection_DistributionGLID
 		{
 			get
 			{

@@ -12,10 +12,9 @@ using WorkOrders = DG.EA.BL;
 using DG.EA.BL.Interfaces;
 using Microsoft.VisualBasic;
 using DG.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using static DG.Utils.Consts.enumAccrualCode;
 using static Microsoft.VisualBasic.Interaction;
 
 namespace DG.EA.BL

@@ -10,7 +10,7 @@ using Conn = DG.DB.Connection;
 using Microsoft.VisualBasic;
 using Core = DG.DB.Utils.Core;
 using DG.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 
 namespace DG.EA.BL
 {

@@ -434,6 +434,9 @@ namespace DG.EA.BL
             return get_Meters(false);
         }
 
+        /// <summary>Who made a saved change (the first argument of Save, which records no more of it).</summary>
+        public enum EntryOriginTypes { System = 1 }
+
         /// <summary>
         /// Until meters are loaded this reports the stored flag. After loading it reports whether
         /// any meter is really active.
