@@ -479,8 +479,7 @@ namespace DG.EA.BL
         }
 
         /// <summary>
-        /// Unlike the other protection properties, this one is not tied to a table column. It is
-        /// loaded with empty table and column names and the "COGS" argument.
+        /// The protection of the code's cost of goods sold account (IncludedCOGSGLID).
         /// </summary>
         public CoGLAcctProtection AcctProtection_IncludedCOGSGLID
         {
@@ -489,7 +488,7 @@ namespace DG.EA.BL
                 if (_objAcctProtection_IncludedCOGSGLID == null)
                 {
                     _objAcctProtection_IncludedCOGSGLID = new CoGLAcctProtection();
-                    _objAcctProtection_IncludedCOGSGLID.Load("", "", 0, "COGS");
+                    _objAcctProtection_IncludedCOGSGLID.Load("SCBillingAccountCodes", "IncludedCOGSGLID");
                 }
                 return _objAcctProtection_IncludedCOGSGLID;
             }
