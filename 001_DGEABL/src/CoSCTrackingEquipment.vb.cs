@@ -28,7 +28,7 @@ namespace DG.EA.BL
     /// <summary>
     /// Used to create an ez history entry instead of saving to the tracking
     /// </summary>
-    public void SetToInsertEzHistory(int lEntryTypeID, string sDescription, string sRemarks = "")
+    public void SetToInsertEzHistory(int lEntryTypeID, string sDescription, string sRemarks)
     {
       _lEntryTypeID = lEntryTypeID;
       Description = sDescription;

@@ -291,10 +291,6 @@ namespace DG.EA.BL
         {
             get { return _col.Count; }
         }
-        public void ForEach(Action<CoSCContractBaseDistributionDetail> action)
-        {
-            foreach (CoSCContractBaseDistributionDetail detail in _col) action(detail);
-        }
         public CoSCContractBaseDistributionDetail this[int i]
         {
             get { return _col[i]; }
