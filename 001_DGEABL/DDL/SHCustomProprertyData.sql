@@ -2,6 +2,9 @@ INSERT INTO ShAttributesSystemDefinitions (SystemDefinitionID, SystemDefinition,
 INSERT INTO ShAttributesSystemDefinitions (SystemDefinitionID, SystemDefinition, ShowUser) VALUES (2, 'Status', 1);
 INSERT INTO ShAttributesSystemDefinitions (SystemDefinitionID, SystemDefinition, ShowUser) VALUES (3, 'Meter reading', 1);
 INSERT INTO ShAttributesSystemDefinitions (SystemDefinitionID, SystemDefinition, ShowUser) VALUES (4, 'Condition', 1);
+INSERT INTO ShAttributesSystemDefinitions (SystemDefinitionID, SystemDefinition, ShowUser) VALUES (5, 'Location', 1);
+INSERT INTO ShAttributesSystemDefinitions (SystemDefinitionID, SystemDefinition, ShowUser) VALUES (6, 'Encase association', 0);
+INSERT INTO ShAttributesSystemDefinitions (SystemDefinitionID, SystemDefinition, ShowUser) VALUES (7, 'Bill code', 1);
 INSERT INTO ShTrackingGroups (ShTrackingGroupID, GroupName, TypeID, TableName, ColumnName, UseLinkID) VALUES (1, 'Items', 1, 'ICItems', 'ItemID', 1);
 INSERT INTO ShTrackingGroups (ShTrackingGroupID, GroupName, TypeID, TableName, ColumnName, UseLinkID) VALUES (4, 'Equipment', 2, 'SCEquipments', 'EquipmentID', 1);
 INSERT INTO ShTrackingGroups (ShTrackingGroupID, GroupName, TypeID, TableName, ColumnName, UseLinkID) VALUES (12, 'Vendors', 2, 'APVendors', 'VendorID', 1);

@@ -731,11 +731,11 @@ namespace DG.EA.BL
                                     // -or- 
                                     // If the master remaining amount is negative, make sure apply to amount is negative
                                     if ((double) oMasterArDist.TempOpenAmount > 0)
-                                        dApplyAmount = (currency) -Math.Min((double) oApplyArDist.TempAmount,
-                                            (double) oMasterArDist.TempOpenAmount);
+                                        dApplyAmount = (currency)(-Math.Min((double) oApplyArDist.TempAmount,
+                                            (double) oMasterArDist.TempOpenAmount));
                                     else
-                                        dApplyAmount = (currency) -Math.Max((double) oApplyArDist.TempAmount,
-                                            (double) oMasterArDist.TempOpenAmount);
+                                        dApplyAmount = (currency)(-Math.Max((double) oApplyArDist.TempAmount,
+                                            (double) oMasterArDist.TempOpenAmount));
                                 }
                                 else
                                 {

@@ -1,4 +1,5 @@
 using DG.DB;
+using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using static DG.Utils.ProgressIndicatorUtils;

@@ -694,7 +694,7 @@ EXECUTE(@Query)";
                 // Attached files are removed only after the commit. A failure here leaves the
                 // database rows already deleted.
                 oFiles = new CoSHDBFiles();
-                oFiles.DeleteAllFiles(3, lCustomerID);
+                oFiles.DeleteAllFiles(CoSHDBFiles.enmLinkType.ARCustomers, lCustomerID);
                 oFiles.Dispose();
                 oFiles = null;
 

@@ -378,7 +378,7 @@ namespace DG.EA.BL
 						ApplyToBaseTypeID = CoARAPReceivablePayable.enumBaseTypeID.btAPVoucher
 					};
 
-					objApp.DistributeAmountToDistributions(null, objApp.Amount, objApp.TermDiscount, db);
+					objApp.DistributeAmountToDistributions(null, objApp.Amount, objApp.TermDiscount, db, false, true);
 
 					bool isInstallmentCalculationValid;
 					objApp.CalcInstallmentAmountsFromApplyToReceivablePayable(out isInstallmentCalculationValid);

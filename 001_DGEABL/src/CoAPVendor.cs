@@ -825,7 +825,7 @@ namespace DG.EA.BL
             if (_oDBFiles == null & bEnableInit)
             {
                 _oDBFiles = new CoSHDBFiles();
-                _oDBFiles.InitData((int)LinkType.Vendor, this, _lDBFileHeaderID);
+                _oDBFiles.InitData(CoSHDBFiles.enmLinkType.Vendor, this, _lDBFileHeaderID);
                 _bHasDBFiles = true;
             }
             return _oDBFiles;

@@ -66,12 +66,11 @@ namespace DG.EA.BL {
       Core.CheckRights("APVendors", Core.CO_RIGHTS_ENUM.CO_DELETE);
 
       sDeleteSQL = "DELETE FROM APVendors WHERE VendorID = " + iVendorID.ToString();
-      // The vendor row is deleted before its files; the 4 passed to DeleteAllFiles is the owner
-      // type that files are attached under.
+      // The vendor row is deleted before its files.
       Connection.Execute(sDeleteSQL);
 
       coFiles = new CoSHDBFiles();
-      coFiles.DeleteAllFiles(4, iVendorID);
+      coFiles.DeleteAllFiles(CoSHDBFiles.enmLinkType.Vendor, iVendorID);
       coFiles.Dispose();
       coFiles = null;
     }

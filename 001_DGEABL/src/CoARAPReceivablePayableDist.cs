@@ -16,6 +16,12 @@ namespace DG.EA.BL
     {
         private const string ME_NAME = "CoARAPReceivablePayableDist";
 
+        /// <summary>DistTypeID: 1 the amount itself (2 is the unapplied remainder).</summary>
+        public enum enumDistributionTypeID { ActualAmount = 1 }
+
+        /// <summary>GLTypeID: 2 the unapplied account (1 is the receivable/payable account).</summary>
+        public enum enumGLTypeID { UnappliedGL = 2 }
+
         private int _lngReceivablePayableDistributionID;
         public int ReceivablePayableID { get; set; } = Basic.IDNull;
         public int MasterReceivablePayableID { get; set; } = Basic.IDNull;

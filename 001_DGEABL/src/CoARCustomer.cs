@@ -1471,7 +1471,7 @@ EXECUTE(@Query)
             if(_oDBFiles == null & bEnableInit)
             {
                 _oDBFiles = new CoSHDBFiles();
-                _oDBFiles.InitData((int)CoSHDBFields.Catalog_ARCustomers, this, _lDBFileHeaderID);
+                _oDBFiles.InitData(CoSHDBFiles.enmLinkType.ARCustomers, this, _lDBFileHeaderID);
                 _bHasDBFiles = true;
             }
             return _oDBFiles;

@@ -68,5 +68,8 @@ namespace DG.EA.BL
 		    //Return the CoARReceipt
 			return oReceipt;
         }
+	
+		/// <summary>ARReceipts.Type: payment, refund, advance deposit, advance invoice.</summary>
+		public enum ReceiptTypeCode { P, R, AD, AI }
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using DG.Utils;
 using DG.DB;
+using DG.DB.Utils;
 using DG.Exceptions;
 
 namespace DG.EA.BL

@@ -684,16 +684,16 @@ namespace DG.EA.BL
               {
                 switch (oEntryTypes.CurrentNode.SystemDefinitionID)
                 {
-                  case (int)EntryTypeSystemDefinition.EquipmentBillCode:
+                  case CoShTGAttributes.eSystemDefinition.EquipmentBillCode:
                     lBillCodeID = oEntryTypes.CurrentNode.IDValue;
                     break;
-                  case (int)EntryTypeSystemDefinition.EquipmentStatus:
+                  case CoShTGAttributes.eSystemDefinition.EquipmentStatus:
                     lStatusID = oEntryTypes.CurrentNode.IDValue;
                     break;
-                  case (int)EntryTypeSystemDefinition.EquipmentLocation:
+                  case CoShTGAttributes.eSystemDefinition.EquipmentLocation:
                     lNewCustomerID = oEntryTypes.CurrentNode.IDValue;
                     break;
-                  case (int)EntryTypeSystemDefinition.EquipmentCondition:
+                  case CoShTGAttributes.eSystemDefinition.EquipmentCondition:
                     lConditionID = oEntryTypes.CurrentNode.IDValue;
                     break;
                 }
@@ -856,7 +856,7 @@ namespace DG.EA.BL
                 var odSysDefID = oEntryTypes.CurrentNode.SystemDefinitionID;
                 switch (odSysDefID)
                 {
-                  case (int)EntryTypeSystemDefinition.EquipmentCondition:
+                  case CoShTGAttributes.eSystemDefinition.EquipmentCondition:
                     lConditionID = oEntryTypes.CurrentNode.IDValue;
                     break;
                 }

@@ -262,7 +262,7 @@ namespace DG.EA.BL
             if (_oDBFiles == null & bEnableInit == true)
             {
                 _oDBFiles = new CoSHDBFiles();
-                _oDBFiles.InitData((int)SHDBFileTypeEnum.DBFILE_GeneralJournal, this, _lDBFileHeaderID);
+                _oDBFiles.InitData(CoSHDBFiles.enmLinkType.GeneralJournal, this, _lDBFileHeaderID);
                 _bHasDBFiles = true;
             }
             return _oDBFiles;

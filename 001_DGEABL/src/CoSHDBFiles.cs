@@ -25,6 +25,16 @@ namespace DG.EA.BL
 		public delegate void NotifyHandler(CoSHDBFileMessage oFileMessage);
 		#endregion
 
+		/// <summary>DBFileLinkTypes.DBFileLinkTypeID: the kind of record that files are attached to.</summary>
+		public static class enmLinkType
+		{
+			public const int Vendor = 3;
+			public const int ARCustomers = 4;
+			public const int ICMODEL = 5;
+			public const int Contract = 7;
+			public const int GeneralJournal = 15;
+		}
+
 		#region Declarations - private module level data
 
 		private int _lCount;

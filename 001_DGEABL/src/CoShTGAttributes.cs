@@ -12,6 +12,17 @@ namespace DG.EA.BL
 	{
 		private const string ME_NAME = "CoShTGAttributes";
 
+		/// <summary>ShAttributesSystemDefinitions.SystemDefinitionID: what the system reads an attribute as.</summary>
+		public static class eSystemDefinition
+		{
+			public const int EquipmentStatus = 2;
+			public const int MeterReading = 3;
+			public const int EquipmentCondition = 4;
+			public const int EquipmentLocation = 5;
+			public const int EncaseAssociation = 6;
+			public const int EquipmentBillCode = 7;
+		}
+
 		/// <summary>
 		/// Previous and next links let this attribute sit as a node in a doubly linked attribute
 		/// list.

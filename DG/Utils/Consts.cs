@@ -58,7 +58,7 @@ namespace DG.Utils {
         public enum enmControlDataType { etUNKNOWN = 0, CO_NUMERIC = 2, CO_HIDDEN = 6, etReading = 7 }
 
         /// <summary>ShAttributes.SystemDefinitionID.</summary>
-        public enum SystemDefinitions { CoGCTrackingDefTypeUSER = 1, CoGCTrackingDefTypeMETERREADING = 2 }
+        public enum SystemDefinitions { CoGCTrackingDefTypeUSER = 1, CoGCTrackingDefTypeMETERREADING = 3 }
 
         /// <summary>MTMeterReadingGroups.MeterSourceID.</summary>
         public enum enmMeterSource { meterSrcIncome = 2 }
