@@ -325,7 +325,7 @@ namespace DG.EA.BL
                 if(_oTGProperties == null && !_bCreateTGPropertiesCalled)
                 {
                     tg = new CoTG();
-                    _oTGProperties = tg.CreateEntryType((int)CoShTGEntryTypes.Types.Customer, DialogOpenMode.eRead, 504, TrackingValueGroupID, TrackingConfigID, 5, _lngCustomerID);
+                    _oTGProperties = tg.CreateEntryType((int)TGDisplayMode.GroupMode, DialogOpenMode.eRead, 504, TrackingValueGroupID, TrackingConfigID, 5, _lngCustomerID);
                     if(!(_oTGProperties == null))
                     {
                         _oTGProperties.Parent = this;
@@ -365,7 +365,7 @@ namespace DG.EA.BL
                         if(_oTGProperties.TrackingConfigID != _lDefaultConfigID)
                         {
                             objTG = new CoTG();
-                            _oTGProperties = objTG.CreateEntryType((int)CoShTGEntryTypes.Types.Customer, DialogOpenMode.eRead, 504,
+                            _oTGProperties = objTG.CreateEntryType((int)TGDisplayMode.GroupMode, DialogOpenMode.eRead, 504,
                                 TrackingValueGroupID, value, 5, _lngCustomerID);
 
                             if(!(_oTGProperties == null))
@@ -377,7 +377,7 @@ namespace DG.EA.BL
                     else
                     {
                         objTG = new CoTG();
-                        _oTGProperties = objTG.CreateEntryType((int)CoShTGEntryTypes.Types.Customer, DialogOpenMode.eRead, 504,
+                        _oTGProperties = objTG.CreateEntryType((int)TGDisplayMode.GroupMode, DialogOpenMode.eRead, 504,
                             TrackingValueGroupID, value, 5, _lngCustomerID);
                         if(!(_oTGProperties == null))
                         {
@@ -388,7 +388,7 @@ namespace DG.EA.BL
                 else
                 {
                     objTG = new CoTG();
-                    _oTGProperties = objTG.CreateEntryType((int)CoShTGEntryTypes.Types.Customer, DialogOpenMode.eRead, 504, -1,
+                    _oTGProperties = objTG.CreateEntryType((int)TGDisplayMode.GroupMode, DialogOpenMode.eRead, 504, -1,
                         value, 5, _lngCustomerID);
                 }
                 objTG = null;

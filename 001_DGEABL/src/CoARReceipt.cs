@@ -1052,7 +1052,7 @@ namespace DG.EA.BL
 			_objChargeAccount.LoadByTransaction(lInvoiceID, CoARChargeAccount.enumChargeAccountDestType.cadtARInvoiceTransaction);
 			// Loading from an invoice also retargets the charge account destination. Loading from
 			// a receipt does not.
-			_objChargeAccount.SetNewChargeAccountDest(DG.EA.BL.ARReceiptPaymentMethods.arrcmRaiseOnCustomerCharges, true);
+			_objChargeAccount.SetNewChargeAccountDest((int)CoARChargeAccount.enumChargeAccountDestType.cadtARReceiptTransaction, true);
 		}
 		
 		public void LoadChargeAccountInfo(int lReceiptID)

@@ -86,7 +86,7 @@ namespace DG.EA.BL
         /// <summary>
         /// Returns true if the balance sheet group is enabled, false otherwise
         /// </summary>
-        /// <seealso cref="get_ShowMultipleBalanceSheetGroups()"/>
+        /// <seealso cref="ShowMultipleBalanceSheetGroups"/>
         public bool Enabled
         {
             get
@@ -99,9 +99,9 @@ namespace DG.EA.BL
         /// Returns true if the balance sheet groups are enabled
         /// </summary>
         /// <seealso cref="Enabled"/>
-        public bool get_ShowMultipleBalanceSheetGroups()
+        public bool ShowMultipleBalanceSheetGroups
         {
-            return _multipleBanaceSheetEnabled;
+            get { return _multipleBanaceSheetEnabled; }
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace DG.EA.BL
             if (oBalanceSheetGroupDetail == null)
             {
                 bool bBranchesOn = CoConnection.Instance.GL.Branches.get_ShowBranching();
-                bool bDivisionsOn = CoConnection.Instance.GL.Divisions.get_ShowDivisions();
+                bool bDivisionsOn = CoConnection.Instance.GL.Divisions.ShowDivisions;
                 // The message names only the dimensions that are switched on, so users are not
                 // shown a branch or division they cannot see.
                 if (bBranchesOn && bDivisionsOn)

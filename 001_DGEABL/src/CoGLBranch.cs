@@ -808,7 +808,7 @@ namespace DG.EA.BL
 						// Only warehouses of this branch that opted into address sync with the
 						// branch as their source are overwritten. All other warehouses keep their
 						// own address.
-						SQLStatement.Where.Append("BranchID = [@BranchID] AND SyncAddress = 1 AND SyncAddressSource = " + ((int)(CoWH.CompanyAddressSourceEnum.cbs_Branch)).ToString());
+						SQLStatement.Where.Append("BranchID = [@BranchID] AND SyncAddress = 1 AND SyncAddressSource = " + ((int)CoSH_Constants.WarehouseAddressSource.Branch).ToString());
 						SQLStatement.Where.addInt("@BranchID", lBranchID);
 						DG.DB.Connection.ExecuteStatement(SQLStatement, DG.DB.SQLStatement.StatementType.assUpdate);
 					}

@@ -383,7 +383,7 @@ namespace DG.EA.BL
                     // never loses files. If deleting the files fails, the database rows are
                     // already gone and are not restored.
                     files = new CoSHDBFiles();
-                    files.DeleteAllFiles(CoSHDBFiles.enmLinkType.Contract, lContractID);
+                    files.DeleteAllFiles(CoSHDBFiles.FileTypeEnum.Contract, lContractID);
                     files.Dispose();
                     files = null;
 

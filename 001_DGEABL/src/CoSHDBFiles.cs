@@ -31,7 +31,6 @@ namespace DG.EA.BL
 			public const int Vendor = 3;
 			public const int ARCustomers = 4;
 			public const int ICMODEL = 5;
-			public const int Contract = 7;
 			public const int GeneralJournal = 15;
 		}
 

@@ -37,7 +37,7 @@ namespace DG.EA.BL
                 {
                     oDetail.ClearEquipment();
                 }
-                CoSCEquipment oEq = oDetail.Equipment;
+                CoSCEquipment oEq = oDetail.get_Equipment();
                 if (oEq == null)
                 {
                     return false;

@@ -515,7 +515,7 @@ namespace privilix.mivonex.bl.currency
         /// Each receipt carries its own date so gain or loss can be measured against the rate in
         /// effect on that receipt, not one rate for the whole voucher.
         /// </summary>
-        IEnumerable<(DateTime Date, decimal Amount)> GetPOReceipts(int voucherId);
+        IEnumerable<(DateTime date, decimal amount)> GetPOReceipts(int voucherId);
     }
 
     public interface IGlAccountManager

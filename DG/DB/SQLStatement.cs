@@ -31,6 +31,9 @@ namespace DG.DB {
             Auto = 4, AutoInsertOrUpdate = 4, Normal = 4, Delta = 4
         }
 
+        /// <summary>The kinds under the names that files importing SQLStatement statically use.</summary>
+        public const StatementType StGenTypeInsert = StatementType.Insert, StGenTypeUpdate = StatementType.Update, StGenTypeDelete = StatementType.Delete;
+
         public string TableName { get; private set; }
         public SQLString Where { get; private set; } = new SQLString();
 
