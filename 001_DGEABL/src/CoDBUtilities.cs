@@ -512,6 +512,27 @@ namespace DG.EA.BL
       GL = 5
     }
 
+    /// <summary>Purchasing codes of the return-to-vendor documents: the order's BaseTypeID and the shipments' TransactionTypeID.</summary>
+    public enum POTransactionTypeEnum
+    {
+      RTVOrder = CoConstPurchases.BASETYPEID_RTVSHIPMENT,
+      RTVShipment = CoConstPurchases.TRANSACTIONTYPEID_RTVSHIPMENT,
+      RTVReturn = 49
+    }
+
+    /// <summary>TransactionTypeID of a fulfillment that ships and invoices from inventory.</summary>
+    public enum TRANSACTION_TYPE_EMun
+    {
+      ttSoObsShipAndInvFulfill = (int)TransactionTypeIDEnum.PackSlipTransaction
+    }
+
+    /// <summary>The severity that a database check reports (CoConstErrors).</summary>
+    public enum SelveliaDBActionResult
+    {
+      adrError = CoConstErrors.ERRORSEVERITY_ERROR,
+      adrWarning = CoConstErrors.ERRORSEVERITY_WARNING
+    }
+
     /// <summary>
     /// This function will make a 'random' string suitable for use as a 
     /// digital key or 'salt' to hashes or encryption.  It starts with a

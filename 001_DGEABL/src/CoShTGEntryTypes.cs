@@ -15,6 +15,9 @@ namespace DG.EA.BL
 	{
 		private const string ME_NAME = "CoShTGEntryTypes";
 
+		/// <summary>ShTrackingGroups.ShTrackingGroupID of the records whose properties depend on their type.</summary>
+		public enum ebtrackingConfigLevels { etrackTypeSpecific = 2 }
+
 		/// <summary>
 		/// Previous/next links let an entry type sit as a node in a CoShTGLinkList. NextNode and
 		/// PreviousNode cast any assigned node to this type.

@@ -9,6 +9,15 @@ namespace DG.EA.BL
     {
         private const string ME_NAME = "CoTG";
 
+        /// <summary>The display mode in which a warehouse's tracking properties are created.</summary>
+        public enum eTGOwnerType { tgotWarehouse = TGDisplayMode.GroupMode }
+
+        /// <summary>The display mode in which a record's tracking properties are edited.</summary>
+        public static class enUseMode { public const int Edit = (int)TGDisplayMode.GroupMode; }
+
+        /// <summary>ShEntryTypes.ShEntryTypeID of the properties of a kind of record.</summary>
+        public enum TGIconTypes { TG_MAKE = 502 }
+
         private int _AttributeChangeStatusID = DB.Utils.Basic.IDNull;
 
         private bool _bTrackingEnabled;
