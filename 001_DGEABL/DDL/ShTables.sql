@@ -608,6 +608,10 @@ INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALU
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (43, 'Vendor Debit Memo', 'A/P');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (44, 'Vendor Debit Memo Void', 'A/P');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (45, 'Vendor Debit Memo Void Reversal', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (46, 'Purchase Receipt', 'P/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (47, 'RTV Shipment', 'P/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (48, 'Purchase/RTV Receipt', 'P/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (49, 'RTV Return Shipment', 'P/O');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (52, 'Meter Reading', 'M/T');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (55, 'Shipment', 'S/O');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (56, 'Shipment Void', 'S/O');

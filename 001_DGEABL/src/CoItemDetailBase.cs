@@ -387,7 +387,7 @@ namespace DG.EA.BL
 		/// </summary>
 		public int CalculateBranchId(int contractID, int equipmentID, int headerID) {
 			int returnValue = Basic.IDNull;
-			if (!CoConnection.Instance.GL.Branches.ShowBranching)
+			if (!CoConnection.Instance.GL.Branches.get_ShowBranching())
 				return returnValue;
 
 			returnValue = headerID;

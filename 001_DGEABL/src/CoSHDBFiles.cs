@@ -981,6 +981,12 @@ namespace DG.EA.BL
 			return strBatch;
 		}
 		// ---
+		/// <summary>The value as a whole number; null or DBNull gives 0.</summary>
+		public static int getNZInt(object vValue)
+		{
+			return (vValue == null || vValue is DBNull) ? 0 : Convert.ToInt32(vValue);
+		}
+		// ---
 		public static string GetInvoiceTypeStr(string strType)
 		{
 			string strReturn = string.Empty;
