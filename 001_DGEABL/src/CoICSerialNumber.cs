@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DG.DB.Utils.LinkedBE;
 using DG.DB.Utils;
 using System.Runtime.InteropServices;
 using DG.DB;
