@@ -955,7 +955,7 @@ namespace DG.EA.BL
                             case Utils.Consts.DialogOpenMode.CO_OPENREADONLY:
                             case Utils.Consts.DialogOpenMode.CO_CONFIGURE:
 
-                                sSQL = "UPDATE ShTrackginConfigAttributes SET ";
+                                sSQL = "UPDATE ShTrackingConfigAttributes SET ";
                                 sSQL = sSQL + " DefaultValue = " + DB.Utils.Basic.SQLQuotedString(Attrib.DefaultValue) + ", ";
                                 sSQL = sSQL + " Hidden = " + (Attrib.Hidden ? 1 : 0) + ", ";
                                 sSQL = sSQL + " Required = " + (Attrib.Required ? 1 : 0) + " ";
