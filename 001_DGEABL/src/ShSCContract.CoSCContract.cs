@@ -12,10 +12,9 @@ using WorkOrders = DG.EA.BL;
 using DG.EA.BL.Interfaces;
 using Microsoft.VisualBasic;
 using DG.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using static DG.Utils.Consts.enumAccrualCode;
 using static Microsoft.VisualBasic.Interaction;
 
 namespace DG.EA.BL
@@ -50,6 +49,35 @@ namespace DG.EA.BL
 			enExpByCopyFinalizeForOvgBilling = 2,
 			enEarlyExpirationIssueCredit = 3
 		}
+
+		/// <summary>A contract detail's ContractDetailTypeID.</summary>
+		public static class enumDetailType
+		{
+			public const int enBase = (int)CONTRACTDETAILTYPES.EQUIPMENT;
+			public const int enSublease = (int)CONTRACTDETAILTYPES.SUBLEASE;
+		}
+
+		public enum enumContractType { enService = CONTRACTDETAILTYPES.EQUIPMENT }
+
+		/// <summary>ExtendedTypeID: 3 and 4 bill the lease payment; 5 sums its sublease lines.</summary>
+		public enum enumExtendedTypeID
+		{
+			etLease = CoSCContractExtendedTypes.Type.Lease,
+			etLeaseRental = CoSCContractExtendedTypes.Type.MasterLease,
+			etEasternAL = CoSCContractExtendedTypes.Type.PerExposureLease
+		}
+
+		public enum enumExtendedType
+		{
+			enPostSale = CoSCContractExtendedTypes.Type.Lease,
+			enPreSalePostSale = CoSCContractExtendedTypes.Type.MasterLease
+		}
+
+		/// <summary>A rate schedule's CycleMethod: 1 takes the new rate from its begin date, 0 from the next cycle.</summary>
+		public enum enumBaseBillingCycleMethodType { EnteredRate = 0, RateScheduleBilledThroughDate = 1 }
+
+		/// <summary>BSARebillType: 2 rebills the unearned balance.</summary>
+		public enum enumBSARebillTypeID { btUnearnedRateBalance = 2 }
 
 		/// <summary>
 		/// Replaces all stored overage minimum details for the contract: existing rows are deleted
