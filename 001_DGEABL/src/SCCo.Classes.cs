@@ -16,7 +16,7 @@ namespace DG.EA.BL
         const string ME_NAME = "CoSCContracts";
 
         /// <summary>SCContracts.ContractStatusID: 2 is a proposal pending approval, 4 an approved one.</summary>
-        public enum contractStatusEnum { csPending = 1, csProposal = 3, csAcitve = 6 }
+        public enum contractStatusEnum { csPending = 1, csProposal = 3, csAcitve = 6, csPendingPayment1 = 7, csPendingPayment2 = 8 }
         /// <summary>
         /// Create a new Contract
         /// </summary>

@@ -605,8 +605,8 @@ LEFT JOIN (
 WHERE i.InvoiceID = [@InvoiceID]");
 
             objsqlSelectCmd.addInt("@InvoiceID", lngInvoiceID );
-            objsqlSelectCmd.addInt("@PendPay1", (int)clsSC.enumContractStatus.PendingPayment1);
-            objsqlSelectCmd.addInt("@PendPay2", (int)clsSC.enumContractStatus.PendingPayment2);
+            objsqlSelectCmd.addInt("@PendPay1", (int)CoSCContracts.contractStatusEnum.csPendingPayment1);
+            objsqlSelectCmd.addInt("@PendPay2", (int)CoSCContracts.contractStatusEnum.csPendingPayment2);
 
             if (DG.DB.Connection.ExecuteSQLStringWithRs(objsqlSelectCmd, out rstInvoice))
 	        {
