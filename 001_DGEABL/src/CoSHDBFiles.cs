@@ -25,6 +25,15 @@ namespace DG.EA.BL
 		public delegate void NotifyHandler(CoSHDBFileMessage oFileMessage);
 		#endregion
 
+		/// <summary>DBFileLinkTypes.DBFileLinkTypeID: the kind of record that files are attached to.</summary>
+		public static class enmLinkType
+		{
+			public const int Vendor = 3;
+			public const int ARCustomers = 4;
+			public const int ICMODEL = 5;
+			public const int GeneralJournal = 15;
+		}
+
 		#region Declarations - private module level data
 
 		private int _lCount;
@@ -970,6 +979,12 @@ namespace DG.EA.BL
 				strBatch = dtmDate.ToString("yyyyMMdd") + "-"  + lBatchVer.ToString();
 			}
 			return strBatch;
+		}
+		// ---
+		/// <summary>The value as a whole number; null or DBNull gives 0.</summary>
+		public static int getNZInt(object vValue)
+		{
+			return (vValue == null || vValue is DBNull) ? 0 : Convert.ToInt32(vValue);
 		}
 		// ---
 		public static string GetInvoiceTypeStr(string strType)

@@ -9,6 +9,15 @@ namespace DG.EA.BL
     {
         private const string ME_NAME = "CoTG";
 
+        /// <summary>The display mode in which a warehouse's tracking properties are created.</summary>
+        public enum eTGOwnerType { tgotWarehouse = TGDisplayMode.GroupMode }
+
+        /// <summary>The display mode in which a record's tracking properties are edited.</summary>
+        public static class enUseMode { public const int Edit = (int)TGDisplayMode.GroupMode; }
+
+        /// <summary>ShEntryTypes.ShEntryTypeID of the properties of a kind of record.</summary>
+        public enum TGIconTypes { TG_MAKE = 502 }
+
         private int _AttributeChangeStatusID = DB.Utils.Basic.IDNull;
 
         private bool _bTrackingEnabled;
@@ -37,7 +46,7 @@ namespace DG.EA.BL
                 {
                     oDetail.ClearEquipment();
                 }
-                CoSCEquipment oEq = oDetail.Equipment;
+                CoSCEquipment oEq = oDetail.get_Equipment();
                 if (oEq == null)
                 {
                     return false;
@@ -946,7 +955,7 @@ namespace DG.EA.BL
                             case Utils.Consts.DialogOpenMode.CO_OPENREADONLY:
                             case Utils.Consts.DialogOpenMode.CO_CONFIGURE:
 
-                                sSQL = "UPDATE ShTrackginConfigAttributes SET ";
+                                sSQL = "UPDATE ShTrackingConfigAttributes SET ";
                                 sSQL = sSQL + " DefaultValue = " + DB.Utils.Basic.SQLQuotedString(Attrib.DefaultValue) + ", ";
                                 sSQL = sSQL + " Hidden = " + (Attrib.Hidden ? 1 : 0) + ", ";
                                 sSQL = sSQL + " Required = " + (Attrib.Required ? 1 : 0) + " ";
