@@ -1235,7 +1235,9 @@ CREATE TABLE ICTransferOrderReservations (
     SODetailBinID int NULL,
     CallID int NULL,
     CallMaterialBinID int NULL,
-    LinkedTransactionNumber varchar(255) NULL
+    LinkedTransactionNumber varchar(255) NULL,
+    POID int NULL,
+    PODetailID int NULL
 );
 GO
 CREATE TABLE ICTransferOrders (

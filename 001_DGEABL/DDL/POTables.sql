@@ -521,7 +521,9 @@ CREATE TABLE POReceiptDetailBins (
     PODET_BRANCHID int NULL,
     POGLID int NULL,
     ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL
+    WHDesc varchar(255) NULL,
+    POID int NULL,
+    PODetailID int NULL
 );
 GO
 CREATE TABLE POReceiptDetailCosts (

@@ -661,7 +661,8 @@ CREATE TABLE SCBillingContracts (
     BeginDate datetime NULL,
     CycleMethod int NULL DEFAULT (0),
     BilledBaseAmount money NULL DEFAULT (0),
-    MinBaseFromDate datetime NULL
+    MinBaseFromDate datetime NULL,
+    BillingContractID int NULL
 );
 GO
 CREATE TABLE SCBillingCycles (
@@ -1064,7 +1065,15 @@ CREATE TABLE SCBillingPartsCoverageCodeServiceCodeOptions (
 GO
 CREATE TABLE SCBillings (
     Batch varchar(255) NULL,
-    InvoiceID int NULL
+    InvoiceID int NULL,
+    CustomerID int NULL,
+    BillToID int NULL,
+    Description varchar(255) NULL,
+    Total money NULL DEFAULT (0),
+    Tax money NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCBillingSupplyCoverageCodeItemExceptions (
@@ -1446,7 +1455,21 @@ CREATE TABLE SCContractDetailMeters (
     MeterType varchar(255) NULL,
     SequentialMeter bit NULL DEFAULT (0),
     Active bit NULL DEFAULT (0),
-    ContractDetailIndex int NULL DEFAULT (0)
+    ContractDetailIndex int NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    StartCoveredCopies float NULL DEFAULT (0),
+    ProrateStartAutoCalculate bit NULL DEFAULT (0),
+    ProrateStartCoveredCopies float NULL DEFAULT (0),
+    EndCoveredCopies float NULL DEFAULT (0),
+    ProrateEndAutoCalculate bit NULL DEFAULT (0),
+    ProrateEndCoveredCopies float NULL DEFAULT (0),
+    BilledCoveredCopiesBalanceAdjustment float NULL DEFAULT (0),
+    BilledCoveredCopiesBalance float NULL DEFAULT (0),
+    StartCoveredCopiesHasBeenSet bit NULL DEFAULT (0),
+    EndCoveredCopiesHasBeenSet bit NULL DEFAULT (0),
+    UpdatorID varchar(255) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractDetailMiscCharges (
@@ -1663,7 +1686,14 @@ CREATE TABLE SCContractLeases (
 GO
 CREATE TABLE SCContractMeterGroupOverages (
     ContractMeterGroupID int NULL,
-    ContractID int NULL
+    ContractID int NULL,
+    OverageDetailID int NULL,
+    Rate money NULL DEFAULT (0),
+    RangeEnding float NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractMeterGroups (
@@ -1715,7 +1745,11 @@ CREATE TABLE SCContractMeterGroups (
     OverageBilledThruDateInitial datetime NULL,
     ApplyToMinimumBilling bit NULL DEFAULT (0),
     IsCustomDistributionCodeForBase bit NULL DEFAULT (0),
-    IsCustomDistributionCodeForOverage bit NULL DEFAULT (0)
+    IsCustomDistributionCodeForOverage bit NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractMiscChargeCodes (
@@ -1790,14 +1824,26 @@ CREATE TABLE SCContractOverageTypeDetails (
     TaxFlag int NULL DEFAULT (0),
     BillingBranchID int NULL,
     BillingDivisionID int NULL,
-    ContractOverageTypeID int NULL
+    ContractOverageTypeID int NULL,
+    ContractOverageTypeDetailID int NULL,
+    Description varchar(255) NULL,
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractOverageTypes (
     ContractOverageTypeID int NOT NULL PRIMARY KEY,
     ContractOverageType varchar(255) NULL,
     IsCustomDistributionCode bit NULL DEFAULT (0),
-    Code varchar(255) NULL
+    Code varchar(255) NULL,
+    Description varchar(255) NULL,
+    Active bit NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContracts (
@@ -2110,7 +2156,18 @@ CREATE TABLE SCEquipmentHistory (
     ShTrackingValueGroupID int NULL,
     SCEquipmentHistoryID int NULL,
     ConditionID int NULL,
-    EquipmentID int NULL
+    EquipmentID int NULL,
+    Date datetime NULL,
+    Description varchar(255) NULL,
+    Remarks varchar(max) NULL,
+    EntryTypeID int NULL,
+    TransactionTypeID int NULL,
+    Reference varchar(255) NULL,
+    ReferenceID int NULL,
+    Period int NULL DEFAULT (0),
+    Manual bit NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCEquipmentMessages (
@@ -3804,7 +3861,10 @@ CREATE TABLE SCReportBillGroups (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    PostID int NULL
+    PostID int NULL,
+    Void bit NULL DEFAULT (0),
+    VoidID int NULL,
+    InvoiceID int NULL
 );
 GO
 CREATE TABLE SCReportHolds (
@@ -3909,7 +3969,8 @@ CREATE TABLE SCReportMaterialBins (
     IntercompanyGLID int NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    CreatorID varchar(255) NULL
+    CreatorID varchar(255) NULL,
+    ReportMaterialBinID int NULL
 );
 GO
 CREATE TABLE SCReportMaterials (
@@ -4123,7 +4184,8 @@ CREATE TABLE SCReports (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     VoidID int NULL,
-    ReportHoldID int NULL
+    ReportHoldID int NULL,
+    InvoiceNumber varchar(255) NULL
 );
 GO
 CREATE TABLE SCReportTaxDetails (

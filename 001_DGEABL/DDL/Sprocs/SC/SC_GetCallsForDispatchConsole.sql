@@ -1,0 +1,1 @@
+-- SC_GetCallsForDispatchConsole: nothing in this code calls this procedure.

@@ -1,0 +1,1 @@
+-- SC_VoidReport: nothing in this code calls this procedure.
