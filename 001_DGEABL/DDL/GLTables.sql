@@ -23,9 +23,8 @@ CREATE TABLE GLAccounts (
 );
 GO
 CREATE TABLE GLAccountCustomProperties (
-	CustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	AccountCustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	AccountID int NULL,
-	ShTrackingGroupID int NULL,
 	ShAttributeID int NULL,
 	IDVal int NULL,
 	TextVal varchar(max) NULL,
@@ -207,6 +206,8 @@ CREATE TABLE GLJournalDetails (
 	Amount money NULL DEFAULT (0),
 	CreatorID varchar(255) NULL,
 	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE()),
 	CONSTRAINT PK_GLJournalDetails PRIMARY KEY (JournalID, DetailID)
 );
 GO
@@ -447,6 +448,7 @@ CREATE TABLE GLAssetJournalDetails (
 );
 GO
 CREATE TABLE GLAssetJournalDetailDists (
+	DistID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	JournalID int NULL,
 	DetailID int NULL,
 	Amount money NULL DEFAULT (0),
@@ -470,7 +472,9 @@ CREATE TABLE GLAssetLedger (
 	Amount money NULL DEFAULT (0),
 	AccumDepAmount money NULL DEFAULT (0),
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE GLQAssetJournalDetails (
@@ -486,7 +490,9 @@ CREATE TABLE GLQAssetJournalDetails (
 	AccumDepAmount money NULL DEFAULT (0),
 	AccumDepGLID int NULL,
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE GLQAssetJournalDetailDists (
@@ -496,6 +502,29 @@ CREATE TABLE GLQAssetJournalDetailDists (
 	GLID int NULL,
 	DeptID int NULL,
 	CreatorID varchar(255) NULL,
-	CreateDate datetime NULL DEFAULT (GETDATE())
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
+GO
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (1, 'Cash', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (2, 'Accounts Receivable', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (3, 'Inventory', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (4, 'Other Current Asset', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (5, 'Fixed Asset', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (6, 'Accumulated Depreciation', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (7, 'Other Asset', 'A');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (8, 'Accounts Payable', 'L');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (9, 'Other Current Liability', 'L');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (10, 'Sales Tax Payable', 'L');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (11, 'Long Term Liability', 'L');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (12, 'Equity', 'Q');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (13, 'Capital Stock', 'Q');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (14, 'Retained Earnings', 'Q');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (15, 'Dividends', 'D');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (16, 'Revenue', 'R');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (17, 'Other Income', 'R');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (18, 'Cost of Sales', 'E');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (19, 'Expense', 'E');
+INSERT INTO GLAccountTypes (AccountTypeID, AccountType, AccountClass) VALUES (20, 'Other Expense', 'E');
 GO

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using DG.DB.Utils;
 using static DG.DB.Utils.Basic;
 

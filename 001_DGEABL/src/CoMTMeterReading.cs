@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
 using DG.Utils.Obsolete.Conversion;
-using DG.Utils.Obsolete.Misc;
-using DG.Utils.Obsolete.Validators;
 using DG.Utils;
 using DG.Environment;
 using DG.Exceptions;
@@ -1492,7 +1490,7 @@ namespace DG.EA.BL
 			}
 			else	//Use the object....
 			{
-				if (!_dCachedReadingDate.IsDateNull())
+				if (!Basic.IsDateNull(_dCachedReadingDate))
 				{
 				bRet = true;
 				dblActual = _dblCachedActual;

@@ -2,7 +2,7 @@ using DG.DB;
 using DG.Utils;
 using DG.Utils.Conversion;
 using System.Runtime.InteropServices;
-using DG.DB.Utils.Core;
+using static DG.DB.Utils.Core;
 
 namespace DG.EA.BL
 {

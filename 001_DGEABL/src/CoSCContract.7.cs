@@ -2,14 +2,13 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using DG.DB;
-using DG.DB.Connections;
 using DG.DB.Utils;
 using DG.Utils;
 using System.Text;
 
 namespace DG.EA.BL
 {
-	public partial class CoSCContract : ITGParent, CoObject, DG.EA.BL.Interfaces.ICoSCContractBaseRateScheduler, DG.EA.BL.Interfaces.ICoSCContractOvgRateScheduler, ICoDirtyable
+	public partial class CoSCContract : ITGParent, CoObject, ICoSCContractBaseRateScheduler, ICoSCContractOvgRateScheduler, ICoDirtyable
 	{
 		public bool HasOverageMeterGroups()
 		{

@@ -7,6 +7,7 @@ using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
 using DG.Utils.Conversion;
+using General = DG.Utils.Conversion.General;
 using DG.EA.BL.HoldingDispenser;
 using DG.EA.BL.Tax;
 
@@ -3381,7 +3382,7 @@ namespace DG.EA.BL
         /// </summary>
         public int[] GetTaxCodeIDArray()
         {
-            return General.ConvertCommaSepStringToIntArray(GetTaxCodeIDString());
+            return DG.Utils.Conversion.General.ConvertCommaSepStringToIntArray(GetTaxCodeIDString());
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using DG.DB;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Utils.Expressions;
 using DG.Utils.Obsolete.Conversion;
 
 

@@ -3,10 +3,8 @@ using System.Text;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.SQLDocDOM;
 using DG.Utils;
 using DG.Exceptions;
-using DG.Utils.Logging;
 using DG.Environment;
 using DG.EA.BL;
 

@@ -3,12 +3,10 @@ using System.Data;
 using System.Runtime.InteropServices;
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.SQLDocDOM;
 
 using DG.Utils;
 using DG.Exceptions;
 
-using DG.Utils.Logging;
 using DG.Environment;
 
 namespace DG.EA.BL

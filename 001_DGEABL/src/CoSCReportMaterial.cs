@@ -1,7 +1,6 @@
 using DG.Utils;
 using DG.DB;
 using DG.Utils.Obsolete.Conversion;
-using DG.Utils.Exceptions;
 
 namespace DG.EA.BL
 {

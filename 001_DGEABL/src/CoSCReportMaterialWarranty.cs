@@ -1,9 +1,7 @@
 using System;
 using DG.Utils;
 using DG.DB;
-using DG.Utils.Obsolete.Assign;
 using DG.Utils.Obsolete.Conversion;
-using DG.Utils.Exceptions;
 
 namespace DG.EA.BL
 {

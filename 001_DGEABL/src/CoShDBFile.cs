@@ -10,8 +10,7 @@ using DG.DB.Utils;
 using DG.EA.BL;
 using DG.Exceptions;
 using DG.Resources;
-using DG.Utils.Consts;
-using DG.Utils.dotnetbl;
+using static DG.Utils.Consts;
 using DG.Utils.operatingsystem;
 
 // SIGA-48 BEGIN

@@ -1,10 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.DB.Enums;
-using DG.DB.Interfaces;
 using DG.DB.Utils;
-using DG.Utils.Consts;
+using static DG.Utils.Consts;
 using DG.Utils;
 
 namespace DG.EA.BL

@@ -2,14 +2,12 @@ using System.Linq;
 using DG.EA.BL;
 using DG.Utils.Obsolete;
 using DG.Utils.Obsolete.Conversion;
-using frmReports = DG.EA.BL.Reporting;
 using DG.DB;
 using DG.DB.Utils;
 using System.Text;
 using DG.Utils;
 using Newtonsoft.Json;
 using Microsoft.VisualBasic;
-using DG.Utils.Transactions;
 
 namespace DG.EA.BL
 {

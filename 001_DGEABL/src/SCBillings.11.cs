@@ -1,14 +1,11 @@
 using System;
 
 using DG.Utils;
-using DG.Utils.Logs;
-using DG.Utils.FileNames;
 using DG.Resources;
 using DG.DB;
 using DG.DB.Utils;
 
 using DG.EA;
-using DG.EA.BL.Utils;
 
 using System.Linq;
 

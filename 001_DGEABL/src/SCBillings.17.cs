@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using DG.DB;
 using DG.DB.Utils;
-using DG.DB.Libraries;
 
 using static DG.Environment.Common;
 
@@ -19,8 +18,6 @@ namespace DG.EA.BL
 {
     partial class SCBillings
     {
-        private const string ME_NAME = "SCBillings";
-
         /// <summary>
         /// Returns the proposal ID from SC_PostQBillingToProposal. Returns 0, with nothing changed,
         /// when the billing is not assigned to the current user or cannot be read. Returns -1 when

@@ -1,22 +1,9 @@
 using DG.DB;
-using DG.DB.Sources;
 using DG.DB.Utils;
 using DG.EA.BL;
 using DG.Utils;
-using DG.Utils.Collections;
-using DG.Utils.Collections2;
-using DG.Utils.Formatting;
-using DG.Utils.MethodResults;
-using DG.Utils.Tables;
-using DG.Utils.UI;
-using DG.Utils.Web;
-using DG.Utils.XML;
-using DG.Utils.XML.StrictInterpreter;
 using Newtonsoft.Json.Linq;
 using System;
-using static DG.DB.GeneratedExtendableIE;
-using static DG.DB.GeneratedExtendableMA;
-using static DG.EA.BL.GeneratedExtendableIE;
 
 namespace DG.EA.BL
 {

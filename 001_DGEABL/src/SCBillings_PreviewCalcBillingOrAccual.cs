@@ -2,7 +2,6 @@ using System;
 using DG.Exceptions;
 using DG.Resources;
 using DG.DB;
-using DG.DB.Logging;
 using DG.Utils;
 using Strings = DG.Resources.Strings;
 using Z_Basic = DG.DB.Utils.Basic;
@@ -11,8 +10,6 @@ namespace DG.EA.BL
 {
     internal partial class SCBillings
     {
-        private const string ME_NAME = "SCBillings";
-
         /// <summary>
         /// This method builds a billing equipment record from one contract detail for a billing or
         /// accrual preview. It throws InformationalException when the equipment's dates fall

@@ -3,12 +3,10 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using DG.DB;
-using DG.DB.Constants;
 using DG.DB.Utils;
 using DG.Exceptions;
 using DG.Utils;
-using DG.Utils.Consts;
-using DG.Utils.Constants;
+using static DG.Utils.Consts;
 
 namespace DG.EA.BL
 {

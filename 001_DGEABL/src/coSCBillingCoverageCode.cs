@@ -5,12 +5,9 @@ using System.Text;
 using System.Data;
 
 using DG.DB;
-using DG.DB.Exceptions;
 using DG.DB.Utils;
 
 using DG.Utils;
-using DG.Utils.Exceptions;
-using DG.Utils.DataTypes;
 
 using DG.EA.BL;
 
