@@ -1,1 +1,2 @@
--- IC_ComputePrice: nothing in this code calls this procedure.
+-- IC_ComputePrice is not used by this code.
+GO

@@ -1,1 +1,2 @@
--- IC_Issue: nothing in this code calls this procedure.
+-- IC_Issue is not used by this code.
+GO

@@ -1,1 +1,2 @@
--- IC_PostMfgHelper: nothing in this code calls this procedure.
+-- IC_PostMfgHelper is not used by this code.
+GO

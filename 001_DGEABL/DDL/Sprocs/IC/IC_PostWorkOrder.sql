@@ -1,1 +1,2 @@
--- IC_PostWorkOrder: nothing in this code calls this procedure.
+-- IC_PostWorkOrder is not used by this code.
+GO

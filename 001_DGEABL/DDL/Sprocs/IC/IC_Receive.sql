@@ -1,1 +1,2 @@
--- IC_Receive: nothing in this code calls this procedure.
+-- IC_Receive is not used by this code.
+GO

@@ -1,1 +1,2 @@
--- SC_GetCallsForDispatchConsole: nothing in this code calls this procedure.
+-- SC_GetCallsForDispatchConsole is not used by this code.
+GO

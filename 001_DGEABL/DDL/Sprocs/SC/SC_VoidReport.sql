@@ -1,1 +1,2 @@
--- SC_VoidReport: nothing in this code calls this procedure.
+-- SC_VoidReport is not used by this code.
+GO

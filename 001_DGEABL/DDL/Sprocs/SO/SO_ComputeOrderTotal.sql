@@ -1,1 +1,2 @@
--- SO_ComputeOrderTotal: nothing in this code calls this procedure.
+-- SO_ComputeOrderTotal is not used by this code.
+GO

@@ -1,1 +1,2 @@
--- SO_ComputeOrderUnshipped: nothing in this code calls this procedure.
+-- SO_ComputeOrderUnshipped is not used by this code.
+GO

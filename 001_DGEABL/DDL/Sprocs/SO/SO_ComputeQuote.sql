@@ -1,1 +1,2 @@
--- SO_ComputeQuote: nothing in this code calls this procedure.
+-- SO_ComputeQuote is not used by this code.
+GO

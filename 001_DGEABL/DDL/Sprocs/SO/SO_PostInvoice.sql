@@ -1,1 +1,2 @@
--- SO_PostInvoice: nothing in this code calls this procedure.
+-- SO_PostInvoice is not used by this code.
+GO

@@ -1,1 +1,2 @@
--- SO_PostToICLedger: nothing in this code calls this procedure.
+-- SO_PostToICLedger is not used by this code.
+GO

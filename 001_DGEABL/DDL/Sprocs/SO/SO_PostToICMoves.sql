@@ -1,1 +1,2 @@
--- SO_PostToICMoves: nothing in this code calls this procedure.
+-- SO_PostToICMoves is not used by this code.
+GO

@@ -1,1 +1,2 @@
--- SO_UpdateOrders: nothing in this code calls this procedure.
+-- SO_UpdateOrders is not used by this code.
+GO

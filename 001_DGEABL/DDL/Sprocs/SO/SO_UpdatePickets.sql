@@ -1,1 +1,2 @@
--- SO_UpdatePickets: nothing in this code calls this procedure.
+-- SO_UpdatePickets is not used by this code.
+GO

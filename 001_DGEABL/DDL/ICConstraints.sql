@@ -1,0 +1,2 @@
+-- The IC constraints are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The IC triggers are not used by this code.
+GO

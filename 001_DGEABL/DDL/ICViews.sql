@@ -1,0 +1,2 @@
+-- The IC views are not used by this code.
+GO

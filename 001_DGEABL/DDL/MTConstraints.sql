@@ -1,0 +1,2 @@
+-- The MT constraints are not used by this code.
+GO

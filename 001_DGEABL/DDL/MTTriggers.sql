@@ -1,0 +1,2 @@
+-- The MT triggers are not used by this code.
+GO

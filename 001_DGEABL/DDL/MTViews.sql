@@ -1,0 +1,2 @@
+-- The MT views are not used by this code.
+GO

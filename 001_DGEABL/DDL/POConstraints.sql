@@ -1,0 +1,2 @@
+-- The PO constraints are not used by this code.
+GO

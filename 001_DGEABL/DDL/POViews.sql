@@ -1,0 +1,2 @@
+-- The PO views are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The IC report data is not used by this code.
+GO

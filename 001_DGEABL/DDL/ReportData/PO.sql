@@ -1,0 +1,2 @@
+-- The PO report data is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The SC report data is not used by this code.
+GO

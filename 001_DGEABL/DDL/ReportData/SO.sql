@@ -1,0 +1,2 @@
+-- The SO report data is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The SC constraints are not used by this code.
+GO

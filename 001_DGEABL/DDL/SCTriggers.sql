@@ -1,0 +1,2 @@
+-- The SC triggers are not used by this code.
+GO

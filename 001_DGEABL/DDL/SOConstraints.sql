@@ -1,0 +1,2 @@
+-- The SO constraints are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The SO triggers are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- The SO views are not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_BOM is not used by this code.
+GO

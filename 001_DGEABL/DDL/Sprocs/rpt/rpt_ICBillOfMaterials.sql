@@ -1,0 +1,2 @@
+-- rpt_ICBillOfMaterials is not used by this code.
+GO

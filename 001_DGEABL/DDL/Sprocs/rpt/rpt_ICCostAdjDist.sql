@@ -1,0 +1,2 @@
+-- rpt_ICCostAdjDist is not used by this code.
+GO

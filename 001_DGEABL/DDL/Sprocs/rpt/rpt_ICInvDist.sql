@@ -1,0 +1,2 @@
+-- rpt_ICInvDist is not used by this code.
+GO

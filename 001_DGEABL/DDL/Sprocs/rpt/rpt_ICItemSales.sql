@@ -1,0 +1,2 @@
+-- rpt_ICItemSales is not used by this code.
+GO

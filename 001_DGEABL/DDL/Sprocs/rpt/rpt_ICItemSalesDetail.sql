@@ -1,0 +1,2 @@
+-- rpt_ICItemSalesDetail is not used by this code.
+GO

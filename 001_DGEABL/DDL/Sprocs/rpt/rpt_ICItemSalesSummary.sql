@@ -1,0 +1,2 @@
+-- rpt_ICItemSalesSummary is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_ICItemTransHistory is not used by this code.
+GO

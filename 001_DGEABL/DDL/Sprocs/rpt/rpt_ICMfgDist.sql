@@ -1,0 +1,2 @@
+-- rpt_ICMfgDist is not used by this code.
+GO

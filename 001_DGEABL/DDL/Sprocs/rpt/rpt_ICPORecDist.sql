@@ -1,0 +1,2 @@
+-- rpt_ICPORecDist is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_ICPORecTB is not used by this code.
+GO

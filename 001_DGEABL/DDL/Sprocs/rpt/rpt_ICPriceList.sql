@@ -1,0 +1,2 @@
+-- rpt_ICPriceList is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_ICSerializedItemHistory is not used by this code.
+GO

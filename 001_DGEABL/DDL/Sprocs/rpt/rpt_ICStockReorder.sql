@@ -1,0 +1,2 @@
+-- rpt_ICStockReorder is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_ICTransferHistory is not used by this code.
+GO

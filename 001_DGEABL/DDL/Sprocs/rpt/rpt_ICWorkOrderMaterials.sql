@@ -1,0 +1,2 @@
+-- rpt_ICWorkOrderMaterials is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_POQuote is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_POStatusDetail is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_POVoucherDist is not used by this code.
+GO

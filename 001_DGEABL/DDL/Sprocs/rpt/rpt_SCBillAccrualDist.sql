@@ -1,0 +1,2 @@
+-- rpt_SCBillAccrualDist is not used by this code.
+GO

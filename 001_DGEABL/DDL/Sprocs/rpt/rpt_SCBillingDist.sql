@@ -1,0 +1,2 @@
+-- rpt_SCBillingDist is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_SCCBC is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_SCCall is not used by this code.
+GO

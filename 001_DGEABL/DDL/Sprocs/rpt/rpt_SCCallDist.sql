@@ -1,0 +1,2 @@
+-- rpt_SCCallDist is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_SCCallExport is not used by this code.
+GO

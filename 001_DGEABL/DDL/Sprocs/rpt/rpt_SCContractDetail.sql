@@ -1,0 +1,2 @@
+-- rpt_SCContractDetail is not used by this code.
+GO

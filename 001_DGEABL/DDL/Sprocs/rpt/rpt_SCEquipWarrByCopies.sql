@@ -1,0 +1,2 @@
+-- rpt_SCEquipWarrByCopies is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_SCInvoiceJournal is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_SCPartsUsage is not used by this code.
+GO

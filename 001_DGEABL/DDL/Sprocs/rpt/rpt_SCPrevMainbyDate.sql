@@ -1,0 +1,2 @@
+-- rpt_SCPrevMainbyDate is not used by this code.
+GO

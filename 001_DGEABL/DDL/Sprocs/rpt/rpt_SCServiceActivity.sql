@@ -1,0 +1,2 @@
+-- rpt_SCServiceActivity is not used by this code.
+GO

@@ -1,0 +1,2 @@
+-- rpt_SOFulfillDist is not used by this code.
+GO

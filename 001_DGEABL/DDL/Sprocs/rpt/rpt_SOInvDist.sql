@@ -1,0 +1,2 @@
+-- rpt_SOInvDist is not used by this code.
+GO
