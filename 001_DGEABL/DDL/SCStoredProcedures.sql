@@ -869,7 +869,7 @@ BEGIN
     SELECT * FROM SCQBillingMeterGroupOverageCycleCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterGroupDetailID, OverageFromDate;
     SELECT * FROM SCQBillingMeterGroupOverages WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterGroupDetailID, RangeEnding;
     SELECT * FROM SCQBillingMeters WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterGroupDetailID, MeterDetailID;
-    SELECT * FROM SCQBillingMeterBaseCycleCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterGroupDetailID, MeterDetailID;
+    SELECT * FROM SCQBillingMeterBaseCycleCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterDetailID;
     SELECT q.ContractDetailID, q.MeterGroupDetailID, q.MeterDetailID, h.BaseFromDate, h.BaseToDate, h.DistBilledCoveredCopies, h.DistBaseAmount
     FROM SCQBillingMeters q INNER JOIN SCBillingMeterBaseCycleCharges h ON h.BillingMeterID = q.BillingMeterID
     WHERE q.BillingID = @vi_BillingID ORDER BY q.ContractDetailID, q.MeterGroupDetailID, q.MeterDetailID;
@@ -884,7 +884,7 @@ BEGIN
     -- the chosen contracts (their IDs sit in the caller's work table) with what the billing header needs, grouped by bill-to
     SET @sql = 'SELECT c.ContractID, c.CustomerID, c.BillToID, ISNULL(c.GroupInvoices, 0) AS GroupInvoices, ISNULL(c.IssueCredit, 0) AS IssueCredit, '
         + 'c.PONumber, c.RenewedID, c.ContractStatusID, c.StartDate, c.ExpDate, c.BranchID, br.DefaultARBranchID, c.ReportDefinitionGroupID, '
-        + 'bt.SendMethodID, bt.CustomerName AS BillToName, c.BillToAttn, c.BillToAddress, c.BillToCity, c.BillToState, c.BillToZip, c.BillToCountry, '
+        + 'NULL AS SendMethodID, bt.CustomerName AS BillToName, c.BillToAttn, c.BillToAddress, c.BillToCity, c.BillToState, c.BillToZip, c.BillToCountry, '
         + 'cu.CustomerName AS ShipToName, cu.Attn AS ShipToAttn, cu.Address AS ShipToAddress, cu.City AS ShipToCity, cu.State AS ShipToState, '
         + 'cu.Zip AS ShipToZip, cu.Country AS ShipToCountry '
         + 'FROM SCContracts c INNER JOIN ' + @tmpTableName + ' t ON t.ContractID = c.ContractID '

@@ -2841,6 +2841,7 @@ CREATE TABLE scqbillingcontractoverageminimums (
 );
 GO
 CREATE TABLE SCQBillingContracts (
+    BillingContractID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     BillingID int NULL,
     ContractDetailID int NULL,
     ContractID int NULL,
@@ -2938,7 +2939,7 @@ CREATE TABLE SCQBillingContracts (
     OuterMinCutoffDate datetime NULL,
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    Status varchar(255) NULL,
+    Status varchar(1) NULL,
     AccumulatedCopies float NULL DEFAULT (0),
     OverageAmount money NULL DEFAULT (0),
     ContractAdjBaseAmount money NULL DEFAULT (0),
@@ -3153,7 +3154,9 @@ CREATE TABLE SCQBillingMeterBaseCycleCharges (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    BillingMeterBaseCycleChargeID int NULL
+    BillingMeterBaseCycleChargeID int NULL,
+    BillingID int NULL,
+    ContractDetailID int NULL
 );
 GO
 CREATE TABLE SCQBillingMeterGroupBaseCycleCharges (
@@ -3293,7 +3296,9 @@ CREATE TABLE SCQBillingMeters (
     DistContractAdjOverageAmount money NULL DEFAULT (0),
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     BeginMeterReadingID int NULL,
-    EndMeterReadingID int NULL
+    EndMeterReadingID int NULL,
+    BillingID int NULL,
+    ContractDetailID int NULL
 );
 GO
 CREATE TABLE SCQBillingOverages (
@@ -3453,7 +3458,8 @@ CREATE TABLE SCQBillingTaxDetails (
     Amount money NULL DEFAULT (0),
     GLID int NULL,
     UpdatorID varchar(255) NULL,
-    CreatorID varchar(255) NULL
+    CreatorID varchar(255) NULL,
+    ContractDetailID int NULL
 );
 GO
 CREATE TABLE SCQReportHolds (

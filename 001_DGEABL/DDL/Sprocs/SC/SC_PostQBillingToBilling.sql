@@ -15,7 +15,8 @@ BEGIN
         ContractAdjBaseTaxFlagID, ContractAdjBaseTaxFlag, ContractAdjOverageAmount, ContractAdjOverageGLID, ContractAdjOverageDeptID,
         ContractAdjOverageTaxFlagID, ContractAdjOverageTaxFlag, LeaseAmount, LeaseTaxFlagID, LeaseTaxFlag, LeaseGLID, LeaseDeptID,
         LeaseSumIndividualAmounts, LeaseUseIndividualTaxCodes, UseIndividualTaxCodes, TaxCodeID, TaxExemptCodeID, Taxable, BranchID, DivisionID,
-        BalanceSheetGroupID, LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID)
+        BalanceSheetGroupID, LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID,
+        BillingContractID)
     SELECT @vi_InvoiceID, ContractDetailID, ContractID, ExtendedTypeID, PONumber, BaseFromDate, BaseToDate, BaseCyclesBilled, BaseBillingTypeID,
         SumIndividualBaseRates, BaseAmount, MGBaseAmount, DiscAmount, OverageFromDate, OverageToDate, OverageCyclesBilled, Copies, ExpCopies,
         AccumulatedCopies, OverageAmount, BillForServices, BaseEarnedAmount, DiscountEarnedAmount, MinimumBalance, MinimumBilling, UnearnedBalance,
@@ -24,8 +25,8 @@ BEGIN
         ContractAdjBaseTaxFlag, ContractAdjOverageAmount, ContractAdjOverageGLID, ContractAdjOverageDeptID, ContractAdjOverageTaxFlagID,
         ContractAdjOverageTaxFlag, LeaseAmount, LeaseTaxFlagID, LeaseTaxFlag, LeaseGLID, LeaseDeptID, LeaseSumIndividualAmounts,
         LeaseUseIndividualTaxCodes, UseIndividualTaxCodes, TaxCodeID, TaxExemptCodeID, Taxable, BranchID, DivisionID, BalanceSheetGroupID,
-        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID,
-        UpdatorID FROM SCQBillingContracts WHERE BillingID = @vi_BillingID;
+        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID,
+        BillingContractID FROM SCQBillingContracts WHERE BillingID = @vi_BillingID;
     -- the contracts take the next billing dates the queue worked out
     UPDATE SCContracts SET
         BaseNextBillingDate = ISNULL((SELECT MAX(q.NonAdjustedBaseNextBillingDate) FROM SCQBillingContracts q WHERE q.BillingID = @vi_BillingID
