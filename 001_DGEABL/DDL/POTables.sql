@@ -810,7 +810,7 @@ CREATE TABLE POShipments (
 );
 GO
 CREATE TABLE POStatuses (
-    StatusID int NOT NULL PRIMARY KEY,
+    StatusID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     Status varchar(50) NULL,
     Description varchar(255) NULL,
     TypeFlag int NULL DEFAULT (0),
@@ -915,9 +915,11 @@ CREATE TABLE POVoucherDetails (
     PORDesc varchar(255) NULL
 );
 GO
+SET IDENTITY_INSERT POStatuses ON;
 INSERT INTO POStatuses (StatusID, Status, Description, TypeFlag, Active, IsSystemStatus) VALUES (1, 'Open', 'Open', 0, 1, 1);
 INSERT INTO POStatuses (StatusID, Status, Description, TypeFlag, Active, IsSystemStatus) VALUES (2, 'Canceled', 'Canceled', 0, 1, 1);
 INSERT INTO POStatuses (StatusID, Status, Description, TypeFlag, Active, IsSystemStatus) VALUES (3, 'Closed', 'Closed', 0, 1, 1);
+SET IDENTITY_INSERT POStatuses OFF;
 INSERT INTO PODetailStatuses (DetailStatusID, DetailStatus) VALUES (1, 'Open');
 INSERT INTO PODetailStatuses (DetailStatusID, DetailStatus) VALUES (2, 'Partially received');
 INSERT INTO PODetailStatuses (DetailStatusID, DetailStatus) VALUES (3, 'Received');

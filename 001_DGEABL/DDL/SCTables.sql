@@ -1005,7 +1005,11 @@ CREATE TABLE SCBillingMeters (
     MeterID int NULL,
     AccrualMeterID int NULL,
     AccrualMeterGroupID int NULL,
-    BillingMeterGroupID int NULL
+    BillingMeterGroupID int NULL,
+    EndMeterActual float NULL DEFAULT (0),
+    BeginMeterActual float NULL DEFAULT (0),
+    BillingContractID int NULL,
+    EndMeterReadingDate datetime NULL
 );
 GO
 CREATE TABLE SCBillingOverages (
@@ -1697,7 +1701,7 @@ CREATE TABLE SCContractMeterGroupOverages (
 );
 GO
 CREATE TABLE SCContractMeterGroups (
-    ContractMeterGroupID int NOT NULL PRIMARY KEY,
+    ContractMeterGroupID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     OverageBilledThruDate datetime NULL,
     OverageBillingStartDate datetime NULL,
     OverageLastBillingDate datetime NULL,
@@ -1834,7 +1838,7 @@ CREATE TABLE SCContractOverageTypeDetails (
 );
 GO
 CREATE TABLE SCContractOverageTypes (
-    ContractOverageTypeID int NOT NULL PRIMARY KEY,
+    ContractOverageTypeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ContractOverageType varchar(255) NULL,
     IsCustomDistributionCode bit NULL DEFAULT (0),
     Code varchar(255) NULL,
@@ -2349,7 +2353,7 @@ CREATE TABLE SCInterruptCodes (
 );
 GO
 CREATE TABLE SCLeaseAmortizations (
-    LeaseAmortizationID int NOT NULL PRIMARY KEY,
+    LeaseAmortizationID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     InvoiceID int NULL,
     Locked bit NULL DEFAULT (0),
     LinkID int NULL,
