@@ -854,7 +854,8 @@ AS
 BEGIN
     -- the queued billing with all its charges, one result set a level, each ordered by its contract line
     SELECT * FROM SCQBillings WHERE BillingID = @vi_BillingID;
-    SELECT qc.*, c.ContractNumber, c.StartDate, c.ExpDate FROM SCQBillingContracts qc INNER JOIN SCContracts c ON c.ContractID = qc.ContractID
+    SELECT qc.*, c.ContractNumber, c.StartDate, c.ExpDate, c.IssueCredit, c.BaseBilledThruDate, c.OverageBilledThruDate, c.OverageBillingStartDate
+    FROM SCQBillingContracts qc INNER JOIN SCContracts c ON c.ContractID = qc.ContractID
     WHERE qc.BillingID = @vi_BillingID ORDER BY qc.ContractDetailID;
     SELECT * FROM SCQBillingContractBaseCycleCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, CycleChargeDetailID;
     SELECT * FROM SCQBillingContractMiscCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, BillingContractMiscChargeID;
@@ -982,7 +983,7 @@ BEGIN
         ISNULL(d.Taxable, 0) AS Taxable, d.BranchID, d.DivisionID, d.ContractLeaseDetailID AS ContractLeaseID, 0 AS LeaseAmount, d.BaseDistributionCodeID,
         d.Quantity, d.UnitBaseRate, d.BaseRate, ISNULL(d.UnearnedBalance, 0) AS UnearnedBalance, d.StartDate, d.BillStartDate, d.EndDate, d.BillEndDate,
         ISNULL(d.ProrateStartAutoCalc, 0) AS ProrateStartAutoCalc, ISNULL(d.ProrateEndAutoCalc, 0) AS ProrateEndAutoCalc, d.NextBaseScheduleDetailID,
-        NULL AS MaxBaseScheduleDate, d.ProrateStartAmount, d.ProrateEndAmount, c.BaseBilledThruDate, d.BaseBilledThruDateInitial,
+        NULL AS MaxBaseScheduleDate, NULL AS MaxBaseScheduleDate_CycleOf, d.ProrateStartAmount, d.ProrateEndAmount, c.BaseBilledThruDate, d.BaseBilledThruDateInitial,
         c.BaseLastAccrualDate AS BaseAccruedThruDate, d.BaseAccruedThruDateInitial, c.OverageBilledThruDate, d.OverageBilledThruDateInitial,
         e.WarrantyDate, ISNULL(d.BillCodeID, c.BillCodeID) AS BillCodeID, c.ServiceHourCodeID, ISNULL(d.CombineWithParentBaseAmount, 0) AS CombineWithParentBaseAmount,
         d.SubLeaseMajor, d.SubLeaseMinor, d.LeasePaymentStartDate, d.LeasePaymentEndDate, d.LeaseFinancedAmount, d.LeasePaymentAmount,

@@ -2302,7 +2302,8 @@ CREATE TABLE SCEquipments (
     StatusDesc varchar(255) NULL,
     Cost money NULL DEFAULT (0),
     Item varchar(255) NULL,
-    WarehouseID int NULL
+    WarehouseID int NULL,
+    DBFileHeaderID int NULL
 );
 GO
 CREATE TABLE SCEquipmentSubcomponents (
