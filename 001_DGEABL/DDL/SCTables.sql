@@ -2375,7 +2375,8 @@ GO
 CREATE TABLE SCMessageFormat (
     Label varchar(255) NULL,
     Description varchar(255) NULL,
-    QueryAlias varchar(255) NULL
+    QueryAlias varchar(255) NULL,
+    Include bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCMeterSources (
