@@ -383,7 +383,6 @@ CREATE TABLE SCBillingBases (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -413,7 +412,6 @@ CREATE TABLE SCBillingContractBaseCycleCharges (
     AccrualID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -447,7 +445,6 @@ CREATE TABLE SCBillingContractMiscChargeCycleCharges (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -496,7 +493,6 @@ CREATE TABLE SCBillingContractMiscCharges (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -536,7 +532,6 @@ CREATE TABLE SCBillingContractOverageMinimumDistributions (
     CreateDate datetime NULL DEFAULT (GETDATE()),
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -561,7 +556,6 @@ CREATE TABLE SCBillingContractOverageMinimums (
     MinimumTypeID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -647,7 +641,6 @@ CREATE TABLE SCBillingContracts (
     TotalAmount float NULL DEFAULT (0),
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -708,7 +701,6 @@ CREATE TABLE SCBillingEquipmentBaseCycleCharges (
     AccrualID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -735,7 +727,6 @@ CREATE TABLE SCBillingEquipmentMiscChargeCycleCharges (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -786,7 +777,6 @@ CREATE TABLE SCBillingEquipmentMiscCharges (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -852,7 +842,6 @@ CREATE TABLE SCBillingEquipments (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -928,7 +917,6 @@ CREATE TABLE SCBillingLeases (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -1017,7 +1005,6 @@ CREATE TABLE SCBillingOverages (
     ContractDetailID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -1219,7 +1206,6 @@ CREATE TABLE SCCalls (
     OnHoldReleaserID varchar(255) NULL,
     CancelCodeID int NULL,
     DBFileHeaderID int NULL,
-    Cnt int NULL DEFAULT (0),
     CancelReason varchar(255) NULL,
     CancelDescription varchar(255) NULL,
     AddressAttn varchar(255) NULL,
@@ -1267,14 +1253,12 @@ CREATE TABLE SCCalls (
     EquipWarrantyMeter int NULL DEFAULT (0),
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
     PicketedQty float NULL DEFAULT (0),
     PORemainingLink float NULL DEFAULT (0),
-    TORemainingLink float NULL DEFAULT (0),
-    QueryAlias varchar(255) NULL
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCCallStatusTypes (
@@ -2296,7 +2280,6 @@ CREATE TABLE SCEquipments (
     ContractBaseDistributionCodeID int NULL,
     OverageFromDate datetime NULL,
     OverageToDate datetime NULL,
-    QueryAlias varchar(255) NULL,
     LookupID int NULL,
     Status varchar(255) NULL,
     StatusDesc varchar(255) NULL,
@@ -2375,8 +2358,8 @@ GO
 CREATE TABLE SCMessageFormat (
     Label varchar(255) NULL,
     Description varchar(255) NULL,
-    QueryAlias varchar(255) NULL,
-    Include bit NULL DEFAULT (0)
+    Include bit NULL DEFAULT (0),
+    QueryAlias varchar(255) NULL
 );
 GO
 CREATE TABLE SCMeterSources (
@@ -2385,8 +2368,7 @@ CREATE TABLE SCMeterSources (
 GO
 CREATE TABLE SCOverageMethods (
     OverageMethodID int NOT NULL PRIMARY KEY,
-    Active bit NULL DEFAULT (0),
-    Cnt float NULL DEFAULT (0)
+    Active bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCOverageTables (
@@ -2950,8 +2932,7 @@ CREATE TABLE SCQBillingContracts (
     OverageAmount money NULL DEFAULT (0),
     ContractAdjBaseAmount money NULL DEFAULT (0),
     ContractAdjOverageAmount money NULL DEFAULT (0),
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    Cnt int NULL DEFAULT (0)
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCQBillingEquipmentBaseCycleCharges (
@@ -4354,7 +4335,6 @@ CREATE TABLE SCWorkOrders (
     CallID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
