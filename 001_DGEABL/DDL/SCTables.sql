@@ -2359,7 +2359,8 @@ CREATE TABLE SCMessageFormat (
     Label varchar(255) NULL,
     Description varchar(255) NULL,
     Include bit NULL DEFAULT (0),
-    QueryAlias varchar(255) NULL
+    QueryAlias varchar(255) NULL,
+    Rank varchar(50) NULL
 );
 GO
 CREATE TABLE SCMeterSources (
