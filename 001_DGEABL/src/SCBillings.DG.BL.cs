@@ -483,13 +483,13 @@ namespace DG.EA.BL
 						oBillingContract: oBillingContract,
 						dtBillingDate: dtBillingDate,
 						iMode: iMode,
-						bBillSingleCycleAtATime: false,
-						colBaseCycleCharges: ref colBaseCycleCharges,
-						colOvgCycleCharges: ref colOvgCycleCharges,
-						colAccrualCycleCharges: ref colAccrualCycleCharges,
-						bHistorical: false,
-						dtMinUnexpiredPreCutoffBeginDate: ref dtMinUnexpiredPreCutoffBeginDate,
-						dtMaxUnexpiredPostCutoffEndDate: ref dtMaxUnexpiredPostCutoffEndDate
+						bFirstCycleOnly: false,
+						oBaseCycles: ref colBaseCycleCharges,
+						oOverageCycles: ref colOvgCycleCharges,
+						oAccrualCycles: ref colAccrualCycleCharges,
+						bPreviewMode: false,
+						dOuterMinCutoffDate: ref dtMinUnexpiredPreCutoffBeginDate,
+						dOuterMaxCutoffDate: ref dtMaxUnexpiredPostCutoffEndDate
 					);
 
 
@@ -541,7 +541,7 @@ namespace DG.EA.BL
 				cmd.AddDate("@vd_OverageLastBillingDate", (oBillingContract.NonAdjustedOverageLastBillingDate != Basic.DateNull) ? oBillingContract.NonAdjustedOverageLastBillingDate : Consts.SQLSERVER_MIN_DATE.AddDays(1));
 				cmd.AddDate("@vd_BaseLastAccrualDate", (oBillingContract.NonAdjustedBaseLastAccrualDate != Basic.DateNull) ? oBillingContract.NonAdjustedBaseLastAccrualDate : Consts.SQLSERVER_MIN_DATE);
 				cmd.AddInt("@vi_LeaseID", oBillingContract.LeaseID); //RevLease only
-				cmd.AddInt("@vi_MiscChargeBillFrequencyID", (int)MiscChargeBillFrequencies.enOnceAMonth);
+				cmd.AddInt("@vi_MiscChargeBillFrequencyID", (int)MiscChargeBillFrequencies.BillOnce);
 				cmd.AddBool("@vb_DoBase", bDoBase);
 				cmd.AddBool("@vb_DoOverage", bDoOverage);
 				cmd.AddBool("@vb_BillForServices", oBillingContract.BillForServices);
@@ -945,7 +945,7 @@ namespace DG.EA.BL
 					oBE.BillCodeID = oBE.BillCodeID != Basic.IDNull ? oBE.BillCodeID : oBillingContract.BillCodeID;
 					oBE.ServiceHourCodeID = rs2.NZFieldValueInt("ServiceHourCodeID");
 					oBE.ServiceHourCodeID = oBE.ServiceHourCodeID != Basic.IDNull ? oBE.ServiceHourCodeID : oBillingContract.ServiceHourCodeID;
-					oBE.BaseBillingTypeID = (int)CoServiceCode.enumBaseBillingType.enEquipBaseAccrualAmounts; //default
+					oBE.BaseBillingTypeID = CoSCBillingEquipment.enumBaseBillingType.enBaseBillingBase; //default
 					oBE.NextContractRateScheduleIndexToCheck = 0;
 					oBE.NextEquipmentRateScheduleIndexToCheck = 0;
 					oBE.CombineWithParentBaseAmount = rs2.FieldValueBool("CombineWithParentBaseAmount");
@@ -1627,31 +1627,31 @@ namespace DG.EA.BL
 				#endregion
 			}
 
-			// bDoOverage is passed as both the overage flag and the historical flag.
+			// bDoOverage is passed as both overage flags.
 			SC_CalcBillingForContract_Phase1(
 											 oBillingContract: oBillingContract,
 											 dtBillingDate: dtBillingDate,
 											 iMode: iMode,
-											 colAccrualCycleCharges: colAccrualCycleCharges,
-											 bDoBase: bDoBase,
-											 bDoAccrual: bDoAccrual,
-											 colBaseCycleCharges: colBaseCycleCharges,
-											 bDoOverage: bDoOverage,
-											 bDoHistorical: bDoOverage,
-											 cHistoricalBillAmountUsedForDerivingQCC: false);
+											 oBaseCycles: colBaseCycleCharges,
+											 bTryToBillBase: bDoBase,
+											 bDoBase: bDoAccrual,
+											 oOverageCycles: colOvgCycleCharges,
+											 bTryToBillOverages: bDoOverage,
+											 bDoOverages: bDoOverage,
+											 bPreviewMode: false);
 
 			if (iMode == cintDateModeAccrual)
 			{
 				SC_CalcBillingForContract_Phase2(oBillingContract);
 				SC_CalcAccrualForContract(
-										  oBillingContract: oBillingContract,
+										  oAccrualContract: oBillingContract,
 										  dtBillingDate: dtBillingDate,
-										  colAccrualCycleCharges: colAccrualCycleCharges,
-										  colBaseCycleCharges: colBaseCycleCharges,
-										  bDoBase: bDoBase,
-										  bDoAccrual: bDoAccrual,
-										  hasUnbilledMeterGroup: bDoOverage,
-										  hasAnyRevLeaseEquipment: false);
+										  oAccrualCycles: colAccrualCycleCharges,
+										  oBaseBillingCycles: colBaseCycleCharges,
+										  bTryToBillBase: bDoBase,
+										  bDoBase: bDoAccrual,
+										  oOverageCycles: colOvgCycleCharges,
+										  bPreviewMode: false);
 			}
 			return oBillingContract;
 		}
