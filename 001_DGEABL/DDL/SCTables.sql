@@ -383,7 +383,6 @@ CREATE TABLE SCBillingBases (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -413,7 +412,6 @@ CREATE TABLE SCBillingContractBaseCycleCharges (
     AccrualID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -447,7 +445,6 @@ CREATE TABLE SCBillingContractMiscChargeCycleCharges (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -496,7 +493,6 @@ CREATE TABLE SCBillingContractMiscCharges (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -536,7 +532,6 @@ CREATE TABLE SCBillingContractOverageMinimumDistributions (
     CreateDate datetime NULL DEFAULT (GETDATE()),
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -561,7 +556,6 @@ CREATE TABLE SCBillingContractOverageMinimums (
     MinimumTypeID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -647,7 +641,6 @@ CREATE TABLE SCBillingContracts (
     TotalAmount float NULL DEFAULT (0),
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -661,7 +654,8 @@ CREATE TABLE SCBillingContracts (
     BeginDate datetime NULL,
     CycleMethod int NULL DEFAULT (0),
     BilledBaseAmount money NULL DEFAULT (0),
-    MinBaseFromDate datetime NULL
+    MinBaseFromDate datetime NULL,
+    BillingContractID int NULL
 );
 GO
 CREATE TABLE SCBillingCycles (
@@ -707,7 +701,6 @@ CREATE TABLE SCBillingEquipmentBaseCycleCharges (
     AccrualID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -734,7 +727,6 @@ CREATE TABLE SCBillingEquipmentMiscChargeCycleCharges (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -785,7 +777,6 @@ CREATE TABLE SCBillingEquipmentMiscCharges (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -851,7 +842,6 @@ CREATE TABLE SCBillingEquipments (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -927,7 +917,6 @@ CREATE TABLE SCBillingLeases (
     UpdatorID varchar(255) NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -1004,7 +993,11 @@ CREATE TABLE SCBillingMeters (
     MeterID int NULL,
     AccrualMeterID int NULL,
     AccrualMeterGroupID int NULL,
-    BillingMeterGroupID int NULL
+    BillingMeterGroupID int NULL,
+    EndMeterActual float NULL DEFAULT (0),
+    BeginMeterActual float NULL DEFAULT (0),
+    BillingContractID int NULL,
+    EndMeterReadingDate datetime NULL
 );
 GO
 CREATE TABLE SCBillingOverages (
@@ -1012,7 +1005,6 @@ CREATE TABLE SCBillingOverages (
     ContractDetailID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
@@ -1064,7 +1056,15 @@ CREATE TABLE SCBillingPartsCoverageCodeServiceCodeOptions (
 GO
 CREATE TABLE SCBillings (
     Batch varchar(255) NULL,
-    InvoiceID int NULL
+    InvoiceID int NULL,
+    CustomerID int NULL,
+    BillToID int NULL,
+    Description varchar(255) NULL,
+    Total money NULL DEFAULT (0),
+    Tax money NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCBillingSupplyCoverageCodeItemExceptions (
@@ -1206,7 +1206,6 @@ CREATE TABLE SCCalls (
     OnHoldReleaserID varchar(255) NULL,
     CancelCodeID int NULL,
     DBFileHeaderID int NULL,
-    Cnt int NULL DEFAULT (0),
     CancelReason varchar(255) NULL,
     CancelDescription varchar(255) NULL,
     AddressAttn varchar(255) NULL,
@@ -1254,14 +1253,12 @@ CREATE TABLE SCCalls (
     EquipWarrantyMeter int NULL DEFAULT (0),
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),
     PicketedQty float NULL DEFAULT (0),
     PORemainingLink float NULL DEFAULT (0),
-    TORemainingLink float NULL DEFAULT (0),
-    QueryAlias varchar(255) NULL
+    TORemainingLink float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCCallStatusTypes (
@@ -1446,7 +1443,21 @@ CREATE TABLE SCContractDetailMeters (
     MeterType varchar(255) NULL,
     SequentialMeter bit NULL DEFAULT (0),
     Active bit NULL DEFAULT (0),
-    ContractDetailIndex int NULL DEFAULT (0)
+    ContractDetailIndex int NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    StartCoveredCopies float NULL DEFAULT (0),
+    ProrateStartAutoCalculate bit NULL DEFAULT (0),
+    ProrateStartCoveredCopies float NULL DEFAULT (0),
+    EndCoveredCopies float NULL DEFAULT (0),
+    ProrateEndAutoCalculate bit NULL DEFAULT (0),
+    ProrateEndCoveredCopies float NULL DEFAULT (0),
+    BilledCoveredCopiesBalanceAdjustment float NULL DEFAULT (0),
+    BilledCoveredCopiesBalance float NULL DEFAULT (0),
+    StartCoveredCopiesHasBeenSet bit NULL DEFAULT (0),
+    EndCoveredCopiesHasBeenSet bit NULL DEFAULT (0),
+    UpdatorID varchar(255) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractDetailMiscCharges (
@@ -1663,11 +1674,18 @@ CREATE TABLE SCContractLeases (
 GO
 CREATE TABLE SCContractMeterGroupOverages (
     ContractMeterGroupID int NULL,
-    ContractID int NULL
+    ContractID int NULL,
+    OverageDetailID int NULL,
+    Rate money NULL DEFAULT (0),
+    RangeEnding float NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractMeterGroups (
-    ContractMeterGroupID int NOT NULL PRIMARY KEY,
+    ContractMeterGroupID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     OverageBilledThruDate datetime NULL,
     OverageBillingStartDate datetime NULL,
     OverageLastBillingDate datetime NULL,
@@ -1715,7 +1733,11 @@ CREATE TABLE SCContractMeterGroups (
     OverageBilledThruDateInitial datetime NULL,
     ApplyToMinimumBilling bit NULL DEFAULT (0),
     IsCustomDistributionCodeForBase bit NULL DEFAULT (0),
-    IsCustomDistributionCodeForOverage bit NULL DEFAULT (0)
+    IsCustomDistributionCodeForOverage bit NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractMiscChargeCodes (
@@ -1790,14 +1812,26 @@ CREATE TABLE SCContractOverageTypeDetails (
     TaxFlag int NULL DEFAULT (0),
     BillingBranchID int NULL,
     BillingDivisionID int NULL,
-    ContractOverageTypeID int NULL
+    ContractOverageTypeID int NULL,
+    ContractOverageTypeDetailID int NULL,
+    Description varchar(255) NULL,
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractOverageTypes (
-    ContractOverageTypeID int NOT NULL PRIMARY KEY,
+    ContractOverageTypeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ContractOverageType varchar(255) NULL,
     IsCustomDistributionCode bit NULL DEFAULT (0),
-    Code varchar(255) NULL
+    Code varchar(255) NULL,
+    Description varchar(255) NULL,
+    Active bit NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContracts (
@@ -2110,7 +2144,18 @@ CREATE TABLE SCEquipmentHistory (
     ShTrackingValueGroupID int NULL,
     SCEquipmentHistoryID int NULL,
     ConditionID int NULL,
-    EquipmentID int NULL
+    EquipmentID int NULL,
+    Date datetime NULL,
+    Description varchar(255) NULL,
+    Remarks varchar(max) NULL,
+    EntryTypeID int NULL,
+    TransactionTypeID int NULL,
+    Reference varchar(255) NULL,
+    ReferenceID int NULL,
+    Period int NULL DEFAULT (0),
+    Manual bit NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCEquipmentMessages (
@@ -2235,13 +2280,13 @@ CREATE TABLE SCEquipments (
     ContractBaseDistributionCodeID int NULL,
     OverageFromDate datetime NULL,
     OverageToDate datetime NULL,
-    QueryAlias varchar(255) NULL,
     LookupID int NULL,
     Status varchar(255) NULL,
     StatusDesc varchar(255) NULL,
     Cost money NULL DEFAULT (0),
     Item varchar(255) NULL,
-    WarehouseID int NULL
+    WarehouseID int NULL,
+    DBFileHeaderID int NULL
 );
 GO
 CREATE TABLE SCEquipmentSubcomponents (
@@ -2292,7 +2337,7 @@ CREATE TABLE SCInterruptCodes (
 );
 GO
 CREATE TABLE SCLeaseAmortizations (
-    LeaseAmortizationID int NOT NULL PRIMARY KEY,
+    LeaseAmortizationID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     InvoiceID int NULL,
     Locked bit NULL DEFAULT (0),
     LinkID int NULL,
@@ -2313,7 +2358,9 @@ GO
 CREATE TABLE SCMessageFormat (
     Label varchar(255) NULL,
     Description varchar(255) NULL,
-    QueryAlias varchar(255) NULL
+    Include bit NULL DEFAULT (0),
+    QueryAlias varchar(255) NULL,
+    Rank varchar(50) NULL
 );
 GO
 CREATE TABLE SCMeterSources (
@@ -2322,8 +2369,7 @@ CREATE TABLE SCMeterSources (
 GO
 CREATE TABLE SCOverageMethods (
     OverageMethodID int NOT NULL PRIMARY KEY,
-    Active bit NULL DEFAULT (0),
-    Cnt float NULL DEFAULT (0)
+    Active bit NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SCOverageTables (
@@ -2784,6 +2830,7 @@ CREATE TABLE scqbillingcontractoverageminimums (
 );
 GO
 CREATE TABLE SCQBillingContracts (
+    BillingContractID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     BillingID int NULL,
     ContractDetailID int NULL,
     ContractID int NULL,
@@ -2881,13 +2928,12 @@ CREATE TABLE SCQBillingContracts (
     OuterMinCutoffDate datetime NULL,
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    Status varchar(255) NULL,
+    Status varchar(1) NULL,
     AccumulatedCopies float NULL DEFAULT (0),
     OverageAmount money NULL DEFAULT (0),
     ContractAdjBaseAmount money NULL DEFAULT (0),
     ContractAdjOverageAmount money NULL DEFAULT (0),
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    Cnt int NULL DEFAULT (0)
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCQBillingEquipmentBaseCycleCharges (
@@ -3096,7 +3142,9 @@ CREATE TABLE SCQBillingMeterBaseCycleCharges (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    BillingMeterBaseCycleChargeID int NULL
+    BillingMeterBaseCycleChargeID int NULL,
+    BillingID int NULL,
+    ContractDetailID int NULL
 );
 GO
 CREATE TABLE SCQBillingMeterGroupBaseCycleCharges (
@@ -3236,7 +3284,9 @@ CREATE TABLE SCQBillingMeters (
     DistContractAdjOverageAmount money NULL DEFAULT (0),
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     BeginMeterReadingID int NULL,
-    EndMeterReadingID int NULL
+    EndMeterReadingID int NULL,
+    BillingID int NULL,
+    ContractDetailID int NULL
 );
 GO
 CREATE TABLE SCQBillingOverages (
@@ -3396,7 +3446,8 @@ CREATE TABLE SCQBillingTaxDetails (
     Amount money NULL DEFAULT (0),
     GLID int NULL,
     UpdatorID varchar(255) NULL,
-    CreatorID varchar(255) NULL
+    CreatorID varchar(255) NULL,
+    ContractDetailID int NULL
 );
 GO
 CREATE TABLE SCQReportHolds (
@@ -3804,7 +3855,10 @@ CREATE TABLE SCReportBillGroups (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    PostID int NULL
+    PostID int NULL,
+    Void bit NULL DEFAULT (0),
+    VoidID int NULL,
+    InvoiceID int NULL
 );
 GO
 CREATE TABLE SCReportHolds (
@@ -3909,7 +3963,8 @@ CREATE TABLE SCReportMaterialBins (
     IntercompanyGLID int NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    CreatorID varchar(255) NULL
+    CreatorID varchar(255) NULL,
+    ReportMaterialBinID int NULL
 );
 GO
 CREATE TABLE SCReportMaterials (
@@ -4123,7 +4178,8 @@ CREATE TABLE SCReports (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     VoidID int NULL,
-    ReportHoldID int NULL
+    ReportHoldID int NULL,
+    InvoiceNumber varchar(255) NULL
 );
 GO
 CREATE TABLE SCReportTaxDetails (
@@ -4280,7 +4336,6 @@ CREATE TABLE SCWorkOrders (
     CallID int NULL,
     OverageLevel int NULL DEFAULT (0),
     RemainingInvoices int NULL DEFAULT (0),
-    RecordID int NULL,
     OldTechWarehouseID int NULL,
     ReceivedQty float NULL DEFAULT (0),
     TransferedQty float NULL DEFAULT (0),

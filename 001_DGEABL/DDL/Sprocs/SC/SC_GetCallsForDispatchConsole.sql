@@ -1,0 +1,2 @@
+-- SC_GetCallsForDispatchConsole is not used by this code.
+GO

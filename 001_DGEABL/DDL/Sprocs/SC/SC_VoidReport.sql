@@ -1,0 +1,2 @@
+-- SC_VoidReport is not used by this code.
+GO
