@@ -184,7 +184,7 @@ CREATE TABLE GLJournal (
 	VoidID int NULL,
 	TransactionTypeID int NULL,
 	ReduceIntercompanyBalances bit NULL DEFAULT (0),
-	DBFileHeaderID int NULL,
+	DBFileHeaderID int NOT NULL DEFAULT (1),
 	CreatorID varchar(255) NULL,
 	CreateDate datetime NULL DEFAULT (GETDATE()),
 	UpdatorID varchar(255) NULL,

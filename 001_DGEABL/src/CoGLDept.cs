@@ -12,7 +12,7 @@ namespace DG.EA.BL
     public class CoGLDept : CoObject
     {
         private const string ME_NAME = "CoGLDept";
-        private Int32 _lngDeptID;
+        private Int32 _lngDeptID = Basic.IDNull;
         private string _strDeptNumber = string.Empty;
         private string _strDeptName = string.Empty;
         private string _strRemarks = string.Empty;
@@ -80,7 +80,7 @@ namespace DG.EA.BL
             // instead of querying.
             if ( iID == Basic.IDNull )
             {
-                _lngDeptID = 0;
+                _lngDeptID = Basic.IDNull;
                 _strDeptNumber = "";
                 _strDeptName = "";
                 _strRemarks = "";

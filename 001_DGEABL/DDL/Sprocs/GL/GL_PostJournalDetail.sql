@@ -16,6 +16,10 @@ AS
 BEGIN
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, IntercompanyBalanceSheetGroupID, CustomerID, JobID, Amount, CreatorID)
 	VALUES (@vi_JournalID, @vi_DetailID, @vs_Description, @vi_GLID, @vi_DeptID, @vi_BranchID, @vi_DivisionID, @vi_BalanceSheetGroupID, @vi_IntercompanyBalanceSheetGroupID, @vi_CustomerID, @vi_JobID, ISNULL(@vm_Amount, 0), @vs_UserID);
-	UPDATE GLAccounts SET Balance = ISNULL(Balance, 0) + ISNULL(@vm_Amount, 0) WHERE AccountID = @vi_GLID;
+	-- The year close posts twice, by period and by date (date period yy98); the balance follows the period close.
+	IF NOT EXISTS (SELECT 1 FROM GLJournal WHERE JournalID = @vi_JournalID AND DatePeriod % 100 = 98)
+	BEGIN
+		UPDATE GLAccounts SET Balance = ISNULL(Balance, 0) + ISNULL(@vm_Amount, 0) WHERE AccountID = @vi_GLID;
+	END
 END;
 GO
