@@ -40,6 +40,12 @@ namespace DG.EA.Tests {
             Assert.Equal(id, CoGLAccounts.GetIDForNumber("1010-T"));
             Assert.Equal("Account 1010-T", GL.Accounts[id].AccountName);
 
+            var division = new CoGLDivision { DivisionNumber = "D100", DivisionName = "North" };
+            int divisionID = division.Save();
+            var div = new CoGLDivision();
+            div.Load(CoGLDivision.GetIDForNumber("D100"));
+            Assert.Equal((divisionID, "North"), (div.DivisionID, div.DivisionName));
+
             CoGLBranch b = GL.CreateBranch();
             b.BranchNumber = "BR-T"; b.BranchName = "Branch T";
             int branchID = b.Save();
@@ -55,7 +61,7 @@ namespace DG.EA.Tests {
             CoGLBalanceSheetGroup g = GL.BalanceSheetGroups.Create();
             g.BalanceSheetGroupNumber = "BSG-T"; g.BalanceSheetGroupName = "Group T";
             g.GLReceivableAccountID = id; g.GLPayableAccountID = id;
-            g.Details.Add(new CoGLBalanceSheetGroupDetail { BranchID = branchID, DivisionID = GL.Divisions.MainDivisionID });
+            g.Details.Add(new CoGLBalanceSheetGroupDetail { BranchID = branchID, DivisionID = divisionID });
             int groupID = g.Save();
             var loaded = new CoGLBalanceSheetGroup();
             loaded.Load(false, groupID);
@@ -64,6 +70,8 @@ namespace DG.EA.Tests {
 
             GL.Accounts.Delete(id);
             Assert.Equal(Basic.IDNull, CoGLAccounts.GetIDForNumber("1010-T"));
+            div.Delete(divisionID);
+            Assert.Equal(Basic.IDNull, CoGLDivision.GetIDForNumber("D100"));
         }
 
         [Fact]
@@ -100,9 +108,131 @@ namespace DG.EA.Tests {
 
             int retained = NewAccount("3900-Y", 14), cash = NewAccount("1000-Y", 1), sales = NewAccount("4000-Y", 16);
             GL.PostJournal(NewJournal(cash, sales, 75));
+            double income = Connection.GetSingleDBValueDouble("SUM(d.Amount)", "GLJournalDetails d INNER JOIN GLJournal j ON j.JournalID = d.JournalID"
+                + " INNER JOIN GLAccounts a ON a.AccountID = d.GLID INNER JOIN GLAccountTypes t ON t.AccountTypeID = a.AccountTypeID",
+                "t.AccountClass IN ('E', 'R', 'D') AND j.Period BETWEEN " + (p.Year * 100 + 1) + " AND " + (p.Year * 100 + 98));
             GL.ClosePostYear(p.Year, retained);
             Assert.Equal(0, Balance(sales));
-            Assert.Equal(-75, Balance(retained));
+            Assert.Equal(income, Balance(retained));
+        }
+
+        [Fact]
+        public void BudgetsStandardsRecurringAndPresConfigs() {
+            int cash = NewAccount("1000-B", 1), rent = NewAccount("6000-B", 19);
+            CoGLBudget budget = GL.CreateBudget();
+            budget.BudgetNumber = "BUD-T"; budget.BudgetName = "Plan";
+            CoGLBudgetDetail bd = budget.CreateBudgetDetail();
+            bd.GLID = rent; bd.Period = 1; bd.DeptID = Basic.IDNull; bd.Amount = (currency)100.004;
+            budget.Details.Add(bd);
+            int budgetID = GL.PostBudget(budget);
+            Assert.Equal(budgetID, GL.PostBudget(budget));
+            Assert.Equal(100, Connection.GetSingleDBValueDouble("SUM(Amount)", "GLBudgetDetails", "BudgetID = " + budgetID));
+
+            var cycle = new CoSCBillingCycle { BillingCycle = "MONTHLY-G", Description = "Monthly", Months = 1 };
+            int cycleID = CoConnection.Instance.SC.InsertBillingCycle(cycle);
+            CoGLStandard std = GL.CreateStandard();
+            std.StandardNumber = "STD-T"; std.Description = "Rent"; std.PostingCycleID = cycleID;
+            std.NextDate = DateTime.Today.AddDays(-1); std.TargetDay = 1;
+            std.Details = NewJournal(rent, cash, 40).Details;
+            int stdID = std.Save();
+            var loaded = GL.CreateStandard();
+            loaded.Load(false, false, stdID);
+            Assert.Equal("6000-B", loaded.Details[0].AcctNumber);
+
+            var recurring = new CoGLRecurringJournalEntries();
+            recurring.RetrieveList(DateTime.Today);
+            CoGLPeriod p = GL.GetPostPeriod();
+            recurring.PostEntries(DateTime.Today, GL.MakePostPeriod(p, GL.MakeDatePeriod(p, DateTime.Today)));
+            Assert.Equal(40, Balance(rent));
+            Assert.Equal(new DateTime(DateTime.Today.AddDays(-1).AddMonths(1).Year, DateTime.Today.AddDays(-1).AddMonths(1).Month, 1),
+                Connection.GetSingleDBValueNZDateTime("NextDate", "GLStandards", "StandardID = " + stdID));
+
+            CoGLPresConfig config = GL.CreatePresConfig();
+            config.ConfigName = "PRES-T"; config.PresTypeID = 1; config.SalesRepCount = 2;
+            int configID = config.Save();
+            var mapping = new CoGLPresReportConfig { AccountNumber = "6000-B", TransactionType = Connection.GetSingleDBValueString("TOP 1 TransactionType", "SHTransactionTypes", "1 = 1"), ConfigurationID = configID, PresAccountID = 1, Percentage = 50 };
+            mapping.GetDBIDs();
+            mapping.Save();
+            int copyID = config.Copy(configID);
+            Assert.NotEqual(configID, copyID);
+            Assert.Equal(2, config.SalesRepCount);
+            Assert.True(config.HasMappedItems());
+        }
+
+        [Fact]
+        public void IntercompanyLinesBalanceEachGroup() {
+            int cash = NewAccount("1000-I", 1), dueFrom = NewAccount("1400-I", 4), dueTo = NewAccount("2400-I", 9);
+            int[] groups = new int[2];
+            for (int i = 0; i < 2; i++) {
+                CoGLBalanceSheetGroup g = GL.BalanceSheetGroups.Create();
+                g.BalanceSheetGroupNumber = "IC" + i; g.BalanceSheetGroupName = "Company " + i;
+                g.GLReceivableAccountID = dueFrom; g.GLPayableAccountID = dueTo;
+                groups[i] = g.Save();
+            }
+            CoGLJournal j = NewJournal(cash, cash, 100);
+            j.Details[1].BalanceSheetGroupID = groups[1];
+            j.Details[0].BalanceSheetGroupID = groups[0];
+            Assert.Throws<DG.Exceptions.InformationalException>(() => GL.PostJournal(j));
+
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 1);
+            CoConnection.Instance.GL = new CoGL();
+            try {
+                CoCollection<CoGLJournalDetail> lines = GL.PreviewIntercompanyJournalDetails(j.Details, false);
+                Assert.Equal(2, lines.Count);
+                Assert.Equal((groups[0], -100.0, dueTo), (lines[0].BalanceSheetGroupID, (double)lines[0].Amount, lines[0].GLID));
+                Assert.Equal((groups[1], 100.0, dueFrom), (lines[1].BalanceSheetGroupID, (double)lines[1].Amount, lines[1].GLID));
+                for (int i = 0; i < lines.Count; i++) j.Details.Add(lines[i]);
+                GL.PostJournal(j);
+                Assert.Equal(100, Balance(dueFrom));
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 0);
+                CoConnection.Instance.GL = new CoGL();
+            }
+        }
+
+        [Fact]
+        public void FixedAssetAcquireDepreciateAndVoid() {
+            int asset = NewAccount("1500-A", 5), accum = NewAccount("1550-A", 6), expense = NewAccount("6500-A", 19), cash = NewAccount("1000-A", 1);
+            var deprCode = new coGLAssetDeprCode { AssetDeprCode = "DEP-T", Description = "Depreciation", Active = true };
+            deprCode.Details.Add(new CoGLAssetDeprCodeDetail { GLID = expense, DeptID = Basic.IDNull, Distribution = 100 });
+            deprCode.Save();
+            int cycleID = CoConnection.Instance.SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "MONTHLY-A", Months = 1 });
+            var code = new CoGLAssetCode { AssetCode = "VEH-T", AssetDeprMethodID = 1, AssetGLID = asset, AccumDeprGLID = accum,
+                AssetDeprCodeID = deprCode.ID, DeprCycleID = cycleID, RecoveryPeriod = 60, DeprConventionID = 4 };
+            code.Save();
+
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            var a = new CoGLAsset { Description = "Van", AssetCodeID = code.ID, AssetDeprCodeID = deprCode.ID, DeprCycleID = cycleID,
+                BranchID = GL.Branches.DefaultBranchID, DivisionID = GL.Divisions.MainDivisionID, AcquiredDate = start, ActivatedDate = start,
+                LastDeprDate = start, NextDeprDate = start.AddMonths(1), RecoveryPeriodBook = 60 };
+            a.CurrentJournal = new CoGLAssetJournal { JournalNumber = "(Next)", JournalType = "AD", TransDate = start, Description = "Purchase" };
+            var line = new CoGLAssetJournalDetail { Amount = (currency)12000 };
+            var paid = new CoGLAssetJournalDetailDist { GLID = cash, DeptID = Basic.IDNull, Amount = (currency)(-12000) };
+            line.Dists.Add(ref paid);
+            a.CurrentJournal.Details.Add(line);
+            a.Save();
+            Assert.Equal(12000, Balance(asset));
+            Assert.Equal(-12000, Balance(cash));
+
+            var journal = new CoGLAssetJournal();
+            CoGLPeriod p = GL.GetPostPeriod();
+            journal.DatePeriod = GL.MakeDatePeriod(p, start);
+            journal.Period = GL.MakePostPeriod(p, journal.DatePeriod);
+            var assets = new CoLongs();
+            assets.Add(a.AssetID);
+            Assert.True(journal.CreateQueue(assets, start));
+            int deprID = journal.PostQJournalToJournal("B1", "Monthly depreciation", start);
+            Assert.Equal(-200, Balance(accum));
+            Assert.Equal(200, Balance(expense));
+            var loaded = new CoGLAsset();
+            loaded.Load(a.AssetID);
+            Assert.Equal(-200, (double)loaded.AccumDeprBook);
+            Assert.Equal(start.AddMonths(2), loaded.NextDeprDate);
+
+            new CoGLAssetJournal().Void(ref deprID, journal.Period, start);
+            Assert.Equal(0, Balance(expense));
+            loaded.Load(a.AssetID);
+            Assert.Equal(start.AddMonths(1), loaded.NextDeprDate);
         }
     }
 }
