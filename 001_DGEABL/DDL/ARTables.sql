@@ -443,7 +443,7 @@ CREATE TABLE ARCustomers (
 	Invoices money NULL DEFAULT (0),
 	Unapplied money NULL DEFAULT (0),
 	Orders money NULL DEFAULT (0),
-	DBFileHeaderID int NULL,
+	DBFileHeaderID int NULL DEFAULT (1),
 	Remarks varchar(max) NULL,
 	NoteID int NULL,
 	NoteFlag int NULL DEFAULT (0),
