@@ -240,7 +240,7 @@ CREATE TABLE APVendors (
 	Taxable bit NULL DEFAULT (0),
 	NoteFlag int NULL DEFAULT (0),
 	Remarks varchar(max) NULL,
-	DBFileHeaderID int NULL,
+	DBFileHeaderID int NULL DEFAULT (1),
 	DistributionCodeID int NULL,
 	ShTrackingConfigID int NULL,
 	CreatorID varchar(255) NULL,
