@@ -6,6 +6,40 @@ namespace DG.EA.Tests {
     [Collection("Company")]
     public class APTests {
         static CoAP AP => CoConnection.Instance.AP;
+        static CoGL GL => CoConnection.Instance.GL;
+
+        internal static int Account(string number, int typeID) {
+            int id = CoGLAccounts.GetIDForNumber(number);
+            if (id != DG.DB.Utils.Basic.IDNull) return id;
+            CoGLAccount a = GL.CreateAccount();
+            a.AccountNumber = number; a.AccountName = "Account " + number; a.AccountTypeID = typeID;
+            return GL.InsertAccount(a);
+        }
+
+        static int Vendor(string number) {
+            CoAPVendor v = AP.CreateVendor();
+            v.VendorNumber = number; v.VendorName = "Vendor " + number; v.Active = true;
+            return AP.InsertVendor(v);
+        }
+
+        static CoAPVoucher Voucher(int vendorID, string type, double amount, int expenseID) {
+            CoAPVoucher vo = AP.CreateVoucher();
+            CoGLPeriod p = AP.GetPostPeriod();
+            vo.Module = "A/P"; vo.VoucherType = type; vo.VendorID = vendorID;
+            vo.GLID = Account("2000-AP", 8);
+            vo.DatePeriod = GL.MakeDatePeriod(p, vo.TransDate);
+            vo.Period = GL.MakePostPeriod(p, vo.DatePeriod);
+            vo.Description = "Supplies"; vo.InvoiceNumber = "INV-" + amount;
+            CoAPVoucherDetail d = vo.CreateAPVoucherDetail();
+            d.GLID = expenseID; d.Description = "Paper"; d.Amount = (DG.DB.currency)amount;
+            d.BranchID = vo.BranchID; d.DivisionID = GL.Divisions.MainDivisionID;
+            d.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+            vo.Details.Add(d);
+            vo.Amount = (DG.DB.currency)amount; vo.Due = vo.Amount;
+            return vo;
+        }
+
+        static double Balance(int id) => (double)CoGLAccounts.GetFromID(id).Balance;
 
         [Fact]
         public void VendorWithOrderTosSavesLoadsAndDeletes() {
@@ -26,6 +60,23 @@ namespace DG.EA.Tests {
             Assert.Equal("Acme Supply Co", AP.Vendors[id].VendorName);
             AP.DeleteVendor(id);
             Assert.Null(AP.Vendors[id]);
+        }
+    
+        [Fact]
+        public void VoucherSavePostsAndHolds() {
+            int vendorID = Vendor("V-APT2"), expense = Account("6100-AP", 19), payable = Account("2000-AP", 8);
+            double before = Balance(expense), apBefore = Balance(payable);
+            CoAPVoucher vo = Voucher(vendorID, "I", 125, expense);
+            int id = vo.Save();
+            Assert.Equal(before + 125, Balance(expense));
+            Assert.Equal(apBefore - 125, Balance(payable));
+            var loaded = new CoAPVoucher();
+            loaded.Load(id);
+            Assert.Equal(125, (double)loaded.Due);
+            Assert.Equal("Paper", Assert.Single(loaded.Details).Description);
+            AP.OnHoldSetAPInvoice(id, 3);
+            loaded.Load(id);
+            Assert.Equal(3, loaded.OnHoldCodeID);
         }
     }
 }

@@ -384,6 +384,7 @@ CREATE TABLE APVouchers (
 	TermDiscount money NULL DEFAULT (0),
 	Posted bit NULL DEFAULT (0),
 	Void bit NULL DEFAULT (0),
+	DBFileHeaderID int NULL DEFAULT (1),
 	NoteCount int NULL DEFAULT (0),
 	CreatorID varchar(255) NULL,
 	CreateDate datetime NULL DEFAULT (GETDATE()),
