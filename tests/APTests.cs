@@ -78,5 +78,25 @@ namespace DG.EA.Tests {
             loaded.Load(id);
             Assert.Equal(3, loaded.OnHoldCodeID);
         }
+    
+        [Fact]
+        public void RecurringVoucherQueuesAndPosts() {
+            int vendorID = Vendor("V-APT3"), expense = Account("6200-AP", 19);
+            CoAPVoucherRecurring r = AP.CreateVoucherRecurring();
+            r.Module = "A/P"; r.VoucherType = "I"; r.VendorID = vendorID; r.GLID = Account("2000-AP", 8);
+            r.RecurringVoucherNumber = "RV-APT3"; r.InvoiceNumber = "RENT"; r.Description = "Rent"; r.Amount = 900;
+            r.NextDate = DateTime.Today.AddDays(-1); r.TransactionTypeID = 40;
+            CoAPVoucherRecurringDetail d = r.CreateAPVoucherRecurringDetail();
+            d.GLID = expense; d.Description = "Office rent"; d.Amount = 900; d.BranchID = r.BranchID; d.DivisionID = GL.Divisions.MainDivisionID;
+            r.Details.Add(d);
+            int id = r.Save();
+            double before = Balance(expense);
+            var poster = AP.CreateVoucherRecurring();
+            poster.RetrieveList(DateTime.Today);
+            poster.PostEntries(DateTime.Today, AP.GetPostPeriod().Period);
+            Assert.Equal(before + 900, Balance(expense));
+            Assert.Equal(1, DG.DB.Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM APVouchers WHERE VendorID = " + vendorID + " AND InvoiceNumber = 'RENT'"));
+            CoAPVoucherRecurring.Delete(id);
+        }
     }
 }
