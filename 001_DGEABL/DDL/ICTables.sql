@@ -167,21 +167,7 @@ CREATE TABLE ICItemBinDefaults (
     TransType int NULL DEFAULT (0),
     Active bit NULL DEFAULT (0),
     ProtectionFlag int NULL DEFAULT (0),
-    StockTypeID int NULL,
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL
+    StockTypeID int NULL
 );
 GO
 CREATE TABLE ICItemBins (
@@ -214,13 +200,11 @@ CREATE TABLE ICItemMaterials (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    UM varchar(255) NULL,
-    Item varchar(255) NULL,
-    Description varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemPrices (
+    ItemPriceID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ItemID int NULL,
     PriceLevelID int NULL,
     Quantity float NULL DEFAULT (0),
@@ -231,28 +215,7 @@ CREATE TABLE ICItemPrices (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    CustomerID int NULL,
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    ItemPriceID int NULL,
-    PriceLevel varchar(255) NULL,
-    Description varchar(255) NULL,
-    CodeDescription varchar(255) NULL,
-    DefPrice bit NULL DEFAULT (0),
-    HierarchyLevel int NULL DEFAULT (0),
-    MasterBasePriceLevelID int NULL,
-    MasterBasePriceLevel varchar(255) NULL,
-    MasterBasePriceLevelDesc varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemRelatedItems (
@@ -262,18 +225,7 @@ CREATE TABLE ICItemRelatedItems (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0)
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItems (
@@ -339,6 +291,7 @@ CREATE TABLE ICItems (
     ContractRateRoundNoDigits int NULL DEFAULT (0),
     ContractRateFlag int NULL DEFAULT (0),
     StandardQty float NULL DEFAULT (0),
+    Allocated float NULL DEFAULT (0),
     RelatedItem varchar(255) NULL,
     RelatedItemDesc varchar(255) NULL,
     InvoiceNumber varchar(255) NULL,
@@ -355,7 +308,6 @@ CREATE TABLE ICItems (
     LastCost money NULL DEFAULT (0),
     LastCostDate datetime NULL,
     DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
     SUMPrice money NULL DEFAULT (0),
     COUNTPrice int NULL DEFAULT (0),
     BillCodeDesc varchar(255) NULL,
@@ -370,20 +322,7 @@ CREATE TABLE ICItemSubstitutes (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    Item varchar(255) NULL,
-    Description varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemUnits (
@@ -393,21 +332,19 @@ CREATE TABLE ICItemUnits (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    TextID varchar(255) NULL,
-    Description varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemVendorMfgNumbers (
+    MfgNumberID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ItemID int NULL,
     MfgNumber varchar(255) NULL,
-    DateAdded datetime NULL,
+    DateAdded datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    VendorID int NULL,
-    MfgNumberID int NULL
+    VendorID int NULL
 );
 GO
 CREATE TABLE ICItemVendors (
@@ -1476,8 +1413,16 @@ CREATE TABLE ICWarrantyTypes (
     ItemWarrantyTypeID int NULL
 );
 GO
+CREATE TABLE ICWarrantyPeriods (
+    WarrantyPeriodID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Days int NULL DEFAULT (0),
+    Months int NULL DEFAULT (0),
+    Years int NULL DEFAULT (0)
+);
+GO
 CREATE TABLE ICWarrantyTypesTransactions (
-    WarrantyTypeID int NULL
+    WarrantyTypeID int NULL,
+    TransactionTypeID int NULL
 );
 GO
 CREATE TABLE ICWorkOrderMaterialOrders (
@@ -1508,4 +1453,17 @@ INSERT INTO ICCostPools (CostPoolID, CostPool, Description, WarehouseID) VALUES 
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (1, 'Standard', 'Standard inventory', 1);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (2, 'Defective', 'Defective inventory', 2);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (3, 'Unavailable', 'Unavailable inventory', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (4, 'Returns', 'Returned inventory', 1);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (5, 'Returns UV', 'Returned unavailable inventory', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (6, 'Drop Ship', 'Drop ship (dummy) warehouse', 1);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (7, 'Disposal', 'Inventory to dispose of', 2);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (8, 'Fixed Asset', 'Fixed assets', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (9, 'RTV', 'Return to vendor', 2);
+INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (1, 'Standard', 'Standard stock');
+INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (2, 'Special Order', 'New special order');
+INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (3, 'Drop Ship', 'New drop ship');
+INSERT INTO ICItemWarrantyTypes (ItemWarrantyTypeID) VALUES (1);
+INSERT INTO ICItemWarrantyTypes (ItemWarrantyTypeID) VALUES (2);
+INSERT INTO ICWarrantyTypes (WarrantyTypeID, ItemWarrantyTypeID) VALUES (1, 1);
+INSERT INTO ICWarrantyTypes (WarrantyTypeID, ItemWarrantyTypeID) VALUES (2, 2);
 GO

@@ -1,0 +1,68 @@
+using System;
+using DG.DB;
+using DG.EA.BL;
+using Xunit;
+using Basic = DG.DB.Utils.Basic;
+
+namespace DG.EA.Tests {
+    [Collection("Company")]
+    public class ICTests {
+        static CoIC IC => CoConnection.Instance.IC;
+        static int _seq;
+        static string Uniq(string prefix) => prefix + DateTime.Now.ToString("HHmmssff") + (++_seq);
+
+        static int NewUnit(string prefix) {
+            CoICUnit u = IC.Units.Create();
+            u.TextID = Uniq(prefix); u.Description = "Unit " + u.TextID; u.Active = true;
+            u.Save();
+            return u.ID;
+        }
+
+        static int NewCategory() {
+            CoICCategory c = IC.CreateCategory();
+            c.Category = Uniq("CAT"); c.Description = "Category"; c.Active = true;
+            return IC.InsertCategory(c);
+        }
+
+        static CoICItem NewItem(string prefix, int umID, int catID, Action<CoICItem> fill = null) {
+            CoICItem item = IC.CreateItem();
+            item.Item = Uniq(prefix); item.Description = "Item " + item.Item;
+            item.UMID = umID; item.CategoryID = catID; item.Cost = 10;
+            fill?.Invoke(item);
+            item.Save();
+            return item;
+        }
+
+        [Fact]
+        public void ItemSavesWithUnitsPricesSubstitutesRelatedOEMAndMaterials() {
+            int ea = NewUnit("EA"), box = NewUnit("BX"), cat = NewCategory();
+            CoICItem part = NewItem("P", ea, cat);
+            var level = new CoARPriceLevel { PriceLevel = Uniq("PL"), Description = "Retail", Active = true };
+            level.Save();
+            CoICItem item = NewItem("I", ea, cat, i => {
+                CoICItemUnit u = i.Units.Create(); u.UMID = box; u.ConvFactor = 12; i.Units.Add(u);
+                CoICItemPrice p = i.Prices.Create(Basic.IDNull); p.PriceLevelID = level.ID; p.Method = "A"; p.Price = 25; p.Quantity = 1; i.Prices.Add(p);
+                CoICItemSubstitute s = i.Substitutes.Create(); s.SubstituteID = part.ItemID; i.Substitutes.Add(s);
+                CoICItemRelatedItem r = i.RelatedItems.Create(); r.RelatedItemID = part.ItemID; i.RelatedItems.Add(r);
+                CoICItemOEMNumber o = i.OEMNumbers.Create(); o.Number = "OEM-1"; i.OEMNumbers.Add(o); Assert.Equal(0, i.Vendors.Count);
+                CoICItemMaterial m = i.Materials.Create(); m.MaterialID = part.ItemID; m.Quantity = 2; i.Materials.Add(m);
+            });
+
+            CoICItem loaded = IC.Items[CoICItem.GetIDForNumber(item.Item)];
+            Assert.Equal(item.Description, loaded.Description);
+            Assert.Equal(2, loaded.Units.Count);
+            Assert.Equal(25, (double)loaded.Prices[0].Price);
+            Assert.Equal(part.ItemID, loaded.Substitutes[0].SubstituteID);
+            Assert.Equal(part.ItemID, loaded.RelatedItems[0].RelatedItemID);
+            Assert.Equal("OEM-1", loaded.OEMNumbers[0].Number);
+            Assert.Equal(2, loaded.Materials[0].Quantity);
+
+            var code = new CoICWarrantyCode { WarrantyTypeID = 1, WarrantyCode = Uniq("W"), Description = "One year", Active = true };
+            code.Save();
+            CoICItemWarranty w = loaded.Warranties.Create();
+            w.ItemID = loaded.ItemID; w.WarrantyCodeID = code.WarrantyCodeID; w.StartDate = DateTime.Today; w.Active = true;
+            w.Save();
+            Assert.Equal("One year", IC.Items[loaded.ItemID].Warranties[0].WarrantyDescription);
+        }
+    }
+}
