@@ -459,13 +459,31 @@ GO
 CREATE PROCEDURE SC_GetEquipment @v_iEquipmentID int
 AS
 BEGIN
-    SELECT e.*, mo.Model, ma.Make, i.Description AS ItemDesc, i.Serialized, i.Item, ISNULL(mo.IsHost, 0) AS ModelIsHost,
-        ISNULL(mo.IsAccessory, 0) AS ModelIsAccessory, cond.ConditionName AS Condition
+    SELECT e.EquipmentID, e.ParentID, e.EquipmentNumber, e.ItemID, e.ModelID, e.CustomerID, e.BillToID, e.BillCodeID, e.LocationID,
+        e.SerialNumber, e.SerialNumberID, ISNULL(e.SerialNumberIDLocked, 0) AS SerialNumberIDLocked, e.SLACodeID, e.PriorityID,
+        ISNULL(e.PriorityWeight, 0) AS PriorityWeight, ISNULL(e.TerritoryID, 0) AS TerritoryID, ISNULL(e.TechnicianID, 0) AS TechnicianID,
+        e.Address, e.City, e.State, e.Zip, e.Country, e.Location, e.OfficeOpen, e.OfficeClose, e.WarrantyDate, e.EquipmentContactID,
+        e.ShipToContactID, e.Contact, e.ContactPhone, e.ContactFax, e.DecisionContactID, e.DecisionMaker, e.DecisionMakerPhone,
+        e.DecisionMakerFax, e.MeterContactID, e.PMDateInterval, e.PMDateDue, e.InstallDate, ISNULL(e.PMUseMeter, 0) AS PMUseMeter,
+        ISNULL(e.PMUseDate, 0) AS PMUseDate, e.Remarks, e.StatusID, e.ConditionID, e.CurrentStatusHistoryID, e.MostRecentDefaultMeterReadingID,
+        ISNULL(e.Active, 0) AS Active, e.AllowAutoMeterRequests, ISNULL(e.UnReviewed, 0) AS UnReviewed, e.BranchID, e.BinID, e.LeaseID,
+        ISNULL(e.IsMetered, 0) AS IsMetered, ISNULL(e.RequireMeteronServiceCalls, 0) AS RequireMeteronServiceCalls,
+        ISNULL(e.EinfoEnabled, 0) AS EinfoEnabled, e.UseModelCBCAParams, e.CANoCalls, e.CANoClicks, e.CANoDays, e.CBNoDays, e.CBNoClicks,
+        e.NextMeterReading, e.MeterReadingCycleID, ISNULL(e.UseContractOverageCycle, 0) AS UseContractOverageCycle,
+        ISNULL(e.DBFileHeaderID, 1) AS DBFileHeaderID, e.LastMeterRequest, e.OnSiteWarehouseID, e.NoteID, ISNULL(e.NoteFlag, 0) AS NoteFlag,
+        e.IPAddress, e.MACAddress, e.ContractBaseDistributionCodeID,
+        r.Display AS MostRecentDefaultMeterReadingDisplay, rg.ReadingDate AS MostRecentDefaultMeterReadingDate,
+        mo.Model, ma.Make, i.Description AS ItemDesc, ISNULL(i.Serialized, 0) AS Serialized, i.Item, ISNULL(mo.IsHost, 0) AS ModelIsHost,
+        ISNULL(mo.IsAccessory, 0) AS ModelIsAccessory, cond.ConditionName AS Condition, w.Warehouse, b.Bin
     FROM SCEquipments e
         LEFT JOIN ICItems i ON i.ItemID = e.ItemID
         LEFT JOIN ICModels mo ON mo.ModelID = ISNULL(e.ModelID, i.ModelID)
         LEFT JOIN ICMakes ma ON ma.MakeID = mo.MakeID
         LEFT JOIN SCEquipmentConditions cond ON cond.SCEquipmentConditionID = e.ConditionID
+        LEFT JOIN MTMeterReadings r ON r.MeterReadingID = e.MostRecentDefaultMeterReadingID
+        LEFT JOIN MTMeterReadingGroups rg ON rg.MeterReadingGroupID = r.MeterReadingGroupID
+        LEFT JOIN ICBins b ON b.BinID = e.BinID
+        LEFT JOIN ICWarehouses w ON w.WarehouseID = b.WarehouseID
     WHERE e.EquipmentID = @v_iEquipmentID;
 END
 GO

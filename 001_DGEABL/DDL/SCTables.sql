@@ -2134,7 +2134,7 @@ CREATE TABLE SCEquipmentBuilds (
 );
 GO
 CREATE TABLE SCEquipmentConditions (
-    SCEquipmentConditionID int NULL,
+    SCEquipmentConditionID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ConditionName varchar(255) NULL,
     Description varchar(255) NULL,
     IsActive bit NULL DEFAULT (0)
