@@ -234,5 +234,45 @@ namespace DG.EA.Tests {
             loaded.Load(a.AssetID);
             Assert.Equal(start.AddMonths(1), loaded.NextDeprDate);
         }
+
+        [Fact]
+        public void PostPeriodRules() {
+            var p = new CoGLPeriod { Year = 2030, Period = 6, AllowPast = false, AllowFuture = true };
+            Assert.Equal(203006, GL.MakePostPeriod(p, 203003));
+            Assert.Equal(203009, GL.MakePostPeriod(p, 203009));
+            p.AllowPast = true; p.AllowFuture = false;
+            Assert.Equal(203003, GL.MakePostPeriod(p, 203003));
+            Assert.Equal(203006, GL.MakePostPeriod(p, 203009));
+            Assert.Equal(203012, GL.MakeDatePeriod(p, new DateTime(2030, 12, 31)));
+            Assert.Equal(new DateTime(2030, 12, 31), GL.GetPeriodEndDate(203012));
+
+            int notRetained = NewAccount("3000-R", 12);
+            GL.ClosePostYear(2020, notRetained);
+            Assert.Equal(0, Connection.GetSingleDBValueInt("COUNT(*)", "GLJournal", "Source = 'G/L Close 2020'"));
+        }
+
+        [Fact]
+        public void ReversingJournalReversesInNextPeriodAndVoidsWithIt() {
+            int cash = NewAccount("1000-V", 1), accrued = NewAccount("2100-V", 9);
+            CoGLJournal j = NewJournal(accrued, cash, 60);
+            j.Reversing = true;
+            int id = GL.PostJournal(j);
+            var posted = new CoGLJournal();
+            posted.Load(true, id);
+            var reversal = new CoGLJournal();
+            reversal.Load(true, posted.ReversingID);
+            Assert.Equal(GLLibraryNextPeriod(j.Period), reversal.Period);
+            Assert.Equal(-60, (double)reversal.Details[0].Amount);
+            Assert.StartsWith("[Reverse]", reversal.Description);
+            Assert.NotEqual("(Next)", posted.Reference);
+            Assert.Equal(0, Balance(accrued));
+
+            GL.VoidJournal(id, j.Period, "(Next)", Basic.DateNull, j.DatePeriod);
+            Assert.Equal(0, Balance(cash));
+            Assert.True(Connection.GetSingleDBValueBool("Void", "GLJournal", "JournalID = " + id));
+            Assert.True(Connection.GetSingleDBValueNZInt("ReversingID", "GLJournal", "VoidID = " + id) > 0);
+        }
+
+        static int GLLibraryNextPeriod(int period) => period % 100 == 12 ? (period / 100 + 1) * 100 + 1 : period + 1;
     }
 }
