@@ -274,5 +274,32 @@ namespace DG.EA.Tests {
         }
 
         static int GLLibraryNextPeriod(int period) => period % 100 == 12 ? (period / 100 + 1) * 100 + 1 : period + 1;
+
+        [Fact]
+        public void ExchangeRatesAndCurrencyAccounts() {
+            var usd = privilix.mivonex.common.Currency.OperatingCurrency;
+            var eur = new privilix.mivonex.common.Currency("EUR");
+            DateTime day = new DateTime(2026, 3, 2);
+            var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ('EUR', [@To], [@Date], 1.25)");
+            sql.addString("@To", usd.IsoCurrencyCode); sql.addDate("@Date", day);
+            Connection.ExecuteSQLString(sql);
+            var rates = new privilix.mivonex.bl.currency.CurrencyExchangeService();
+            Assert.Equal(1.25m, rates.GetExchangeRate(eur, usd, day));
+            Assert.Null(rates.GetExchangeRate(eur, usd, day.AddDays(1)));
+            Assert.Null(rates.GetExchangeRate(usd, eur, day));
+            Assert.Equal(1m, rates.GetExchangeRate(eur, eur, day));
+
+            var accounts = new privilix.mivonex.bl.currency.GlAccountManager();
+            Assert.Null(accounts.GetApAccountForCurrency(eur).Number);
+            int ap = NewAccount("2000-C", 8), apEur = NewAccount("2000-C-EUR", 8), gainLoss = NewAccount("7900-C", 20);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", ap);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GainLossGLID, "GainLossGLID", gainLoss);
+            try {
+                Assert.Equal(apEur, accounts.GetApAccountForCurrency(eur).Id);
+                Assert.Equal("7900-C", accounts.GetCurrencyGainLossAccount().Number);
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", 0);
+            }
+        }
     }
 }
