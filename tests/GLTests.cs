@@ -190,18 +190,16 @@ namespace DG.EA.Tests {
             }
         }
 
-        [Fact]
-        public void FixedAssetAcquireDepreciateAndVoid() {
-            int asset = NewAccount("1500-A", 5), accum = NewAccount("1550-A", 6), expense = NewAccount("6500-A", 19), cash = NewAccount("1000-A", 1);
-            var deprCode = new coGLAssetDeprCode { AssetDeprCode = "DEP-T", Description = "Depreciation", Active = true };
+        // An asset bought for 12000 at the start of this month, depreciated monthly over 60 months; accounts are "<n>-<tag>".
+        static CoGLAsset NewAsset(string tag, int method, DateTime start) {
+            int asset = NewAccount("1500-" + tag, 5), accum = NewAccount("1550-" + tag, 6), expense = NewAccount("6500-" + tag, 19), cash = NewAccount("1000-" + tag, 1);
+            var deprCode = new coGLAssetDeprCode { AssetDeprCode = "DEP-" + tag, Description = "Depreciation", Active = true };
             deprCode.Details.Add(new CoGLAssetDeprCodeDetail { GLID = expense, DeptID = Basic.IDNull, Distribution = 100 });
             deprCode.Save();
-            int cycleID = CoConnection.Instance.SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "MONTHLY-A", Months = 1 });
-            var code = new CoGLAssetCode { AssetCode = "VEH-T", AssetDeprMethodID = 1, AssetGLID = asset, AccumDeprGLID = accum,
-                AssetDeprCodeID = deprCode.ID, DeprCycleID = cycleID, RecoveryPeriod = 60, DeprConventionID = 4 };
+            int cycleID = CoConnection.Instance.SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "MONTHLY-" + tag, Months = 1 });
+            var code = new CoGLAssetCode { AssetCode = "VEH-" + tag, AssetDeprMethodID = method, AssetGLID = asset, AccumDeprGLID = accum,
+                AssetDeprCodeID = deprCode.ID, DeprCycleID = cycleID, RecoveryPeriod = 60, DeprConventionID = 1 };
             code.Save();
-
-            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
             var a = new CoGLAsset { Description = "Van", AssetCodeID = code.ID, AssetDeprCodeID = deprCode.ID, DeprCycleID = cycleID,
                 BranchID = GL.Branches.DefaultBranchID, DivisionID = GL.Divisions.MainDivisionID, AcquiredDate = start, ActivatedDate = start,
                 LastDeprDate = start, NextDeprDate = start.AddMonths(1), RecoveryPeriodBook = 60 };
@@ -211,16 +209,27 @@ namespace DG.EA.Tests {
             line.Dists.Add(ref paid);
             a.CurrentJournal.Details.Add(line);
             a.Save();
-            Assert.Equal(12000, Balance(asset));
-            Assert.Equal(-12000, Balance(cash));
+            return a;
+        }
 
+        static CoGLAssetJournal QueueDepreciation(CoGLAsset a, DateTime date) {
             var journal = new CoGLAssetJournal();
             CoGLPeriod p = GL.GetPostPeriod();
-            journal.DatePeriod = GL.MakeDatePeriod(p, start);
+            journal.DatePeriod = GL.MakeDatePeriod(p, date);
             journal.Period = GL.MakePostPeriod(p, journal.DatePeriod);
-            var assets = new CoLongs();
-            assets.Add(a.AssetID);
-            Assert.True(journal.CreateQueue(assets, start));
+            Assert.True(journal.CreateQueue(new CoLongs { a.AssetID }, date));
+            return journal;
+        }
+
+        [Fact]
+        public void FixedAssetAcquireDepreciateAndVoid() {
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            CoGLAsset a = NewAsset("A", 1, start);
+            int asset = CoGLAccounts.GetIDForNumber("1500-A"), accum = CoGLAccounts.GetIDForNumber("1550-A"), expense = CoGLAccounts.GetIDForNumber("6500-A");
+            Assert.Equal(12000, Balance(asset));
+            Assert.Equal(-12000, Balance(CoGLAccounts.GetIDForNumber("1000-A")));
+
+            CoGLAssetJournal journal = QueueDepreciation(a, start);
             int deprID = journal.PostQJournalToJournal("B1", "Monthly depreciation", start);
             Assert.Equal(-200, Balance(accum));
             Assert.Equal(200, Balance(expense));
@@ -233,6 +242,13 @@ namespace DG.EA.Tests {
             Assert.Equal(0, Balance(expense));
             loaded.Load(a.AssetID);
             Assert.Equal(start.AddMonths(1), loaded.NextDeprDate);
+        }
+
+        [Fact]
+        public void DoubleDecliningDepreciationTakesHalfYearInFirstYear() {
+            // 12000 at 2 / 5 years a year, half a year in the first: 2400, spread over the 6 periods left from July (straight line gives 200).
+            CoGLAsset a = NewAsset("DD", 2, new DateTime(2026, 7, 1));
+            Assert.Equal(-400, (double)QueueDepreciation(a, new DateTime(2026, 7, 1)).Details[0].AccumDepAmount);
         }
 
         [Fact]
