@@ -184,6 +184,11 @@ namespace DG.EA.Tests {
                 for (int i = 0; i < lines.Count; i++) j.Details.Add(lines[i]);
                 GL.PostJournal(j);
                 Assert.Equal(100, Balance(dueFrom));
+
+                string message = "";
+                Assert.Equal(GL.BalanceSheetGroups.MainBalanceSheetGroupID, GL.BalanceSheetGroups.GetBalanceSheetGroupID(GL.Branches.DefaultBranchID, GL.Divisions.MainDivisionID, ref message));
+                int orphan = new CoGLDivision { DivisionNumber = "D-ORPHAN", DivisionName = "No group" }.Save();
+                Assert.Throws<DG.Exceptions.InformationalException>(() => GL.BalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(GL.Branches.DefaultBranchID, orphan, "Test"));
             } finally {
                 Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 0);
                 CoConnection.Instance.GL = new CoGL();
