@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DG.EA.BL;
 using DG.DB;
+using DG.DB.Utils;
 using Xunit;
 
 namespace DG.EA.Tests {
@@ -16,6 +17,69 @@ namespace DG.EA.Tests {
             c.Active = true;
             AR.UpdateCustomer(c.CustomerID, c);
             return c;
+        }
+
+        static int Account(string number, int typeID) {
+            int id = CoGLAccount.GetIDForNumber(number);
+            if (id != DG.DB.Utils.Basic.IDNull) return id;
+            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
+            a.AccountNumber = number;
+            a.AccountName = "Account " + number;
+            a.AccountTypeID = typeID;
+            a.Active = true;
+            return CoConnection.Instance.GL.InsertAccount(a);
+        }
+
+        static int Main(string table, string key, string flag) =>
+            Connection.GetSingleDBValueInt(key, table, flag + " = 1");
+
+        static CoARInvoice NewInvoice(CoARCustomer c, string type, currency amount) {
+            CoARInvoice inv = AR.CreateInvoice();
+            inv.Module = "A/R";
+            inv.InvoiceType = type;
+            inv.InvoiceNumber = "(Next)";
+            inv.CustomerID = c.CustomerID;
+            inv.BillToID = c.CustomerID;
+            inv.TransDate = System.DateTime.Today;
+            inv.DueDate = System.DateTime.Today;
+            inv.DatePeriod = CoConnection.Instance.GL.MakeDatePeriod(AR.GetPostPeriod(), inv.TransDate);
+            inv.Period = inv.DatePeriod;
+            inv.GLID = Account("1200", 2);
+            inv.BranchID = inv.ARBranchID = Main("GLBranches", "BranchID", "MainBranch");
+            CoARInvoiceDetail d = inv.CreateInvoiceDetail();
+            d.Description = "Services";
+            d.GLID = Account("4000", 16);
+            d.Amount = amount;
+            d.BranchID = inv.BranchID;
+            d.DivisionID = Main("GLDivisions", "DivisionID", "IsMainDivision");
+            d.BalanceSheetGroupID = Main("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
+            inv.Details.Add(d);
+            inv.Total = inv.AdjTotal = inv.Due = amount;
+            return inv;
+        }
+
+        [Fact]
+        public void InvoicePostsToCustomerAndGL() {
+            CoARCustomer c = NewCustomer("ARC200", 0);
+            CoARInvoice inv = NewInvoice(c, "I", 150);
+            AR.ValidateInvoiceForPosting(inv);
+            int id = inv.Save();
+
+            var loaded = AR.CreateInvoice();
+            loaded.Load(id);
+            Assert.Equal((currency)150, loaded.Due);
+            Assert.Equal(1, loaded.Details.Count);
+            Assert.Equal((currency)150, Connection.GetSingleDBValueNZCurrency("Invoices", "ARCustomers", "CustomerID = " + c.CustomerID));
+            Assert.Equal(150, Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + inv.GLID));
+
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.REG_SUBKEY_CB, "ARBadDebtGLID", Account("6900", 19));
+            CoARInvoice wo = AR.WriteOffUncollectableInvoice(id);
+            Assert.Equal("CM", wo.InvoiceType);
+            wo.DatePeriod = wo.Period = inv.DatePeriod;
+            wo.Save();
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + id));
+            Assert.Equal((currency)0, Connection.GetSingleDBValueNZCurrency("Invoices", "ARCustomers", "CustomerID = " + c.CustomerID));
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AR.WriteOffUncollectableInvoice(id));
         }
 
         [Fact]
