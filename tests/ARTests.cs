@@ -82,6 +82,49 @@ namespace DG.EA.Tests {
             Assert.Throws<DG.Exceptions.InformationalException>(() => AR.WriteOffUncollectableInvoice(id));
         }
 
+        static CoARReceipt NewReceipt(CoARCustomer c, currency amount, params int[] invoiceIDs) {
+            CoARReceipt r = AR.CreateReceipt();
+            r.ReceiptType = "R";
+            r.ReceiptNumber = "(Next)";
+            r.CustomerID = c.CustomerID;
+            r.TransDate = System.DateTime.Today;
+            r.DatePeriod = r.Period = CoConnection.Instance.GL.MakeDatePeriod(AR.GetPostPeriod(), r.TransDate);
+            r.Method = "Check";
+            r.CheckNumber = "1001";
+            r.GLID = Account("1000", 1);
+            r.UnappliedGLID = Account("2100", 9);
+            r.Amount = amount;
+            r.BranchID = Main("GLBranches", "BranchID", "MainBranch");
+            r.DivisionID = Main("GLDivisions", "DivisionID", "IsMainDivision");
+            r.BalanceSheetGroupID = Main("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
+            currency remainder = amount;
+            foreach (int id in invoiceIDs) {
+                CoShDepositDetail d = r.CreateDepositDetail();
+                d.SetFromARInvoice(r.ReceiptType, amount, remainder, id, r.TransDate);
+                d.ReceivablePayableApplication.DistributeAmountToDistributions(null);
+                remainder -= d.Amount;
+                r.Details.Add(d);
+            }
+            return r;
+        }
+
+        [Fact]
+        public void ReceiptAppliesToInvoiceAndVoidReopensIt() {
+            CoARCustomer c = NewCustomer("ARC300", 0);
+            int inv = NewInvoice(c, "I", 200).Save();
+            int id = AR.PostReceipt(NewReceipt(c, 250, inv));
+
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + inv));
+            Assert.Equal(50, Connection.GetSingleDBValueDouble("OpenAmount", "ARReceipts", "ReceiptID = " + id));
+            Assert.Equal((currency)50, Connection.GetSingleDBValueNZCurrency("Unapplied", "ARCustomers", "CustomerID = " + c.CustomerID));
+
+            AR.VoidReceipt(id, 0, System.DateTime.Today);
+            Assert.Equal(200, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + inv));
+            Assert.False(Connection.GetSingleDBValueIsNull("VoidID", "ARReceipts", "ReceiptID = " + id));
+            Assert.Equal((currency)0, Connection.GetSingleDBValueNZCurrency("Unapplied", "ARCustomers", "CustomerID = " + c.CustomerID));
+            Assert.Equal((currency)200, Connection.GetSingleDBValueNZCurrency("Invoices", "ARCustomers", "CustomerID = " + c.CustomerID));
+        }
+
         [Fact]
         public void CustomerSavesHoldsChecksCreditAndDeletes() {
             CoARCustomer c = NewCustomer("ARC100", 500);

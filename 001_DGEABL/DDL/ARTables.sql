@@ -253,6 +253,7 @@ GO
 CREATE TABLE ARInvoiceChargeTransactions (
 	InvoiceID int NULL,
 	ChargeAccountTransactionID int NULL,
+	SourceID int NULL,
 	ScheduledDate datetime NULL
 );
 GO
