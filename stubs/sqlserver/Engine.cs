@@ -282,7 +282,7 @@ namespace SqlServerStandIn
             }
             if (tr.InsertTable != null && changes > 0)
             {
-                string schema = tr.InsertSchema != null ? "[" + tr.InsertSchema + "]." : tr.InsertTable.StartsWith("#") ? "temp." : "";
+                string schema = tr.InsertSchema != null ? "[" + tr.InsertSchema + "]." : tr.InsertTable.StartsWith("#") ? "temp." : "main.";
                 if (s.Scalar("SELECT 1 FROM " + schema + "sqlite_master WHERE name = 'sqlite_sequence'") != null
                     && s.Scalar("SELECT 1 FROM " + schema + "sqlite_sequence WHERE name = @p0 COLLATE NOCASE", tr.InsertTable) != null)
                     sc.Identity = s.LastIdentity = Convert.ToInt32(s.Scalar("SELECT last_insert_rowid()"));

@@ -36,7 +36,33 @@ namespace SqlServerStandIn
         readonly List<Tok> t;
         int p;
 
-        public Parser(string sql) { text = sql; t = Lexer.Lex(sql); }
+        public Parser(string sql) { text = sql; t = TableVariables(Lexer.Lex(sql)); }
+
+        /// <summary>DECLARE @t TABLE (...) becomes a temporary table #@t, dropped first so that each batch starts it empty.</summary>
+        static List<Tok> TableVariables(List<Tok> t)
+        {
+            var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i + 2 < t.Count; i++)
+                if (t[i].Is("DECLARE") && t[i + 1].Kind == TokKind.Var && t[i + 2].Is("TABLE")) names.Add(t[i + 1].Text);
+            if (names.Count == 0) return t;
+            var o = new List<Tok>();
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Kind == TokKind.Var && names.Contains(t[i].Text))
+                {
+                    string table = "#" + t[i].Text.Substring(1);
+                    if (i > 0 && t[i - 1].Is("DECLARE"))
+                    {
+                        o.RemoveAt(o.Count - 1);
+                        o.AddRange(Lexer.Lex("DROP TABLE IF EXISTS " + table + "; CREATE TABLE"));
+                        i++;
+                    }
+                    o.Add(new Tok(TokKind.Word, table));
+                }
+                else o.Add(t[i]);
+            }
+            return o;
+        }
 
         bool At(string w) => p < t.Count && t[p].Is(w);
         bool AtOp(string o) => p < t.Count && t[p].IsOp(o);
