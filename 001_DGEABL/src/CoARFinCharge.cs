@@ -299,7 +299,7 @@ namespace DG.EA.BL
         strSQL.Append("  INNER JOIN GLBranches b ON b.BranchID = fcdd.BranchID ");
         strSQL.Append("  INNER JOIN GLDivisions d ON d.DivisionID = fcdd.DivisionID ");
         strSQL.Append("WHERE fcdd.CustomerID = [@CustomerID] ");
-        strSQL.Append("GROUP BY fcdd.BranchID, fcdd.DivisionID, b.BranchName, d.DivisionName");
+        strSQL.Append("GROUP BY fcdd.BranchID, fcdd.DivisionID, b.BranchName, d.DivisionName ");
         strSQL.Append("SELECT * ");
         strSQL.Append("FROM @ARInvoiceDetails ");
         strSQL.Append("ORDER BY DetailID ");
