@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using DG.EA.BL;
 using DG.DB;
 using DG.DB.Utils;
+using DG.Utils;
 using Xunit;
 
 namespace DG.EA.Tests {
@@ -14,6 +15,7 @@ namespace DG.EA.Tests {
             c.CustomerNumber = number;
             c.CustomerName = "Customer " + number;
             c.CreditLimit = creditLimit;
+            c.BranchID = Main("GLBranches", "BranchID", "MainBranch");
             c.Active = true;
             AR.UpdateCustomer(c.CustomerID, c);
             return c;
@@ -123,6 +125,47 @@ namespace DG.EA.Tests {
             Assert.False(Connection.GetSingleDBValueIsNull("VoidID", "ARReceipts", "ReceiptID = " + id));
             Assert.Equal((currency)0, Connection.GetSingleDBValueNZCurrency("Unapplied", "ARCustomers", "CustomerID = " + c.CustomerID));
             Assert.Equal((currency)200, Connection.GetSingleDBValueNZCurrency("Invoices", "ARCustomers", "CustomerID = " + c.CustomerID));
+        }
+
+        [Fact]
+        public void FinanceChargesCalculateAndPostAnInvoice() {
+            CoARCustomer c = AR.CreateCustomer();
+            c.CustomerNumber = "ARC400";
+            c.CustomerName = "Late payer";
+            c.DoFinCharges = true;
+            c.BranchID = Main("GLBranches", "BranchID", "MainBranch");
+            AR.UpdateCustomer(c.CustomerID, c);
+            CoARInvoice old = NewInvoice(c, "I", 1000);
+            old.TransDate = old.DueDate = System.DateTime.Today.AddMonths(-3);
+            old.Save();
+
+            CoARQFinCharge q = AR.QFinCharge;
+            q.AnnualRate = 0.12;
+            q.StartDate = System.DateTime.Today.AddMonths(-1).AddDays(1);
+            q.CutoffDate = System.DateTime.Today;
+            q.MinCharge = 1;
+            q.UseAvgDailyBalanceMethod = false;
+            var range = new ProgressIndicatorUtils.StepBatch { StepStartRecordID = c.CustomerID, StepEndRecordID = c.CustomerID, StepStartDisplayValue = 1, RecordCountInAllSteps = 1 };
+            AR.CalcFinCharges(q, new List<ProgressIndicatorUtils.StepBatch> { range }, null);
+            q.RefreshDetails();
+            Assert.Equal(1, q.Details.Count);
+            Assert.Equal((currency)10, q.Details[0].Amount);
+
+            CoARFinCharge fc = AR.FinCharges().Create();
+            fc.Details = q.Details;
+            fc.AnnualRate = q.AnnualRate;
+            fc.StartDate = q.StartDate;
+            fc.CutoffDate = q.CutoffDate;
+            fc.TransDate = q.CutoffDate;
+            fc.DatePeriod = fc.Period = CoConnection.Instance.GL.MakeDatePeriod(AR.GetPostPeriod(), fc.TransDate);
+            fc.ARAccountID = Account("1200", 2);
+            fc.FCAccountID = Account("4900", 17);
+            fc.Save(null);
+
+            Assert.Equal(10, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "Source = 'FC' AND CustomerID = " + c.CustomerID));
+            Assert.Equal((currency)1010, Connection.GetSingleDBValueNZCurrency("Invoices", "ARCustomers", "CustomerID = " + c.CustomerID));
+            q.RefreshDetails();
+            Assert.Equal(0, q.Details.Count);
         }
 
         [Fact]
