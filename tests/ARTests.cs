@@ -64,6 +64,7 @@ namespace DG.EA.Tests {
         public void InvoicePostsToCustomerAndGL() {
             CoARCustomer c = NewCustomer("ARC200", 0);
             CoARInvoice inv = NewInvoice(c, "I", 150);
+            inv.GLID = Account("1201", 2);
             AR.ValidateInvoiceForPosting(inv);
             int id = inv.Save();
 
