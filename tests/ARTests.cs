@@ -170,6 +170,25 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ConsolidatedBillingGathersTheChosenInvoices() {
+            CoARCustomer c = NewCustomer("ARC500", 0);
+            var ids = new List<int>();
+            foreach (int amount in new[] { 40, 60 }) {
+                CoARInvoice inv = NewInvoice(c, "I", amount);
+                inv.ConsolidateBill = true;
+                ids.Add(inv.Save());
+            }
+            var billings = new CoARConsolidatedBillings();
+            Assert.Equal(1, billings.CreateBatchBillings(ids, "B500", "Monthly", System.DateTime.Today, false));
+            Assert.Equal(1, billings.Count);
+
+            var saved = new CoARConsolidatedBilling();
+            saved.InitData(Connection.GetSingleDBValueInt("ConsolidatedBillingID", "ARConsolidatedBillings", "CustomerID = " + c.CustomerID));
+            Assert.Equal((currency)100, saved.Total);
+            Assert.Equal(2, saved.Details.Count);
+        }
+
+        [Fact]
         public void CustomerSavesHoldsChecksCreditAndDeletes() {
             CoARCustomer c = NewCustomer("ARC100", 500);
             c.Aliases = new List<string> { " Acme ", "ACME", "Acme Two" };

@@ -4,7 +4,7 @@ AS
 BEGIN
 	DECLARE @sql varchar(4000);
 	SET @sql = 'SELECT i.BillToID, i.ARBranchID, c.CustomerName, c.BlanketPO, c.ConsolidatedBillingNextBillingDate, c.ConsolidatedBillingCycleID, '
-		+ 'c.ConsolidatedBillingMinBillingAmount, t.DuePeriod, t.DueDay, t.DueMonths, t.DueMinPeriod, CAST(NULL AS int) AS ConsolidatedBillingID, '
+		+ 'c.ConsolidatedBillingMinBillingAmount, t.DuePeriod, t.DueDay, t.DueMonths, t.DueMinPeriod, 0 AS ConsolidatedBillingID, '
 		+ 'i.InvoiceID, CAST(0 AS bit) AS Void, i.InvoiceNumber, tt.TransactionType, i.Total, i.Tax, '
 		+ 'ISNULL(i.Total, 0) - ISNULL(i.Tax, 0) - ISNULL(i.Freight, 0) + ISNULL(i.Discount, 0) AS SubTotal, i.Date AS InvoiceDate, i.Freight, i.Discount, '
 		+ 'ISNULL(i.Total, 0) - ISNULL(i.Tax, 0) - ISNULL(i.Freight, 0) + ISNULL(i.Discount, 0) AS ItemsTotal '
