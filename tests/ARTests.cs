@@ -189,6 +189,28 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void UnappliedReceiptAppliesLaterToAnInvoice() {
+            CoARCustomer c = NewCustomer("ARC310", 0);
+            int receipt = AR.PostReceipt(NewReceipt(c, 100));
+            int inv = NewInvoice(c, "I", 70).Save();
+
+            CoARReceipt ad = NewReceipt(c, 0, inv);
+            ad.ReceiptType = "AD";
+            ad.AppliedID = receipt;
+            ad.AppliedReceivablePayableID = Connection.GetSingleDBValueInt("ReceivablePayableID", "ARReceipts", "ReceiptID = " + receipt);
+            CoShDepositDetail master = ad.CreateDepositDetail();
+            master.SetFromARReceipt("AD", receipt, 70, ad.TransDate);
+            master.ReceivablePayableApplication.DistributeAmountToDistributions(null);
+            ad.Details.Add(master);
+            AR.PostReceipt(ad);
+
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + inv));
+            Assert.Equal(30, Connection.GetSingleDBValueDouble("OpenAmount", "ARReceipts", "ReceiptID = " + receipt));
+            Assert.Equal((currency)30, Connection.GetSingleDBValueNZCurrency("Unapplied", "ARCustomers", "CustomerID = " + c.CustomerID));
+            Assert.Equal(-30, Connection.GetSingleDBValueDouble("SUM(Amount)", "GLJournalDetails", "GLID = " + Account("2100", 9) + " AND CustomerID = " + c.CustomerID));
+        }
+
+        [Fact]
         public void CustomerSavesHoldsChecksCreditAndDeletes() {
             CoARCustomer c = NewCustomer("ARC100", 500);
             c.Aliases = new List<string> { " Acme ", "ACME", "Acme Two" };

@@ -22,6 +22,7 @@ BEGIN
 	DECLARE @Fee money;
 	DECLARE @Applied money;
 	DECLARE @Sum money;
+	DECLARE @FromUnapplied money;
 
 	SELECT @UserID = CreatorID, @Date = Date, @DatePeriod = DatePeriod, @Period = Period, @Module = ISNULL(Module, 'A/R'), @Type = Type,
 		@Number = LEFT(ReceiptNumber, 15), @Description = Description, @TransTypeID = TransactionTypeID, @CustomerID = CustomerID,
@@ -48,7 +49,11 @@ BEGIN
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, DivisionID, BalanceSheetGroupID, CustomerID, Amount, CreatorID)
 	SELECT @JournalID, DetailID * 10 + 1, @Description, GLID, @BranchID, @DivisionID, @BSGID, @CustomerID, -(Amount + ISNULL(TermDiscount, 0)), @UserID
-	FROM ARReceiptDetails WHERE ReceiptID = @vi_ReceiptID AND GLID IS NOT NULL AND (Amount + ISNULL(TermDiscount, 0)) <> 0;
+	FROM ARReceiptDetails WHERE ReceiptID = @vi_ReceiptID AND InvoiceID IS NOT NULL AND GLID IS NOT NULL AND (Amount + ISNULL(TermDiscount, 0)) <> 0;
+
+	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, DivisionID, BalanceSheetGroupID, CustomerID, Amount, CreatorID)
+	SELECT @JournalID, d.DetailID * 10 + 1, @Description, ISNULL(r.UnappliedGLID, d.GLID), @BranchID, @DivisionID, @BSGID, @CustomerID, -d.Amount, @UserID
+	FROM ARReceiptDetails d INNER JOIN ARReceipts r ON r.ReceiptID = d.ApplyToReceiptID WHERE d.ReceiptID = @vi_ReceiptID AND d.Amount <> 0;
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, CustomerID, Amount, CreatorID)
 	SELECT @JournalID, DetailID * 10 + 2, 'Term discount', TermDiscountGLID, TermDiscountDeptID, @BranchID, @DivisionID, @BSGID, @CustomerID, TermDiscount, @UserID
@@ -56,6 +61,7 @@ BEGIN
 
 	SET @Applied = ISNULL((SELECT SUM(Amount + ISNULL(TermDiscount, 0)) FROM ARReceiptDetails WHERE ReceiptID = @vi_ReceiptID AND InvoiceID IS NOT NULL), 0);
 	SET @Sum = ISNULL((SELECT SUM(Amount) FROM GLJournalDetails WHERE JournalID = @JournalID), 0);
+	SET @FromUnapplied = ISNULL((SELECT SUM(Amount) FROM ARReceiptDetails WHERE ReceiptID = @vi_ReceiptID AND ApplyToReceiptID IS NOT NULL), 0);
 	IF @Sum <> 0
 	BEGIN
 		INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, DivisionID, BalanceSheetGroupID, CustomerID, Amount, CreatorID)
@@ -65,7 +71,7 @@ BEGIN
 	UPDATE GLAccounts SET Balance = ISNULL(Balance, 0) + ISNULL((SELECT SUM(d.Amount) FROM GLJournalDetails d WHERE d.JournalID = @JournalID AND d.GLID = GLAccounts.AccountID), 0)
 	WHERE AccountID IN (SELECT GLID FROM GLJournalDetails WHERE JournalID = @JournalID);
 
-	UPDATE ARCustomers SET Invoices = ISNULL(Invoices, 0) - @Applied, Unapplied = ISNULL(Unapplied, 0) + @Sum WHERE CustomerID = @CustomerID;
+	UPDATE ARCustomers SET Invoices = ISNULL(Invoices, 0) - @Applied, Unapplied = ISNULL(Unapplied, 0) + @Sum + @FromUnapplied WHERE CustomerID = @CustomerID;
 
 	IF @Amount <> 0
 	BEGIN
