@@ -5,6 +5,7 @@ END
 IF NOT EXISTS (SELECT 1 FROM GLBranches WHERE MainBranch = 1)
 BEGIN
 	INSERT INTO GLBranches (BranchNumber, BranchName, MainBranch, Active, CreatorID, UpdatorID) VALUES ('MAIN', 'Main', 1, 1, 'Admin', 'Admin');
+	UPDATE GLBranches SET DefaultARBranchID = BranchID, DefaultAPBranchID = BranchID, DefaultPORemitBranchID = BranchID WHERE MainBranch = 1;
 END
 IF NOT EXISTS (SELECT 1 FROM GLBalanceSheetGroups WHERE IsMainBalanceSheetGroup = 1)
 BEGIN
