@@ -106,7 +106,7 @@ namespace DG.EA.BL{
         /// <summary>
         /// Primary key of the receivable/payable.
         /// </summary>
-        private int _lngReceivablePayableID;
+        private int _lngReceivablePayableID = Basic.IDNull;
 
         /// <summary>
         /// Primary key of the receivable/payable.
@@ -721,8 +721,9 @@ namespace DG.EA.BL{
                             o.ApplyToOpenAmount = Rs.FieldValueCurrency("ApplyToOpenAmount");
                             o.ApplyToGLID = Rs.FieldValueInt("ApplyToGLID");
                             // An application that targets the document's own master is flagged as
-                            // an unapplied master application.
-                            if (o.ApplyToReceivablePayableID == this.MasterReceivablePayableID)
+                            // an unapplied master application. Queued documents have IDs of their
+                            // own table, which say nothing about posted apply-to IDs.
+                            if (!QMode && o.ApplyToReceivablePayableID == this.MasterReceivablePayableID)
                                 o.IsAApplyToMasterUnappliedApplication = true;
                             //Calc schedule amounts
                             bool bCalcsWereComplete = true;
