@@ -98,5 +98,32 @@ namespace DG.EA.Tests {
             Assert.Equal(1, DG.DB.Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM APVouchers WHERE VendorID = " + vendorID + " AND InvoiceNumber = 'RENT'"));
             CoAPVoucherRecurring.Delete(id);
         }
+    
+        [Fact]
+        public void CheckPaysVoucherAndVoidRestoresIt() {
+            int vendorID = Vendor("V-APT4"), expense = Account("6300-AP", 19), payable = Account("2000-AP", 8), cash = Account("1000-AP", 1);
+            int voucherID = Voucher(vendorID, "I", 200, expense).Save();
+            double cashBefore = Balance(cash), apBefore = Balance(payable);
+            CoGLPeriod p = AP.GetPostPeriod();
+            int dp = GL.MakeDatePeriod(p, DateTime.Today), period = GL.MakePostPeriod(p, dp);
+
+            CoAPCheck c = AP.CreateCheck();
+            c.VendorID = vendorID; c.Name = "Vendor V-APT4"; c.UnappliedGLID = payable;
+            c.BranchID = GL.Branches.DefaultBranchID; c.DivisionID = GL.Divisions.MainDivisionID;
+            c.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+            c.LoadInvoice(voucherID, 0, 0, DateTime.Today, out int hold);
+            Assert.Equal(200, (double)c.Amount);
+            int checkID = c.Save();
+            int paymentID = AP.CreateCheck().PostToPayment(checkID, DateTime.Today, dp, period, "1001", cash, GL.BalanceSheetGroups.MainBalanceSheetGroupID, "");
+            Assert.Equal(cashBefore - 200, Balance(cash));
+            Assert.Equal(apBefore + 200, Balance(payable));
+            var vo = new CoAPVoucher(); vo.Load(voucherID);
+            Assert.Equal(0, (double)vo.Due);
+
+            AP.VoidPayment(paymentID, DateTime.Today, period, dp, "wrong vendor");
+            Assert.Equal(cashBefore, Balance(cash));
+            vo.Load(voucherID);
+            Assert.Equal(200, (double)vo.Due);
+        }
     }
 }

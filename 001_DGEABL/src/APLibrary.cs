@@ -34,6 +34,8 @@ namespace DG.EA.BL
             bool bIsAdvanceVoid = false;
 
 			CoProcess objPM = new CoProcess();
+			// Callers pass 0 for an ordinary posting; the checks below test for IDNull.
+			if (lVoidID == 0) lVoidID = Basic.IDNull;
 
 			try
 			{

@@ -548,7 +548,7 @@ namespace DG.EA.BL
 					CoARAPReceivablePayableApplication objApp = objPayment.ReceivablePayable.Applications[i];
 					CoShDepositDetail objDepositDetail = objPayment.CreateDepositDetail(true);
 
-					objDepositDetail.SetFromAPVoucher(objPayment.PaymentType, objApp.Amount, objApp.TermDiscount, objApp.ApplyToID, objPayment.TransDate);
+					objDepositDetail.SetFromAPVoucher(objPayment.PaymentType, objApp.Amount, objApp.TermDiscount, objApp.ApplyToID, objPayment.TransDate, false);
 					objDepositDetail.ReceivablePayableApplication = objApp;
 					objDepositDetail.ReceivablePayableApplication.DistributeAmountToDistributions(null);
 					objPayment.Details.Add(objDepositDetail);
