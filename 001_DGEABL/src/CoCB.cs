@@ -83,7 +83,9 @@ namespace DG.EA.BL
 		/// <param name="lngCheckNumber">Check number to set.</param>
 		public void SetCheckNumber(int lngAccountID, int lngCheckNumber)
 		{
-			Accounts[lngAccountID].CheckNumber = lngCheckNumber.ToString();
+			CoCBAccount objAccount = Accounts[lngAccountID];
+			objAccount.CheckNumber = lngCheckNumber.ToString();
+			objAccount.Save();
 		}
 
 		/// <summary>
