@@ -24,6 +24,12 @@ namespace DG.EA.Tests {
             return IC.InsertCategory(c);
         }
 
+        static int NewAccount(int typeID) {
+            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
+            a.AccountNumber = Uniq("IC"); a.AccountName = "IC account " + a.AccountNumber; a.AccountTypeID = typeID;
+            return CoConnection.Instance.GL.InsertAccount(a);
+        }
+
         static CoICItem NewItem(string prefix, int umID, int catID, Action<CoICItem> fill = null) {
             CoICItem item = IC.CreateItem();
             item.Item = Uniq(prefix); item.Description = "Item " + item.Item;
@@ -63,6 +69,70 @@ namespace DG.EA.Tests {
             w.ItemID = loaded.ItemID; w.WarrantyCodeID = code.WarrantyCodeID; w.StartDate = DateTime.Today; w.Active = true;
             w.Save();
             Assert.Equal("One year", IC.Items[loaded.ItemID].Warranties[0].WarrantyDescription);
+        }
+    
+        [Fact]
+        public void CodesInsertUpdateLoadAndDelete() {
+            int gl = NewAccount(1);
+            CoICCategory cat = IC.CreateCategory(); cat.Category = Uniq("C"); cat.Active = true;
+            int catID = IC.InsertCategory(cat);
+            cat.Description = "Renamed"; IC.UpdateCategory(catID, cat);
+            Assert.Equal("Renamed", Connection.GetSingleDBValueString("Description", "ICCategories", "CategoryID = " + catID));
+            IC.DeleteCategory(catID);
+            Assert.Equal(Basic.IDNull, CoICCategory.GetIDForNumber(cat.Category));
+
+            CoICInventoryCode inv = IC.CreateInventoryCode(); inv.InventoryCode = Uniq("V"); inv.InventoryGLID = gl; inv.AdjGLID = gl; inv.Active = true;
+            int invID = IC.InsertInventoryCode(inv);
+            inv.Description = "Stock"; IC.UpdateInventoryCode(invID, inv);
+            Assert.Equal("Stock", IC.RetrieveInventoryCode(invID).Description);
+            IC.DeleteInventoryCode(invID);
+
+            CoICExpenseCode exp = IC.CreateExpenseCode(); exp.ExpenseCode = Uniq("X"); exp.ExpenseGLID = gl; exp.Active = true;
+            int expID = IC.InsertExpenseCode(exp);
+            exp.Description = "Supplies"; IC.UpdateExpenseCode(expID, exp);
+            IC.DeleteExpenseCode(expID);
+
+            CoICEquipmentCode eq = IC.CreateEquipmentCode(); eq.EquipmentCode = Uniq("Q"); eq.Active = true;
+            int eqID = IC.InsertEquipmentCode(eq);
+            eq.Description = "Copier"; IC.UpdateEquipmentCode(eqID, eq);
+            IC.DeleteEquipmentCode(eqID);
+
+            CoICSalesCode sc = IC.CreateSalesCode(); sc.SalesCode = Uniq("S"); sc.SalesGLID = gl; sc.SalesAdjGLID = gl; sc.CostOfGoodsGLID = gl; sc.CostOfGoodsAppliedGLID = gl; sc.Active = true;
+            int scID = sc.Save();
+            Assert.Equal(sc.SalesCode, IC.RetrieveSalesCode(scID).SalesCode);
+
+            var svc = new CoICServiceCode { ServiceCode = Uniq("R"), SalesGLID = gl, SalesAdjGLID = gl, CostOfGoodsGLID = gl, CostOfGoodsAppliedGLID = gl, Active = true };
+            int svcID = svc.Save();
+            Assert.Equal(svc.ServiceCode, IC.RetrieveServiceCode(svcID).ServiceCode);
+            svc.Delete(svcID);
+
+            CoICMake make = IC.CreateMake(); make.Make = Uniq("M"); make.Active = true;
+            int makeID = make.Save();
+            CoICModelCategory mc = IC.CreateModelCategory(); mc.ModelCategory = Uniq("MC"); mc.Active = true;
+            int mcID = mc.Save();
+            CoICModel model = IC.CreateModel(); model.Model = Uniq("MD"); model.MakeID = makeID; model.ModelCategoryID = mcID; model.Active = true;
+            int modelID = model.Save();
+            CoICModel loadedModel = IC.CreateModel();
+            Assert.True(loadedModel.Load(modelID));
+            Assert.Equal(makeID, loadedModel.MakeID);
+            IC.DeleteModel(modelID);
+            IC.DeleteMake(makeID);
+            Assert.True(mc.Delete(mcID));
+
+            CoICAdjustmentCode adj = IC.CreateAdjustmentCode(); adj.AdjustmentCode = Uniq("A"); adj.UseOverrideGLID = true; adj.GLID = gl; adj.Active = true;
+            int adjID = adj.Save();
+            CoICAdjustmentCode loadedAdj = IC.CreateAdjustmentCode();
+            Assert.True(loadedAdj.Load(adjID));
+            Assert.Equal(gl, loadedAdj.GLID);
+            IC.DeleteAdjustmentCode(adjID);
+            Assert.False(IC.CreateAdjustmentCode().Load(adjID));
+
+            CoICReturnCode rc = IC.CreateReturnCode(); rc.ReturnCode = Uniq("RT"); rc.StockTypeID = 2; rc.Active = true;
+            int rcID = rc.Save();
+            CoICReturnCode loadedRc = IC.CreateReturnCode();
+            Assert.True(loadedRc.Load(rcID));
+            Assert.Equal(2, loadedRc.StockTypeID);
+            Assert.True(IC.DeleteReturnCode(rcID));
         }
     }
 }

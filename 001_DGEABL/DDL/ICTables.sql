@@ -138,21 +138,7 @@ CREATE TABLE ICInventoryCodes (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    OEMNumber varchar(255) NULL,
-    UMID int NULL,
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    AvailableQty float NULL DEFAULT (0)
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemBinDefaults (
@@ -307,7 +293,7 @@ CREATE TABLE ICItems (
     UnavailableQty float NULL DEFAULT (0),
     LastCost money NULL DEFAULT (0),
     LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
+    DBFileHeaderID int NULL DEFAULT (1),
     SUMPrice money NULL DEFAULT (0),
     COUNTPrice int NULL DEFAULT (0),
     BillCodeDesc varchar(255) NULL,
@@ -735,7 +721,7 @@ CREATE TABLE ICModels (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    DBFileHeaderID int NULL
+    DBFileHeaderID int NULL DEFAULT (1)
 );
 GO
 CREATE TABLE ICOutCostCodes (
@@ -927,20 +913,7 @@ CREATE TABLE ICSalesCodes (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE()),
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    AvailableQty float NULL DEFAULT (0),
-    SalesGLIDProtectionTypeID int NULL
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICSalesServiceLedger (
@@ -990,12 +963,7 @@ CREATE TABLE ICServiceCodes (
     UpdatorId varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE()),
-    AvailableQty float NULL DEFAULT (0),
-    RelatedItemID int NULL,
-    ItemDescription varchar(255) NULL,
-    CategoryDescription varchar(255) NULL,
-    ServiceCodeDescription varchar(255) NULL
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICStockingCodes (
