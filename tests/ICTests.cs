@@ -30,6 +30,42 @@ namespace DG.EA.Tests {
             return CoConnection.Instance.GL.InsertAccount(a);
         }
 
+        static CoICWarehouse NewWarehouse(out int standardBin, out int defectiveBin) {
+            CoICWarehouse w = IC.CreateWarehouse();
+            w.Warehouse = Uniq("WH"); w.Description = "Warehouse " + w.Warehouse; w.WarehouseTypeID = 1;
+            w.BranchID = DG.Environment.Common.BranchID; w.CostingTypeID = 1; w.Active = true;
+            w.Save();
+            standardBin = NewBin(w.WarehouseID, 1); defectiveBin = NewBin(w.WarehouseID, 2);
+            w = IC.Warehouses[w.WarehouseID];
+            w.DefaultStandardBinID = standardBin; w.DefaultDefectiveBinID = defectiveBin;
+            w.Save();
+            return w;
+        }
+
+        static int NewBin(int warehouseID, int stockTypeID) {
+            CoICBin b = IC.CreateBin();
+            b.WarehouseID = warehouseID; b.Bin = Uniq("B"); b.StockTypeID = stockTypeID; b.ProtectionFlag = 1; b.Active = true;
+            b.Save();
+            return b.BinID;
+        }
+
+        /// <summary>A receipt (R), issue (I) or cost adjustment (CA) journal of one line, saved and posted.</summary>
+        static int PostJournal(string type, int itemID, int warehouseID, int binID, double qty, double cost) {
+            CoICJournal j = IC.CreateJournal();
+            CoGLPeriod p = IC.GetPostPeriod();
+            j.JournalNumber = "(Next)"; j.JournalType = type; j.TransDate = DateTime.Today; j.Description = "Journal " + type;
+            j.DatePeriod = CoConnection.Instance.GL.MakeDatePeriod(p, j.TransDate);
+            j.Period = CoConnection.Instance.GL.MakePostPeriod(p, j.DatePeriod);
+            CoICJournalDetail d = j.CreateJournalDetail();
+            d.ItemID = itemID; d.Quantity = qty; d.Cost = cost; d.StockTypeID = 1;
+            int wh = warehouseID;
+            CoICDetailBin bin = IC.FindItemDefaultBin(type == "I" ? "ICI" : "ICR", itemID, ref wh);
+            bin.BinID = binID; bin.Populate(); bin.Quantity = qty;
+            d.Bins.Add(bin);
+            j.Details.Add(d);
+            return j.Save();
+        }
+
         static CoICItem NewItem(string prefix, int umID, int catID, Action<CoICItem> fill = null) {
             CoICItem item = IC.CreateItem();
             item.Item = Uniq(prefix); item.Description = "Item " + item.Item;
@@ -133,6 +169,29 @@ namespace DG.EA.Tests {
             Assert.True(loadedRc.Load(rcID));
             Assert.Equal(2, loadedRc.StockTypeID);
             Assert.True(IC.DeleteReturnCode(rcID));
+        }
+    
+        [Fact]
+        public void WarehouseBinsDefaultsAndOnHand() {
+            CoICWarehouse w = NewWarehouse(out int standard, out int defective);
+            int special = NewBin(w.WarehouseID, 1);
+            CoICItem item = NewItem("WI", NewUnit("EA"), NewCategory(), i => {
+                CoICItemBinDefault d = new CoICItemBinDefault { TranType = "ICR", WarehouseID = w.WarehouseID, BinID = special };
+                i.BinDefaults.Add(d);
+            });
+            int wh = w.WarehouseID;
+            Assert.Equal(special, IC.FindItemDefaultBinID("ICR", item.ItemID, ref wh));
+            Assert.Equal(standard, IC.FindItemDefaultBinID("ICI", item.ItemID, ref wh));
+            Assert.Equal(defective, IC.FindItemDefaultBinID_ByStockType(2, "ICI", item.ItemID, ref wh));
+
+            PostJournal("R", item.ItemID, w.WarehouseID, special, 5, 4);
+            double onHand = 0, available = 0;
+            IC.GetOnHandAndAvailableQuantitybyWarehouse(item.ItemID, w.WarehouseID, ref onHand, ref available);
+            Assert.Equal(5, onHand);
+            Assert.Equal(5, available);
+            Assert.Equal(5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w.WarehouseID));
+            Assert.Equal(5, IC.GetOnHandQuantitybyBin(item.ItemID, w.WarehouseID, special));
+            Assert.Equal(0, IC.GetOnHandQuantitybyBin(item.ItemID, w.WarehouseID, standard));
         }
     }
 }

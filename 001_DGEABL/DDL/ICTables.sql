@@ -1427,9 +1427,12 @@ INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, Prote
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (7, 'Disposal', 'Inventory to dispose of', 2);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (8, 'Fixed Asset', 'Fixed assets', 4);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (9, 'RTV', 'Return to vendor', 2);
-INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (1, 'Standard', 'Standard stock');
+INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (1, 'Stock', 'Standard stock');
 INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (2, 'Special Order', 'New special order');
-INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (3, 'Drop Ship', 'New drop ship');
+INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (3, 'Drop-ship', 'New drop ship');
+INSERT INTO ICWarehouseCostingTypes (WarehouseCostingTypeID, WarehouseCostingType, CostingFlag) VALUES (1, 'Average', 1);
+INSERT INTO ICWarehouseCostingTypes (WarehouseCostingTypeID, WarehouseCostingType, CostingFlag) VALUES (2, 'LIFO', 2);
+INSERT INTO ICWarehouseCostingTypes (WarehouseCostingTypeID, WarehouseCostingType, CostingFlag) VALUES (3, 'FIFO', 4);
 INSERT INTO ICItemWarrantyTypes (ItemWarrantyTypeID) VALUES (1);
 INSERT INTO ICItemWarrantyTypes (ItemWarrantyTypeID) VALUES (2);
 INSERT INTO ICWarrantyTypes (WarrantyTypeID, ItemWarrantyTypeID) VALUES (1, 1);
