@@ -6,8 +6,10 @@ namespace DG.DB.Utils {
     /// The null markers of the data layer and the helpers that write values into SQL text.
     /// </summary>
     public static class Basic {
-        /// <summary>An ID that is not set; it sorts below every real ID.</summary>
-        public const int IDNull = int.MinValue;
+        /// <summary>An ID that is not set: 0, below every identity. The callers count on it: new
+        /// objects leave their ID fields at 0 and test them against IDNull, NZFieldValueInt results
+        /// (0 for NULL) are tested against IDNull, and counters start at IDNull and count up from 1.</summary>
+        public const int IDNull = 0;
         /// <summary>A date that is not set (the OLE zero date).</summary>
         public static readonly DateTime DateNull = new DateTime(1899, 12, 30);
 
