@@ -6,7 +6,7 @@ namespace DG.EA.BL {
         /// <summary>The DOCUMENTS counter of receipt numbers.</summary>
         public const string DOCNUMTYPE_RECEIPT = "ReceiptNumber";
         public const string SERIALNUMBER_NEXT = "(Next)";
-        /// <summary>A serial number that the user must still enter.</summary>
-        public const string SERIALNUMBER_MANUAL = "(Manual)";
+        /// <summary>A serial number that the user must still enter (the placeholder that the serial checks look for).</summary>
+        public const string SERIALNUMBER_MANUAL = "?????????";
     }
 }
