@@ -339,6 +339,7 @@ CREATE TABLE ICItems (
     ContractRateRoundNoDigits int NULL DEFAULT (0),
     ContractRateFlag int NULL DEFAULT (0),
     StandardQty float NULL DEFAULT (0),
+    Allocated float NULL DEFAULT (0),
     RelatedItem varchar(255) NULL,
     RelatedItemDesc varchar(255) NULL,
     InvoiceNumber varchar(255) NULL,
@@ -1508,4 +1509,7 @@ INSERT INTO ICCostPools (CostPoolID, CostPool, Description, WarehouseID) VALUES 
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (1, 'Standard', 'Standard inventory', 1);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (2, 'Defective', 'Defective inventory', 2);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (3, 'Unavailable', 'Unavailable inventory', 4);
+INSERT INTO ICWarehouseCostingTypes (WarehouseCostingTypeID, WarehouseCostingType, CostingFlag) VALUES (1, 'Average', 1);
+INSERT INTO ICWarehouseCostingTypes (WarehouseCostingTypeID, WarehouseCostingType, CostingFlag) VALUES (2, 'LIFO', 2);
+INSERT INTO ICWarehouseCostingTypes (WarehouseCostingTypeID, WarehouseCostingType, CostingFlag) VALUES (3, 'FIFO', 4);
 GO
