@@ -424,6 +424,21 @@ CREATE TABLE SOOrderCategories (
     ShipQuantityReversed float NULL DEFAULT (0)
 );
 GO
+CREATE TABLE SOOrderMessages (
+    MessageID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    SOID int NULL,
+    MessageTypeID int NULL,
+    Subject varchar(255) NULL,
+    Message varchar(max) NULL,
+    Recurring bit NULL DEFAULT (0),
+    ExpDate datetime NULL,
+    Active bit NULL DEFAULT (1),
+    UpdatorID varchar(255) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
+);
+GO
 CREATE TABLE SOOrderChargeTransactions (
     SOID int NULL,
     ChargeAccountTransactionID int NULL

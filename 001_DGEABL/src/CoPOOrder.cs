@@ -1193,9 +1193,9 @@ namespace DG.EA.BL
 
                 if (RTVMode == false)
                 {
-                    // A POID of 0 is treated as a new order, so it needs insert rights. Any other
+                    // A new order (POID 0 or IDNull) needs insert rights. Any other
                     // value needs write rights.
-                    if (POID == 0)
+                    if (IsNewOrder)
                     {
                         DG.DB.Utils.Core.CheckRights("POOrders", DG.DB.Utils.Core.CO_RIGHTS_ENUM.coInsert);
                     }
@@ -1206,7 +1206,7 @@ namespace DG.EA.BL
                 }
                 else
                 {
-                    if (POID == 0)
+                    if (IsNewOrder)
                     {
                         DG.DB.Utils.Core.CheckRights("RTVOrders", DG.DB.Utils.Core.CO_RIGHTS_ENUM.coInsert);
                     }
@@ -1323,7 +1323,7 @@ namespace DG.EA.BL
                 //-------------------------------------------------------------------
                 // If new modify PO Number.
                 //-------------------------------------------------------------------
-                if (POID == 0)
+                if (IsNewOrder)
                 {
                     if (DG.Utils.Consts.IsNextRegCounterKey(POMajor))
                     {
@@ -1501,9 +1501,9 @@ namespace DG.EA.BL
                 objSQLStatement.addString("UpdatorID", DG.Environment.Common.AppUserName);
                 objSQLStatement.addPreparedString("LastUpdate", "GETDATE()");
 
-                // A POID of 0 means insert. The key, creator and create date are supplied only
+                // A new order means insert. The key, creator and create date are supplied only
                 // here, so updates never touch them.
-                if (POID == 0)
+                if (IsNewOrder)
                 {
                     objSQLStatement.addInt(GetPOIDName, lngTempPOID);
                     objSQLStatement.addString("CreatorID", DG.Environment.Common.AppUserName);
@@ -1674,6 +1674,9 @@ namespace DG.EA.BL
                 }
             }
         }
+
+        // A new order has POID IDNull (InitializeFields, and a cancelled revision's copy); 0 counts as new too.
+        private bool IsNewOrder => POID == 0 || POID == DG.DB.Utils.Basic.IDNull;
 
         public int Save()
         {

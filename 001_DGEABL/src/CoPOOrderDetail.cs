@@ -598,7 +598,7 @@ namespace DG.EA.BL
 
 			// Kit discount tracking is fixed from the registry only when a kit line is first
 			// inserted; later saves leave the stored value alone.
-			if (IsItemAKit && _lngDetailID == 0)
+			if (IsItemAKit && IsNew(_lngDetailID))
 			{
 				sqlState.addBool("TrackKitDiscount", DG.DB.Utils.Core.GetRegValueEZBool(DG.DB.Utils.Core.REG_SUBKEY_ENUM.SUBKEY_CO, "EnabledNonInventoryKitTrackingPurchasing"));
 			}
@@ -626,7 +626,7 @@ namespace DG.EA.BL
 
 			// A new line or a new revision is inserted under the next counter value, e.g. counter
 			// 4 gives DetailID 5 and 5 is returned; an update keeps the counter unchanged.
-			if (_lngDetailID == 0 | bNewRevision)
+			if (IsNew(_lngDetailID) | bNewRevision)
 			{
 				lngCounter += 1;
 				lDetailID = lngCounter;
@@ -728,9 +728,9 @@ namespace DG.EA.BL
 					// TempID starts as the current ID and is replaced by the id returned from an
 					// insert, so clean, existing bins keep their own id.
 					Bins[i].TempID = Bins[i].ID;
-					// Only new bins (ID 0) or bins changed since their clone was taken are
+					// Only new bins or bins changed since their clone was taken are
 					// written; unchanged bins are skipped.
-					if (Bins[i].ID == 0 || Bins[i].IsDirty())
+					if (IsNew(Bins[i].ID) || Bins[i].IsDirty())
 					{
 						sqlState.Reset(GetPOOrderDetailBinsName);
 						sqlState.addInt("WarehouseID", Bins[i].WarehouseID);
@@ -757,7 +757,7 @@ namespace DG.EA.BL
 						sqlState.addPreparedString("LastUpdate", "GETDATE()");
 
 
-						if (Bins[i].ID == 0)
+						if (IsNew(Bins[i].ID))
 						{
 							sqlState.addInt(GetPOIDName, lPOID);
 							sqlState.addInt("DetailID", lDetailID);
@@ -788,6 +788,9 @@ namespace DG.EA.BL
 
 			sqlState = null;
 		}
+
+		// New lines and bins have ID IDNull (CoItemDetailBase, CoICDetailBin); 0 counts as new too.
+		private static bool IsNew(int lID) => lID == 0 || lID == DG.DB.Utils.Basic.IDNull;
 
 		public void CopyFrom(CoPOOrderDetail objPODetail)
 		{
@@ -1209,7 +1212,7 @@ namespace DG.EA.BL
 		{
 			// can only delete the records if they aren't selected
 			// if they aren't saved then they can be deleted
-			if (DetailID == 0)
+			if (IsNew(DetailID))
 			{
 				return true;
 			}
