@@ -34,15 +34,8 @@ CREATE TABLE POOrderDetailBins (
     Disposed float NULL DEFAULT (0),
     Shipped float NULL DEFAULT (0),
     TransferredAndShipped float NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    DetDesc varchar(255) NULL,
-    PODET_BRANCHID int NULL,
-    POGLID int NULL,
-    ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL,
-    Transferred float NULL DEFAULT (0)
+    Transferred float NULL DEFAULT (0),
+    SerialNumber varchar(255) NULL
 );
 GO
 CREATE TABLE POOrderDetails (
@@ -99,13 +92,11 @@ CREATE TABLE POOrderDetails (
     TransferredAndShipped float NULL DEFAULT (0),
     VendorConfirmationNumber varchar(255) NULL,
     DBFileHeaderID int NULL,
-    MaxPOMinor varchar(255) NULL,
     VendorItemNumber varchar(255) NULL,
     DisplayAmount money NULL DEFAULT (0),
     DetailStatus varchar(255) NULL,
     DetailStatusID int NULL,
-    SerialNumber varchar(255) NULL,
-    WarehouseBranchID int NULL
+    SerialNumber varchar(255) NULL
 );
 GO
 CREATE TABLE POOrderMessages (
@@ -203,13 +194,7 @@ CREATE TABLE POOrders (
     SOID int NULL,
     POBranchID int NULL,
     VendorConfirmationNumber varchar(255) NULL,
-    DBFileHeaderID int NULL DEFAULT (1),
-    MaxPOMinor varchar(255) NULL,
-    DetDesc varchar(255) NULL,
-    PODET_BRANCHID int NULL,
-    POGLID int NULL,
-    ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL
+    DBFileHeaderID int NULL DEFAULT (1)
 );
 GO
 CREATE TABLE POOrderTypes (
@@ -257,21 +242,12 @@ CREATE TABLE POQOrderDetailBins (
     Disposed float NULL DEFAULT (0),
     Shipped float NULL DEFAULT (0),
     TransferredAndShipped float NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    DetDesc varchar(255) NULL,
-    PODET_BRANCHID int NULL,
-    POGLID int NULL,
-    ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL,
     Transferred float NULL DEFAULT (0),
     VendorItemNumber varchar(255) NULL,
     DisplayAmount money NULL DEFAULT (0),
     DetailStatus varchar(255) NULL,
     DetailStatusID int NULL,
-    SerialNumber varchar(255) NULL,
-    WarehouseBranchID int NULL
+    SerialNumber varchar(255) NULL
 );
 GO
 CREATE TABLE POQOrderDetails (
@@ -328,13 +304,11 @@ CREATE TABLE POQOrderDetails (
     TransferredAndShipped float NULL DEFAULT (0),
     VendorConfirmationNumber varchar(255) NULL,
     DBFileHeaderID int NULL,
-    MaxPOMinor varchar(255) NULL,
     VendorItemNumber varchar(255) NULL,
     DisplayAmount money NULL DEFAULT (0),
     DetailStatus varchar(255) NULL,
     DetailStatusID int NULL,
-    SerialNumber varchar(255) NULL,
-    WarehouseBranchID int NULL
+    SerialNumber varchar(255) NULL
 );
 GO
 CREATE TABLE POQOrders (
@@ -417,13 +391,7 @@ CREATE TABLE POQOrders (
     SOID int NULL,
     POBranchID int NULL,
     VendorConfirmationNumber varchar(255) NULL,
-    DBFileHeaderID int NULL,
-    MaxPOMinor varchar(255) NULL,
-    DetDesc varchar(255) NULL,
-    PODET_BRANCHID int NULL,
-    POGLID int NULL,
-    ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL
+    DBFileHeaderID int NULL
 );
 GO
 CREATE TABLE POQReceiptDetails (
@@ -448,10 +416,8 @@ CREATE TABLE POQuoteDetails (
     Amount money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
     VendorConfirmationNumber varchar(255) NULL,
-    DBFileHeaderID int NULL,
-    MaxPOMinor varchar(255) NULL
+    DBFileHeaderID int NULL
 );
 GO
 CREATE TABLE POQuotes (
@@ -489,10 +455,8 @@ CREATE TABLE POQuotes (
     QuoteNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ItemDesc varchar(255) NULL,
     VendorConfirmationNumber varchar(255) NULL,
-    DBFileHeaderID int NULL,
-    MaxPOMinor varchar(255) NULL
+    DBFileHeaderID int NULL
 );
 GO
 CREATE TABLE POReceiptDetailBins (
@@ -519,11 +483,7 @@ CREATE TABLE POReceiptDetailBins (
     Notes varchar(max) NULL,
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    DetDesc varchar(255) NULL,
-    PODET_BRANCHID int NULL,
-    POGLID int NULL,
-    ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL,
+    ReceiptDetailBinID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     POID int NULL,
     PODetailID int NULL
 );
@@ -554,8 +514,7 @@ CREATE TABLE POReceiptDetailCosts (
     UnVouchered money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    Vouchered float NULL DEFAULT (0),
-    WarehouseBranchID int NULL
+    Vouchered float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE POReceiptDetails (
@@ -610,7 +569,7 @@ CREATE TABLE POReceiptDetails (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     Vouchered float NULL DEFAULT (0),
-    POReceiptDetailID int NULL
+    POReceiptDetailID int IDENTITY(1,1) NOT NULL PRIMARY KEY
 );
 GO
 CREATE TABLE POReceiptDetailShipmentLinks (
@@ -639,20 +598,7 @@ CREATE TABLE POReceipts (
     NoteFlag int NULL DEFAULT (0),
     Reversal bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ApplyToInvoiceNumber varchar(255) NULL,
-    VendorMfgNumber varchar(255) NULL,
-    ReceiptQuantity float NULL DEFAULT (0),
-    WarehouseBranchID int NULL,
-    ReceiptAmount money NULL DEFAULT (0),
-    TaxAuthorityDescription varchar(255) NULL,
-    TaxFlagCode varchar(255) NULL,
-    PORDesc varchar(255) NULL,
-    DetDesc varchar(255) NULL,
-    PODET_BRANCHID int NULL,
-    POGLID int NULL,
-    ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE POReservations (
@@ -699,12 +645,7 @@ CREATE TABLE POShipmentDetailBins (
     POTransferred float NULL DEFAULT (0),
     PODetailBinQty float NULL DEFAULT (0),
     PODetailBinCanceledQty float NULL DEFAULT (0),
-    PODetailBinShippedQty float NULL DEFAULT (0),
-    DetDesc varchar(255) NULL,
-    PODET_BRANCHID int NULL,
-    POGLID int NULL,
-    ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL
+    PODetailBinShippedQty float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE POShipmentDetails (
@@ -729,15 +670,7 @@ CREATE TABLE POShipmentDetails (
     IsRTVReturn bit NULL DEFAULT (0),
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    QuantityReceived float NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    DetDesc varchar(255) NULL,
-    PODET_BRANCHID int NULL,
-    POGLID int NULL,
-    ReceiptDetailBinID int NULL,
-    WHDesc varchar(255) NULL
+    QuantityReceived float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE POShipmentDetailSourceLinks (
@@ -757,9 +690,6 @@ CREATE TABLE POShipmentPackages (
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     POShipmentPackageID int NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
     LineNumber varchar(255) NULL,
     Item varchar(255) NULL,
     POCanceled float NULL DEFAULT (0),
@@ -805,10 +735,7 @@ CREATE TABLE POShipments (
     FreightCost money NULL DEFAULT (0),
     Weight float NULL DEFAULT (0),
     TransactionTypeID int NULL,
-    UpdatorID varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    ItemDesc varchar(255) NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE POStatuses (
@@ -848,15 +775,7 @@ CREATE TABLE POVoucherDetailCosts (
     Quantity float NULL DEFAULT (0),
     Amount money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ApplyToInvoiceNumber varchar(255) NULL,
-    VendorMfgNumber varchar(255) NULL,
-    ReceiptQuantity float NULL DEFAULT (0),
-    WarehouseBranchID int NULL,
-    ReceiptAmount money NULL DEFAULT (0),
-    TaxAuthorityDescription varchar(255) NULL,
-    TaxFlagCode varchar(255) NULL,
-    PORDesc varchar(255) NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE POVoucherDetails (
@@ -906,15 +825,7 @@ CREATE TABLE POVoucherDetails (
     TaxFlag int NULL DEFAULT (0),
     Taxable bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ApplyToInvoiceNumber varchar(255) NULL,
-    VendorMfgNumber varchar(255) NULL,
-    ReceiptQuantity float NULL DEFAULT (0),
-    WarehouseBranchID int NULL,
-    ReceiptAmount money NULL DEFAULT (0),
-    TaxAuthorityDescription varchar(255) NULL,
-    TaxFlagCode varchar(255) NULL,
-    PORDesc varchar(255) NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 SET IDENTITY_INSERT POStatuses ON;

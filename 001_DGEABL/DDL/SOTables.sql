@@ -50,9 +50,7 @@ CREATE TABLE SOFulFillDetailBins (
     SOQuantity float NULL DEFAULT (0),
     SOShipped float NULL DEFAULT (0),
     Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
     Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     SODetailBinQty float NULL DEFAULT (0),
     SODetailBinBackOrderedQty float NULL DEFAULT (0),
     SODetailBinCanceledQty float NULL DEFAULT (0),
@@ -336,10 +334,8 @@ CREATE TABLE SOFulfillsAccrualBases (
     FulfillDetailBinID int NULL,
     WarehouseID int NULL,
     Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
     BinID int NULL,
     Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     SODetailBinID int NULL,
     SODetailBinQty float NULL DEFAULT (0),
     SODetailBinBackOrderedQty float NULL DEFAULT (0),
@@ -359,8 +355,6 @@ CREATE TABLE SOFulfillsAccrualBases (
     TaxAuthorityID int NULL,
     TaxFlags int NULL DEFAULT (0),
     DetailType int NULL DEFAULT (0),
-    TaxAuthorityDescription varchar(255) NULL,
-    TaxFlagCode varchar(255) NULL,
     Rate float NULL DEFAULT (0),
     InvoiceExceptionID int NULL,
     ItemUnitExceptionID int NULL,
@@ -413,8 +407,6 @@ CREATE TABLE SOOrderCategories (
     UpdatorID varchar(255) NULL,
     Total money NULL DEFAULT (0),
     BilledFreight money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     ReceivedDate datetime NULL,
     FulfillID int NULL,
     SourceDetailID int NULL,
@@ -478,10 +470,8 @@ CREATE TABLE SOOrderDetailBins (
     Shipped float NULL DEFAULT (0),
     Stocked bit NULL DEFAULT (0),
     Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
     WarehouseTypeID int NULL,
     Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     BinStockTypeID int NULL,
     BinQuantity float NULL DEFAULT (0),
     SOBinQuantity float NULL DEFAULT (0),
@@ -490,7 +480,6 @@ CREATE TABLE SOOrderDetailBins (
     SOBinShipped float NULL DEFAULT (0),
     SOBinBackOrdered float NULL DEFAULT (0),
     BinNotes varchar(max) NULL,
-    WarehouseBranchID int NULL,
     Fulfilled float NULL DEFAULT (0),
     SODetailBinQuantity float NULL DEFAULT (0),
     SODetailBinCanceled float NULL DEFAULT (0),
@@ -574,8 +563,6 @@ CREATE TABLE SOOrderDetails (
     Shipped float NULL DEFAULT (0),
     Total money NULL DEFAULT (0),
     BilledFreight money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     ReceivedDate datetime NULL,
     StockingCode varchar(255) NULL,
     Picketed float NULL DEFAULT (0),
@@ -732,8 +719,6 @@ CREATE TABLE SOOrders (
     TrackKitDiscount bit NULL DEFAULT (0),
     Total money NULL DEFAULT (0),
     BilledFreight money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     ReceivedDate datetime NULL
 );
 GO
@@ -745,8 +730,6 @@ CREATE TABLE SOOrderSalesReps (
     UpdatorID varchar(255) NULL,
     Total money NULL DEFAULT (0),
     BilledFreight money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     ReceivedDate datetime NULL
 );
 GO
@@ -845,10 +828,7 @@ CREATE TABLE SOQuoteDetails (
     LineNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
     ShipToAttention varchar(255) NULL,
-    TaxAuthorityDescription varchar(255) NULL,
-    TaxFlagCode varchar(255) NULL,
     SaveMe bit NULL DEFAULT (0)
 );
 GO
@@ -905,10 +885,7 @@ CREATE TABLE SOQuotes (
     QuoteNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ItemDesc varchar(255) NULL,
     ShipToAttention varchar(255) NULL,
-    TaxAuthorityDescription varchar(255) NULL,
-    TaxFlagCode varchar(255) NULL,
     SaveMe bit NULL DEFAULT (0)
 );
 GO
@@ -944,9 +921,7 @@ CREATE TABLE soshipdetailbins (
     UpdatorID varchar(255) NULL,
     ShipQuantity float NULL DEFAULT (0),
     Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
     Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     StockTypeID int NULL,
     ShippedBinID int NULL,
     ConvFactor float NULL DEFAULT (0),
