@@ -1,0 +1,156 @@
+using System;
+using DG.DB;
+using DG.EA.BL;
+using Xunit;
+
+namespace DG.EA.Tests {
+    /// <summary>
+    /// What the PO and SO tests buy and sell, made once through the modules' own Create/Insert
+    /// calls: GL accounts, a vendor, a warehouse with a bin, a category, an inventory code and a
+    /// stocked item.
+    /// </summary>
+    internal static class POSOWorld {
+        static bool _made;
+        public static int VendorID, WarehouseID, BinID, ItemID, InventoryGLID, CategoryID, InventoryCodeID;
+
+        public static void Make() {
+            if (_made) return;
+            CoConnectionInstance co = CoConnection.Instance;
+            InventoryGLID = Account("1400", "Inventory", 1);
+            int adj = Account("5900", "Inventory adjustments", 5);
+
+            CoAPVendor v = co.AP.CreateVendor();
+            v.VendorNumber = "POV1"; v.VendorName = "Parts Vendor"; v.Active = true;
+            VendorID = co.AP.InsertVendor(v);
+
+            CoICWarehouse w = co.IC.CreateWarehouse();
+            w.Warehouse = "POW1"; w.Description = "Main warehouse"; w.Active = true; w.WarehouseTypeID = 1; w.CostingTypeID = 1;
+            w.BranchID = co.GL.Branches.DefaultBranchID;
+            w.Save();
+            WarehouseID = w.WarehouseID;
+            CoICBin b = co.IC.CreateBin();
+            b.Bin = "A1"; b.Description = "Shelf A1"; b.WarehouseID = WarehouseID; b.StockTypeID = 1; b.Active = true;
+            b.Save();
+            BinID = b.BinID;
+
+            CoICCategory cat = co.IC.CreateCategory();
+            cat.Category = "PARTS"; cat.Description = "Parts"; cat.Active = true;
+            CategoryID = co.IC.InsertCategory(cat);
+            CoICInventoryCode ic = co.IC.CreateInventoryCode();
+            ic.InventoryCode = "INV"; ic.Description = "Inventory"; ic.InventoryGLID = InventoryGLID; ic.AdjGLID = adj; ic.Active = true;
+            InventoryCodeID = co.IC.InsertInventoryCode(ic);
+
+            CoICUnit um = co.IC.Units.Create();
+            um.TextID = "EA"; um.Description = "Each"; um.Active = true;
+            um.Save();
+
+            CoICItem item = co.IC.CreateItem();
+            item.UMID = um.ID;
+            item.Item = "WIDGET"; item.Description = "Widget"; item.CategoryID = CategoryID; item.InventoryCodeID = InventoryCodeID;
+            item.Cost = 10; item.Active = true;
+            item.Save();
+            ItemID = item.ItemID;
+            _made = true;
+        }
+
+        static int Account(string number, string name, int type) {
+            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
+            a.AccountNumber = number; a.AccountName = name; a.AccountTypeID = type; a.Active = true;
+            return CoConnection.Instance.GL.InsertAccount(a);
+        }
+    }
+
+    [Collection("Company")]
+    public partial class POTests {
+        [Fact]
+        public void PurchaseOrderSavesAndLoadsBack() {
+            POSOWorld.Make();
+            CoPOOrder po = CoConnection.Instance.PO.CreateOrder();
+            po.VendorID = POSOWorld.VendorID;
+            CoPOOrderDetail d = po.CreateOrderDetail();
+            Assert.True(d.SetFromItem(POSOWorld.ItemID, POSOWorld.VendorID, true, 5, po.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID));
+            po.Details.Add(d);
+            int id = po.Save();
+
+            var loaded = CoConnection.Instance.PO.CreateOrder();
+            loaded.Load(id);
+            Assert.Equal(POSOWorld.VendorID, loaded.VendorID);
+            Assert.Equal(1, loaded.Details.Count);
+            Assert.Equal(5, loaded.Details[0].Quantity);
+        }
+    
+        [Fact]
+        public void ReceiptOfPurchaseOrderPutsStockOnHand() {
+            POSOWorld.Make();
+            int poID = NewOrder(4);
+            CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
+            r.LoadFromPO(poID, DG.DB.Utils.Core.BaseTypes.btPO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
+            r.TransDate = DateTime.Today; r.Period = DateTime.Today.Month; r.DatePeriod = DateTime.Today.Year;
+            Assert.Equal(1, r.Details.Count);
+            int receiptID = r.Save();
+            Assert.True(receiptID > 0);
+            Assert.Equal(4, Connection.GetSingleDBValueDouble("Received", "POOrderDetails", "POID = " + poID));
+        }
+
+        [Fact]
+        public void ReturnToVendorOrderSavesAsReturnLines() {
+            POSOWorld.Make();
+            int id = NewOrder(-2, CoConnection.Instance.PO.CreateRTVOrder());
+            var rtv = new CoPOOrder();
+            rtv.Load(id);
+            Assert.True(rtv.RTVMode);
+            Assert.Equal(CoConstPurchases.BASETYPEID_RTVSHIPMENT, CoConnection.Instance.PO.GetPOBaseTypeID(id));
+            Assert.True(rtv.Details[0].IsRTVReturn);
+            Assert.Equal(-2, rtv.Details[0].Quantity);
+        }
+
+        [Fact]
+        public void VoucherForReceiptVouchersItsCosts() {
+            POSOWorld.Make();
+            int receiptID = Receive(NewOrder(3));
+            CoAPVoucher v = CoConnection.Instance.PO.CreateVoucher();
+            v.Module = "P/O"; v.VoucherType = "I"; v.VendorID = POSOWorld.VendorID; v.InvoiceNumber = "INV-" + receiptID;
+            v.TransDate = DateTime.Today; v.DueDate = DateTime.Today; v.Period = DateTime.Today.Month; v.DatePeriod = DateTime.Today.Year;
+            string desc = string.Empty; int termID = DG.DB.Utils.Basic.IDNull;
+            v.LoadDetailsByReceiptID(receiptID, v.VoucherType, ref desc, ref termID);
+            Assert.Equal(1, v.PODetails.Count);
+            int id = v.Save();
+            Assert.Equal(3, Connection.GetSingleDBValueDouble("Vouchered", "POReceiptDetails", "ReceiptID = " + receiptID));
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("UnVouchered", "POReceipts", "ReceiptID = " + receiptID));
+            Assert.Equal(30, Connection.GetSingleDBValueDouble("Total", "APVouchers", "VoucherID = " + id));
+        }
+
+        [Fact]
+        public void QuoteBecomesPurchaseOrder() {
+            POSOWorld.Make();
+            CoPOQuote q = CoConnection.Instance.PO.CreateQuote();
+            q.VendorID = POSOWorld.VendorID; q.BranchID = CoConnection.Instance.GL.Branches.DefaultBranchID; q.TransDate = DateTime.Today;
+            CoPOQuoteDetail qd = q.CreateQuoteDetail();
+            qd.ItemID = POSOWorld.ItemID; qd.Quantity = 2; qd.UM = "EA"; qd.ConvFactor = 1; qd.Price = 7; qd.Stocked = true;
+            q.Details.Add(qd);
+            int quoteID = q.Save();
+            Assert.Equal(14, Connection.GetSingleDBValueDouble("Total", "POQuotes", "QuoteID = " + quoteID));
+
+            CoPOOrder po = CoConnection.Instance.PO.CreateOrder();
+            po.LoadFromQuote(quoteID, POSOWorld.WarehouseID, POSOWorld.BinID);
+            int poID = po.Save();
+            Assert.Equal(2, Connection.GetSingleDBValueDouble("Quantity", "POOrderDetailBins", "POID = " + poID + " AND BinID = " + POSOWorld.BinID));
+        }
+
+        static int Receive(int poID) {
+            CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
+            r.LoadFromPO(poID, CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
+            r.TransDate = DateTime.Today; r.Period = DateTime.Today.Month; r.DatePeriod = DateTime.Today.Year;
+            return r.Save();
+        }
+
+        static int NewOrder(double qty, CoPOOrder po = null) {
+            po = po ?? CoConnection.Instance.PO.CreateOrder();
+            po.VendorID = POSOWorld.VendorID;
+            CoPOOrderDetail d = po.CreateOrderDetail();
+            d.SetFromItem(POSOWorld.ItemID, POSOWorld.VendorID, true, qty, po.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID);
+            po.Details.Add(d);
+            return po.Save();
+        }
+    }
+}
