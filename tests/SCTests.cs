@@ -1,6 +1,7 @@
 using System;
 using DG.DB;
 using DG.EA.BL;
+using DG.EA.BL.services;
 using Xunit;
 using Basic = DG.DB.Utils.Basic;
 
@@ -78,6 +79,40 @@ namespace DG.EA.Tests {
             var condition = new CoSCEquipmentCondition();
             condition.Load(cond);
             Assert.Equal("Good42", condition.Name);
+        }
+
+        internal static int NewMeteredEquipment(string number, out int meterID) {
+            var type = new CoMTMeterType { MeterType = "BW" + number, Description = "Black and white", Active = true };
+            var e = SC.CreateEquipment();
+            e.EquipmentNumber = number; e.CustomerID = e.BillToID = NewCustomer("C" + number); e.ItemID = NewItem("I" + number); e.Active = true;
+            var meter = new CoMTMeter { MeterTypeID = type.Save(), Description = "Total", IsDefault = true, Active = true, MeterDigits = 6, AvgMonthlyVolume3Mo = 3025, IncludeInMeterRequests = true };
+            e.get_Meters().Add(meter);
+            int id = e.Save();
+            meterID = meter.ID;
+            return id;
+        }
+
+        internal static void Read(int equipmentID, DateTime date, double display) {
+            var g = new CoMTMeterReadingGroup();
+            g.LoadNewByEquipment(equipmentID);
+            g.ReadingDate = date; g.MeterSourceID = (int)CoSCEnums.MTMeterSource.ServiceCall;
+            g[0].Display = display;
+            Assert.True(g.Save() > 0);
+        }
+
+        [Fact]
+        public void MeterReadingsGiveUsageAndEstimates() {
+            int eq = NewMeteredEquipment("E43", out _);
+            Read(eq, new DateTime(2024, 1, 1), 1000);
+            Read(eq, new DateTime(2024, 2, 1), 1600);
+            var service = new MeterReadingService(eq);
+            Assert.Equal(600, service.GetUsage(new DateTime(2024, 1, 1), new DateTime(2024, 2, 1)));
+            Assert.Equal(2600, service.GetMeterReadingForDate(new DateTime(2024, 2, 11)));
+            var request = new CoMTMeterReadingRequest();
+            Results data = request.GetMeterRequestData(new[] { eq }, "meters@example.com", 0, true);
+            string body = request.GetRequestMessage(data._InternalRs);
+            Assert.Contains("E43", body);
+            Assert.Contains("1600", body);
         }
     }
 }
