@@ -623,3 +623,8 @@ INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALU
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (110, 'Applied Invoice Reversal', 'A/R');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (111, 'Vendor Check', 'A/P');
 GO
+SET IDENTITY_INSERT SHTaxFlags ON;
+INSERT INTO SHTaxFlags (TaxFlagID, TaxFlag, Description, Active, BitValue, FlagType) VALUES (1, 'NONE', 'Not taxed', 1, 0, 1);
+INSERT INTO SHTaxFlags (TaxFlagID, TaxFlag, Description, Active, BitValue, FlagType) VALUES (2, 'TAXABLE', 'Taxable', 1, 1, 1);
+SET IDENTITY_INSERT SHTaxFlags OFF;
+GO
