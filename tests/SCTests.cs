@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DG.DB;
 using DG.EA.BL;
 using DG.EA.BL.services;
@@ -113,6 +114,70 @@ namespace DG.EA.Tests {
             string body = request.GetRequestMessage(data._InternalRs);
             Assert.Contains("E43", body);
             Assert.Contains("1600", body);
+        }
+
+        internal static int NewTechnician(string number) {
+            var agent = CoConnection.Instance.SH.CreateAgent();
+            agent.AgentNumber = number; agent.LastName = "Tech " + number; agent.Active = true; agent.ActiveTechnician = true;
+            agent.Save();
+            return agent.ID;
+        }
+
+        /// <summary>A work order with one pending call for the equipment, saved through the work order.</summary>
+        internal static CoSCWorkOrder NewCall(string number, int equipmentID, int customerID, int techID) {
+            var wo = SC.CreateWorkOrder();
+            wo.WorkOrderNumber = "W" + number; wo.CustomerID = wo.BillToID = customerID; wo.TransDate = DateTime.Today;
+            var call = wo.Calls.Create(equipmentID, customerID);
+            call.CallNumber = number; call.TechnicianID = techID; call.Description = "Paper jam";
+            call.CallTypeID = SC.InsertCallType(new CoSCCallType { CallType = "CT" + number, Description = "Repair", Active = true });
+            wo.Calls.Add(call);
+            wo.Save();
+            return wo;
+        }
+
+        static string CallStatus(int callID) => Connection.GetSingleDBValueString("Status", "SCCalls", "CallID = " + callID);
+
+        [Fact]
+        public void ServiceCallGoesFromScheduleToComplete() {
+            int cust = NewCustomer("C44"), eq = NewEquipment("E44", cust, NewItem("I44")), tech = NewTechnician("T44");
+            int call = NewCall("SC44", eq, cust, tech).Calls[0].ID;
+            SC.ScheduleCall(call);
+            Assert.Equal("S", CallStatus(call));
+            SC.PostDispatch(tech, call, DateTime.Now.AddHours(-2));
+            Assert.Equal("D", CallStatus(call));
+            int labor = Connection.GetSingleDBValueInt("ReportLaborID", "SCDispatches", "CallID = " + call);
+            DateTime arrived = DateTime.Today.AddHours(9);
+            SC.PostArrival(call, arrived, labor);
+            Assert.Equal(arrived, Connection.GetSingleDBValueNZDateTime("ArrivalDate", "SCQReportLabors", "ReportLaborID = " + labor));
+            SC.MarkCallComplete(call, DateTime.Now);
+            Assert.Equal("CMP", CallStatus(call));
+            Assert.Equal(0, Connection.GetSingleDBValueInt("COUNT(*)", "SCDispatches", "CallID = " + call));
+        }
+
+        [Fact]
+        public void CallHoldReleaseReassignAndCancel() {
+            int cust = NewCustomer("C44B"), eq = NewEquipment("E44B", cust, NewItem("I44B"));
+            int tech = NewTechnician("T44B"), other = NewTechnician("T44C");
+            CoSCCall c = NewCall("SC44B", eq, cust, tech).Calls[0];
+            var hold = CoConnection.Instance.SH.CreateOnHoldCode();
+            hold.OnHoldCode = "H44"; hold.Description = "Waiting for parts";
+            int holdID = hold.Save();
+            SC.OnHoldSetCall(c.ID, holdID, DateTime.Now);
+            Assert.Equal("H", CallStatus(c.ID));
+            int serviceHours = Basic.IDNull;
+            SC.OnHoldReleaseCall(c.ID, "Admin", DateTime.Now, DateTime.Now, false, ref serviceHours);
+            Assert.Equal("P", CallStatus(c.ID));
+
+            var calls = new List<Dictionary<string, object>> { new Dictionary<string, object> {
+                { "ID", c.ID }, { "Undispatch", "No" }, { "Description", "Paper jam, reassigned" }, { "EstDuration", 60 } } };
+            SC.DispatchReassign(calls, other, null, c.ID, DateTime.Now, new List<Dictionary<string, object>>(), CoSC.ScheduleActionType.Unspecified, 60);
+            Assert.Equal(other, Connection.GetSingleDBValueInt("TechnicianID", "SCCalls", "CallID = " + c.ID));
+            Assert.Equal("D", CallStatus(c.ID));
+
+            int cancel = SC.InsertCancelCode(new CoSCCancelCode { CancelCode = "X44", Description = "Customer fixed it", Active = true });
+            SC.PostCancel(c.ID, cancel, DateTime.Now, "no longer needed");
+            Assert.Equal("X", CallStatus(c.ID));
+            Assert.Throws<DG.Exceptions.InformationalException>(() => SC.ScheduleCall(c.ID));
         }
     }
 }

@@ -321,7 +321,7 @@ BEGIN
     DECLARE @CACalls int;
     SET @vb_IsCallBack = 0;
     SET @vb_IsCallAlert = 0;
-    SET @vi_CallBackCallID = NULL;
+    SET @vi_CallBackCallID = -1;
     -- the equipment's own limits when it says so, else those of its model
     SELECT @CBDays = CASE WHEN e.UseModelCBCAParams = 0 THEN e.CBNoDays ELSE m.CBNoDays END,
         @CADays = CASE WHEN e.UseModelCBCAParams = 0 THEN e.CANoDays ELSE m.CANoDays END,
@@ -330,9 +330,9 @@ BEGIN
     WHERE e.EquipmentID = @vi_EquipID;
     IF ISNULL(@CBDays, 0) > 0
     BEGIN
-        SET @vi_CallBackCallID = (SELECT TOP 1 CallID FROM SCCalls WHERE EquipmentID = @vi_EquipID AND CallID <> ISNULL(@vi_CallID, 0)
-            AND Status <> 'X' AND Date < @vd_CallDate AND Date >= DATEADD(day, -@CBDays, @vd_CallDate) ORDER BY Date DESC);
-        IF @vi_CallBackCallID IS NOT NULL SET @vb_IsCallBack = 1;
+        SET @vi_CallBackCallID = ISNULL((SELECT TOP 1 CallID FROM SCCalls WHERE EquipmentID = @vi_EquipID AND CallID <> ISNULL(@vi_CallID, 0)
+            AND Status <> 'X' AND Date < @vd_CallDate AND Date >= DATEADD(day, -@CBDays, @vd_CallDate) ORDER BY Date DESC), -1);
+        IF @vi_CallBackCallID > 0 SET @vb_IsCallBack = 1;
     END
     IF ISNULL(@CADays, 0) > 0 AND ISNULL(@CACalls, 0) > 0
     BEGIN

@@ -1258,7 +1258,8 @@ CREATE TABLE SCCalls (
     TransferedQty float NULL DEFAULT (0),
     PicketedQty float NULL DEFAULT (0),
     PORemainingLink float NULL DEFAULT (0),
-    TORemainingLink float NULL DEFAULT (0)
+    TORemainingLink float NULL DEFAULT (0),
+    BadSynchData varchar(max) NULL
 );
 GO
 CREATE TABLE SCCallStatusTypes (

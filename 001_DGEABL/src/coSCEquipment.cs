@@ -1664,9 +1664,9 @@ namespace DG.EA.BL
                     {
                         //Verify that it dose not use a default key pointer and is already in  database
                         int nEquipmentID = Connection.GetSingleDBValueNZInt("EquipmentID", "SCEquipments", "EquipmentNumber=" + Basic.SQLQuotedString(EquipmentNumber));
-                        // A typed number must be unused (the NZ read gives 0 for none). For a new
-                        // record _lEquipmentID is IDNull here, so any match throws.
-                        if (nEquipmentID != 0 && nEquipmentID != _lEquipmentID)
+                        // A typed number must be unused. For a new record _lEquipmentID is IDNull
+                        // here, so any match throws.
+                        if (nEquipmentID != Basic.IDNull && nEquipmentID != _lEquipmentID)
                         {
                             throw new InformationalException(Strings.MessageStringGet(ME_NAME, "ThisEquipmentIsAlreadyInUse") + ": " + EquipmentNumber);
                         }
