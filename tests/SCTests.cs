@@ -179,5 +179,47 @@ namespace DG.EA.Tests {
             Assert.Equal("X", CallStatus(c.ID));
             Assert.Throws<DG.Exceptions.InformationalException>(() => SC.ScheduleCall(c.ID));
         }
+
+        internal static int Account(string number, int typeID) {
+            int id = CoGLAccount.GetIDForNumber(number);
+            if (id != Basic.IDNull) return id;
+            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
+            a.AccountNumber = number; a.AccountName = "Account " + number; a.AccountTypeID = typeID; a.Active = true;
+            return CoConnection.Instance.GL.InsertAccount(a);
+        }
+
+        /// <summary>A monthly service contract for one equipment at the given base rate, billed from the start date.</summary>
+        internal static CoSCContract NewContract(string number, int customerID, int equipmentID, currency baseRate, DateTime start) {
+            var dist = new CoSCContractBaseDistribution { BaseDistributionCode = "D" + number, Description = "Base revenue", AllowAccruals = true };
+            var line = dist.CreateContractCodeBase();
+            line.DistributionGLID = Account("4100", 16); line.Distribution = 1; line.BaseDistCodeDetailTypeID = CoSCContractBaseDistributionDetail.enumDistCodeDetailType.enBase; line.AccrualGLID = Account("2400", 10);
+            dist.BaseDistributions.Add(line);
+            int distID = dist.Save();
+            int monthly = SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "M" + number, Description = "Monthly", Months = 1 });
+            var code = SC.CreateContractCode();
+            code.ContractCode = "K" + number; code.Description = "Service"; code.Active = true;
+            code.BaseDistributionCodeID = distID; code.BaseBillingCycleID = monthly;
+            code.Save();
+
+            var c = SC.CreateContract();
+            c.ContractMajor = number; c.ContractCodeID = code.ContractCodeID; c.BaseDistributionCodeID = distID;
+            c.CustomerID = c.BillToID = customerID;
+            c.StartDate = start; c.ExpDate = start.AddYears(1); c.Activated = start;
+            c.BaseBillingCycleID = monthly; c.BaseRate = baseRate; c.BaseNextBillingDate = start; c.BaseLastBillingDate = start;
+            var d = c.Details.Create();
+            d.EquipmentID = equipmentID; d.StartDate = start;
+            c.Details.Add(d);
+            c.Save();
+            return c;
+        }
+
+        [Fact]
+        public void ContractSavesWithDetailAndLoadsBack() {
+            int cust = NewCustomer("C46"), eq = NewEquipment("E46", cust, NewItem("I46"));
+            CoSCContract c = NewContract("K46", cust, eq, 120m, new DateTime(2024, 1, 1));
+            CoSCContract loaded = SC.Contracts[c.ContractID];
+            Assert.Equal(("K46", (currency)120m, 1), (loaded.ContractMajor, loaded.BaseRate, loaded.Details.Count));
+            Assert.Equal(eq, loaded.Details[0].EquipmentID);
+        }
     }
 }

@@ -539,7 +539,104 @@ GO
 CREATE PROCEDURE SC_Contract_Load @vi_ContractID int
 AS
 BEGIN
+    -- the contract, then the sets that CoSCContract.Load reads in this order: details, meter groups, their overages, their
+    -- meters, the meters available to the details, misc. charges, overage minimums, their details and their meter groups;
+    -- a detail's (1-based) index is its place in ContractDetailID order, a group's in ContractMeterGroupID order
     SELECT * FROM SCContracts WHERE ContractID = @vi_ContractID;
+    SELECT d.ContractDetailID, d.ContractID, d.EquipmentID, d.ItemID, ISNULL(i.Description, d.Description) AS Description, d.LocationRemarks,
+        e.EquipmentNumber, i.Item, ISNULL(d.Quantity, 1) AS Quantity, ISNULL(d.UnitBaseRate, 0) AS UnitBaseRate, d.BaseRate, d.NoteID,
+        d.NoteFlag, d.BillCodeID, bc.BillCode, e.SerialNumber, ei.Item AS EquipItem, e.ItemID AS EquipItemID,
+        ei.Description AS EquipItemDescription, d.TaxCodeID, d.TaxExemptCodeID, ISNULL(d.Taxable, 0) AS Taxable,
+        ISNULL(d.OverrideTaxable, 0) AS OverrideTaxable, ISNULL(d.BranchID, 0) AS BranchID, ISNULL(d.DivisionID, 0) AS DivisionID,
+        ISNULL(d.BalanceSheetGroupID, 0) AS BalanceSheetGroupID, d.LeaseBalanceSheetGroupID, ISNULL(d.UnearnedBalance, 0) AS UnearnedBalance,
+        ISNULL(d.UnearnedLeaseBalance, 0) AS UnearnedLeaseBalance, ISNULL(d.UnearnedInterestBalance, 0) AS UnearnedInterestBalance,
+        ISNULL(d.UnearnedLeasePostTermBalance, 0) AS UnearnedLeasePostTermBalance, ma.Make, mo.Model,
+        ISNULL(d.UseContractLease, 0) AS UseContractLease, d.StartMeterReadingGroupID, d.EndMeterReadingGroupID, d.StartDate,
+        d.BillStartDate, d.StartMeterReadingDate, d.EndDate, d.BillEndDate, d.EndMeterReadingDate, ISNULL(d.ProrateStart, 0) AS ProrateStart,
+        ISNULL(d.ProrateStartBillNow, 0) AS ProrateStartBillNow, ISNULL(d.ProrateStartAutoCalc, 0) AS ProrateStartAutoCalc,
+        ISNULL(d.ProrateStartAmount, 0) AS ProrateStartAmount, ISNULL(d.ProrateEnd, 0) AS ProrateEnd,
+        ISNULL(d.ProrateEndBillNow, 0) AS ProrateEndBillNow, ISNULL(d.ProrateEndAutoCalc, 0) AS ProrateEndAutoCalc,
+        ISNULL(d.ProrateEndAmount, 0) AS ProrateEndAmount, ISNULL(d.LocationID, 0) AS LocationID, l.CustomerName, l.CustomerNumber,
+        ISNULL(d.SyncLocationAddress, 0) AS SyncLocationAddress, d.Address, d.City, d.State, d.Zip, d.Country,
+        (SELECT MAX(be.BaseToDate) FROM SCBillingEquipments be WHERE be.SCContractDetailID = d.ContractDetailID) AS BaseBilledThruDate,
+        d.BaseBilledThruDateInitial, d.BaseBillingCycledThruDate,
+        (SELECT MAX(be.OverageToDate) FROM SCBillingEquipments be WHERE be.SCContractDetailID = d.ContractDetailID) AS OverageBilledThruDate,
+        d.OverageBilledThruDateInitial,
+        (SELECT MAX(ae.BaseToDate) FROM SCAccrualEquipments ae WHERE ae.SCContractDetailID = d.ContractDetailID) AS BaseAccruedThruDate,
+        d.BaseAccruedThruDateInitial, d.BaseAccrualCycledThruDate, d.BaseRateScheduleStartDate, d.BaseRateScheduleStartDateType,
+        d.BaseRateScheduleIsRenewalType, d.NextBaseIncreaseDate, d.NextBaseScheduleDetailID, d.SLACodeID, sla.ServiceHourCodeID, d.TerminationCodeID,
+        d.BaseDistributionCodeID, d.ContractDetailTypeID, ISNULL(d.DetailInstance, 0) AS DetailInstance,
+        (SELECT COUNT(*) FROM SCContractDetails p WHERE p.ContractID = d.ContractID AND p.ContractDetailID <= d.ParentContractDetailID
+            AND d.ParentContractDetailID IS NOT NULL) AS ParentIndexID,
+        d.ParentContractDetailID, ISNULL(d.CombineWithParentBaseAmount, 0) AS CombineWithParentBaseAmount, d.SubLeaseMajor, d.SubLeaseMinor,
+        d.LeaseTerm, d.LeasePaymentStartDate, d.LeasePaymentEndDate, d.LeaseRate, d.LeaseRateFactor, d.LeaseInterestRate, d.LeaseFinancedAmount,
+        d.LeasePaymentAmount, d.LeasePrincipalBalance, d.LeaseTerminationCodeID, d.AssetNumber, d.ContractLeaseDetailID,
+        bd.IsCustomDistributionCode
+    FROM SCContractDetails d
+        LEFT JOIN SCEquipments e ON e.EquipmentID = d.EquipmentID
+        LEFT JOIN ICItems i ON i.ItemID = d.ItemID
+        LEFT JOIN ICItems ei ON ei.ItemID = e.ItemID
+        LEFT JOIN ICModels mo ON mo.ModelID = ISNULL(e.ModelID, ei.ModelID)
+        LEFT JOIN ICMakes ma ON ma.MakeID = mo.MakeID
+        LEFT JOIN SCBillCodes bc ON bc.BillCodeID = d.BillCodeID
+        LEFT JOIN ARCustomers l ON l.CustomerID = d.LocationID
+        LEFT JOIN SCContractBaseDistCodes bd ON bd.BaseDistributionCodeID = d.BaseDistributionCodeID
+        LEFT JOIN SCSLACodes sla ON sla.SLACodeID = d.SLACodeID
+    WHERE d.ContractID = @vi_ContractID
+    ORDER BY d.ContractDetailID;
+    SELECT g.*, ISNULL(g.BilledCoveredCopiesBalance, 0) AS BilledCoveredCopiesBalance,
+        ISNULL(g.BilledCoveredCopiesBalanceAdjustment, 0) AS BilledCoveredCopiesBalanceAdjustment, ISNULL(g.CoveredCopiesPer, 0) AS CoveredCopiesPer,
+        ISNULL(g.BillMeterGroupBaseAmount, 0) AS BillMeterGroupBaseAmount, ISNULL(g.BaseRatePerCopy, 0) AS BaseRatePerCopy,
+        ISNULL(g.RoundBaseAmountDigits, 0) AS RoundBaseAmountDigits, ISNULL(g.UnearnedBalance, 0) AS UnearnedBalance,
+        ISNULL(g.OverageMethodID, 0) AS OverageMethodID, ot.ContractOverageType, bd.BaseDistributionCode,
+        (SELECT COUNT(*) FROM SCContractDetailMeters m WHERE m.ContractMeterGroupID = g.ContractMeterGroupID) AS MeterCount
+    FROM SCContractMeterGroups g
+        LEFT JOIN SCContractOverageTypes ot ON ot.ContractOverageTypeID = g.OverageTypeID
+        LEFT JOIN SCContractBaseDistCodes bd ON bd.BaseDistributionCodeID = g.BaseDistributionCodeID
+    WHERE g.ContractID = @vi_ContractID
+    ORDER BY g.ContractMeterGroupID;
+    SELECT o.ContractMeterGroupID, o.OverageDetailID, ISNULL(o.RangeEnding, 0) AS RangeEnding, ISNULL(o.Rate, 0) AS Rate,
+        (SELECT COUNT(*) FROM SCContractMeterGroups g WHERE g.ContractID = @vi_ContractID AND g.ContractMeterGroupID <= o.ContractMeterGroupID)
+            AS ContractMeterGroupIndex
+    FROM SCContractMeterGroupOverages o INNER JOIN SCContractMeterGroups mg ON mg.ContractMeterGroupID = o.ContractMeterGroupID
+    WHERE mg.ContractID = @vi_ContractID
+    ORDER BY o.ContractMeterGroupID, o.OverageDetailID;
+    SELECT m.ContractMeterGroupID, m.ContractDetailID, m.EquipmentID, m.MeterID, mt.MeterType, ISNULL(m.ExpectedMonthlyVolume, 0) AS ExpectedMonthlyVolume,
+        ISNULL(mm.TargetMonthlyVolume, 0) AS TargetMonthlyVolume, m.ActualMonthlyVolume, m.StartCoveredCopies,
+        ISNULL(m.ProrateStartAutoCalculate, 0) AS ProrateStartAutoCalculate, m.ProrateStartCoveredCopies, m.EndCoveredCopies,
+        ISNULL(m.ProrateEndAutoCalculate, 0) AS ProrateEndAutoCalculate, m.ProrateEndCoveredCopies, 0 AS UnearnedBalance,
+        ISNULL(m.BilledCoveredCopiesBalance, 0) AS BilledCoveredCopiesBalance,
+        ISNULL(m.BilledCoveredCopiesBalanceAdjustment, 0) AS BilledCoveredCopiesBalanceAdjustment, 0 AS UnearnedCoveredCopiesBalance,
+        ISNULL(m.StartCoveredCopiesHasBeenSet, 0) AS StartCoveredCopiesHasBeenSet, ISNULL(m.EndCoveredCopiesHasBeenSet, 0) AS EndCoveredCopiesHasBeenSet,
+        ISNULL(mm.SequentialMeter, 0) AS SequentialMeter, m.Active,
+        (SELECT COUNT(*) FROM SCContractMeterGroups g WHERE g.ContractID = @vi_ContractID AND g.ContractMeterGroupID <= m.ContractMeterGroupID)
+            AS ContractMeterGroupIndex,
+        (SELECT COUNT(*) FROM SCContractDetails d WHERE d.ContractID = @vi_ContractID AND d.ContractDetailID <= m.ContractDetailID) AS ContractDetailIndex
+    FROM SCContractDetailMeters m
+        INNER JOIN SCContractMeterGroups mg ON mg.ContractMeterGroupID = m.ContractMeterGroupID
+        LEFT JOIN MTMeters mm ON mm.MeterID = m.MeterID
+        LEFT JOIN MTMeterTypes mt ON mt.MeterTypeID = mm.MeterTypeID
+    WHERE mg.ContractID = @vi_ContractID
+    ORDER BY m.ContractMeterGroupID, m.ContractDetailID;
+    SELECT d.ContractDetailID, d.EquipmentID, mm.MeterID, mt.MeterType, ISNULL(cm.ExpectedMonthlyVolume, 0) AS ExpectedMonthlyVolume,
+        ISNULL(mm.TargetMonthlyVolume, 0) AS TargetMonthlyVolume, cm.ActualMonthlyVolume, ISNULL(mm.SequentialMeter, 0) AS SequentialMeter,
+        ISNULL(cm.Active, mm.Active) AS Active,
+        (SELECT COUNT(*) FROM SCContractDetails d2 WHERE d2.ContractID = @vi_ContractID AND d2.ContractDetailID <= d.ContractDetailID) AS ContractDetailIndex
+    FROM SCContractDetails d
+        INNER JOIN MTMeters mm ON mm.EquipmentID = d.EquipmentID
+        LEFT JOIN MTMeterTypes mt ON mt.MeterTypeID = mm.MeterTypeID
+        LEFT JOIN SCContractDetailMeters cm ON cm.ContractDetailID = d.ContractDetailID AND cm.MeterID = mm.MeterID
+    WHERE d.ContractID = @vi_ContractID
+    ORDER BY d.ContractDetailID, mm.MeterID;
+    SELECT m.*, cc.MiscChargeCode, b.BranchName, b.BranchNumber, dv.DivisionName, dv.DivisionNumber
+    FROM SCContractMiscCharges m
+        LEFT JOIN SCContractMiscChargeCodes cc ON cc.MiscChargeCodeID = m.ChargeCodeID
+        LEFT JOIN GLBranches b ON b.BranchID = m.BranchID
+        LEFT JOIN GLDivisions dv ON dv.DivisionID = m.DivisionID
+    WHERE m.ContractID = @vi_ContractID;
+    SELECT * FROM SCContractOverageMinimums WHERE ContractID = @vi_ContractID;
+    SELECT * FROM SCContractOverageMinimumDetails WHERE ContractID = @vi_ContractID ORDER BY DetailID;
+    SELECT * FROM SCContractOverageMinimumMeterGroups WHERE ContractID = @vi_ContractID ORDER BY DetailID, MeterGroupID;
 END
 GO
 CREATE PROCEDURE SC_GetContractsForCustomer @vd_Date datetime, @vi_EquipmentID int = NULL, @vi_ItemID int = NULL, @vi_ContractID int = NULL,

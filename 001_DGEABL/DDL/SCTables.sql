@@ -1769,8 +1769,33 @@ CREATE TABLE SCContractMiscChargeCodes (
 );
 GO
 CREATE TABLE SCContractMiscCharges (
+    MiscChargeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ContractID int NULL,
-    MiscChargeID int NULL
+    ChargeCodeID int NULL,
+    Description varchar(255) NULL,
+    Quantity float NULL DEFAULT (0),
+    Rate float NULL DEFAULT (0),
+    BranchID int NULL,
+    DivisionID int NULL,
+    BalanceSheetGroupID int NULL,
+    TaxCodeID int NULL,
+    TaxExemptCodeID int NULL,
+    Taxable bit NULL DEFAULT (0),
+    OverrideTaxable bit NULL DEFAULT (0),
+    BillingEnabled bit NULL DEFAULT (0),
+    BillWithID int NULL,
+    BillFrequencyID int NULL,
+    BillStartDate datetime NULL,
+    BillEndDate datetime NULL,
+    BilledThruDate datetime NULL,
+    Notes varchar(max) NULL,
+    Method int NULL DEFAULT (0),
+    PercentMinimumAmount money NULL DEFAULT (0),
+    PercentMaximumAmount money NULL DEFAULT (0),
+    CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCContractNotes (
@@ -2023,7 +2048,7 @@ CREATE TABLE SCContracts (
     UnearnedLeaseBalance money NULL DEFAULT (0),
     UnearnedInterestBalance money NULL DEFAULT (0),
     UnearnedLeasePostTermBalance money NULL DEFAULT (0),
-    DBFileHeaderID int NULL,
+    DBFileHeaderID int NULL DEFAULT (1),
     ServiceHourCodeID int NULL,
     UseContractMinimum bit NULL DEFAULT (0),
     IsCustomDistributionCode bit NULL DEFAULT (0),
