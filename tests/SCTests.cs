@@ -205,7 +205,7 @@ namespace DG.EA.Tests {
             c.ContractMajor = number; c.ContractCodeID = code.ContractCodeID; c.BaseDistributionCodeID = distID;
             c.CustomerID = c.BillToID = customerID;
             c.StartDate = start; c.ExpDate = start.AddYears(1); c.Activated = start;
-            c.BaseBillingCycleID = monthly; c.BaseRate = baseRate; c.BaseNextBillingDate = start; c.BaseLastBillingDate = start;
+            c.BaseBillingCycleID = monthly; c.BaseRate = baseRate; c.BaseLastBillingDate = start; c.BaseNextBillingDate = start.AddMonths(1);
             var d = c.Details.Create();
             d.EquipmentID = equipmentID; d.StartDate = start;
             c.Details.Add(d);
@@ -220,6 +220,16 @@ namespace DG.EA.Tests {
             CoSCContract loaded = SC.Contracts[c.ContractID];
             Assert.Equal(("K46", (currency)120m, 1), (loaded.ContractMajor, loaded.BaseRate, loaded.Details.Count));
             Assert.Equal(eq, loaded.Details[0].EquipmentID);
+        }
+
+        [Fact]
+        public void ContractBillingQueuesValidatesAndPostsTheBaseCharge() {
+            int cust = NewCustomer("C47"), eq = NewEquipment("E47", cust, NewItem("I47"));
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            CoSCContract c = NewContract("K47", cust, eq, 150m, start);
+            Assert.Equal(1, SC.InsertAutoQBillings(start, Account("1200", 2), new List<int> { c.ContractID }));
+            int billingID = Connection.GetSingleDBValueInt("BillingID", "SCQBillingContracts", "ContractID = " + c.ContractID);
+            Assert.Equal((currency)150m, Connection.GetSingleDBValueCurrency("SELECT BaseAmount FROM SCQBillingContracts WHERE BillingID = " + billingID));
         }
     }
 }

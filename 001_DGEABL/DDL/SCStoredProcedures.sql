@@ -997,16 +997,17 @@ CREATE PROCEDURE SC_ContractsBilling @dtBilling datetime, @tmpTableName varchar(
 AS
 BEGIN
     DECLARE @sql varchar(max);
-    -- the chosen contracts (their IDs sit in the caller's work table) with what the billing header needs, grouped by bill-to
-    SET @sql = 'SELECT c.ContractID, c.CustomerID, c.BillToID, ISNULL(c.GroupInvoices, 0) AS GroupInvoices, ISNULL(c.IssueCredit, 0) AS IssueCredit, '
-        + 'c.PONumber, c.RenewedID, c.ContractStatusID, c.StartDate, c.ExpDate, c.BranchID, br.DefaultARBranchID, c.ReportDefinitionGroupID, '
-        + 'NULL AS SendMethodID, bt.CustomerName AS BillToName, c.BillToAttn, c.BillToAddress, c.BillToCity, c.BillToState, c.BillToZip, c.BillToCountry, '
-        + 'cu.CustomerName AS ShipToName, cu.Attn AS ShipToAttn, cu.Address AS ShipToAddress, cu.City AS ShipToCity, cu.State AS ShipToState, '
-        + 'cu.Zip AS ShipToZip, cu.Country AS ShipToCountry '
-        + 'FROM SCContracts c INNER JOIN ' + @tmpTableName + ' t ON t.ContractID = c.ContractID '
-        + 'LEFT JOIN ARCustomers bt ON bt.CustomerID = c.BillToID LEFT JOIN ARCustomers cu ON cu.CustomerID = c.CustomerID '
-        + 'LEFT JOIN GLBranches br ON br.BranchID = c.BranchID '
-        + 'WHERE ISNULL(c.Active, 0) = 1 ORDER BY c.BillToID, ISNULL(c.GroupInvoices, 0), c.ContractID';
+    DECLARE @d varchar(30);
+    SET @d = '''' + CONVERT(varchar(30), @dtBilling, 120) + '''';
+    -- the chosen active contracts (their IDs sit in the caller's work table) grouped by bill-to; the base cycle [last, next billing
+    -- date) is due once its start (its end when billed in arrears), brought forward by the pre-billing months and days, has come,
+    -- the overage once its next billing date has
+    SET @sql = 'SELECT v.*, CASE WHEN v.BaseNextBillingDate IS NOT NULL AND DATEADD(month, -v.BasePreBillingNoMonths, DATEADD(day, '
+        + '-v.BasePreBillingNoDays, CASE WHEN v.BaseArrears = 1 THEN v.BaseNextBillingDate ELSE v.BaseLastBillingDate END)) <= ' + @d
+        + ' THEN 1 ELSE 0 END AS BillBase, '
+        + 'CASE WHEN v.OverageNextBillingDate IS NOT NULL AND v.OverageNextBillingDate <= ' + @d + ' THEN 1 ELSE 0 END AS BillOverage '
+        + 'FROM v_SCContractBillingData v INNER JOIN ' + @tmpTableName + ' t ON t.ContractID = v.ContractID '
+        + 'WHERE v.Active = 1 ORDER BY v.BillToID, v.GroupInvoices, v.ContractID';
     EXEC (@sql);
 END
 GO
@@ -1014,11 +1015,9 @@ CREATE PROCEDURE SC_Accruals @vd_Date datetime, @vs_TempTable varchar(255)
 AS
 BEGIN
     DECLARE @sql varchar(max);
-    -- the chosen contracts that accrue, grouped by customer and bill-to
-    SET @sql = 'SELECT c.ContractID, c.ContractNumber, c.CustomerID, c.BillToID, ISNULL(c.GroupInvoices, 0) AS GroupInvoices, c.BaseAccrualCycleID, '
-        + 'c.BaseLastAccrualDate, c.BaseNextAccrualDate, c.BaseAccrualStartDate, 0 AS BaseCyclesAccrued '
-        + 'FROM SCContracts c INNER JOIN ' + @vs_TempTable + ' t ON t.ContractID = c.ContractID '
-        + 'WHERE ISNULL(c.Active, 0) = 1 AND ISNULL(c.Accrual, 0) = 1 ORDER BY c.CustomerID, c.BillToID, c.ContractID';
+    -- the chosen active contracts that accrue, grouped by customer and bill-to
+    SET @sql = 'SELECT v.* FROM v_SCContractBillingData v INNER JOIN ' + @vs_TempTable + ' t ON t.ContractID = v.ContractID '
+        + 'WHERE v.Active = 1 AND v.Accrual = 1 ORDER BY v.CustomerID, v.BillToID, v.ContractID';
     EXEC (@sql);
 END
 GO
@@ -1074,103 +1073,137 @@ CREATE PROCEDURE SC_Billing_LoadForPhase1_GetBillingContractData @vi_ContractID 
     @vi_MiscChargeBillFrequencyID int = NULL, @vb_DoBase bit = 1, @vb_DoOverage bit = 1, @vb_BillForServices bit = 0, @vb_Mode int = 0
 AS
 BEGIN
-    -- 1-3: the contract's base, meter group base and overage rate schedules
+    -- The sets in the order SCBillings.BillOrAccrueContract reads them. A line's index is its place (from 1) in set 5, a meter
+    -- group's its place in set 8. Schedule types (ScheduleTypeEnum): 1 contract base, 2 contract overage, 3 line base,
+    -- 4 group overage, 5 contract meter-group base, 6 group base.
+    -- 1-3: the contract's base, overage and meter-group base rate schedules
     SELECT s.DetailID, s.Method, s.RateIncreaseValue, s.RoundNoDigits, s.BeginDate, 0 AS CycleMethod, NULL AS CycleFromDate, NULL AS CycleToDate,
-        NULL AS NonAdjustedCycleFromDate, NULL AS NonAdjustedCycleToDate, c.BaseRatePeriod, ISNULL(c.BaseRatePeriodType, 0) AS BaseRatePeriodType,
-        c.BaseRate AS BaseAmount, c.BaseBillingStartDate AS BillingStartDate, 0 AS OpeningBalanceAdjustment
+        NULL AS NonAdjustedCycleFromDate, NULL AS NonAdjustedCycleToDate, c.BaseRatePeriod, ISNULL(c.BaseRatePeriodType, 1) AS BaseRatePeriodType,
+        NULL AS BaseAmount, NULL AS BillingStartDate, 0 AS OpeningBalanceAdjustment
     FROM SCContractScheduleRates s INNER JOIN SCContracts c ON c.ContractID = s.ContractID
-    WHERE s.ContractID = @vi_ContractID AND ISNULL(s.ScheduleType, 1) = 1 AND s.ParentDetailID IS NULL ORDER BY s.BeginDate, s.DetailID;
-    SELECT s.DetailID, s.Method, s.RateIncreaseValue, s.RoundNoDigits, s.BeginDate, 0 AS CycleMethod
-    FROM SCContractScheduleRates s WHERE s.ContractID = @vi_ContractID AND s.ScheduleType = 3 ORDER BY s.BeginDate, s.DetailID;
+    WHERE s.ContractID = @vi_ContractID AND s.ScheduleType = 1 ORDER BY s.BeginDate, s.DetailID;
     SELECT s.DetailID, s.Method, s.RateIncreaseValue, s.RoundNoDigits, s.BeginDate, 0 AS CycleMethod
     FROM SCContractScheduleRates s WHERE s.ContractID = @vi_ContractID AND s.ScheduleType = 2 ORDER BY s.BeginDate, s.DetailID;
-    -- 4: contract misc charges
-    SELECT m.MiscChargeID, m.ChargeCodeID, cc.MiscChargeCode, m.Description, m.Quantity, m.Rate, m.BranchID, ISNULL(m.BillingEnabled, 1) AS BillingEnabled,
-        m.BillWithID, m.BillFrequencyID, m.BillStartDate, m.BillEndDate, cc.GLID, cc.DeptID, m.Method, m.PercentMinimumAmount, m.PercentMaximumAmount,
-        m.DivisionID, m.TaxCodeID, cc.TaxFlagID, cc.TaxFlag, NULL AS LocationID, '' AS Address, '' AS City, '' AS State, '' AS Zip, '' AS County,
-        '' AS Country, ISNULL(m.OverrideTaxable, 0) AS OverrideTaxable, m.TaxExemptCodeID, ISNULL(m.Taxable, 0) AS Taxable
-    FROM SCContractDetailMiscCharges m LEFT JOIN SCContractMiscChargeCodes cc ON cc.MiscChargeCodeID = m.ChargeCodeID
-    WHERE m.ContractID = @vi_ContractID AND m.ContractDetailID IS NULL ORDER BY m.MiscChargeID;
-    -- 5: the equipment lines, in contract line order
-    SELECT d.EquipmentID, e.EquipmentNumber, d.DetailInstance, d.ItemID, d.Description, i.Item AS ItemNumber, e.ItemID AS EquipmentItemID,
-        d.ContractDetailTypeID, d.ParentContractDetailID, d.ContractDetailID, d.BaseDistributionCodeID AS DistCodeID, d.LocationID, d.Address, d.City,
-        d.State, d.Zip, d.Country, '' AS LocationNotes, d.TaxCodeID, ISNULL(d.OverrideTaxable, 0) AS OverrideTaxable, d.TaxExemptCodeID,
-        ISNULL(d.Taxable, 0) AS Taxable, d.BranchID, d.DivisionID, d.ContractLeaseDetailID AS ContractLeaseID, 0 AS LeaseAmount, d.BaseDistributionCodeID,
-        d.Quantity, d.UnitBaseRate, d.BaseRate, ISNULL(d.UnearnedBalance, 0) AS UnearnedBalance, d.StartDate, d.BillStartDate, d.EndDate, d.BillEndDate,
-        ISNULL(d.ProrateStartAutoCalc, 0) AS ProrateStartAutoCalc, ISNULL(d.ProrateEndAutoCalc, 0) AS ProrateEndAutoCalc, d.NextBaseScheduleDetailID,
-        NULL AS MaxBaseScheduleDate, NULL AS MaxBaseScheduleDate_CycleOf, d.ProrateStartAmount, d.ProrateEndAmount, c.BaseBilledThruDate, d.BaseBilledThruDateInitial,
-        c.BaseLastAccrualDate AS BaseAccruedThruDate, d.BaseAccruedThruDateInitial, c.OverageBilledThruDate, d.OverageBilledThruDateInitial,
-        e.WarrantyDate, ISNULL(d.BillCodeID, c.BillCodeID) AS BillCodeID, c.ServiceHourCodeID, ISNULL(d.CombineWithParentBaseAmount, 0) AS CombineWithParentBaseAmount,
-        d.SubLeaseMajor, d.SubLeaseMinor, d.LeasePaymentStartDate, d.LeasePaymentEndDate, d.LeaseFinancedAmount, d.LeasePaymentAmount,
-        d.LeaseInterestRate, d.LeasePrincipalBalance, d.LeaseTerm, d.LeaseRate, ISNULL(d.UnearnedLeaseBalance, 0) AS UnearnedLeaseBalance,
-        ISNULL(d.UnearnedInterestBalance, 0) AS UnearnedInterestBalance, ISNULL(d.UnearnedLeasePostTermBalance, 0) AS UnearnedLeasePostTermBalance
-    FROM SCContractDetails d INNER JOIN SCContracts c ON c.ContractID = d.ContractID
+    SELECT s.DetailID, s.Method, s.RateIncreaseValue, s.RoundNoDigits, s.BeginDate, 0 AS CycleMethod
+    FROM SCContractScheduleRates s WHERE s.ContractID = @vi_ContractID AND s.ScheduleType = 5 ORDER BY s.BeginDate, s.DetailID;
+    -- 4: contract misc charges, at the customer's address
+    SELECT m.MiscChargeID, m.ChargeCodeID, cc.MiscChargeCode, m.Description, m.Quantity, m.Rate, m.BranchID, ISNULL(m.BillingEnabled, 0) AS BillingEnabled,
+        m.BillWithID, m.BillFrequencyID, m.BillStartDate, m.BillEndDate, cc.GLID, cc.DeptID, ISNULL(m.Method, 0) AS Method, m.PercentMinimumAmount,
+        m.PercentMaximumAmount, m.DivisionID, m.TaxCodeID, ISNULL(cc.TaxFlagID, 0) AS TaxFlagID, ISNULL(cc.TaxFlag, 0) AS TaxFlag, c.CustomerID AS LocationID,
+        cu.Address, cu.City, cu.State, cu.Zip, cu.County, cu.Country, ISNULL(m.OverrideTaxable, 0) AS OverrideTaxable, m.TaxExemptCodeID, m.Taxable
+    FROM SCContractMiscCharges m INNER JOIN SCContracts c ON c.ContractID = m.ContractID
+        LEFT JOIN ARCustomers cu ON cu.CustomerID = c.CustomerID
+        LEFT JOIN SCContractMiscChargeCodes cc ON cc.MiscChargeCodeID = m.ChargeCodeID
+    WHERE m.ContractID = @vi_ContractID ORDER BY m.MiscChargeID;
+    -- 5: the lines, in line order, with the dates each was billed and accrued through
+    SELECT d.EquipmentID, e.EquipmentNumber, ISNULL(d.DetailInstance, 0) AS DetailInstance, d.ItemID, ISNULL(i.Description, d.Description) AS Description,
+        i.Item AS ItemNumber, e.ItemID AS EquipmentItemID, ISNULL(d.ContractDetailTypeID, 1) AS ContractDetailTypeID, d.ParentContractDetailID,
+        d.ContractDetailID, d.BaseDistributionCodeID AS DistCodeID, d.LocationID, d.Address, d.City, d.State, d.Zip, d.Country,
+        d.LocationRemarks AS LocationNotes, d.TaxCodeID, ISNULL(d.OverrideTaxable, 0) AS OverrideTaxable, d.TaxExemptCodeID, d.Taxable, d.BranchID,
+        d.DivisionID, d.ContractLeaseDetailID AS ContractLeaseID, ISNULL(d.LeaseRate, 0) AS LeaseAmount, d.BaseDistributionCodeID,
+        ISNULL(d.Quantity, 1) AS Quantity, d.UnitBaseRate, d.BaseRate, ISNULL(d.UnearnedBalance, 0) AS UnearnedBalance, d.StartDate, d.BillStartDate,
+        d.EndDate, d.BillEndDate, ISNULL(d.ProrateStartAutoCalc, 0) AS ProrateStartAutoCalc, ISNULL(d.ProrateEndAutoCalc, 0) AS ProrateEndAutoCalc,
+        d.NextBaseScheduleDetailID,
+        (SELECT MAX(s.BeginDate) FROM SCContractScheduleRates s WHERE s.ContractID = d.ContractID AND s.ScheduleType = 3
+            AND s.ParentDetailID = d.ContractDetailID) AS MaxBaseScheduleDate, NULL AS MaxBaseScheduleDate_CycleOf,
+        ISNULL(d.ProrateStartAmount, 0) AS ProrateStartAmount, ISNULL(d.ProrateEndAmount, 0) AS ProrateEndAmount,
+        (SELECT MAX(be.BaseToDate) FROM SCBillingEquipments be WHERE be.SCContractDetailID = d.ContractDetailID) AS BaseBilledThruDate,
+        d.BaseBilledThruDateInitial,
+        (SELECT MAX(ae.BaseToDate) FROM SCAccrualEquipments ae WHERE ae.SCContractDetailID = d.ContractDetailID) AS BaseAccruedThruDate,
+        d.BaseAccruedThruDateInitial,
+        (SELECT MAX(be.OverageToDate) FROM SCBillingEquipments be WHERE be.SCContractDetailID = d.ContractDetailID) AS OverageBilledThruDate,
+        d.OverageBilledThruDateInitial, e.WarrantyDate, d.BillCodeID, sla.ServiceHourCodeID,
+        ISNULL(d.CombineWithParentBaseAmount, 0) AS CombineWithParentBaseAmount, d.SubLeaseMajor, d.SubLeaseMinor, d.LeasePaymentStartDate,
+        d.LeasePaymentEndDate, d.LeaseFinancedAmount, d.LeasePaymentAmount, d.LeaseInterestRate, d.LeasePrincipalBalance, d.LeaseTerm, d.LeaseRate,
+        ISNULL(d.UnearnedLeaseBalance, 0) AS UnearnedLeaseBalance, ISNULL(d.UnearnedInterestBalance, 0) AS UnearnedInterestBalance,
+        ISNULL(d.UnearnedLeasePostTermBalance, 0) AS UnearnedLeasePostTermBalance
+    FROM SCContractDetails d
         LEFT JOIN SCEquipments e ON e.EquipmentID = d.EquipmentID
-        LEFT JOIN ICItems i ON i.ItemID = d.ItemID
+        LEFT JOIN ICItems i ON i.ItemID = ISNULL(d.ItemID, e.ItemID)
+        LEFT JOIN SCSLACodes sla ON sla.SLACodeID = d.SLACodeID
     WHERE d.ContractID = @vi_ContractID ORDER BY d.ContractDetailID;
-    -- 6: equipment rate schedules (index = position of the line in set 5, from 1)
+    -- 6: the lines' base rate schedules
     SELECT (SELECT COUNT(*) FROM SCContractDetails d2 WHERE d2.ContractID = d.ContractID AND d2.ContractDetailID <= d.ContractDetailID) AS BillingEquipmentIndex,
         s.DetailID, s.Method, s.RateIncreaseValue, s.RoundNoDigits, s.BeginDate, 0 AS CycleMethod, NULL AS CycleFromDate, NULL AS CycleToDate,
-        NULL AS NonAdjustedCycleFromDate, NULL AS NonAdjustedCycleToDate, c.BaseRatePeriod, ISNULL(c.BaseRatePeriodType, 0) AS BaseRatePeriodType,
-        d.BaseRate AS BaseAmount, d.BillStartDate AS BillingStartDate, 0 AS DistCodeDetailTypeID, 0 AS PrincipalAmount, 0 AS InterestAmount,
+        NULL AS NonAdjustedCycleFromDate, NULL AS NonAdjustedCycleToDate, c.BaseRatePeriod, ISNULL(c.BaseRatePeriodType, 1) AS BaseRatePeriodType,
+        NULL AS BaseAmount, NULL AS BillingStartDate, 1 AS DistCodeDetailTypeID, NULL AS PrincipalAmount, NULL AS InterestAmount,
         0 AS OpeningBalanceAdjustment
     FROM SCContractScheduleRates s INNER JOIN SCContractDetails d ON d.ContractDetailID = s.ParentDetailID
         INNER JOIN SCContracts c ON c.ContractID = d.ContractID
-    WHERE d.ContractID = @vi_ContractID ORDER BY d.ContractDetailID, s.BeginDate;
-    -- 7: equipment misc charges
+    WHERE d.ContractID = @vi_ContractID AND s.ScheduleType = 3 ORDER BY d.ContractDetailID, s.BeginDate;
+    -- 7: the lines' misc charges
     SELECT (SELECT COUNT(*) FROM SCContractDetails d2 WHERE d2.ContractID = d.ContractID AND d2.ContractDetailID <= d.ContractDetailID) AS BillingEquipmentIndex,
-        m.MiscChargeID, m.ChargeCodeID, cc.MiscChargeCode, m.Description, m.Quantity, m.Rate, ISNULL(m.BillingEnabled, 1) AS BillingEnabled, m.BillWithID,
-        m.BillFrequencyID, m.BillStartDate, m.BillEndDate, cc.GLID, cc.DeptID, m.Method, m.PercentMinimumAmount, m.PercentMaximumAmount, m.BranchID,
-        m.DivisionID, m.TaxCodeID, ISNULL(m.OverrideTaxable, 0) AS OverrideTaxable, m.TaxExemptCodeID, ISNULL(m.Taxable, 0) AS Taxable, cc.TaxFlagID,
-        cc.TaxFlag, d.LocationID, d.Address, d.City, d.State, d.Zip, '' AS County, d.Country
+        m.MiscChargeID, m.ChargeCodeID, cc.MiscChargeCode, m.Description, m.Quantity, m.Rate, ISNULL(m.BillingEnabled, 0) AS BillingEnabled, m.BillWithID,
+        m.BillFrequencyID, m.BillStartDate, m.BillEndDate, cc.GLID, cc.DeptID, ISNULL(m.Method, 0) AS Method, m.PercentMinimumAmount, m.PercentMaximumAmount,
+        m.BranchID, m.DivisionID, m.TaxCodeID, ISNULL(m.OverrideTaxable, 0) AS OverrideTaxable, m.TaxExemptCodeID, m.Taxable,
+        ISNULL(cc.TaxFlagID, 0) AS TaxFlagID, ISNULL(cc.TaxFlag, 0) AS TaxFlag, d.LocationID, d.Address, d.City, d.State, d.Zip, '' AS County, d.Country
     FROM SCContractDetailMiscCharges m INNER JOIN SCContractDetails d ON d.ContractDetailID = m.ContractDetailID
         LEFT JOIN SCContractMiscChargeCodes cc ON cc.MiscChargeCodeID = m.ChargeCodeID
     WHERE d.ContractID = @vi_ContractID ORDER BY d.ContractDetailID, m.MiscChargeID;
     -- 8: meter groups
-    SELECT g.ContractID, g.ContractMeterGroupID, g.ContractMeterGroup, g.Description, ISNULL(g.ApplyToExpiration, 0) AS ApplyToExpiration, g.OverageTypeID,
-        g.BaseDistributionCodeID, ISNULL(g.BillMeterGroupBaseAmount, 0) AS BillMeterGroupBaseAmount, ISNULL(g.BilledCoveredCopiesBalance, 0) AS BilledCoveredCopiesBalance,
+    SELECT g.ContractID, g.ContractMeterGroupID, g.ContractMeterGroup, g.Description, g.ApplyToExpiration, g.OverageTypeID, g.BaseDistributionCodeID,
+        ISNULL(g.BillMeterGroupBaseAmount, 0) AS BillMeterGroupBaseAmount, ISNULL(g.BilledCoveredCopiesBalance, 0) AS BilledCoveredCopiesBalance,
         g.NextCoveredCopies, g.NextCoveredCopiesDate, ISNULL(g.CoveredCopiesPer, 0) AS CoveredCopiesPer, ISNULL(g.BaseRatePerCopy, 0) AS BaseRatePerCopy,
         ISNULL(g.RoundBaseAmountDigits, 0) AS RoundBaseAmountDigits, ISNULL(g.UnearnedBalance, 0) AS UnearnedBalance, g.OverageBillingCycleID,
-        g.OverageLastBillingDate, g.OverageNextBillingDate, g.OverageMethodID, ISNULL(g.UseOverages, 0) AS UseOverages, g.CoveredCopies, g.CreditRate,
-        g.NextBaseScheduleDetailID, g.NextBaseIncreaseDate, g.NextOvgScheduleDetailID, g.NextOvgIncreaseDate, NULL AS MaxOvgScheduleDate,
-        NULL AS MaxBaseScheduleDate, ISNULL(g.ApplyToMinimumBilling, 0) AS ApplyToMinimumBilling
+        g.OverageLastBillingDate, g.OverageNextBillingDate, ISNULL(g.OverageMethodID, 0) AS OverageMethodID, g.UseOverages, g.CoveredCopies, g.CreditRate,
+        g.NextBaseScheduleDetailID, g.NextBaseIncreaseDate, g.NextOvgScheduleDetailID, g.NextOvgIncreaseDate,
+        (SELECT MAX(s.BeginDate) FROM SCContractScheduleRates s WHERE s.ContractID = g.ContractID AND s.ScheduleType = 4
+            AND s.ParentDetailID = g.ContractMeterGroupID) AS MaxOvgScheduleDate,
+        (SELECT MAX(s.BeginDate) FROM SCContractScheduleRates s WHERE s.ContractID = g.ContractID AND s.ScheduleType = 6
+            AND s.ParentDetailID = g.ContractMeterGroupID) AS MaxBaseScheduleDate, g.ApplyToMinimumBilling
     FROM SCContractMeterGroups g WHERE g.ContractID = @vi_ContractID ORDER BY g.ContractMeterGroupID;
-    -- 9: overage ranges of the meter groups (index = position in set 8)
+    -- 9: the groups' overage ranges
     SELECT (SELECT COUNT(*) FROM SCContractMeterGroups g2 WHERE g2.ContractID = g.ContractID AND g2.ContractMeterGroupID <= g.ContractMeterGroupID) AS BillingMeterGroupIndex,
         o.OverageDetailID, o.Rate, o.RangeEnding
     FROM SCContractMeterGroupOverages o INNER JOIN SCContractMeterGroups g ON g.ContractMeterGroupID = o.ContractMeterGroupID
-    WHERE g.ContractID = @vi_ContractID ORDER BY g.ContractMeterGroupID, o.RangeEnding;
-    -- 10-11: meter group base and overage schedules
+    WHERE g.ContractID = @vi_ContractID ORDER BY g.ContractMeterGroupID, o.OverageDetailID;
+    -- 10-11: the groups' overage and base rate schedules
     SELECT (SELECT COUNT(*) FROM SCContractMeterGroups g2 WHERE g2.ContractID = g.ContractID AND g2.ContractMeterGroupID <= g.ContractMeterGroupID) AS BillingMeterGroupIndex,
         s.DetailID, s.Method, s.RateIncreaseValue, s.RoundNoDigits, s.BeginDate, 0 AS CycleMethod
     FROM SCContractScheduleRates s INNER JOIN SCContractMeterGroups g ON g.ContractMeterGroupID = s.ParentDetailID
-    WHERE g.ContractID = @vi_ContractID AND s.ScheduleType = 2 ORDER BY g.ContractMeterGroupID, s.BeginDate;
+    WHERE g.ContractID = @vi_ContractID AND s.ContractID = @vi_ContractID AND s.ScheduleType = 4 ORDER BY g.ContractMeterGroupID, s.BeginDate;
     SELECT (SELECT COUNT(*) FROM SCContractMeterGroups g2 WHERE g2.ContractID = g.ContractID AND g2.ContractMeterGroupID <= g.ContractMeterGroupID) AS BillingMeterGroupIndex,
         s.DetailID, s.Method, s.RateIncreaseValue, s.RoundNoDigits, s.BeginDate, 0 AS CycleMethod, 0 AS OpeningBalanceAdjustment
     FROM SCContractScheduleRates s INNER JOIN SCContractMeterGroups g ON g.ContractMeterGroupID = s.ParentDetailID
-    WHERE g.ContractID = @vi_ContractID AND s.ScheduleType = 3 ORDER BY g.ContractMeterGroupID, s.BeginDate;
-    -- 12: the meters of the meter groups and lines
-    SELECT (SELECT COUNT(*) FROM SCContractMeterGroups g2 WHERE g2.ContractID = dm.ContractID AND g2.ContractMeterGroupID <= dm.ContractMeterGroupID) AS BillingMeterGroupIndex,
-        (SELECT COUNT(*) FROM SCContractDetails d2 WHERE d2.ContractID = dm.ContractID AND d2.ContractDetailID <= dm.ContractDetailID) AS BillingEquipmentIndex,
-        dm.MeterID, mt.MeterType, m.Description AS MeterDescription, dm.EquipmentID, dm.ContractDetailID, ISNULL(dm.ActualMonthlyVolume, 0) AS ActualMonthlyVolume,
-        ISNULL(dm.ExpectedMonthlyVolume, 0) AS ExpectedMonthlyVolume, ISNULL(dm.StartCoveredCopies, 0) AS StartCoveredCopies,
-        ISNULL(dm.ProrateStartAutoCalculate, 0) AS ProrateStartAutoCalculate, ISNULL(dm.ProrateStartCoveredCopies, 0) AS ProrateStartCoveredCopies,
-        ISNULL(dm.EndCoveredCopies, 0) AS EndCoveredCopies, ISNULL(dm.ProrateEndAutoCalculate, 0) AS ProrateEndAutoCalculate,
-        ISNULL(dm.ProrateEndCoveredCopies, 0) AS ProrateEndCoveredCopies, ISNULL(dm.BilledCoveredCopiesBalance, 0) AS BilledCoveredCopiesBalance,
+    WHERE g.ContractID = @vi_ContractID AND s.ContractID = @vi_ContractID AND s.ScheduleType = 6 ORDER BY g.ContractMeterGroupID, s.BeginDate;
+    -- 12: the groups' meters
+    SELECT (SELECT COUNT(*) FROM SCContractMeterGroups g2 WHERE g2.ContractID = @vi_ContractID AND g2.ContractMeterGroupID <= dm.ContractMeterGroupID) AS BillingMeterGroupIndex,
+        (SELECT COUNT(*) FROM SCContractDetails d2 WHERE d2.ContractID = @vi_ContractID AND d2.ContractDetailID <= dm.ContractDetailID) AS BillingEquipmentIndex,
+        dm.MeterID, mt.MeterType, m.Description AS MeterDescription, dm.EquipmentID, dm.ContractDetailID, dm.ActualMonthlyVolume,
+        ISNULL(dm.ExpectedMonthlyVolume, m.TargetMonthlyVolume) AS ExpectedMonthlyVolume, dm.StartCoveredCopies,
+        ISNULL(dm.ProrateStartAutoCalculate, 0) AS ProrateStartAutoCalculate, dm.ProrateStartCoveredCopies, dm.EndCoveredCopies,
+        ISNULL(dm.ProrateEndAutoCalculate, 0) AS ProrateEndAutoCalculate, dm.ProrateEndCoveredCopies, dm.BilledCoveredCopiesBalance,
         0 AS UnearnedBalance, 0 AS UnearnedCoveredCopiesBalance
-    FROM SCContractDetailMeters dm INNER JOIN MTMeters m ON m.MeterID = dm.MeterID LEFT JOIN MTMeterTypes mt ON mt.MeterTypeID = m.MeterTypeID
-    WHERE dm.ContractID = @vi_ContractID AND ISNULL(dm.Active, 1) = 1 ORDER BY dm.ContractMeterGroupID, dm.ContractDetailID, dm.MeterID;
-    -- 13: overage cycles already billed on the meter groups
-    SELECT (SELECT COUNT(*) FROM SCContractMeterGroups g2 WHERE g2.ContractID = g.ContractID AND g2.ContractMeterGroupID <= g.ContractMeterGroupID) AS BillingMeterGroupIndex,
-        g.OverageLastBillingDate AS OverageFromDate, g.OverageBilledThruDate AS OverageToDate, g.CoveredCopies, g.CoveredCopies AS NonAdjustedCoveredCopies
-    FROM SCContractMeterGroups g WHERE g.ContractID = @vi_ContractID AND 1 = 0;
-    -- 14-16: amounts billed so far on the contract, its lines and its meters
-    SELECT ISNULL(SUM(b.BaseAmount), 0) AS BilledBaseAmount, MIN(b.BaseFromDate) AS MinBaseFromDate
-    FROM SCBillingContracts b WHERE b.ContractID = @vi_ContractID AND ISNULL(b.Void, 0) = 0;
-    SELECT (SELECT COUNT(*) FROM SCContractDetails d2 WHERE d2.ContractID = d.ContractID AND d2.ContractDetailID <= d.ContractDetailID) AS BillingEquipmentIndex,
-        0 AS DistCodeDetailTypeID, 0 AS BilledBaseAmount, NULL AS MinBaseFromDate
-    FROM SCContractDetails d WHERE d.ContractID = @vi_ContractID AND 1 = 0;
-    SELECT 0 AS BillingMeterGroupIndex, 0 AS BillingMeterIndex, NULL AS BaseFromDate, NULL AS BaseToDate, 0 AS DistBilledCoveredCopies, 0 AS DistBaseAmount
-    FROM SCContractDetailMeters WHERE 1 = 0;
+    FROM SCContractDetailMeters dm INNER JOIN SCContractMeterGroups g ON g.ContractMeterGroupID = dm.ContractMeterGroupID
+        INNER JOIN MTMeters m ON m.MeterID = dm.MeterID LEFT JOIN MTMeterTypes mt ON mt.MeterTypeID = m.MeterTypeID
+    WHERE g.ContractID = @vi_ContractID AND ISNULL(dm.Active, 1) = 1 ORDER BY dm.ContractMeterGroupID, dm.ContractDetailID, dm.MeterID;
+    -- 13: the overage cycles already billed on the groups
+    SELECT (SELECT COUNT(*) FROM SCContractMeterGroups g2 WHERE g2.ContractID = @vi_ContractID AND g2.ContractMeterGroupID <= bg.ContractMeterGroupID) AS BillingMeterGroupIndex,
+        oc.OverageFromDate, oc.OverageToDate, oc.CoveredCopies, oc.NonAdjustedCoveredCopies
+    FROM SCBillingMeterGroupOverageCycleCharges oc INNER JOIN SCBillingMeterGroups bg ON bg.BillingMeterGroupID = oc.BillingMeterGroupID
+    WHERE bg.ContractID = @vi_ContractID ORDER BY bg.ContractMeterGroupID, oc.OverageFromDate;
+    IF @vb_Mode = 2
+    BEGIN
+        -- 14-16 (accrual only): base billed ahead of the last accrual, for the contract and for each line, and the meters' billed base cycles
+        SELECT ISNULL(SUM(b.BaseAmount), 0) AS BilledBaseAmount, MIN(b.BaseFromDate) AS MinBaseFromDate
+        FROM SCBillingContracts b WHERE b.ContractID = @vi_ContractID AND ISNULL(b.Void, 0) = 0 AND b.BaseFromDate >= @vd_BaseLastAccrualDate;
+        SELECT (SELECT COUNT(*) FROM SCContractDetails d2 WHERE d2.ContractID = @vi_ContractID AND d2.ContractDetailID <= be.SCContractDetailID) AS BillingEquipmentIndex,
+            1 AS DistCodeDetailTypeID, SUM(be.BaseAmount) AS BilledBaseAmount, MIN(be.BaseFromDate) AS MinBaseFromDate
+        FROM SCBillingEquipments be INNER JOIN SCContractDetails d ON d.ContractDetailID = be.SCContractDetailID
+            INNER JOIN SCBillingContracts b ON b.InvoiceID = be.InvoiceID AND b.ContractID = d.ContractID
+        WHERE d.ContractID = @vi_ContractID AND ISNULL(b.Void, 0) = 0 AND be.BaseFromDate >= @vd_BaseLastAccrualDate
+        GROUP BY be.SCContractDetailID ORDER BY be.SCContractDetailID;
+        SELECT (SELECT COUNT(*) FROM SCContractMeterGroups g2 WHERE g2.ContractID = @vi_ContractID AND g2.ContractMeterGroupID <= bg.ContractMeterGroupID) AS BillingMeterGroupIndex,
+            (SELECT COUNT(*) FROM SCContractDetailMeters m2 WHERE m2.ContractMeterGroupID = bg.ContractMeterGroupID AND ISNULL(m2.Active, 1) = 1
+                AND (m2.ContractDetailID < bm.SCContractDetailID OR (m2.ContractDetailID = bm.SCContractDetailID AND m2.MeterID <= bm.MeterID))) AS BillingMeterIndex,
+            cc.BaseFromDate, cc.BaseToDate, ISNULL(cc.DistBilledCoveredCopies, 0) AS DistBilledCoveredCopies, ISNULL(cc.DistBaseAmount, 0) AS DistBaseAmount
+        FROM SCBillingMeterBaseCycleCharges cc INNER JOIN SCBillingMeters bm ON bm.BillingMeterID = cc.BillingMeterID
+            INNER JOIN SCBillingMeterGroups bg ON bg.BillingMeterGroupID = bm.BillingMeterGroupID
+        WHERE bg.ContractID = @vi_ContractID ORDER BY bg.ContractMeterGroupID, bm.SCContractDetailID, bm.MeterID, cc.BaseFromDate;
+    END
+    -- the contract's overage minimum, its amounts and the groups each amount covers
+    SELECT ContractID, MinimumTypeID FROM SCContractOverageMinimums WHERE ContractID = @vi_ContractID AND ISNULL(Active, 1) = 1;
+    SELECT ContractID, DetailID, ISNULL(Amount, 0) AS Amount FROM SCContractOverageMinimumDetails WHERE ContractID = @vi_ContractID ORDER BY DetailID;
+    SELECT ContractID, DetailID, MeterGroupID FROM SCContractOverageMinimumMeterGroups WHERE ContractID = @vi_ContractID ORDER BY DetailID, MeterGroupID;
 END
 GO
