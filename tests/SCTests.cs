@@ -230,6 +230,19 @@ namespace DG.EA.Tests {
             Assert.Equal(1, SC.InsertAutoQBillings(start, Account("1200", 2), new List<int> { c.ContractID }));
             int billingID = Connection.GetSingleDBValueInt("BillingID", "SCQBillingContracts", "ContractID = " + c.ContractID);
             Assert.Equal((currency)150m, Connection.GetSingleDBValueCurrency("SELECT BaseAmount FROM SCQBillingContracts WHERE BillingID = " + billingID));
+            const string from = " FROM SCQBillings q INNER JOIN SCQBillingContracts qc ON qc.BillingID = q.BillingID ";
+            string where = " WHERE q.BillingID = " + billingID;
+            SC.ValidateBillingQueue(Basic.IDNull, from, where);
+            Assert.Equal("V", Connection.GetSingleDBValueString("Status", "SCQBillingContracts", "BillingID = " + billingID));
+            SC.MoveValidatedToReady(from, where, start);
+            Assert.Equal("R", Connection.GetSingleDBValueString("Status", "SCQBillingContracts", "BillingID = " + billingID));
+            CoGLPeriod p = CoConnection.Instance.AR.GetPostPeriod();
+            int dp = CoConnection.Instance.GL.MakeDatePeriod(p, start);
+            Assert.Equal(1, SC.PostQBillingsToBillings(start, dp, CoConnection.Instance.GL.MakePostPeriod(p, dp), "B47", from, where, 6, false));
+            int invoiceID = Connection.GetSingleDBValueInt("InvoiceID", "SCBillingContracts", "ContractID = " + c.ContractID);
+            Assert.Equal((currency)150m, Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + invoiceID));
+            Assert.Equal(start.AddMonths(2), SC.Contracts[c.ContractID].BaseNextBillingDate);
+            Assert.Equal(-150, Connection.GetSingleDBValueDouble("SELECT SUM(Amount) FROM GLJournalDetails WHERE GLID = " + Account("4100", 16)));
         }
     }
 }

@@ -969,8 +969,43 @@ AS
 BEGIN
     -- the queued billing with all its charges, one result set a level, each ordered by its contract line
     SELECT * FROM SCQBillings WHERE BillingID = @vi_BillingID;
-    SELECT qc.*, c.ContractNumber, c.StartDate, c.ExpDate, c.IssueCredit, c.BaseBilledThruDate, c.OverageBilledThruDate, c.OverageBillingStartDate
+    -- the queued contracts with their contract's dates, cycle lengths and adjustment fees; an overage billed to the separate
+    -- overage bill-to is queued on its own billing, so a queued contract is never the base half of such a pair
+    SELECT qc.BillingContractID, qc.BillingID, qc.ContractDetailID, qc.ContractID, qc.ExtendedTypeID, qc.PONumber,
+        ISNULL(qc.SumIndividualBaseRates, 0) AS SumIndividualBaseRates, ISNULL(qc.BaseAmount, 0) AS BaseAmount, qc.MGBaseAmount,
+        ISNULL(qc.DiscAmount, 0) AS DiscAmount, qc.BaseDistCodeID, ISNULL(qc.BaseBillingTypeID, 0) AS BaseBillingTypeID, qc.BranchID, qc.DivisionID,
+        ISNULL(qc.BalanceSheetGroupID, 0) AS BalanceSheetGroupID, qc.LeaseDivisionID, qc.LeaseBalanceSheetGroupID, qc.Message,
+        qc.MessageAcknowledgeFlag, ISNULL(qc.BaseCyclesBilled, 0) AS BaseCyclesBilled, qc.BaseFromDate, qc.BaseToDate, qc.CurNonAdjustedBaseAmount,
+        qc.BaseRatePeriod, qc.BaseRatePeriodType, qc.NonAdjustedBaseLastBillingDate, qc.NonAdjustedBaseNextBillingDate,
+        qc.NonAdjustedBaseBillingStartDate, qc.NextBaseAmount, qc.NextBaseMethod, qc.NextBaseRateIncreaseValue, qc.NextBaseRoundNoDigits,
+        qc.NextBaseIncreaseDate, qc.NextBaseScheduleDetailID, qc.NextMGBaseAmount, qc.NextMGBaseMethod, qc.NextMGBaseRateIncreaseValue,
+        qc.NextMGBaseRoundNoDigits, qc.NextMGBaseIncreaseDate, qc.NextMGBaseScheduleDetailID,
+        ISNULL(qc.OverageCyclesBilled, 0) AS OverageCyclesBilled, qc.OverageFromDate, qc.OverageToDate, qc.NonAdjustedOverageLastBillingDate,
+        qc.NonAdjustedOverageNextBillingDate, qc.NonAdjustedOverageBillingStartDate, qc.NextOvgMethod, qc.NextOvgRateIncreaseValue,
+        qc.NextOvgRoundNoDigits, qc.NextOvgIncreaseDate, qc.NextOvgScheduleDetailID, qc.Copies, ISNULL(qc.ExpCopies, 0) AS ExpCopies,
+        ISNULL(qc.BillForServices, 0) AS BillForServices, ISNULL(qc.BaseEarnedAmount, 0) AS BaseEarnedAmount,
+        ISNULL(qc.DiscountEarnedAmount, 0) AS DiscountEarnedAmount, qc.MinimumBalance, ISNULL(qc.MinimumBilling, 0) AS MinimumBilling,
+        qc.UnearnedBalance, ISNULL(qc.MiscChargeAmount, 0) AS MiscChargeAmount, qc.MiscChargeTaxFlagID, qc.MiscChargeTaxFlag,
+        qc.MiscChargeDescription, qc.MiscChargeDescriptionBaseOnly, qc.MiscChargeGLID, qc.MiscChargeDeptID, qc.MiscContinuous,
+        qc.MiscChargeBillCycleFlag, qc.ContractAdjCodeID, ISNULL(qc.ContractAdjBaseTaxFlagID, 0) AS ContractAdjBaseTaxFlagID,
+        ISNULL(qc.ContractAdjBaseTaxFlag, 0) AS ContractAdjBaseTaxFlag, ISNULL(qc.ContractAdjOverageTaxFlagID, 0) AS ContractAdjOverageTaxFlagID,
+        ISNULL(qc.ContractAdjOverageTaxFlag, 0) AS ContractAdjOverageTaxFlag, qc.ContractAdjBaseGLID, qc.ContractAdjBaseDeptID,
+        qc.ContractAdjOverageGLID, qc.ContractAdjOverageDeptID, qc.ContractAdjDescription, qc.LeaseAmount, qc.LeaseTaxFlagID, qc.LeaseTaxFlag,
+        qc.LeaseGLID, qc.LeaseDeptID, ISNULL(qc.LeaseSumIndividualAmounts, 0) AS LeaseSumIndividualAmounts,
+        ISNULL(qc.LeaseUseIndividualTaxCodes, 0) AS LeaseUseIndividualTaxCodes, qc.Amount, ISNULL(qc.ProrateBillNow, 0) AS ProrateBillNow,
+        ISNULL(qc.ProrateBillNowOverages, 0) AS ProrateBillNowOverages, ISNULL(qc.UseIndividualTaxCodes, 0) AS UseIndividualTaxCodes, qc.TaxCodeID,
+        qc.TaxExemptCodeID, qc.Taxable, qc.ContractStatusID, ISNULL(qc.Accrual, 0) AS Accrual, qc.OuterMinCutoffDate, qc.CreatorID, qc.UpdatorID,
+        qc.Status, qc.AccumulatedCopies, qc.OverageAmount, qc.ContractAdjBaseAmount, qc.ContractAdjOverageAmount, qc.LastUpdate, c.ContractNumber, c.StartDate, c.ExpDate, ISNULL(c.IssueCredit, 0) AS IssueCredit, c.BaseBilledThruDate, c.OverageBilledThruDate,
+        c.OverageBillingStartDate, c.BaseBillingStartDate, bbc.Years * 12 + bbc.Months AS BaseCycleMonths, bbc.Days AS BaseCycleDays,
+        obc.Years * 12 + obc.Months AS OverageCycleMonths, obc.Days AS OverageCycleDays, ISNULL(qc.AllBaseCyclesBilled, qc.BaseCyclesBilled) AS AllBaseCyclesBilled,
+        0 AS IsBaseBillingWithSeparateOvgBillToBilling, NULL AS OvgBillToOverageFromDate, NULL AS OvgBillToOverageToDate,
+        adj.BaseRate AS ContractAdjBaseRate, adj.BasePercent AS ContractAdjBasePercent, adj.BaseMinimumFee AS ContractAdjBaseMinimumFee,
+        adj.BaseMaximumFee AS ContractAdjBaseMaximumFee, adj.OverageRate AS ContractAdjOverageRate, adj.OveragePercent AS ContractAdjOveragePercent,
+        adj.OverageMinimumFee AS ContractAdjOverageMinimumFee, adj.OverageMaximumFee AS ContractAdjOverageMaximumFee, c.UseContractMinimum AS UseContractMinimums
     FROM SCQBillingContracts qc INNER JOIN SCContracts c ON c.ContractID = qc.ContractID
+        LEFT JOIN SCBillingCycles bbc ON bbc.BillingCycleID = c.BaseBillingCycleID
+        LEFT JOIN SCBillingCycles obc ON obc.BillingCycleID = c.OverageBillingCycleID
+        LEFT JOIN SCContractAdjustmentCodes adj ON adj.ContractAdjCodeID = qc.ContractAdjCodeID
     WHERE qc.BillingID = @vi_BillingID ORDER BY qc.ContractDetailID;
     SELECT * FROM SCQBillingContractBaseCycleCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, CycleChargeDetailID;
     SELECT * FROM SCQBillingContractMiscCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, BillingContractMiscChargeID;
