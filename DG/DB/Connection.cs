@@ -19,6 +19,7 @@ namespace DG.DB {
         public static void CloseConnection() => _cn.CloseConnection();
         public static bool IsOpen() => _cn.IsOpen();
         public static string Database => _cn.Database;
+        public static System.Data.Common.DbConnection DbConnection => _cn.DbConnection;
         public static void ChangeDatabase(string sDatabase) => _cn.ChangeDatabase(sDatabase);
         /// <summary>Sets the timeout of the commands that follow and returns the one it replaces.</summary>
         public static int SetCommandTimeout(int iSeconds) => _cn.SetCommandTimeout(iSeconds);

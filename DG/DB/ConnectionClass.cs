@@ -69,6 +69,8 @@ namespace DG.DB {
         public bool IsOpen() => _cn != null && _cn.State == ConnectionState.Open;
 
         private System.Data.Common.DbConnection Cn => IsOpen() ? _cn : throw new InvalidOperationException("The database connection is not open.");
+        /// <summary>The open ADO.NET connection, for a plug-in that runs its own commands on it.</summary>
+        public System.Data.Common.DbConnection DbConnection => Cn;
 
         public string Database => Cn.Database;
         public void ChangeDatabase(string sDatabase) => Cn.ChangeDatabase(sDatabase);

@@ -1,7 +1,3 @@
-using System;
-using System.Configuration;
-using System.Data.Common;
-using System.Reflection;
 using System.Windows.Forms;
 
 namespace CCPInterface {
@@ -58,32 +54,12 @@ namespace CCPInterface {
         /// <summary>Shows the vault's settings dialog and saves what is confirmed.</summary>
         public bool ShowSettings() {
             if (!HasVault()) return false;
-            using (DbConnection con = OpenConnection()) {
-                return _oVault.ShowSettings(con, _sCompanyID);
-            }
+            return _oVault.ShowSettings(DG.DB.Connection.DbConnection, _sCompanyID); // saved on DG.DB's own connection
         }
 
         private bool HasVault() {
             if (_oVault == null) oCC.SetResults((int)SageRC.OTHER_ERROR, "No card vault system is set up.");
             return _oVault != null;
-        }
-
-        /// <summary>
-        /// A connection to the company's database through the provider that DG.DB uses: the
-        /// DbProviderFactory named by the DG.DB.ProviderFactory setting.
-        /// </summary>
-        private static DbConnection OpenConnection() {
-            string sFactory = ConfigurationManager.AppSettings["DG.DB.ProviderFactory"] ?? "System.Data.SqlClient.SqlClientFactory, System.Data, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089";
-            DbProviderFactory factory = (DbProviderFactory)Type.GetType(sFactory, true).GetField("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null);
-            DbConnection con = factory.CreateConnection();
-            DbConnectionStringBuilder csb = factory.CreateConnectionStringBuilder();
-            csb["Data Source"] = DG.Environment.Common.SqlServerName;
-            csb["Initial Catalog"] = DG.Environment.Common.CompanyDatabase.Length > 0 ? DG.Environment.Common.CompanyDatabase : DG.Environment.Common.SystemDatabaseName;
-            csb["User ID"] = DG.Environment.Common.SqlUserName;
-            csb["Password"] = DG.Environment.Common.SqlPassword;
-            con.ConnectionString = csb.ConnectionString;
-            con.Open();
-            return con;
         }
     }
 }
