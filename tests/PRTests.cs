@@ -1,0 +1,68 @@
+using System;
+using DG.DB;
+using DG.EA.BL;
+using Xunit;
+
+namespace DG.EA.Tests {
+    [Collection("Company")]
+    public class PRTests {
+        static CoPR PR => CoConnection.Instance.PR;
+        static CoGL GL => CoConnection.Instance.GL;
+        static double Balance(int id) => (double)CoGLAccounts.GetFromID(id).Balance;
+
+        static int Employee(string number) {
+            CoShAgent a = CoConnection.Instance.SH.CreateAgent();
+            a.AgentNumber = number; a.LastName = "Smith"; a.FirstName = number; a.ActiveEmployee = false;
+            int agentID = CoConnection.Instance.SH.InsertAgent(a);
+            CoPREmployee e = PR.Employees.Create();
+            e.AgentID = agentID; e.PayRate = 20; e.Active = true;
+            e.Save();
+            return e.EmployeeID;
+        }
+
+        [Fact]
+        public void EmployeeTimeCardsAndClock() {
+            int id = Employee("E-PR1");
+            CoPREmployee e = PR.Employees[id];
+            Assert.Equal(20, (double)e.PayRate);
+            e.PayRate = 22; e.Save();
+            Assert.Equal(22, (double)PR.Employees[id].PayRate);
+
+            var card = new CoPRTimeCard { EmployeeID = id, TimeIn = DateTime.Today.AddHours(8), TimeOut = DateTime.Today.AddHours(12), Batch = "", ActivityCodeID = 1 };
+            int cardID = PR.AddTimeCard(card);
+            card.TimeOut = DateTime.Today.AddHours(13);
+            PR.UpdateTimeCard(card);
+            Assert.Equal(DateTime.Today.AddHours(13), PR.LoadTimeCard(cardID).TimeOut);
+            PR.RemoveTimeCard(cardID);
+            Assert.Null(PR.LoadTimeCard(cardID));
+
+            PR.ClockIn(id, 0, 1);
+            int open = Connection.GetSingleDBValueInt("SELECT TimeCardID FROM PREmployees WHERE EmployeeID = " + id);
+            Assert.Equal(1, Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM PRTimeCards WHERE TimeOut IS NULL AND TimeCardID = " + open));
+            PR.ClockOut(id, 0);
+            Assert.Equal(DateTime.Today, PR.LoadTimeCard(open).TimeOut.Date);
+            Assert.Equal(0, Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM PREmployees WHERE TimeCardID IS NOT NULL AND EmployeeID = " + id));
+        }
+
+        [Fact]
+        public void CheckPostsToPaymentAndVoids() {
+            int id = Employee("E-PR2"), bank = APTests.Account("1000-PR", 1), wages = APTests.Account("6500-PR", 19);
+            double bankBefore = Balance(bank), wagesBefore = Balance(wages);
+            CoPRCheck c = PR.CreateCheck();
+            c.EmployeeID = id; c.GLID = bank; c.CheckDate = DateTime.Today; c.CheckNumber = "7001"; c.Description = "Wages"; c.Amount = 300;
+            CoPRCheckDetail d = c.CreateCheckDetail();
+            d.GLID = wages; d.Description = "Gross"; d.Amount = 300; d.BranchID = GL.Branches.DefaultBranchID; d.DivisionID = GL.Divisions.MainDivisionID;
+            c.Details.Add(d);
+            int checkID = c.Save();
+            CoGLPeriod p = PR.GetPostPeriod();
+            int dp = GL.MakeDatePeriod(p, DateTime.Today);
+            int paymentID = PR.PostCheckToPayment(checkID, dp, GL.MakePostPeriod(p, dp));
+            Assert.Equal(bankBefore - 300, Balance(bank));
+            Assert.Equal(wagesBefore + 300, Balance(wages));
+
+            int voidID = PR.VoidPayment(paymentID, null, DateTime.Today);
+            Assert.Equal(bankBefore, Balance(bank));
+            Assert.Equal(voidID, Connection.GetSingleDBValueInt("SELECT VoidID FROM PRPayments WHERE PaymentID = " + paymentID));
+        }
+    }
+}
