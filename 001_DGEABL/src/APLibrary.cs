@@ -34,8 +34,6 @@ namespace DG.EA.BL
             bool bIsAdvanceVoid = false;
 
 			CoProcess objPM = new CoProcess();
-			// Callers pass 0 for an ordinary posting; the checks below test for IDNull.
-			if (lVoidID == 0) lVoidID = Basic.IDNull;
 
 			try
 			{

@@ -106,7 +106,7 @@ namespace DG.EA.BL{
         /// <summary>
         /// Primary key of the receivable/payable.
         /// </summary>
-        private int _lngReceivablePayableID = Basic.IDNull;
+        private int _lngReceivablePayableID;
 
         /// <summary>
         /// Primary key of the receivable/payable.

@@ -22,7 +22,7 @@ namespace DG.EA.BL
         /// <summary>GLTypeID: 2 the unapplied account (1 is the receivable/payable account).</summary>
         public enum enumGLTypeID { UnappliedGL = 2 }
 
-        private int _lngReceivablePayableDistributionID = Basic.IDNull;
+        private int _lngReceivablePayableDistributionID;
         public int ReceivablePayableID { get; set; } = Basic.IDNull;
         public int MasterReceivablePayableID { get; set; } = Basic.IDNull;
         public int MasterReceivablePayableDistributionID { get; set; } = Basic.IDNull;

@@ -31,7 +31,7 @@ namespace DG.EA.BL
 		}
 		
 		public int GLID { get; set; }
-		public int VoidID { get; set; } = Basic.IDNull;
+		public int VoidID { get; set; }
 		public string Description { get; set; } = string.Empty;
 		public string Method { get; set; } = string.Empty;
 		public currency Amount { get; set; } = 0M;
