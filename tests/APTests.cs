@@ -80,12 +80,14 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
-        public void RecurringVoucherQueuesAndPosts() {
+        public void RecurringVoucherPostsAndMovesToItsNextDate() {
             int vendorID = Vendor("V-APT3"), expense = Account("6200-AP", 19);
+            DateTime first = DateTime.Today.AddDays(-1);
             CoAPVoucherRecurring r = AP.CreateVoucherRecurring();
             r.Module = "A/P"; r.VoucherType = "I"; r.VendorID = vendorID; r.GLID = Account("2000-AP", 8);
-            r.RecurringVoucherNumber = "RV-APT3"; r.InvoiceNumber = "RENT"; r.Description = "Rent"; r.Amount = 900;
-            r.NextDate = DateTime.Today.AddDays(-1); r.TransactionTypeID = 40;
+            r.RecurringVoucherNumber = "RV-APT3"; r.InvoiceNumber = "RENT"; r.Description = "Rent"; r.Amount = 900; r.TransactionTypeID = 40;
+            r.NextDate = first; r.TargetDay = first.Day;
+            r.PostingCycleID = CoConnection.Instance.SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "MONTHLY-AP", Months = 1 });
             CoAPVoucherRecurringDetail d = r.CreateAPVoucherRecurringDetail();
             d.GLID = expense; d.Description = "Office rent"; d.Amount = 900; d.BranchID = r.BranchID; d.DivisionID = GL.Divisions.MainDivisionID;
             r.Details.Add(d);
@@ -96,9 +98,19 @@ namespace DG.EA.Tests {
             poster.PostEntries(DateTime.Today, AP.GetPostPeriod().Period);
             Assert.Equal(before + 900, Balance(expense));
             Assert.Equal(1, DG.DB.Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM APVouchers WHERE VendorID = " + vendorID + " AND InvoiceNumber = 'RENT'"));
+            var loaded = new CoAPVoucherRecurring();
+            loaded.Load(id, false);
+            Assert.Equal(first.AddMonths(1), loaded.NextDate);
+
+            // Not due again before its next date; when due, its invoice number is set apart from the last one.
+            poster.RetrieveList(DateTime.Today);
+            Assert.Equal(0, DG.DB.Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM APQVouchers WHERE RecurringVoucherID = " + id));
+            poster.RetrieveList(loaded.NextDate);
+            poster.PostEntries(loaded.NextDate, AP.GetPostPeriod().Period);
+            Assert.Equal(1, DG.DB.Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM APVouchers WHERE VendorID = " + vendorID + " AND InvoiceNumber = 'RENT-1'"));
             CoAPVoucherRecurring.Delete(id);
         }
-    
+
         [Fact]
         public void CheckPaysVoucherAndVoidRestoresIt() {
             int vendorID = Vendor("V-APT4"), expense = Account("6300-AP", 19), payable = Account("2000-AP", 8), cash = Account("1000-AP", 1);
@@ -124,6 +136,73 @@ namespace DG.EA.Tests {
             Assert.Equal(cashBefore, Balance(cash));
             vo.Load(voucherID);
             Assert.Equal(200, (double)vo.Due);
+        }
+    
+        [Fact]
+        public void PostPaymentChecksTypeAndApplyDepositAndKeepsPrepaymentOpen() {
+            int vendorID = Vendor("V-APT5"), cash = Account("1000-AP", 1), payable = Account("2000-AP", 8);
+            CoGLPeriod p = AP.GetPostPeriod();
+            CoAPPayment pay = AP.CreatePayment(privilix.mivonex.common.Currency.OperatingCurrency);
+            pay.PaymentNumber = "(Next)"; pay.VendorID = vendorID; pay.TransDate = DateTime.Today; pay.Method = "CH"; pay.CheckNumber = "1002";
+            pay.DatePeriod = GL.MakeDatePeriod(p, pay.TransDate); pay.Period = GL.MakePostPeriod(p, pay.DatePeriod);
+            pay.GLID = cash; pay.UnappliedGLID = payable; pay.Amount = 50;
+            pay.BranchID = GL.Branches.DefaultBranchID; pay.DivisionID = GL.Divisions.MainDivisionID;
+            pay.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+
+            pay.PaymentType = "X";
+            Assert.Throws<ApplicationException>(() => AP.PostPayment(pay));
+            pay.PaymentType = "AD";
+            Assert.Contains("zero amount", Assert.Throws<DG.Exceptions.InformationalException>(() => AP.PostPayment(pay)).Message);
+            pay.Amount = 0;
+            Assert.Contains("payment number", Assert.Throws<DG.Exceptions.InformationalException>(() => AP.PostPayment(pay)).Message);
+
+            pay.PaymentType = "P"; pay.Amount = 50;
+            double cashBefore = Balance(cash), apBefore = Balance(payable);
+            int id = AP.PostPayment(pay);
+            Assert.Equal(50, DG.DB.Connection.GetSingleDBValueDouble("OpenAmount", "APPayments", "PaymentID = " + id));
+            Assert.Equal(cashBefore - 50, Balance(cash));
+            Assert.Equal(apBefore + 50, Balance(payable));
+        }
+
+        [Fact]
+        public void VoucherSaveRejectsBadTypeModuleAndOtherVendorsApplyTo() {
+            int v1 = Vendor("V-APT6"), v2 = Vendor("V-APT7"), expense = Account("6100-AP", 19);
+            int invoiceID = Voucher(v1, "I", 80, expense).Save();
+            Assert.Throws<ApplicationException>(() => Voucher(v1, "ZZ", 10, expense).Save());
+            CoAPVoucher bad = Voucher(v1, "I", 10, expense); bad.Module = "G/L";
+            Assert.Throws<ApplicationException>(() => bad.Save());
+            CoAPVoucher memo = Voucher(v2, "CM", -10, expense); memo.ApplyToID = invoiceID;
+            Assert.Contains("vendors", Assert.Throws<DG.Exceptions.InformationalException>(() => memo.Save()).Message);
+        }
+
+        [Fact]
+        public void VendorWithTwoPreferredOrderTosIsNotSaved() {
+            CoAPVendor v = AP.CreateVendor();
+            v.VendorNumber = "V-APT8"; v.VendorName = "Two prefs";
+            foreach (string name in new[] { "A", "B" }) {
+                CoAPOrderTo ot = v.OrderTos.Create(); ot.OrderTo = name; ot.Preferred = true; v.OrderTos.Add(ot);
+            }
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AP.InsertVendor(v));
+            Assert.Equal(0, v.VendorID);
+            Assert.Equal(DG.DB.Utils.Basic.IDNull, CoAPVendor.GetIDForNumber("V-APT8"));
+        }
+
+        [Fact]
+        public void CheckRunTakesTermDiscountAndSkipsHeldVouchers() {
+            int vendorID = Vendor("V-APT9"), expense = Account("6600-AP", 19);
+            CoAPVoucher vo = Voucher(vendorID, "I", 500, expense);
+            vo.TermDiscountRate = 0.02; vo.TermDiscountDate = DateTime.Today.AddDays(10);
+            vo.Save();
+            int held = Voucher(vendorID, "I", 70, expense).Save();
+            AP.OnHoldSetAPInvoice(held, 2);
+
+            CoAPCheck c = AP.CreateCheck();
+            c.LoadInvoicesDueForVendor(vendorID, DateTime.Today);
+            var app = Assert.Single(c.ReceivablePayable.Applications);
+            Assert.Equal(10, (double)app.TermDiscount);
+            c.LoadInvoice(held, 0, 0, DateTime.Today, out int hold);
+            Assert.Equal(2, hold);
+            Assert.Single(c.ReceivablePayable.Applications);
         }
     }
 }
