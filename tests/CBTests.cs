@@ -75,5 +75,26 @@ namespace DG.EA.Tests {
             CB.UpdateRegister(ids, "Y");
             Assert.Equal("Y", Connection.GetSingleDBValueString("Cleared", "CBRegister", "RegisterID = " + registerID));
         }
+    
+        [Fact]
+        public void PostJournalRejectsUnbalancedReusedNumberAndUndistributedReceipts() {
+            int bank = BankAccount("1100-CB"), expense = APTests.Account("6400-CB", 19);
+            CoCBJournal j = Journal(bank, "WD", 116, 30);
+            CoGLJournalDetail d = j.CreateJournalDetail();
+            d.GLID = expense; d.Amount = 29.99; d.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+            j.Details.Add(d);
+            Assert.Throws<DG.Exceptions.InformationalException>(() => CB.PostJournal(j));
+            d.Amount = 30; j.JournalNumber = "WD-CB1";
+            CB.PostJournal(j);
+            Assert.Throws<DG.Exceptions.InformationalException>(() => CB.PostJournal(j));
+
+            CoCBJournal deposit = Journal(bank, "DE", 37, -20);
+            CoCBJournalReceipt r = deposit.CreateJournalReceipt();
+            r.GLID = APTests.Account("1200-CB", 4); r.Amount = -20;
+            deposit.Receipts.Add(r);
+            Assert.Contains("empty", Assert.Throws<ApplicationException>(() => CB.PostJournal(deposit)).Message);
+            r.Distributions.Add(new CoCBDistribution { BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID, Amount = -19 });
+            Assert.Contains("match", Assert.Throws<ApplicationException>(() => CB.PostJournal(deposit)).Message);
+        }
     }
 }

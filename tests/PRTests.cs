@@ -64,5 +64,28 @@ namespace DG.EA.Tests {
             Assert.Equal(bankBefore, Balance(bank));
             Assert.Equal(voidID, Connection.GetSingleDBValueInt("SELECT VoidID FROM PRPayments WHERE PaymentID = " + paymentID));
         }
+    
+        [Fact]
+        public void EmployeeNeedsAnAgentThatStaysFixed() {
+            CoPREmployee e = PR.Employees.Create();
+            Assert.Throws<ApplicationException>(() => e.Save());
+            int id = Employee("E-PR3");
+            Assert.Throws<ApplicationException>(() => PR.Employees[id].AgentID = id + 1);
+        }
+
+        [Fact]
+        public void TimeCardExportSplitsCardsByDayAndBatchesThemOnce() {
+            int id = Employee("E-PR4");
+            var monday = new DateTime(2020, 3, 2);
+            PR.AddTimeCard(new CoPRTimeCard { EmployeeID = id, TimeIn = monday.AddHours(20), TimeOut = monday.AddDays(2).AddHours(2), Batch = "", ActivityCodeID = 1 });
+            string file = System.IO.Path.GetTempFileName();
+            Assert.Equal(2, PR.ExportTCtoQB("B-PR4", monday, monday.AddDays(2), "Labor", file));
+            string[] lines = System.IO.File.ReadAllLines(file);
+            Assert.Equal(3, lines.Length);
+            Assert.Contains("\t04:00\t", lines[1]);
+            Assert.Contains("\t26:00\t", lines[2]);
+            Assert.Equal(0, PR.ExportTCtoQB("B-PR5", monday, monday.AddDays(2), "Labor", file));
+            System.IO.File.Delete(file);
+        }
     }
 }

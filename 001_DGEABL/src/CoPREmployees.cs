@@ -11,7 +11,9 @@ namespace DG.EA.BL
 		
 		public CoPREmployee Create()
 		{
-			return new CoPREmployee();
+			CoPREmployee obj = new CoPREmployee();
+			obj.InitNew();
+			return obj;
 		}
 		
 		/// <summary>
