@@ -211,6 +211,52 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void PostReceiptRejectsBadTypesAndMisplacedAmounts() {
+            CoARCustomer c = NewCustomer("ARC320", 0);
+            CoARReceipt r = NewReceipt(c, 10);
+            r.ReceiptType = "X";
+            Assert.Throws<System.ApplicationException>(() => AR.PostReceipt(r));
+            r.ReceiptType = "AD";
+            r.AppliedID = 1;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AR.PostReceipt(r));
+            r.Amount = 0;
+            r.AppliedID = 0;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AR.PostReceipt(r));
+            r = NewReceipt(c, 10);
+            r.ReceiptType = "P";
+            r.Fee = 1;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AR.PostReceipt(r));
+            Assert.True(Connection.GetSingleDBValueIsNull("ReceiptID", "ARReceipts", "CustomerID = " + c.CustomerID));
+        }
+
+        [Fact]
+        public void ValidateInvoiceForPostingChecksTypeAndBillTo() {
+            CoARCustomer c = NewCustomer("ARC210", 0), other = NewCustomer("ARC211", 0);
+            int inv = NewInvoice(c, "I", 30).Save();
+            CoARInvoice cm = NewInvoice(other, "CM", -30);
+            cm.ApplyToID = inv;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AR.ValidateInvoiceForPosting(cm));
+            cm.BillToID = c.CustomerID;
+            AR.ValidateInvoiceForPosting(cm);
+            cm.InvoiceType = "Z";
+            Assert.Throws<System.ApplicationException>(() => AR.ValidateInvoiceForPosting(cm));
+            Assert.Throws<System.ApplicationException>(() => AR.ValidateInvoiceForPosting(c));
+        }
+
+        [Fact]
+        public void BlankAliasStopsTheCustomerSaveAndCreditCheckRules() {
+            CoARCustomer c = AR.CreateCustomer();
+            c.CustomerNumber = "ARC110";
+            c.Aliases = new List<string> { "Good", " " };
+            Assert.Throws<DG.EA.BL.domain.exceptions.FailedPreConditionException>(() => AR.UpdateCustomer(c.CustomerID, c));
+            Assert.Equal(DG.DB.Utils.Basic.IDNull, CoARCustomer.GetIdForNumber("ARC110"));
+
+            CoARCustomer unlimited = NewCustomer("ARC111", -1);
+            Assert.True(AR.CreditCheck(unlimited.CustomerID, 1000000));
+            Assert.Throws<System.ApplicationException>(() => AR.CreditCheck(999999, 1));
+        }
+
+        [Fact]
         public void CustomerSavesHoldsChecksCreditAndDeletes() {
             CoARCustomer c = NewCustomer("ARC100", 500);
             c.Aliases = new List<string> { " Acme ", "ACME", "Acme Two" };
