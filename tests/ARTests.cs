@@ -257,6 +257,33 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void FinanceChargesKeepToMinimumAndMaximumAndSkipCustomersWithout() {
+            var customers = new List<CoARCustomer>();
+            foreach (var (number, amount, charge) in new[] { ("ARC410", 50, true), ("ARC411", 500, false), ("ARC412", 5000, true) }) {
+                CoARCustomer c = NewCustomer(number, 0);
+                c.DoFinCharges = charge;
+                AR.UpdateCustomer(c.CustomerID, c);
+                CoARInvoice inv = NewInvoice(c, "I", amount);
+                inv.TransDate = inv.DueDate = System.DateTime.Today.AddMonths(-2);
+                inv.Save();
+                customers.Add(c);
+            }
+            CoARQFinCharge q = AR.QFinCharge;
+            q.AnnualRate = 0.12;
+            q.StartDate = System.DateTime.Today.AddMonths(-1).AddDays(1);
+            q.CutoffDate = System.DateTime.Today;
+            q.MinCharge = 2;
+            q.MaxCharge = 20;
+            q.UseAvgDailyBalanceMethod = false;
+            var range = new ProgressIndicatorUtils.StepBatch { StepStartRecordID = customers[0].CustomerID, StepEndRecordID = customers[2].CustomerID };
+            AR.CalcFinCharges(q, new List<ProgressIndicatorUtils.StepBatch> { range }, null);
+            q.RefreshDetails();
+            Assert.Equal(2, q.Details.Count);
+            Assert.Equal((currency)2, q.Details[customers[0].CustomerID.ToString()].Amount);
+            Assert.Equal((currency)20, q.Details[customers[2].CustomerID.ToString()].Amount);
+        }
+
+        [Fact]
         public void CustomerSavesHoldsChecksCreditAndDeletes() {
             CoARCustomer c = NewCustomer("ARC100", 500);
             c.Aliases = new List<string> { " Acme ", "ACME", "Acme Two" };
