@@ -284,6 +284,39 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void InvoiceTaxIsPostedAndReadBack() {
+            CoSh sh = CoConnection.Instance.SH;
+            CoShTaxAuthority a = sh.CreateTaxAuthority();
+            a.TaxAuthority = "ART-A";
+            a.Description = "AR state tax";
+            a.Rate = 0.05;
+            a.Active = true;
+            a.LiabilityGLID = Account("2300", 10);
+            a.Details.Add(new CoSHTaxAuthorityTaxFlag { TaxFlagID = 2 });
+            a.Save();
+            CoShTaxCode code = sh.CreateTaxCode();
+            code.TaxCode = "ART";
+            code.Description = "AR tax code";
+            code.Active = true;
+            code.Details.Add(a);
+
+            CoARCustomer c = NewCustomer("ARC220", 0);
+            CoARInvoice inv = NewInvoice(c, "I", 200);
+            inv.TaxCodeID = code.Save();
+            inv.Taxable = inv.Details[0].Taxable = true;
+            inv.Details[0].TaxFlag = 1;
+            inv.TaxDetails = sh.GetTaxDetailsForMultipleTaxCodes(inv.GetTaxCodeIDString());
+            Assert.Equal((currency)10, TaxEngine.CalcTax(inv));
+            int id = inv.Save();
+
+            Assert.Equal(210, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + id));
+            Assert.Equal(-10, Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + a.LiabilityGLID));
+            CoShTaxDetails taxes = AR.GetInvoiceTaxDetails(id);
+            Assert.Equal(1, taxes.Count);
+            Assert.Equal(a.LiabilityGLID, taxes[0].LiabilityGLID);
+        }
+
+        [Fact]
         public void CustomerSavesHoldsChecksCreditAndDeletes() {
             CoARCustomer c = NewCustomer("ARC100", 500);
             c.Aliases = new List<string> { " Acme ", "ACME", "Acme Two" };
