@@ -15,7 +15,7 @@ namespace DG.EA.Tests {
             c.CustomerNumber = number;
             c.CustomerName = "Customer " + number;
             c.CreditLimit = creditLimit;
-            c.BranchID = Main("GLBranches", "BranchID", "MainBranch");
+            c.BranchID = MainID("GLBranches", "BranchID", "MainBranch");
             c.Active = true;
             AR.UpdateCustomer(c.CustomerID, c);
             return c;
@@ -32,7 +32,7 @@ namespace DG.EA.Tests {
             return CoConnection.Instance.GL.InsertAccount(a);
         }
 
-        static int Main(string table, string key, string flag) =>
+        static int MainID(string table, string key, string flag) =>
             Connection.GetSingleDBValueInt(key, table, flag + " = 1");
 
         static CoARInvoice NewInvoice(CoARCustomer c, string type, currency amount) {
@@ -47,14 +47,14 @@ namespace DG.EA.Tests {
             inv.DatePeriod = CoConnection.Instance.GL.MakeDatePeriod(AR.GetPostPeriod(), inv.TransDate);
             inv.Period = inv.DatePeriod;
             inv.GLID = Account("1200", 2);
-            inv.BranchID = inv.ARBranchID = Main("GLBranches", "BranchID", "MainBranch");
+            inv.BranchID = inv.ARBranchID = MainID("GLBranches", "BranchID", "MainBranch");
             CoARInvoiceDetail d = inv.CreateInvoiceDetail();
             d.Description = "Services";
             d.GLID = Account("4000", 16);
             d.Amount = amount;
             d.BranchID = inv.BranchID;
-            d.DivisionID = Main("GLDivisions", "DivisionID", "IsMainDivision");
-            d.BalanceSheetGroupID = Main("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
+            d.DivisionID = MainID("GLDivisions", "DivisionID", "IsMainDivision");
+            d.BalanceSheetGroupID = MainID("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
             inv.Details.Add(d);
             inv.Total = inv.AdjTotal = inv.Due = amount;
             return inv;
@@ -97,9 +97,9 @@ namespace DG.EA.Tests {
             r.GLID = Account("1000", 1);
             r.UnappliedGLID = Account("2100", 9);
             r.Amount = amount;
-            r.BranchID = Main("GLBranches", "BranchID", "MainBranch");
-            r.DivisionID = Main("GLDivisions", "DivisionID", "IsMainDivision");
-            r.BalanceSheetGroupID = Main("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
+            r.BranchID = MainID("GLBranches", "BranchID", "MainBranch");
+            r.DivisionID = MainID("GLDivisions", "DivisionID", "IsMainDivision");
+            r.BalanceSheetGroupID = MainID("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
             currency remainder = amount;
             foreach (int id in invoiceIDs) {
                 CoShDepositDetail d = r.CreateDepositDetail();
@@ -134,7 +134,7 @@ namespace DG.EA.Tests {
             c.CustomerNumber = "ARC400";
             c.CustomerName = "Late payer";
             c.DoFinCharges = true;
-            c.BranchID = Main("GLBranches", "BranchID", "MainBranch");
+            c.BranchID = MainID("GLBranches", "BranchID", "MainBranch");
             AR.UpdateCustomer(c.CustomerID, c);
             CoARInvoice old = NewInvoice(c, "I", 1000);
             old.TransDate = old.DueDate = System.DateTime.Today.AddMonths(-3);
