@@ -317,6 +317,26 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void OnlyAnUnpaidInvoiceIsVoidedAndOnlyOnce() {
+            CoARCustomer c = NewCustomer("ARC230", 0);
+            int paid = NewInvoice(c, "I", 80).Save(), open = NewInvoice(c, "I", 30).Save();
+            AR.PostReceipt(NewReceipt(c, 80, paid));
+            string number = "", type = "", message = "";
+            int typeID = 0;
+            CoARInvoice inv = AR.CreateInvoice();
+            Assert.False(inv.IsVoidable(paid, false, ref number, ref type, ref typeID, ref message));
+            Assert.Contains("80", message);
+
+            message = "";
+            Assert.True(inv.IsVoidable(open, false, ref number, ref type, ref typeID, ref message));
+            inv.Load(open);
+            int voidID = inv.Void(0, System.DateTime.Today);
+            Assert.Equal(voidID, Connection.GetSingleDBValueInt("VoidID", "ARInvoices", "InvoiceID = " + open));
+            Assert.Equal((currency)0, Connection.GetSingleDBValueNZCurrency("Invoices", "ARCustomers", "CustomerID = " + c.CustomerID));
+            Assert.False(inv.IsVoidable(open, false, ref number, ref type, ref typeID, ref message));
+        }
+
+        [Fact]
         public void CustomerSavesHoldsChecksCreditAndDeletes() {
             CoARCustomer c = NewCustomer("ARC100", 500);
             c.Aliases = new List<string> { " Acme ", "ACME", "Acme Two" };
