@@ -63,7 +63,7 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
-        public void VoucherSavePostsAndHolds() {
+        public void VoucherSavePostsHoldsAndVoids() {
             int vendorID = Vendor("V-APT2"), expense = Account("6100-AP", 19), payable = Account("2000-AP", 8);
             double before = Balance(expense), apBefore = Balance(payable);
             CoAPVoucher vo = Voucher(vendorID, "I", 125, expense);
@@ -77,6 +77,10 @@ namespace DG.EA.Tests {
             AP.OnHoldSetAPInvoice(id, 3);
             loaded.Load(id);
             Assert.Equal(3, loaded.OnHoldCodeID);
+            new CoAPVoucher().Void(id, vo.Period, DateTime.Today, "Duplicate");
+            Assert.Equal(before, Balance(expense));
+            loaded.Load(id);
+            Assert.True(loaded.IsVoided);
         }
     
         [Fact]

@@ -49,5 +49,16 @@ namespace DG.EA.Tests {
             Assert.False(Connection.GetSingleDBValueIsNull("Closed", "PSRegisterShift", "ShiftID = " + shift.ShiftID));
             PS.DeleteRegister(reg.RegisterID);
         }
+    
+        [Fact]
+        public void PostReceiptRejectsUnknownTypesAndRegistersWithoutShiftsHaveNoTransactions() {
+            CoARReceipt r = CoConnection.Instance.AR.CreateReceipt();
+            r.ReceiptType = "X";
+            Assert.Throws<ApplicationException>(() => PS.PostReceipt(r));
+            CoPSRegister reg = PS.CreateRegister();
+            reg.Number = "R-PS2"; reg.Name = "Back";
+            PS.InsertRegister(reg);
+            Assert.False(PS.RegisterHasTransactions(reg.RegisterID));
+        }
     }
 }
