@@ -208,5 +208,40 @@ namespace DG.EA.Tests {
             Assert.Equal(2, hold);
             Assert.Single(c.ReceivablePayable.Applications);
         }
+    
+        static CoAPPayment Payment(int vendorID, string type, double amount) {
+            CoGLPeriod p = AP.GetPostPeriod();
+            CoAPPayment pay = AP.CreatePayment(privilix.mivonex.common.Currency.OperatingCurrency);
+            pay.PaymentType = type; pay.PaymentNumber = "(Next)"; pay.VendorID = vendorID; pay.TransDate = DateTime.Today; pay.Method = "CH";
+            pay.DatePeriod = GL.MakeDatePeriod(p, pay.TransDate); pay.Period = GL.MakePostPeriod(p, pay.DatePeriod);
+            pay.GLID = Account("1000-AP", 1); pay.UnappliedGLID = Account("1300-AP", 4); pay.Amount = (DG.DB.currency)amount;
+            pay.BranchID = GL.Branches.DefaultBranchID; pay.DivisionID = GL.Divisions.MainDivisionID;
+            pay.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+            return pay;
+        }
+
+        [Fact]
+        public void PrepaymentAppliesLaterToAVoucher() {
+            int vendorID = Vendor("V-APT10"), expense = Account("6100-AP", 19);
+            int prepID = AP.PostPayment(Payment(vendorID, "P", 50));
+            int voucherID = Voucher(vendorID, "I", 50, expense).Save();
+            CoAPPayment ad = Payment(vendorID, "AD", 0);
+            ad.AppliedID = prepID;
+            ad.AppliedReceivablePayableID = DG.DB.Connection.GetSingleDBValueInt("ReceivablePayableID", "APPayments", "PaymentID = " + prepID);
+            CoShDepositDetail d = ad.CreateDepositDetail();
+            d.SetFromAPVoucher("AD", 50, 50, voucherID, ad.TransDate);
+            d.ReceivablePayableApplication.DistributeAmountToDistributions(null);
+            ad.Details.Add(d);
+            CoShDepositDetail master = ad.CreateDepositDetail();
+            master.SetFromAPPayment("AD", prepID, -50, ad.TransDate);
+            master.ReceivablePayableApplication.DistributeAmountToDistributions(null);
+            ad.Details.Add(master);
+            double prepaid = Balance(Account("1300-AP", 4)), cash = Balance(Account("1000-AP", 1));
+            AP.PostPayment(ad);
+            Assert.Equal(prepaid - 50, Balance(Account("1300-AP", 4)));
+            Assert.Equal(cash, Balance(Account("1000-AP", 1)));
+            Assert.Equal(0, DG.DB.Connection.GetSingleDBValueDouble("Due", "APVouchers", "VoucherID = " + voucherID));
+            Assert.Equal(0, DG.DB.Connection.GetSingleDBValueDouble("OpenAmount", "APPayments", "PaymentID = " + prepID));
+        }
     }
 }

@@ -36,7 +36,11 @@ BEGIN
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
 	SELECT @JournalID, DetailID * 10 + 1, @Description, GLID, @BranchID, @DivisionID, @BSGID, Amount + ISNULL(TermDiscount, 0), @UserID
-	FROM APPaymentDetails WHERE PaymentID = @vi_PaymentID AND GLID IS NOT NULL AND (Amount + ISNULL(TermDiscount, 0)) <> 0;
+	FROM APPaymentDetails WHERE PaymentID = @vi_PaymentID AND ApplyToPaymentID IS NULL AND GLID IS NOT NULL AND (Amount + ISNULL(TermDiscount, 0)) <> 0;
+
+	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
+	SELECT @JournalID, d.DetailID * 10 + 1, @Description, ISNULL(p.UnappliedGLID, d.GLID), @BranchID, @DivisionID, @BSGID, d.Amount, @UserID
+	FROM APPaymentDetails d INNER JOIN APPayments p ON p.PaymentID = d.ApplyToPaymentID WHERE d.PaymentID = @vi_PaymentID AND d.Amount <> 0;
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
 	SELECT @JournalID, DetailID * 10 + 2, 'Term discount', TermDiscountGLID, TermDiscountDeptID, @BranchID, @DivisionID, @BSGID, -TermDiscount, @UserID
