@@ -193,22 +193,39 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void CheckRunTakesTermDiscountAndSkipsHeldVouchers() {
-            int vendorID = Vendor("V-APT9"), expense = Account("6600-AP", 19);
+            int vendorID = Vendor("V-APT9"), expense = Account("6600-AP", 19), payable = Account("2000-AP", 8), cash = Account("1000-AP", 1), discount = Account("4900-AP", 17);
+            DG.DB.Utils.Core.SetRegValueEZInt(DG.DB.Utils.Core.REG_SUBKEY_ENUM.REG_SUBKEY_AP_GLOBALS, "APTermDiscountGLID", discount);
             CoAPVoucher vo = Voucher(vendorID, "I", 500, expense);
             vo.TermDiscountRate = 0.02; vo.TermDiscountDate = DateTime.Today.AddDays(10);
-            vo.Save();
+            int voucherID = vo.Save();
             int held = Voucher(vendorID, "I", 70, expense).Save();
             AP.OnHoldSetAPInvoice(held, 2);
 
-            CoAPCheck c = AP.CreateCheck();
-            c.LoadInvoicesDueForVendor(vendorID, DateTime.Today);
-            var app = Assert.Single(c.ReceivablePayable.Applications);
-            Assert.Equal(10, (double)app.TermDiscount);
-            c.LoadInvoice(held, 0, 0, DateTime.Today, out int hold);
+            CoAPCheck run = AP.CreateCheck();
+            run.LoadInvoicesDueForVendor(vendorID, DateTime.Today);
+            Assert.Equal(10, (double)Assert.Single(run.ReceivablePayable.Applications).TermDiscount);
+            run.LoadInvoice(held, discount, 0, DateTime.Today, out int hold);
             Assert.Equal(2, hold);
-            Assert.Single(c.ReceivablePayable.Applications);
+            Assert.Single(run.ReceivablePayable.Applications);
+
+            // The check pays 490 and clears the 500 owed; voiding it puts all three accounts back.
+            double apBefore = Balance(payable), cashBefore = Balance(cash), discountBefore = Balance(discount);
+            CoAPCheck c = AP.CreateCheck();
+            c.VendorID = vendorID; c.UnappliedGLID = payable; c.BranchID = GL.Branches.DefaultBranchID; c.DivisionID = GL.Divisions.MainDivisionID;
+            c.LoadInvoice(voucherID, discount, 0, DateTime.Today, out hold);
+            Assert.Equal(490, (double)c.Amount);
+            CoGLPeriod p = AP.GetPostPeriod();
+            int dp = GL.MakeDatePeriod(p, DateTime.Today), period = GL.MakePostPeriod(p, dp);
+            int paymentID = c.PostToPayment(c.Save(), DateTime.Today, dp, period, "1003", cash, GL.BalanceSheetGroups.MainBalanceSheetGroupID, "");
+            Assert.Equal(apBefore + 500, Balance(payable));
+            Assert.Equal(cashBefore - 490, Balance(cash));
+            Assert.Equal(discountBefore - 10, Balance(discount));
+            AP.VoidPayment(paymentID, DateTime.Today, period, dp, "Reissue");
+            Assert.Equal(apBefore, Balance(payable));
+            Assert.Equal(cashBefore, Balance(cash));
+            Assert.Equal(discountBefore, Balance(discount));
         }
-    
+
         static CoAPPayment Payment(int vendorID, string type, double amount) {
             CoGLPeriod p = AP.GetPostPeriod();
             CoAPPayment pay = AP.CreatePayment(privilix.mivonex.common.Currency.OperatingCurrency);
@@ -237,11 +254,16 @@ namespace DG.EA.Tests {
             master.ReceivablePayableApplication.DistributeAmountToDistributions(null);
             ad.Details.Add(master);
             double prepaid = Balance(Account("1300-AP", 4)), cash = Balance(Account("1000-AP", 1));
-            AP.PostPayment(ad);
+            int adID = AP.PostPayment(ad);
             Assert.Equal(prepaid - 50, Balance(Account("1300-AP", 4)));
             Assert.Equal(cash, Balance(Account("1000-AP", 1)));
             Assert.Equal(0, DG.DB.Connection.GetSingleDBValueDouble("Due", "APVouchers", "VoucherID = " + voucherID));
             Assert.Equal(0, DG.DB.Connection.GetSingleDBValueDouble("OpenAmount", "APPayments", "PaymentID = " + prepID));
+
+            // Voiding the application gives the voucher and the prepayment their open amounts back.
+            AP.VoidPayment(adID, DateTime.Today, ad.Period, ad.DatePeriod, "Wrong voucher");
+            Assert.Equal(50, DG.DB.Connection.GetSingleDBValueDouble("Due", "APVouchers", "VoucherID = " + voucherID));
+            Assert.Equal(prepaid, Balance(Account("1300-AP", 4)));
         }
     }
 }

@@ -35,16 +35,30 @@ BEGIN
 	END
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
-	SELECT @JournalID, DetailID * 10 + 1, @Description, GLID, @BranchID, @DivisionID, @BSGID, Amount + ISNULL(TermDiscount, 0), @UserID
-	FROM APPaymentDetails WHERE PaymentID = @vi_PaymentID AND ApplyToPaymentID IS NULL AND GLID IS NOT NULL AND (Amount + ISNULL(TermDiscount, 0)) <> 0;
+	SELECT @JournalID, DetailID * 10 + 1, @Description, GLID, @BranchID, @DivisionID, @BSGID, Amount - ISNULL(TermDiscount, 0), @UserID
+	FROM APPaymentDetails WHERE PaymentID = @vi_PaymentID AND ApplyToPaymentID IS NULL AND GLID IS NOT NULL AND (Amount - ISNULL(TermDiscount, 0)) <> 0;
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
 	SELECT @JournalID, d.DetailID * 10 + 1, @Description, ISNULL(p.UnappliedGLID, d.GLID), @BranchID, @DivisionID, @BSGID, d.Amount, @UserID
 	FROM APPaymentDetails d INNER JOIN APPayments p ON p.PaymentID = d.ApplyToPaymentID WHERE d.PaymentID = @vi_PaymentID AND d.Amount <> 0;
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
-	SELECT @JournalID, DetailID * 10 + 2, 'Term discount', TermDiscountGLID, TermDiscountDeptID, @BranchID, @DivisionID, @BSGID, -TermDiscount, @UserID
+	SELECT @JournalID, DetailID * 10 + 2, 'Term discount', TermDiscountGLID, TermDiscountDeptID, @BranchID, @DivisionID, @BSGID, TermDiscount, @UserID
 	FROM APPaymentDetails WHERE PaymentID = @vi_PaymentID AND TermDiscountGLID IS NOT NULL AND TermDiscountGLID <> 0 AND ISNULL(TermDiscount, 0) <> 0;
+
+	-- A reversal carries no detail rows; it posts its reversed applications instead.
+	IF NOT EXISTS (SELECT 1 FROM APPaymentDetails WHERE PaymentID = @vi_PaymentID)
+	BEGIN
+		INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
+		SELECT @JournalID, a.ReceivablePayableApplicationID * 10 + 1, @Description, a.GLID, @BranchID, @DivisionID, @BSGID, a.Amount + ISNULL(a.TermDiscount, 0), @UserID
+		FROM APPayments p INNER JOIN ARAPReceivablePayableApplications a ON a.ReceivablePayableID = p.ReceivablePayableID
+		WHERE p.PaymentID = @vi_PaymentID AND a.GLID IS NOT NULL AND (a.Amount + ISNULL(a.TermDiscount, 0)) <> 0;
+
+		INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
+		SELECT @JournalID, a.ReceivablePayableApplicationID * 10 + 2, 'Term discount', a.TermDiscountGLID, a.TermDiscountDeptID, @BranchID, @DivisionID, @BSGID, -a.TermDiscount, @UserID
+		FROM APPayments p INNER JOIN ARAPReceivablePayableApplications a ON a.ReceivablePayableID = p.ReceivablePayableID
+		WHERE p.PaymentID = @vi_PaymentID AND a.TermDiscountGLID IS NOT NULL AND ISNULL(a.TermDiscount, 0) <> 0;
+	END
 
 	SET @Sum = ISNULL((SELECT SUM(Amount) FROM GLJournalDetails WHERE JournalID = @JournalID), 0);
 	IF @Sum <> 0
