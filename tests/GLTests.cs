@@ -322,5 +322,67 @@ namespace DG.EA.Tests {
                 Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", 0);
             }
         }
+
+        [Fact]
+        public void ForeignPaymentPostsExchangeGainOnReceivedGoods() {
+            POSOWorld.Make();
+            DateTime received = DateTime.Today.AddDays(-1), paid = DateTime.Today;
+            foreach (var (day, rate) in new[] { (received, 1.30), (paid, 1.25) }) {
+                var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ('EUR', [@To], [@Date], [@Rate])");
+                sql.addString("@To", privilix.mivonex.common.Currency.OperatingCurrency.IsoCurrencyCode); sql.addDate("@Date", day); sql.addDouble("@Rate", rate);
+                Connection.ExecuteSQLString(sql);
+            }
+            int ap = NewAccount("2000-FX", 8), apEur = NewAccount("2000-FX-EUR", 8), gainLoss = NewAccount("7900-FX", 20), cash = NewAccount("1000-FX", 1);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", ap);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GainLossGLID, "GainLossGLID", gainLoss);
+            try {
+                PayReceivedGoodsInEuro(received, paid, cash, ap);
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", 0);
+            }
+            // 30 received at 1.30 and paid at 1.25: a gain of 1.50.
+            Assert.Equal(1.5, Balance(gainLoss));
+            Assert.Equal(-1.5, Balance(apEur));
+        }
+
+        static void PayReceivedGoodsInEuro(DateTime received, DateTime paid, int cash, int ap) {
+            var po = CoConnection.Instance.PO;
+            CoPOOrder order = po.CreateOrder();
+            order.VendorID = POSOWorld.VendorID;
+            CoPOOrderDetail od = order.CreateOrderDetail();
+            od.SetFromItem(POSOWorld.ItemID, POSOWorld.VendorID, true, 3, order.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID);
+            order.Details.Add(od);
+            CoPOReceipt r = po.CreateReceipt();
+            r.LoadFromPO(order.Save(), CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
+            r.TransDate = received;
+            int receiptID = r.Save();
+            CoAPVoucher v = po.CreateVoucher();
+            v.Module = "P/O"; v.VoucherType = "I"; v.VendorID = POSOWorld.VendorID; v.InvoiceNumber = "FX-" + receiptID; v.TransDate = received;
+            string desc = ""; int termID = Basic.IDNull;
+            v.LoadDetailsByReceiptID(receiptID, v.VoucherType, ref desc, ref termID);
+            int voucherID = v.Save();
+
+            CoAPCheck c = CoConnection.Instance.AP.CreateCheck();
+            c.VendorID = POSOWorld.VendorID;
+            c.LoadInvoice(voucherID, 0, 0, paid, out int hold);
+            CoAPPayment pay = CoConnection.Instance.AP.CreatePayment(new privilix.mivonex.common.Currency("EUR"));
+            pay.PaymentNumber = "(Next)"; pay.PaymentType = "P"; pay.VendorID = POSOWorld.VendorID; pay.Method = "CH"; pay.CheckNumber = "FX1";
+            pay.TransDate = pay.CheckDate = paid; pay.DatePeriod = GL.MakeDatePeriod(GL.GetPostPeriod(), paid); pay.Period = GL.MakePostPeriod(GL.GetPostPeriod(), pay.DatePeriod);
+            pay.GLID = cash; pay.UnappliedGLID = ap; pay.Amount = c.Amount;
+            pay.DivisionID = GL.Divisions.MainDivisionID; pay.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+            pay.ReceivablePayable = c.ReceivablePayable;
+            pay.ReceivablePayable.SetForCopy();
+            foreach (CoARAPReceivablePayableApplication app in pay.ReceivablePayable.Applications) {
+                CoShDepositDetail d = pay.CreateDepositDetail(false);
+                d.SetFromAPVoucher("P", app.Amount, app.TermDiscount, app.ApplyToID, paid, false);
+                d.ReceivablePayableApplication = app;
+                app.DistributeAmountToDistributions(null);
+                pay.Details.Add(d);
+            }
+            pay.ReceivablePayable.Distributions.Clear();
+            pay.ReceivablePayable.Applications.Clear();
+
+            CoConnection.Instance.AP.PostPayment(pay);
+        }
     }
 }
