@@ -144,8 +144,8 @@ namespace DG.EA.Tests {
             CoGLPeriod p = GL.GetPostPeriod();
             recurring.PostEntries(DateTime.Today, GL.MakePostPeriod(p, GL.MakeDatePeriod(p, DateTime.Today)));
             Assert.Equal(40, Balance(rent));
-            Assert.Equal(new DateTime(DateTime.Today.AddDays(-1).AddMonths(1).Year, DateTime.Today.AddDays(-1).AddMonths(1).Month, 1),
-                Connection.GetSingleDBValueNZDateTime("NextDate", "GLStandards", "StandardID = " + stdID));
+            DateTime next = DateTime.Today.AddDays(-1).AddMonths(1);
+            Assert.Equal(new DateTime(next.Year, next.Month, 1), Connection.GetSingleDBValueNZDateTime("NextDate", "GLStandards", "StandardID = " + stdID));
 
             CoGLPresConfig config = GL.CreatePresConfig();
             config.ConfigName = "PRES-T"; config.PresTypeID = 1; config.SalesRepCount = 2;
@@ -282,7 +282,7 @@ namespace DG.EA.Tests {
             posted.Load(true, id);
             var reversal = new CoGLJournal();
             reversal.Load(true, posted.ReversingID);
-            Assert.Equal(GLLibraryNextPeriod(j.Period), reversal.Period);
+            Assert.Equal(NextPeriod(j.Period), reversal.Period);
             Assert.Equal(-60, (double)reversal.Details[0].Amount);
             Assert.StartsWith("[Reverse]", reversal.Description);
             Assert.NotEqual("(Next)", posted.Reference);
@@ -294,44 +294,34 @@ namespace DG.EA.Tests {
             Assert.True(Connection.GetSingleDBValueNZInt("ReversingID", "GLJournal", "VoidID = " + id) > 0);
         }
 
-        static int GLLibraryNextPeriod(int period) => period % 100 == 12 ? (period / 100 + 1) * 100 + 1 : period + 1;
+        static int NextPeriod(int period) => period % 100 == 12 ? (period / 100 + 1) * 100 + 1 : period + 1;
+
+        static void AddEuroRate(DateTime day, double rate) {
+            var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ('EUR', [@To], [@Date], [@Rate])");
+            sql.addString("@To", privilix.mivonex.common.Currency.OperatingCurrency.IsoCurrencyCode); sql.addDate("@Date", day); sql.addDouble("@Rate", rate);
+            Connection.ExecuteSQLString(sql);
+        }
 
         [Fact]
-        public void ExchangeRatesAndCurrencyAccounts() {
+        public void ExchangeRateNeedsItsDayAndAPerCurrencyAccount() {
             var usd = privilix.mivonex.common.Currency.OperatingCurrency;
             var eur = new privilix.mivonex.common.Currency("EUR");
-            DateTime day = new DateTime(2026, 3, 2);
-            var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ('EUR', [@To], [@Date], 1.25)");
-            sql.addString("@To", usd.IsoCurrencyCode); sql.addDate("@Date", day);
-            Connection.ExecuteSQLString(sql);
+            DateTime day = new DateTime(2001, 3, 2);
+            AddEuroRate(day, 1.25);
             var rates = new privilix.mivonex.bl.currency.CurrencyExchangeService();
             Assert.Equal(1.25m, rates.GetExchangeRate(eur, usd, day));
             Assert.Null(rates.GetExchangeRate(eur, usd, day.AddDays(1)));
             Assert.Null(rates.GetExchangeRate(usd, eur, day));
             Assert.Equal(1m, rates.GetExchangeRate(eur, eur, day));
-
-            var accounts = new privilix.mivonex.bl.currency.GlAccountManager();
-            Assert.Null(accounts.GetApAccountForCurrency(eur).Number);
-            int ap = NewAccount("2000-C", 8), apEur = NewAccount("2000-C-EUR", 8), gainLoss = NewAccount("7900-C", 20);
-            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", ap);
-            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GainLossGLID, "GainLossGLID", gainLoss);
-            try {
-                Assert.Equal(apEur, accounts.GetApAccountForCurrency(eur).Id);
-                Assert.Equal("7900-C", accounts.GetCurrencyGainLossAccount().Number);
-            } finally {
-                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", 0);
-            }
+            Assert.Null(new privilix.mivonex.bl.currency.GlAccountManager().GetApAccountForCurrency(new privilix.mivonex.common.Currency("GBP")).Number);
         }
 
         [Fact]
         public void ForeignPaymentPostsExchangeGainOnReceivedGoods() {
             POSOWorld.Make();
             DateTime received = DateTime.Today.AddDays(-1), paid = DateTime.Today;
-            foreach (var (day, rate) in new[] { (received, 1.30), (paid, 1.25) }) {
-                var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ('EUR', [@To], [@Date], [@Rate])");
-                sql.addString("@To", privilix.mivonex.common.Currency.OperatingCurrency.IsoCurrencyCode); sql.addDate("@Date", day); sql.addDouble("@Rate", rate);
-                Connection.ExecuteSQLString(sql);
-            }
+            AddEuroRate(received, 1.30);
+            AddEuroRate(paid, 1.25);
             int ap = NewAccount("2000-FX", 8), apEur = NewAccount("2000-FX-EUR", 8), gainLoss = NewAccount("7900-FX", 20), cash = NewAccount("1000-FX", 1);
             Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", ap);
             Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GainLossGLID, "GainLossGLID", gainLoss);
