@@ -71,7 +71,11 @@ namespace DG.EA.Tests {
             GL.Accounts.Delete(id);
             Assert.Equal(Basic.IDNull, CoGLAccounts.GetIDForNumber("1010-T"));
             div.Delete(divisionID);
-            Assert.Equal(Basic.IDNull, CoGLDivision.GetIDForNumber("D100"));
+            CoGLDept.Delete(deptID);
+            CoGLBranch.Delete(branchID);
+            loaded.Delete(groupID);
+            Assert.Equal((Basic.IDNull, Basic.IDNull, Basic.IDNull), (CoGLDivision.GetIDForNumber("D100"), CoGLDept.GetIDForNumber("DP-T"), CoGLBranch.GetIDForNumber("BR-T")));
+            Assert.Equal(0, Connection.GetSingleDBValueInt("COUNT(*)", "GLBalanceSheetGroups", "BalanceSheetGroupID = " + groupID));
         }
 
         [Fact]
