@@ -193,5 +193,68 @@ namespace DG.EA.Tests {
             Assert.Equal(5, IC.GetOnHandQuantitybyBin(item.ItemID, w.WarehouseID, special));
             Assert.Equal(0, IC.GetOnHandQuantitybyBin(item.ItemID, w.WarehouseID, standard));
         }
+    
+        static void Periods(out DateTime date, out int datePeriod, out int period) {
+            CoGLPeriod p = IC.GetPostPeriod();
+            date = DateTime.Today;
+            datePeriod = CoConnection.Instance.GL.MakeDatePeriod(p, date);
+            period = CoConnection.Instance.GL.MakePostPeriod(p, datePeriod);
+        }
+
+        static CoICItem NewStockItem(string prefix) {
+            int gl = NewAccount(1);
+            CoICInventoryCode inv = IC.CreateInventoryCode(); inv.InventoryCode = Uniq("V"); inv.InventoryGLID = gl; inv.AdjGLID = gl; inv.Active = true;
+            int invID = IC.InsertInventoryCode(inv);
+            return NewItem(prefix, NewUnit("EA"), NewCategory(), i => i.InventoryCodeID = invID);
+        }
+
+        static int SaveTransfer(CoICTransfer t) {
+            Periods(out DateTime date, out int datePeriod, out int period);
+            t.TransferNumber = "(Next)"; t.TransDate = date; t.DatePeriod = datePeriod; t.Period = period; t.TransferTypeID = 1;
+            return t.Save();
+        }
+
+        [Fact]
+        public void JournalsTransfersTransferOrdersAndRequests() {
+            CoICItem item = NewStockItem("T");
+            CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
+            PostJournal("R", item.ItemID, w1.WarehouseID, bin1, 10, 3);
+            PostJournal("I", item.ItemID, w1.WarehouseID, bin1, -2, 0);
+            Assert.Equal(8, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
+
+            CoICTransfer t = IC.CreateTransfer();
+            t.BranchID = w1.BranchID; t.Description = "Move";
+            CoICTransferDetail d = t.CreateTransferDetail();
+            d.ItemID = item.ItemID; d.Quantity = 3; d.WarehouseID = w2.WarehouseID; d.BinID = bin2; d.StockTypeID = 1; d.SourceStockTypeID = 1;
+            d.BranchID = w2.BranchID; d.DivisionID = CoConnection.Instance.GL.Divisions.MainDivisionID;
+            d.BalanceSheetGroupID = CoConnection.Instance.GL.BalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(d.BranchID, d.DivisionID, "ICTransfer");
+            int wh = w1.WarehouseID;
+            CoICDetailBin src = IC.FindItemDefaultBin("ICTS", item.ItemID, ref wh);
+            src.Quantity = 3; d.Bins.Add(src);
+            t.Details.Add(d);
+            SaveTransfer(t);
+            Assert.Equal(5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
+            Assert.Equal(3, IC.GetOnHandQuantitybyBin(item.ItemID, w2.WarehouseID, bin2));
+
+            // a request from another program, filled through a transfer order and a transfer
+            Connection.Execute("INSERT INTO ICRequests (BranchID, Description) VALUES (" + w2.BranchID + ", 'Need stock')");
+            int reqID = Connection.GetSingleDBValueInt("MAX(RequestID)", "ICRequests", "1 = 1");
+            Connection.Execute("INSERT INTO ICRequestDetails (RequestID, DetailID, ItemID, Quantity, UM, WarehouseID, BinID) VALUES (" +
+                reqID + ", 1, " + item.ItemID + ", 4, 'EA', " + w2.WarehouseID + ", " + bin2 + ")");
+            CoICTransferOrder to = IC.CreateTransferOrder();
+            to.LoadFromRequest(reqID);
+            to.TONumber = "(Next)"; to.TransDate = DateTime.Today; to.SourceWarehouseID = w1.WarehouseID; to.DestWarehouseID = w2.WarehouseID;
+            int toID = to.Save();
+            CoICTransfer fill = IC.CreateTransfer();
+            fill.CreateFromTransferOrder(toID);
+            Assert.Equal(4, fill.Details[0].Quantity);
+            SaveTransfer(fill);
+            Assert.Equal(7, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w2.WarehouseID));
+            Assert.Equal(4, Connection.GetSingleDBValueDouble("Transfered", "ICTransferOrderDetails", "TOID = " + toID));
+            Assert.Equal(4, Connection.GetSingleDBValueDouble("Transfered", "ICRequestDetails", "RequestID = " + reqID));
+            IC.VoidRequest(reqID);
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Canceled", "ICRequestDetails", "RequestID = " + reqID));
+            Assert.Equal(8, IC.Items[item.ItemID].OnHandQty);
+        }
     }
 }

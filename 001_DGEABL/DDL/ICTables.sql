@@ -801,14 +801,7 @@ CREATE TABLE ICQTransferOrderDetails (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
-    TOQID int NULL,
-    Item varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    OnHandQty float NULL DEFAULT (0)
+    TOQID int NULL
 );
 GO
 CREATE TABLE ICQTransferOrders (
@@ -835,39 +828,38 @@ CREATE TABLE ICQTransferOrders (
     UpdatorID varchar(255) NULL,
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    DetailID int NULL,
-    PicketID int NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
-CREATE TABLE icrequestdetails (
-    UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    Canceled float NULL DEFAULT (0),
+CREATE TABLE ICRequestDetails (
+    RequestID int NULL,
+    DetailID int NULL,
+    ItemID int NULL,
     Quantity float NULL DEFAULT (0),
+    UM varchar(50) NULL,
+    WarehouseID int NULL,
+    BinID int NULL,
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
     TransferOrdered float NULL DEFAULT (0),
     PurchaseOrdered float NULL DEFAULT (0),
-    RequestID int NULL,
-    DetailID int NULL,
-    ItemID int NULL,
-    Item varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    UM varchar(255) NULL,
-    WarehouseID int NULL,
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinID int NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    OnHandQty float NULL DEFAULT (0),
-    RequestDetailID int NULL
+    Canceled float NULL DEFAULT (0),
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(50) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICRequests (
-    RequestID int NOT NULL PRIMARY KEY,
-    UpdatorID varchar(255) NULL,
+    RequestID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    AgentID int NULL,
+    BranchID int NULL,
+    Description varchar(255) NULL,
+    ReqDate datetime NULL,
+    Remarks varchar(max) NULL,
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(50) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
@@ -1113,14 +1105,7 @@ CREATE TABLE ICTransferOrderDetails (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
-    TOID int NULL,
-    Item varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    OnHandQty float NULL DEFAULT (0)
+    TOID int NULL
 );
 GO
 CREATE TABLE ICTransferOrderReservations (
@@ -1169,9 +1154,7 @@ CREATE TABLE ICTransferOrders (
     UpdatorID varchar(255) NULL,
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    DetailID int NULL,
-    PicketID int NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICTransfers (

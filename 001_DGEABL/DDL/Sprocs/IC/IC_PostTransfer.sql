@@ -44,10 +44,13 @@ BEGIN
             AND d.TODetailID = ICTransferOrderDetails.DetailID)
     WHERE EXISTS (SELECT 1 FROM ICTransferDetails d WHERE d.TransferID = @vi_TransferID AND d.TOID = ICTransferOrderDetails.TOID
             AND d.TODetailID = ICTransferOrderDetails.DetailID);
+    -- a request line is filled directly or through the transfer order line made from it
     UPDATE ICRequestDetails SET Transfered = ISNULL(Transfered, 0) +
-        (SELECT SUM(d.Quantity) FROM ICTransferDetails d WHERE d.TransferID = @vi_TransferID AND d.RequestID = ICRequestDetails.RequestID
-            AND d.RequestDetailID = ICRequestDetails.DetailID)
-    WHERE EXISTS (SELECT 1 FROM ICTransferDetails d WHERE d.TransferID = @vi_TransferID AND d.RequestID = ICRequestDetails.RequestID
-            AND d.RequestDetailID = ICRequestDetails.DetailID);
+        (SELECT SUM(d.Quantity) FROM ICTransferDetails d LEFT JOIN ICTransferOrderDetails tod ON tod.TOID = d.TOID AND tod.DetailID = d.TODetailID
+            WHERE d.TransferID = @vi_TransferID AND ISNULL(d.RequestID, tod.RequestID) = ICRequestDetails.RequestID
+            AND ISNULL(d.RequestDetailID, tod.RequestDetailID) = ICRequestDetails.DetailID)
+    WHERE EXISTS (SELECT 1 FROM ICTransferDetails d LEFT JOIN ICTransferOrderDetails tod ON tod.TOID = d.TOID AND tod.DetailID = d.TODetailID
+            WHERE d.TransferID = @vi_TransferID AND ISNULL(d.RequestID, tod.RequestID) = ICRequestDetails.RequestID
+            AND ISNULL(d.RequestDetailID, tod.RequestDetailID) = ICRequestDetails.DetailID);
 END
 GO

@@ -52,6 +52,18 @@ BEGIN
         LastCostDate = CASE WHEN @vd_Quantity > 0 THEN @vd_Date ELSE LastCostDate END,
         UpdatorID = @vs_UserID, LastUpdate = GETDATE()
     WHERE ItemID = @vi_ItemID AND WarehouseID = @vi_WarehouseID;
+    -- the item's own totals over all its warehouses
+    UPDATE ICItems SET
+        OnHandQty = ISNULL(OnHandQty, 0) + @vd_Quantity,
+        StandardQty = ISNULL(StandardQty, 0) + CASE WHEN @vi_StockTypeID = 1 THEN @vd_Quantity ELSE 0 END,
+        DefectiveQty = ISNULL(DefectiveQty, 0) + CASE WHEN @vi_StockTypeID = 2 THEN @vd_Quantity ELSE 0 END,
+        UnavailableQty = ISNULL(UnavailableQty, 0) + CASE WHEN @vi_StockTypeID = 3 THEN @vd_Quantity ELSE 0 END,
+        OnHandCost = ISNULL(OnHandCost, 0) + @rm_TotalCost,
+        AvgCost = CASE WHEN ISNULL(OnHandQty, 0) + @vd_Quantity > 0
+            THEN (ISNULL(OnHandCost, 0) + @rm_TotalCost) / (ISNULL(OnHandQty, 0) + @vd_Quantity) ELSE AvgCost END,
+        LastCost = CASE WHEN @vd_Quantity > 0 THEN @vm_Cost ELSE LastCost END,
+        LastCostDate = CASE WHEN @vd_Quantity > 0 THEN @vd_Date ELSE LastCostDate END
+    WHERE ItemID = @vi_ItemID;
 
     UPDATE ICCostPoolItems SET
         Quantity = ISNULL(Quantity, 0) + @vd_Quantity,
