@@ -50,14 +50,14 @@ namespace DG.EA.Tests {
         }
 
         /// <summary>A receipt (R), issue (I) or cost adjustment (CA) journal of one line, saved and posted.</summary>
-        static int PostJournal(string type, int itemID, int warehouseID, int binID, double qty, double cost) {
+        static int PostJournal(string type, int itemID, int warehouseID, int binID, double qty, double cost, int physicalInventoryID = 0) {
             CoICJournal j = IC.CreateJournal();
             CoGLPeriod p = IC.GetPostPeriod();
             j.JournalNumber = "(Next)"; j.JournalType = type; j.TransDate = DateTime.Today; j.Description = "Journal " + type;
             j.DatePeriod = CoConnection.Instance.GL.MakeDatePeriod(p, j.TransDate);
             j.Period = CoConnection.Instance.GL.MakePostPeriod(p, j.DatePeriod);
             CoICJournalDetail d = j.CreateJournalDetail();
-            d.ItemID = itemID; d.Quantity = qty; d.Cost = cost; d.StockTypeID = 1;
+            d.ItemID = itemID; d.Quantity = qty; d.Cost = cost; d.StockTypeID = 1; d.PhysicalInventoryID = physicalInventoryID;
             int wh = warehouseID;
             CoICDetailBin bin = IC.FindItemDefaultBin(type == "I" ? "ICI" : "ICR", itemID, ref wh);
             bin.BinID = binID; bin.Populate(); bin.Quantity = qty;
@@ -255,6 +255,26 @@ namespace DG.EA.Tests {
             IC.VoidRequest(reqID);
             Assert.Equal(0, Connection.GetSingleDBValueDouble("Canceled", "ICRequestDetails", "RequestID = " + reqID));
             Assert.Equal(8, IC.Items[item.ItemID].OnHandQty);
+        }
+    
+        [Fact]
+        public void PhysicalInventoryCountIsRecordedAndPostedByItsAdjustment() {
+            CoICItem item = NewStockItem("PI");
+            CoICWarehouse w = NewWarehouse(out int bin, out _);
+            PostJournal("R", item.ItemID, w.WarehouseID, bin, 6, 2);
+            string sheet = Uniq("PI");
+            Connection.Execute("INSERT INTO ICPhysicalInventory (PhysicalInventoryNo, DetailID) VALUES ('" + sheet + "', 1)");
+            int piID = Connection.GetSingleDBValueInt("PhysicalInventoryID", "ICPhysicalInventory", "PhysicalInventoryNo = '" + sheet + "'");
+
+            CoICPhysInv count = IC.CreatePhysInv();
+            count.PhysicalInventoryNo = sheet; count.DetailID = 1; count.QuantityCounted = 4.5; count.InventoriedBy = "Counter";
+            IC.UpdatePhysInv(0, count);
+            Assert.Equal(4.5, Connection.GetSingleDBValueDouble("QuantityCounted", "ICPhysicalInventory", "PhysicalInventoryID = " + piID));
+            Assert.Equal("N", Connection.GetSingleDBValueString("Posted", "ICPhysicalInventory", "PhysicalInventoryID = " + piID));
+
+            PostJournal("I", item.ItemID, w.WarehouseID, bin, -1.5, 0, piID);
+            Assert.Equal("Y", Connection.GetSingleDBValueString("Posted", "ICPhysicalInventory", "PhysicalInventoryID = " + piID));
+            Assert.Equal(4.5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w.WarehouseID));
         }
     }
 }

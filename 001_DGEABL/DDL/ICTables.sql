@@ -751,9 +751,9 @@ CREATE TABLE ICOutCostGroups (
 );
 GO
 CREATE TABLE ICPhysicalInventory (
-    PhysicalInventoryID int NOT NULL PRIMARY KEY,
-    Posted varchar(255) NULL,
-    QuantityCounted varchar(255) NULL,
+    PhysicalInventoryID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Posted varchar(1) NULL DEFAULT ('N'),
+    QuantityCounted float NULL,
     InventoriedBy varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
