@@ -50,14 +50,14 @@ namespace DG.EA.Tests {
         }
 
         /// <summary>A receipt (R), issue (I) or cost adjustment (CA) journal of one line, saved and posted.</summary>
-        static int PostJournal(string type, int itemID, int warehouseID, int binID, double qty, double cost, int physicalInventoryID = 0) {
+        static int PostJournal(string type, int itemID, int warehouseID, int binID, double qty, double cost, int physicalInventoryID = 0, string serial = "") {
             CoICJournal j = IC.CreateJournal();
             CoGLPeriod p = IC.GetPostPeriod();
             j.JournalNumber = "(Next)"; j.JournalType = type; j.TransDate = DateTime.Today; j.Description = "Journal " + type;
             j.DatePeriod = CoConnection.Instance.GL.MakeDatePeriod(p, j.TransDate);
             j.Period = CoConnection.Instance.GL.MakePostPeriod(p, j.DatePeriod);
             CoICJournalDetail d = j.CreateJournalDetail();
-            d.ItemID = itemID; d.Quantity = qty; d.Cost = cost; d.StockTypeID = 1; d.PhysicalInventoryID = physicalInventoryID;
+            d.ItemID = itemID; d.Quantity = qty; d.Cost = cost; d.StockTypeID = 1; d.PhysicalInventoryID = physicalInventoryID; d.SerialNumber = serial;
             int wh = warehouseID;
             CoICDetailBin bin = IC.FindItemDefaultBin(type == "I" ? "ICI" : "ICR", itemID, ref wh);
             bin.BinID = binID; bin.Populate(); bin.Quantity = qty;
@@ -275,6 +275,36 @@ namespace DG.EA.Tests {
             PostJournal("I", item.ItemID, w.WarehouseID, bin, -1.5, 0, piID);
             Assert.Equal("Y", Connection.GetSingleDBValueString("Posted", "ICPhysicalInventory", "PhysicalInventoryID = " + piID));
             Assert.Equal(4.5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w.WarehouseID));
+        }
+    
+        [Fact]
+        public void SerialNumbersAreStockedFoundAndRenumbered() {
+            CoICItem item = NewStockItem("SN");
+            item.Serialized = true; item.Save();
+            CoICWarehouse w = NewWarehouse(out int bin, out _);
+            string serial = Uniq("S");
+            PostJournal("R", item.ItemID, w.WarehouseID, bin, 1, 50, 0, serial);
+
+            CoICInventorySerialized found = IC.RetrieveInventorySerialized(item.ItemID, serial);
+            Assert.Equal(bin, found.BinID);
+            Assert.Equal(1, found.Quantity);
+
+            CoICSerialNumber sn = IC.CreateSerialNumber();
+            sn.Load(Basic.IDNull, item.ItemID, serial);
+            Assert.Equal("S", sn.Status);
+            string error = "";
+            int severity = 0;
+            Assert.False(sn.ValidateNewSerialNumber(serial, ref error, ref severity));
+            error = "";
+            Assert.True(sn.ValidateNewSerialNumber(serial + "B", ref error, ref severity), error);
+            sn.SerialNumber = serial + "B";
+            sn.Save();
+            Assert.Null(IC.RetrieveInventorySerialized(item.ItemID, serial));
+            Assert.Equal(bin, IC.RetrieveInventorySerialized(item.ItemID, serial + "B").BinID);
+
+            PostJournal("I", item.ItemID, w.WarehouseID, bin, -1, 0, 0, serial + "B");
+            Assert.Null(IC.RetrieveInventorySerialized(item.ItemID, serial + "B"));
+            Assert.NotNull(IC.RetrieveInventorySerialized(item.ItemID, serial + "B", false));
         }
     }
 }
