@@ -306,5 +306,53 @@ namespace DG.EA.Tests {
             Assert.Null(IC.RetrieveInventorySerialized(item.ItemID, serial + "B"));
             Assert.NotNull(IC.RetrieveInventorySerialized(item.ItemID, serial + "B", false));
         }
+    
+        static CoICDetailBin BinOf(int itemID, int warehouseID, int binID, double qty) {
+            int wh = warehouseID;
+            CoICDetailBin b = IC.FindItemDefaultBin("ICTD", itemID, ref wh);
+            b.BinID = binID; b.Populate(); b.Quantity = qty;
+            return b;
+        }
+
+        [Fact]
+        public void ManufacturingJobsWorkOrdersAndMaterialLoops() {
+            CoICItem part = NewStockItem("MP");
+            CoICItem kit = NewItem("MK", part.UMID, part.CategoryID, i => {
+                i.InventoryCodeID = part.InventoryCodeID;
+                CoICItemMaterial m = i.Materials.Create(); m.MaterialID = part.ItemID; m.Quantity = 2; i.Materials.Add(m);
+            });
+            Assert.NotEqual(0, IC.RecurseMaterials(kit.ItemID, part.ItemID));
+            Assert.Equal(0, IC.RecurseMaterials(part.ItemID, kit.ItemID));
+
+            CoICJob job = IC.CreateJob(); job.JobNumber = Uniq("J"); job.Description = "Build"; job.Active = true;
+            int jobID = IC.InsertJob(job);
+            job.Description = "Build kits"; IC.UpdateJob(jobID, job);
+            Assert.Equal("Build kits", IC.Jobs[jobID].Description);
+
+            int woID = 900000 + _seq;
+            Connection.Execute("INSERT INTO ICWorkOrders (WorkOrderID, WorkOrderNumber, ItemID, Quantity) VALUES (" + woID + ", 'WO" + woID + "', " + kit.ItemID + ", 3)");
+            Assert.Equal(3, IC.WorkOrders[woID].Quantity);
+
+            CoICWarehouse w = NewWarehouse(out int bin, out _);
+            PostJournal("R", part.ItemID, w.WarehouseID, bin, 10, 3);
+            CoICMfg mfg = IC.Mfgs.Create(CoICMfg.eMfgType.mfgAS);
+            mfg.ItemID = kit.ItemID; mfg.Quantity = 1; mfg.StockTypeID = 1; mfg.JobID = jobID; mfg.WorkOrderID = woID;
+            mfg.InventoryGLID = part.InventoryCode.InventoryGLID; mfg.AdjGLID = mfg.InventoryGLID;
+            CoICMfgMaterial mat = mfg.Materials.Create();
+            mat.ItemID = part.ItemID; mat.Quantity = 2; mat.StockTypeID = 1; mat.GLID = mfg.InventoryGLID;
+            mat.Bins.Add(BinOf(part.ItemID, w.WarehouseID, bin, 2));
+            mfg.Bins.Add(BinOf(kit.ItemID, w.WarehouseID, bin, 1));
+            Periods(out DateTime date, out int datePeriod, out int period);
+            string error = "";
+            Assert.True(mfg.UpdateAndValidateAllIncludingSubAssemblies(period, datePeriod, date, mfg.InventoryGLID, 0, mfg.InventoryGLID, 0,
+                w.BranchID, CoConnection.Instance.GL.Divisions.MainDivisionID, ref error), error);
+            int mfgID = mfg.Save();
+
+            Assert.Equal(8, IC.GetOnHandQuantitybyWarehouse(part.ItemID, w.WarehouseID));
+            Assert.Equal(1, IC.GetOnHandQuantitybyWarehouse(kit.ItemID, w.WarehouseID));
+            Assert.Equal(6, (double)IC.Items[kit.ItemID].AvgCost);
+            Assert.Equal(6, (double)IC.Mfgs[mfgID].Material);
+            Assert.Equal(1, IC.WorkOrders[woID].Finished);
+        }
     }
 }

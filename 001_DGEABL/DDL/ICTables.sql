@@ -1397,7 +1397,21 @@ CREATE TABLE ICWorkOrderMaterials (
 );
 GO
 CREATE TABLE ICWorkOrders (
-    WorkOrderID int NOT NULL PRIMARY KEY
+    WorkOrderID int NOT NULL PRIMARY KEY,
+    WorkOrderNumber varchar(50) NULL,
+    Date datetime NULL,
+    ItemID int NULL,
+    Quantity float NULL DEFAULT (0),
+    Finished float NULL DEFAULT (0),
+    Canceled float NULL DEFAULT (0),
+    PreAssemblyWarehouseID int NULL,
+    Module varchar(50) NULL,
+    Source varchar(50) NULL,
+    Reference varchar(255) NULL,
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(50) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 INSERT INTO ICCostPools (CostPoolID, CostPool, Description, WarehouseID) VALUES (1, 'Default', 'Default cost pool', NULL);

@@ -48,6 +48,9 @@ BEGIN
         SET @Row = (SELECT MIN(MfgMaterialBinID) FROM ICMfgMaterialBins WHERE MfgID = @vi_mfgID AND MfgMaterialBinID > @Row);
     END
     UPDATE ICMfgs SET Material = @Material WHERE MfgID = @vi_mfgID;
+    -- what is built here finishes that much of its work order
+    UPDATE ICWorkOrders SET Finished = ISNULL(Finished, 0) + @HeadQty
+    WHERE WorkOrderID = (SELECT WorkOrderID FROM ICMfgs WHERE MfgID = @vi_mfgID);
     -- the built item enters its bins at the cost of materials, labor and overhead
     SET @UnitCost = CASE WHEN ISNULL(@HeadQty, 0) <> 0 THEN (@Material + @Labor + @Overhead) / @HeadQty ELSE 0 END;
     SET @Row = (SELECT MIN(MfgBinID) FROM ICMfgBins WHERE MfgID = @vi_mfgID);
