@@ -1,6 +1,8 @@
 using System;
 using DG.DB;
 using DG.EA.BL;
+using DG.EA.BL.services;
+using DG.Utils;
 using Xunit;
 using Basic = DG.DB.Utils.Basic;
 
@@ -353,6 +355,52 @@ namespace DG.EA.Tests {
             Assert.Equal(6, (double)IC.Items[kit.ItemID].AvgCost);
             Assert.Equal(6, (double)IC.Mfgs[mfgID].Material);
             Assert.Equal(1, IC.WorkOrders[woID].Finished);
+        }
+    
+        [Fact]
+        public void PicketsOpenAndVoidOnTransferOrders() {
+            CoICItem item = NewStockItem("PK");
+            CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
+            CoICTransferOrder to = IC.CreateTransferOrder();
+            to.TONumber = "(Next)"; to.TransDate = DateTime.Today; to.BranchID = w1.BranchID; to.SourceWarehouseID = w1.WarehouseID; to.DestWarehouseID = w2.WarehouseID;
+            CoICTransferOrderDetail d = new CoICTransferOrderDetail { ItemID = item.ItemID, Quantity = 5, WarehouseID = w2.WarehouseID, BinID = bin2 };
+            to.Details.Add(d);
+            int toID = to.Save();
+
+            string picket = "(Next)", batch = "(Next)";
+            var toIDs = new CoLongs(); toIDs.Add(toID);
+            int picketID = IC.PostPicket(picket, toIDs, w1.WarehouseID, ref batch, DateTime.Today);
+            Assert.Equal(toID, Connection.GetSingleDBValueInt("TOID", "ICPickets", "PicketID = " + picketID));
+            Assert.Equal(5, Connection.GetSingleDBValueDouble("Picketed", "ICTransferOrderDetails", "TOID = " + toID));
+            Assert.NotEqual("(Next)", batch);
+
+            IC.VoidPicket(picketID);
+            Assert.Equal("C", Connection.GetSingleDBValueString("Status", "ICPickets", "PicketID = " + picketID));
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Picketed", "ICTransferOrderDetails", "TOID = " + toID));
+        }
+
+        [Fact]
+        public void ItemYieldAndLastServiceOfAnItem() {
+            CoICItem toner = NewItem("TN", NewUnit("EA"), NewCategory(), i => i.Yield = 5000);
+            CoICItem copier = NewItem("CP", toner.UMID, toner.CategoryID, i => {
+                CoICItemRelatedItem r = i.RelatedItems.Create(); r.RelatedItemID = toner.ItemID; r.OverrideYield = 7000; i.RelatedItems.Add(r);
+            });
+            int customer = SCTests.NewCustomer(Uniq("CU"));
+            int equipment = SCTests.NewEquipment(Uniq("EQ"), customer, copier.ItemID);
+            Assert.Equal(7000, new ItemYieldService(toner.ItemID, equipment).Yield);
+            Assert.Equal(5000, new ItemYieldService(toner.ItemID, Basic.IDNull).Yield);
+
+            var history = new ItemSalesTransactionService(customer, toner.ItemID, equipment);
+            Assert.Equal(DateTime.MinValue, history.GetLastTransaction().Date);
+            int reportID = 800000 + _seq;
+            Connection.Execute("INSERT INTO SCReports (ReportID, ReportNumber, EquipmentID, CustomerID, Date) VALUES (" + reportID + ", 'R" + reportID + "', " + equipment + ", " + customer + ", '" + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd") + "')");
+            Connection.Execute("INSERT INTO SCReportMaterials (ReportID, DetailID, ItemID, Quantity, Price) VALUES (" + reportID + ", 1, " + toner.ItemID + ", 2, 40)");
+            ItemSalesTransactionService.TransactionInfo last = history.GetLastTransaction();
+            Assert.Equal(DateTime.Today.AddDays(-3), last.Date);
+            Assert.Equal(1, last.ServiceCount);
+            Assert.Equal(0, last.SalesCount);
+            Assert.Equal(2, last.AdjustedQuantity);
+            Assert.Equal(40, (double)last.AveragePrice);
         }
     }
 }

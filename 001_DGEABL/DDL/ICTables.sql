@@ -1154,7 +1154,8 @@ CREATE TABLE ICTransferOrders (
     UpdatorID varchar(255) NULL,
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE())
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    PicketID int NULL
 );
 GO
 CREATE TABLE ICTransfers (

@@ -6,6 +6,8 @@ BEGIN
     VALUES (@vs_PicketNumber, @vi_TOID, @vi_WarehouseID, @vs_Batch, @vd_Date, 'O', @vs_UserID, @vs_UserID, GETDATE(), GETDATE());
     SET @ri_PicketID = SCOPE_IDENTITY();
     UPDATE ICTransferOrders SET PicketID = @ri_PicketID WHERE TOID = @vi_TOID;
+    -- what is still open on the order is now on the picket
+    UPDATE ICTransferOrderDetails SET Picketed = Quantity - ISNULL(Transfered, 0) - ISNULL(Canceled, 0) WHERE TOID = @vi_TOID;
     RETURN @ri_PicketID;
 END
 GO
