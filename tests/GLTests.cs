@@ -40,6 +40,12 @@ namespace DG.EA.Tests {
             Assert.Equal(id, CoGLAccounts.GetIDForNumber("1010-T"));
             Assert.Equal("Account 1010-T", GL.Accounts[id].AccountName);
 
+            var division = new CoGLDivision { DivisionNumber = "D100", DivisionName = "North" };
+            int divisionID = division.Save();
+            var div = new CoGLDivision();
+            div.Load(CoGLDivision.GetIDForNumber("D100"));
+            Assert.Equal((divisionID, "North"), (div.DivisionID, div.DivisionName));
+
             CoGLBranch b = GL.CreateBranch();
             b.BranchNumber = "BR-T"; b.BranchName = "Branch T";
             int branchID = b.Save();
@@ -55,7 +61,7 @@ namespace DG.EA.Tests {
             CoGLBalanceSheetGroup g = GL.BalanceSheetGroups.Create();
             g.BalanceSheetGroupNumber = "BSG-T"; g.BalanceSheetGroupName = "Group T";
             g.GLReceivableAccountID = id; g.GLPayableAccountID = id;
-            g.Details.Add(new CoGLBalanceSheetGroupDetail { BranchID = branchID, DivisionID = GL.Divisions.MainDivisionID });
+            g.Details.Add(new CoGLBalanceSheetGroupDetail { BranchID = branchID, DivisionID = divisionID });
             int groupID = g.Save();
             var loaded = new CoGLBalanceSheetGroup();
             loaded.Load(false, groupID);
@@ -64,6 +70,8 @@ namespace DG.EA.Tests {
 
             GL.Accounts.Delete(id);
             Assert.Equal(Basic.IDNull, CoGLAccounts.GetIDForNumber("1010-T"));
+            div.Delete(divisionID);
+            Assert.Equal(Basic.IDNull, CoGLDivision.GetIDForNumber("D100"));
         }
 
         [Fact]
@@ -100,9 +108,219 @@ namespace DG.EA.Tests {
 
             int retained = NewAccount("3900-Y", 14), cash = NewAccount("1000-Y", 1), sales = NewAccount("4000-Y", 16);
             GL.PostJournal(NewJournal(cash, sales, 75));
+            double income = Connection.GetSingleDBValueDouble("SUM(d.Amount)", "GLJournalDetails d INNER JOIN GLJournal j ON j.JournalID = d.JournalID"
+                + " INNER JOIN GLAccounts a ON a.AccountID = d.GLID INNER JOIN GLAccountTypes t ON t.AccountTypeID = a.AccountTypeID",
+                "t.AccountClass IN ('E', 'R', 'D') AND j.Period BETWEEN " + (p.Year * 100 + 1) + " AND " + (p.Year * 100 + 98));
             GL.ClosePostYear(p.Year, retained);
             Assert.Equal(0, Balance(sales));
-            Assert.Equal(-75, Balance(retained));
+            Assert.Equal(income, Balance(retained));
+        }
+
+        [Fact]
+        public void BudgetsStandardsRecurringAndPresConfigs() {
+            int cash = NewAccount("1000-B", 1), rent = NewAccount("6000-B", 19);
+            CoGLBudget budget = GL.CreateBudget();
+            budget.BudgetNumber = "BUD-T"; budget.BudgetName = "Plan";
+            CoGLBudgetDetail bd = budget.CreateBudgetDetail();
+            bd.GLID = rent; bd.Period = 1; bd.DeptID = Basic.IDNull; bd.Amount = (currency)100.004;
+            budget.Details.Add(bd);
+            int budgetID = GL.PostBudget(budget);
+            Assert.Equal(budgetID, GL.PostBudget(budget));
+            Assert.Equal(100, Connection.GetSingleDBValueDouble("SUM(Amount)", "GLBudgetDetails", "BudgetID = " + budgetID));
+
+            var cycle = new CoSCBillingCycle { BillingCycle = "MONTHLY-G", Description = "Monthly", Months = 1 };
+            int cycleID = CoConnection.Instance.SC.InsertBillingCycle(cycle);
+            CoGLStandard std = GL.CreateStandard();
+            std.StandardNumber = "STD-T"; std.Description = "Rent"; std.PostingCycleID = cycleID;
+            std.NextDate = DateTime.Today.AddDays(-1); std.TargetDay = 1;
+            std.Details = NewJournal(rent, cash, 40).Details;
+            int stdID = std.Save();
+            var loaded = GL.CreateStandard();
+            loaded.Load(false, false, stdID);
+            Assert.Equal("6000-B", loaded.Details[0].AcctNumber);
+
+            var recurring = new CoGLRecurringJournalEntries();
+            recurring.RetrieveList(DateTime.Today);
+            CoGLPeriod p = GL.GetPostPeriod();
+            recurring.PostEntries(DateTime.Today, GL.MakePostPeriod(p, GL.MakeDatePeriod(p, DateTime.Today)));
+            Assert.Equal(40, Balance(rent));
+            Assert.Equal(new DateTime(DateTime.Today.AddDays(-1).AddMonths(1).Year, DateTime.Today.AddDays(-1).AddMonths(1).Month, 1),
+                Connection.GetSingleDBValueNZDateTime("NextDate", "GLStandards", "StandardID = " + stdID));
+
+            CoGLPresConfig config = GL.CreatePresConfig();
+            config.ConfigName = "PRES-T"; config.PresTypeID = 1; config.SalesRepCount = 2;
+            int configID = config.Save();
+            var mapping = new CoGLPresReportConfig { AccountNumber = "6000-B", TransactionType = Connection.GetSingleDBValueString("TOP 1 TransactionType", "SHTransactionTypes", "1 = 1"), ConfigurationID = configID, PresAccountID = 1, Percentage = 50 };
+            mapping.GetDBIDs();
+            mapping.Save();
+            int copyID = config.Copy(configID);
+            Assert.NotEqual(configID, copyID);
+            Assert.Equal(2, config.SalesRepCount);
+            Assert.True(config.HasMappedItems());
+        }
+
+        [Fact]
+        public void IntercompanyLinesBalanceEachGroup() {
+            int cash = NewAccount("1000-I", 1), dueFrom = NewAccount("1400-I", 4), dueTo = NewAccount("2400-I", 9);
+            int[] groups = new int[2];
+            for (int i = 0; i < 2; i++) {
+                CoGLBalanceSheetGroup g = GL.BalanceSheetGroups.Create();
+                g.BalanceSheetGroupNumber = "IC" + i; g.BalanceSheetGroupName = "Company " + i;
+                g.GLReceivableAccountID = dueFrom; g.GLPayableAccountID = dueTo;
+                groups[i] = g.Save();
+            }
+            CoGLJournal j = NewJournal(cash, cash, 100);
+            j.Details[1].BalanceSheetGroupID = groups[1];
+            j.Details[0].BalanceSheetGroupID = groups[0];
+            Assert.Throws<DG.Exceptions.InformationalException>(() => GL.PostJournal(j));
+
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 1);
+            CoConnection.Instance.GL = new CoGL();
+            try {
+                CoCollection<CoGLJournalDetail> lines = GL.PreviewIntercompanyJournalDetails(j.Details, false);
+                Assert.Equal(2, lines.Count);
+                Assert.Equal((groups[0], -100.0, dueTo), (lines[0].BalanceSheetGroupID, (double)lines[0].Amount, lines[0].GLID));
+                Assert.Equal((groups[1], 100.0, dueFrom), (lines[1].BalanceSheetGroupID, (double)lines[1].Amount, lines[1].GLID));
+                for (int i = 0; i < lines.Count; i++) j.Details.Add(lines[i]);
+                GL.PostJournal(j);
+                Assert.Equal(100, Balance(dueFrom));
+
+                string message = "";
+                Assert.Equal(GL.BalanceSheetGroups.MainBalanceSheetGroupID, GL.BalanceSheetGroups.GetBalanceSheetGroupID(GL.Branches.DefaultBranchID, GL.Divisions.MainDivisionID, ref message));
+                int orphan = new CoGLDivision { DivisionNumber = "D-ORPHAN", DivisionName = "No group" }.Save();
+                Assert.Throws<DG.Exceptions.InformationalException>(() => GL.BalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(GL.Branches.DefaultBranchID, orphan, "Test"));
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 0);
+                CoConnection.Instance.GL = new CoGL();
+            }
+        }
+
+        // An asset bought for 12000 at the start of this month, depreciated monthly over 60 months; accounts are "<n>-<tag>".
+        static CoGLAsset NewAsset(string tag, int method, DateTime start) {
+            int asset = NewAccount("1500-" + tag, 5), accum = NewAccount("1550-" + tag, 6), expense = NewAccount("6500-" + tag, 19), cash = NewAccount("1000-" + tag, 1);
+            var deprCode = new coGLAssetDeprCode { AssetDeprCode = "DEP-" + tag, Description = "Depreciation", Active = true };
+            deprCode.Details.Add(new CoGLAssetDeprCodeDetail { GLID = expense, DeptID = Basic.IDNull, Distribution = 100 });
+            deprCode.Save();
+            int cycleID = CoConnection.Instance.SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "MONTHLY-" + tag, Months = 1 });
+            var code = new CoGLAssetCode { AssetCode = "VEH-" + tag, AssetDeprMethodID = method, AssetGLID = asset, AccumDeprGLID = accum,
+                AssetDeprCodeID = deprCode.ID, DeprCycleID = cycleID, RecoveryPeriod = 60, DeprConventionID = 1 };
+            code.Save();
+            var a = new CoGLAsset { Description = "Van", AssetCodeID = code.ID, AssetDeprCodeID = deprCode.ID, DeprCycleID = cycleID,
+                BranchID = GL.Branches.DefaultBranchID, DivisionID = GL.Divisions.MainDivisionID, AcquiredDate = start, ActivatedDate = start,
+                LastDeprDate = start, NextDeprDate = start.AddMonths(1), RecoveryPeriodBook = 60 };
+            a.CurrentJournal = new CoGLAssetJournal { JournalNumber = "(Next)", JournalType = "AD", TransDate = start, Description = "Purchase" };
+            var line = new CoGLAssetJournalDetail { Amount = (currency)12000 };
+            var paid = new CoGLAssetJournalDetailDist { GLID = cash, DeptID = Basic.IDNull, Amount = (currency)(-12000) };
+            line.Dists.Add(ref paid);
+            a.CurrentJournal.Details.Add(line);
+            a.Save();
+            return a;
+        }
+
+        static CoGLAssetJournal QueueDepreciation(CoGLAsset a, DateTime date) {
+            var journal = new CoGLAssetJournal();
+            CoGLPeriod p = GL.GetPostPeriod();
+            journal.DatePeriod = GL.MakeDatePeriod(p, date);
+            journal.Period = GL.MakePostPeriod(p, journal.DatePeriod);
+            Assert.True(journal.CreateQueue(new CoLongs { a.AssetID }, date));
+            return journal;
+        }
+
+        [Fact]
+        public void FixedAssetAcquireDepreciateAndVoid() {
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            CoGLAsset a = NewAsset("A", 1, start);
+            int asset = CoGLAccounts.GetIDForNumber("1500-A"), accum = CoGLAccounts.GetIDForNumber("1550-A"), expense = CoGLAccounts.GetIDForNumber("6500-A");
+            Assert.Equal(12000, Balance(asset));
+            Assert.Equal(-12000, Balance(CoGLAccounts.GetIDForNumber("1000-A")));
+
+            CoGLAssetJournal journal = QueueDepreciation(a, start);
+            int deprID = journal.PostQJournalToJournal("B1", "Monthly depreciation", start);
+            Assert.Equal(-200, Balance(accum));
+            Assert.Equal(200, Balance(expense));
+            var loaded = new CoGLAsset();
+            loaded.Load(a.AssetID);
+            Assert.Equal(-200, (double)loaded.AccumDeprBook);
+            Assert.Equal(start.AddMonths(2), loaded.NextDeprDate);
+
+            new CoGLAssetJournal().Void(ref deprID, journal.Period, start);
+            Assert.Equal(0, Balance(expense));
+            loaded.Load(a.AssetID);
+            Assert.Equal(start.AddMonths(1), loaded.NextDeprDate);
+        }
+
+        [Fact]
+        public void DoubleDecliningDepreciationTakesHalfYearInFirstYear() {
+            // 12000 at 2 / 5 years a year, half a year in the first: 2400, spread over the 6 periods left from July (straight line gives 200).
+            CoGLAsset a = NewAsset("DD", 2, new DateTime(2026, 7, 1));
+            Assert.Equal(-400, (double)QueueDepreciation(a, new DateTime(2026, 7, 1)).Details[0].AccumDepAmount);
+        }
+
+        [Fact]
+        public void PostPeriodRules() {
+            var p = new CoGLPeriod { Year = 2030, Period = 6, AllowPast = false, AllowFuture = true };
+            Assert.Equal(203006, GL.MakePostPeriod(p, 203003));
+            Assert.Equal(203009, GL.MakePostPeriod(p, 203009));
+            p.AllowPast = true; p.AllowFuture = false;
+            Assert.Equal(203003, GL.MakePostPeriod(p, 203003));
+            Assert.Equal(203006, GL.MakePostPeriod(p, 203009));
+            Assert.Equal(203012, GL.MakeDatePeriod(p, new DateTime(2030, 12, 31)));
+            Assert.Equal(new DateTime(2030, 12, 31), GL.GetPeriodEndDate(203012));
+
+            int notRetained = NewAccount("3000-R", 12);
+            GL.ClosePostYear(2020, notRetained);
+            Assert.Equal(0, Connection.GetSingleDBValueInt("COUNT(*)", "GLJournal", "Source = 'G/L Close 2020'"));
+        }
+
+        [Fact]
+        public void ReversingJournalReversesInNextPeriodAndVoidsWithIt() {
+            int cash = NewAccount("1000-V", 1), accrued = NewAccount("2100-V", 9);
+            CoGLJournal j = NewJournal(accrued, cash, 60);
+            j.Reversing = true;
+            int id = GL.PostJournal(j);
+            var posted = new CoGLJournal();
+            posted.Load(true, id);
+            var reversal = new CoGLJournal();
+            reversal.Load(true, posted.ReversingID);
+            Assert.Equal(GLLibraryNextPeriod(j.Period), reversal.Period);
+            Assert.Equal(-60, (double)reversal.Details[0].Amount);
+            Assert.StartsWith("[Reverse]", reversal.Description);
+            Assert.NotEqual("(Next)", posted.Reference);
+            Assert.Equal(0, Balance(accrued));
+
+            GL.VoidJournal(id, j.Period, "(Next)", Basic.DateNull, j.DatePeriod);
+            Assert.Equal(0, Balance(cash));
+            Assert.True(Connection.GetSingleDBValueBool("Void", "GLJournal", "JournalID = " + id));
+            Assert.True(Connection.GetSingleDBValueNZInt("ReversingID", "GLJournal", "VoidID = " + id) > 0);
+        }
+
+        static int GLLibraryNextPeriod(int period) => period % 100 == 12 ? (period / 100 + 1) * 100 + 1 : period + 1;
+
+        [Fact]
+        public void ExchangeRatesAndCurrencyAccounts() {
+            var usd = privilix.mivonex.common.Currency.OperatingCurrency;
+            var eur = new privilix.mivonex.common.Currency("EUR");
+            DateTime day = new DateTime(2026, 3, 2);
+            var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ('EUR', [@To], [@Date], 1.25)");
+            sql.addString("@To", usd.IsoCurrencyCode); sql.addDate("@Date", day);
+            Connection.ExecuteSQLString(sql);
+            var rates = new privilix.mivonex.bl.currency.CurrencyExchangeService();
+            Assert.Equal(1.25m, rates.GetExchangeRate(eur, usd, day));
+            Assert.Null(rates.GetExchangeRate(eur, usd, day.AddDays(1)));
+            Assert.Null(rates.GetExchangeRate(usd, eur, day));
+            Assert.Equal(1m, rates.GetExchangeRate(eur, eur, day));
+
+            var accounts = new privilix.mivonex.bl.currency.GlAccountManager();
+            Assert.Null(accounts.GetApAccountForCurrency(eur).Number);
+            int ap = NewAccount("2000-C", 8), apEur = NewAccount("2000-C-EUR", 8), gainLoss = NewAccount("7900-C", 20);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", ap);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GainLossGLID, "GainLossGLID", gainLoss);
+            try {
+                Assert.Equal(apEur, accounts.GetApAccountForCurrency(eur).Id);
+                Assert.Equal("7900-C", accounts.GetCurrencyGainLossAccount().Number);
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", 0);
+            }
         }
     }
 }
