@@ -402,5 +402,99 @@ namespace DG.EA.Tests {
             Assert.Equal(2, last.AdjustedQuantity);
             Assert.Equal(40, (double)last.AveragePrice);
         }
+    
+        [Fact]
+        public void ItemPricesFollowQuantityBreaksMarkupAndBaseLevelDiscount() {
+            var retail = new CoARPriceLevel { PriceLevel = Uniq("PR"), Description = "Retail", Active = true };
+            retail.Save();
+            var dealer = new CoARPriceLevel { PriceLevel = Uniq("PD"), Description = "Dealer", BasePriceLevelID = retail.ID, Active = true };
+            dealer.Save();
+            var cost = new CoARPriceLevel { PriceLevel = Uniq("PC"), Description = "Cost plus", Active = true };
+            cost.Save();
+            CoICItem item = NewItem("PX", NewUnit("EA"), NewCategory(), i => {
+                void Add(int level, double qty, string method, double price) {
+                    CoICItemPrice p = i.Prices.Create(Basic.IDNull); p.PriceLevelID = level; p.Quantity = qty; p.Method = method; p.Price = price; i.Prices.Add(p);
+                }
+                Add(retail.ID, 1, "A", 25); Add(retail.ID, 10, "A", 20); Add(dealer.ID, 1, "D", 10); Add(cost.ID, 1, "M", 50);
+            });
+            double Price(int level, double qty) {
+                var pm = new CoICPriceManager();
+                pm.SetInfo(item.ItemID, "", level, 1, qty, -1, DateTime.Today);
+                return (double)pm.ComputePrice();
+            }
+            Assert.Equal(25, Price(retail.ID, 3));
+            Assert.Equal(20, Price(retail.ID, 12));
+            Assert.Equal(22.5, Price(dealer.ID, 3));
+            Assert.Equal(15, Price(cost.ID, 1));
+            Assert.Equal(4, IC.Items[item.ItemID].Prices.Count);
+        }
+
+        [Fact]
+        public void RejectedSavesWriteNothing() {
+            CoICItem item = NewStockItem("RJ");
+            CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
+            PostJournal("R", item.ItemID, w1.WarehouseID, bin1, 4, 1);
+            int journals = Connection.GetSingleDBValueInt("COUNT(*)", "ICJournal", "1 = 1");
+
+            CoICJournal j = IC.CreateJournal();
+            j.JournalNumber = "(Next)"; j.JournalType = "R"; j.TransDate = DateTime.Today;
+            CoICJournalDetail d = j.CreateJournalDetail();
+            d.ItemID = item.ItemID; d.Quantity = 3; d.StockTypeID = 1;
+            d.Bins.Add(BinOf(item.ItemID, w1.WarehouseID, bin1, 2));
+            j.Details.Add(d);
+            Assert.Throws<DG.Exceptions.InformationalException>(() => j.Save());
+            Assert.Equal(journals, Connection.GetSingleDBValueInt("COUNT(*)", "ICJournal", "1 = 1"));
+
+            CoICTransfer t = IC.CreateTransfer();
+            CoICTransferDetail td = t.CreateTransferDetail();
+            td.ItemID = item.ItemID; td.Quantity = 1; td.WarehouseID = w2.WarehouseID; td.BinID = bin1;
+            td.Bins.Add(BinOf(item.ItemID, w1.WarehouseID, bin1, 1));
+            t.Details.Add(td);
+            Assert.Throws<DG.Exceptions.InformationalException>(() => SaveTransfer(t));
+
+            CoICMfg mfg = IC.Mfgs.Create(CoICMfg.eMfgType.mfgAS);
+            mfg.ItemID = item.ItemID; mfg.Quantity = 2; mfg.StockTypeID = 1;
+            mfg.Bins.Add(BinOf(item.ItemID, w2.WarehouseID, bin2, 1));
+            Assert.Throws<DG.Exceptions.InformationalException>(() => mfg.Save());
+            Assert.Equal(4, IC.Items[item.ItemID].OnHandQty);
+
+            Assert.Throws<ApplicationException>(() => item.MfgType = "XX");
+            CoICItem serial = IC.CreateItem();
+            serial.Item = Uniq("RS"); serial.Serialized = true;
+            CoICItemVendor v = serial.Vendors.Create(); v.ConvFactor = 2; serial.Vendors.Add(v);
+            Assert.Throws<DG.Exceptions.InformationalException>(() => serial.Save());
+            Assert.Equal(Basic.IDNull, CoICItem.GetIDForNumber(serial.Item));
+        }
+
+        [Fact]
+        public void DefaultBinFallsBackToTheOnlyBinOrTheStockingCodeBin() {
+            CoICItem item = NewStockItem("DB");
+            CoICWarehouse w = IC.CreateWarehouse();
+            w.Warehouse = Uniq("WH"); w.WarehouseTypeID = 1; w.BranchID = DG.Environment.Common.BranchID; w.CostingTypeID = 1; w.Active = true;
+            w.Save();
+            int wh = w.WarehouseID;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => IC.FindItemDefaultBinID("ICR", item.ItemID, ref wh));
+            int only = NewBin(wh, 1);
+            Assert.Equal(only, IC.FindItemDefaultBinID("ICR", item.ItemID, ref wh));
+            int special = NewBin(wh, 1);
+            Assert.Equal(0, IC.FindItemDefaultBinID("ICR", item.ItemID, ref wh));
+            w = IC.Warehouses[wh]; w.SpecialOrderBinID = special; w.Save();
+            Assert.Equal(special, IC.FindItemDefaultBinID_ByStockType(1, "ICR", item.ItemID, ref wh, (int)CoIC.IC_STOCKING_CODE.ICSTOCK_NEW_SPECIAL_ORDER));
+            Assert.Throws<ApplicationException>(() => IC.FindItemDefaultBinID("XX", item.ItemID, ref wh));
+        }
+
+        [Fact]
+        public void IssuesGoOutAtTheAverageCostOfTheReceipts() {
+            CoICItem item = NewStockItem("AV");
+            CoICWarehouse w = NewWarehouse(out int bin, out _);
+            PostJournal("R", item.ItemID, w.WarehouseID, bin, 2, 10);
+            PostJournal("R", item.ItemID, w.WarehouseID, bin, 2, 20);
+            int issue = PostJournal("I", item.ItemID, w.WarehouseID, bin, -1, 0);
+            Assert.Equal(-15, Connection.GetSingleDBValueDouble("TotalCost", "ICLedger", "TransactionID = " + issue + " AND ItemID = " + item.ItemID));
+            CoICItem loaded = IC.Items[item.ItemID];
+            Assert.Equal(15, (double)loaded.AvgCost);
+            Assert.Equal(45, (double)loaded.OnHandCost);
+            Assert.Equal(20, (double)loaded.LastCost);
+        }
     }
 }
