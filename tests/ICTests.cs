@@ -60,6 +60,8 @@ namespace DG.EA.Tests {
             j.Period = CoConnection.Instance.GL.MakePostPeriod(p, j.DatePeriod);
             CoICJournalDetail d = j.CreateJournalDetail();
             d.ItemID = itemID; d.Quantity = qty; d.Cost = cost; d.StockTypeID = 1; d.PhysicalInventoryID = physicalInventoryID; d.SerialNumber = serial;
+            CoICInventoryCode code = IC.Items[itemID].InventoryCode;
+            if (code != null) { d.InventoryGLID = code.InventoryGLID; d.GLID = code.AdjGLID; }
             int wh = warehouseID;
             CoICDetailBin bin = IC.FindItemDefaultBin(type == "I" ? "ICI" : "ICR", itemID, ref wh);
             bin.BinID = binID; bin.Populate(); bin.Quantity = qty;
@@ -194,6 +196,11 @@ namespace DG.EA.Tests {
             Assert.Equal(5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w.WarehouseID));
             Assert.Equal(5, IC.GetOnHandQuantitybyBin(item.ItemID, w.WarehouseID, special));
             Assert.Equal(0, IC.GetOnHandQuantitybyBin(item.ItemID, w.WarehouseID, standard));
+            CoICItem loaded = IC.Items[item.ItemID];
+            Assert.Equal(5, loaded.Warehouses[0].StandardQty);
+            loaded.Warehouses[0].StockMin = 2;
+            loaded.Save();
+            Assert.Equal(2, IC.Items[item.ItemID].Warehouses[0].StockMin);
         }
     
         static void Periods(out DateTime date, out int datePeriod, out int period) {
@@ -220,9 +227,14 @@ namespace DG.EA.Tests {
         public void JournalsTransfersTransferOrdersAndRequests() {
             CoICItem item = NewStockItem("T");
             CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
-            PostJournal("R", item.ItemID, w1.WarehouseID, bin1, 10, 3);
+            int receipt = PostJournal("R", item.ItemID, w1.WarehouseID, bin1, 10, 3);
             PostJournal("I", item.ItemID, w1.WarehouseID, bin1, -2, 0);
             Assert.Equal(8, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
+            CoICJournal loadedJournal = IC.CreateJournal();
+            loadedJournal.Load(receipt);
+            Assert.Equal("R", loadedJournal.JournalType);
+            Assert.Equal(10, loadedJournal.Details[0].Quantity);
+            Assert.Equal(bin1, loadedJournal.Details[0].Bins[0].BinID);
 
             CoICTransfer t = IC.CreateTransfer();
             t.BranchID = w1.BranchID; t.Description = "Move";

@@ -347,25 +347,7 @@ CREATE TABLE ICItemVendors (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    ItemVendorsCount int NULL DEFAULT (0),
-    VendorItemNumber varchar(255) NULL,
-    DisplayAmount money NULL DEFAULT (0),
-    DetailStatus varchar(255) NULL,
-    DetailStatusID int NULL,
-    SerialNumber varchar(255) NULL,
-    WarehouseBranchID int NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemWarehouses (
@@ -391,10 +373,6 @@ CREATE TABLE ICItemWarehouses (
     UnavailableQty float NULL DEFAULT (0),
     LastCost money NULL DEFAULT (0),
     LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
     TransferOrdered float NULL DEFAULT (0),
     TransferBackOrdered float NULL DEFAULT (0)
 );
