@@ -246,9 +246,13 @@ namespace DG.EA.Tests {
             CoICDetailBin src = IC.FindItemDefaultBin("ICTS", item.ItemID, ref wh);
             src.Quantity = 3; d.Bins.Add(src);
             t.Details.Add(d);
-            SaveTransfer(t);
+            int moveID = SaveTransfer(t);
             Assert.Equal(5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
             Assert.Equal(3, IC.GetOnHandQuantitybyBin(item.ItemID, w2.WarehouseID, bin2));
+            IC.CreateTransfer().Void(moveID);
+            Assert.Equal(8, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
+            Assert.NotEqual(0, Connection.GetSingleDBValueInt("VoidID", "ICTransfers", "TransferID = " + moveID));
+            SaveTransfer(t);
 
             // a request from another program, filled through a transfer order and a transfer
             Connection.Execute("INSERT INTO ICRequests (BranchID, Description) VALUES (" + w2.BranchID + ", 'Need stock')");

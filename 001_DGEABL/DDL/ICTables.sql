@@ -1012,10 +1012,7 @@ CREATE TABLE ICTransferDetailBins (
     BalanceSheetGroupID int NULL,
     IntercompanyGLID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    DBranchID int NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransferDetails (
@@ -1056,10 +1053,7 @@ CREATE TABLE ICTransferDetails (
     LinkedTransactionNewBinID int NULL,
     LinkedTransactionTransferredTo bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    DBranchID int NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransferOrderDetails (
@@ -1165,10 +1159,7 @@ CREATE TABLE ICTransfers (
     UpdatorID varchar(255) NULL,
     VoidID int NULL,
     AssetID int NULL,
-    LookupID int NULL,
-    ItemDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    DBranchID int NULL
+    LookupID int NULL
 );
 GO
 CREATE TABLE ICUnits (
