@@ -479,14 +479,7 @@ CREATE TABLE ICJournalDetails (
     IntercompanyGLID int NULL,
     EntryModeFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinQty float NULL DEFAULT (0),
-    WarehouseBranchID int NULL,
-    WarehouseDivisionID int NULL,
-    WarehouseBalanceSheetGroupID int NULL,
-    ItemDescription varchar(255) NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE ICLayers (
@@ -566,9 +559,7 @@ CREATE TABLE ICMfgLabors (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     AdjAmount money NULL DEFAULT (0),
-    Material money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL
+    Material money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICMfgMaterialBins (
@@ -606,8 +597,6 @@ CREATE TABLE ICMfgMaterials (
     AssetAccumDeprRemovalCost money NULL DEFAULT (0),
     AdjAmount money NULL DEFAULT (0),
     Material money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     Cost money NULL DEFAULT (0)
 );
 GO
@@ -648,9 +637,7 @@ CREATE TABLE ICMfgs (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     AdjAmount money NULL DEFAULT (0),
-    Material money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL
+    Material money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICModelCategories (
@@ -1234,21 +1221,10 @@ CREATE TABLE ICWarehouses (
     DefectiveCostPoolID int NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ItemID int NULL,
-    AvailableQty float NULL DEFAULT (0),
     TrackCostsSeparately bit NULL DEFAULT (0),
     ExcludeFromAvgCost bit NULL DEFAULT (0),
     ExcludeFromOnHandQty bit NULL DEFAULT (0),
-    ShTrackingConfigID int NULL,
-    TransferOrdered float NULL DEFAULT (0),
-    TransferBackOrdered float NULL DEFAULT (0),
-    SODetailBinQuantity float NULL DEFAULT (0),
-    SODetailBinCanceled float NULL DEFAULT (0),
-    SODetailBinShipped float NULL DEFAULT (0),
-    SODetailBinBackOrdered float NULL DEFAULT (0),
-    WareDesc varchar(255) NULL,
-    WarehouseBranchID int NULL,
-    BinDesc varchar(255) NULL
+    ShTrackingConfigID int NULL
 );
 GO
 CREATE TABLE ICWarehouseTypes (
