@@ -5,7 +5,7 @@ namespace DG.EA.BL {
         ICWAREHOUSE_RETURNS = 4,
         ICWAREHOUSE_RETURNS_UV = 5,
         ICWARHOUSE_DROPSHIP = 6,
-        ICWAREHOUSE_DISPOSAL = 7,
+        ICWAREHOUSE_DISPOSAL = 8,
         ICWAREHOUSE_RTV = 9
     }
 }
