@@ -1367,8 +1367,8 @@ INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, Prote
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (4, 'Returns', 'Returned inventory', 1);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (5, 'Returns UV', 'Returned unavailable inventory', 4);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (6, 'Drop Ship', 'Drop ship (dummy) warehouse', 1);
-INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (7, 'Disposal', 'Inventory to dispose of', 2);
-INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (8, 'Fixed Asset', 'Fixed assets', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (7, 'Fixed Asset', 'Fixed assets', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (8, 'Disposal', 'Inventory to dispose of', 2);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (9, 'RTV', 'Return to vendor', 2);
 INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (1, 'Stock', 'Standard stock');
 INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (2, 'Special Order', 'New special order');
