@@ -109,6 +109,9 @@ namespace DG.EA.Tests {
             w.ItemID = loaded.ItemID; w.WarrantyCodeID = code.WarrantyCodeID; w.StartDate = DateTime.Today; w.Active = true;
             w.Save();
             Assert.Equal("One year", IC.Items[loaded.ItemID].Warranties[0].WarrantyDescription);
+            IC.Items.Delete(loaded.ItemID);
+            Assert.Null(IC.Items[loaded.ItemID]);
+            Assert.Equal(0, Connection.GetSingleDBValueInt("COUNT(*)", "ICItemUnits", "ItemID = " + loaded.ItemID));
         }
     
         [Fact]
