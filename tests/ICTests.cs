@@ -113,7 +113,7 @@ namespace DG.EA.Tests {
             Assert.Null(IC.Items[loaded.ItemID]);
             Assert.Equal(0, Connection.GetSingleDBValueInt("COUNT(*)", "ICItemUnits", "ItemID = " + loaded.ItemID));
         }
-    
+
         [Fact]
         public void CodesInsertUpdateLoadAndDelete() {
             int gl = NewAccount(1);
@@ -177,7 +177,7 @@ namespace DG.EA.Tests {
             Assert.Equal(2, loadedRc.StockTypeID);
             Assert.True(IC.DeleteReturnCode(rcID));
         }
-    
+
         [Fact]
         public void WarehouseBinsDefaultsAndOnHand() {
             CoICWarehouse w = NewWarehouse(out int standard, out int defective);
@@ -205,7 +205,7 @@ namespace DG.EA.Tests {
             loaded.Save();
             Assert.Equal(2, IC.Items[item.ItemID].Warehouses[0].StockMin);
         }
-    
+
         static void Periods(out DateTime date, out int datePeriod, out int period) {
             CoGLPeriod p = IC.GetPostPeriod();
             date = DateTime.Today;
@@ -277,7 +277,7 @@ namespace DG.EA.Tests {
             Assert.Equal(0, Connection.GetSingleDBValueDouble("Canceled", "ICRequestDetails", "RequestID = " + reqID));
             Assert.Equal(8, IC.Items[item.ItemID].OnHandQty);
         }
-    
+
         [Fact]
         public void PhysicalInventoryCountIsRecordedAndPostedByItsAdjustment() {
             CoICItem item = NewStockItem("PI");
@@ -297,7 +297,7 @@ namespace DG.EA.Tests {
             Assert.Equal("Y", Connection.GetSingleDBValueString("Posted", "ICPhysicalInventory", "PhysicalInventoryID = " + piID));
             Assert.Equal(4.5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w.WarehouseID));
         }
-    
+
         [Fact]
         public void SerialNumbersAreStockedFoundAndRenumbered() {
             CoICItem item = NewStockItem("SN");
@@ -327,7 +327,7 @@ namespace DG.EA.Tests {
             Assert.Null(IC.RetrieveInventorySerialized(item.ItemID, serial + "B"));
             Assert.NotNull(IC.RetrieveInventorySerialized(item.ItemID, serial + "B", false));
         }
-    
+
         static CoICDetailBin BinOf(int itemID, int warehouseID, int binID, double qty) {
             int wh = warehouseID;
             CoICDetailBin b = IC.FindItemDefaultBin("ICTD", itemID, ref wh);
@@ -375,7 +375,7 @@ namespace DG.EA.Tests {
             Assert.Equal(6, (double)IC.Mfgs[mfgID].Material);
             Assert.Equal(1, IC.WorkOrders[woID].Finished);
         }
-    
+
         [Fact]
         public void PicketsOpenAndVoidOnTransferOrders() {
             CoICItem item = NewStockItem("PK");
@@ -421,7 +421,7 @@ namespace DG.EA.Tests {
             Assert.Equal(2, last.AdjustedQuantity);
             Assert.Equal(40, (double)last.AveragePrice);
         }
-    
+
         [Fact]
         public void ItemPricesFollowQuantityBreaksMarkupAndBaseLevelDiscount() {
             var retail = new CoARPriceLevel { PriceLevel = Uniq("PR"), Description = "Retail", Active = true };
