@@ -2763,7 +2763,7 @@ WHERE o.SOID = [@SOID]
 			ReqDate = TransDate.AddDays(DG.DB.Utils.Core.GetRegValueEZInt(DG.DB.Utils.Core.REG_SUBKEY_ENUM.so_misc, "RequiredDate"));
 			StatusID = 1;
 			//----- backordered
-			_lngSOID = DG.DB.Utils.Basic.IDNull;
+			_lngSOID = 0; // 0 marks a new order, as in LegacyLoad and Save
 			SOMessage = null;
 		}
 

@@ -2,6 +2,7 @@ CREATE PROCEDURE SO_PostOrder @vi_SOID int, @vi_GroupReservationID int = NULL
 AS
 BEGIN
     DECLARE @SONumber varchar(50);
+    DECLARE @SubTotal money;
     SELECT @SONumber = SONumber FROM SOOrders WHERE SOID = @vi_SOID;
     IF @SONumber IS NULL RETURN;
     -- the order's line states: 1 active, 2 closed, 3 canceled
@@ -10,6 +11,15 @@ BEGIN
             WHEN Quantity <> 0 AND ABS(ISNULL(Shipped, 0)) >= ABS(Quantity - ISNULL(Canceled, 0)) THEN 2
             ELSE 1 END
     WHERE SOID = @vi_SOID;
+    -- a billed line's amount is its open quantity at its price less its discount
+    UPDATE SOOrderDetails SET Amount = CASE WHEN Bill = 1 THEN ROUND((Quantity - ISNULL(Canceled, 0)) * Price * (1 - ISNULL(Discount, 0)), 2) ELSE 0 END
+    WHERE SOID = @vi_SOID;
+    -- the order's amounts: its lines less the order discount, plus freight and tax
+    SET @SubTotal = ISNULL((SELECT SUM(Amount) FROM SOOrderDetails WHERE SOID = @vi_SOID), 0);
+    UPDATE SOOrders SET Discount = ROUND(@SubTotal * ISNULL(DiscountRate, 0), 2),
+        Tax = ISNULL((SELECT SUM(Amount) FROM SOOrderTaxDetails WHERE SOID = @vi_SOID), 0)
+    WHERE SOID = @vi_SOID;
+    UPDATE SOOrders SET Total = @SubTotal - Discount + ISNULL(Freight, 0) + Tax WHERE SOID = @vi_SOID;
     -- the reservations made while the order was edited now belong to it
     IF ISNULL(@vi_GroupReservationID, 0) > 0
     BEGIN
