@@ -11,20 +11,25 @@ namespace DG.EA.Tests {
     /// </summary>
     internal static class POSOWorld {
         static bool _made;
-        public static int VendorID, WarehouseID, BinID, ItemID, InventoryGLID, CategoryID, InventoryCodeID;
+        public static int CustomerID, VendorID, WarehouseID, BinID, ItemID, InventoryGLID, CategoryID, InventoryCodeID, SalesCodeID;
 
         public static void Make() {
             if (_made) return;
             CoConnectionInstance co = CoConnection.Instance;
-            InventoryGLID = Account("1400", "Inventory", 1);
-            int adj = Account("5900", "Inventory adjustments", 5);
+            InventoryGLID = Account("14950", "PO/SO inventory", 3);
+            int adj = Account("59950", "PO/SO inventory adjustments", 19);
 
             CoAPVendor v = co.AP.CreateVendor();
-            v.VendorNumber = "POV1"; v.VendorName = "Parts Vendor"; v.Active = true;
+            v.VendorNumber = "POSO-V1"; v.VendorName = "Parts Vendor"; v.Active = true;
             VendorID = co.AP.InsertVendor(v);
 
+            CoARCustomer c = co.AR.CreateCustomer();
+            c.CustomerNumber = "POSO-C1"; c.CustomerName = "Buyer"; c.BranchID = co.GL.Branches.DefaultBranchID; c.Active = true;
+            co.AR.UpdateCustomer(c.CustomerID, c);
+            CustomerID = c.CustomerID;
+
             CoICWarehouse w = co.IC.CreateWarehouse();
-            w.Warehouse = "POW1"; w.Description = "Main warehouse"; w.Active = true; w.WarehouseTypeID = 1; w.CostingTypeID = 1;
+            w.Warehouse = "POSO-W1"; w.Description = "Main warehouse"; w.Active = true; w.WarehouseTypeID = 1; w.CostingTypeID = 1;
             w.BranchID = co.GL.Branches.DefaultBranchID;
             w.Save();
             WarehouseID = w.WarehouseID;
@@ -34,19 +39,25 @@ namespace DG.EA.Tests {
             BinID = b.BinID;
 
             CoICCategory cat = co.IC.CreateCategory();
-            cat.Category = "PARTS"; cat.Description = "Parts"; cat.Active = true;
+            cat.Category = "POSO-PARTS"; cat.Description = "Parts"; cat.Active = true;
             CategoryID = co.IC.InsertCategory(cat);
             CoICInventoryCode ic = co.IC.CreateInventoryCode();
-            ic.InventoryCode = "INV"; ic.Description = "Inventory"; ic.InventoryGLID = InventoryGLID; ic.AdjGLID = adj; ic.Active = true;
+            ic.InventoryCode = "POSO-INV"; ic.Description = "Inventory"; ic.InventoryGLID = InventoryGLID; ic.AdjGLID = adj; ic.Active = true;
             InventoryCodeID = co.IC.InsertInventoryCode(ic);
 
+            CoICSalesCode sc = co.IC.CreateSalesCode();
+            sc.SalesCode = "POSO-SALES"; sc.Description = "Sales"; sc.Active = true;
+            sc.SalesGLID = Account("40950", "PO/SO sales", 16); sc.SalesAdjGLID = sc.SalesGLID;
+            sc.CostOfGoodsGLID = Account("50950", "PO/SO cost of goods", 18); sc.CostOfGoodsAppliedGLID = sc.CostOfGoodsGLID;
+            SalesCodeID = sc.Save();
+
             CoICUnit um = co.IC.Units.Create();
-            um.TextID = "EA"; um.Description = "Each"; um.Active = true;
+            um.TextID = "POEA"; um.Description = "Each"; um.Active = true;
             um.Save();
 
             CoICItem item = co.IC.CreateItem();
             item.UMID = um.ID;
-            item.Item = "WIDGET"; item.Description = "Widget"; item.CategoryID = CategoryID; item.InventoryCodeID = InventoryCodeID;
+            item.Item = "POSO-WIDGET"; item.Description = "Widget"; item.CategoryID = CategoryID; item.InventoryCodeID = InventoryCodeID; item.SalesCodeID = SalesCodeID;
             item.Cost = 10; item.Active = true;
             item.Save();
             ItemID = item.ItemID;
@@ -126,7 +137,7 @@ namespace DG.EA.Tests {
             CoPOQuote q = CoConnection.Instance.PO.CreateQuote();
             q.VendorID = POSOWorld.VendorID; q.BranchID = CoConnection.Instance.GL.Branches.DefaultBranchID; q.TransDate = DateTime.Today;
             CoPOQuoteDetail qd = q.CreateQuoteDetail();
-            qd.ItemID = POSOWorld.ItemID; qd.Quantity = 2; qd.UM = "EA"; qd.ConvFactor = 1; qd.Price = 7; qd.Stocked = true;
+            qd.ItemID = POSOWorld.ItemID; qd.Quantity = 2; qd.UM = "POEA"; qd.ConvFactor = 1; qd.Price = 7; qd.Stocked = true;
             q.Details.Add(qd);
             int quoteID = q.Save();
             Assert.Equal(14, Connection.GetSingleDBValueDouble("Total", "POQuotes", "QuoteID = " + quoteID));

@@ -1,0 +1,45 @@
+using System;
+using DG.DB;
+using DG.EA.BL;
+using Xunit;
+
+namespace DG.EA.Tests {
+    [Collection("Company")]
+    public partial class SOTests {
+        static CoSO SO => CoConnection.Instance.SO;
+
+        static CoSOOrder NewOrder(double qty, CoSOOrder so = null) {
+            POSOWorld.Make();
+            so = so ?? SO.CreateOrder();
+            so.CustomerID = POSOWorld.CustomerID; so.BillToID = POSOWorld.CustomerID; so.WarehouseID = POSOWorld.WarehouseID;
+            CoSOOrderDetail d = so.Details.Create();
+            d.SetFromItem(POSOWorld.ItemID, POSOWorld.CustomerID, so.TransDate, qty, DG.DB.Utils.Basic.IDNull, POSOWorld.WarehouseID, so.BranchID, 1, DG.DB.Utils.Basic.IDNull);
+            d.Price = 20;
+            so.Details.Add(d);
+            return so;
+        }
+
+        [Fact]
+        public void SalesOrderSavesWithItsLinesAndTotal() {
+            CoSOOrder so = NewOrder(3);
+            so.Save();
+            CoSOOrder loaded = SO.SalesOrders[so.SOID];
+            Assert.Equal(POSOWorld.CustomerID, loaded.CustomerID);
+            Assert.Equal(1, loaded.Details.Count);
+            Assert.Equal(60, (double)loaded.Details[0].Amount);
+            Assert.Equal(60, (double)loaded.Total);
+        }
+    
+        [Fact]
+        public void HeldOrderLoadsOnHoldUntilReleased() {
+            CoSOOrder so = NewOrder(1);
+            so.Save();
+            SO.OnHoldSetOrder(so.SOID, DG.DB.Utils.Core.CO_BASE_TYPE_ENUM.SO_BASE_TYPE, 7);
+            CoSOOrder held = SO.SalesOrders[so.SOID];
+            Assert.True(held.OnHold);
+            Assert.Equal(7, held.OnHoldCodeID);
+            SO.OnHoldReleaseOrder(so.SOID, DG.DB.Utils.Core.CO_BASE_TYPE_ENUM.SO_BASE_TYPE, "Admin", DateTime.Today, DateTime.Today, false);
+            Assert.False(SO.SalesOrders[so.SOID].OnHold);
+        }
+    }
+}
