@@ -41,5 +41,28 @@ namespace DG.EA.Tests {
             SO.OnHoldReleaseOrder(so.SOID, DG.DB.Utils.Core.CO_BASE_TYPE_ENUM.SO_BASE_TYPE, "Admin", DateTime.Today, DateTime.Today, false);
             Assert.False(SO.SalesOrders[so.SOID].OnHold);
         }
+    
+        [Fact]
+        public void QuotePostsUpdatesAndDeletes() {
+            POSOWorld.Make();
+            CoSOQuote q = SO.CreateQuote();
+            q.Load(DG.DB.Utils.Basic.IDNull);
+            q.CustomerID = POSOWorld.CustomerID; q.BillToID = POSOWorld.CustomerID;
+            CoSOQuoteDetail d = q.CreateQuoteDetail();
+            d.ItemID = POSOWorld.ItemID; d.Description = "Widget"; d.Quantity = 2; d.UM = "POEA"; d.ConvFactor = 1; d.Price = 15; d.Bill = true; d.Stocked = true;
+            q.Details.Add(d);
+            int id = SO.PostQuote(q);
+
+            var loaded = SO.CreateQuote();
+            loaded.Load(id);
+            Assert.Equal(POSOWorld.CustomerID, loaded.CustomerID);
+            Assert.Equal(2, loaded.Details[0].Quantity);
+            loaded.Details[0].Quantity = 4;
+            SO.UpdateQuote(id, loaded);
+            Assert.Equal(4, Connection.GetSingleDBValueDouble("Quantity", "SOQuoteDetails", "QuoteID = " + id));
+
+            SO.DeleteQuote(id);
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("COUNT(*)", "SOQuotes", "QuoteID = " + id));
+        }
     }
 }
