@@ -60,6 +60,9 @@ namespace DG.DB {
         /// The statement text. Column values become literals or the parameters @c__0, @c__1, ...;
         /// WHERE values become literals or their own @Name parameters.
         /// </summary>
+        /// <summary>The column name in brackets; a caller may have bracketed it already ("[Description]").</summary>
+        static string Column(string sName) => sName.StartsWith("[") ? sName : "[" + sName + "]";
+
         internal string Build(StatementType t, bool literals, List<DBParam> parameters) {
             t = Resolve(t);
             var values = new List<string>();
@@ -76,12 +79,12 @@ namespace DG.DB {
             switch (t) {
                 case StatementType.Insert:
                     sql.Append("INSERT INTO ").Append(TableName).Append(" (");
-                    sql.Append(string.Join(", ", Values.ConvertAll(p => "[" + p.Name + "]"))).Append(") VALUES (");
+                    sql.Append(string.Join(", ", Values.ConvertAll(p => Column(p.Name)))).Append(") VALUES (");
                     return sql.Append(string.Join(", ", values)).Append(")").ToString();
                 case StatementType.Update:
                     sql.Append("UPDATE ").Append(TableName).Append(" SET ");
                     for (int i = 0; i < Values.Count; i++)
-                        sql.Append(i > 0 ? ", [" : "[").Append(Values[i].Name).Append("] = ").Append(values[i]);
+                        sql.Append(i > 0 ? ", " : "").Append(Column(Values[i].Name)).Append(" = ").Append(values[i]);
                     break;
                 default:
                     sql.Append("DELETE FROM ").Append(TableName);
