@@ -14,10 +14,10 @@ BEGIN
 	SET @Parent = @ModuleName + CASE WHEN @UsesES = 1 THEN 'es' WHEN @UsesS = 1 THEN 's' ELSE '' END;
 	SET @Quoted = REPLACE(ISNULL(@Note, ''), '''', '''''');
 	SET @sql = 'DECLARE @NoteID int; SELECT @NoteID = NoteID FROM ' + @Parent + ' WHERE ' + @PKField + ' = ' + CAST(@ObjectID AS varchar(20)) + '; ';
-	SET @sql = @sql + 'IF @NoteID IS NULL OR @NoteID <= 0 BEGIN INSERT INTO ' + @ModuleName + 'Notes (Note, CreatorID, UpdatorID) VALUES (''Event notes'', ''' + @UserID + ''', ''' + @UserID + '''); ';
+	SET @sql = @sql + 'IF @NoteID IS NULL OR @NoteID <= 0 BEGIN INSERT INTO ' + @ModuleName + 'Notes (Note, CreatorID, UpdatorID) VALUES ('''', ''' + @UserID + ''', ''' + @UserID + '''); ';
 	SET @sql = @sql + 'SET @NoteID = @@IDENTITY; UPDATE ' + @Parent + ' SET NoteID = @NoteID WHERE ' + @PKField + ' = ' + CAST(@ObjectID AS varchar(20)) + '; END ';
-	SET @sql = @sql + 'INSERT INTO ' + @ModuleName + 'NoteDetails (NoteID, Note, TypeID, CreatorID, UpdatorID) VALUES (@NoteID, ''' + @Quoted + ''', 0, ''' + @UserID + ''', ''' + @UserID + '''); ';
-	SET @sql = @sql + 'UPDATE ' + @Parent + ' SET NoteCount = (SELECT COUNT(*) FROM ' + @ModuleName + 'NoteDetails WHERE NoteID = @NoteID) WHERE ' + @PKField + ' = ' + CAST(@ObjectID AS varchar(20)) + ';';
+	SET @sql = @sql + 'INSERT INTO ' + @ModuleName + 'NoteDetails (NoteID, Note, TypeID, CreatorID, UpdatorID) VALUES (@NoteID, ''' + @Quoted + ''', 2, ''' + @UserID + ''', ''' + @UserID + '''); ';
+	SET @sql = @sql + 'UPDATE ' + @Parent + ' SET NoteCount = (SELECT COUNT(*) FROM ' + @ModuleName + 'NoteDetails WHERE TypeID NOT IN (1, 2) AND NoteID = @NoteID) WHERE ' + @PKField + ' = ' + CAST(@ObjectID AS varchar(20)) + ';';
 	EXEC (@sql);
 END;
 GO

@@ -628,3 +628,11 @@ INSERT INTO SHTaxFlags (TaxFlagID, TaxFlag, Description, Active, BitValue, FlagT
 INSERT INTO SHTaxFlags (TaxFlagID, TaxFlag, Description, Active, BitValue, FlagType) VALUES (2, 'TAXABLE', 'Taxable', 1, 1, 1);
 SET IDENTITY_INSERT SHTaxFlags OFF;
 GO
+SET IDENTITY_INSERT SHNoteTypes ON;
+INSERT INTO SHNoteTypes (NoteTypeID, NoteType, Description, IsEditable, IsSystemType, IsSelectable, Active) VALUES (1, 'PPN', 'Post PM Note', 0, 1, 0, 1);
+INSERT INTO SHNoteTypes (NoteTypeID, NoteType, Description, IsEditable, IsSystemType, IsSelectable, Active) VALUES (2, 'EVENT', 'Event Note', 0, 1, 0, 1);
+INSERT INTO SHNoteTypes (NoteTypeID, NoteType, Description, IsEditable, IsSystemType, IsSelectable, Active) VALUES (3, 'DTC', 'Delay to Close', 0, 1, 1, 1);
+INSERT INTO SHNoteTypes (NoteTypeID, NoteType, Description, IsEditable, IsSystemType, IsSelectable, Active) VALUES (4, 'VOID', 'Void Note', 0, 1, 0, 1);
+SET IDENTITY_INSERT SHNoteTypes OFF;
+INSERT INTO ShOnHoldCodes (OnHoldCode, Description, SystemCode, TypeID, Active, StampColor, IncludeDescriptionInStamp) VALUES ('ScheduledResponseReset', 'Scheduled response reset', 1, 3, 1, 16711680, 1);
+GO
