@@ -1,0 +1,129 @@
+using System;
+using DG.EA.BL;
+using Xunit;
+
+namespace DG.EA.Tests {
+    [Collection("Company")]
+    public class APTests {
+        static CoAP AP => CoConnection.Instance.AP;
+        static CoGL GL => CoConnection.Instance.GL;
+
+        internal static int Account(string number, int typeID) {
+            int id = CoGLAccounts.GetIDForNumber(number);
+            if (id != DG.DB.Utils.Basic.IDNull) return id;
+            CoGLAccount a = GL.CreateAccount();
+            a.AccountNumber = number; a.AccountName = "Account " + number; a.AccountTypeID = typeID;
+            return GL.InsertAccount(a);
+        }
+
+        static int Vendor(string number) {
+            CoAPVendor v = AP.CreateVendor();
+            v.VendorNumber = number; v.VendorName = "Vendor " + number; v.Active = true;
+            return AP.InsertVendor(v);
+        }
+
+        static CoAPVoucher Voucher(int vendorID, string type, double amount, int expenseID) {
+            CoAPVoucher vo = AP.CreateVoucher();
+            CoGLPeriod p = AP.GetPostPeriod();
+            vo.Module = "A/P"; vo.VoucherType = type; vo.VendorID = vendorID;
+            vo.GLID = Account("2000-AP", 8);
+            vo.DatePeriod = GL.MakeDatePeriod(p, vo.TransDate);
+            vo.Period = GL.MakePostPeriod(p, vo.DatePeriod);
+            vo.Description = "Supplies"; vo.InvoiceNumber = "INV-" + amount;
+            CoAPVoucherDetail d = vo.CreateAPVoucherDetail();
+            d.GLID = expenseID; d.Description = "Paper"; d.Amount = (DG.DB.currency)amount;
+            d.BranchID = vo.BranchID; d.DivisionID = GL.Divisions.MainDivisionID;
+            d.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+            vo.Details.Add(d);
+            vo.Amount = (DG.DB.currency)amount; vo.Due = vo.Amount;
+            return vo;
+        }
+
+        static double Balance(int id) => (double)CoGLAccounts.GetFromID(id).Balance;
+
+        [Fact]
+        public void VendorWithOrderTosSavesLoadsAndDeletes() {
+            CoAPVendor v = AP.CreateVendor();
+            v.VendorNumber = "V-APT1"; v.VendorName = "Acme Supply"; v.City = "Springfield"; v.Active = true;
+            CoAPOrderTo ot = v.OrderTos.Create();
+            ot.OrderTo = "MAIN"; ot.City = "Shelbyville"; ot.Preferred = true;
+            v.OrderTos.Add(ot);
+            int id = AP.InsertVendor(v);
+            Assert.Equal(id, CoAPVendor.GetIDForNumber("V-APT1"));
+            CoAPVendor loaded = AP.Vendors[id];
+            Assert.Equal("Acme Supply", loaded.VendorName);
+            Assert.Equal(1, loaded.OrderTos.Count);
+            int otID = loaded.OrderTos[0].OrderToID;
+            Assert.True(AP.GetOrderTo(otID).Preferred);
+            loaded.VendorName = "Acme Supply Co";
+            AP.UpdateVendor(id, loaded);
+            Assert.Equal("Acme Supply Co", AP.Vendors[id].VendorName);
+            AP.DeleteVendor(id);
+            Assert.Null(AP.Vendors[id]);
+        }
+    
+        [Fact]
+        public void VoucherSavePostsAndHolds() {
+            int vendorID = Vendor("V-APT2"), expense = Account("6100-AP", 19), payable = Account("2000-AP", 8);
+            double before = Balance(expense), apBefore = Balance(payable);
+            CoAPVoucher vo = Voucher(vendorID, "I", 125, expense);
+            int id = vo.Save();
+            Assert.Equal(before + 125, Balance(expense));
+            Assert.Equal(apBefore - 125, Balance(payable));
+            var loaded = new CoAPVoucher();
+            loaded.Load(id);
+            Assert.Equal(125, (double)loaded.Due);
+            Assert.Equal("Paper", Assert.Single(loaded.Details).Description);
+            AP.OnHoldSetAPInvoice(id, 3);
+            loaded.Load(id);
+            Assert.Equal(3, loaded.OnHoldCodeID);
+        }
+    
+        [Fact]
+        public void RecurringVoucherQueuesAndPosts() {
+            int vendorID = Vendor("V-APT3"), expense = Account("6200-AP", 19);
+            CoAPVoucherRecurring r = AP.CreateVoucherRecurring();
+            r.Module = "A/P"; r.VoucherType = "I"; r.VendorID = vendorID; r.GLID = Account("2000-AP", 8);
+            r.RecurringVoucherNumber = "RV-APT3"; r.InvoiceNumber = "RENT"; r.Description = "Rent"; r.Amount = 900;
+            r.NextDate = DateTime.Today.AddDays(-1); r.TransactionTypeID = 40;
+            CoAPVoucherRecurringDetail d = r.CreateAPVoucherRecurringDetail();
+            d.GLID = expense; d.Description = "Office rent"; d.Amount = 900; d.BranchID = r.BranchID; d.DivisionID = GL.Divisions.MainDivisionID;
+            r.Details.Add(d);
+            int id = r.Save();
+            double before = Balance(expense);
+            var poster = AP.CreateVoucherRecurring();
+            poster.RetrieveList(DateTime.Today);
+            poster.PostEntries(DateTime.Today, AP.GetPostPeriod().Period);
+            Assert.Equal(before + 900, Balance(expense));
+            Assert.Equal(1, DG.DB.Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM APVouchers WHERE VendorID = " + vendorID + " AND InvoiceNumber = 'RENT'"));
+            CoAPVoucherRecurring.Delete(id);
+        }
+    
+        [Fact]
+        public void CheckPaysVoucherAndVoidRestoresIt() {
+            int vendorID = Vendor("V-APT4"), expense = Account("6300-AP", 19), payable = Account("2000-AP", 8), cash = Account("1000-AP", 1);
+            int voucherID = Voucher(vendorID, "I", 200, expense).Save();
+            double cashBefore = Balance(cash), apBefore = Balance(payable);
+            CoGLPeriod p = AP.GetPostPeriod();
+            int dp = GL.MakeDatePeriod(p, DateTime.Today), period = GL.MakePostPeriod(p, dp);
+
+            CoAPCheck c = AP.CreateCheck();
+            c.VendorID = vendorID; c.Name = "Vendor V-APT4"; c.UnappliedGLID = payable;
+            c.BranchID = GL.Branches.DefaultBranchID; c.DivisionID = GL.Divisions.MainDivisionID;
+            c.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+            c.LoadInvoice(voucherID, 0, 0, DateTime.Today, out int hold);
+            Assert.Equal(200, (double)c.Amount);
+            int checkID = c.Save();
+            int paymentID = AP.CreateCheck().PostToPayment(checkID, DateTime.Today, dp, period, "1001", cash, GL.BalanceSheetGroups.MainBalanceSheetGroupID, "");
+            Assert.Equal(cashBefore - 200, Balance(cash));
+            Assert.Equal(apBefore + 200, Balance(payable));
+            var vo = new CoAPVoucher(); vo.Load(voucherID);
+            Assert.Equal(0, (double)vo.Due);
+
+            AP.VoidPayment(paymentID, DateTime.Today, period, dp, "wrong vendor");
+            Assert.Equal(cashBefore, Balance(cash));
+            vo.Load(voucherID);
+            Assert.Equal(200, (double)vo.Due);
+        }
+    }
+}
