@@ -71,7 +71,11 @@ namespace DG.EA.Tests {
             GL.Accounts.Delete(id);
             Assert.Equal(Basic.IDNull, CoGLAccounts.GetIDForNumber("1010-T"));
             div.Delete(divisionID);
-            Assert.Equal(Basic.IDNull, CoGLDivision.GetIDForNumber("D100"));
+            CoGLDept.Delete(deptID);
+            CoGLBranch.Delete(branchID);
+            loaded.Delete(groupID);
+            Assert.Equal((Basic.IDNull, Basic.IDNull, Basic.IDNull), (CoGLDivision.GetIDForNumber("D100"), CoGLDept.GetIDForNumber("DP-T"), CoGLBranch.GetIDForNumber("BR-T")));
+            Assert.Equal(0, Connection.GetSingleDBValueInt("COUNT(*)", "GLBalanceSheetGroups", "BalanceSheetGroupID = " + groupID));
         }
 
         [Fact]
@@ -144,8 +148,8 @@ namespace DG.EA.Tests {
             CoGLPeriod p = GL.GetPostPeriod();
             recurring.PostEntries(DateTime.Today, GL.MakePostPeriod(p, GL.MakeDatePeriod(p, DateTime.Today)));
             Assert.Equal(40, Balance(rent));
-            Assert.Equal(new DateTime(DateTime.Today.AddDays(-1).AddMonths(1).Year, DateTime.Today.AddDays(-1).AddMonths(1).Month, 1),
-                Connection.GetSingleDBValueNZDateTime("NextDate", "GLStandards", "StandardID = " + stdID));
+            DateTime next = DateTime.Today.AddDays(-1).AddMonths(1);
+            Assert.Equal(new DateTime(next.Year, next.Month, 1), Connection.GetSingleDBValueNZDateTime("NextDate", "GLStandards", "StandardID = " + stdID));
 
             CoGLPresConfig config = GL.CreatePresConfig();
             config.ConfigName = "PRES-T"; config.PresTypeID = 1; config.SalesRepCount = 2;
@@ -282,7 +286,7 @@ namespace DG.EA.Tests {
             posted.Load(true, id);
             var reversal = new CoGLJournal();
             reversal.Load(true, posted.ReversingID);
-            Assert.Equal(GLLibraryNextPeriod(j.Period), reversal.Period);
+            Assert.Equal(NextPeriod(j.Period), reversal.Period);
             Assert.Equal(-60, (double)reversal.Details[0].Amount);
             Assert.StartsWith("[Reverse]", reversal.Description);
             Assert.NotEqual("(Next)", posted.Reference);
@@ -294,33 +298,85 @@ namespace DG.EA.Tests {
             Assert.True(Connection.GetSingleDBValueNZInt("ReversingID", "GLJournal", "VoidID = " + id) > 0);
         }
 
-        static int GLLibraryNextPeriod(int period) => period % 100 == 12 ? (period / 100 + 1) * 100 + 1 : period + 1;
+        static int NextPeriod(int period) => period % 100 == 12 ? (period / 100 + 1) * 100 + 1 : period + 1;
+
+        static void AddEuroRate(DateTime day, double rate) {
+            var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ('EUR', [@To], [@Date], [@Rate])");
+            sql.addString("@To", privilix.mivonex.common.Currency.OperatingCurrency.IsoCurrencyCode); sql.addDate("@Date", day); sql.addDouble("@Rate", rate);
+            Connection.ExecuteSQLString(sql);
+        }
 
         [Fact]
-        public void ExchangeRatesAndCurrencyAccounts() {
+        public void ExchangeRateNeedsItsDayAndAPerCurrencyAccount() {
             var usd = privilix.mivonex.common.Currency.OperatingCurrency;
             var eur = new privilix.mivonex.common.Currency("EUR");
-            DateTime day = new DateTime(2026, 3, 2);
-            var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ('EUR', [@To], [@Date], 1.25)");
-            sql.addString("@To", usd.IsoCurrencyCode); sql.addDate("@Date", day);
-            Connection.ExecuteSQLString(sql);
+            DateTime day = new DateTime(2001, 3, 2);
+            AddEuroRate(day, 1.25);
             var rates = new privilix.mivonex.bl.currency.CurrencyExchangeService();
             Assert.Equal(1.25m, rates.GetExchangeRate(eur, usd, day));
             Assert.Null(rates.GetExchangeRate(eur, usd, day.AddDays(1)));
             Assert.Null(rates.GetExchangeRate(usd, eur, day));
             Assert.Equal(1m, rates.GetExchangeRate(eur, eur, day));
+            Assert.Null(new privilix.mivonex.bl.currency.GlAccountManager().GetApAccountForCurrency(new privilix.mivonex.common.Currency("GBP")).Number);
+        }
 
-            var accounts = new privilix.mivonex.bl.currency.GlAccountManager();
-            Assert.Null(accounts.GetApAccountForCurrency(eur).Number);
-            int ap = NewAccount("2000-C", 8), apEur = NewAccount("2000-C-EUR", 8), gainLoss = NewAccount("7900-C", 20);
+        [Fact]
+        public void ForeignPaymentPostsExchangeGainOnReceivedGoods() {
+            POSOWorld.Make();
+            DateTime received = DateTime.Today.AddDays(-1), paid = DateTime.Today;
+            AddEuroRate(received, 1.30);
+            AddEuroRate(paid, 1.25);
+            int ap = NewAccount("2000-FX", 8), apEur = NewAccount("2000-FX-EUR", 8), gainLoss = NewAccount("7900-FX", 20), cash = NewAccount("1000-FX", 1);
             Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", ap);
             Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GainLossGLID, "GainLossGLID", gainLoss);
             try {
-                Assert.Equal(apEur, accounts.GetApAccountForCurrency(eur).Id);
-                Assert.Equal("7900-C", accounts.GetCurrencyGainLossAccount().Number);
+                PayReceivedGoodsInEuro(received, paid, cash, ap);
             } finally {
                 Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", 0);
             }
+            // 30 received at 1.30 and paid at 1.25: a gain of 1.50.
+            Assert.Equal(1.5, Balance(gainLoss));
+            Assert.Equal(-1.5, Balance(apEur));
+        }
+
+        static void PayReceivedGoodsInEuro(DateTime received, DateTime paid, int cash, int ap) {
+            var po = CoConnection.Instance.PO;
+            CoPOOrder order = po.CreateOrder();
+            order.VendorID = POSOWorld.VendorID;
+            CoPOOrderDetail od = order.CreateOrderDetail();
+            od.SetFromItem(POSOWorld.ItemID, POSOWorld.VendorID, true, 3, order.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID);
+            order.Details.Add(od);
+            CoPOReceipt r = po.CreateReceipt();
+            r.LoadFromPO(order.Save(), CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
+            r.TransDate = received;
+            int receiptID = r.Save();
+            CoAPVoucher v = po.CreateVoucher();
+            v.Module = "P/O"; v.VoucherType = "I"; v.VendorID = POSOWorld.VendorID; v.InvoiceNumber = "FX-" + receiptID; v.TransDate = received;
+            string desc = ""; int termID = Basic.IDNull;
+            v.LoadDetailsByReceiptID(receiptID, v.VoucherType, ref desc, ref termID);
+            int voucherID = v.Save();
+
+            CoAPCheck c = CoConnection.Instance.AP.CreateCheck();
+            c.VendorID = POSOWorld.VendorID;
+            c.LoadInvoice(voucherID, 0, 0, paid, out int hold);
+            CoAPPayment pay = CoConnection.Instance.AP.CreatePayment(new privilix.mivonex.common.Currency("EUR"));
+            pay.PaymentNumber = "(Next)"; pay.PaymentType = "P"; pay.VendorID = POSOWorld.VendorID; pay.Method = "CH"; pay.CheckNumber = "FX1";
+            pay.TransDate = pay.CheckDate = paid; pay.DatePeriod = GL.MakeDatePeriod(GL.GetPostPeriod(), paid); pay.Period = GL.MakePostPeriod(GL.GetPostPeriod(), pay.DatePeriod);
+            pay.GLID = cash; pay.UnappliedGLID = ap; pay.Amount = c.Amount;
+            pay.DivisionID = GL.Divisions.MainDivisionID; pay.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+            pay.ReceivablePayable = c.ReceivablePayable;
+            pay.ReceivablePayable.SetForCopy();
+            foreach (CoARAPReceivablePayableApplication app in pay.ReceivablePayable.Applications) {
+                CoShDepositDetail d = pay.CreateDepositDetail(false);
+                d.SetFromAPVoucher("P", app.Amount, app.TermDiscount, app.ApplyToID, paid, false);
+                d.ReceivablePayableApplication = app;
+                app.DistributeAmountToDistributions(null);
+                pay.Details.Add(d);
+            }
+            pay.ReceivablePayable.Distributions.Clear();
+            pay.ReceivablePayable.Applications.Clear();
+
+            CoConnection.Instance.AP.PostPayment(pay);
         }
     }
 }
