@@ -189,3 +189,71 @@ BEGIN
     DELETE FROM POReservations WHERE Quantity <= 0;
 END
 GO
+CREATE PROCEDURE SO_GetItemsToFulfill @vi_SOID int, @vi_DefaultWarehouseID int = NULL, @vi_PicketID int = NULL
+AS
+BEGIN
+    -- the order's open quantities by bin (or by line where a line has no bins): group 1 is still to ship, group 2 is to come back
+    DECLARE @SONumber varchar(50);
+    DECLARE @Ship int;
+    DECLARE @Return int;
+    DECLARE @ReturnIndex int;
+    SELECT @SONumber = SONumber FROM SOOrders WHERE SOID = @vi_SOID;
+    SET @Ship = CASE WHEN EXISTS (SELECT 1 FROM SOOrderDetails d LEFT JOIN SOOrderDetailBins b ON b.SOID = d.SOID AND b.DetailID = d.DetailID
+            WHERE d.SOID = @vi_SOID AND d.Quantity > 0 AND ISNULL(d.DetailStatusID, 1) = 1
+                AND (ISNULL(@vi_PicketID, 0) <= 0 OR b.PicketID = @vi_PicketID)
+                AND CASE WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
+                    ELSE b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.BackOrdered, 0) - ISNULL(b.Shipped, 0) END > 0) THEN 1 ELSE 0 END;
+    SET @Return = CASE WHEN EXISTS (SELECT 1 FROM SOOrderDetails d LEFT JOIN SOOrderDetailBins b ON b.SOID = d.SOID AND b.DetailID = d.DetailID
+            WHERE d.SOID = @vi_SOID AND d.Quantity < 0 AND ISNULL(d.DetailStatusID, 1) = 1
+                AND CASE WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
+                    ELSE b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.Shipped, 0) END < 0) THEN 1 ELSE 0 END;
+    SET @ReturnIndex = @Ship;
+    SELECT g.GroupTypeID, NULL AS ShipmentID, @SONumber AS SONumber
+    FROM (SELECT 1 AS GroupTypeID WHERE @Ship = 1 UNION ALL SELECT 2 AS GroupTypeID WHERE @Return = 1) g
+    ORDER BY g.GroupTypeID;
+    SELECT CASE WHEN d.Quantity < 0 THEN 2 ELSE 1 END AS GroupTypeID, CASE WHEN d.Quantity < 0 THEN @ReturnIndex ELSE 0 END AS GroupIndex,
+        '' AS GroupNumber, CAST(d.SOID AS varchar(20)) + '-' + CAST(d.DetailID AS varchar(20)) AS DetailGroupID,
+        d.SOID, @SONumber AS SONumber, d.DetailID, ISNULL(d.IsReturn, 0) AS IsReturn, ISNULL(d.IsRMAReturn, 0) AS IsRMAReturn, d.ItemID, i.Item,
+        ISNULL(i.Serialized, 0) AS Serialized, ISNULL(b.SerialNumber, '') AS SerialNumber, i.InventoryCodeID, i.SalesCodeID,
+        d.Quantity AS SOQuantity, ISNULL(d.Canceled, 0) AS SOCanceled, ISNULL(d.Shipped, 0) AS SOShipped, ISNULL(d.Fulfilled, 0) AS SOFulfilled,
+        ISNULL(d.BackOrdered, 0) AS SOBackOrdered, d.Quantity AS SOOrderQuantity, ISNULL(d.Canceled, 0) AS SOOrderCanceled,
+        ISNULL(d.Shipped, 0) AS SOOrderShipped, ISNULL(d.Fulfilled, 0) AS SOOrderFulfilled, ISNULL(d.Billed, 0) AS SOOrderBilled,
+        ISNULL(d.PreBilled, 0) AS SOOrderPreBilled,
+        CASE WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
+            ELSE b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.BackOrdered, 0) - ISNULL(b.Shipped, 0) END AS Quantity,
+        CASE WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
+            ELSE b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.BackOrdered, 0) - ISNULL(b.Shipped, 0) END AS BinQuantity,
+        ISNULL(b.BackOrdered, ISNULL(d.BackOrdered, 0)) AS BackOrdered, d.UMID, d.UM, ISNULL(d.Price, 0) AS Price, ISNULL(d.Discount, 0) AS Discount,
+        d.TaxFlagID, ISNULL(d.TaxFlag, 0) AS TaxFlag, d.EquipmentID, d.ContractID, d.ContractDetailID, d.ContractDetailLinkFlag, '' AS LocationNotes,
+        d.ShipToContactID, ISNULL(d.BSABillForServices, 0) AS BSABillForServices, ISNULL(d.Bill, 0) AS Bill, ISNULL(d.ConvFactor, 1) AS ConvFactor,
+        ISNULL(d.Stocked, 0) AS Stocked, ISNULL(d.PriceSourceID, 0) AS PriceSourceID, ISNULL(d.SystemComputedPrice, 0) AS SystemComputedPrice,
+        ISNULL(d.OutCostRate, 0) AS OutCostRate, ISNULL(d.UseBaseOutCost, 0) AS UseBaseOutCost, d.GLID, d.UnearnedRevenueGLID, d.DeptID, d.CostGLID,
+        d.CostDeptID, d.CostAppliedGLID, ISNULL(b.CalculatedOutCost, ISNULL(d.CalculatedOutCost, 0)) AS CalculatedOutCost,
+        ISNULL(b.OutCost, ISNULL(d.OutCost, 0)) AS OutCost, ISNULL(b.OverrideOutCost, ISNULL(d.OverrideOutCost, 0)) AS OverrideOutCost,
+        ISNULL(d.UnitCost, 0) AS UnitCost, ISNULL(d.Cost, 0) AS Cost, d.Description, ISNULL(iw.StandardQty, 0) AS StandardQty,
+        ISNULL(b.StockTypeID, ISNULL(d.StockTypeID, 1)) AS StockTypeID, NULL AS SourceDetailID, NULL AS SourceFulFillID, d.Remarks, d.Notes,
+        d.ParentID, ISNULL(d.RollUpPrice, 0) AS RollUpPrice, ISNULL(d.Hidden, 0) AS Hidden, ISNULL(d.SortOrder, 0) AS SortOrder,
+        ISNULL(d.Depth, 0) AS Depth, d.LineNumber, d.ParentKitID, ISNULL(d.DisplayPrice, 0) AS DisplayPrice, d.KitComponentQuantity,
+        d.KitComponentWeighting, ISNULL(d.TrackKitDiscount, 0) AS TrackKitDiscount, d.ContractItemLimitID, ISNULL(d.BranchID, o.BranchID) AS SOBranchID,
+        ISNULL(b.WarehouseID, CASE WHEN ISNULL(d.Stocked, 0) = 1 THEN @vi_DefaultWarehouseID ELSE NULL END) AS WarehouseID, w.Warehouse,
+        w.Description AS WarehouseDesc, w.WarehouseTypeID, w.BranchID AS WarehouseBranchID, b.BinID, bi.Bin, bi.Description AS BinDesc,
+        bi.StockTypeID AS BinStockTypeID, b.SODetailBinID, ISNULL(b.Quantity, 0) AS SOBinQuantity, ISNULL(b.Canceled, 0) AS SOBinCanceled,
+        ISNULL(b.Fulfilled, 0) AS SOBinFulfilled, ISNULL(b.Shipped, 0) AS SOBinShipped, ISNULL(b.BackOrdered, 0) AS SOBinBackOrdered,
+        NULL AS FulFillDetailBinID, b.Notes AS BinNotes, b.ReturnCodeID, ISNULL(b.OverriddenCost, 0) AS OverriddenCost, ISNULL(b.ReturnCost, 0) AS ReturnCost,
+        ISNULL(b.OrigCost, 0) AS OrigCost, b.OrigVendorID, b.OrigReceiptDetailBinID, ISNULL(b.OrigReceiptCost, 0) AS OrigReceiptCost,
+        b.OrigFulfillDetailBinID, b.OrigReportMaterialBinID
+    FROM SOOrderDetails d
+        INNER JOIN SOOrders o ON o.SOID = d.SOID
+        INNER JOIN ICItems i ON i.ItemID = d.ItemID
+        LEFT JOIN SOOrderDetailBins b ON b.SOID = d.SOID AND b.DetailID = d.DetailID
+        LEFT JOIN ICWarehouses w ON w.WarehouseID = ISNULL(b.WarehouseID, CASE WHEN ISNULL(d.Stocked, 0) = 1 THEN @vi_DefaultWarehouseID ELSE NULL END)
+        LEFT JOIN ICBins bi ON bi.BinID = b.BinID
+        LEFT JOIN ICItemWarehouses iw ON iw.ItemID = d.ItemID AND iw.WarehouseID = b.WarehouseID
+    WHERE d.SOID = @vi_SOID AND d.Quantity <> 0 AND ISNULL(d.DetailStatusID, 1) = 1
+        AND (d.Quantity < 0 OR ISNULL(@vi_PicketID, 0) <= 0 OR b.PicketID = @vi_PicketID)
+        AND CASE WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
+            WHEN d.Quantity < 0 THEN b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.Shipped, 0)
+            ELSE b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.BackOrdered, 0) - ISNULL(b.Shipped, 0) END <> 0
+    ORDER BY d.SOID, d.DetailID, b.SODetailBinID;
+END
+GO

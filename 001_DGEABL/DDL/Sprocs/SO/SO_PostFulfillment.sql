@@ -51,7 +51,10 @@ BEGIN
     WHERE SODetailBinID IN (SELECT SODetailBinID FROM SOFulFillDetailBins WHERE FulfillID = @vi_FulfillID AND SODetailBinID IS NOT NULL);
     UPDATE SOOrderDetails SET
         Shipped = ISNULL(Shipped, 0) + ISNULL((SELECT SUM(d.Quantity) FROM SOFulFillDetails d WHERE d.FulfillID = @vi_FulfillID
-            AND d.SOID = SOOrderDetails.SOID AND d.SODetailID = SOOrderDetails.DetailID AND d.ShipmentID IS NULL), 0),
+            AND d.SOID = SOOrderDetails.SOID AND d.SODetailID = SOOrderDetails.DetailID
+            AND (d.ShipmentID IS NULL OR d.ShipmentID IN (SELECT ShipmentID FROM SOShipments WHERE FulFillID = @vi_FulfillID))), 0),
+        Fulfilled = ISNULL(Fulfilled, 0) + ISNULL((SELECT SUM(d.Quantity) FROM SOFulFillDetails d WHERE d.FulfillID = @vi_FulfillID
+            AND d.SOID = SOOrderDetails.SOID AND d.SODetailID = SOOrderDetails.DetailID), 0),
         Billed = ISNULL(Billed, 0) + ISNULL((SELECT SUM(d.BillQuantity) FROM SOFulFillDetails d WHERE d.FulfillID = @vi_FulfillID
             AND d.SOID = SOOrderDetails.SOID AND d.SODetailID = SOOrderDetails.DetailID), 0)
     WHERE EXISTS (SELECT 1 FROM SOFulFillDetails d WHERE d.FulfillID = @vi_FulfillID AND d.SOID = SOOrderDetails.SOID
