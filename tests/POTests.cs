@@ -64,6 +64,10 @@ namespace DG.EA.Tests {
             _made = true;
         }
 
+        /// <summary>Today's date period and post period, as the AP period set-up makes them.</summary>
+        public static int DatePeriod => CoConnection.Instance.GL.MakeDatePeriod(CoConnection.Instance.AP.GetPostPeriod(), DateTime.Today);
+        public static int Period => CoConnection.Instance.GL.MakePostPeriod(CoConnection.Instance.AP.GetPostPeriod(), DatePeriod);
+
         static int Account(string number, string name, int type) {
             CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
             a.AccountNumber = number; a.AccountName = name; a.AccountTypeID = type; a.Active = true;
@@ -96,7 +100,7 @@ namespace DG.EA.Tests {
             int poID = NewOrder(4);
             CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
             r.LoadFromPO(poID, DG.DB.Utils.Core.BaseTypes.btPO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
-            r.TransDate = DateTime.Today; r.Period = DateTime.Today.Month; r.DatePeriod = DateTime.Today.Year;
+            r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
             Assert.Equal(1, r.Details.Count);
             int receiptID = r.Save();
             Assert.True(receiptID > 0);
@@ -121,7 +125,7 @@ namespace DG.EA.Tests {
             int receiptID = Receive(NewOrder(3));
             CoAPVoucher v = CoConnection.Instance.PO.CreateVoucher();
             v.Module = "P/O"; v.VoucherType = "I"; v.VendorID = POSOWorld.VendorID; v.InvoiceNumber = "INV-" + receiptID;
-            v.TransDate = DateTime.Today; v.DueDate = DateTime.Today; v.Period = DateTime.Today.Month; v.DatePeriod = DateTime.Today.Year;
+            v.TransDate = DateTime.Today; v.DueDate = DateTime.Today; v.DatePeriod = POSOWorld.DatePeriod; v.Period = POSOWorld.Period;
             string desc = string.Empty; int termID = DG.DB.Utils.Basic.IDNull;
             v.LoadDetailsByReceiptID(receiptID, v.VoucherType, ref desc, ref termID);
             Assert.Equal(1, v.PODetails.Count);
@@ -148,10 +152,16 @@ namespace DG.EA.Tests {
             Assert.Equal(2, Connection.GetSingleDBValueDouble("Quantity", "POOrderDetailBins", "POID = " + poID + " AND BinID = " + POSOWorld.BinID));
         }
 
+        /// <summary>Buys and receives qty of the world's item into its bin.</summary>
+        internal static int Stock(double qty) {
+            POSOWorld.Make();
+            return Receive(NewOrder(qty));
+        }
+
         static int Receive(int poID) {
             CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
             r.LoadFromPO(poID, CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
-            r.TransDate = DateTime.Today; r.Period = DateTime.Today.Month; r.DatePeriod = DateTime.Today.Year;
+            r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
             return r.Save();
         }
 

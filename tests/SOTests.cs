@@ -64,5 +64,22 @@ namespace DG.EA.Tests {
             SO.DeleteQuote(id);
             Assert.Equal(0, Connection.GetSingleDBValueDouble("COUNT(*)", "SOQuotes", "QuoteID = " + id));
         }
+    
+        [Fact]
+        public void FulfillmentShipsStockAndInvoicesTheOrder() {
+            POTests.Stock(4);
+            double onHand = Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            CoSOOrder so = NewOrder(2);
+            so.Save();
+            CoSOFulfill f = SO.Fulfills.Create();
+            f.CreateFromSalesOrder(so.SOID);
+            Assert.Equal(1, f.Details.Count);
+            f = f.ValidateAndConsolidate();
+            f.CreateInvoiceFromFulfill();
+            f.Save();
+            Assert.True(f.InvoiceID > 0);
+            Assert.Equal(onHand - 2, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
+            Assert.Equal(2, Connection.GetSingleDBValueDouble("Shipped", "SOOrderDetails", "SOID = " + so.SOID));
+        }
     }
 }
