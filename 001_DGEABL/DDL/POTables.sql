@@ -90,13 +90,8 @@ CREATE TABLE POOrderDetails (
     Disposed float NULL DEFAULT (0),
     Transferred float NULL DEFAULT (0),
     TransferredAndShipped float NULL DEFAULT (0),
-    VendorConfirmationNumber varchar(255) NULL,
-    DBFileHeaderID int NULL,
-    VendorItemNumber varchar(255) NULL,
     DisplayAmount money NULL DEFAULT (0),
-    DetailStatus varchar(255) NULL,
-    DetailStatusID int NULL,
-    SerialNumber varchar(255) NULL
+    DetailStatusID int NULL
 );
 GO
 CREATE TABLE POOrderMessages (
@@ -243,10 +238,6 @@ CREATE TABLE POQOrderDetailBins (
     Shipped float NULL DEFAULT (0),
     TransferredAndShipped float NULL DEFAULT (0),
     Transferred float NULL DEFAULT (0),
-    VendorItemNumber varchar(255) NULL,
-    DisplayAmount money NULL DEFAULT (0),
-    DetailStatus varchar(255) NULL,
-    DetailStatusID int NULL,
     SerialNumber varchar(255) NULL
 );
 GO
@@ -302,13 +293,8 @@ CREATE TABLE POQOrderDetails (
     Disposed float NULL DEFAULT (0),
     Transferred float NULL DEFAULT (0),
     TransferredAndShipped float NULL DEFAULT (0),
-    VendorConfirmationNumber varchar(255) NULL,
-    DBFileHeaderID int NULL,
-    VendorItemNumber varchar(255) NULL,
     DisplayAmount money NULL DEFAULT (0),
-    DetailStatus varchar(255) NULL,
-    DetailStatusID int NULL,
-    SerialNumber varchar(255) NULL
+    DetailStatusID int NULL
 );
 GO
 CREATE TABLE POQOrders (
@@ -415,9 +401,7 @@ CREATE TABLE POQuoteDetails (
     Stocked bit NULL DEFAULT (0),
     Amount money NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    VendorConfirmationNumber varchar(255) NULL,
-    DBFileHeaderID int NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE POQuotes (
@@ -454,9 +438,7 @@ CREATE TABLE POQuotes (
     UpdatorID varchar(255) NULL,
     QuoteNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    VendorConfirmationNumber varchar(255) NULL,
-    DBFileHeaderID int NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE POReceiptDetailBins (
@@ -634,18 +616,7 @@ CREATE TABLE POShipmentDetailBins (
     QuantityReversed float NULL DEFAULT (0),
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    QuantityReceived float NULL DEFAULT (0),
-    LineNumber varchar(255) NULL,
-    Item varchar(255) NULL,
-    POCanceled float NULL DEFAULT (0),
-    POQuantity float NULL DEFAULT (0),
-    POShipped float NULL DEFAULT (0),
-    POArrived float NULL DEFAULT (0),
-    PODisposed float NULL DEFAULT (0),
-    POTransferred float NULL DEFAULT (0),
-    PODetailBinQty float NULL DEFAULT (0),
-    PODetailBinCanceledQty float NULL DEFAULT (0),
-    PODetailBinShippedQty float NULL DEFAULT (0)
+    QuantityReceived float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE POShipmentDetails (
@@ -689,19 +660,7 @@ CREATE TABLE POShipmentPackages (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    POShipmentPackageID int NULL,
-    LineNumber varchar(255) NULL,
-    Item varchar(255) NULL,
-    POCanceled float NULL DEFAULT (0),
-    POQuantity float NULL DEFAULT (0),
-    POShipped float NULL DEFAULT (0),
-    POArrived float NULL DEFAULT (0),
-    PODisposed float NULL DEFAULT (0),
-    POTransferred float NULL DEFAULT (0),
-    PODetailBinQty float NULL DEFAULT (0),
-    PODetailBinCanceledQty float NULL DEFAULT (0),
-    PODetailBinShippedQty float NULL DEFAULT (0),
-    POShipmentDetailBinID int NULL
+    POShipmentPackageID int IDENTITY(1,1) NOT NULL PRIMARY KEY
 );
 GO
 CREATE TABLE POShipments (

@@ -43,17 +43,6 @@ CREATE TABLE SOFulFillDetailBins (
     IntercompanyGLID int NULL,
     ShippedBinID int NULL,
     ShipQuantityReversed float NULL DEFAULT (0),
-    SOLineNumber varchar(255) NULL,
-    Item varchar(255) NULL,
-    SOCanceled float NULL DEFAULT (0),
-    SOBackOrdered float NULL DEFAULT (0),
-    SOQuantity float NULL DEFAULT (0),
-    SOShipped float NULL DEFAULT (0),
-    Warehouse varchar(255) NULL,
-    Bin varchar(255) NULL,
-    SODetailBinQty float NULL DEFAULT (0),
-    SODetailBinBackOrderedQty float NULL DEFAULT (0),
-    SODetailBinCanceledQty float NULL DEFAULT (0),
     Cost money NULL DEFAULT (0)
 );
 GO
@@ -140,12 +129,7 @@ CREATE TABLE SOFulFillDetails (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     ShipQuantityReversed float NULL DEFAULT (0),
-    LinkedQty float NULL DEFAULT (0),
-    SODetailBinQuantity float NULL DEFAULT (0),
-    SODetailBinCanceled float NULL DEFAULT (0),
-    SODetailBinShipped float NULL DEFAULT (0),
-    SODetailBinBackOrdered float NULL DEFAULT (0),
-    WAREDESC varchar(255) NULL
+    LinkedQty float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOFulFillDetailSourceLinks (
@@ -201,9 +185,7 @@ CREATE TABLE SOFulFills (
     ShipMethodID int NULL,
     Freight money NULL DEFAULT (0),
     TaxExemptCodeID int NULL,
-    ShipmentID int NULL,
-    SOShippedAssembledBinStockTypeID int NULL,
-    SOShippedBinStockTypeID int NULL
+    ShipmentID int NULL
 );
 GO
 CREATE TABLE SOFulfillsAccrualBases (
@@ -404,16 +386,7 @@ CREATE TABLE SOOrderCategories (
     DetailID int NULL,
     CategoryID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    Total money NULL DEFAULT (0),
-    BilledFreight money NULL DEFAULT (0),
-    ReceivedDate datetime NULL,
-    FulfillID int NULL,
-    SourceDetailID int NULL,
-    SourceFulfillID int NULL,
-    SourceFulFillDetailBinID int NULL,
-    ShipQuantityFulfilled float NULL DEFAULT (0),
-    ShipQuantityReversed float NULL DEFAULT (0)
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE SOOrderMessages (
@@ -542,19 +515,8 @@ CREATE TABLE SOOrderDetails (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    Ratio float NULL DEFAULT (0),
     Shipped float NULL DEFAULT (0),
-    Total money NULL DEFAULT (0),
-    BilledFreight money NULL DEFAULT (0),
-    ReceivedDate datetime NULL,
-    StockingCode varchar(255) NULL,
     Picketed float NULL DEFAULT (0),
-    Received float NULL DEFAULT (0),
-    LinkedPurchaseOrderExists bit NULL DEFAULT (0),
-    TransferOrdered float NULL DEFAULT (0),
-    Transfered float NULL DEFAULT (0),
-    LinkedTransferOrderExists bit NULL DEFAULT (0),
-    DefaultAssembledBinID int NULL,
     Amount money NULL DEFAULT (0),
     Billed float NULL DEFAULT (0),
     Fulfilled float NULL DEFAULT (0)
@@ -650,10 +612,7 @@ CREATE TABLE SOOrderSalesReps (
     DetailID int NULL,
     SalesRepID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    Total money NULL DEFAULT (0),
-    BilledFreight money NULL DEFAULT (0),
-    ReceivedDate datetime NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE SOOrderTaxDetails (
@@ -750,9 +709,7 @@ CREATE TABLE SOQuoteDetails (
     ShipToContactID int NULL,
     LineNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ShipToAttention varchar(255) NULL,
-    SaveMe bit NULL DEFAULT (0)
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE SOQuotes (
@@ -807,9 +764,7 @@ CREATE TABLE SOQuotes (
     ShippingNotificationAdditionalEmails varchar(255) NULL,
     QuoteNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ShipToAttention varchar(255) NULL,
-    SaveMe bit NULL DEFAULT (0)
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SOQuoteTaxDetails (
@@ -843,8 +798,6 @@ CREATE TABLE soshipdetailbins (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     ShipQuantity float NULL DEFAULT (0),
-    Warehouse varchar(255) NULL,
-    Bin varchar(255) NULL,
     StockTypeID int NULL,
     ShippedBinID int NULL,
     ConvFactor float NULL DEFAULT (0),
@@ -864,29 +817,20 @@ CREATE TABLE soshipdetailbins (
     BranchID int NULL,
     DivisionID int NULL,
     BalanceSheetGroupID int NULL,
-    SODetailBinQty float NULL DEFAULT (0),
-    SODetailBinCanceledQty float NULL DEFAULT (0),
-    SODetailBinBackOrderedQty float NULL DEFAULT (0),
-    SODetailBinShippedQty float NULL DEFAULT (0),
     ShipQuantityFulFilled float NULL DEFAULT (0),
     ShipQuantityReversed float NULL DEFAULT (0),
     FulFillDetailBinID int NULL
 );
 GO
 CREATE TABLE SOShipmentPackages (
+    ShipmentPackageID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ShipmentID int NULL,
     Weight float NULL DEFAULT (0),
     TrackingNumber varchar(255) NULL,
     DeliveryDate datetime NULL,
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ShipmentPackageID int NULL,
-    SODetailBinQuantity float NULL DEFAULT (0),
-    SODetailBinCanceled float NULL DEFAULT (0),
-    SODetailBinShipped float NULL DEFAULT (0),
-    SODetailBinBackOrdered float NULL DEFAULT (0),
-    WAREDESC varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SOShipments (
