@@ -81,5 +81,40 @@ namespace DG.EA.Tests {
             Assert.Equal(onHand - 2, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
             Assert.Equal(2, Connection.GetSingleDBValueDouble("Shipped", "SOOrderDetails", "SOID = " + so.SOID));
         }
+    
+        [Fact]
+        public void PicketTakesTheOrderBinsUntilVoided() {
+            POTests.Stock(1);
+            CoSOOrder so = NewOrder(1);
+            so.Save();
+            string batch = "(Next)";
+            int picketID = SO.PostPicket("(Next)", new DG.Utils.CoLongs { so.SOID }, POSOWorld.WarehouseID, ref batch, DateTime.Today);
+            Assert.NotEqual("(Next)", batch);
+            Assert.Equal(picketID, Connection.GetSingleDBValueInt("PicketID", "SOOrderDetailBins", "SOID = " + so.SOID));
+            CoSOFulfill f = SO.Fulfills.Create();
+            f.CreateFromSalesOrder(so.SOID, picketID);
+            Assert.Equal(1, f.Details.Count);
+
+            SO.VoidPicket(picketID);
+            Assert.Equal("C", Connection.GetSingleDBValueString("Status", "SOPickets", "PicketID = " + picketID));
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("COUNT(*)", "SOOrderDetailBins", "PicketID = " + picketID));
+        }
+    
+        [Fact]
+        public void ShipmentWithPackageShipsTheOrderLine() {
+            POTests.Stock(3);
+            CoSOOrder so = NewOrder(3);
+            so.Save();
+            CoSOShip ship = SO.CreateShipment;
+            ship.CreateFromSalesOrder(so.SOID, false);
+            CoSOShipPackage pack = ship.Packages.Create();
+            pack.TrackingNumber = "1Z-" + so.SOID; pack.Weight = 2;
+            ship.Packages.Add(pack);
+            ship.Save();
+            Assert.Equal(3, Connection.GetSingleDBValueDouble("Shipped", "SOOrderDetails", "SOID = " + so.SOID));
+            var loaded = SO.CreateShipment;
+            loaded.Load(ship.ShipmentID);
+            Assert.Equal("1Z-" + so.SOID, loaded.Packages[0].TrackingNumber);
+        }
     }
 }
