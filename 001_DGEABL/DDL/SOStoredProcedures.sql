@@ -78,6 +78,9 @@ GO
 CREATE PROCEDURE SO_RetrieveFulfill @vi_FulfillID int
 AS
 BEGIN
+    -- the header, then the ship-tos, the lines and their bins
+    DECLARE @FulfillID int;
+    SET @FulfillID = @vi_FulfillID;
     SELECT f.FulfillID, f.FulfillNumber, f.InvoiceID, ISNULL(i.CustomerID, f.CustomerID) AS CustomerID, ISNULL(i.BillToID, f.BillToID) AS BillToID,
         ISNULL(i.Date, f.Date) AS Date, ISNULL(i.DatePeriod, f.DatePeriod) AS DatePeriod, ISNULL(i.Period, f.Period) AS Period,
         ISNULL(i.Description, f.Description) AS Description, ISNULL(i.BranchID, f.BranchID) AS BranchID, f.JobID, f.PONumber,
@@ -89,11 +92,62 @@ BEGIN
         i.Taxable, i.ChargeMethodID, i.ChargeAccountInfo, i.OrderedByContactID, i.ReceivablePayableID
     FROM SOFulfills f LEFT JOIN ARInvoices i ON i.InvoiceID = f.InvoiceID
     WHERE f.FulfillID = @vi_FulfillID;
+    SELECT st.DetailID AS DetailIndex, st.ShipToIdentifier, st.SOID, st.CustomerID, c.CustomerNumber, st.ShipToName, st.Attn, st.Address, st.City,
+        st.State, st.Zip, st.Country, st.BranchID, b.BranchName, st.ShipMethodID, sm.ShipMethod, st.TaxCodeID, tc.TaxCode, ISNULL(st.Taxable, 0) AS Taxable,
+        st.TaxExemptCodeID, ISNULL(st.Freight, 0) AS Freight, st.FreightTaxFlag, st.FreightTaxFlagID, ISNULL(st.IsDefault, 0) AS IsDefault
+    FROM SOFulfillShipTos st
+        LEFT JOIN ARCustomers c ON c.CustomerID = st.CustomerID
+        LEFT JOIN GLBranches b ON b.BranchID = st.BranchID
+        LEFT JOIN SHShipMethods sm ON sm.ShipMethodID = st.ShipMethodID
+        LEFT JOIN SHTaxCodes tc ON tc.TaxCodeID = st.TaxCodeID
+    WHERE st.FulfillID = @FulfillID
+    ORDER BY st.DetailID;
+    SELECT d.FulfillID, d.DetailID, ISNULL(d.BackOrdered, 0) AS BackOrdered, ISNULL(d.Bill, 0) AS Bill, ISNULL(d.BSABillForServices, 0) AS BSABillForServices,
+        ISNULL(d.Canceled, 0) AS Canceled, d.ContractID, d.ContractDetailID, d.ContractDetailLinkFlag, ISNULL(d.ConvFactor, 1) AS ConvFactor,
+        ISNULL(d.Cost, 0) AS Cost, ISNULL(d.UnitCost, 0) AS UnitCost, i.InventoryCodeID, i.SalesCodeID, d.CostAppliedDeptID, d.CostAppliedGLID,
+        d.CostDeptID, d.CostGLID, d.DeptID, d.Description, ISNULL(d.Discount, 0) AS Discount, d.EquipmentID, d.LocationNotes, d.ShipToContactID,
+        ct.Attn AS ShipToAttention, d.GLID, d.UnearnedRevenueGLID, i.Item, d.ItemID, ISNULL(d.StockTypeID, 1) AS StockTypeID, ISNULL(d.Price, 0) AS Price,
+        ISNULL(d.Quantity, 0) AS Quantity, ISNULL(d.BillQuantity, 0) AS BillQuantity, ISNULL(d.ShipQuantity, 0) AS ShipQuantity, d.SerialNumber,
+        ISNULL(i.Serialized, 0) AS Serialized, d.SODetailID, d.SOID, o.SONumber, ISNULL(d.Stocked, 0) AS Stocked, d.TaxFlagID, ISNULL(d.TaxFlag, 0) AS TaxFlag,
+        d.UM, d.UMID, ISNULL(d.PriceSourceID, 0) AS PriceSourceID, ISNULL(d.SystemComputedPrice, 0) AS SystemComputedPrice,
+        ISNULL(d.OutCostRate, 0) AS OutCostRate, ISNULL(d.CalculatedOutCost, 0) AS CalculatedOutCost, ISNULL(d.OutCost, 0) AS OutCost,
+        ISNULL(d.OutCostExtended, 0) AS OutCostExtended, ISNULL(d.UseBaseOutCost, 0) AS UseBaseOutCost, ISNULL(d.OverrideOutCost, 0) AS OverrideOutCost,
+        ISNULL(d.IsReturn, 0) AS IsReturn, ISNULL(d.IsRMAReturn, 0) AS IsRMAReturn, d.ContractItemLimitID,
+        ISNULL(d.SerialNumberWasAllocated, 0) AS SerialNumberWasAllocated, d.Remarks, d.Notes, d.ParentID, ISNULL(d.RollUpPrice, 0) AS RollUpPrice,
+        ISNULL(d.Hidden, 0) AS Hidden, ISNULL(d.SortOrder, 0) AS SortOrder, ISNULL(d.Depth, 0) AS Depth, d.BranchID, d.DivisionID, d.BalanceSheetGroupID,
+        d.LineNumber, d.ParentKitID, d.KitComponentQuantity, d.KitComponentWeighting, ISNULL(d.DisplayPrice, 0) AS DisplayPrice,
+        ISNULL(d.TrackKitDiscount, 0) AS TrackKitDiscount, ISNULL(d.ShipToDetailID, 1) AS ShipToIndex,
+        (SELECT COUNT(*) FROM SOFulFillDetails d2 WHERE d2.FulfillID = d.FulfillID AND d2.DetailID <= d.DetailID) AS DetailIndex
+    FROM SOFulFillDetails d
+        LEFT JOIN ICItems i ON i.ItemID = d.ItemID
+        LEFT JOIN SOOrders o ON o.SOID = d.SOID
+        LEFT JOIN CMContacts ct ON ct.ContactID = d.ShipToContactID
+    WHERE d.FulfillID = @FulfillID
+    ORDER BY d.DetailID;
+    SELECT b.FulfillDetailBinID, b.WarehouseID, w.Warehouse, w.Description AS WarehouseDesc, b.BinID, bi.Bin, bi.Description AS BinDesc,
+        ISNULL(b.StockTypeID, 1) AS StockTypeID, ISNULL(b.Quantity, 0) AS Quantity, ISNULL(b.ConvFactor, 1) AS ConvFactor,
+        ISNULL(b.ShipQuantity, 0) AS ShipQuantity, b.SODetailBinID, sb.Quantity AS SODetailBinQty, sb.BackOrdered AS SODetailBinBackOrderedQty,
+        sb.Canceled AS SODetailBinCanceledQty, ISNULL(b.Cost, 0) AS Cost, b.Notes, b.ReturnCodeID, ISNULL(b.OverriddenCost, 0) AS OverriddenCost,
+        ISNULL(b.ReturnCost, 0) AS ReturnCost, ISNULL(b.OrigCost, 0) AS OrigCost, b.OrigVendorID, b.OrigReceiptDetailBinID,
+        ISNULL(b.OrigReceiptCost, 0) AS OrigReceiptCost, b.OrigFulfillDetailBinID, b.AppliedFulfillDetailBinID, b.OrigReportMaterialBinID,
+        b.AppliedReportMaterialBinID, ISNULL(b.OutCost, 0) AS OutCost, ISNULL(b.CalculatedOutCost, 0) AS CalculatedOutCost,
+        ISNULL(b.OverrideOutCost, 0) AS OverrideOutCost, b.BranchID, b.DivisionID, b.BalanceSheetGroupID, b.DetailID,
+        (SELECT COUNT(*) FROM SOFulFillDetails d2 WHERE d2.FulfillID = b.FulfillID AND d2.DetailID <= b.DetailID) AS DetailIndex,
+        ISNULL(b.ShipQuantityReversed, 0) AS QuantityReversed
+    FROM SOFulFillDetailBins b
+        LEFT JOIN ICWarehouses w ON w.WarehouseID = b.WarehouseID
+        LEFT JOIN ICBins bi ON bi.BinID = b.BinID
+        LEFT JOIN SOOrderDetailBins sb ON sb.SODetailBinID = b.SODetailBinID
+    WHERE b.FulfillID = @FulfillID
+    ORDER BY b.DetailID, b.FulfillDetailBinID;
 END
 GO
 CREATE PROCEDURE SO_RetrieveInvoice @vi_InvoiceID int
 AS
 BEGIN
+    -- the header, the user strings, the ship-tos, the lines and their bins, then the tax details, categories and sales reps
+    DECLARE @FulfillID int;
+    SET @FulfillID = (SELECT MIN(FulfillID) FROM SOFulfills WHERE InvoiceID = @vi_InvoiceID);
     SELECT f.FulfillID, f.FulfillNumber, i.InvoiceID, i.CustomerID, i.BillToID, i.Date, i.DatePeriod, i.Period, i.Description, i.BranchID,
         f.JobID, ISNULL(i.PONumber, f.PONumber) AS PONumber, i.SalesRepID, f.SOID, ISNULL(i.Void, 0) AS Void, i.NoteID, i.NoteFlag, f.OutCostNotes,
         f.WarehouseID, f.DeptID, f.SendShippingNotifications, f.SendShippingNotificationToOrderByContact, f.ShippingNotificationAdditionalEmails,
@@ -103,6 +157,68 @@ BEGIN
         i.ChargeAccountInfo, i.OrderedByContactID, i.ReceivablePayableID
     FROM ARInvoices i LEFT JOIN SOFulfills f ON f.InvoiceID = i.InvoiceID
     WHERE i.InvoiceID = @vi_InvoiceID;
+    SELECT u.UserStr1, u.UserStr2 FROM ARInvoiceUserFields u WHERE u.InvoiceID = @vi_InvoiceID;
+    SELECT st.DetailID AS DetailIndex, st.ShipToIdentifier, st.SOID, st.CustomerID, c.CustomerNumber, st.ShipToName, st.Attn, st.Address, st.City,
+        st.State, st.Zip, st.Country, st.BranchID, b.BranchName, st.ShipMethodID, sm.ShipMethod, st.TaxCodeID, tc.TaxCode, ISNULL(st.Taxable, 0) AS Taxable,
+        st.TaxExemptCodeID, ISNULL(st.Freight, 0) AS Freight, st.FreightTaxFlag, st.FreightTaxFlagID, ISNULL(st.IsDefault, 0) AS IsDefault
+    FROM SOFulfillShipTos st
+        LEFT JOIN ARCustomers c ON c.CustomerID = st.CustomerID
+        LEFT JOIN GLBranches b ON b.BranchID = st.BranchID
+        LEFT JOIN SHShipMethods sm ON sm.ShipMethodID = st.ShipMethodID
+        LEFT JOIN SHTaxCodes tc ON tc.TaxCodeID = st.TaxCodeID
+    WHERE st.FulfillID = @FulfillID
+    ORDER BY st.DetailID;
+    SELECT d.FulfillID, d.DetailID, ISNULL(d.BackOrdered, 0) AS BackOrdered, ISNULL(d.Bill, 0) AS Bill, ISNULL(d.BSABillForServices, 0) AS BSABillForServices,
+        ISNULL(d.Canceled, 0) AS Canceled, d.ContractID, d.ContractDetailID, d.ContractDetailLinkFlag, ISNULL(d.ConvFactor, 1) AS ConvFactor,
+        ISNULL(d.Cost, 0) AS Cost, ISNULL(d.UnitCost, 0) AS UnitCost, i.InventoryCodeID, i.SalesCodeID, d.CostAppliedDeptID, d.CostAppliedGLID,
+        d.CostDeptID, d.CostGLID, d.DeptID, d.Description, ISNULL(d.Discount, 0) AS Discount, d.EquipmentID, d.LocationNotes, d.ShipToContactID,
+        ct.Attn AS ShipToAttention, d.GLID, d.UnearnedRevenueGLID, i.Item, d.ItemID, ISNULL(d.StockTypeID, 1) AS StockTypeID, ISNULL(d.Price, 0) AS Price,
+        ISNULL(d.Quantity, 0) AS Quantity, ISNULL(d.BillQuantity, 0) AS BillQuantity, ISNULL(d.ShipQuantity, 0) AS ShipQuantity, d.SerialNumber,
+        ISNULL(i.Serialized, 0) AS Serialized, d.SODetailID, d.SOID, o.SONumber, ISNULL(d.Stocked, 0) AS Stocked, d.TaxFlagID, ISNULL(d.TaxFlag, 0) AS TaxFlag,
+        d.UM, d.UMID, ISNULL(d.PriceSourceID, 0) AS PriceSourceID, ISNULL(d.SystemComputedPrice, 0) AS SystemComputedPrice,
+        ISNULL(d.OutCostRate, 0) AS OutCostRate, ISNULL(d.CalculatedOutCost, 0) AS CalculatedOutCost, ISNULL(d.OutCost, 0) AS OutCost,
+        ISNULL(d.OutCostExtended, 0) AS OutCostExtended, ISNULL(d.UseBaseOutCost, 0) AS UseBaseOutCost, ISNULL(d.OverrideOutCost, 0) AS OverrideOutCost,
+        ISNULL(d.IsReturn, 0) AS IsReturn, ISNULL(d.IsRMAReturn, 0) AS IsRMAReturn, d.ContractItemLimitID,
+        ISNULL(d.SerialNumberWasAllocated, 0) AS SerialNumberWasAllocated, d.Remarks, d.Notes, d.ParentID, ISNULL(d.RollUpPrice, 0) AS RollUpPrice,
+        ISNULL(d.Hidden, 0) AS Hidden, ISNULL(d.SortOrder, 0) AS SortOrder, ISNULL(d.Depth, 0) AS Depth, d.BranchID, d.DivisionID, d.BalanceSheetGroupID,
+        d.LineNumber, d.ParentKitID, d.KitComponentQuantity, d.KitComponentWeighting, ISNULL(d.DisplayPrice, 0) AS DisplayPrice,
+        ISNULL(d.TrackKitDiscount, 0) AS TrackKitDiscount, ISNULL(d.ShipToDetailID, 1) AS ShipToIndex,
+        (SELECT COUNT(*) FROM SOFulFillDetails d2 WHERE d2.FulfillID = d.FulfillID AND d2.DetailID <= d.DetailID) AS DetailIndex
+    FROM SOFulFillDetails d
+        LEFT JOIN ICItems i ON i.ItemID = d.ItemID
+        LEFT JOIN SOOrders o ON o.SOID = d.SOID
+        LEFT JOIN CMContacts ct ON ct.ContactID = d.ShipToContactID
+    WHERE d.FulfillID = @FulfillID
+    ORDER BY d.DetailID;
+    SELECT b.FulfillDetailBinID, b.WarehouseID, w.Warehouse, w.Description AS WarehouseDesc, b.BinID, bi.Bin, bi.Description AS BinDesc,
+        ISNULL(b.StockTypeID, 1) AS StockTypeID, ISNULL(b.Quantity, 0) AS Quantity, ISNULL(b.ConvFactor, 1) AS ConvFactor,
+        ISNULL(b.ShipQuantity, 0) AS ShipQuantity, b.SODetailBinID, sb.Quantity AS SODetailBinQty, sb.BackOrdered AS SODetailBinBackOrderedQty,
+        sb.Canceled AS SODetailBinCanceledQty, ISNULL(b.Cost, 0) AS Cost, b.Notes, b.ReturnCodeID, ISNULL(b.OverriddenCost, 0) AS OverriddenCost,
+        ISNULL(b.ReturnCost, 0) AS ReturnCost, ISNULL(b.OrigCost, 0) AS OrigCost, b.OrigVendorID, b.OrigReceiptDetailBinID,
+        ISNULL(b.OrigReceiptCost, 0) AS OrigReceiptCost, b.OrigFulfillDetailBinID, b.AppliedFulfillDetailBinID, b.OrigReportMaterialBinID,
+        b.AppliedReportMaterialBinID, ISNULL(b.OutCost, 0) AS OutCost, ISNULL(b.CalculatedOutCost, 0) AS CalculatedOutCost,
+        ISNULL(b.OverrideOutCost, 0) AS OverrideOutCost, b.BranchID, b.DivisionID, b.BalanceSheetGroupID, b.DetailID,
+        (SELECT COUNT(*) FROM SOFulFillDetails d2 WHERE d2.FulfillID = b.FulfillID AND d2.DetailID <= b.DetailID) AS DetailIndex,
+        ISNULL(b.ShipQuantityReversed, 0) AS QuantityReversed
+    FROM SOFulFillDetailBins b
+        LEFT JOIN ICWarehouses w ON w.WarehouseID = b.WarehouseID
+        LEFT JOIN ICBins bi ON bi.BinID = b.BinID
+        LEFT JOIN SOOrderDetailBins sb ON sb.SODetailBinID = b.SODetailBinID
+    WHERE b.FulfillID = @FulfillID
+    ORDER BY b.DetailID, b.FulfillDetailBinID;
+    SELECT t.TaxAuthorityID, t.TaxCodeID, t.TaxExemptCodeID, t.TaxFlags, t.TaxFlagID, t.DetailType, ISNULL(t.Taxable, 0) AS Taxable,
+        a.Description AS TaxAuthorityDescription, tf.TaxFlag AS TaxFlagCode, t.BranchID, t.DivisionID, t.BalanceSheetGroupID, t.GLID, t.Rate,
+        t.InvoiceExceptionID, t.ItemUnitExceptionID, t.TaxFlagExceptionID, ISNULL(t.Amount, 0) AS Amount, ISNULL(t.Taxed, 0) AS Taxed,
+        ISNULL(t.NonTaxed, 0) AS NonTaxed
+    FROM ARInvoiceTaxDetails t
+        LEFT JOIN ShTaxAuthorities a ON a.TaxAuthorityID = t.TaxAuthorityID
+        LEFT JOIN ShTaxFlags tf ON tf.TaxFlagID = t.TaxFlagID
+    WHERE t.InvoiceID = @vi_InvoiceID
+    ORDER BY t.TaxAuthorityID, t.TaxCodeID, t.TaxFlagID, t.DetailType, t.BranchID, t.DetailID;
+    SELECT c.Category, ic.CategoryID, c.Description FROM ARInvoiceCategories ic LEFT JOIN ARCategories c ON c.CategoryID = ic.CategoryID
+    WHERE ic.InvoiceID = @vi_InvoiceID ORDER BY ic.DetailID;
+    SELECT a.AgentNumber, a.PrefFullName, r.SalesRepID FROM ARInvoiceSalesReps r LEFT JOIN SHAgents a ON a.AgentID = r.SalesRepID
+    WHERE r.InvoiceID = @vi_InvoiceID ORDER BY r.DetailID;
 END
 GO
 CREATE PROCEDURE SO_OrderGetDetailBins @vi_SOID int, @vi_DetailID int

@@ -185,7 +185,8 @@ CREATE TABLE SOFulFills (
     ShipMethodID int NULL,
     Freight money NULL DEFAULT (0),
     TaxExemptCodeID int NULL,
-    ShipmentID int NULL
+    ShipmentID int NULL,
+    NoteCount int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOFulfillsAccrualBases (
@@ -348,6 +349,26 @@ CREATE TABLE SOFulfillsAccrualBases (
     AgentNumber varchar(255) NULL,
     PrefFullName varchar(255) NULL,
     SalesRepID int NULL
+);
+GO
+CREATE TABLE SOFulfillNotes (
+    NoteID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Note varchar(max) NULL,
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(255) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
+);
+GO
+CREATE TABLE SOFulfillNoteDetails (
+    NoteDetailID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    NoteID int NULL,
+    Note varchar(max) NULL,
+    TypeID int NULL,
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(255) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SOFulfillShipTos (
