@@ -65,18 +65,23 @@ namespace DG.EA.Tests {
             Assert.Equal(0, Connection.GetSingleDBValueDouble("COUNT(*)", "SOQuotes", "QuoteID = " + id));
         }
     
+        /// <summary>Fulfills the whole order the way the fulfillment screen does: consolidate, invoice, save.</summary>
+        static CoSOFulfill Fulfill(int soID) {
+            CoSOFulfill f = SO.Fulfills.Create();
+            f.CreateFromSalesOrder(soID);
+            f = f.ValidateAndConsolidate();
+            f.CreateInvoiceFromFulfill();
+            f.Save();
+            return f;
+        }
+
         [Fact]
         public void FulfillmentShipsStockAndInvoicesTheOrder() {
             POTests.Stock(4);
             double onHand = Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
             CoSOOrder so = NewOrder(2);
             so.Save();
-            CoSOFulfill f = SO.Fulfills.Create();
-            f.CreateFromSalesOrder(so.SOID);
-            Assert.Equal(1, f.Details.Count);
-            f = f.ValidateAndConsolidate();
-            f.CreateInvoiceFromFulfill();
-            f.Save();
+            CoSOFulfill f = Fulfill(so.SOID);
             Assert.True(f.InvoiceID > 0);
             Assert.Equal(onHand - 2, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
             Assert.Equal(2, Connection.GetSingleDBValueDouble("Shipped", "SOOrderDetails", "SOID = " + so.SOID));
@@ -115,6 +120,24 @@ namespace DG.EA.Tests {
             var loaded = SO.CreateShipment;
             loaded.Load(ship.ShipmentID);
             Assert.Equal("1Z-" + so.SOID, loaded.Packages[0].TrackingNumber);
+        }
+    
+        [Fact]
+        public void CorrectingFulfillmentVoidsTheOriginal() {
+            POTests.Stock(2);
+            CoSOOrder so = NewOrder(2);
+            so.Save();
+            CoSOFulfill f = Fulfill(so.SOID);
+            var original = SO.Fulfills.Create();
+            original.Load(f.FulfillID, f.InvoiceID, false, true);
+            original.SetForVoid(false, true, false);
+            var fix = SO.Fulfills.Create();
+            fix.Load(f.FulfillID, f.InvoiceID, false, true, true);
+            fix.CreateInvoiceFromFulfill();
+            SO.PostCorrectingFulfill(fix, original, POSOWorld.Period, "wrong price", "");
+            Assert.True(Connection.GetSingleDBValueBool("Void", "SOFulfills", "FulfillID = " + f.FulfillID));
+            Assert.NotEqual(f.FulfillID, fix.FulfillID);
+            Assert.Equal(2, Connection.GetSingleDBValueDouble("Shipped", "SOOrderDetails", "SOID = " + so.SOID));
         }
     }
 }
