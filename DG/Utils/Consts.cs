@@ -31,16 +31,19 @@ namespace DG.Utils {
             sNumber != null && string.Equals(sNumber.Trim(), "(Next)", StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
-        /// How a dialog or tracking object is opened. The names of one kind share a value: Add,
-        /// Edit and read-only each have several names.
+        /// How a dialog or tracking object is opened. The names of one kind share a value. The
+        /// names that records pass to collect their tracking properties (Edit, Modal, eRead, ...)
+        /// are CO_OPENADDNEW, the mode in which CoTG loads a record's configuration and values and
+        /// saves new ones; CoShTGEntryTypes.Save tells Add (an update) apart from Edit.
         /// </summary>
         public enum DialogOpenMode {
             Invalid = -1,
-            CO_OPENADDNEW = 0, Add = CO_OPENADDNEW, CO_ADD_MODE = CO_OPENADDNEW, MODE_ADD = CO_OPENADDNEW,
+            CO_OPENADDNEW = 0, CO_ADD_MODE = CO_OPENADDNEW, MODE_ADD = CO_OPENADDNEW,
             CreateNew = CO_OPENADDNEW, DIALOG_OPEN_INSERT = CO_OPENADDNEW,
-            CO_UPDATE = 1, Edit = CO_UPDATE, CO_EDIT_MODE = CO_UPDATE, DialogEdit = CO_UPDATE, Modal = CO_UPDATE,
-            DIALOG_OPEN_UPDATE = CO_UPDATE, TG_FULL_DIALOG_MODE = CO_UPDATE, AllowApply = CO_UPDATE,
-            CO_OPENREADONLY = 2, View = CO_OPENREADONLY, eRead = CO_OPENREADONLY, CO_VIEW_MODE = CO_OPENREADONLY,
+            Edit = CO_OPENADDNEW, DialogEdit = CO_OPENADDNEW, Modal = CO_OPENADDNEW, TG_FULL_DIALOG_MODE = CO_OPENADDNEW,
+            AllowApply = CO_OPENADDNEW, eRead = CO_OPENADDNEW,
+            CO_UPDATE = 1, Add = CO_UPDATE, CO_EDIT_MODE = CO_UPDATE, DIALOG_OPEN_UPDATE = CO_UPDATE,
+            CO_OPENREADONLY = 2, View = CO_OPENREADONLY, CO_VIEW_MODE = CO_OPENREADONLY,
             CO_CONFIGURE = 3,
             DIALOG_OPEN_COPY = 4,
             DIALOG_OPEN_REVERTASSIGNED = 5,
@@ -51,8 +54,11 @@ namespace DG.Utils {
         /// <summary>A yes/no setting that may not be worked out yet (Old: not worked out).</summary>
         public enum DGTriState { Old }
 
-        /// <summary>The kind of tracking dialog (display mode).</summary>
-        public enum CeDialogSpecialization { CO_COLLECT = 1, CO_DEFINE = 4, CO_ADD_IN = 8 }
+        /// <summary>
+        /// The kind of tracking dialog (display mode); CO_ADD_IN is CO_UPDATE, the mode in which
+        /// CoTG creates and saves a tracking configuration.
+        /// </summary>
+        public enum CeDialogSpecialization { CO_DEFINE = 1, CO_ADD_IN = 2, CO_COLLECT = 3 }
 
         /// <summary>ShAttributes.ShAttributeDataTypeID.</summary>
         public enum enmControlDataType { etUNKNOWN = 0, CO_NUMERIC = 2, CO_HIDDEN = 6, etReading = 7 }
