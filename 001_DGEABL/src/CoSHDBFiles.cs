@@ -668,12 +668,15 @@ namespace DG.EA.BL
 					_oFiles = new CoCollection<CoShDBFile>();
 					_oFilesRelated = new CoCollection<CoShDBFile>();
 
+					// Set before the files load: each loaded file works out its path from the
+					// settings read above.
+					_bFilesInited = true;
+
 					//If count is 0, don't retrieve files (none)
 					if (_lDBFileHeaderID != 1 && _lCount != 0)
 					{
 						GetFilesFromDB();
 					}
-					_bFilesInited = true;
 				}
 			}
 			catch (Exception e)
