@@ -636,3 +636,16 @@ INSERT INTO SHNoteTypes (NoteTypeID, NoteType, Description, IsEditable, IsSystem
 SET IDENTITY_INSERT SHNoteTypes OFF;
 INSERT INTO ShOnHoldCodes (OnHoldCode, Description, SystemCode, TypeID, Active, StampColor, IncludeDescriptionInStamp) VALUES ('ScheduledResponseReset', 'Scheduled response reset', 1, 3, 1, 16711680, 1);
 GO
+CREATE TABLE ShAgentCustomProperties (
+	AgentCustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	AgentID int NULL,
+	ShAttributeID int NULL,
+	IDVal int NULL,
+	TextVal varchar(max) NULL,
+	Required bit NULL DEFAULT (0),
+	CreatorID varchar(255) NULL,
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
+);
+GO
