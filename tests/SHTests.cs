@@ -1,8 +1,12 @@
 using System;
+using System.IO;
+using DG.Common.Utils.Encryption;
 using DG.DB;
+using DG.DB.Utils;
 using DG.EA.BL;
 using DG.Exceptions;
 using Xunit;
+using Env = DG.Environment.Common;
 
 namespace DG.EA.Tests {
     [Collection("Company")]
@@ -119,6 +123,137 @@ namespace DG.EA.Tests {
                 TaxEngine.ResetEngines();
             }
             Assert.True(TaxEngine.IsDGITaxEngineEnabled());
+        }
+            static string Uniq(string prefix) => prefix + DateTime.Now.ToString("HHmmssfff");
+
+        [Fact]
+        public void TermsShipMethodsAgentsAndMessagesSaveAndLoad() {
+            CoSh sh = CoConnection.Instance.SH;
+            CoShTerm term = sh.CreateTerm();
+            term.Term = Uniq("15TH"); term.DueDay = 15; term.DueMonths = 1;
+            term.Save();
+            var t = new CoShTerm();
+            t.Load(CoShTerm.GetIDForNumber(term.Term));
+            Assert.Equal(new DateTime(2024, 2, 15), t.GetDueDate(new DateTime(2024, 1, 20), Basic.DateNull));
+
+            CoShShipMethod ship = sh.CreateShipMethod();
+            ship.ShipMethod = Uniq("UPS"); ship.Active = true;
+            Assert.Equal(ship.Save(), CoShShipMethod.GetIDForNumber(ship.ShipMethod));
+
+            CoShAgent agent = sh.CreateAgent();
+            agent.AgentNumber = Uniq("AG"); agent.LastName = "Smith"; agent.SSN = "0x313233";
+            var a = new CoShAgent();
+            a.Load(sh.InsertAgent(agent));
+            Assert.Equal("Smith", a.LastName);
+            Assert.Equal("0x313233", a.SSN);
+
+            var m = new CoSHMessage { Name = Uniq("M"), Message = "Closed on Friday" };
+            var loaded = new CoSHMessage();
+            loaded.Load(m.Save());
+            Assert.Equal("Closed on Friday", loaded.Message);
+        }
+
+        [Fact]
+        public void TermDueDateRules() {
+            CoSh sh = CoConnection.Instance.SH;
+            // A due period wins over the day of month; a day past the month's end takes its last
+            // day; a due date closer than the minimum period moves to that day a month later.
+            Assert.Equal(new DateTime(2024, 3, 1), sh.TermDueDate(new DateTime(2024, 1, 31), 30, 10, 0, 0));
+            Assert.Equal(new DateTime(2024, 2, 29), sh.TermDueDate(new DateTime(2024, 1, 31), 0, 31, 1, 0));
+            Assert.Equal(new DateTime(2024, 2, 10), sh.TermDueDate(new DateTime(2024, 1, 5), 0, 10, 0, 10));
+        }
+
+        [Fact]
+        public void OnlyUserOnHoldCodesCanBeDeleted() {
+            CoSh sh = CoConnection.Instance.SH;
+            CoShOnHoldCode code = sh.CreateOnHoldCode();
+            code.OnHoldCode = Uniq("CREDIT"); code.Description = "Credit hold";
+            int id = code.Save();
+            Assert.True(sh.DeleteOnHoldCode(id));
+            Assert.Equal(Basic.IDNull, CoShOnHoldCode.GetIDForNumber(code.OnHoldCode));
+            var system = new CoShOnHoldCode();
+            Assert.True(system.LoadByCode("ScheduledResponseReset"));
+            Assert.False(sh.DeleteOnHoldCode(system.ID));
+            Assert.True(system.Load(system.ID));
+        }
+
+        [Fact]
+        public void ServiceHoursCountOnlyOpenTime() {
+            CoShServiceHours hours = CoConnection.Instance.SH.CreateServiceHours();
+            hours.ServiceHourCode = Uniq("STD"); hours.Description = "Weekdays 8-17"; hours.Active = true;
+            hours.RegularDays.ResetToBasic();
+            CoShDay holiday = hours.Holidays.Create();
+            holiday.dtDate = new DateTime(2024, 1, 15); holiday.strDescription = "Holiday";
+            hours.Holidays.add(holiday);
+            hours.Save();
+            int id = CoShServiceHours.GetIDForNumber(hours.ServiceHourCode);
+            // Friday 16:00 to Tuesday 10:00 over a weekend and the Monday holiday: 1 + 2 hours.
+            double overtime = 0;
+            Assert.Equal(180, hours.WorkDateDiff(id, new DateTime(2024, 1, 12, 16, 0, 0), new DateTime(2024, 1, 16, 10, 0, 0), ref overtime));
+            double add = 3;
+            Assert.Equal(new DateTime(2024, 1, 16, 10, 0, 0), hours.WorkDateAdd(id, new DateTime(2024, 1, 12, 16, 0, 0), ref add));
+        }
+
+        [Fact]
+        public void NotesOfAnEncryptedTypeAreStoredEncrypted() {
+            var type = new CoSHNoteType { NoteType = Uniq("SECRET"), Description = "Secret", IsEncrypted = true, PermitAllUsers = true, IsSelectable = true };
+            int typeID = type.Save();
+            var svc = new CoShNotesSvc();
+            int noteID = svc.SaveNoteWithModule(new CoShNote("Door code 1234", Basic.IDNull, typeID, false), Basic.IDNull, "ARInvoice", "ARInvoices", "InvoiceID");
+            string stored = Connection.GetSingleDBValueString("Note", "ARInvoiceNoteDetails", "NoteID = " + noteID);
+            Assert.NotEqual("Door code 1234", stored);
+            Assert.Equal("Door code 1234", new RijndaelHelper(Env.AppUserName).Decrypt(stored));
+            int plainID = svc.SaveNoteWithModule(new CoShNote("Call first", Basic.IDNull, (int)CoShNote.NoteType.DTC, false), Basic.IDNull, "ARInvoice", "ARInvoices", "InvoiceID");
+            Assert.Equal("Call first", Connection.GetSingleDBValueString("Note", "ARInvoiceNoteDetails", "NoteID = " + plainID));
+        }
+
+        [Fact]
+        public void QueuedDocumentIsApprovedMovedToHistoryAndQueuedAgain() {
+            var q = new CoSHDocumentQueuer { TypeID = 1, Reference = Uniq("INV"), DocumentID = 5, DocSendMethodID = 2, Address = "ap@example.com", CustomerID = 1, BranchID = 1 };
+            int id = q.QueueDocument();
+            q.ApproveDocumentBatch("WHERE dq.DocumentQueueID = " + id, true, 1);
+            Assert.True(Connection.GetSingleDBValueBool("Approved", "SHDocumentQueue", "DocumentQueueID = " + id));
+            Assert.True(q.MoveToHistory(id));
+            Assert.Equal(0, Connection.GetSingleDBValueNZInt("COUNT(*)", "SHDocumentQueue", "DocumentQueueID = " + id));
+            int historyID = Connection.GetSingleDBValueNZInt("DocumentQueueHistoryID", "SHDocumentQueueHistory", "Reference = " + Basic.SQLQuotedString(q.Reference));
+            new CoSHDocumentQueuer().ReQueueFromHistory(historyID);
+            Assert.Equal("ap@example.com", Connection.GetSingleDBValueString("Address", "SHDocumentQueue", "Approved = 1 AND Reference = " + Basic.SQLQuotedString(q.Reference)));
+        }
+
+        [Fact]
+        public void AttachmentKeptInTheDatabaseLoadsBackWithItsJournal() {
+            CoGL gl = CoConnection.Instance.GL;
+            CoGLAccount acct = gl.CreateAccount();
+            acct.AccountNumber = Uniq("SH"); acct.AccountName = "Attachments"; acct.AccountTypeID = 1;
+            int glID = gl.InsertAccount(acct);
+            CoGLJournal j = gl.CreateJournal();
+            CoGLPeriod p = gl.GetPostPeriod();
+            j.TransDate = DateTime.Today; j.DatePeriod = gl.MakeDatePeriod(p, j.TransDate); j.Period = gl.MakePostPeriod(p, j.DatePeriod); j.Description = "With attachment";
+            foreach (double amount in new[] { 5.0, -5.0 }) {
+                CoGLJournalDetail d = j.CreateJournalDetail();
+                d.GLID = glID; d.Description = "Line"; d.Amount = (currency)amount; d.BalanceSheetGroupID = gl.BalanceSheetGroups.MainBalanceSheetGroupID;
+                j.Details.Add(d);
+            }
+            int journalID = gl.PostJournal(j);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.DocumentAttachmentSubKey, "DBFilesMaxSize", 1);
+            string path = Path.Combine(Path.GetTempPath(), Uniq("receipt") + ".txt");
+            File.WriteAllText(path, "paid in cash");
+
+            var journal = new CoGLJournal();
+            journal.Load(false, journalID);
+            CoSHDBFiles files = journal.DBFiles(true);
+            files.InitFiles();
+            bool bValidSize = false;
+            files.Add(files.CreateFileObject(path, ref bValidSize));
+            files.ParentBasedStore();
+
+            journal = new CoGLJournal();
+            journal.Load(false, journalID);
+            files = journal.DBFiles(true);
+            files.InitFiles();
+            Assert.Equal(1, files.Count);
+            Assert.Equal(Path.GetFileName(path), files.Item(0).DisplayName);
+            Assert.Equal("paid in cash", System.Text.Encoding.UTF8.GetString(files.Item(0).GetDBFile()));
         }
     }
 }
