@@ -347,25 +347,7 @@ CREATE TABLE ICItemVendors (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    ItemVendorsCount int NULL DEFAULT (0),
-    VendorItemNumber varchar(255) NULL,
-    DisplayAmount money NULL DEFAULT (0),
-    DetailStatus varchar(255) NULL,
-    DetailStatusID int NULL,
-    SerialNumber varchar(255) NULL,
-    WarehouseBranchID int NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemWarehouses (
@@ -391,10 +373,6 @@ CREATE TABLE ICItemWarehouses (
     UnavailableQty float NULL DEFAULT (0),
     LastCost money NULL DEFAULT (0),
     LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
     TransferOrdered float NULL DEFAULT (0),
     TransferBackOrdered float NULL DEFAULT (0)
 );
@@ -501,14 +479,7 @@ CREATE TABLE ICJournalDetails (
     IntercompanyGLID int NULL,
     EntryModeFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinQty float NULL DEFAULT (0),
-    WarehouseBranchID int NULL,
-    WarehouseDivisionID int NULL,
-    WarehouseBalanceSheetGroupID int NULL,
-    ItemDescription varchar(255) NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE ICLayers (
@@ -588,9 +559,7 @@ CREATE TABLE ICMfgLabors (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     AdjAmount money NULL DEFAULT (0),
-    Material money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL
+    Material money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICMfgMaterialBins (
@@ -628,8 +597,6 @@ CREATE TABLE ICMfgMaterials (
     AssetAccumDeprRemovalCost money NULL DEFAULT (0),
     AdjAmount money NULL DEFAULT (0),
     Material money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     Cost money NULL DEFAULT (0)
 );
 GO
@@ -670,9 +637,7 @@ CREATE TABLE ICMfgs (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     AdjAmount money NULL DEFAULT (0),
-    Material money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL
+    Material money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICModelCategories (
@@ -751,9 +716,9 @@ CREATE TABLE ICOutCostGroups (
 );
 GO
 CREATE TABLE ICPhysicalInventory (
-    PhysicalInventoryID int NOT NULL PRIMARY KEY,
-    Posted varchar(255) NULL,
-    QuantityCounted varchar(255) NULL,
+    PhysicalInventoryID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Posted varchar(1) NULL DEFAULT ('N'),
+    QuantityCounted float NULL,
     InventoriedBy varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
@@ -801,14 +766,7 @@ CREATE TABLE ICQTransferOrderDetails (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
-    TOQID int NULL,
-    Item varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    OnHandQty float NULL DEFAULT (0)
+    TOQID int NULL
 );
 GO
 CREATE TABLE ICQTransferOrders (
@@ -835,39 +793,38 @@ CREATE TABLE ICQTransferOrders (
     UpdatorID varchar(255) NULL,
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    DetailID int NULL,
-    PicketID int NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
-CREATE TABLE icrequestdetails (
-    UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    Canceled float NULL DEFAULT (0),
+CREATE TABLE ICRequestDetails (
+    RequestID int NULL,
+    DetailID int NULL,
+    ItemID int NULL,
     Quantity float NULL DEFAULT (0),
+    UM varchar(50) NULL,
+    WarehouseID int NULL,
+    BinID int NULL,
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
     TransferOrdered float NULL DEFAULT (0),
     PurchaseOrdered float NULL DEFAULT (0),
-    RequestID int NULL,
-    DetailID int NULL,
-    ItemID int NULL,
-    Item varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    UM varchar(255) NULL,
-    WarehouseID int NULL,
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinID int NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    OnHandQty float NULL DEFAULT (0),
-    RequestDetailID int NULL
+    Canceled float NULL DEFAULT (0),
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(50) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICRequests (
-    RequestID int NOT NULL PRIMARY KEY,
-    UpdatorID varchar(255) NULL,
+    RequestID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    AgentID int NULL,
+    BranchID int NULL,
+    Description varchar(255) NULL,
+    ReqDate datetime NULL,
+    Remarks varchar(max) NULL,
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(50) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
@@ -1042,10 +999,7 @@ CREATE TABLE ICTransferDetailBins (
     BalanceSheetGroupID int NULL,
     IntercompanyGLID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    DBranchID int NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransferDetails (
@@ -1086,10 +1040,7 @@ CREATE TABLE ICTransferDetails (
     LinkedTransactionNewBinID int NULL,
     LinkedTransactionTransferredTo bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    DBranchID int NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransferOrderDetails (
@@ -1113,14 +1064,7 @@ CREATE TABLE ICTransferOrderDetails (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
-    TOID int NULL,
-    Item varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    OnHandQty float NULL DEFAULT (0)
+    TOID int NULL
 );
 GO
 CREATE TABLE ICTransferOrderReservations (
@@ -1170,7 +1114,6 @@ CREATE TABLE ICTransferOrders (
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    DetailID int NULL,
     PicketID int NULL
 );
 GO
@@ -1203,10 +1146,7 @@ CREATE TABLE ICTransfers (
     UpdatorID varchar(255) NULL,
     VoidID int NULL,
     AssetID int NULL,
-    LookupID int NULL,
-    ItemDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    DBranchID int NULL
+    LookupID int NULL
 );
 GO
 CREATE TABLE ICUnits (
@@ -1281,21 +1221,10 @@ CREATE TABLE ICWarehouses (
     DefectiveCostPoolID int NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ItemID int NULL,
-    AvailableQty float NULL DEFAULT (0),
     TrackCostsSeparately bit NULL DEFAULT (0),
     ExcludeFromAvgCost bit NULL DEFAULT (0),
     ExcludeFromOnHandQty bit NULL DEFAULT (0),
-    ShTrackingConfigID int NULL,
-    TransferOrdered float NULL DEFAULT (0),
-    TransferBackOrdered float NULL DEFAULT (0),
-    SODetailBinQuantity float NULL DEFAULT (0),
-    SODetailBinCanceled float NULL DEFAULT (0),
-    SODetailBinShipped float NULL DEFAULT (0),
-    SODetailBinBackOrdered float NULL DEFAULT (0),
-    WareDesc varchar(255) NULL,
-    WarehouseBranchID int NULL,
-    BinDesc varchar(255) NULL
+    ShTrackingConfigID int NULL
 );
 GO
 CREATE TABLE ICWarehouseTypes (
@@ -1414,7 +1343,21 @@ CREATE TABLE ICWorkOrderMaterials (
 );
 GO
 CREATE TABLE ICWorkOrders (
-    WorkOrderID int NOT NULL PRIMARY KEY
+    WorkOrderID int NOT NULL PRIMARY KEY,
+    WorkOrderNumber varchar(50) NULL,
+    Date datetime NULL,
+    ItemID int NULL,
+    Quantity float NULL DEFAULT (0),
+    Finished float NULL DEFAULT (0),
+    Canceled float NULL DEFAULT (0),
+    PreAssemblyWarehouseID int NULL,
+    Module varchar(50) NULL,
+    Source varchar(50) NULL,
+    Reference varchar(255) NULL,
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(50) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 INSERT INTO ICCostPools (CostPoolID, CostPool, Description, WarehouseID) VALUES (1, 'Default', 'Default cost pool', NULL);
@@ -1424,8 +1367,8 @@ INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, Prote
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (4, 'Returns', 'Returned inventory', 1);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (5, 'Returns UV', 'Returned unavailable inventory', 4);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (6, 'Drop Ship', 'Drop ship (dummy) warehouse', 1);
-INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (7, 'Disposal', 'Inventory to dispose of', 2);
-INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (8, 'Fixed Asset', 'Fixed assets', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (7, 'Fixed Asset', 'Fixed assets', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (8, 'Disposal', 'Inventory to dispose of', 2);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (9, 'RTV', 'Return to vendor', 2);
 INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (1, 'Stock', 'Standard stock');
 INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (2, 'Special Order', 'New special order');
