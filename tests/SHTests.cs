@@ -107,6 +107,24 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void TaxCodesAreFoundByTheirState() {
+            CoSh sh = CoConnection.Instance.SH;
+            string state = Uniq("S");
+            foreach (string county in new[] { "Kings", "", "Queens" }) {
+                CoShTaxCode code = sh.CreateTaxCode();
+                code.TaxCode = state + county; code.Description = county; code.State = state; code.County = county; code.Active = true;
+                code.Save();
+            }
+            // A code of the state's county or of the whole state matches; another county's does not.
+            Results rs = null;
+            Assert.True(sh.GetTaxCodeList(state, "Kings", "", "", false, ref rs));
+            var found = new System.Collections.Generic.List<string>();
+            for (; rs.HasMoreRecords(); rs.MoveNext()) found.Add(rs.FieldValueString("TaxCode"));
+            Connection.CloseResults(rs);
+            Assert.Equal(new[] { state, state + "Kings" }, found);
+        }
+
+        [Fact]
         public void WithEveryEngineDisabledTaxCannotBeCalculated() {
             CoARInvoice inv = Invoice(NewTaxCode("TX6", 0.07));
             Line(inv, 1, 100);
