@@ -390,6 +390,7 @@ namespace DG.EA.BL
             _oGL = null;
 
             CoDBUtilities.Setcocn(null);
+            _bInit = false;
         }
 
         public void UpdateCreditOverrider(string sql)
