@@ -138,21 +138,7 @@ CREATE TABLE ICInventoryCodes (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    OEMNumber varchar(255) NULL,
-    UMID int NULL,
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    AvailableQty float NULL DEFAULT (0)
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemBinDefaults (
@@ -167,21 +153,7 @@ CREATE TABLE ICItemBinDefaults (
     TransType int NULL DEFAULT (0),
     Active bit NULL DEFAULT (0),
     ProtectionFlag int NULL DEFAULT (0),
-    StockTypeID int NULL,
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL
+    StockTypeID int NULL
 );
 GO
 CREATE TABLE ICItemBins (
@@ -214,13 +186,11 @@ CREATE TABLE ICItemMaterials (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    UM varchar(255) NULL,
-    Item varchar(255) NULL,
-    Description varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemPrices (
+    ItemPriceID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ItemID int NULL,
     PriceLevelID int NULL,
     Quantity float NULL DEFAULT (0),
@@ -231,28 +201,7 @@ CREATE TABLE ICItemPrices (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    CustomerID int NULL,
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    ItemPriceID int NULL,
-    PriceLevel varchar(255) NULL,
-    Description varchar(255) NULL,
-    CodeDescription varchar(255) NULL,
-    DefPrice bit NULL DEFAULT (0),
-    HierarchyLevel int NULL DEFAULT (0),
-    MasterBasePriceLevelID int NULL,
-    MasterBasePriceLevel varchar(255) NULL,
-    MasterBasePriceLevelDesc varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemRelatedItems (
@@ -262,18 +211,7 @@ CREATE TABLE ICItemRelatedItems (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0)
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItems (
@@ -339,6 +277,7 @@ CREATE TABLE ICItems (
     ContractRateRoundNoDigits int NULL DEFAULT (0),
     ContractRateFlag int NULL DEFAULT (0),
     StandardQty float NULL DEFAULT (0),
+    Allocated float NULL DEFAULT (0),
     RelatedItem varchar(255) NULL,
     RelatedItemDesc varchar(255) NULL,
     InvoiceNumber varchar(255) NULL,
@@ -354,8 +293,7 @@ CREATE TABLE ICItems (
     UnavailableQty float NULL DEFAULT (0),
     LastCost money NULL DEFAULT (0),
     LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
+    DBFileHeaderID int NULL DEFAULT (1),
     SUMPrice money NULL DEFAULT (0),
     COUNTPrice int NULL DEFAULT (0),
     BillCodeDesc varchar(255) NULL,
@@ -370,20 +308,7 @@ CREATE TABLE ICItemSubstitutes (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    Item varchar(255) NULL,
-    Description varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemUnits (
@@ -393,21 +318,19 @@ CREATE TABLE ICItemUnits (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    TextID varchar(255) NULL,
-    Description varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemVendorMfgNumbers (
+    MfgNumberID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ItemID int NULL,
     MfgNumber varchar(255) NULL,
-    DateAdded datetime NULL,
+    DateAdded datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    VendorID int NULL,
-    MfgNumberID int NULL
+    VendorID int NULL
 );
 GO
 CREATE TABLE ICItemVendors (
@@ -424,25 +347,7 @@ CREATE TABLE ICItemVendors (
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
     UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    ItemVendorsCount int NULL DEFAULT (0),
-    VendorItemNumber varchar(255) NULL,
-    DisplayAmount money NULL DEFAULT (0),
-    DetailStatus varchar(255) NULL,
-    DetailStatusID int NULL,
-    SerialNumber varchar(255) NULL,
-    WarehouseBranchID int NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICItemWarehouses (
@@ -468,10 +373,6 @@ CREATE TABLE ICItemWarehouses (
     UnavailableQty float NULL DEFAULT (0),
     LastCost money NULL DEFAULT (0),
     LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
     TransferOrdered float NULL DEFAULT (0),
     TransferBackOrdered float NULL DEFAULT (0)
 );
@@ -578,14 +479,7 @@ CREATE TABLE ICJournalDetails (
     IntercompanyGLID int NULL,
     EntryModeFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinQty float NULL DEFAULT (0),
-    WarehouseBranchID int NULL,
-    WarehouseDivisionID int NULL,
-    WarehouseBalanceSheetGroupID int NULL,
-    ItemDescription varchar(255) NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE ICLayers (
@@ -665,9 +559,7 @@ CREATE TABLE ICMfgLabors (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     AdjAmount money NULL DEFAULT (0),
-    Material money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL
+    Material money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICMfgMaterialBins (
@@ -705,8 +597,6 @@ CREATE TABLE ICMfgMaterials (
     AssetAccumDeprRemovalCost money NULL DEFAULT (0),
     AdjAmount money NULL DEFAULT (0),
     Material money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     Cost money NULL DEFAULT (0)
 );
 GO
@@ -747,9 +637,7 @@ CREATE TABLE ICMfgs (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     AdjAmount money NULL DEFAULT (0),
-    Material money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL
+    Material money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICModelCategories (
@@ -798,7 +686,7 @@ CREATE TABLE ICModels (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    DBFileHeaderID int NULL
+    DBFileHeaderID int NULL DEFAULT (1)
 );
 GO
 CREATE TABLE ICOutCostCodes (
@@ -828,9 +716,9 @@ CREATE TABLE ICOutCostGroups (
 );
 GO
 CREATE TABLE ICPhysicalInventory (
-    PhysicalInventoryID int NOT NULL PRIMARY KEY,
-    Posted varchar(255) NULL,
-    QuantityCounted varchar(255) NULL,
+    PhysicalInventoryID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Posted varchar(1) NULL DEFAULT ('N'),
+    QuantityCounted float NULL,
     InventoriedBy varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
@@ -878,14 +766,7 @@ CREATE TABLE ICQTransferOrderDetails (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
-    TOQID int NULL,
-    Item varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    OnHandQty float NULL DEFAULT (0)
+    TOQID int NULL
 );
 GO
 CREATE TABLE ICQTransferOrders (
@@ -912,39 +793,38 @@ CREATE TABLE ICQTransferOrders (
     UpdatorID varchar(255) NULL,
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    DetailID int NULL,
-    PicketID int NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
-CREATE TABLE icrequestdetails (
-    UpdatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    Canceled float NULL DEFAULT (0),
+CREATE TABLE ICRequestDetails (
+    RequestID int NULL,
+    DetailID int NULL,
+    ItemID int NULL,
     Quantity float NULL DEFAULT (0),
+    UM varchar(50) NULL,
+    WarehouseID int NULL,
+    BinID int NULL,
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
     TransferOrdered float NULL DEFAULT (0),
     PurchaseOrdered float NULL DEFAULT (0),
-    RequestID int NULL,
-    DetailID int NULL,
-    ItemID int NULL,
-    Item varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    UM varchar(255) NULL,
-    WarehouseID int NULL,
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    BinID int NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    OnHandQty float NULL DEFAULT (0),
-    RequestDetailID int NULL
+    Canceled float NULL DEFAULT (0),
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(50) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICRequests (
-    RequestID int NOT NULL PRIMARY KEY,
-    UpdatorID varchar(255) NULL,
+    RequestID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    AgentID int NULL,
+    BranchID int NULL,
+    Description varchar(255) NULL,
+    ReqDate datetime NULL,
+    Remarks varchar(max) NULL,
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(50) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
@@ -990,20 +870,7 @@ CREATE TABLE ICSalesCodes (
     UpdatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE()),
-    OnHandCost money NULL DEFAULT (0),
-    Ordered float NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    DefectiveQty float NULL DEFAULT (0),
-    UnavailableQty float NULL DEFAULT (0),
-    LastCost money NULL DEFAULT (0),
-    LastCostDate datetime NULL,
-    DBFileHeaderID int NULL,
-    Make varchar(255) NULL,
-    SUMPrice money NULL DEFAULT (0),
-    COUNTPrice int NULL DEFAULT (0),
-    AvailableQty float NULL DEFAULT (0),
-    SalesGLIDProtectionTypeID int NULL
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICSalesServiceLedger (
@@ -1053,12 +920,7 @@ CREATE TABLE ICServiceCodes (
     UpdatorId varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE()),
-    AvailableQty float NULL DEFAULT (0),
-    RelatedItemID int NULL,
-    ItemDescription varchar(255) NULL,
-    CategoryDescription varchar(255) NULL,
-    ServiceCodeDescription varchar(255) NULL
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE ICStockingCodes (
@@ -1137,10 +999,7 @@ CREATE TABLE ICTransferDetailBins (
     BalanceSheetGroupID int NULL,
     IntercompanyGLID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    DBranchID int NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransferDetails (
@@ -1181,10 +1040,7 @@ CREATE TABLE ICTransferDetails (
     LinkedTransactionNewBinID int NULL,
     LinkedTransactionTransferredTo bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    DBranchID int NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE ICTransferOrderDetails (
@@ -1208,14 +1064,7 @@ CREATE TABLE ICTransferOrderDetails (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Transfered float NULL DEFAULT (0),
     Picketed float NULL DEFAULT (0),
-    TOID int NULL,
-    Item varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    OnHandQty float NULL DEFAULT (0)
+    TOID int NULL
 );
 GO
 CREATE TABLE ICTransferOrderReservations (
@@ -1265,7 +1114,6 @@ CREATE TABLE ICTransferOrders (
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    DetailID int NULL,
     PicketID int NULL
 );
 GO
@@ -1298,10 +1146,7 @@ CREATE TABLE ICTransfers (
     UpdatorID varchar(255) NULL,
     VoidID int NULL,
     AssetID int NULL,
-    LookupID int NULL,
-    ItemDesc varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    DBranchID int NULL
+    LookupID int NULL
 );
 GO
 CREATE TABLE ICUnits (
@@ -1376,21 +1221,10 @@ CREATE TABLE ICWarehouses (
     DefectiveCostPoolID int NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ItemID int NULL,
-    AvailableQty float NULL DEFAULT (0),
     TrackCostsSeparately bit NULL DEFAULT (0),
     ExcludeFromAvgCost bit NULL DEFAULT (0),
     ExcludeFromOnHandQty bit NULL DEFAULT (0),
-    ShTrackingConfigID int NULL,
-    TransferOrdered float NULL DEFAULT (0),
-    TransferBackOrdered float NULL DEFAULT (0),
-    SODetailBinQuantity float NULL DEFAULT (0),
-    SODetailBinCanceled float NULL DEFAULT (0),
-    SODetailBinShipped float NULL DEFAULT (0),
-    SODetailBinBackOrdered float NULL DEFAULT (0),
-    WareDesc varchar(255) NULL,
-    WarehouseBranchID int NULL,
-    BinDesc varchar(255) NULL
+    ShTrackingConfigID int NULL
 );
 GO
 CREATE TABLE ICWarehouseTypes (
@@ -1476,8 +1310,16 @@ CREATE TABLE ICWarrantyTypes (
     ItemWarrantyTypeID int NULL
 );
 GO
+CREATE TABLE ICWarrantyPeriods (
+    WarrantyPeriodID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Days int NULL DEFAULT (0),
+    Months int NULL DEFAULT (0),
+    Years int NULL DEFAULT (0)
+);
+GO
 CREATE TABLE ICWarrantyTypesTransactions (
-    WarrantyTypeID int NULL
+    WarrantyTypeID int NULL,
+    TransactionTypeID int NULL
 );
 GO
 CREATE TABLE ICWorkOrderMaterialOrders (
@@ -1501,11 +1343,41 @@ CREATE TABLE ICWorkOrderMaterials (
 );
 GO
 CREATE TABLE ICWorkOrders (
-    WorkOrderID int NOT NULL PRIMARY KEY
+    WorkOrderID int NOT NULL PRIMARY KEY,
+    WorkOrderNumber varchar(50) NULL,
+    Date datetime NULL,
+    ItemID int NULL,
+    Quantity float NULL DEFAULT (0),
+    Finished float NULL DEFAULT (0),
+    Canceled float NULL DEFAULT (0),
+    PreAssemblyWarehouseID int NULL,
+    Module varchar(50) NULL,
+    Source varchar(50) NULL,
+    Reference varchar(255) NULL,
+    CreatorID varchar(50) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(50) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 INSERT INTO ICCostPools (CostPoolID, CostPool, Description, WarehouseID) VALUES (1, 'Default', 'Default cost pool', NULL);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (1, 'Standard', 'Standard inventory', 1);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (2, 'Defective', 'Defective inventory', 2);
 INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (3, 'Unavailable', 'Unavailable inventory', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (4, 'Returns', 'Returned inventory', 1);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (5, 'Returns UV', 'Returned unavailable inventory', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (6, 'Drop Ship', 'Drop ship (dummy) warehouse', 1);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (7, 'Fixed Asset', 'Fixed assets', 4);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (8, 'Disposal', 'Inventory to dispose of', 2);
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType, Description, ProtectionFlag) VALUES (9, 'RTV', 'Return to vendor', 2);
+INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (1, 'Stock', 'Standard stock');
+INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (2, 'Special Order', 'New special order');
+INSERT INTO ICStockingCodes (StockingCodeID, StockingCode, Description) VALUES (3, 'Drop-ship', 'New drop ship');
+INSERT INTO ICWarehouseCostingTypes (WarehouseCostingTypeID, WarehouseCostingType, CostingFlag) VALUES (1, 'Average', 1);
+INSERT INTO ICWarehouseCostingTypes (WarehouseCostingTypeID, WarehouseCostingType, CostingFlag) VALUES (2, 'LIFO', 2);
+INSERT INTO ICWarehouseCostingTypes (WarehouseCostingTypeID, WarehouseCostingType, CostingFlag) VALUES (3, 'FIFO', 4);
+INSERT INTO ICItemWarrantyTypes (ItemWarrantyTypeID) VALUES (1);
+INSERT INTO ICItemWarrantyTypes (ItemWarrantyTypeID) VALUES (2);
+INSERT INTO ICWarrantyTypes (WarrantyTypeID, ItemWarrantyTypeID) VALUES (1, 1);
+INSERT INTO ICWarrantyTypes (WarrantyTypeID, ItemWarrantyTypeID) VALUES (2, 2);
 GO

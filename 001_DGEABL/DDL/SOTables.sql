@@ -43,19 +43,6 @@ CREATE TABLE SOFulFillDetailBins (
     IntercompanyGLID int NULL,
     ShippedBinID int NULL,
     ShipQuantityReversed float NULL DEFAULT (0),
-    SOLineNumber varchar(255) NULL,
-    Item varchar(255) NULL,
-    SOCanceled float NULL DEFAULT (0),
-    SOBackOrdered float NULL DEFAULT (0),
-    SOQuantity float NULL DEFAULT (0),
-    SOShipped float NULL DEFAULT (0),
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    SODetailBinQty float NULL DEFAULT (0),
-    SODetailBinBackOrderedQty float NULL DEFAULT (0),
-    SODetailBinCanceledQty float NULL DEFAULT (0),
     Cost money NULL DEFAULT (0)
 );
 GO
@@ -142,12 +129,7 @@ CREATE TABLE SOFulFillDetails (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     ShipQuantityReversed float NULL DEFAULT (0),
-    LinkedQty float NULL DEFAULT (0),
-    SODetailBinQuantity float NULL DEFAULT (0),
-    SODetailBinCanceled float NULL DEFAULT (0),
-    SODetailBinShipped float NULL DEFAULT (0),
-    SODetailBinBackOrdered float NULL DEFAULT (0),
-    WAREDESC varchar(255) NULL
+    LinkedQty float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOFulFillDetailSourceLinks (
@@ -204,8 +186,7 @@ CREATE TABLE SOFulFills (
     Freight money NULL DEFAULT (0),
     TaxExemptCodeID int NULL,
     ShipmentID int NULL,
-    SOShippedAssembledBinStockTypeID int NULL,
-    SOShippedBinStockTypeID int NULL
+    NoteCount int NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOFulfillsAccrualBases (
@@ -336,10 +317,8 @@ CREATE TABLE SOFulfillsAccrualBases (
     FulfillDetailBinID int NULL,
     WarehouseID int NULL,
     Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
     BinID int NULL,
     Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     SODetailBinID int NULL,
     SODetailBinQty float NULL DEFAULT (0),
     SODetailBinBackOrderedQty float NULL DEFAULT (0),
@@ -359,8 +338,6 @@ CREATE TABLE SOFulfillsAccrualBases (
     TaxAuthorityID int NULL,
     TaxFlags int NULL DEFAULT (0),
     DetailType int NULL DEFAULT (0),
-    TaxAuthorityDescription varchar(255) NULL,
-    TaxFlagCode varchar(255) NULL,
     Rate float NULL DEFAULT (0),
     InvoiceExceptionID int NULL,
     ItemUnitExceptionID int NULL,
@@ -372,6 +349,26 @@ CREATE TABLE SOFulfillsAccrualBases (
     AgentNumber varchar(255) NULL,
     PrefFullName varchar(255) NULL,
     SalesRepID int NULL
+);
+GO
+CREATE TABLE SOFulfillNotes (
+    NoteID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Note varchar(max) NULL,
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(255) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
+);
+GO
+CREATE TABLE SOFulfillNoteDetails (
+    NoteDetailID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    NoteID int NULL,
+    Note varchar(max) NULL,
+    TypeID int NULL,
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    UpdatorID varchar(255) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SOFulfillShipTos (
@@ -410,18 +407,22 @@ CREATE TABLE SOOrderCategories (
     DetailID int NULL,
     CategoryID int NULL,
     CreatorID varchar(255) NULL,
+    UpdatorID varchar(255) NULL
+);
+GO
+CREATE TABLE SOOrderMessages (
+    MessageID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    SOID int NULL,
+    MessageTypeID int NULL,
+    Subject varchar(255) NULL,
+    Message varchar(max) NULL,
+    Recurring bit NULL DEFAULT (0),
+    ExpDate datetime NULL,
+    Active bit NULL DEFAULT (1),
     UpdatorID varchar(255) NULL,
-    Total money NULL DEFAULT (0),
-    BilledFreight money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    ReceivedDate datetime NULL,
-    FulfillID int NULL,
-    SourceDetailID int NULL,
-    SourceFulfillID int NULL,
-    SourceFulFillDetailBinID int NULL,
-    ShipQuantityFulfilled float NULL DEFAULT (0),
-    ShipQuantityReversed float NULL DEFAULT (0)
+    LastUpdate datetime NULL DEFAULT (GETDATE()),
+    CreatorID varchar(255) NULL,
+    CreateDate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SOOrderChargeTransactions (
@@ -461,27 +462,7 @@ CREATE TABLE SOOrderDetailBins (
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     Shipped float NULL DEFAULT (0),
-    Stocked bit NULL DEFAULT (0),
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    WarehouseTypeID int NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    BinStockTypeID int NULL,
-    BinQuantity float NULL DEFAULT (0),
-    SOBinQuantity float NULL DEFAULT (0),
-    SOBinCanceled float NULL DEFAULT (0),
-    SOBinFulfilled float NULL DEFAULT (0),
-    SOBinShipped float NULL DEFAULT (0),
-    SOBinBackOrdered float NULL DEFAULT (0),
-    BinNotes varchar(max) NULL,
-    WarehouseBranchID int NULL,
     Fulfilled float NULL DEFAULT (0),
-    SODetailBinQuantity float NULL DEFAULT (0),
-    SODetailBinCanceled float NULL DEFAULT (0),
-    SODetailBinShipped float NULL DEFAULT (0),
-    SODetailBinBackOrdered float NULL DEFAULT (0),
-    WAREDESC varchar(255) NULL,
     PicketID int NULL
 );
 GO
@@ -555,26 +536,11 @@ CREATE TABLE SOOrderDetails (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    Ratio float NULL DEFAULT (0),
     Shipped float NULL DEFAULT (0),
-    Total money NULL DEFAULT (0),
-    BilledFreight money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    ReceivedDate datetime NULL,
-    StockingCode varchar(255) NULL,
     Picketed float NULL DEFAULT (0),
-    Received float NULL DEFAULT (0),
-    LinkedPurchaseOrderExists bit NULL DEFAULT (0),
-    TransferOrdered float NULL DEFAULT (0),
-    Transfered float NULL DEFAULT (0),
-    LinkedTransferOrderExists bit NULL DEFAULT (0),
-    DefaultAssembledBinID int NULL,
-    DetailStatus varchar(255) NULL,
     Amount money NULL DEFAULT (0),
     Billed float NULL DEFAULT (0),
-    SODBranchName varchar(255) NULL,
-    ShipToAttention varchar(255) NULL
+    Fulfilled float NULL DEFAULT (0)
 );
 GO
 CREATE TABLE SOOrders (
@@ -652,74 +618,14 @@ CREATE TABLE SOOrders (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
+    CreateDate datetime NULL DEFAULT (GETDATE()),
     ResponseCalcOverrideDate datetime NULL,
-    ShipToID int NULL,
-    ShipToNumber varchar(255) NULL,
-    GroupTypeID int NULL,
-    DetailGroupID varchar(255) NULL,
-    Serialized bit NULL DEFAULT (0),
-    BinQuantity float NULL DEFAULT (0),
-    GroupIndex int NULL DEFAULT (0),
-    GroupNumber varchar(255) NULL,
-    IsReturn bit NULL DEFAULT (0),
-    IsRMAReturn bit NULL DEFAULT (0),
-    ItemID int NULL,
-    Item varchar(255) NULL,
-    SOBackOrdered float NULL DEFAULT (0),
-    SOCanceled float NULL DEFAULT (0),
-    SOShipped float NULL DEFAULT (0),
-    SOFulfilled float NULL DEFAULT (0),
-    SOQuantity float NULL DEFAULT (0),
-    SOOrderCanceled float NULL DEFAULT (0),
-    SOOrderShipped float NULL DEFAULT (0),
-    SOOrderFulfilled float NULL DEFAULT (0),
-    SOOrderBilled float NULL DEFAULT (0),
-    SOOrderPreBilled float NULL DEFAULT (0),
-    SOOrderQuantity float NULL DEFAULT (0),
-    SerialNumber varchar(255) NULL,
-    WarehouseTypeID int NULL,
-    SODetailBinID int NULL,
-    Quantity float NULL DEFAULT (0),
-    UMID int NULL,
-    UM varchar(255) NULL,
-    Price money NULL DEFAULT (0),
-    Discount float NULL DEFAULT (0),
-    TaxFlagID int NULL,
-    TaxFlag int NULL DEFAULT (0),
-    ContractDetailLinkFlag int NULL DEFAULT (0),
-    LocationNotes varchar(max) NULL,
-    BSABillForServices bit NULL DEFAULT (0),
-    Bill bit NULL DEFAULT (0),
-    ConvFactor float NULL DEFAULT (0),
-    Stocked bit NULL DEFAULT (0),
-    BackOrdered float NULL DEFAULT (0),
-    PriceSourceID int NULL,
-    SystemComputedPrice money NULL DEFAULT (0),
-    OutCostRate float NULL DEFAULT (0),
-    UseBaseOutCost bit NULL DEFAULT (0),
-    CalculatedOutCost money NULL DEFAULT (0),
-    OutCost money NULL DEFAULT (0),
-    OverrideOutCost bit NULL DEFAULT (0),
-    UnitCost money NULL DEFAULT (0),
-    Cost money NULL DEFAULT (0),
-    StandardQty float NULL DEFAULT (0),
-    StockTypeID int NULL,
-    Notes varchar(max) NULL,
-    RollUpPrice bit NULL DEFAULT (0),
-    Hidden bit NULL DEFAULT (0),
-    SortOrder int NULL DEFAULT (0),
-    Depth int NULL DEFAULT (0),
-    LineNumber varchar(255) NULL,
-    ParentKitID int NULL,
-    DisplayPrice money NULL DEFAULT (0),
-    KitComponentQuantity float NULL DEFAULT (0),
-    KitComponentWeighting float NULL DEFAULT (0),
-    TrackKitDiscount bit NULL DEFAULT (0),
+    Discount money NULL DEFAULT (0),
     Total money NULL DEFAULT (0),
     BilledFreight money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    ReceivedDate datetime NULL
+    Tax money NULL DEFAULT (0),
+    DBFileHeaderID int NULL DEFAULT (1),
+    ShTrackingConfigID int NULL
 );
 GO
 CREATE TABLE SOOrderSalesReps (
@@ -727,12 +633,7 @@ CREATE TABLE SOOrderSalesReps (
     DetailID int NULL,
     SalesRepID int NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    Total money NULL DEFAULT (0),
-    BilledFreight money NULL DEFAULT (0),
-    WarehouseDesc varchar(255) NULL,
-    BinDesc varchar(255) NULL,
-    ReceivedDate datetime NULL
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE SOOrderTaxDetails (
@@ -829,12 +730,7 @@ CREATE TABLE SOQuoteDetails (
     ShipToContactID int NULL,
     LineNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    UpdatorID varchar(255) NULL,
-    ItemDesc varchar(255) NULL,
-    ShipToAttention varchar(255) NULL,
-    TaxAuthorityDescription varchar(255) NULL,
-    TaxFlagCode varchar(255) NULL,
-    SaveMe bit NULL DEFAULT (0)
+    UpdatorID varchar(255) NULL
 );
 GO
 CREATE TABLE SOQuotes (
@@ -889,12 +785,7 @@ CREATE TABLE SOQuotes (
     ShippingNotificationAdditionalEmails varchar(255) NULL,
     QuoteNumber varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ItemDesc varchar(255) NULL,
-    ShipToAttention varchar(255) NULL,
-    TaxAuthorityDescription varchar(255) NULL,
-    TaxFlagCode varchar(255) NULL,
-    SaveMe bit NULL DEFAULT (0)
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SOQuoteTaxDetails (
@@ -928,10 +819,6 @@ CREATE TABLE soshipdetailbins (
     CreatorID varchar(255) NULL,
     UpdatorID varchar(255) NULL,
     ShipQuantity float NULL DEFAULT (0),
-    Warehouse varchar(255) NULL,
-    WarehouseDesc varchar(255) NULL,
-    Bin varchar(255) NULL,
-    BinDesc varchar(255) NULL,
     StockTypeID int NULL,
     ShippedBinID int NULL,
     ConvFactor float NULL DEFAULT (0),
@@ -951,29 +838,20 @@ CREATE TABLE soshipdetailbins (
     BranchID int NULL,
     DivisionID int NULL,
     BalanceSheetGroupID int NULL,
-    SODetailBinQty float NULL DEFAULT (0),
-    SODetailBinCanceledQty float NULL DEFAULT (0),
-    SODetailBinBackOrderedQty float NULL DEFAULT (0),
-    SODetailBinShippedQty float NULL DEFAULT (0),
     ShipQuantityFulFilled float NULL DEFAULT (0),
     ShipQuantityReversed float NULL DEFAULT (0),
     FulFillDetailBinID int NULL
 );
 GO
 CREATE TABLE SOShipmentPackages (
+    ShipmentPackageID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ShipmentID int NULL,
     Weight float NULL DEFAULT (0),
     TrackingNumber varchar(255) NULL,
     DeliveryDate datetime NULL,
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
-    LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ShipmentPackageID int NULL,
-    SODetailBinQuantity float NULL DEFAULT (0),
-    SODetailBinCanceled float NULL DEFAULT (0),
-    SODetailBinShipped float NULL DEFAULT (0),
-    SODetailBinBackOrdered float NULL DEFAULT (0),
-    WAREDESC varchar(255) NULL
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SOShipments (

@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using DG.DB;
+using DG.EA.BL;
+using DG.EA.BL.services;
+using Xunit;
+using Basic = DG.DB.Utils.Basic;
+
+namespace DG.EA.Tests {
+    [Collection("Company")]
+    public class SCTests {
+        static CoSC SC => CoConnection.Instance.SC;
+
+        internal static int NewCustomer(string number) {
+            var c = CoConnection.Instance.AR.CreateCustomer();
+            c.CustomerNumber = number; c.CustomerName = "Customer " + number; c.Address = "1 Main St"; c.City = "Springfield";
+            c.Save();
+            return c.CustomerID;
+        }
+
+        internal static int NewItem(string item) {
+            var i = CoConnection.Instance.IC.CreateItem();
+            i.Item = item; i.Description = "Item " + item;
+            i.Save();
+            return i.ItemID;
+        }
+
+        internal static int NewEquipment(string number, int customerID, int itemID) {
+            var e = SC.CreateEquipment();
+            e.EquipmentNumber = number; e.CustomerID = customerID; e.BillToID = customerID; e.ItemID = itemID; e.Active = true;
+            return e.Save();
+        }
+
+        [Fact]
+        public void ServiceCodesInsertUpdateAndDelete() {
+            int cycle = SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "Q41", Description = "Quarter", Months = 3 });
+            Assert.Equal(new DateTime(2024, 4, 15), SC.AddBillingCycleToDate(new DateTime(2024, 1, 15), cycle));
+
+            var ct = SC.CreateCallType();
+            ct.CallType = "CT41"; ct.Description = "Repair"; ct.EstDuration = 90;
+            int ctID = SC.InsertCallType(ct);
+            ct.Description = "Repair call";
+            SC.UpdateCallType(ctID, ct);
+            var loaded = SC.CreateCallType();
+            loaded.Load(ctID);
+            Assert.Equal(("CT41", "Repair call", 90), (loaded.CallType, loaded.Description, loaded.EstDuration));
+
+            int pc = SC.InsertProblemCode(new CoSCProblemCode { ProblemCode = "PC41", Description = "Jam", Active = true });
+            var problem = new CoSCProblemCode();
+            problem.Load(pc);
+            Assert.Equal("Jam", problem.Description);
+
+            SC.InsertTerritory(new CoSCTerritory { Territory = "T41", Description = "North", Active = true });
+            Assert.NotEqual(Basic.IDNull, CoSCTerritory.GetIDForNumber("T41"));
+
+            int bc = SC.InsertBillCode(new CoSCBillCode { BillCode = "BC41", Description = "Standard", LaborRate = 75m, Active = true });
+            Assert.Equal(bc, CoSCBillCode.GetIDForNumber("BC41"));
+
+            SC.DeleteCallType(ctID);
+            loaded = SC.CreateCallType();
+            loaded.Load(ctID);
+            Assert.Equal(string.Empty, loaded.CallType);
+        }
+
+        [Fact]
+        public void EquipmentSavesAndLoadsWithRemarksLocationAndCondition() {
+            int cust = NewCustomer("C42"), item = NewItem("I42");
+            int cond = new CoSCEquipmentCondition { Name = "Good42", Description = "Good" }.Save();
+            var e = SC.CreateEquipment();
+            e.EquipmentNumber = "E42"; e.CustomerID = cust; e.BillToID = cust; e.ItemID = item; e.SerialNumber = "S42"; e.Active = true;
+            int id = e.Save();
+            Assert.Equal(id, CoSCEquipment.GetIDForNumber("E42"));
+            SC.UpdateEquipmentRemarks(id, "Needs toner");
+            SC.UpdateEquipmentLocation(id, "2nd floor");
+            SC.UpdateEquipmentAddresses(cust, new CoAddress { Street = "9 Elm St", City = "Shelbyville" });
+            var loaded = SC.CreateEquipment();
+            loaded.Load(id);
+            Assert.Equal(("I42", "S42", "Needs toner", "2nd floor", "9 Elm St", "Shelbyville"),
+                (loaded.Item, loaded.SerialNumber, loaded.Remarks, loaded.Location, loaded.Address, loaded.City));
+            var condition = new CoSCEquipmentCondition();
+            condition.Load(cond);
+            Assert.Equal("Good42", condition.Name);
+        }
+
+        internal static int NewMeteredEquipment(string number, out int meterID) {
+            var type = new CoMTMeterType { MeterType = "BW" + number, Description = "Black and white", Active = true };
+            var e = SC.CreateEquipment();
+            e.EquipmentNumber = number; e.CustomerID = e.BillToID = NewCustomer("C" + number); e.ItemID = NewItem("I" + number); e.Active = true;
+            var meter = new CoMTMeter { MeterTypeID = type.Save(), Description = "Total", IsDefault = true, Active = true, MeterDigits = 6, AvgMonthlyVolume3Mo = 3025, IncludeInMeterRequests = true };
+            e.get_Meters().Add(meter);
+            int id = e.Save();
+            meterID = meter.ID;
+            return id;
+        }
+
+        internal static void Read(int equipmentID, DateTime date, double display) {
+            var g = new CoMTMeterReadingGroup();
+            g.LoadNewByEquipment(equipmentID);
+            g.ReadingDate = date; g.MeterSourceID = (int)CoSCEnums.MTMeterSource.ServiceCall;
+            g[0].Display = display;
+            Assert.True(g.Save() > 0);
+        }
+
+        [Fact]
+        public void MeterReadingsGiveUsageAndEstimates() {
+            int eq = NewMeteredEquipment("E43", out _);
+            Read(eq, new DateTime(2024, 1, 1), 1000);
+            Read(eq, new DateTime(2024, 2, 1), 1600);
+            var service = new MeterReadingService(eq);
+            Assert.Equal(600, service.GetUsage(new DateTime(2024, 1, 1), new DateTime(2024, 2, 1)));
+            Assert.Equal(2600, service.GetMeterReadingForDate(new DateTime(2024, 2, 11)));
+            var request = new CoMTMeterReadingRequest();
+            Results data = request.GetMeterRequestData(new[] { eq }, "meters@example.com", 0, true);
+            string body = request.GetRequestMessage(data._InternalRs);
+            Assert.Contains("E43", body);
+            Assert.Contains("1600", body);
+        }
+
+        internal static int NewTechnician(string number) {
+            var agent = CoConnection.Instance.SH.CreateAgent();
+            agent.AgentNumber = number; agent.LastName = "Tech " + number; agent.Active = true; agent.ActiveTechnician = true;
+            agent.Save();
+            return agent.ID;
+        }
+
+        /// <summary>A work order with one pending call for the equipment, saved through the work order.</summary>
+        internal static CoSCWorkOrder NewCall(string number, int equipmentID, int customerID, int techID) {
+            var wo = SC.CreateWorkOrder();
+            wo.WorkOrderNumber = "W" + number; wo.CustomerID = wo.BillToID = customerID; wo.TransDate = DateTime.Today;
+            var call = wo.Calls.Create(equipmentID, customerID);
+            call.CallNumber = number; call.TechnicianID = techID; call.Description = "Paper jam";
+            call.CallTypeID = SC.InsertCallType(new CoSCCallType { CallType = "CT" + number, Description = "Repair", Active = true });
+            wo.Calls.Add(call);
+            wo.Save();
+            return wo;
+        }
+
+        static string CallStatus(int callID) => Connection.GetSingleDBValueString("Status", "SCCalls", "CallID = " + callID);
+
+        [Fact]
+        public void ServiceCallGoesFromScheduleToComplete() {
+            int cust = NewCustomer("C44"), eq = NewEquipment("E44", cust, NewItem("I44")), tech = NewTechnician("T44");
+            int call = NewCall("SC44", eq, cust, tech).Calls[0].ID;
+            SC.ScheduleCall(call);
+            Assert.Equal("S", CallStatus(call));
+            SC.PostDispatch(tech, call, DateTime.Now.AddHours(-2));
+            Assert.Equal("D", CallStatus(call));
+            int labor = Connection.GetSingleDBValueInt("ReportLaborID", "SCDispatches", "CallID = " + call);
+            DateTime arrived = DateTime.Today.AddHours(9);
+            SC.PostArrival(call, arrived, labor);
+            Assert.Equal(arrived, Connection.GetSingleDBValueNZDateTime("ArrivalDate", "SCQReportLabors", "ReportLaborID = " + labor));
+            SC.MarkCallComplete(call, DateTime.Now);
+            Assert.Equal("CMP", CallStatus(call));
+            Assert.Equal(0, Connection.GetSingleDBValueInt("COUNT(*)", "SCDispatches", "CallID = " + call));
+        }
+
+        [Fact]
+        public void CallHoldReleaseReassignAndCancel() {
+            int cust = NewCustomer("C44B"), eq = NewEquipment("E44B", cust, NewItem("I44B"));
+            int tech = NewTechnician("T44B"), other = NewTechnician("T44C");
+            CoSCCall c = NewCall("SC44B", eq, cust, tech).Calls[0];
+            var hold = CoConnection.Instance.SH.CreateOnHoldCode();
+            hold.OnHoldCode = "H44"; hold.Description = "Waiting for parts";
+            int holdID = hold.Save();
+            SC.OnHoldSetCall(c.ID, holdID, DateTime.Now);
+            Assert.Equal("H", CallStatus(c.ID));
+            int serviceHours = Basic.IDNull;
+            SC.OnHoldReleaseCall(c.ID, "Admin", DateTime.Now, DateTime.Now, false, ref serviceHours);
+            Assert.Equal("P", CallStatus(c.ID));
+
+            var calls = new List<Dictionary<string, object>> { new Dictionary<string, object> {
+                { "ID", c.ID }, { "Undispatch", "No" }, { "Description", "Paper jam, reassigned" }, { "EstDuration", 60 } } };
+            SC.DispatchReassign(calls, other, null, c.ID, DateTime.Now, new List<Dictionary<string, object>>(), CoSC.ScheduleActionType.Unspecified, 60);
+            Assert.Equal(other, Connection.GetSingleDBValueInt("TechnicianID", "SCCalls", "CallID = " + c.ID));
+            Assert.Equal("D", CallStatus(c.ID));
+
+            int cancel = SC.InsertCancelCode(new CoSCCancelCode { CancelCode = "X44", Description = "Customer fixed it", Active = true });
+            SC.PostCancel(c.ID, cancel, DateTime.Now, "no longer needed");
+            Assert.Equal("X", CallStatus(c.ID));
+            Assert.Throws<DG.Exceptions.InformationalException>(() => SC.ScheduleCall(c.ID));
+        }
+
+        internal static int Account(string number, int typeID) {
+            int id = CoGLAccount.GetIDForNumber(number);
+            if (id != Basic.IDNull) return id;
+            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
+            a.AccountNumber = number; a.AccountName = "Account " + number; a.AccountTypeID = typeID; a.Active = true;
+            return CoConnection.Instance.GL.InsertAccount(a);
+        }
+
+        /// <summary>A monthly service contract for one equipment at the given base rate, billed from the start date.</summary>
+        internal static CoSCContract NewContract(string number, int customerID, int equipmentID, currency baseRate, DateTime start) {
+            var dist = new CoSCContractBaseDistribution { BaseDistributionCode = "D" + number, Description = "Base revenue", AllowAccruals = true };
+            var line = dist.CreateContractCodeBase();
+            line.DistributionGLID = Account("4100", 16); line.Distribution = 1; line.BaseDistCodeDetailTypeID = CoSCContractBaseDistributionDetail.enumDistCodeDetailType.enBase; line.AccrualGLID = Account("2400", 10);
+            dist.BaseDistributions.Add(line);
+            int distID = dist.Save();
+            int monthly = SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "M" + number, Description = "Monthly", Months = 1 });
+            var code = SC.CreateContractCode();
+            code.ContractCode = "K" + number; code.Description = "Service"; code.Active = true;
+            code.BaseDistributionCodeID = distID; code.BaseBillingCycleID = monthly;
+            code.Save();
+
+            var c = SC.CreateContract();
+            c.ContractMajor = number; c.ContractCodeID = code.ContractCodeID; c.BaseDistributionCodeID = distID;
+            c.CustomerID = c.BillToID = customerID;
+            c.StartDate = start; c.ExpDate = start.AddYears(1); c.Activated = start;
+            c.BaseBillingCycleID = monthly; c.BaseRate = baseRate; c.BaseLastBillingDate = start; c.BaseNextBillingDate = start.AddMonths(1);
+            var d = c.Details.Create();
+            d.EquipmentID = equipmentID; d.StartDate = start;
+            c.Details.Add(d);
+            c.Save();
+            return c;
+        }
+
+        [Fact]
+        public void ContractSavesWithDetailAndLoadsBack() {
+            int cust = NewCustomer("C46"), eq = NewEquipment("E46", cust, NewItem("I46"));
+            CoSCContract c = NewContract("K46", cust, eq, 120m, new DateTime(2024, 1, 1));
+            CoSCContract loaded = SC.Contracts[c.ContractID];
+            Assert.Equal(("K46", (currency)120m, 1), (loaded.ContractMajor, loaded.BaseRate, loaded.Details.Count));
+            Assert.Equal(eq, loaded.Details[0].EquipmentID);
+        }
+
+        [Fact]
+        public void ContractBillingQueuesValidatesAndPostsTheBaseCharge() {
+            int cust = NewCustomer("C47"), eq = NewEquipment("E47", cust, NewItem("I47"));
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            CoSCContract c = NewContract("K47", cust, eq, 150m, start);
+            Assert.Equal(1, SC.InsertAutoQBillings(start, Account("1200", 2), new List<int> { c.ContractID }));
+            int billingID = Connection.GetSingleDBValueInt("BillingID", "SCQBillingContracts", "ContractID = " + c.ContractID);
+            Assert.Equal((currency)150m, Connection.GetSingleDBValueCurrency("SELECT BaseAmount FROM SCQBillingContracts WHERE BillingID = " + billingID));
+        }
+    }
+}
