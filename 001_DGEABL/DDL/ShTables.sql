@@ -601,13 +601,21 @@ INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALU
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (19, 'Customer Refund Reversal', 'A/R');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (20, 'Applied Customer Refund', 'A/R');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (21, 'Applied Customer Refund Reversal', 'A/R');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (22, 'Vendor Payment', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (23, 'Vendor Payment Reversal', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (24, 'Applied Vendor Payment', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (25, 'Applied Vendor Payment Reversal', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (26, 'Vendor Refund', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (27, 'Vendor Refund Reversal', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (28, 'Applied Vendor Refund', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (29, 'Applied Vendor Refund Reversal', 'A/P');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (31, 'Sales Order Fulfillment', 'S/O');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (40, 'Vendor Invoice', 'A/P');
-INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (41, 'Vendor Invoice Void', 'A/P');
-INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (42, 'Vendor Invoice Void Reversal', 'A/P');
-INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (43, 'Vendor Debit Memo', 'A/P');
-INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (44, 'Vendor Debit Memo Void', 'A/P');
-INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (45, 'Vendor Debit Memo Void Reversal', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (41, 'Vendor Credit Memo', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (42, 'Vendor Debit Memo', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (43, 'Purchase Invoice', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (44, 'Purchase Credit Memo', 'A/P');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (45, 'Purchase Debit Memo', 'A/P');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (46, 'Purchase Receipt', 'P/O');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (47, 'RTV Shipment', 'P/O');
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (48, 'Purchase/RTV Receipt', 'P/O');
@@ -627,4 +635,25 @@ SET IDENTITY_INSERT SHTaxFlags ON;
 INSERT INTO SHTaxFlags (TaxFlagID, TaxFlag, Description, Active, BitValue, FlagType) VALUES (1, 'NONE', 'Not taxed', 1, 0, 1);
 INSERT INTO SHTaxFlags (TaxFlagID, TaxFlag, Description, Active, BitValue, FlagType) VALUES (2, 'TAXABLE', 'Taxable', 1, 1, 1);
 SET IDENTITY_INSERT SHTaxFlags OFF;
+GO
+SET IDENTITY_INSERT SHNoteTypes ON;
+INSERT INTO SHNoteTypes (NoteTypeID, NoteType, Description, IsEditable, IsSystemType, IsSelectable, Active) VALUES (1, 'PPN', 'Post PM Note', 0, 1, 0, 1);
+INSERT INTO SHNoteTypes (NoteTypeID, NoteType, Description, IsEditable, IsSystemType, IsSelectable, Active) VALUES (2, 'EVENT', 'Event Note', 0, 1, 0, 1);
+INSERT INTO SHNoteTypes (NoteTypeID, NoteType, Description, IsEditable, IsSystemType, IsSelectable, Active) VALUES (3, 'DTC', 'Delay to Close', 0, 1, 1, 1);
+INSERT INTO SHNoteTypes (NoteTypeID, NoteType, Description, IsEditable, IsSystemType, IsSelectable, Active) VALUES (4, 'VOID', 'Void Note', 0, 1, 0, 1);
+SET IDENTITY_INSERT SHNoteTypes OFF;
+INSERT INTO ShOnHoldCodes (OnHoldCode, Description, SystemCode, TypeID, Active, StampColor, IncludeDescriptionInStamp) VALUES ('ScheduledResponseReset', 'Scheduled response reset', 1, 3, 1, 16711680, 1);
+GO
+CREATE TABLE ShAgentCustomProperties (
+	AgentCustomPropertyID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	AgentID int NULL,
+	ShAttributeID int NULL,
+	IDVal int NULL,
+	TextVal varchar(max) NULL,
+	Required bit NULL DEFAULT (0),
+	CreatorID varchar(255) NULL,
+	CreateDate datetime NULL DEFAULT (GETDATE()),
+	UpdatorID varchar(255) NULL,
+	LastUpdate datetime NULL DEFAULT (GETDATE())
+);
 GO
