@@ -189,7 +189,7 @@ namespace DG.EA.Tests {
         }
 
         /// <summary>A monthly service contract for one equipment at the given base rate, billed from the start date.</summary>
-        internal static CoSCContract NewContract(string number, int customerID, int equipmentID, currency baseRate, DateTime start) {
+        internal static CoSCContract NewContract(string number, int customerID, int equipmentID, currency baseRate, DateTime start, bool accrue = false) {
             var dist = new CoSCContractBaseDistribution { BaseDistributionCode = "D" + number, Description = "Base revenue", AllowAccruals = true };
             var line = dist.CreateContractCodeBase();
             line.DistributionGLID = Account("4100", 16); line.Distribution = 1; line.BaseDistCodeDetailTypeID = CoSCContractBaseDistributionDetail.enumDistCodeDetailType.enBase; line.AccrualGLID = Account("2400", 10);
@@ -206,6 +206,7 @@ namespace DG.EA.Tests {
             c.CustomerID = c.BillToID = customerID;
             c.StartDate = start; c.ExpDate = start.AddYears(1); c.Activated = start;
             c.BaseBillingCycleID = monthly; c.BaseRate = baseRate; c.BaseLastBillingDate = start; c.BaseNextBillingDate = start.AddMonths(1);
+            if (accrue) { c.Accrual = true; c.BaseAccrualCycleID = monthly; c.BaseLastAccrualDate = start; c.BaseNextAccrualDate = start.AddMonths(1); }
             var d = c.Details.Create();
             d.EquipmentID = equipmentID; d.StartDate = start;
             c.Details.Add(d);
@@ -227,6 +228,7 @@ namespace DG.EA.Tests {
             int cust = NewCustomer("C47"), eq = NewEquipment("E47", cust, NewItem("I47"));
             DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
             CoSCContract c = NewContract("K47", cust, eq, 150m, start);
+            double revenue = Balance(Account("4100", 16));
             Assert.Equal(1, SC.InsertAutoQBillings(start, Account("1200", 2), new List<int> { c.ContractID }));
             int billingID = Connection.GetSingleDBValueInt("BillingID", "SCQBillingContracts", "ContractID = " + c.ContractID);
             Assert.Equal((currency)150m, Connection.GetSingleDBValueCurrency("SELECT BaseAmount FROM SCQBillingContracts WHERE BillingID = " + billingID));
@@ -242,7 +244,46 @@ namespace DG.EA.Tests {
             int invoiceID = Connection.GetSingleDBValueInt("InvoiceID", "SCBillingContracts", "ContractID = " + c.ContractID);
             Assert.Equal((currency)150m, Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + invoiceID));
             Assert.Equal(start.AddMonths(2), SC.Contracts[c.ContractID].BaseNextBillingDate);
-            Assert.Equal(-150, Connection.GetSingleDBValueDouble("SELECT SUM(Amount) FROM GLJournalDetails WHERE GLID = " + Account("4100", 16)));
+            Assert.Equal(revenue - 150, Balance(Account("4100", 16)));
+        }
+
+        const string QFrom = " FROM SCQBillings q INNER JOIN SCQBillingContracts qc ON qc.BillingID = q.BillingID ";
+
+        static (int dp, int period) Periods(DateTime date) {
+            CoGLPeriod p = CoConnection.Instance.AR.GetPostPeriod();
+            int dp = CoConnection.Instance.GL.MakeDatePeriod(p, date);
+            return (dp, CoConnection.Instance.GL.MakePostPeriod(p, dp));
+        }
+
+        /// <summary>Bills the contract on the date through the queue; returns the invoice.</summary>
+        internal static int Bill(int contractID, DateTime date) {
+            SC.InsertAutoQBillings(date, Account("1200", 2), new List<int> { contractID });
+            string where = " WHERE qc.ContractID = " + contractID;
+            SC.ValidateBillingQueue(Basic.IDNull, QFrom, where);
+            SC.MoveValidatedToReady(QFrom, where, date);
+            var (dp, period) = Periods(date);
+            SC.PostQBillingsToBillings(date, dp, period, "B", QFrom, where, 6, false);
+            return Connection.GetSingleDBValueInt("SELECT MAX(InvoiceID) FROM SCBillingContracts WHERE ContractID = " + contractID);
+        }
+
+        static double Balance(int glid) => Connection.GetSingleDBValueNZDouble("Balance", "GLAccounts", "AccountID = " + glid);
+
+        [Fact]
+        public void AccrualMovesTheBilledBaseFromDeferredToRevenue() {
+            int cust = NewCustomer("C48"), eq = NewEquipment("E48", cust, NewItem("I48"));
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+            CoSCContract c = NewContract("K48", cust, eq, 90m, start, true);
+            double deferred = Balance(Account("2400", 10)), revenue = Balance(Account("4100", 16));
+            Bill(c.ContractID, start);
+            Assert.Equal(deferred - 90, Balance(Account("2400", 10)));
+            Assert.Equal((currency)90m, Connection.GetSingleDBValueCurrency("SELECT UnearnedBalance FROM SCContracts WHERE ContractID = " + c.ContractID));
+
+            Assert.Equal(1, SC.InsertAutoQAccruals(start.AddMonths(1), new List<int> { c.ContractID }));
+            var (dp, period) = Periods(start.AddMonths(1));
+            Assert.Equal(1, SC.PostQAccrualsToAccruals(start.AddMonths(1), dp, period, "A48"));
+            Assert.Equal((deferred, revenue - 90), (Balance(Account("2400", 10)), Balance(Account("4100", 16))));
+            Assert.Equal((currency)0m, Connection.GetSingleDBValueCurrency("SELECT UnearnedBalance FROM SCContracts WHERE ContractID = " + c.ContractID));
+            Assert.Equal(start.AddMonths(2), SC.Contracts[c.ContractID].BaseNextAccrualDate);
         }
     }
 }

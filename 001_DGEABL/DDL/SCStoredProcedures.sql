@@ -1219,15 +1219,20 @@ BEGIN
     WHERE bg.ContractID = @vi_ContractID ORDER BY bg.ContractMeterGroupID, oc.OverageFromDate;
     IF @vb_Mode = 2
     BEGIN
-        -- 14-16 (accrual only): base billed ahead of the last accrual, for the contract and for each line, and the meters' billed base cycles
-        SELECT ISNULL(SUM(b.BaseAmount), 0) AS BilledBaseAmount, MIN(b.BaseFromDate) AS MinBaseFromDate
-        FROM SCBillingContracts b WHERE b.ContractID = @vi_ContractID AND ISNULL(b.Void, 0) = 0 AND b.BaseFromDate >= @vd_BaseLastAccrualDate;
+        -- 14-16 (accrual only): base billed in cycles starting after the last accrual, for the contract and for each line, and the
+        -- meters' billed base cycles
+        SELECT SUM(cc.BaseAmount) AS BilledBaseAmount, MIN(cc.BaseFromDate) AS MinBaseFromDate
+        FROM SCBillingContractBaseCycleCharges cc
+            INNER JOIN SCBillingContracts b ON b.InvoiceID = cc.InvoiceID AND b.ContractDetailID = cc.ContractDetailID
+        WHERE b.Void = 0 AND b.ContractID = @vi_ContractID AND cc.BaseFromDate > @vd_BaseLastAccrualDate;
         SELECT (SELECT COUNT(*) FROM SCContractDetails d2 WHERE d2.ContractID = @vi_ContractID AND d2.ContractDetailID <= be.SCContractDetailID) AS BillingEquipmentIndex,
-            1 AS DistCodeDetailTypeID, SUM(be.BaseAmount) AS BilledBaseAmount, MIN(be.BaseFromDate) AS MinBaseFromDate
-        FROM SCBillingEquipments be INNER JOIN SCContractDetails d ON d.ContractDetailID = be.SCContractDetailID
-            INNER JOIN SCBillingContracts b ON b.InvoiceID = be.InvoiceID AND b.ContractID = d.ContractID
-        WHERE d.ContractID = @vi_ContractID AND ISNULL(b.Void, 0) = 0 AND be.BaseFromDate >= @vd_BaseLastAccrualDate
-        GROUP BY be.SCContractDetailID ORDER BY be.SCContractDetailID;
+            ISNULL(cc.DistCodeDetailTypeID, 1) AS DistCodeDetailTypeID, SUM(cc.BaseAmount) AS BilledBaseAmount, MIN(cc.BaseFromDate) AS MinBaseFromDate
+        FROM SCBillingEquipmentBaseCycleCharges cc
+            INNER JOIN SCBillingEquipments be ON be.InvoiceID = cc.InvoiceID AND be.ContractDetailID = cc.ContractDetailID
+                AND be.EquipmentDetailID = cc.EquipmentDetailID
+            INNER JOIN SCBillingContracts b ON b.InvoiceID = be.InvoiceID AND b.ContractDetailID = be.ContractDetailID
+        WHERE b.Void = 0 AND b.ContractID = @vi_ContractID AND cc.BaseFromDate > @vd_BaseLastAccrualDate
+        GROUP BY be.SCContractDetailID, ISNULL(cc.DistCodeDetailTypeID, 1) ORDER BY be.SCContractDetailID;
         SELECT (SELECT COUNT(*) FROM SCContractMeterGroups g2 WHERE g2.ContractID = @vi_ContractID AND g2.ContractMeterGroupID <= bg.ContractMeterGroupID) AS BillingMeterGroupIndex,
             (SELECT COUNT(*) FROM SCContractDetailMeters m2 WHERE m2.ContractMeterGroupID = bg.ContractMeterGroupID AND ISNULL(m2.Active, 1) = 1
                 AND (m2.ContractDetailID < bm.SCContractDetailID OR (m2.ContractDetailID = bm.SCContractDetailID AND m2.MeterID <= bm.MeterID))) AS BillingMeterIndex,

@@ -27,18 +27,53 @@ BEGIN
     SELECT @ri_AccrualID, ContractDetailID, MeterGroupDetailID, ContractMeterGroupID, DistCodeID, BaseFromDate, BaseToDate, OverageMethodID,
         ContractMeterGroup, ContractMeterGroupDescription, BaseAmount, AccruedCoveredCopies, CreatorID,
         UpdatorID FROM SCQAccrualMeterGroups WHERE AccrualID = @vi_AccrualID;
-    -- the contracts' accrual dates move on
-    UPDATE SCContracts SET
-        BaseLastAccrualDate = ISNULL((SELECT MAX(q.BaseToDate) FROM SCQAccrualContracts q WHERE q.AccrualID = @vi_AccrualID
-            AND q.ContractID = SCContracts.ContractID), BaseLastAccrualDate),
-        BaseNextAccrualDate = ISNULL((SELECT MAX(q.NonAdjustedBaseNextAccrualDate) FROM SCQAccrualContracts q WHERE q.AccrualID = @vi_AccrualID
-            AND q.ContractID = SCContracts.ContractID), BaseNextAccrualDate)
-    WHERE ContractID IN (SELECT ContractID FROM SCQAccrualContracts WHERE AccrualID = @vi_AccrualID);
+    -- with its lines, bases, leases and cycles (the contracts' accrual dates were moved by the caller)
+    INSERT INTO SCAccrualEquipments (
+        AccrualID, ContractDetailID, EquipmentDetailID, EquipmentID, ItemID, LocationID, Description, SCContractDetailInstance, SCContractDetailID,
+        ContractDetailTypeID, DistCodeID, BaseFromDate, BaseToDate, BillBaseFromDate, BillBaseToDate, BaseAmount, LeaseAmount, InterestAmount,
+        PrincipalAmount, LeasePostTermAmount, BranchID, DivisionID, BalanceSheetGroupID, BaseAccrualTypeID, CreatorID, UpdatorID)
+    SELECT
+        @ri_AccrualID, ContractDetailID, EquipmentDetailID, EquipmentID, ItemID, LocationID, Description, SCContractDetailInstance,
+        SCContractDetailID, ContractDetailTypeID, DistCodeID, BaseFromDate, BaseToDate, BillBaseFromDate, BillBaseToDate, BaseAmount, LeaseAmount,
+        InterestAmount, PrincipalAmount, LeasePostTermAmount, BranchID, DivisionID, BalanceSheetGroupID, BaseAccrualTypeID, CreatorID, UpdatorID
+    FROM SCQAccrualEquipments WHERE AccrualID = @vi_AccrualID;
+    INSERT INTO SCAccrualBases (
+        AccrualID, ContractDetailID, DetailID, BillingGLID, BillingDeptID, BillingDiscGLID, AccrualGLID, AccrualDeptID, AccrualDiscGLID,
+        Distribution, Amount, DiscAmount, DistCodeID, BaseLevel, BranchID, DivisionID, BalanceSheetGroupID, CreatorID, UpdatorID)
+    SELECT
+        @ri_AccrualID, ContractDetailID, DetailID, BillingGLID, BillingDeptID, BillingDiscGLID, AccrualGLID, AccrualDeptID, AccrualDiscGLID,
+        Distribution, Amount, DiscAmount, DistCodeID, BaseLevel, BranchID, DivisionID, BalanceSheetGroupID, CreatorID, UpdatorID
+    FROM SCQAccrualBases WHERE AccrualID = @vi_AccrualID;
+    INSERT INTO SCAccrualLeases (
+        AccrualID, ContractDetailID, DetailID, BillingGLID, BillingDeptID, AccrualGLID, AccrualDeptID, Amount, BranchID, DivisionID,
+        BalanceSheetGroupID, Distribution, DistCodeID, DistCodeDetailTypeID, CreatorID, UpdatorID)
+    SELECT
+        @ri_AccrualID, ContractDetailID, DetailID, BillingGLID, BillingDeptID, AccrualGLID, AccrualDeptID, Amount, BranchID, DivisionID,
+        BalanceSheetGroupID, Distribution, DistCodeID, DistCodeDetailTypeID, CreatorID, UpdatorID
+    FROM SCQAccrualLeases WHERE AccrualID = @vi_AccrualID;
+    INSERT INTO SCAccrualContractBaseCycleCharges (
+        AccrualID, ContractDetailID, CycleChargeDetailID, BaseAmount, NonAdjustedBaseAmount, BaseFromDate, BaseToDate, BaseRatePeriod,
+        BaseRatePeriodType, AccumulatedCopies, CreatorID, UpdatorID)
+    SELECT
+        @ri_AccrualID, ContractDetailID, CycleChargeDetailID, BaseAmount, NonAdjustedBaseAmount, BaseFromDate, BaseToDate, BaseRatePeriod,
+        BaseRatePeriodType, AccumulatedCopies, CreatorID, UpdatorID
+    FROM SCQAccrualContractBaseCycleCharges WHERE AccrualID = @vi_AccrualID;
+    INSERT INTO SCAccrualEquipmentBaseCycleCharges (
+        AccrualID, ContractDetailID, EquipmentDetailID, CycleChargeDetailID, DistCodeDetailTypeID, BaseAmount, NonAdjustedBaseAmount, LeaseAmount,
+        InterestAmount, PrincipalAmount, BaseFromDate, BaseToDate, Bill, BaseRatePeriod, BaseRatePeriodType, CreatorID, UpdatorID)
+    SELECT
+        @ri_AccrualID, ContractDetailID, EquipmentDetailID, CycleChargeDetailID, DistCodeDetailTypeID, BaseAmount, NonAdjustedBaseAmount,
+        LeaseAmount, InterestAmount, PrincipalAmount, BaseFromDate, BaseToDate, Bill, BaseRatePeriod, BaseRatePeriodType, CreatorID, UpdatorID
+    FROM SCQAccrualEquipmentBaseCycleCharges WHERE AccrualID = @vi_AccrualID;
+    INSERT INTO SCAccrualMeterGroupBaseCycleCharges (
+        AccrualID, ContractDetailID, AccrualMeterGroupID, CycleChargeDetailID, BaseFromDate, BaseToDate, AccruedCoveredCopies, BilledCoveredCopies,
+        NonAdjustedBilledCoveredCopies, BaseAmount, BaseRatePerCopy, CreatorID, UpdatorID)
+    SELECT
+        @ri_AccrualID, ContractDetailID, AccrualMeterGroupID, CycleChargeDetailID, BaseFromDate, BaseToDate, AccruedCoveredCopies,
+        BilledCoveredCopies, NonAdjustedBilledCoveredCopies, BaseAmount, BaseRatePerCopy, CreatorID, UpdatorID
+    FROM SCQAccrualMeterGroupBaseCycleCharges WHERE AccrualID = @vi_AccrualID;
     EXEC SC_PostAccrual @vi_AccrualID = @ri_AccrualID, @vi_VoidID = NULL, @vs_AccrualNumber = @vs_AccrualNumber, @vi_CustomerID = @vi_CustomerID,
         @vd_Date = @vd_Date, @vi_DatePeriod = @vi_DatePeriod, @vi_Period = @vi_Period, @vs_Description = @vs_Description, @vs_UserID = @vs_UserID,
         @vb_AdjustmentType = 0, @vi_TransactionTypeID = @vi_TransactionTypeID;
-
-
-
 END
 GO
