@@ -6,8 +6,9 @@ using DG.DB.Utils;
 namespace DG.DB {
     /// <summary>
     /// The rows that a query returned, read in full when it ran, one result set after the other.
-    /// The FieldValue* readers need the column, and a value except for text (NULL gives "") and
-    /// IDs (NULL gives IDNull). The NZ readers give 0, "", false, DateNull or IDNull for a NULL or
+    /// The FieldValue* readers need the column, and a value except for text (NULL gives ""), IDs
+    /// (NULL gives IDNull) and numbers and flags (NULL gives 0 or false). The NZ readers give 0, "",
+    /// false, DateNull or IDNull for a NULL or
     /// for a column that is not in the result.
     /// </summary>
     public class Results : IDisposable {
@@ -59,19 +60,23 @@ namespace DG.DB {
             return v is DBNull ? null : v;
         }
 
+        /// <summary>The value of a column that must be in the result, with NULL as null: the code writes NULL through the
+        /// addZN forms and reads the same columns back through the plain numeric readers, which take it as 0 or false.</summary>
+        private object Strict(string name) => FieldValue(name) is DBNull ? null : FieldValue(name);
+
         public bool FieldValueIsNull(string name) => FieldValue(name) is DBNull;
 
         public string FieldValueString(string name) => Convert.ToString(FieldValue(name), CultureInfo.InvariantCulture);
         public string FieldValueString(int i) => Convert.ToString(FieldValue(i), CultureInfo.InvariantCulture);
-        public int FieldValueInt(string name) => Convert.ToInt32(FieldValue(name), CultureInfo.InvariantCulture);
+        public int FieldValueInt(string name) => Convert.ToInt32(Strict(name), CultureInfo.InvariantCulture);
         public int FieldValueInt(int i) => Convert.ToInt32(FieldValue(i), CultureInfo.InvariantCulture);
-        public int FieldValueForceInt(string name) => ToForceInt(FieldValue(name));
+        public int FieldValueForceInt(string name) => Strict(name) == null ? 0 : ToForceInt(FieldValue(name));
         public int FieldValueForceInt(int i) => ToForceInt(FieldValue(i));
         public int FieldValueID(string name) => ToID(FieldValue(name));
-        public bool FieldValueBool(string name) => Convert.ToBoolean(FieldValue(name), CultureInfo.InvariantCulture);
-        public double FieldValueDouble(string name) => Convert.ToDouble(FieldValue(name), CultureInfo.InvariantCulture);
+        public bool FieldValueBool(string name) => Convert.ToBoolean(Strict(name), CultureInfo.InvariantCulture);
+        public double FieldValueDouble(string name) => Convert.ToDouble(Strict(name), CultureInfo.InvariantCulture);
         public float FieldValueSingle(string name) => Convert.ToSingle(FieldValue(name), CultureInfo.InvariantCulture);
-        public currency FieldValueCurrency(string name) => ToCurrency(FieldValue(name));
+        public currency FieldValueCurrency(string name) => ToCurrency(Strict(name) ?? 0m);
         public DateTime FieldValueDateTime(string name) => ToDateTime(FieldValue(name));
         public DateTime FieldValueDateTime(int i) => ToDateTime(FieldValue(i));
 
