@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DG.DB;
 using DG.EA.BL;
 using DG.EA.BL.services;
+using DG.DB.Utils;
 using Xunit;
 using Basic = DG.DB.Utils.Basic;
 
@@ -284,6 +285,30 @@ namespace DG.EA.Tests {
             Assert.Equal((deferred, revenue - 90), (Balance(Account("2400", 10)), Balance(Account("4100", 16))));
             Assert.Equal((currency)0m, Connection.GetSingleDBValueCurrency("SELECT UnearnedBalance FROM SCContracts WHERE ContractID = " + c.ContractID));
             Assert.Equal(start.AddMonths(2), SC.Contracts[c.ContractID].BaseNextAccrualDate);
+        }
+
+        [Fact]
+        public void ServiceReportLaborBillsThroughTheWorkOrder() {
+            int cust = NewCustomer("C45"), eq = NewEquipment("E45", cust, NewItem("I45")), tech = NewTechnician("T45");
+            CoSCWorkOrder wo = NewCall("SC45", eq, cust, tech);
+            var accounts = new CoSCBillingAccountCode { BillingAccountCode = "BA45", Description = "Service revenue", LaborGLID = Account("4200", 16) };
+            var bc = new CoSCBillCode { BillCode = "BC45", Description = "Time and materials", LaborRate = 80m, Active = true, BillingAccountCodeID = accounts.Save() };
+            CoSCCall call = wo.Calls[0];
+            call.BillCodeID = SC.InsertBillCode(bc);
+            CoSCQReportLabor labor = call.Report.Labors.Create(tech, bc, call.CallTypeID);
+            DateTime wednesday = new DateTime(2024, 1, 10);
+            labor.DispatchDate = wednesday.AddHours(8); labor.ArrivalDate = wednesday.AddHours(9); labor.DepartureDate = wednesday.AddHours(11);
+            labor.LaborHours = 2;
+            call.Report.Labors.Add(labor);
+            call.TempStatus = "OKB";
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.SettingsAR, "ARGLID", Account("1200", 2));
+            double revenue = Balance(Account("4200", 16));
+            int group = wo.SaveAndBill(CoConnection.Instance.AR.GetPostPeriod(), DateTime.Today);
+            Assert.True(group > 0);
+            int invoiceID = Connection.GetSingleDBValueInt("InvoiceID", "SCReportBillGroups", "ReportBillGroupID = " + group);
+            Assert.Equal((currency)160m, Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + invoiceID));
+            Assert.Equal(revenue - 160, Balance(Account("4200", 16)));
+            Assert.Equal("I", CallStatus(call.ID));
         }
     }
 }

@@ -252,7 +252,8 @@ CREATE TABLE SCBillCodeExcludes (
 );
 GO
 CREATE TABLE SCBillCodeIncludes (
-    BillCodeID int NULL
+    BillCodeID int NULL,
+    ServiceCodeID int NULL
 );
 GO
 CREATE TABLE SCBillCodes (
@@ -3913,7 +3914,7 @@ CREATE TABLE SCReportInterrupts (
 );
 GO
 CREATE TABLE SCReportLabors (
-    ReportLaborID int NOT NULL PRIMARY KEY,
+    ReportLaborID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ReportID int NULL,
     DetailID int NULL,
     TechnicianID int NULL,

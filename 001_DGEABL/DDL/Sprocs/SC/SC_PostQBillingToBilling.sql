@@ -16,7 +16,7 @@ BEGIN
         ContractAdjBaseTaxFlag, ContractAdjOverageAmount, ContractAdjOverageGLID, ContractAdjOverageDeptID, ContractAdjOverageTaxFlagID,
         ContractAdjOverageTaxFlag, LeaseAmount, LeaseTaxFlagID, LeaseTaxFlag, LeaseGLID, LeaseDeptID, LeaseSumIndividualAmounts,
         LeaseUseIndividualTaxCodes, UseIndividualTaxCodes, TaxCodeID, TaxExemptCodeID, Taxable, BranchID, DivisionID, BalanceSheetGroupID,
-        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID)
+        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID, BillingContractID)
     SELECT
         @vi_InvoiceID, 0, ContractDetailID, ContractID, ExtendedTypeID, PONumber, BaseFromDate, BaseToDate, BaseCyclesBilled, BaseBillingTypeID,
         SumIndividualBaseRates, BaseAmount, MGBaseAmount, DiscAmount, OverageFromDate, OverageToDate, OverageCyclesBilled, Copies, ExpCopies,
@@ -26,7 +26,7 @@ BEGIN
         ContractAdjBaseTaxFlag, ContractAdjOverageAmount, ContractAdjOverageGLID, ContractAdjOverageDeptID, ContractAdjOverageTaxFlagID,
         ContractAdjOverageTaxFlag, LeaseAmount, LeaseTaxFlagID, LeaseTaxFlag, LeaseGLID, LeaseDeptID, LeaseSumIndividualAmounts,
         LeaseUseIndividualTaxCodes, UseIndividualTaxCodes, TaxCodeID, TaxExemptCodeID, Taxable, BranchID, DivisionID, BalanceSheetGroupID,
-        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID
+        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID, BillingContractID
     FROM SCQBillingContracts WHERE BillingID = @vi_BillingID;
     INSERT INTO SCBillingEquipments (
         InvoiceID, ContractDetailID, EquipmentDetailID, EquipmentID, ItemID, Description, SCContractDetailInstance, ContractDetailTypeID,
@@ -86,11 +86,11 @@ BEGIN
         BillFrequencyID, Amount, Method, PercentMinimumAmount, PercentMaximumAmount, CreatorID, UpdatorID
     FROM SCQBillingEquipmentMiscCharges WHERE BillingID = @vi_BillingID;
     INSERT INTO SCBillingMeterGroups (
-        InvoiceID, ContractMeterGroupID, ContractDetailID, NonAdjustedOverageNextBillingDate, NonAdjustedOverageLastBillingDate,
+        InvoiceID, BillingMeterGroupID, ContractMeterGroupID, ContractDetailID, NonAdjustedOverageNextBillingDate, NonAdjustedOverageLastBillingDate,
         OverageBillingCycleID, OverageToDate, BillMeterGroupBaseAmount, ContractID)
     SELECT
-        @vi_InvoiceID, ContractMeterGroupID, ContractDetailID, NonAdjustedOverageNextBillingDate, NonAdjustedOverageLastBillingDate,
-        OverageBillingCycleID, OverageToDate, BillMeterGroupBaseAmount,
+        @vi_InvoiceID, BillingMeterGroupID, ContractMeterGroupID, ContractDetailID, NonAdjustedOverageNextBillingDate,
+        NonAdjustedOverageLastBillingDate, OverageBillingCycleID, OverageToDate, BillMeterGroupBaseAmount,
         (SELECT MIN(qc.ContractID) FROM SCQBillingContracts qc WHERE qc.BillingID = @vi_BillingID AND qc.ContractDetailID = SCQBillingMeterGroups.ContractDetailID)
     FROM SCQBillingMeterGroups WHERE BillingID = @vi_BillingID;
     INSERT INTO SCBillingMeterGroupOverageCycleCharges (
@@ -99,9 +99,9 @@ BEGIN
         @vi_InvoiceID, OverageFromDate, OverageToDate, CoveredCopies, NonAdjustedCoveredCopies, BillingMeterGroupID
     FROM SCQBillingMeterGroupOverageCycleCharges WHERE BillingID = @vi_BillingID;
     INSERT INTO SCBillingMeters (
-        BeginMeterReadingID, EndMeterReadingID, SCContractDetailID, MeterID, BillingMeterGroupID)
+        BillingMeterID, BeginMeterReadingID, EndMeterReadingID, SCContractDetailID, MeterID, BillingMeterGroupID)
     SELECT
-        BeginMeterReadingID, EndMeterReadingID, SCContractDetailID, MeterID, BillingMeterGroupID
+        BillingMeterID, BeginMeterReadingID, EndMeterReadingID, SCContractDetailID, MeterID, BillingMeterGroupID
     FROM SCQBillingMeters WHERE BillingID = @vi_BillingID;
     INSERT INTO SCBillingMeterBaseCycleCharges (
         DistBaseAmount, BillingMeterGroupID, Accrual, BaseFromDate, BaseToDate, DistBilledCoveredCopies, BillingMeterID)

@@ -42,20 +42,52 @@ BEGIN
         Taxable, TaxExemptCodeID, GLID, 'S/C', 'Service', ReportBillGroupNumber, ChargeMethodID, ChargeAccountInfo, BranchID, ARBranchID,
         ISNULL(Consolidate, 0), SendContactID, SendMethodID, 0, @vs_UserID, @vs_UserID
     FROM SCReportBillGroups WHERE ReportBillGroupID = @vi_ReportBillGroupID;
-    -- one invoice line per service report
+    -- the reports' labor, material, travel, mileage and misc. charges become the invoice lines, each crediting its own account
     SET @Detail = 0;
     SET @ReportID = (SELECT MIN(ReportID) FROM SCReports WHERE ReportBillGroupID = @vi_ReportBillGroupID);
     WHILE @ReportID IS NOT NULL
     BEGIN
-        SET @Detail = @Detail + 1;
-        INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, Amount, BranchID, TaxCodeID, Taxable, TaxExemptCodeID, CreatorID,
-        UpdatorID)
-        SELECT @ri_InvoiceID, @Detail, ISNULL(r.ReportNumber, '') + ' ' + ISNULL(r.Description, ''), g.GLID,
-            @Sign * (ISNULL(r.LaborAmount, 0) + ISNULL(r.MaterialAmount, 0) + ISNULL(r.TravelAmount, 0) + ISNULL(r.MileageAmount,
-        0) + ISNULL(r.MiscAmount, 0)),
-            g.BranchID, r.TaxCodeID, r.Taxable, r.TaxExemptCodeID, @vs_UserID, @vs_UserID
+        INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, TaxFlagID,
+            TaxFlag, TaxCodeID, Taxable, TaxExemptCodeID, CreatorID, UpdatorID)
+        SELECT @ri_InvoiceID, @Detail + (SELECT COUNT(*) FROM SCReportLabors l2 WHERE l2.ReportID = l.ReportID AND l2.ReportLaborID <= l.ReportLaborID),
+            ISNULL(r.ReportNumber, '') + ' Labor', l.GLID, l.DeptID, g.BranchID, r.DivisionID, r.BalanceSheetGroupID, @Sign * ISNULL(l.Amount, 0),
+            l.TaxFlagID, l.TaxFlag, r.TaxCodeID, r.Taxable, r.TaxExemptCodeID, @vs_UserID, @vs_UserID
+        FROM SCReportLabors l INNER JOIN SCReports r ON r.ReportID = l.ReportID
+            INNER JOIN SCReportBillGroups g ON g.ReportBillGroupID = r.ReportBillGroupID
+        WHERE l.ReportID = @ReportID AND ISNULL(l.Amount, 0) <> 0;
+        SET @Detail = ISNULL((SELECT MAX(DetailID) FROM ARInvoiceDetails WHERE InvoiceID = @ri_InvoiceID), 0);
+        INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, TaxFlagID,
+            TaxFlag, TaxCodeID, Taxable, TaxExemptCodeID, CreatorID, UpdatorID)
+        SELECT @ri_InvoiceID, @Detail + (SELECT COUNT(*) FROM SCReportMaterials m2 WHERE m2.ReportID = m.ReportID AND m2.DetailID <= m.DetailID),
+            m.Description, m.GLID, m.DeptID, ISNULL(m.BranchID, g.BranchID), ISNULL(m.DivisionID, r.DivisionID),
+            ISNULL(m.BalanceSheetGroupID, r.BalanceSheetGroupID), @Sign * ISNULL(m.Amount, 0), m.TaxFlagID, m.TaxFlag, r.TaxCodeID, r.Taxable,
+            r.TaxExemptCodeID, @vs_UserID, @vs_UserID
+        FROM SCReportMaterials m INNER JOIN SCReports r ON r.ReportID = m.ReportID
+            INNER JOIN SCReportBillGroups g ON g.ReportBillGroupID = r.ReportBillGroupID
+        WHERE m.ReportID = @ReportID AND ISNULL(m.Amount, 0) <> 0;
+        SET @Detail = ISNULL((SELECT MAX(DetailID) FROM ARInvoiceDetails WHERE InvoiceID = @ri_InvoiceID), 0);
+        INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, TaxFlagID,
+            TaxFlag, TaxCodeID, Taxable, TaxExemptCodeID, CreatorID, UpdatorID)
+        SELECT @ri_InvoiceID, @Detail + 1, ISNULL(r.ReportNumber, '') + ' Travel', r.TravelGLID, r.TravelDeptID, g.BranchID, r.DivisionID,
+            r.BalanceSheetGroupID, @Sign * r.TravelAmount, r.TravelTaxFlagID, r.TravelTaxFlag, r.TaxCodeID, r.Taxable, r.TaxExemptCodeID, @vs_UserID,
+            @vs_UserID
         FROM SCReports r INNER JOIN SCReportBillGroups g ON g.ReportBillGroupID = r.ReportBillGroupID
-        WHERE r.ReportID = @ReportID;
+        WHERE r.ReportID = @ReportID AND ISNULL(r.TravelAmount, 0) <> 0;
+        INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, TaxFlagID,
+            TaxFlag, TaxCodeID, Taxable, TaxExemptCodeID, CreatorID, UpdatorID)
+        SELECT @ri_InvoiceID, @Detail + 2, ISNULL(r.ReportNumber, '') + ' Mileage', r.MileageGLID, r.MileageDeptID, g.BranchID, r.DivisionID,
+            r.BalanceSheetGroupID, @Sign * r.MileageAmount, r.TravelTaxFlagID, r.TravelTaxFlag, r.TaxCodeID, r.Taxable, r.TaxExemptCodeID, @vs_UserID,
+            @vs_UserID
+        FROM SCReports r INNER JOIN SCReportBillGroups g ON g.ReportBillGroupID = r.ReportBillGroupID
+        WHERE r.ReportID = @ReportID AND ISNULL(r.MileageAmount, 0) <> 0;
+        INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, TaxFlagID,
+            TaxFlag, TaxCodeID, Taxable, TaxExemptCodeID, CreatorID, UpdatorID)
+        SELECT @ri_InvoiceID, @Detail + 3, ISNULL(r.MiscDescription, ISNULL(r.ReportNumber, '') + ' Misc.'), r.MiscGLID, r.MiscDeptID, g.BranchID,
+            r.DivisionID, r.BalanceSheetGroupID, @Sign * r.MiscAmount, r.MiscTaxFlagID, r.MiscTaxFlag, r.TaxCodeID, r.Taxable, r.TaxExemptCodeID,
+            @vs_UserID, @vs_UserID
+        FROM SCReports r INNER JOIN SCReportBillGroups g ON g.ReportBillGroupID = r.ReportBillGroupID
+        WHERE r.ReportID = @ReportID AND ISNULL(r.MiscAmount, 0) <> 0;
+        SET @Detail = ISNULL((SELECT MAX(DetailID) FROM ARInvoiceDetails WHERE InvoiceID = @ri_InvoiceID), 0);
         SET @ReportID = (SELECT MIN(ReportID) FROM SCReports WHERE ReportBillGroupID = @vi_ReportBillGroupID AND ReportID > @ReportID);
     END
     -- the materials used leave their bins (and come back on a void)
