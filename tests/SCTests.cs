@@ -310,5 +310,23 @@ namespace DG.EA.Tests {
             Assert.Equal(revenue - 160, Balance(Account("4200", 16)));
             Assert.Equal("I", CallStatus(call.ID));
         }
+
+        [Fact]
+        public void WorkOrderSavesItsCallsAndACallMovesToAnotherWorkOrder() {
+            int cust = NewCustomer("C49"), eq = NewEquipment("E49", cust, NewItem("I49")), tech = NewTechnician("T49");
+            CoSCWorkOrder wo = NewCall("SC49", eq, cust, tech);
+            var second = wo.Calls.Create(eq, cust);
+            second.CallNumber = "SC49B"; second.TechnicianID = tech; second.CallTypeID = wo.Calls[0].CallTypeID; second.Description = "Toner";
+            wo.Calls.Add(second);
+            wo.Remarks = "Two visits";
+            wo.Save();
+            CoSCWorkOrder loaded = SC.WorkOrders.Item(wo.ID);
+            Assert.Equal(("WSC49", "Two visits", 2), (loaded.WorkOrderNumber, loaded.Remarks, loaded.Calls.Count));
+
+            CoSCWorkOrder other = NewCall("SC49C", eq, cust, tech);
+            SC.ChangeWorkOrderID(second.ID, other.ID);
+            Assert.Equal(other.ID, Connection.GetSingleDBValueInt("WorkOrderID", "SCCalls", "CallID = " + second.ID));
+            Assert.Equal(1, SC.WorkOrders.Item(wo.ID).Calls.Count);
+        }
     }
 }

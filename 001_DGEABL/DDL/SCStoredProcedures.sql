@@ -355,14 +355,50 @@ CREATE PROCEDURE SC_GetCallInfo @v_iIndex int, @v_iWorkOrderID int = NULL, @v_iC
     @v_iEquipmentID int = NULL, @v_iItemID int = NULL, @v_iLocationID int = NULL
 AS
 BEGIN
-    -- 1: the open calls of a work order, 2: the history of a piece of equipment (or item at a location), 3: the open calls of a customer
-    SELECT c.* FROM SCCalls c
-    WHERE (@v_iIndex = 1 AND c.WorkOrderID = @v_iWorkOrderID AND c.Status NOT IN ('X', 'CMP'))
-        OR (@v_iIndex = 2 AND ((ISNULL(@v_iEquipmentID, 0) > 0 AND c.EquipmentID = @v_iEquipmentID)
-            OR (ISNULL(@v_iEquipmentID, 0) <= 0 AND c.ItemID = @v_iItemID AND c.LocationID = @v_iLocationID)))
-        OR (@v_iIndex = 3 AND c.CustomerID = @v_iCustomerID AND c.Status NOT IN ('X', 'CMP'))
-        OR (@v_iIndex NOT IN (1, 2, 3) AND c.CallID IN (SELECT r.CallID FROM SCReports r WHERE r.ReportBillGroupID = @v_iBillGroupID))
-    ORDER BY c.Date DESC, c.CallID DESC;
+    -- 2: what a new call takes from its equipment (or item at a location) and the location; 3: what it takes from its customer;
+    -- 0 and 5: the calls of a work order; 1: its calls still to dispatch; 4: the calls billed in a report bill group
+    IF @v_iIndex IN (2, 3)
+    BEGIN
+        SELECT ISNULL(e.BillToID, ISNULL(l.BillToID, l.CustomerID)) AS BillToID, e.BillCodeID, '' AS PONumber, ISNULL(e.BranchID, l.BranchID) AS BranchID,
+            l.CustomerID AS LocationID, l.CustomerName AS LocationName, l.CustomerNumber AS LocationNumber, l.Attn AS AddressAttn,
+            ISNULL(e.Address, l.Address) AS AddressStreet, ISNULL(e.City, l.City) AS AddressCity, ISNULL(e.State, l.State) AS AddressState,
+            ISNULL(e.Zip, l.Zip) AS AddressZip, ISNULL(e.Country, l.Country) AS AddressCountry, e.Address AS CurrentEquipAddressStreet,
+            e.City AS CurrentEquipAddressCity, e.State AS CurrentEquipAddressState, e.Zip AS CurrentEquipAddressZip, e.Country AS CurrentEquipAddressCountry,
+            l.TimeZoneCodeID AS LocationTimeZoneCodeID, l.TaxCodeID AS LocationTaxCodeID, l.TaxExemptCodeID AS LocationTaxExemptCodeID,
+            ISNULL(l.Taxable, 0) AS LocationTaxable, e.BillCodeID AS EquipBillCodeID, e.BranchID AS EquipBranchID, l.TimeZoneCodeID AS EquipTimeZoneCodeID,
+            e.OnSiteWarehouseID AS EquipOnSiteWarehouseID, e.TechnicianID, ISNULL(e.ModelID, i.ModelID) AS ModelID, ma.Make AS EquipMake,
+            mo.Model AS EquipModel, lc.Date AS LastCallDate, ISNULL(lct.CallType, '') AS LastCallType, i.Item, e.SerialNumber AS EquipSerialNumber,
+            e.EquipmentNumber AS EquipNumber, i.Description AS EquipItemDescription, e.Remarks AS EquipRemarks, e.Location AS EquipLocation,
+            e.EquipmentContactID AS EquipContactID, e.Contact AS EquipContact, ISNULL(e.ContactPhone, l.Phone1) AS EquipContactPhone,
+            e.ContactFax AS EquipContactFax, NULL AS EquipContactEmail, rg.ReadingDate AS EquipLastReadingMeterDate, r.Display AS EquipLastReadingMeter,
+            NULL AS EquipLastServiceMeterDate, NULL AS EquipLastServiceMeter, e.WarrantyDate AS EquipWarrantyDate, NULL AS EquipWarrantyMeter,
+            e.PMDateDue AS EquipPMDateDue, NULL AS EquipPMMeterDue, ISNULL(e.RequireMeteronServiceCalls, 0) AS EquipRequireMeterReading,
+            e.OfficeOpen AS EquipOfficeOpen, e.OfficeClose AS EquipOfficeClose
+        FROM ARCustomers l
+            LEFT JOIN SCEquipments e ON @v_iIndex = 2 AND e.EquipmentID = @v_iEquipmentID
+            LEFT JOIN ICItems i ON i.ItemID = ISNULL(e.ItemID, @v_iItemID)
+            LEFT JOIN ICModels mo ON mo.ModelID = ISNULL(e.ModelID, i.ModelID)
+            LEFT JOIN ICMakes ma ON ma.MakeID = mo.MakeID
+            LEFT JOIN MTMeterReadings r ON r.MeterReadingID = e.MostRecentDefaultMeterReadingID
+            LEFT JOIN MTMeterReadingGroups rg ON rg.MeterReadingGroupID = r.MeterReadingGroupID
+            LEFT JOIN SCCalls lc ON lc.CallID = (SELECT MAX(c.CallID) FROM SCCalls c WHERE (@v_iIndex = 2 AND c.EquipmentID = @v_iEquipmentID)
+                OR (@v_iIndex = 3 AND c.CustomerID = @v_iCustomerID))
+            LEFT JOIN SCCallTypes lct ON lct.CallTypeID = lc.CallTypeID
+        WHERE l.CustomerID = CASE WHEN @v_iIndex = 3 THEN @v_iCustomerID
+            ELSE ISNULL((SELECT ISNULL(x.LocationID, x.CustomerID) FROM SCEquipments x WHERE x.EquipmentID = @v_iEquipmentID), @v_iLocationID) END;
+        RETURN;
+    END
+    SELECT c.*, l.CustomerName AS LocationName, l.CustomerNumber AS LocationNumber, u.UserName, e.EquipmentContactID AS EquipContactID,
+        ISNULL(e.ModelID, i.ModelID) AS ModelID
+    FROM SCCalls c
+        LEFT JOIN ARCustomers l ON l.CustomerID = ISNULL(c.LocationID, c.CustomerID)
+        LEFT JOIN CoUsers u ON u.UserID = c.CreatorID
+        LEFT JOIN SCEquipments e ON e.EquipmentID = c.EquipmentID
+        LEFT JOIN ICItems i ON i.ItemID = ISNULL(e.ItemID, c.ItemID)
+    WHERE (@v_iIndex IN (0, 5) AND c.WorkOrderID = @v_iWorkOrderID)
+        OR (@v_iIndex = 1 AND c.WorkOrderID = @v_iWorkOrderID AND c.Status IN ('P', 'S', 'H', 'D'))
+        OR (@v_iIndex = 4 AND c.CallID IN (SELECT r.CallID FROM SCReports r WHERE r.ReportBillGroupID = @v_iBillGroupID))
+    ORDER BY c.CallID;
 END
 GO
 CREATE PROCEDURE SC_GetCallReportInfo @vi_CallID int, @vi_ReportBillGroupID int = 0
