@@ -107,6 +107,7 @@ namespace DG.EA.Tests {
             int eq = NewMeteredEquipment("E43", out _);
             Read(eq, new DateTime(2024, 1, 1), 1000);
             Read(eq, new DateTime(2024, 2, 1), 1600);
+            Assert.Equal(2, Connection.GetSingleDBValueInt("COUNT(*)", "SCEquipmentHistory", "EquipmentID = " + eq));
             var service = new MeterReadingService(eq);
             Assert.Equal(600, service.GetUsage(new DateTime(2024, 1, 1), new DateTime(2024, 2, 1)));
             Assert.Equal(2600, service.GetMeterReadingForDate(new DateTime(2024, 2, 11)));

@@ -255,7 +255,7 @@ CREATE PROCEDURE SC_EquipmentHistory_InsertEz @vi_EquipmentID int, @vd_Date date
     @vi_Period int = NULL
 AS
 BEGIN
-    INSERT INTO SCEquipmentHistory (EquipmentID, Date, Description, Remarks, EntryTypeID, TransactionTypeID, Reference, ReferenceID, Period, Manual,
+    INSERT INTO SCEquipmentHistory (EquipmentID, Date, HistoryDescription, Remarks, EntryTypeID, TransactionTypeID, Reference, ReferenceID, Period, Manual,
         CreatorID, CreateDate)
     VALUES (@vi_EquipmentID, ISNULL(@vd_Date, GETDATE()), @vs_Description, @vs_Remarks, NULLIF(@vi_EntryTypeID, 0), @vi_TransTypeID, @vs_TransRef,
         @vi_TransID, @vi_Period, 0, @vs_UserID, GETDATE());

@@ -1671,7 +1671,8 @@ CREATE TABLE SCContractLeases (
     NoteFlag int NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    BaseBillingCycleID int NULL
+    BaseBillingCycleID int NULL,
+    DBFileHeaderID int NULL DEFAULT (1)
 );
 GO
 CREATE TABLE SCContractMeterGroupOverages (
@@ -2169,11 +2170,11 @@ CREATE TABLE SCEquipmentConditions (
 GO
 CREATE TABLE SCEquipmentHistory (
     ShTrackingValueGroupID int NULL,
-    SCEquipmentHistoryID int NULL,
+    SCEquipmentHistoryID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ConditionID int NULL,
     EquipmentID int NULL,
     Date datetime NULL,
-    Description varchar(255) NULL,
+    HistoryDescription varchar(255) NULL,
     Remarks varchar(max) NULL,
     EntryTypeID int NULL,
     TransactionTypeID int NULL,
@@ -2182,7 +2183,11 @@ CREATE TABLE SCEquipmentHistory (
     Period int NULL DEFAULT (0),
     Manual bit NULL DEFAULT (0),
     CreatorID varchar(255) NULL,
-    CreateDate datetime NULL DEFAULT (GETDATE())
+    CreateDate datetime NULL DEFAULT (GETDATE()),
+    StatusID int NULL,
+    SubReference varchar(255) NULL,
+    UpdatorID varchar(255) NULL,
+    LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
 CREATE TABLE SCEquipmentMessages (

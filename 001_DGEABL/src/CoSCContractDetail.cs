@@ -3040,7 +3040,7 @@ WHERE cd.ParentContractDetailID IS NOT NULL ");
                         // link is updated for the saved detail.
                         oTG = new CoTG();
 
-                        oTG.UpdateTrackingConfigLink(IDNull, ContractDetailID, 516);
+                        oTG.UpdateTrackingConfigLink(IDNull, ContractDetailID, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL);
                         oTG = null;
 
                     }
