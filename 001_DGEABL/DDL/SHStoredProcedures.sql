@@ -472,7 +472,7 @@ CREATE PROCEDURE SH_CreateEquipmentHistoryEntry
 	@CreatorID varchar(8)
 AS
 BEGIN
-	INSERT INTO SCEquipmentHistory (EquipmentID, StatusID, ConditionID, ShTrackingValueGroupID, Manual, Remarks, Description, Date, Period, ReferenceID, Reference, SubReference, TransactionTypeID, CreatorID, UpdatorID)
+	INSERT INTO SCEquipmentHistory (EquipmentID, StatusID, ConditionID, ShTrackingValueGroupID, Manual, Remarks, HistoryDescription, Date, Period, ReferenceID, Reference, SubReference, TransactionTypeID, CreatorID, UpdatorID)
 	VALUES (@EquipmentID, @StatusID, @ConditionID, @ShTrackingValueGroupID, @Manual, @Remarks, @Description, @Date, @Period, @ReferenceID, @Reference, @SubReference, @TransactionTypeID, @CreatorID, @CreatorID);
 	SET @SCEquipmentHistoryID = SCOPE_IDENTITY();
 END;
