@@ -115,6 +115,7 @@ namespace DG.EA.Tests {
         public void ReceiptAppliesToInvoiceAndVoidReopensIt() {
             CoARCustomer c = NewCustomer("ARC300", 0);
             int inv = NewInvoice(c, "I", 200).Save();
+            double[] gl = GLBalances();
             int id = AR.PostReceipt(NewReceipt(c, 250, inv));
 
             Assert.Equal(0, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + inv));
@@ -126,7 +127,11 @@ namespace DG.EA.Tests {
             Assert.False(Connection.GetSingleDBValueIsNull("VoidID", "ARReceipts", "ReceiptID = " + id));
             Assert.Equal((currency)0, Connection.GetSingleDBValueNZCurrency("Unapplied", "ARCustomers", "CustomerID = " + c.CustomerID));
             Assert.Equal((currency)200, Connection.GetSingleDBValueNZCurrency("Invoices", "ARCustomers", "CustomerID = " + c.CustomerID));
+            Assert.Equal(gl, GLBalances());
         }
+
+        // Cash, receivables and unapplied receipts.
+        static double[] GLBalances() => System.Array.ConvertAll(new[] { Account("1000", 1), Account("1200", 2), Account("2100", 9) }, id => Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + id));
 
         [Fact]
         public void FinanceChargesCalculateAndPostAnInvoice() {
@@ -191,8 +196,9 @@ namespace DG.EA.Tests {
         [Fact]
         public void UnappliedReceiptAppliesLaterToAnInvoice() {
             CoARCustomer c = NewCustomer("ARC310", 0);
-            int receipt = AR.PostReceipt(NewReceipt(c, 100));
             int inv = NewInvoice(c, "I", 70).Save();
+            double[] gl = GLBalances();
+            int receipt = AR.PostReceipt(NewReceipt(c, 100));
 
             CoARReceipt ad = NewReceipt(c, 0, inv);
             ad.ReceiptType = "AD";
@@ -200,7 +206,8 @@ namespace DG.EA.Tests {
             ad.AppliedReceivablePayableID = Connection.GetSingleDBValueInt("ReceivablePayableID", "ARReceipts", "ReceiptID = " + receipt);
             CoShDepositDetail master = ad.CreateDepositDetail();
             master.SetFromARReceipt("AD", receipt, 70, ad.TransDate);
-            master.ReceivablePayableApplication.DistributeAmountToDistributions(null);
+            master.ReceivablePayableApplication.Amount = 0;
+            master.ReceivablePayableApplication.DistributeAmountToMasterUnappliedDistribution(70, ad.BranchID, ad.DivisionID, ad.UnappliedGLID, true);
             ad.Details.Add(master);
             AR.PostReceipt(ad);
 
@@ -208,6 +215,13 @@ namespace DG.EA.Tests {
             Assert.Equal(30, Connection.GetSingleDBValueDouble("OpenAmount", "ARReceipts", "ReceiptID = " + receipt));
             Assert.Equal((currency)30, Connection.GetSingleDBValueNZCurrency("Unapplied", "ARCustomers", "CustomerID = " + c.CustomerID));
             Assert.Equal(-30, Connection.GetSingleDBValueDouble("SUM(Amount)", "GLJournalDetails", "GLID = " + Account("2100", 9) + " AND CustomerID = " + c.CustomerID));
+
+            // Voiding the receipt also voids the deposit applied from it: the invoice reopens and the books are back.
+            AR.VoidReceipt(receipt, 0, System.DateTime.Today);
+            Assert.Equal(70, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + inv));
+            Assert.Equal((currency)0, Connection.GetSingleDBValueNZCurrency("Unapplied", "ARCustomers", "CustomerID = " + c.CustomerID));
+            Assert.Equal((currency)70, Connection.GetSingleDBValueNZCurrency("Invoices", "ARCustomers", "CustomerID = " + c.CustomerID));
+            Assert.Equal(gl, GLBalances());
         }
 
         [Fact]
