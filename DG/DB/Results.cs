@@ -6,9 +6,10 @@ using DG.DB.Utils;
 namespace DG.DB {
     /// <summary>
     /// The rows that a query returned, read in full when it ran, one result set after the other.
-    /// The FieldValue* readers need the column, and a value except for text (NULL gives "") and
-    /// IDs (NULL gives IDNull). The NZ readers give 0, "", false, DateNull or IDNull for a NULL or
-    /// for a column that is not in the result.
+    /// The FieldValue* readers need the column, and a value except for text (NULL gives ""),
+    /// dates (NULL gives DateNull, which the callers test with IsDateNull) and IDs (NULL gives
+    /// IDNull). The NZ readers give 0, "", false, DateNull or IDNull for a NULL or for a column
+    /// that is not in the result.
     /// </summary>
     public class Results : IDisposable {
         /// <summary>The result sets, one table each.</summary>
@@ -92,6 +93,6 @@ namespace DG.DB {
         internal static int ToForceInt(object v) => Convert.ToInt32(Math.Truncate(Convert.ToDecimal(v, CultureInfo.InvariantCulture)));
         internal static currency ToCurrency(object v) => new currency(Convert.ToDecimal(v, CultureInfo.InvariantCulture));
         internal static DateTime ToDateTime(object v) =>
-            v is string s ? DateTime.Parse(s, CultureInfo.InvariantCulture) : Convert.ToDateTime(v, CultureInfo.InvariantCulture);
+            v is DBNull ? Basic.DateNull : v is string s ? DateTime.Parse(s, CultureInfo.InvariantCulture) : Convert.ToDateTime(v, CultureInfo.InvariantCulture);
     }
 }
