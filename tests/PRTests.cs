@@ -38,7 +38,7 @@ namespace DG.EA.Tests {
 
             PR.ClockIn(id, 0, 1);
             int open = Connection.GetSingleDBValueInt("SELECT TimeCardID FROM PREmployees WHERE EmployeeID = " + id);
-            Assert.Equal(1, Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM PRTimeCards WHERE TimeOut IS NULL AND TimeCardID = " + open));
+            Assert.True(DG.DB.Utils.Basic.IsDateNull(PR.LoadTimeCard(open).TimeOut));
             PR.ClockOut(id, 0);
             Assert.Equal(DateTime.Today, PR.LoadTimeCard(open).TimeOut.Date);
             Assert.Equal(0, Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM PREmployees WHERE TimeCardID IS NOT NULL AND EmployeeID = " + id));
