@@ -42,7 +42,8 @@ namespace SqlServerStandIn
 
         static SqliteConnection OpenFile(string path)
         {
-            var c = new SqliteConnection("Data Source=" + path + ";Version=3");
+            // The provider sets the journal mode at open (DELETE by default), which waits for every other connection: keep WAL.
+            var c = new SqliteConnection("Data Source=" + path + ";Version=3;Journal Mode=WAL");
             c.Open();
             using (var cmd = c.CreateCommand())
             {
