@@ -83,7 +83,10 @@ namespace DG.DB {
         /// <summary>A new connection to the same server and database, for look-ups beside this one.</summary>
         internal ConnectionClass NewInstance() {
             var c = new ConnectionClass();
-            if (IsOpen()) c.Open(_sConnectionString);
+            if (IsOpen()) {
+                c.Open(_sConnectionString);
+                if (c.Database != Database) c.ChangeDatabase(Database);
+            }
             return c;
         }
 
