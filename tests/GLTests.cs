@@ -35,6 +35,22 @@ namespace DG.EA.Tests {
         static double Balance(int id) => (double)CoGLAccounts.GetFromID(id).Balance;
 
         [Fact]
+        public void LookUpConnectionReadsTheCompanyBesideTheLogin() {
+            int id = NewAccount("1015-T", 1);
+            bool started = false;
+            Connection.BeginTrans("LookUp", ref started);
+            ConnectionClass lookUp = CoConnection.Instance.CreateLookUpConnection();
+            try {
+                var cmd = lookUp.DbConnection.CreateCommand();
+                cmd.CommandText = "SELECT AccountNumber FROM GLAccounts WHERE AccountID = " + id;
+                Assert.Equal("1015-T", cmd.ExecuteScalar());
+            } finally {
+                lookUp.CloseConnection();
+                Connection.RollbackTrans("LookUp", started);
+            }
+        }
+
+        [Fact]
         public void ChartOfAccounts() {
             int id = NewAccount("1010-T", 1);
             Assert.Equal(id, CoGLAccounts.GetIDForNumber("1010-T"));
