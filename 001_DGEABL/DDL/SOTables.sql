@@ -905,4 +905,6 @@ GO
 INSERT INTO SODetailStatuses (DetailStatusID, DetailStatus) VALUES (1, 'Active');
 INSERT INTO SODetailStatuses (DetailStatusID, DetailStatus) VALUES (2, 'Closed');
 INSERT INTO SODetailStatuses (DetailStatusID, DetailStatus) VALUES (3, 'Canceled');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (64, 'RMA Shipment', 'S/O');
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType, Module) VALUES (65, 'RMA Shipment Void', 'S/O');
 GO
