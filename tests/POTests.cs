@@ -15,6 +15,10 @@ namespace DG.EA.Tests {
 
         public static void Make() {
             if (_made) return;
+            // The sales currency and shipment stores lie beside the program and are keyed by order and
+            // shipment number: a new company starts without them.
+            foreach (string store in new[] { "SalesOrderCurrencyStore.json", "ShipmentStore.json" })
+                System.IO.File.Delete(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(DG.Environment.Common.ExecutingAppPath), store));
             CoConnectionInstance co = CoConnection.Instance;
             InventoryGLID = Account("14950", "PO/SO inventory", 3);
             int adj = Account("59950", "PO/SO inventory adjustments", 19);

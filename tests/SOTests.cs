@@ -139,5 +139,40 @@ namespace DG.EA.Tests {
             Assert.NotEqual(f.FulfillID, fix.FulfillID);
             Assert.Equal(2, Connection.GetSingleDBValueDouble("Shipped", "SOOrderDetails", "SOID = " + so.SOID));
         }
+    
+        [Fact]
+        public void ReturnAuthorizationTakesTheItemBackOnCredit() {
+            POTests.Stock(1);
+            double onHand = Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            CoSOOrder rma = NewOrder(-1, SO.CreateRMAOrder());
+            rma.Save();
+            Assert.Equal(2, SO.GetSOBaseTypeID(rma.SOID));
+            Assert.True(SO.RMAOrders[rma.SOID].Details[0].IsRMAReturn);
+            CoSOFulfill f = Fulfill(rma.SOID);
+            Assert.Equal(-20, Connection.GetSingleDBValueDouble("Total", "ARInvoices", "InvoiceID = " + f.InvoiceID));
+            Assert.Equal(onHand + 1, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
+        }
+    
+        [Fact]
+        public void ForeignCurrencyOrderKeepsItsPricesAndShipsItsFreight() {
+            POTests.Stock(1);
+            CoSOOrder so = NewOrder(1);
+            so.Currency = new privilix.mivonex.common.Currency("EUR"); so.ConversionRate = 2m; so.Freight = 8;
+            so.Save();
+            Assert.Equal(10, Connection.GetSingleDBValueDouble("Price", "SOOrderDetails", "SOID = " + so.SOID));
+            CoSOOrder loaded = SO.SalesOrders[so.SOID];
+            Assert.Equal("EUR", loaded.Currency.IsoCurrencyCode);
+            Assert.Equal(20, (double)loaded.Details[0].Price);
+            Assert.Equal(8, (double)loaded.UnShippedFreight);
+
+            CoSOShip ship = SO.CreateShipment;
+            ship.CreateFromSalesOrder(so.SOID, false);
+            ship.Freight = 8;
+            ship.Save();
+            var shipped = SO.CreateShipment;
+            shipped.Load(ship.ShipmentID);
+            Assert.Equal("EUR", shipped.TransactionCurrency.IsoCurrencyCode);
+            Assert.Equal(0, (double)SO.SalesOrders[so.SOID].UnShippedFreight);
+        }
     }
 }
