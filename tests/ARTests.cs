@@ -15,7 +15,7 @@ namespace DG.EA.Tests {
             c.CustomerNumber = number;
             c.CustomerName = "Customer " + number;
             c.CreditLimit = creditLimit;
-            c.BranchID = Main("GLBranches", "BranchID", "MainBranch");
+            c.BranchID = MainID("GLBranches", "BranchID", "MainBranch");
             c.Active = true;
             AR.UpdateCustomer(c.CustomerID, c);
             return c;
@@ -32,7 +32,7 @@ namespace DG.EA.Tests {
             return CoConnection.Instance.GL.InsertAccount(a);
         }
 
-        static int Main(string table, string key, string flag) =>
+        static int MainID(string table, string key, string flag) =>
             Connection.GetSingleDBValueInt(key, table, flag + " = 1");
 
         static CoARInvoice NewInvoice(CoARCustomer c, string type, currency amount) {
@@ -47,14 +47,14 @@ namespace DG.EA.Tests {
             inv.DatePeriod = CoConnection.Instance.GL.MakeDatePeriod(AR.GetPostPeriod(), inv.TransDate);
             inv.Period = inv.DatePeriod;
             inv.GLID = Account("1200", 2);
-            inv.BranchID = inv.ARBranchID = Main("GLBranches", "BranchID", "MainBranch");
+            inv.BranchID = inv.ARBranchID = MainID("GLBranches", "BranchID", "MainBranch");
             CoARInvoiceDetail d = inv.CreateInvoiceDetail();
             d.Description = "Services";
             d.GLID = Account("4000", 16);
             d.Amount = amount;
             d.BranchID = inv.BranchID;
-            d.DivisionID = Main("GLDivisions", "DivisionID", "IsMainDivision");
-            d.BalanceSheetGroupID = Main("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
+            d.DivisionID = MainID("GLDivisions", "DivisionID", "IsMainDivision");
+            d.BalanceSheetGroupID = MainID("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
             inv.Details.Add(d);
             inv.Total = inv.AdjTotal = inv.Due = amount;
             return inv;
@@ -97,9 +97,9 @@ namespace DG.EA.Tests {
             r.GLID = Account("1000", 1);
             r.UnappliedGLID = Account("2100", 9);
             r.Amount = amount;
-            r.BranchID = Main("GLBranches", "BranchID", "MainBranch");
-            r.DivisionID = Main("GLDivisions", "DivisionID", "IsMainDivision");
-            r.BalanceSheetGroupID = Main("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
+            r.BranchID = MainID("GLBranches", "BranchID", "MainBranch");
+            r.DivisionID = MainID("GLDivisions", "DivisionID", "IsMainDivision");
+            r.BalanceSheetGroupID = MainID("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
             currency remainder = amount;
             foreach (int id in invoiceIDs) {
                 CoShDepositDetail d = r.CreateDepositDetail();
@@ -134,7 +134,7 @@ namespace DG.EA.Tests {
             c.CustomerNumber = "ARC400";
             c.CustomerName = "Late payer";
             c.DoFinCharges = true;
-            c.BranchID = Main("GLBranches", "BranchID", "MainBranch");
+            c.BranchID = MainID("GLBranches", "BranchID", "MainBranch");
             AR.UpdateCustomer(c.CustomerID, c);
             CoARInvoice old = NewInvoice(c, "I", 1000);
             old.TransDate = old.DueDate = System.DateTime.Today.AddMonths(-3);
@@ -208,6 +208,132 @@ namespace DG.EA.Tests {
             Assert.Equal(30, Connection.GetSingleDBValueDouble("OpenAmount", "ARReceipts", "ReceiptID = " + receipt));
             Assert.Equal((currency)30, Connection.GetSingleDBValueNZCurrency("Unapplied", "ARCustomers", "CustomerID = " + c.CustomerID));
             Assert.Equal(-30, Connection.GetSingleDBValueDouble("SUM(Amount)", "GLJournalDetails", "GLID = " + Account("2100", 9) + " AND CustomerID = " + c.CustomerID));
+        }
+
+        [Fact]
+        public void PostReceiptRejectsBadTypesAndMisplacedAmounts() {
+            CoARCustomer c = NewCustomer("ARC320", 0);
+            CoARReceipt r = NewReceipt(c, 10);
+            r.ReceiptType = "X";
+            Assert.Throws<System.ApplicationException>(() => AR.PostReceipt(r));
+            r.ReceiptType = "AD";
+            r.AppliedID = 1;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AR.PostReceipt(r));
+            r.Amount = 0;
+            r.AppliedID = 0;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AR.PostReceipt(r));
+            r = NewReceipt(c, 10);
+            r.ReceiptType = "P";
+            r.Fee = 1;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AR.PostReceipt(r));
+            Assert.True(Connection.GetSingleDBValueIsNull("ReceiptID", "ARReceipts", "CustomerID = " + c.CustomerID));
+        }
+
+        [Fact]
+        public void ValidateInvoiceForPostingChecksTypeAndBillTo() {
+            CoARCustomer c = NewCustomer("ARC210", 0), other = NewCustomer("ARC211", 0);
+            int inv = NewInvoice(c, "I", 30).Save();
+            CoARInvoice cm = NewInvoice(other, "CM", -30);
+            cm.ApplyToID = inv;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => AR.ValidateInvoiceForPosting(cm));
+            cm.BillToID = c.CustomerID;
+            AR.ValidateInvoiceForPosting(cm);
+            cm.InvoiceType = "Z";
+            Assert.Throws<System.ApplicationException>(() => AR.ValidateInvoiceForPosting(cm));
+            Assert.Throws<System.ApplicationException>(() => AR.ValidateInvoiceForPosting(c));
+        }
+
+        [Fact]
+        public void BlankAliasStopsTheCustomerSaveAndCreditCheckRules() {
+            CoARCustomer c = AR.CreateCustomer();
+            c.CustomerNumber = "ARC110";
+            c.Aliases = new List<string> { "Good", " " };
+            Assert.Throws<DG.EA.BL.domain.exceptions.FailedPreConditionException>(() => AR.UpdateCustomer(c.CustomerID, c));
+            Assert.Equal(DG.DB.Utils.Basic.IDNull, CoARCustomer.GetIdForNumber("ARC110"));
+
+            CoARCustomer unlimited = NewCustomer("ARC111", -1);
+            Assert.True(AR.CreditCheck(unlimited.CustomerID, 1000000));
+            Assert.Throws<System.ApplicationException>(() => AR.CreditCheck(999999, 1));
+        }
+
+        [Fact]
+        public void FinanceChargesKeepToMinimumAndMaximumAndSkipCustomersWithout() {
+            var customers = new List<CoARCustomer>();
+            foreach (var (number, amount, charge) in new[] { ("ARC410", 50, true), ("ARC411", 500, false), ("ARC412", 5000, true) }) {
+                CoARCustomer c = NewCustomer(number, 0);
+                c.DoFinCharges = charge;
+                AR.UpdateCustomer(c.CustomerID, c);
+                CoARInvoice inv = NewInvoice(c, "I", amount);
+                inv.TransDate = inv.DueDate = System.DateTime.Today.AddMonths(-2);
+                inv.Save();
+                customers.Add(c);
+            }
+            CoARQFinCharge q = AR.QFinCharge;
+            q.AnnualRate = 0.12;
+            q.StartDate = System.DateTime.Today.AddMonths(-1).AddDays(1);
+            q.CutoffDate = System.DateTime.Today;
+            q.MinCharge = 2;
+            q.MaxCharge = 20;
+            q.UseAvgDailyBalanceMethod = false;
+            var range = new ProgressIndicatorUtils.StepBatch { StepStartRecordID = customers[0].CustomerID, StepEndRecordID = customers[2].CustomerID };
+            AR.CalcFinCharges(q, new List<ProgressIndicatorUtils.StepBatch> { range }, null);
+            q.RefreshDetails();
+            Assert.Equal(2, q.Details.Count);
+            Assert.Equal((currency)2, q.Details[customers[0].CustomerID.ToString()].Amount);
+            Assert.Equal((currency)20, q.Details[customers[2].CustomerID.ToString()].Amount);
+        }
+
+        [Fact]
+        public void InvoiceTaxIsPostedAndReadBack() {
+            CoSh sh = CoConnection.Instance.SH;
+            CoShTaxAuthority a = sh.CreateTaxAuthority();
+            a.TaxAuthority = "ART-A";
+            a.Description = "AR state tax";
+            a.Rate = 0.05;
+            a.Active = true;
+            a.LiabilityGLID = Account("2300", 10);
+            a.Details.Add(new CoSHTaxAuthorityTaxFlag { TaxFlagID = 2 });
+            a.Save();
+            CoShTaxCode code = sh.CreateTaxCode();
+            code.TaxCode = "ART";
+            code.Description = "AR tax code";
+            code.Active = true;
+            code.Details.Add(a);
+
+            CoARCustomer c = NewCustomer("ARC220", 0);
+            CoARInvoice inv = NewInvoice(c, "I", 200);
+            inv.TaxCodeID = code.Save();
+            inv.Taxable = inv.Details[0].Taxable = true;
+            inv.Details[0].TaxFlag = 1;
+            inv.TaxDetails = sh.GetTaxDetailsForMultipleTaxCodes(inv.GetTaxCodeIDString());
+            Assert.Equal((currency)10, TaxEngine.CalcTax(inv));
+            int id = inv.Save();
+
+            Assert.Equal(210, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + id));
+            Assert.Equal(-10, Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + a.LiabilityGLID));
+            CoShTaxDetails taxes = AR.GetInvoiceTaxDetails(id);
+            Assert.Equal(1, taxes.Count);
+            Assert.Equal(a.LiabilityGLID, taxes[0].LiabilityGLID);
+        }
+
+        [Fact]
+        public void OnlyAnUnpaidInvoiceIsVoidedAndOnlyOnce() {
+            CoARCustomer c = NewCustomer("ARC230", 0);
+            int paid = NewInvoice(c, "I", 80).Save(), open = NewInvoice(c, "I", 30).Save();
+            AR.PostReceipt(NewReceipt(c, 80, paid));
+            string number = "", type = "", message = "";
+            int typeID = 0;
+            CoARInvoice inv = AR.CreateInvoice();
+            Assert.False(inv.IsVoidable(paid, false, ref number, ref type, ref typeID, ref message));
+            Assert.Contains("80", message);
+
+            message = "";
+            Assert.True(inv.IsVoidable(open, false, ref number, ref type, ref typeID, ref message));
+            inv.Load(open);
+            int voidID = inv.Void(0, System.DateTime.Today);
+            Assert.Equal(voidID, Connection.GetSingleDBValueInt("VoidID", "ARInvoices", "InvoiceID = " + open));
+            Assert.Equal((currency)0, Connection.GetSingleDBValueNZCurrency("Invoices", "ARCustomers", "CustomerID = " + c.CustomerID));
+            Assert.False(inv.IsVoidable(open, false, ref number, ref type, ref typeID, ref message));
         }
 
         [Fact]

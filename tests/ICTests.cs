@@ -1,6 +1,8 @@
 using System;
 using DG.DB;
 using DG.EA.BL;
+using DG.EA.BL.services;
+using DG.Utils;
 using Xunit;
 using Basic = DG.DB.Utils.Basic;
 
@@ -50,14 +52,16 @@ namespace DG.EA.Tests {
         }
 
         /// <summary>A receipt (R), issue (I) or cost adjustment (CA) journal of one line, saved and posted.</summary>
-        static int PostJournal(string type, int itemID, int warehouseID, int binID, double qty, double cost) {
+        static int PostJournal(string type, int itemID, int warehouseID, int binID, double qty, double cost, int physicalInventoryID = 0, string serial = "") {
             CoICJournal j = IC.CreateJournal();
             CoGLPeriod p = IC.GetPostPeriod();
             j.JournalNumber = "(Next)"; j.JournalType = type; j.TransDate = DateTime.Today; j.Description = "Journal " + type;
             j.DatePeriod = CoConnection.Instance.GL.MakeDatePeriod(p, j.TransDate);
             j.Period = CoConnection.Instance.GL.MakePostPeriod(p, j.DatePeriod);
             CoICJournalDetail d = j.CreateJournalDetail();
-            d.ItemID = itemID; d.Quantity = qty; d.Cost = cost; d.StockTypeID = 1;
+            d.ItemID = itemID; d.Quantity = qty; d.Cost = cost; d.StockTypeID = 1; d.PhysicalInventoryID = physicalInventoryID; d.SerialNumber = serial;
+            CoICInventoryCode code = IC.Items[itemID].InventoryCode;
+            if (code != null) { d.InventoryGLID = code.InventoryGLID; d.GLID = code.AdjGLID; }
             int wh = warehouseID;
             CoICDetailBin bin = IC.FindItemDefaultBin(type == "I" ? "ICI" : "ICR", itemID, ref wh);
             bin.BinID = binID; bin.Populate(); bin.Quantity = qty;
@@ -105,8 +109,11 @@ namespace DG.EA.Tests {
             w.ItemID = loaded.ItemID; w.WarrantyCodeID = code.WarrantyCodeID; w.StartDate = DateTime.Today; w.Active = true;
             w.Save();
             Assert.Equal("One year", IC.Items[loaded.ItemID].Warranties[0].WarrantyDescription);
+            IC.Items.Delete(loaded.ItemID);
+            Assert.Null(IC.Items[loaded.ItemID]);
+            Assert.Equal(0, Connection.GetSingleDBValueInt("COUNT(*)", "ICItemUnits", "ItemID = " + loaded.ItemID));
         }
-    
+
         [Fact]
         public void CodesInsertUpdateLoadAndDelete() {
             int gl = NewAccount(1);
@@ -170,7 +177,7 @@ namespace DG.EA.Tests {
             Assert.Equal(2, loadedRc.StockTypeID);
             Assert.True(IC.DeleteReturnCode(rcID));
         }
-    
+
         [Fact]
         public void WarehouseBinsDefaultsAndOnHand() {
             CoICWarehouse w = NewWarehouse(out int standard, out int defective);
@@ -192,6 +199,321 @@ namespace DG.EA.Tests {
             Assert.Equal(5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w.WarehouseID));
             Assert.Equal(5, IC.GetOnHandQuantitybyBin(item.ItemID, w.WarehouseID, special));
             Assert.Equal(0, IC.GetOnHandQuantitybyBin(item.ItemID, w.WarehouseID, standard));
+            CoICItem loaded = IC.Items[item.ItemID];
+            Assert.Equal(5, loaded.Warehouses[0].StandardQty);
+            loaded.Warehouses[0].StockMin = 2;
+            loaded.Save();
+            Assert.Equal(2, IC.Items[item.ItemID].Warehouses[0].StockMin);
+        }
+
+        static void Periods(out DateTime date, out int datePeriod, out int period) {
+            CoGLPeriod p = IC.GetPostPeriod();
+            date = DateTime.Today;
+            datePeriod = CoConnection.Instance.GL.MakeDatePeriod(p, date);
+            period = CoConnection.Instance.GL.MakePostPeriod(p, datePeriod);
+        }
+
+        static CoICItem NewStockItem(string prefix) {
+            int gl = NewAccount(1);
+            CoICInventoryCode inv = IC.CreateInventoryCode(); inv.InventoryCode = Uniq("V"); inv.InventoryGLID = gl; inv.AdjGLID = gl; inv.Active = true;
+            int invID = IC.InsertInventoryCode(inv);
+            return NewItem(prefix, NewUnit("EA"), NewCategory(), i => i.InventoryCodeID = invID);
+        }
+
+        static int SaveTransfer(CoICTransfer t) {
+            Periods(out DateTime date, out int datePeriod, out int period);
+            t.TransferNumber = "(Next)"; t.TransDate = date; t.DatePeriod = datePeriod; t.Period = period; t.TransferTypeID = 1;
+            return t.Save();
+        }
+
+        [Fact]
+        public void JournalsTransfersTransferOrdersAndRequests() {
+            CoICItem item = NewStockItem("T");
+            CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
+            int receipt = PostJournal("R", item.ItemID, w1.WarehouseID, bin1, 10, 3);
+            PostJournal("I", item.ItemID, w1.WarehouseID, bin1, -2, 0);
+            Assert.Equal(8, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
+            CoICJournal loadedJournal = IC.CreateJournal();
+            loadedJournal.Load(receipt);
+            Assert.Equal("R", loadedJournal.JournalType);
+            Assert.Equal(10, loadedJournal.Details[0].Quantity);
+            Assert.Equal(bin1, loadedJournal.Details[0].Bins[0].BinID);
+
+            CoICTransfer t = IC.CreateTransfer();
+            t.BranchID = w1.BranchID; t.Description = "Move";
+            CoICTransferDetail d = t.CreateTransferDetail();
+            d.ItemID = item.ItemID; d.Quantity = 3; d.WarehouseID = w2.WarehouseID; d.BinID = bin2; d.StockTypeID = 1; d.SourceStockTypeID = 1;
+            d.BranchID = w2.BranchID; d.DivisionID = CoConnection.Instance.GL.Divisions.MainDivisionID;
+            d.BalanceSheetGroupID = CoConnection.Instance.GL.BalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(d.BranchID, d.DivisionID, "ICTransfer");
+            int wh = w1.WarehouseID;
+            CoICDetailBin src = IC.FindItemDefaultBin("ICTS", item.ItemID, ref wh);
+            src.Quantity = 3; d.Bins.Add(src);
+            t.Details.Add(d);
+            int moveID = SaveTransfer(t);
+            Assert.Equal(5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
+            Assert.Equal(3, IC.GetOnHandQuantitybyBin(item.ItemID, w2.WarehouseID, bin2));
+            IC.CreateTransfer().Void(moveID);
+            Assert.Equal(8, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
+            Assert.NotEqual(0, Connection.GetSingleDBValueInt("VoidID", "ICTransfers", "TransferID = " + moveID));
+            SaveTransfer(t);
+
+            // a request from another program, filled through a transfer order and a transfer
+            Connection.Execute("INSERT INTO ICRequests (BranchID, Description) VALUES (" + w2.BranchID + ", 'Need stock')");
+            int reqID = Connection.GetSingleDBValueInt("MAX(RequestID)", "ICRequests", "1 = 1");
+            Connection.Execute("INSERT INTO ICRequestDetails (RequestID, DetailID, ItemID, Quantity, UM, WarehouseID, BinID) VALUES (" +
+                reqID + ", 1, " + item.ItemID + ", 4, 'EA', " + w2.WarehouseID + ", " + bin2 + ")");
+            CoICTransferOrder to = IC.CreateTransferOrder();
+            to.LoadFromRequest(reqID);
+            to.TONumber = "(Next)"; to.TransDate = DateTime.Today; to.SourceWarehouseID = w1.WarehouseID; to.DestWarehouseID = w2.WarehouseID;
+            int toID = to.Save();
+            CoICTransfer fill = IC.CreateTransfer();
+            fill.CreateFromTransferOrder(toID);
+            Assert.Equal(4, fill.Details[0].Quantity);
+            SaveTransfer(fill);
+            Assert.Equal(7, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w2.WarehouseID));
+            Assert.Equal(4, Connection.GetSingleDBValueDouble("Transfered", "ICTransferOrderDetails", "TOID = " + toID));
+            Assert.Equal(4, Connection.GetSingleDBValueDouble("Transfered", "ICRequestDetails", "RequestID = " + reqID));
+            IC.VoidRequest(reqID);
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Canceled", "ICRequestDetails", "RequestID = " + reqID));
+            Assert.Equal(8, IC.Items[item.ItemID].OnHandQty);
+        }
+
+        [Fact]
+        public void PhysicalInventoryCountIsRecordedAndPostedByItsAdjustment() {
+            CoICItem item = NewStockItem("PI");
+            CoICWarehouse w = NewWarehouse(out int bin, out _);
+            PostJournal("R", item.ItemID, w.WarehouseID, bin, 6, 2);
+            string sheet = Uniq("PI");
+            Connection.Execute("INSERT INTO ICPhysicalInventory (PhysicalInventoryNo, DetailID) VALUES ('" + sheet + "', 1)");
+            int piID = Connection.GetSingleDBValueInt("PhysicalInventoryID", "ICPhysicalInventory", "PhysicalInventoryNo = '" + sheet + "'");
+
+            CoICPhysInv count = IC.CreatePhysInv();
+            count.PhysicalInventoryNo = sheet; count.DetailID = 1; count.QuantityCounted = 4.5; count.InventoriedBy = "Counter";
+            IC.UpdatePhysInv(0, count);
+            Assert.Equal(4.5, Connection.GetSingleDBValueDouble("QuantityCounted", "ICPhysicalInventory", "PhysicalInventoryID = " + piID));
+            Assert.Equal("N", Connection.GetSingleDBValueString("Posted", "ICPhysicalInventory", "PhysicalInventoryID = " + piID));
+
+            PostJournal("I", item.ItemID, w.WarehouseID, bin, -1.5, 0, piID);
+            Assert.Equal("Y", Connection.GetSingleDBValueString("Posted", "ICPhysicalInventory", "PhysicalInventoryID = " + piID));
+            Assert.Equal(4.5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w.WarehouseID));
+        }
+
+        [Fact]
+        public void SerialNumbersAreStockedFoundAndRenumbered() {
+            CoICItem item = NewStockItem("SN");
+            item.Serialized = true; item.Save();
+            CoICWarehouse w = NewWarehouse(out int bin, out _);
+            string serial = Uniq("S");
+            PostJournal("R", item.ItemID, w.WarehouseID, bin, 1, 50, 0, serial);
+
+            CoICInventorySerialized found = IC.RetrieveInventorySerialized(item.ItemID, serial);
+            Assert.Equal(bin, found.BinID);
+            Assert.Equal(1, found.Quantity);
+
+            CoICSerialNumber sn = IC.CreateSerialNumber();
+            sn.Load(Basic.IDNull, item.ItemID, serial);
+            Assert.Equal("S", sn.Status);
+            string error = "";
+            int severity = 0;
+            Assert.False(sn.ValidateNewSerialNumber(serial, ref error, ref severity));
+            error = "";
+            Assert.True(sn.ValidateNewSerialNumber(serial + "B", ref error, ref severity), error);
+            sn.SerialNumber = serial + "B";
+            sn.Save();
+            Assert.Null(IC.RetrieveInventorySerialized(item.ItemID, serial));
+            Assert.Equal(bin, IC.RetrieveInventorySerialized(item.ItemID, serial + "B").BinID);
+
+            PostJournal("I", item.ItemID, w.WarehouseID, bin, -1, 0, 0, serial + "B");
+            Assert.Null(IC.RetrieveInventorySerialized(item.ItemID, serial + "B"));
+            Assert.NotNull(IC.RetrieveInventorySerialized(item.ItemID, serial + "B", false));
+        }
+
+        static CoICDetailBin BinOf(int itemID, int warehouseID, int binID, double qty) {
+            int wh = warehouseID;
+            CoICDetailBin b = IC.FindItemDefaultBin("ICTD", itemID, ref wh);
+            b.BinID = binID; b.Populate(); b.Quantity = qty;
+            return b;
+        }
+
+        [Fact]
+        public void ManufacturingJobsWorkOrdersAndMaterialLoops() {
+            CoICItem part = NewStockItem("MP");
+            CoICItem kit = NewItem("MK", part.UMID, part.CategoryID, i => {
+                i.InventoryCodeID = part.InventoryCodeID;
+                CoICItemMaterial m = i.Materials.Create(); m.MaterialID = part.ItemID; m.Quantity = 2; i.Materials.Add(m);
+            });
+            Assert.NotEqual(0, IC.RecurseMaterials(kit.ItemID, part.ItemID));
+            Assert.Equal(0, IC.RecurseMaterials(part.ItemID, kit.ItemID));
+
+            CoICJob job = IC.CreateJob(); job.JobNumber = Uniq("J"); job.Description = "Build"; job.Active = true;
+            int jobID = IC.InsertJob(job);
+            job.Description = "Build kits"; IC.UpdateJob(jobID, job);
+            Assert.Equal("Build kits", IC.Jobs[jobID].Description);
+
+            int woID = 900000 + _seq;
+            Connection.Execute("INSERT INTO ICWorkOrders (WorkOrderID, WorkOrderNumber, ItemID, Quantity) VALUES (" + woID + ", 'WO" + woID + "', " + kit.ItemID + ", 3)");
+            Assert.Equal(3, IC.WorkOrders[woID].Quantity);
+
+            CoICWarehouse w = NewWarehouse(out int bin, out _);
+            PostJournal("R", part.ItemID, w.WarehouseID, bin, 10, 3);
+            CoICMfg mfg = IC.Mfgs.Create(CoICMfg.eMfgType.mfgAS);
+            mfg.ItemID = kit.ItemID; mfg.Quantity = 1; mfg.StockTypeID = 1; mfg.JobID = jobID; mfg.WorkOrderID = woID;
+            mfg.InventoryGLID = part.InventoryCode.InventoryGLID; mfg.AdjGLID = mfg.InventoryGLID;
+            CoICMfgMaterial mat = mfg.Materials.Create();
+            mat.ItemID = part.ItemID; mat.Quantity = 2; mat.StockTypeID = 1; mat.GLID = mfg.InventoryGLID;
+            mat.Bins.Add(BinOf(part.ItemID, w.WarehouseID, bin, 2));
+            mfg.Bins.Add(BinOf(kit.ItemID, w.WarehouseID, bin, 1));
+            Periods(out DateTime date, out int datePeriod, out int period);
+            string error = "";
+            Assert.True(mfg.UpdateAndValidateAllIncludingSubAssemblies(period, datePeriod, date, mfg.InventoryGLID, 0, mfg.InventoryGLID, 0,
+                w.BranchID, CoConnection.Instance.GL.Divisions.MainDivisionID, ref error), error);
+            int mfgID = mfg.Save();
+
+            Assert.Equal(8, IC.GetOnHandQuantitybyWarehouse(part.ItemID, w.WarehouseID));
+            Assert.Equal(1, IC.GetOnHandQuantitybyWarehouse(kit.ItemID, w.WarehouseID));
+            Assert.Equal(6, (double)IC.Items[kit.ItemID].AvgCost);
+            Assert.Equal(6, (double)IC.Mfgs[mfgID].Material);
+            Assert.Equal(1, IC.WorkOrders[woID].Finished);
+        }
+
+        [Fact]
+        public void PicketsOpenAndVoidOnTransferOrders() {
+            CoICItem item = NewStockItem("PK");
+            CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
+            CoICTransferOrder to = IC.CreateTransferOrder();
+            to.TONumber = "(Next)"; to.TransDate = DateTime.Today; to.BranchID = w1.BranchID; to.SourceWarehouseID = w1.WarehouseID; to.DestWarehouseID = w2.WarehouseID;
+            CoICTransferOrderDetail d = new CoICTransferOrderDetail { ItemID = item.ItemID, Quantity = 5, WarehouseID = w2.WarehouseID, BinID = bin2 };
+            to.Details.Add(d);
+            int toID = to.Save();
+
+            string picket = "(Next)", batch = "(Next)";
+            var toIDs = new CoLongs(); toIDs.Add(toID);
+            int picketID = IC.PostPicket(picket, toIDs, w1.WarehouseID, ref batch, DateTime.Today);
+            Assert.Equal(toID, Connection.GetSingleDBValueInt("TOID", "ICPickets", "PicketID = " + picketID));
+            Assert.Equal(5, Connection.GetSingleDBValueDouble("Picketed", "ICTransferOrderDetails", "TOID = " + toID));
+            Assert.NotEqual("(Next)", batch);
+
+            IC.VoidPicket(picketID);
+            Assert.Equal("C", Connection.GetSingleDBValueString("Status", "ICPickets", "PicketID = " + picketID));
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Picketed", "ICTransferOrderDetails", "TOID = " + toID));
+        }
+
+        [Fact]
+        public void ItemYieldAndLastServiceOfAnItem() {
+            CoICItem toner = NewItem("TN", NewUnit("EA"), NewCategory(), i => i.Yield = 5000);
+            CoICItem copier = NewItem("CP", toner.UMID, toner.CategoryID, i => {
+                CoICItemRelatedItem r = i.RelatedItems.Create(); r.RelatedItemID = toner.ItemID; r.OverrideYield = 7000; i.RelatedItems.Add(r);
+            });
+            int customer = SCTests.NewCustomer(Uniq("CU"));
+            int equipment = SCTests.NewEquipment(Uniq("EQ"), customer, copier.ItemID);
+            Assert.Equal(7000, new ItemYieldService(toner.ItemID, equipment).Yield);
+            Assert.Equal(5000, new ItemYieldService(toner.ItemID, Basic.IDNull).Yield);
+
+            var history = new ItemSalesTransactionService(customer, toner.ItemID, equipment);
+            Assert.Equal(DateTime.MinValue, history.GetLastTransaction().Date);
+            int reportID = 800000 + _seq;
+            Connection.Execute("INSERT INTO SCReports (ReportID, ReportNumber, EquipmentID, CustomerID, Date) VALUES (" + reportID + ", 'R" + reportID + "', " + equipment + ", " + customer + ", '" + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd") + "')");
+            Connection.Execute("INSERT INTO SCReportMaterials (ReportID, DetailID, ItemID, Quantity, Price) VALUES (" + reportID + ", 1, " + toner.ItemID + ", 2, 40)");
+            ItemSalesTransactionService.TransactionInfo last = history.GetLastTransaction();
+            Assert.Equal(DateTime.Today.AddDays(-3), last.Date);
+            Assert.Equal(1, last.ServiceCount);
+            Assert.Equal(0, last.SalesCount);
+            Assert.Equal(2, last.AdjustedQuantity);
+            Assert.Equal(40, (double)last.AveragePrice);
+        }
+
+        [Fact]
+        public void ItemPricesFollowQuantityBreaksMarkupAndBaseLevelDiscount() {
+            var retail = new CoARPriceLevel { PriceLevel = Uniq("PR"), Description = "Retail", Active = true };
+            retail.Save();
+            var dealer = new CoARPriceLevel { PriceLevel = Uniq("PD"), Description = "Dealer", BasePriceLevelID = retail.ID, Active = true };
+            dealer.Save();
+            var cost = new CoARPriceLevel { PriceLevel = Uniq("PC"), Description = "Cost plus", Active = true };
+            cost.Save();
+            CoICItem item = NewItem("PX", NewUnit("EA"), NewCategory(), i => {
+                void Add(int level, double qty, string method, double price) {
+                    CoICItemPrice p = i.Prices.Create(Basic.IDNull); p.PriceLevelID = level; p.Quantity = qty; p.Method = method; p.Price = price; i.Prices.Add(p);
+                }
+                Add(retail.ID, 1, "A", 25); Add(retail.ID, 10, "A", 20); Add(dealer.ID, 1, "D", 10); Add(cost.ID, 1, "M", 50);
+            });
+            double Price(int level, double qty) {
+                var pm = new CoICPriceManager();
+                pm.SetInfo(item.ItemID, "", level, 1, qty, -1, DateTime.Today);
+                return (double)pm.ComputePrice();
+            }
+            Assert.Equal(25, Price(retail.ID, 3));
+            Assert.Equal(20, Price(retail.ID, 12));
+            Assert.Equal(22.5, Price(dealer.ID, 3));
+            Assert.Equal(15, Price(cost.ID, 1));
+            Assert.Equal(4, IC.Items[item.ItemID].Prices.Count);
+        }
+
+        [Fact]
+        public void RejectedSavesWriteNothing() {
+            CoICItem item = NewStockItem("RJ");
+            CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
+            PostJournal("R", item.ItemID, w1.WarehouseID, bin1, 4, 1);
+            int journals = Connection.GetSingleDBValueInt("COUNT(*)", "ICJournal", "1 = 1");
+
+            CoICJournal j = IC.CreateJournal();
+            j.JournalNumber = "(Next)"; j.JournalType = "R"; j.TransDate = DateTime.Today;
+            CoICJournalDetail d = j.CreateJournalDetail();
+            d.ItemID = item.ItemID; d.Quantity = 3; d.StockTypeID = 1;
+            d.Bins.Add(BinOf(item.ItemID, w1.WarehouseID, bin1, 2));
+            j.Details.Add(d);
+            Assert.Throws<DG.Exceptions.InformationalException>(() => j.Save());
+            Assert.Equal(journals, Connection.GetSingleDBValueInt("COUNT(*)", "ICJournal", "1 = 1"));
+
+            CoICTransfer t = IC.CreateTransfer();
+            CoICTransferDetail td = t.CreateTransferDetail();
+            td.ItemID = item.ItemID; td.Quantity = 1; td.WarehouseID = w2.WarehouseID; td.BinID = bin1;
+            td.Bins.Add(BinOf(item.ItemID, w1.WarehouseID, bin1, 1));
+            t.Details.Add(td);
+            Assert.Throws<DG.Exceptions.InformationalException>(() => SaveTransfer(t));
+
+            CoICMfg mfg = IC.Mfgs.Create(CoICMfg.eMfgType.mfgAS);
+            mfg.ItemID = item.ItemID; mfg.Quantity = 2; mfg.StockTypeID = 1;
+            mfg.Bins.Add(BinOf(item.ItemID, w2.WarehouseID, bin2, 1));
+            Assert.Throws<DG.Exceptions.InformationalException>(() => mfg.Save());
+            Assert.Equal(4, IC.Items[item.ItemID].OnHandQty);
+
+            Assert.Throws<ApplicationException>(() => item.MfgType = "XX");
+            CoICItem serial = IC.CreateItem();
+            serial.Item = Uniq("RS"); serial.Serialized = true;
+            CoICItemVendor v = serial.Vendors.Create(); v.ConvFactor = 2; serial.Vendors.Add(v);
+            Assert.Throws<DG.Exceptions.InformationalException>(() => serial.Save());
+            Assert.Equal(Basic.IDNull, CoICItem.GetIDForNumber(serial.Item));
+        }
+
+        [Fact]
+        public void DefaultBinFallsBackToTheOnlyBinOrTheStockingCodeBin() {
+            CoICItem item = NewStockItem("DB");
+            CoICWarehouse w = IC.CreateWarehouse();
+            w.Warehouse = Uniq("WH"); w.WarehouseTypeID = 1; w.BranchID = DG.Environment.Common.BranchID; w.CostingTypeID = 1; w.Active = true;
+            w.Save();
+            int wh = w.WarehouseID;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => IC.FindItemDefaultBinID("ICR", item.ItemID, ref wh));
+            int only = NewBin(wh, 1);
+            Assert.Equal(only, IC.FindItemDefaultBinID("ICR", item.ItemID, ref wh));
+            int special = NewBin(wh, 1);
+            Assert.Equal(0, IC.FindItemDefaultBinID("ICR", item.ItemID, ref wh));
+            w = IC.Warehouses[wh]; w.SpecialOrderBinID = special; w.Save();
+            Assert.Equal(special, IC.FindItemDefaultBinID_ByStockType(1, "ICR", item.ItemID, ref wh, (int)CoIC.IC_STOCKING_CODE.ICSTOCK_NEW_SPECIAL_ORDER));
+            Assert.Throws<ApplicationException>(() => IC.FindItemDefaultBinID("XX", item.ItemID, ref wh));
+        }
+
+        [Fact]
+        public void IssuesGoOutAtTheAverageCostOfTheReceipts() {
+            CoICItem item = NewStockItem("AV");
+            CoICWarehouse w = NewWarehouse(out int bin, out _);
+            PostJournal("R", item.ItemID, w.WarehouseID, bin, 2, 10);
+            PostJournal("R", item.ItemID, w.WarehouseID, bin, 2, 20);
+            int issue = PostJournal("I", item.ItemID, w.WarehouseID, bin, -1, 0);
+            Assert.Equal(-15, Connection.GetSingleDBValueDouble("TotalCost", "ICLedger", "TransactionID = " + issue + " AND ItemID = " + item.ItemID));
+            CoICItem loaded = IC.Items[item.ItemID];
+            Assert.Equal(15, (double)loaded.AvgCost);
+            Assert.Equal(45, (double)loaded.OnHandCost);
+            Assert.Equal(20, (double)loaded.LastCost);
         }
     }
 }
