@@ -63,6 +63,10 @@ namespace DG.EA.Tests {
             item.UMID = um.ID;
             item.Item = "POSO-WIDGET"; item.Description = "Widget"; item.CategoryID = CategoryID; item.InventoryCodeID = InventoryCodeID; item.SalesCodeID = SalesCodeID;
             item.Cost = 10; item.Active = true;
+            // The vendor's cost fixes what a purchase line costs, whatever the stock's average cost is.
+            CoICItemVendor iv = item.Vendors.Create();
+            iv.VendorID = VendorID; iv.Cost = 10; iv.PurchaseUM = "POEA"; iv.ConvFactor = 1; iv.Preferred = true;
+            item.Vendors.Add(iv);
             item.Save();
             ItemID = item.ItemID;
             _made = true;
