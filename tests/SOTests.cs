@@ -19,15 +19,33 @@ namespace DG.EA.Tests {
             return so;
         }
 
+        /// <summary>A tax code of one authority that taxes the TAXABLE flag at the rate.</summary>
+        static int TaxCode(string code, double rate) {
+            CoSh sh = CoConnection.Instance.SH;
+            CoShTaxAuthority a = sh.CreateTaxAuthority();
+            a.TaxAuthority = code + "-A"; a.Description = code; a.Rate = rate; a.Active = true;
+            a.Details.Add(new CoSHTaxAuthorityTaxFlag { TaxFlagID = 2 });
+            a.Save();
+            CoShTaxCode c = sh.CreateTaxCode();
+            c.TaxCode = code; c.Description = code; c.Active = true;
+            c.Details.Add(a);
+            return c.Save();
+        }
+
         [Fact]
-        public void SalesOrderSavesWithItsLinesAndTotal() {
+        public void SalesOrderSavesWithItsLinesTaxAndTotal() {
             CoSOOrder so = NewOrder(3);
+            so.TaxCodeID = TaxCode("SOTAX10", 0.1);
+            so.TaxDetails = CoConnection.Instance.SH.GetTaxDetails(so.TaxCodeID);
+            so.Details[0].TaxFlagID = 2; so.Details[0].TaxFlag = 1; so.Details[0].Amount = 60;
+            TaxEngine.CalcTax(so);
             so.Save();
             CoSOOrder loaded = SO.SalesOrders[so.SOID];
             Assert.Equal(POSOWorld.CustomerID, loaded.CustomerID);
             Assert.Equal(1, loaded.Details.Count);
             Assert.Equal(60, (double)loaded.Details[0].Amount);
-            Assert.Equal(60, (double)loaded.Total);
+            Assert.Equal(6, Connection.GetSingleDBValueDouble("Tax", "SOOrders", "SOID = " + so.SOID));
+            Assert.Equal(66, (double)loaded.Total);
         }
     
         [Fact]
