@@ -1911,7 +1911,7 @@ namespace DG.EA.BL
                 // The status becomes canceled only when the order has no detail rows at all.
                 // Orders that still have details keep the status the post procedure left.
                 strSQLFromBase.Append("UPDATE POOrders SET StatusID = " + ((int)DG.DB.Utils.Core.PO_ORDER_STATUS_TYPES.OSTCanceled).ToString() +
-                                      "WHERE POID = [@POID] AND POID NOT IN (SELECT POID FROM POOrderDetails) ");
+                                      " WHERE POID = [@POID] AND POID NOT IN (SELECT POID FROM POOrderDetails) ");
                 strSQLFromBase.addInt("@POID", lngPOID);
                 DG.DB.Connection.ExecuteSQLString(strSQLFromBase);
 
