@@ -166,11 +166,46 @@ namespace DG.EA.Tests {
             return Receive(NewOrder(qty));
         }
 
-        static int Receive(int poID) {
+        /// <summary>Receives the order's open lines, or only qty of its one line.</summary>
+        static int Receive(int poID, double qty = 0) {
             CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
             r.LoadFromPO(poID, CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
             r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
+            if (qty != 0) { r.Details[0].Quantity = qty; r.Details[0].Bins[0].Quantity = qty; }
             return r.Save();
+        }
+
+        [Fact]
+        public void OrderLinesThatDoNotAddUpAreRejectedAndNothingIsWritten() {
+            POSOWorld.Make();
+            double orders = Connection.GetSingleDBValueDouble("COUNT(*)", "POOrders", "1 = 1");
+            CoPOOrder po = CoConnection.Instance.PO.CreateOrder();
+            po.VendorID = POSOWorld.VendorID;
+            CoPOOrderDetail d = po.CreateOrderDetail();
+            d.SetFromItem(POSOWorld.ItemID, POSOWorld.VendorID, true, 5, po.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID);
+            po.Details.Add(d);
+            d.Bins[0].Quantity = 3;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => po.Save());
+            d.Bins[0].Quantity = 5;
+            d.Received = 6;
+            Assert.Throws<ApplicationException>(() => po.Save());
+            Assert.Equal(orders, Connection.GetSingleDBValueDouble("COUNT(*)", "POOrders", "1 = 1"));
+        }
+
+        [Fact]
+        public void RevisionCarriesTheOpenRemainderToTheNextMinor() {
+            POSOWorld.Make();
+            int poID = NewOrder(10);
+            Receive(poID, 4);
+            Assert.Equal(2, Connection.GetSingleDBValueInt("DetailStatusID", "POOrderDetails", "POID = " + poID));
+            var po = new CoPOOrder();
+            po.Load(poID);
+            int revID = po.Save(true);
+            Assert.NotEqual(poID, revID);
+            Assert.Equal("1", po.POMinor);
+            Assert.Equal(6, Connection.GetSingleDBValueDouble("Quantity", "POOrderDetails", "POID = " + revID));
+            Assert.Equal(6, Connection.GetSingleDBValueDouble("Canceled", "POOrderDetails", "POID = " + poID));
+            Assert.Equal(3, Connection.GetSingleDBValueInt("StatusID", "POOrders", "POID = " + poID));
         }
 
         static int NewOrder(double qty, CoPOOrder po = null) {

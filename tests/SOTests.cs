@@ -192,5 +192,34 @@ namespace DG.EA.Tests {
             Assert.Equal("EUR", shipped.TransactionCurrency.IsoCurrencyCode);
             Assert.Equal(0, (double)SO.SalesOrders[so.SOID].UnShippedFreight);
         }
+    
+        [Fact]
+        public void FulfillmentOfMoreThanWasOrderedIsFlagged() {
+            POTests.Stock(3);
+            CoSOOrder so = NewOrder(2);
+            so.Save();
+            CoSOFulfill f = SO.Fulfills.Create();
+            f.CreateFromSalesOrder(so.SOID);
+            f.Details[0].Quantity = 3;
+            f.ValidateAndConsolidate();
+            var messages = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < f.ValidateMessage.Count; i++) messages.Add(f.ValidateMessage[i].Message);
+            Assert.Contains(messages, m => m.Contains("more than was ordered"));
+            Assert.Contains(messages, m => m.Contains("bin distribution does not match"));
+        }
+    
+        [Fact]
+        public void OrderTotalLeavesOutCanceledAndUnbilledLinesAndTakesDiscountAndFreight() {
+            CoSOOrder so = NewOrder(4);
+            so.Details[0].Canceled = 1;
+            CoSOOrderDetail free = so.Details.Create();
+            free.SetFromItem(POSOWorld.ItemID, POSOWorld.CustomerID, so.TransDate, 1, DG.DB.Utils.Basic.IDNull, DG.DB.Utils.Basic.IDNull, so.BranchID, 1, DG.DB.Utils.Basic.IDNull);
+            free.Price = 50; free.Bill = false;
+            so.Details.Add(free);
+            so.DiscountRate = 0.1; so.Freight = 5;
+            so.Save();
+            // 3 billed of 4 at 20 = 60, less 10% = 54, plus 5 freight; the unbilled line adds nothing.
+            Assert.Equal(59, (double)SO.SalesOrders[so.SOID].Total);
+        }
     }
 }
