@@ -128,6 +128,20 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ReturnLineOfAnOrderShipsStockBackToTheVendor() {
+            Stock(2);
+            double onHand = Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            int poID = NewOrder(-1);
+            CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
+            r.LoadFromPO(poID, CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_RTVSHIPMENT);
+            r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
+            Assert.Equal(-1, r.Details[0].Quantity);
+            r.Save();
+            Assert.Equal(onHand - 1, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
+            Assert.Equal(-1, Connection.GetSingleDBValueDouble("Received", "POOrderDetails", "POID = " + poID));
+        }
+
+        [Fact]
         public void VoucherForReceiptVouchersItsCosts() {
             POSOWorld.Make();
             int receiptID = Receive(NewOrder(3));
