@@ -11,7 +11,7 @@ namespace DG.EA.Tests {
     /// </summary>
     internal static class POSOWorld {
         static bool _made;
-        public static int CustomerID, VendorID, WarehouseID, BinID, ItemID, InventoryGLID, CategoryID, InventoryCodeID, SalesCodeID;
+        public static int CustomerID, VendorID, WarehouseID, BinID, ItemID, SerialItemID, InventoryGLID, CategoryID, InventoryCodeID, SalesCodeID;
 
         public static void Make() {
             if (_made) return;
@@ -59,17 +59,22 @@ namespace DG.EA.Tests {
             um.TextID = "POEA"; um.Description = "Each"; um.Active = true;
             um.Save();
 
-            CoICItem item = co.IC.CreateItem();
-            item.UMID = um.ID;
-            item.Item = "POSO-WIDGET"; item.Description = "Widget"; item.CategoryID = CategoryID; item.InventoryCodeID = InventoryCodeID; item.SalesCodeID = SalesCodeID;
+            ItemID = Item("POSO-WIDGET", um.ID, false);
+            SerialItemID = Item("POSO-SERIAL", um.ID, true);
+            _made = true;
+        }
+
+        static int Item(string number, int umID, bool serialized) {
+            CoICItem item = CoConnection.Instance.IC.CreateItem();
+            item.UMID = umID; item.Serialized = serialized;
+            item.Item = number; item.Description = number; item.CategoryID = CategoryID; item.InventoryCodeID = InventoryCodeID; item.SalesCodeID = SalesCodeID;
             item.Cost = 10; item.Active = true;
             // The vendor's cost fixes what a purchase line costs, whatever the stock's average cost is.
             CoICItemVendor iv = item.Vendors.Create();
             iv.VendorID = VendorID; iv.Cost = 10; iv.PurchaseUM = "POEA"; iv.ConvFactor = 1; iv.Preferred = true;
             item.Vendors.Add(iv);
             item.Save();
-            ItemID = item.ItemID;
-            _made = true;
+            return item.ItemID;
         }
 
         /// <summary>Today's date period and post period, as the AP period set-up makes them.</summary>
@@ -180,6 +185,16 @@ namespace DG.EA.Tests {
             return Receive(NewOrder(qty));
         }
 
+        /// <summary>Buys and receives one unit of the serialized item under the serial number.</summary>
+        internal static void StockSerial(string serial) {
+            POSOWorld.Make();
+            CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
+            r.LoadFromPO(NewOrder(1, null, POSOWorld.SerialItemID), CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
+            r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
+            r.Details[0].SerialNumber = serial;
+            r.Save();
+        }
+
         /// <summary>Receives the order's open lines, or only qty of its one line.</summary>
         static int Receive(int poID, double qty = 0) {
             CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
@@ -222,11 +237,11 @@ namespace DG.EA.Tests {
             Assert.Equal(3, Connection.GetSingleDBValueInt("StatusID", "POOrders", "POID = " + poID));
         }
 
-        static int NewOrder(double qty, CoPOOrder po = null) {
+        static int NewOrder(double qty, CoPOOrder po = null, int itemID = 0) {
             po = po ?? CoConnection.Instance.PO.CreateOrder();
             po.VendorID = POSOWorld.VendorID;
             CoPOOrderDetail d = po.CreateOrderDetail();
-            d.SetFromItem(POSOWorld.ItemID, POSOWorld.VendorID, true, qty, po.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID);
+            d.SetFromItem(itemID == 0 ? POSOWorld.ItemID : itemID, POSOWorld.VendorID, true, qty, po.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID);
             po.Details.Add(d);
             return po.Save();
         }

@@ -221,5 +221,21 @@ namespace DG.EA.Tests {
             // 3 billed of 4 at 20 = 60, less 10% = 54, plus 5 freight; the unbilled line adds nothing.
             Assert.Equal(59, (double)SO.SalesOrders[so.SOID].Total);
         }
+    
+        [Fact]
+        public void SerializedUnitIsAllocatedOnTheOrderAndFulfilledByItsNumber() {
+            string serial = "PSN" + DateTime.Now.Ticks % 100000000;
+            POTests.StockSerial(serial);
+            Assert.Equal(1, Connection.GetSingleDBValueDouble("SUM(Quantity)", "ICInventory", "SerialNumber = '" + serial + "'"));
+            CoSOOrder so = SO.CreateOrder();
+            so.CustomerID = POSOWorld.CustomerID; so.BillToID = POSOWorld.CustomerID; so.WarehouseID = POSOWorld.WarehouseID;
+            CoSOOrderDetail d = so.Details.Create();
+            d.SetFromItem(POSOWorld.SerialItemID, POSOWorld.CustomerID, so.TransDate, 1, DG.DB.Utils.Basic.IDNull, POSOWorld.WarehouseID, so.BranchID, 1, DG.DB.Utils.Basic.IDNull);
+            d.Bins[0].SerialNumber = serial;
+            so.Details.Add(d);
+            so.Save();
+            Fulfill(so.SOID);
+            Assert.Equal(0, Connection.GetSingleDBValueNZDouble("SUM(Quantity)", "ICInventory", "SerialNumber = '" + serial + "'"));
+        }
     }
 }
