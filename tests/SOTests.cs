@@ -39,12 +39,18 @@ namespace DG.EA.Tests {
             so.TaxDetails = CoConnection.Instance.SH.GetTaxDetails(so.TaxCodeID);
             so.Details[0].TaxFlagID = 2; so.Details[0].TaxFlag = 1; so.Details[0].Amount = 60;
             TaxEngine.CalcTax(so);
+            CoShAgent agent = CoConnection.Instance.SH.CreateAgent();
+            agent.AgentNumber = "SOREP" + so.TransDate.Ticks % 100000; agent.LastName = "Rep"; agent.PrefFullName = "Second Rep";
+            var rep = so.AltSalesReps.Create();
+            rep.SalesRepID = CoConnection.Instance.SH.InsertAgent(agent);
+            so.AltSalesReps.Add(rep);
             so.Save();
             CoSOOrder loaded = SO.SalesOrders[so.SOID];
             Assert.Equal(POSOWorld.CustomerID, loaded.CustomerID);
             Assert.Equal(1, loaded.Details.Count);
             Assert.Equal(60, (double)loaded.Details[0].Amount);
             Assert.Equal(6, Connection.GetSingleDBValueDouble("Tax", "SOOrders", "SOID = " + so.SOID));
+            Assert.Equal(rep.SalesRepID, loaded.AltSalesReps[0].SalesRepID);
             Assert.Equal(66, (double)loaded.Total);
         }
     
