@@ -222,6 +222,21 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ReversedReceiptTakesTheStockBackAndReopensTheLine() {
+            POSOWorld.Make();
+            double onHand = Connection.GetSingleDBValueNZDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            int poID = NewOrder(2);
+            int receiptID = Receive(poID);
+            CoPOReceipt rev = CoConnection.Instance.PO.CreateReceipt();
+            rev.LoadFromReceipt(receiptID, true);
+            rev.TransDate = DateTime.Today; rev.DatePeriod = POSOWorld.DatePeriod; rev.Period = POSOWorld.Period;
+            rev.Save();
+            Assert.Equal(onHand, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Received", "POOrderDetails", "POID = " + poID));
+            Assert.Equal(1, Connection.GetSingleDBValueInt("StatusID", "POOrders", "POID = " + poID));
+        }
+
+        [Fact]
         public void RevisionCarriesTheOpenRemainderToTheNextMinor() {
             POSOWorld.Make();
             int poID = NewOrder(10);
