@@ -1,6 +1,9 @@
 CREATE PROCEDURE PO_PostQOrder @vi_POQID int
 AS
 BEGIN
+    -- its lines are open (1) until they are canceled (4)
+    UPDATE POQOrderDetails SET DetailStatusID = CASE WHEN Quantity > 0 AND ISNULL(Canceled, 0) >= Quantity THEN 4 ELSE 1 END
+    WHERE POQID = @vi_POQID;
     -- a queued order keeps its own state from its lines: 1 open, 2 canceled
     UPDATE POQOrders SET StatusID = CASE
             WHEN StatusID = 2 THEN 2

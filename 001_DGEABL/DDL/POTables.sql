@@ -258,7 +258,7 @@ CREATE TABLE POQOrderDetails (
     AdjGLID int NULL,
     AdjDeptID int NULL,
     BackOrdered float NULL DEFAULT (0),
-    StockTypeID int NULL,
+    StockTypeID int NULL DEFAULT (1),
     UpdateVendorCost bit NULL DEFAULT (0),
     EstArrivalDate datetime NULL,
     EstShipDate datetime NULL,
@@ -370,14 +370,14 @@ CREATE TABLE POQOrders (
     LastUpdate datetime NULL DEFAULT (GETDATE()),
     CreatorID varchar(255) NULL,
     CreateDate datetime NULL DEFAULT (GETDATE()),
-    SendStatusID int NULL,
+    SendStatusID int NULL DEFAULT (0),
     Sent bit NULL DEFAULT (0),
     Revised bit NULL DEFAULT (0),
     SONumber varchar(255) NULL,
     SOID int NULL,
     POBranchID int NULL,
     VendorConfirmationNumber varchar(255) NULL,
-    DBFileHeaderID int NULL
+    DBFileHeaderID int NULL DEFAULT (1)
 );
 GO
 CREATE TABLE POQReceiptDetails (
