@@ -106,6 +106,20 @@ namespace DG.EA.Tests {
             Assert.Equal(1, loaded.Details.Count);
             Assert.Equal(5, loaded.Details[0].Quantity);
         }
+
+        [Fact]
+        public void QuoteModeOrderKeepsToTheQuoteOrderTables() {
+            POSOWorld.Make();
+            double orders = Connection.GetSingleDBValueDouble("COUNT(*)", "POOrders", "1 = 1");
+            CoPOOrder q = CoConnection.Instance.PO.CreateOrder();
+            q.SetToQPOMode();
+            int id = NewOrder(3, q);
+            var loaded = new CoPOOrder();
+            loaded.SetToQPOMode();
+            loaded.Load(id);
+            Assert.Equal(3, loaded.Details[0].Quantity);
+            Assert.Equal(orders, Connection.GetSingleDBValueDouble("COUNT(*)", "POOrders", "1 = 1"));
+        }
     
         [Fact]
         public void ReceiptOfPurchaseOrderPutsStockOnHand() {
