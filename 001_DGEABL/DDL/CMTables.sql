@@ -10,8 +10,6 @@ CREATE TABLE CMActivities (
 	ScheduledDate datetime NULL,
 	ActivityNotes varchar(max) NULL,
 	ParentID int NULL,
-	FollowupID int NULL,
-	FollowUpDate datetime NULL,
 	CreatorID varchar(255) NULL,
 	CreateDate datetime NULL DEFAULT (GETDATE()),
 	UpdatorID varchar(255) NULL,
