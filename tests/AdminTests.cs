@@ -80,5 +80,92 @@ namespace DG.EA.Tests {
             Assert.Same(CoConnection.Instance, CoDBUtilities.cocn);
             Assert.NotEqual(0, CoDBUtilities.cocn.GL.Branches.DefaultBranchID);
         }
+        [Fact]
+        public void UsersGroupsAndRights() {
+            const int SELECT = (int)Core.CO_RIGHTS_ENUM.CO_SELECT, INSERT = (int)Core.CO_RIGHTS_ENUM.CO_INSERT, UPDATE = (int)Core.CO_RIGHTS_ENUM.CO_UPDATE;
+            CoConnectionInstance cn = CoConnection.Instance;
+            CoGroup g = cn.CreateGroup();
+            g.Description = "Clerks"; g.Active = true;
+            CoPermission p = g.CreatePermission();
+            p.SecuredObjectID = "TMDeviceTypes"; p.Rights = SELECT | INSERT;
+            g.Permissions.Add(p);
+            cn.InsertGroup("CLERKS", g);
+
+            var u = new CoUser { UserID = "clerk1", UserName = "Clerk One", Active = true, RequireStrongPassword = false };
+            u.PasswordSetAndValidate("pw1");
+            u.Groups.Add(new CoGroupType { GroupID = "CLERKS", GroupType = "U" });
+            u.Permissions.Add(new CoPermission { SecuredObjectID = "TMDeviceTypes", Denials = INSERT });
+            CoLists.Co_InsertUser(u);
+
+            var loaded = new CoUser();
+            loaded.Load("clerk1");
+            Assert.Equal(("Clerk One", true, "CLERKS", INSERT), (loaded.UserName, loaded.Active, loaded.Groups[0].GroupID, loaded.Permissions[0].Denials));
+            CoGroup read = cn.GetGroup("CLERKS");
+            Assert.Equal(("Clerks", "clerk1", SELECT | INSERT), (read.Description, read.Users[0], read.Permissions[0].Rights));
+
+            Assert.True(Core.HasRights("TMDeviceTypes", Core.CO_RIGHTS_ENUM.CO_SELECT, "clerk1"));
+            Assert.Throws<InsufficientRightsException>(() => Core.CheckRights("TMDeviceTypes", Core.CO_RIGHTS_ENUM.CO_INSERT, "clerk1"));
+            Assert.Throws<InsufficientRightsException>(() => Core.CheckRights("TMDeviceTypes", Core.CO_RIGHTS_ENUM.CO_UPDATE, "clerk1"));
+            read.Permissions[0].Rights = SELECT | UPDATE;
+            cn.UpdateGroup("CLERKS", read);
+            Core.CheckRights("TMDeviceTypes", Core.CO_RIGHTS_ENUM.CO_UPDATE, "clerk1");
+
+            try {
+                Assert.False(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "clerk1", "pw2", 0, 0, string.Empty, 0, 0));
+                Assert.True(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "clerk1", "pw1", 0, 0, string.Empty, 0, 0));
+                Assert.Throws<InsufficientRightsException>(() => CoConnection.Instance.TM.InsertDeviceType(new CoTMDeviceType { Description = "Pager" }));
+            } finally {
+                fixture.Login();
+            }
+
+            Assert.Throws<InformationalException>(() => cn.DeleteGroup("Admins"));
+            cn.DeleteGroup("CLERKS");
+            Assert.Throws<ApplicationException>(() => cn.GetGroup("CLERKS"));
+            Assert.False(Core.HasRights("TMDeviceTypes", Core.CO_RIGHTS_ENUM.CO_SELECT, "clerk1"));
+        }
+        [Fact]
+        public void RegistryValuesCountersAndClientSettings() {
+            Core.SetRegValueString(0, @"Config\T/T\Sub", "Name", "Value one");
+            Core.SetRegValueInt(0, @"Config\T/T\Sub", "Count", 42);
+            Assert.Equal("Value one", Core.GetRegValue(0, @"Config\T/T\Sub", "Name"));
+            Assert.Equal(42, Core.GetRegValue(0, @"Config\T/T\Sub", "Count"));
+            Assert.Equal("42", Core.GetRegValue(Core.GetRegKeyID(0, @"Config\T/T"), "Sub", "Count", (int)Core.REG_DATATYPE.REG_SZ));
+            Assert.Equal(-1, Core.GetRegKeyID(0, @"Config\T/T\None"));
+            Assert.Null(Core.GetRegValue(0, @"Config\T/T\None", "Name"));
+            Core.DeleteRegValue(0, @"Config\T/T\Sub", "Name");
+            Assert.Null(Core.GetRegValue(0, @"Config\T/T\Sub", "Name"));
+
+            var when = new DateTime(2030, 5, 6, 7, 8, 9);
+            Core.SetRegValueEZDateTime(Core.REG_SUBKEY_ENUM.SH, "TestWhen", when);
+            Assert.Equal(when, Core.NZGetRegValueEZDateTime(Core.REG_SUBKEY_ENUM.SH, "TestWhen"));
+            Assert.Equal(0, Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.SH, "TestMissing"));
+            Assert.True(Core.GetRegValueEZBool(Core.REG_SUBKEY_ENUM.SH, "ReconcileAndAdjustTaxCalculations"));
+
+            int id = Core.GetCounter("TMDeviceTypes", "DeviceTypeID");
+            Assert.Equal(id + 1, Core.GetCounter("TMDeviceTypes", "DeviceTypeID"));
+            Core.SetRegValueString(0, Core.GetRegSubKeyText(Core.REG_SUBKEY_ENUM.SO), "TestNumber", "T0099");
+            Assert.Equal("T0099", Core.GetRegCounterEZ(Core.REG_SUBKEY_ENUM.SO, "TestNumber"));
+            Assert.Equal("T0100", Core.GetRegCounterEZ(Core.REG_SUBKEY_ENUM.SO, "TestNumber"));
+            Assert.Equal("1", Core.GetRegCounterEZ(Core.REG_SUBKEY_ENUM.SO, "TestNew"));
+            Assert.Equal("2", Core.GetRegCounterEZ(Core.REG_SUBKEY_ENUM.SO, "TestNew"));
+
+            CoConnectionInstance cn = CoConnection.Instance;
+            cn.SetUserOption(@"Lists\Items", "Columns", "A,B");
+            Assert.Equal("A,B", cn.GetUserOption(@"Lists\Items", "Columns", "none"));
+            cn.DeleteUserOption(@"Lists\Items", "Columns");
+            Assert.Equal("none", cn.GetUserOption(@"Lists\Items", "Columns", "none"));
+
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.SC, "DelayCodeResponseHours", 3);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.AR, "SetCustomerNumberReadOnly", 1);
+            try {
+                CoDBUtilities.ClearCache();
+                CoClientRegistry reg = CoDBUtilities.ClientRegistry;
+                Assert.Equal((3.0, false, true), (reg.DelayCodeResponseHours, reg.EnableEditOfCustomerNumber, reg.ReconcileAndAdjustTaxCalculations));
+            } finally {
+                Core.DeleteRegValue(0, Core.GetRegSubKeyText(Core.REG_SUBKEY_ENUM.SC), "DelayCodeResponseHours");
+                Core.DeleteRegValue(0, Core.GetRegSubKeyText(Core.REG_SUBKEY_ENUM.AR), "SetCustomerNumberReadOnly");
+                CoDBUtilities.ClearCache();
+            }
+        }
     }
 }

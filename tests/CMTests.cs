@@ -1,0 +1,67 @@
+using System;
+using DG.DB;
+using DG.DB.Utils;
+using DG.EA.BL;
+using DG.Exceptions;
+using Xunit;
+
+namespace DG.EA.Tests {
+    [Collection("Company")]
+    public class CMTests {
+        static CoCM CM => CoConnection.Instance.CM;
+
+        static CoCMContact NewContact(string number, string lastName, string email, string phone) {
+            CoCMContact c = CM.CreateContact();
+            c.ContactNumber = number; c.LastName = lastName; c.FirstName = "Pat";
+            c.PrefFullName = "Pat " + lastName; c.Email = email; c.Phone1 = phone;
+            c.Save();
+            return c;
+        }
+
+        [Fact]
+        public void ContactWithCategoryDeviceAndActivities() {
+            CoCMCategory cat = CM.CreateCategory();
+            cat.Category = "VIP-T"; cat.Description = "Important";
+            cat.Save();
+            int typeID = CoConnection.Instance.TM.InsertDeviceType(new CoTMDeviceType { Description = "Pager-CM", Active = true });
+            int activityTypeID = new CoCMActivityType { ActivityType = "Call-T", Description = "Phone call" }.Save();
+
+            CoCMContact c = CM.CreateContact();
+            c.ContactNumber = "CM-T1"; c.LastName = "Jones"; c.FirstName = "Ann"; c.PrefFullName = "Ann Jones";
+            c.Email = "ann@example.com"; c.OtherEmails = "ann2@example.com"; c.Phone1 = "555-0101";
+            var link = c.CreateContactCategory(); link.Load(cat.CategoryID);
+            c.Categories.Add(link);
+            c.Devices.Add(new CoTMDevice { Description = "Work pager", DeviceTypeID = typeID, Identification = "PG-1", DefaultDevice = true });
+            c.Save();
+
+            var loaded = CM.CreateContact();
+            loaded.Load(CoCMContact.GetIdForNumber("CM-T1"));
+            Assert.Equal(("Ann Jones", "ann@example.com", "ann2@example.com", "555-0101"), (loaded.PrefFullName, loaded.Email, loaded.OtherEmails, loaded.Phone1));
+            Assert.Equal((1, "VIP-T"), (loaded.Categories.Count, loaded.Categories[0].Category));
+            Assert.Equal(("PG-1", "Pager-CM", true), (loaded.Devices[0].Identification, loaded.Devices[0].DeviceTypeDescription, loaded.Devices[0].DefaultDevice));
+
+            CoCMActivity a = CM.Activities.Create();
+            a.ContactID = c.ContactID; a.ActivityTypeID = activityTypeID; a.ScheduledDate = DateTime.Today; a.ActivityNotes = "First call";
+            a.Save();
+            CoCMActivity followUp = CM.Activities.Create();
+            followUp.ContactID = c.ContactID; followUp.ActivityTypeID = activityTypeID; followUp.ParentTaskID = a.ID;
+            followUp.ScheduledDate = DateTime.Today.AddDays(7);
+            followUp.Save();
+            CoCMActivity read = CM.Activities[a.ID];
+            Assert.Equal(("First call", followUp.ID, DateTime.Today.AddDays(7), "Administrator"), (read.ActivityNotes, read.FollowupTaskID, read.FollowUpDate, read.EnteredBy));
+            Assert.True(CM.Activities.HasParent(a.ID));
+            CM.Activities.Complete(followUp.ID, true);
+            Assert.Equal(DateTime.Today, CM.Activities[followUp.ID].CompletedDate);
+
+            CM.Activities.Delete(a.ID);
+            Assert.NotNull(CM.Activities[a.ID]);
+            CM.Activities.Delete(followUp.ID);
+            CM.Activities.Delete(a.ID);
+            Assert.Null(CM.Activities[a.ID]);
+
+            CM.DeleteContact(c.ContactID);
+            Assert.Equal(Basic.IDNull, CoCMContact.GetIdForNumber("CM-T1"));
+            Assert.Equal(0, Connection.GetSingleDBValueNZInt("COUNT(*)", "TMDevices", "ContactID = " + c.ContactID));
+        }
+    }
+}
