@@ -63,5 +63,27 @@ namespace DG.EA.Tests {
             Assert.Equal(Basic.IDNull, CoCMContact.GetIdForNumber("CM-T1"));
             Assert.Equal(0, Connection.GetSingleDBValueNZInt("COUNT(*)", "TMDevices", "ContactID = " + c.ContactID));
         }
+        [Fact]
+        public void ContactLinksMergeAndDuplicates() {
+            CoARCustomer cust = CoConnection.Instance.AR.CreateCustomer();
+            cust.CustomerNumber = "CM-CUST"; cust.CustomerName = "Contact customer";
+            cust.BranchID = Connection.GetSingleDBValueInt("BranchID", "GLBranches", "MainBranch = 1");
+            CoConnection.Instance.AR.UpdateCustomer(cust.CustomerID, cust);
+            CoCMContactType type = CM.CreateContactType();
+            type.ContactType = "Buyer-T"; type.Description = "Buyer"; type.Save();
+
+            CoCMContact keep = NewContact("CM-K", "Smith", "smith@example.com", "(555) 010-2000");
+            CoCMContact gone = NewContact("CM-G", "Smyth", "smyth@example.com", "555 0102 001");
+            var read = CM.CreateContact();
+            Assert.NotEqual("", CoCMContact.CheckForDuplicates("smith@example.com", "555-010-2000", "Other"));
+            Assert.Equal("", CoCMContact.CheckForDuplicates("smith@example.com", "555-010-2000", "Other", keep.ContactID));
+            Assert.Equal("", CoCMContact.CheckForDuplicates("nobody@example.com", "555-010-2000", "Smith"));
+
+            Results rs = null; int severity = 0;
+            Assert.False(read.Merge(keep.ContactID, keep.ContactID, true, ref rs, ref severity));
+            Assert.Equal(1, severity);
+            Assert.True(read.Merge(gone.ContactID, keep.ContactID, false, ref rs, ref severity));
+            Assert.Equal(Basic.IDNull, CoCMContact.GetIdForNumber("CM-G"));
+        }
     }
 }
