@@ -53,6 +53,9 @@ namespace DG.EA.Tests {
                 Connection.OpenConnection(server, Env.MasterDatabaseName, "UseWA", string.Empty, Env.ExecutingAppName);
                 string dataFile = string.Empty, logFile = string.Empty;
                 engine.InitializeSQLServer(server, ref dataFile, 10, ref logFile, 5);
+                Assert.Throws<FatalInformationalException>(() => engine.InitializeSQLServer(server, ref dataFile, 10, ref logFile, 5));
+                Assert.False(engine.SQLServerIsInitialized());
+                engine.InitializeSQLServer(server, ref dataFile, 10, ref logFile, 5);
                 Assert.Throws<Exception>(() => engine.TerminateSQLServer(server));
                 Connection.ChangeDatabase(Env.MasterDatabaseName);
                 engine.TerminateSQLServer(server);
@@ -118,6 +121,19 @@ namespace DG.EA.Tests {
                 fixture.Login();
             }
 
+            CoTemplate t = cn.CreateTemplate();
+            t.Description = "Clerk rights"; t.Active = true;
+            t.Permissions.Add(new CoPermission { SecuredObjectID = "CMContacts", Rights = SELECT });
+            string name = "ClerkT";
+            cn.InsertTemplate(ref name, t);
+            CoTemplate tr = cn.GetTemplate(name);
+            Assert.Equal((true, "Clerk rights", SELECT), (tr.UserDefined, tr.Description, tr.Permissions[0].Rights));
+            tr.Permissions[0].Rights = SELECT | UPDATE;
+            cn.UpdateTemplate(ref name, tr);
+            Assert.Equal(SELECT | UPDATE, cn.GetTemplate(name).Permissions[0].Rights);
+            cn.DeleteTemplate(name);
+            Assert.Throws<ApplicationException>(() => cn.GetTemplate(name));
+
             Assert.Throws<InformationalException>(() => cn.DeleteGroup("Admins"));
             cn.DeleteGroup("CLERKS");
             Assert.Throws<ApplicationException>(() => cn.GetGroup("CLERKS"));
@@ -166,6 +182,58 @@ namespace DG.EA.Tests {
                 Core.DeleteRegValue(0, Core.GetRegSubKeyText(Core.REG_SUBKEY_ENUM.AR), "SetCustomerNumberReadOnly");
                 CoDBUtilities.ClearCache();
             }
+        }
+        [Fact]
+        public void CompanyErrorsLeaveNothingBehind() {
+            CoEngine engine = fixture.Engine;
+            int before = engine.CompanyCount(fixture.Server);
+            try {
+                fixture.OpenMaster();
+                Assert.Throws<InformationalException>(() => engine.CreateCompany(fixture.Server, CompanyFixture.COMPANY, 0, CompanyFixture.NewConfig("TDUPDB")));
+                Assert.False(File.Exists(Path.Combine(fixture.Server, "TDUPDB.db")));
+                CoCompanyConfig bad = CompanyFixture.NewConfig("TBADDB");
+                bad.GLPostPeriod = null;
+                Assert.ThrowsAny<Exception>(() => engine.CreateCompany(fixture.Server, "TBAD", 0, bad));
+                Assert.False(File.Exists(Path.Combine(fixture.Server, "TBADDB.db")));
+                Assert.Throws<ApplicationException>(() => engine.DropCompany("NOSUCH"));
+                Connection.CloseConnection();
+                Assert.Equal(before, engine.CompanyCount(fixture.Server));
+            } finally {
+                fixture.Login();
+            }
+        }
+
+        [Fact]
+        public void PasswordRulesAndUserUpdates() {
+            var u = new CoUser { UserID = "pwuser", UserName = "Password user", Active = true, RequireStrongPassword = true };
+            Assert.Throws<InformationalException>(() => u.PasswordValidate("Has space1!"));
+            Assert.Throws<InformationalException>(() => u.PasswordValidate("weakpass"));
+            u.PasswordSetAndValidate("Strong#Pass1");
+            CoLists.Co_InsertUser(u);
+
+            var l = new CoUser();
+            l.Load("pwuser");
+            Assert.Throws<InformationalException>(() => l.PasswordChangeAndValidate("Wrong#Pass1", "Other#Pass2"));
+            Assert.Throws<InformationalException>(() => l.PasswordChangeAndValidate("Strong#Pass1", "Strong#Pass1"));
+            l.PasswordChangeAndValidate("Strong#Pass1", "Other#Pass2");
+            l.PasswordAgeLimitDays = 30;
+            l.Groups.Add(new CoGroupType { GroupID = "Admins", GroupType = "U" });
+            CoLists.Co_UpdateUser(l);
+            var again = new CoUser();
+            again.Load("pwuser");
+            Assert.Equal((30, DateTime.Today.AddDays(30), "Admins"), (again.PasswordAgeLimitDays, again.PasswordExpirationDate.Date, again.Groups[0].GroupID));
+            Assert.True(Core.HasRights("GLAccounts", Core.CO_RIGHTS_ENUM.CO_POST, "pwuser"));
+            try {
+                Assert.False(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "pwuser", "Strong#Pass1", 0, 0, string.Empty, 0, 0));
+                Assert.True(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "pwuser", "Other#Pass2", 0, 0, string.Empty, 0, 0));
+            } finally {
+                fixture.Login();
+            }
+
+            Assert.Throws<InformationalException>(() => CoLists.Co_DeleteUser("Admin"));
+            CoLists.Co_DeleteUser("pwuser");
+            Assert.Throws<InformationalException>(() => new CoUser().Load("pwuser"));
+            Assert.False(Core.HasRights("GLAccounts", Core.CO_RIGHTS_ENUM.CO_SELECT, "pwuser"));
         }
     }
 }
