@@ -141,6 +141,20 @@ namespace SqlServerStandIn
         [SqliteFunction(Name = "LEN", Arguments = 1, FuncType = FunctionType.Scalar)]
         sealed class Len : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? (object)DBNull.Value : (long)S(a[0]).TrimEnd(' ').Length; }
 
+        /// <summary>STR(number [, length [, decimals]]): right-aligned text, stars when it does not fit.</summary>
+        [SqliteFunction(Name = "STR", Arguments = -1, FuncType = FunctionType.Scalar)]
+        sealed class Str : SqliteFunction
+        {
+            public override object Invoke(object[] a)
+            {
+                if (a.Length == 0 || Null(a)) return DBNull.Value;
+                int len = a.Length > 1 ? I(a[1]) : 10, dec = a.Length > 2 ? Math.Min(16, I(a[2])) : 0;
+                var n = Convert.ToDecimal(V.Number(a[0]) ?? throw new StandInException("STR needs a number."), CultureInfo.InvariantCulture);
+                var s = Math.Round(n, dec, MidpointRounding.AwayFromZero).ToString("F" + dec, CultureInfo.InvariantCulture);
+                return s.Length > len ? new string('*', len) : s.PadLeft(len);
+            }
+        }
+
         [SqliteFunction(Name = "TSQL_LEFT", Arguments = 2, FuncType = FunctionType.Scalar)]
         sealed class Left : SqliteFunction
         {
