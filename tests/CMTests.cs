@@ -74,7 +74,14 @@ namespace DG.EA.Tests {
 
             CoCMContact keep = NewContact("CM-K", "Smith", "smith@example.com", "(555) 010-2000");
             CoCMContact gone = NewContact("CM-G", "Smyth", "smyth@example.com", "555 0102 001");
+            CoARCustomerContact cc = gone.CreateCustomerContact(cust.CustomerID);
+            cc.ContactTypeID = type.ContactTypeID;
+            gone.CustomerContacts.Add(cc);
+            gone.Save();
             var read = CM.CreateContact();
+            read.Load(gone.ContactID);
+            Assert.Equal(("CM-CUST", "Buyer-T"), (read.CustomerContacts[0].CustomerNumber, read.CustomerContacts[0].ContactType));
+
             Assert.NotEqual("", CoCMContact.CheckForDuplicates("smith@example.com", "555-010-2000", "Other"));
             Assert.Equal("", CoCMContact.CheckForDuplicates("smith@example.com", "555-010-2000", "Other", keep.ContactID));
             Assert.Equal("", CoCMContact.CheckForDuplicates("nobody@example.com", "555-010-2000", "Smith"));
@@ -84,6 +91,9 @@ namespace DG.EA.Tests {
             Assert.Equal(1, severity);
             Assert.True(read.Merge(gone.ContactID, keep.ContactID, false, ref rs, ref severity));
             Assert.Equal(Basic.IDNull, CoCMContact.GetIdForNumber("CM-G"));
+            var merged = CM.CreateContact();
+            merged.Load(keep.ContactID);
+            Assert.Equal(cust.CustomerID, merged.CustomerContacts[0].CustomerID);
         }
     }
 }
