@@ -86,6 +86,14 @@ namespace DG.EA.Tests {
             Assert.Equal("", CoCMContact.CheckForDuplicates("smith@example.com", "555-010-2000", "Other", keep.ContactID));
             Assert.Equal("", CoCMContact.CheckForDuplicates("nobody@example.com", "555-010-2000", "Smith"));
 
+            CoAPVendor v = CoConnection.Instance.AP.CreateVendor();
+            v.VendorNumber = "CM-V1"; v.VendorName = "Contact vendor"; v.Active = true; v.ContactID = keep.ContactID; v.PurchaseContactID = keep.ContactID;
+            int vendorID = CoConnection.Instance.AP.InsertVendor(v);
+            keep.PrefFullName = "Sam Smith"; keep.Phone1 = "555-0199";
+            keep.Save();
+            CoAPVendor vr = CoConnection.Instance.AP.Vendors[vendorID];
+            Assert.Equal(("Sam Smith", "555-0199", "Sam Smith", "smith@example.com"), (vr.Contact, vr.Phone, vr.PurchaseContact, vr.PurchaseEmail));
+
             Results rs = null; int severity = 0;
             Assert.False(read.Merge(keep.ContactID, keep.ContactID, true, ref rs, ref severity));
             Assert.Equal(1, severity);
