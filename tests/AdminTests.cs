@@ -235,5 +235,21 @@ namespace DG.EA.Tests {
             Assert.Throws<InformationalException>(() => new CoUser().Load("pwuser"));
             Assert.False(Core.HasRights("GLAccounts", Core.CO_RIGHTS_ENUM.CO_SELECT, "pwuser"));
         }
+        [Fact]
+        public void TimeZoneConversions() {
+            CoTimeZones zones = DG.Environment.eAutomate.TimeZones;
+            int bias = (int)Math.Round(zones.ServerTimezoneBias() * 60) + 180;
+            Connection.Execute("INSERT INTO ShTimeZoneCodes (DisplayName, StandardName, DaylightName, WindowsTZIndex, StandardBias, DaylightBias, UsesDST, TimeZoneTransitionID, Active, CreatorID, UpdatorID) " +
+                "VALUES ('Test +3', 'Test Standard', 'Test Daylight', 0, " + bias + ", " + bias + ", 0, 0, 1, 'Admin', 'Admin')");
+            int id = CoTimeZones.GetIDForNumber("Test Standard");
+            var t = new DateTime(2030, 1, 15, 10, 0, 0);
+            Assert.Equal(t.AddHours(3), zones.DBToCustomer(t, id));
+            Assert.Equal(t, zones.CustomerToDB(t.AddHours(3), id));
+            Assert.True(zones.SetCustomerZoneCodeID(id));
+            Assert.Equal(3, zones.GetCurrentCustomerOffsetFromServer(), 6);
+            Assert.Throws<ApplicationException>(() => zones.DBToCustomer(t, id + 1000));
+            Assert.False(zones.SetCustomerZoneCodeID(id + 1000));
+            Assert.Throws<Exception>(() => zones.GetCurrentCustomerOffsetFromServer());
+        }
     }
 }
