@@ -364,6 +364,8 @@ namespace DG.EA.BL
             _oGL = new CoGL();
 
             CoDBUtilities.Setcocn(this);
+            // Settings cached for the company of the last login are read again.
+            CoDBUtilities.ClearCache();
 
             _bInit = true;
         }
