@@ -70,6 +70,10 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void LogOutAndIn() {
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.SC, "DelayCodeResponseHours", 2);
+            CoDBUtilities.ClearCache();
+            Assert.Equal(2, CoDBUtilities.ClientRegistry.DelayCodeResponseHours);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.SC, "DelayCodeResponseHours", 4);
             try {
                 fixture.Engine.CloseConnection();
                 Assert.Equal(string.Empty, Env.AppUserName);
@@ -82,6 +86,9 @@ namespace DG.EA.Tests {
             Assert.True(Env.LeaseID > 0);
             Assert.Same(CoConnection.Instance, CoDBUtilities.cocn);
             Assert.NotEqual(0, CoDBUtilities.cocn.GL.Branches.DefaultBranchID);
+            Assert.Equal(4, CoDBUtilities.ClientRegistry.DelayCodeResponseHours);
+            Core.DeleteRegValue(0, Core.GetRegSubKeyText(Core.REG_SUBKEY_ENUM.SC), "DelayCodeResponseHours");
+            CoDBUtilities.ClearCache();
         }
         [Fact]
         public void UsersGroupsAndRights() {
