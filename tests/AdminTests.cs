@@ -4,6 +4,7 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.EA.BL;
 using DG.Exceptions;
+using Consts = DG.Utils.Consts;
 using Xunit;
 using Env = DG.Environment.Common;
 
@@ -29,6 +30,17 @@ namespace DG.EA.Tests {
                 engine.SetNewDBDefaults(fixture.Server, "TDROP", cc);
                 Assert.Equal(2031, Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.GL, "PostYear"));
                 Assert.Equal("F", Core.GetRegValueEZString(Core.REG_SUBKEY_ENUM.IC, "CostMethod"));
+                Connection.CloseConnection();
+                cc.HomeCountry = Consts.Countries.UK;
+                engine.SetNewCountryDefaults(fixture.Server, cc);
+                Assert.Equal((2, 1, 0), (Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.SH, "ReconcileAndAdjustTaxCalculations"),
+                    Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.SH, "RequireTaxCodes"), Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.SH, "EnableTaxExemptions")));
+                Assert.Equal((int)Consts.Countries.UK, Core.GetRegValue(0, "Config", "CompanyCountry"));
+                var foreign = new CoUser();
+                foreign.LoadForeign("Admin", "TDROPDB");
+                Assert.Equal(("Administrator", "Admins"), (foreign.UserName, foreign.Groups[0].GroupID));
+                CoGroup admins = CoConnection.Instance.GetForeignGroup("Admins", "TDROPDB");
+                Assert.Equal(("Administrators", Connection.GetSingleDBValueInt("COUNT(*)", "TDROPDB..CoSecuredObjects", "1 = 1")), (admins.Description, admins.Permissions.Count));
                 Connection.CloseConnection();
 
                 fixture.OpenMaster();
