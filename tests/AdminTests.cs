@@ -44,6 +44,11 @@ namespace DG.EA.Tests {
                 Connection.CloseConnection();
 
                 fixture.OpenMaster();
+                engine.CreateCompany(fixture.Server, "TSKEL", CompanyFixture.NewConfig("TSKELDB"), 2, true);
+                Assert.Equal(2, Connection.GetSingleDBValueInt("DBTypeID", "CoSystem..CoCompanies", "CompanyID = 'TSKEL'"));
+                Assert.Equal(0, Connection.GetSingleDBValueNZInt("COUNT(*)", "TSKELDB..sysobjects", "name = 'CoUsers'"));
+                Assert.Equal(1, Connection.GetSingleDBValueNZInt("COUNT(*)", "TDROPDB..sysobjects", "name = 'CoUsers'"));
+                engine.DropCompany("TSKEL");
                 engine.DropCompany("TDROP");
                 Connection.CloseConnection();
                 Assert.Equal(before, engine.CompanyCount(fixture.Server));
@@ -175,6 +180,20 @@ namespace DG.EA.Tests {
             Assert.Equal(when, Core.NZGetRegValueEZDateTime(Core.REG_SUBKEY_ENUM.SH, "TestWhen"));
             Assert.Equal(0, Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.SH, "TestMissing"));
             Assert.True(Core.GetRegValueEZBool(Core.REG_SUBKEY_ENUM.SH, "ReconcileAndAdjustTaxCalculations"));
+
+            int branchID = Connection.GetSingleDBValueInt("BranchID", "GLBranches", "MainBranch = 1");
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GL, "UseBranches", 1);
+            try {
+                Assert.False(Core.FilterByBranches);
+                Connection.Execute("INSERT INTO CoUserBranches (UserID, BranchID) VALUES ('Admin', " + branchID + ")");
+                Core.Cache.Clear();
+                Assert.True(Core.FilterByBranches);
+                Assert.Equal("(" + branchID + ")", Core.Cache.BranchIDList);
+            } finally {
+                Connection.Execute("DELETE FROM CoUserBranches WHERE UserID = 'Admin'");
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GL, "UseBranches", 0);
+                Core.Cache.Clear();
+            }
 
             int id = Core.GetCounter("TMDeviceTypes", "DeviceTypeID");
             Assert.Equal(id + 1, Core.GetCounter("TMDeviceTypes", "DeviceTypeID"));

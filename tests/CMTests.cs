@@ -103,5 +103,38 @@ namespace DG.EA.Tests {
             merged.Load(keep.ContactID);
             Assert.Equal(cust.CustomerID, merged.CustomerContacts[0].CustomerID);
         }
+        [Fact]
+        public void CodesUpdateAndDelete() {
+            CoCMCategory cat = CM.CreateCategory();
+            cat.Category = "COLD-T"; cat.Save();
+            cat.Description = "Cold lead"; cat.Active = false; cat.Save();
+            var catRead = CM.CreateCategory();
+            catRead.Load(cat.CategoryID);
+            Assert.Equal(("COLD-T", "Cold lead", false), (catRead.Category, catRead.Description, catRead.Active));
+            CM.DeleteCategory(cat.CategoryID);
+            catRead.Load(cat.CategoryID);
+            Assert.Equal((0, ""), (catRead.CategoryID, catRead.Category));
+
+            CoCMContactType type = CM.CreateContactType();
+            type.ContactType = "Owner-T"; type.Save();
+            type.Description = "Owner"; type.Save();
+            Assert.Equal(type.ContactTypeID, CoCMContactType.GetIdForNumber("Owner-T"));
+            CM.DeleteContactType(type.ContactTypeID);
+            Assert.Equal(Basic.IDNull, CoCMContactType.GetIdForNumber("Owner-T"));
+
+            var at = new CoCMActivityType { ActivityType = "Visit-T", SecuredObjectID = "CMContacts" };
+            int atID = at.Save();
+            at.Description = "Site visit"; at.Active = false;
+            Assert.Equal(atID, at.Save());
+            var atRead = new CoCMActivityType();
+            atRead.Load(atID);
+            Assert.Equal(("Visit-T", "Site visit", false, "CMContacts"), (atRead.ActivityType, atRead.Description, atRead.Active, atRead.SecuredObjectID));
+            atRead.Delete(atID);
+            Assert.Equal(0, Connection.GetSingleDBValueNZInt("COUNT(*)", "CMActivityTypes", "ActivityTypeID = " + atID));
+
+            CoCMActivity a = CM.Activities.Create();
+            a.ActivityTypeID = atID; a.ScheduledDate = DateTime.Today;
+            Assert.Throws<InformationalException>(() => a.Save());
+        }
     }
 }
