@@ -467,7 +467,7 @@ namespace DG.DB.Utils
 
         /// <summary>
         /// Signs the app user in to the company's database: opens the connection on it, checks the
-        /// user's password (CoUsers, or the protected-data store when EncType is not 0) and fills
+        /// user's password (the protected-data store once it holds one, else the plain one of CoUsers when EncType is 0) and fills
         /// Common. Returns false for an unknown or inactive user or a wrong password. The DG server
         /// and port are not used; lForcedUserLeaseID, when above 0, is the session's LeaseID.
         /// </summary>
@@ -531,11 +531,13 @@ namespace DG.DB.Utils
                 return null;
             }
 
-            if (iEncType == 0)
+            // A password set through CoUser is kept in the protected-data store even for a user whose
+            // row still holds a plain one (EncType 0), so the store decides once it has a value.
+            var objStored = DGProtectedData.Instance.Get(DGProtectedDataValue.enmCategory.CoUserPassword, sUserID);
+            if (objStored == null && iEncType == 0)
             {
                 return sStored == sPassword ? sUserID : null;
             }
-            var objStored = DGProtectedData.Instance.Get(DGProtectedDataValue.enmCategory.CoUserPassword, sUserID);
             var objContext = DGProtectedData.ParseContext(Common.ExecutingAppName);
             return DGProtectedData.Instance.TestValue(objContext, sUserID, objStored, sPassword) ? sUserID : null;
         }
