@@ -268,6 +268,21 @@ namespace DG.EA.Tests {
                 fixture.Login();
             }
 
+            again.Active = false;
+            CoLists.Co_UpdateUser(again);
+            var admin = new CoUser();
+            admin.Load("Admin");
+            admin.PasswordChangeAndValidate("", "Admin#Pass1");
+            CoLists.Co_UpdateUser(admin);
+            try {
+                Assert.False(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "pwuser", "Other#Pass2", 0, 0, string.Empty, 0, 0));
+                Assert.False(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "Admin", "", 0, 0, string.Empty, 0, 0));
+                Assert.True(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "Admin", "Admin#Pass1", 0, 0, string.Empty, 0, 0));
+            } finally {
+                Connection.Execute("DELETE FROM CoProtectedData WHERE DataKey = 'Admin'");
+                fixture.Login();
+            }
+
             Assert.Throws<InformationalException>(() => CoLists.Co_DeleteUser("Admin"));
             CoLists.Co_DeleteUser("pwuser");
             Assert.Throws<InformationalException>(() => new CoUser().Load("pwuser"));
