@@ -467,9 +467,10 @@ namespace DG.DB.Utils
 
         /// <summary>
         /// Signs the app user in to the company's database: opens the connection on it, checks the
-        /// user's password (the protected-data store once it holds one, else the plain one of CoUsers when EncType is 0) and fills
-        /// Common. Returns false for an unknown or inactive user or a wrong password. The DG server
-        /// and port are not used; lForcedUserLeaseID, when above 0, is the session's LeaseID.
+        /// user's password (the protected-data store once it holds one, else the plain one of
+        /// CoUsers when EncType is 0) and fills Common. Returns false for an unknown or inactive
+        /// user or a wrong password. The DG server and port are not used; lForcedUserLeaseID, when
+        /// above 0, is the session's LeaseID.
         /// </summary>
         public static bool EALogin(string sSQLServer, string sCompanyID, string sAppUserID, string sAppUserPassword, int iApplicationID,
             int lForcedUserLeaseID, string sDGServer, int iDGServerPort, int lBranchID, string profileName = "")
