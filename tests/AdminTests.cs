@@ -4,6 +4,7 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.EA.BL;
 using DG.Exceptions;
+using Consts = DG.Utils.Consts;
 using Xunit;
 using Env = DG.Environment.Common;
 
@@ -30,8 +31,24 @@ namespace DG.EA.Tests {
                 Assert.Equal(2031, Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.GL, "PostYear"));
                 Assert.Equal("F", Core.GetRegValueEZString(Core.REG_SUBKEY_ENUM.IC, "CostMethod"));
                 Connection.CloseConnection();
+                cc.HomeCountry = Consts.Countries.UK;
+                engine.SetNewCountryDefaults(fixture.Server, cc);
+                Assert.Equal((2, 1, 0), (Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.SH, "ReconcileAndAdjustTaxCalculations"),
+                    Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.SH, "RequireTaxCodes"), Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.SH, "EnableTaxExemptions")));
+                Assert.Equal((int)Consts.Countries.UK, Core.GetRegValue(0, "Config", "CompanyCountry"));
+                var foreign = new CoUser();
+                foreign.LoadForeign("Admin", "TDROPDB");
+                Assert.Equal(("Administrator", "Admins"), (foreign.UserName, foreign.Groups[0].GroupID));
+                CoGroup admins = CoConnection.Instance.GetForeignGroup("Admins", "TDROPDB");
+                Assert.Equal(("Administrators", Connection.GetSingleDBValueInt("COUNT(*)", "TDROPDB..CoSecuredObjects", "1 = 1")), (admins.Description, admins.Permissions.Count));
+                Connection.CloseConnection();
 
                 fixture.OpenMaster();
+                engine.CreateCompany(fixture.Server, "TSKEL", CompanyFixture.NewConfig("TSKELDB"), 2, true);
+                Assert.Equal(2, Connection.GetSingleDBValueInt("DBTypeID", "CoSystem..CoCompanies", "CompanyID = 'TSKEL'"));
+                Assert.Equal(0, Connection.GetSingleDBValueNZInt("COUNT(*)", "TSKELDB..sysobjects", "name = 'CoUsers'"));
+                Assert.Equal(1, Connection.GetSingleDBValueNZInt("COUNT(*)", "TDROPDB..sysobjects", "name = 'CoUsers'"));
+                engine.DropCompany("TSKEL");
                 engine.DropCompany("TDROP");
                 Connection.CloseConnection();
                 Assert.Equal(before, engine.CompanyCount(fixture.Server));
@@ -164,6 +181,20 @@ namespace DG.EA.Tests {
             Assert.Equal(0, Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.SH, "TestMissing"));
             Assert.True(Core.GetRegValueEZBool(Core.REG_SUBKEY_ENUM.SH, "ReconcileAndAdjustTaxCalculations"));
 
+            int branchID = Connection.GetSingleDBValueInt("BranchID", "GLBranches", "MainBranch = 1");
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GL, "UseBranches", 1);
+            try {
+                Assert.False(Core.FilterByBranches);
+                Connection.Execute("INSERT INTO CoUserBranches (UserID, BranchID) VALUES ('Admin', " + branchID + ")");
+                Core.Cache.Clear();
+                Assert.True(Core.FilterByBranches);
+                Assert.Equal("(" + branchID + ")", Core.Cache.BranchIDList);
+            } finally {
+                Connection.Execute("DELETE FROM CoUserBranches WHERE UserID = 'Admin'");
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GL, "UseBranches", 0);
+                Core.Cache.Clear();
+            }
+
             int id = Core.GetCounter("TMDeviceTypes", "DeviceTypeID");
             Assert.Equal(id + 1, Core.GetCounter("TMDeviceTypes", "DeviceTypeID"));
             Core.SetRegValueString(0, Core.GetRegSubKeyText(Core.REG_SUBKEY_ENUM.SO), "TestNumber", "T0099");
@@ -234,6 +265,21 @@ namespace DG.EA.Tests {
                 Assert.False(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "pwuser", "Strong#Pass1", 0, 0, string.Empty, 0, 0));
                 Assert.True(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "pwuser", "Other#Pass2", 0, 0, string.Empty, 0, 0));
             } finally {
+                fixture.Login();
+            }
+
+            again.Active = false;
+            CoLists.Co_UpdateUser(again);
+            var admin = new CoUser();
+            admin.Load("Admin");
+            admin.PasswordChangeAndValidate("", "Admin#Pass1");
+            CoLists.Co_UpdateUser(admin);
+            try {
+                Assert.False(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "pwuser", "Other#Pass2", 0, 0, string.Empty, 0, 0));
+                Assert.False(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "Admin", "", 0, 0, string.Empty, 0, 0));
+                Assert.True(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "Admin", "Admin#Pass1", 0, 0, string.Empty, 0, 0));
+            } finally {
+                Connection.Execute("DELETE FROM CoProtectedData WHERE DataKey = 'Admin'");
                 fixture.Login();
             }
 
