@@ -329,5 +329,16 @@ namespace DG.EA.Tests {
             Assert.Equal(other.ID, Connection.GetSingleDBValueInt("WorkOrderID", "SCCalls", "CallID = " + second.ID));
             Assert.Equal(1, SC.WorkOrders.Item(wo.ID).Calls.Count);
         }
+
+        [Fact]
+        public void PreviewsCountTheCyclesDueByTheCutoff() {
+            int cust = NewCustomer("C47P"), eq = NewEquipment("E47P", cust, NewItem("I47P"));
+            DateTime start = new DateTime(2024, 1, 1);
+            CoSCContract c = NewContract("K47P", cust, eq, 100m, start, true);
+            CoSCBillingContract billing = SC.PreviewCalcBillingForContract(SC.Contracts[c.ContractID], start.AddMonths(2));
+            Assert.Equal(300.0, (double)billing.BaseAmount + (double)billing.Equipments[0].BaseAmount);
+            CoSCBillingContract accrual = SC.PreviewCalcAccrualForContract(SC.Contracts[c.ContractID], start.AddMonths(2));
+            Assert.Equal((currency)200m, accrual.AccrualBaseAmount);
+        }
     }
 }
