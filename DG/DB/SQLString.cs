@@ -39,15 +39,20 @@ namespace DG.DB {
 
         /// <summary>
         /// The text with each placeholder replaced: a prepared value by its text, any other value
-        /// by its literal (literals) or by @Name, added to parameters once.
+        /// by its literal (literals) or by @Name, added to parameters once. A value that a word
+        /// follows directly ("[@ID]AND") is kept apart from it by a space; prepared text is not.
         /// </summary>
         internal string Render(bool literals, List<DBParam> parameters) {
-            return Placeholder.Replace(_sql.ToString(), m => {
+            string text = _sql.ToString();
+            return Placeholder.Replace(text, m => {
                 DBParam p = Find(m.Groups[1].Value);
                 if (p == null) return m.Value;
-                if (p.Raw || literals) return p.Literal();
+                int end = m.Index + m.Length;
+                string gap = end < text.Length && (char.IsLetterOrDigit(text[end]) || text[end] == '_') ? " " : "";
+                if (p.Raw) return p.Literal();
+                if (literals) return p.Literal() + gap;
                 if (!parameters.Contains(p)) parameters.Add(p);
-                return p.Name;
+                return p.Name + gap;
             });
         }
     }
