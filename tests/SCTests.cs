@@ -340,5 +340,18 @@ namespace DG.EA.Tests {
             CoSCBillingContract accrual = SC.PreviewCalcAccrualForContract(SC.Contracts[c.ContractID], start.AddMonths(2));
             Assert.Equal((currency)200m, accrual.AccrualBaseAmount);
         }
+
+        [Fact]
+        public void VoidedBillingCreditsTheInvoiceAndResetsTheContract() {
+            int cust = NewCustomer("C47V"), eq = NewEquipment("E47V", cust, NewItem("I47V"));
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            CoSCContract c = NewContract("K47V", cust, eq, 70m, start);
+            double revenue = Balance(Account("4100", 16));
+            int invoiceID = Bill(c.ContractID, start);
+            int creditID = SC.VoidBilling(invoiceID, true, Periods(start).period, null, start, "Billed in error", "");
+            Assert.Equal((currency)(-70m), Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + creditID));
+            Assert.Equal(revenue, Balance(Account("4100", 16)));
+            Assert.Equal(start.AddMonths(1), SC.Contracts[c.ContractID].BaseNextBillingDate);
+        }
     }
 }

@@ -594,9 +594,11 @@ BEGIN
         ISNULL(d.ProrateEndBillNow, 0) AS ProrateEndBillNow, ISNULL(d.ProrateEndAutoCalc, 0) AS ProrateEndAutoCalc,
         ISNULL(d.ProrateEndAmount, 0) AS ProrateEndAmount, ISNULL(d.LocationID, 0) AS LocationID, l.CustomerName, l.CustomerNumber,
         ISNULL(d.SyncLocationAddress, 0) AS SyncLocationAddress, d.Address, d.City, d.State, d.Zip, d.Country,
-        (SELECT MAX(be.BaseToDate) FROM SCBillingEquipments be WHERE be.SCContractDetailID = d.ContractDetailID) AS BaseBilledThruDate,
+        (SELECT MAX(be.BaseToDate) FROM SCBillingEquipments be INNER JOIN SCBillingContracts b ON b.InvoiceID = be.InvoiceID
+            AND b.ContractDetailID = be.ContractDetailID WHERE be.SCContractDetailID = d.ContractDetailID AND b.Void = 0) AS BaseBilledThruDate,
         d.BaseBilledThruDateInitial, d.BaseBillingCycledThruDate,
-        (SELECT MAX(be.OverageToDate) FROM SCBillingEquipments be WHERE be.SCContractDetailID = d.ContractDetailID) AS OverageBilledThruDate,
+        (SELECT MAX(be.OverageToDate) FROM SCBillingEquipments be INNER JOIN SCBillingContracts b ON b.InvoiceID = be.InvoiceID
+            AND b.ContractDetailID = be.ContractDetailID WHERE be.SCContractDetailID = d.ContractDetailID AND b.Void = 0) AS OverageBilledThruDate,
         d.OverageBilledThruDateInitial,
         (SELECT MAX(ae.BaseToDate) FROM SCAccrualEquipments ae WHERE ae.SCContractDetailID = d.ContractDetailID) AS BaseAccruedThruDate,
         d.BaseAccruedThruDateInitial, d.BaseAccrualCycledThruDate, d.BaseRateScheduleStartDate, d.BaseRateScheduleStartDateType,
@@ -968,22 +970,32 @@ GO
 CREATE PROCEDURE SC_PostBillingVoid @vi_InvoiceID int, @vi_VoidID int = NULL, @vs_UserID varchar(50) = NULL, @vb_Reset bit = 0
 AS
 BEGIN
-    -- a voided billing gives back its billed periods when asked to
-    UPDATE SCBillingContracts SET Void = 1 WHERE InvoiceID = @vi_InvoiceID;
-    IF @vb_Reset = 1
-    BEGIN
-        UPDATE SCContracts SET
-            BaseNextBillingDate = ISNULL((SELECT MIN(b.BaseFromDate) FROM SCBillingContracts b WHERE b.InvoiceID = @vi_InvoiceID
-                AND b.ContractID = SCContracts.ContractID), BaseNextBillingDate),
-            BaseBilledThruDate = ISNULL((SELECT DATEADD(day, -1, MIN(b.BaseFromDate)) FROM SCBillingContracts b WHERE b.InvoiceID = @vi_InvoiceID
-                AND b.ContractID = SCContracts.ContractID), BaseBilledThruDate),
-            OverageNextBillingDate = ISNULL((SELECT MIN(b.OverageFromDate) FROM SCBillingContracts b WHERE b.InvoiceID = @vi_InvoiceID
-                AND b.ContractID = SCContracts.ContractID), OverageNextBillingDate),
-            OverageBilledThruDate = ISNULL((SELECT DATEADD(day, -1, MIN(b.OverageFromDate)) FROM SCBillingContracts b WHERE b.InvoiceID = @vi_InvoiceID
-                AND b.ContractID = SCContracts.ContractID), OverageBilledThruDate),
-            UpdatorID = @vs_UserID, LastUpdate = GETDATE()
-        WHERE ContractID IN (SELECT ContractID FROM SCBillingContracts WHERE InvoiceID = @vi_InvoiceID);
-    END
+    -- The credit memo @vi_InvoiceID voids the billing of invoice @vi_VoidID: both are left out of what counts as billed (the
+    -- contracts' dates were put back by the caller when asked to reset), the memo's reversed charges become its lines, the
+    -- unearned balances give back what was billed, and the memo posts.
+    DECLARE @Lines int;
+    UPDATE SCBillingContracts SET Void = 1 WHERE InvoiceID IN (@vi_InvoiceID, @vi_VoidID);
+    SET @Lines = ISNULL((SELECT MAX(DetailID) FROM ARInvoiceDetails WHERE InvoiceID = @vi_InvoiceID), 0);
+    INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, TaxFlagID, TaxFlag, TaxCodeID, Taxable, TaxExemptCodeID, LineNumber, CreatorID, UpdatorID)
+    SELECT @vi_InvoiceID, @Lines + (SELECT COUNT(*) FROM SCBillingBases h2 WHERE h2.InvoiceID = h.InvoiceID AND (h2.ContractDetailID < h.ContractDetailID OR (h2.ContractDetailID = h.ContractDetailID AND h2.DetailID <= h.DetailID))), 'Base charge', h.GLID, h.DeptID, h.BranchID, h.DivisionID, h.BalanceSheetGroupID, h.Amount, h.TaxFlagID, h.TaxFlag, h.TaxCodeID, h.Taxable, h.TaxExemptCodeID, @Lines + (SELECT COUNT(*) FROM SCBillingBases h2 WHERE h2.InvoiceID = h.InvoiceID AND (h2.ContractDetailID < h.ContractDetailID OR (h2.ContractDetailID = h.ContractDetailID AND h2.DetailID <= h.DetailID))), @vs_UserID, @vs_UserID
+    FROM SCBillingBases h WHERE h.InvoiceID = @vi_InvoiceID;
+    SET @Lines = ISNULL((SELECT MAX(DetailID) FROM ARInvoiceDetails WHERE InvoiceID = @vi_InvoiceID), 0);
+    INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, TaxFlagID, TaxFlag, TaxCodeID, Taxable, TaxExemptCodeID, LineNumber, CreatorID, UpdatorID)
+    SELECT @vi_InvoiceID, @Lines + (SELECT COUNT(*) FROM SCBillingBases h2 WHERE h2.InvoiceID = h.InvoiceID AND (h2.ContractDetailID < h.ContractDetailID OR (h2.ContractDetailID = h.ContractDetailID AND h2.DetailID <= h.DetailID)) AND ISNULL(h2.DiscAmount, 0) <> 0 AND h2.DiscGLID IS NOT NULL), 'Base discount', h.DiscGLID, NULL, h.BranchID, h.DivisionID, h.BalanceSheetGroupID, -h.DiscAmount, h.TaxFlagID, h.TaxFlag, h.TaxCodeID, h.Taxable, h.TaxExemptCodeID, @Lines + (SELECT COUNT(*) FROM SCBillingBases h2 WHERE h2.InvoiceID = h.InvoiceID AND (h2.ContractDetailID < h.ContractDetailID OR (h2.ContractDetailID = h.ContractDetailID AND h2.DetailID <= h.DetailID)) AND ISNULL(h2.DiscAmount, 0) <> 0 AND h2.DiscGLID IS NOT NULL), @vs_UserID, @vs_UserID
+    FROM SCBillingBases h WHERE h.InvoiceID = @vi_InvoiceID AND ISNULL(h.DiscAmount, 0) <> 0 AND h.DiscGLID IS NOT NULL;
+    SET @Lines = ISNULL((SELECT MAX(DetailID) FROM ARInvoiceDetails WHERE InvoiceID = @vi_InvoiceID), 0);
+    INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, TaxFlagID, TaxFlag, TaxCodeID, Taxable, TaxExemptCodeID, LineNumber, CreatorID, UpdatorID)
+    SELECT @vi_InvoiceID, @Lines + (SELECT COUNT(*) FROM SCBillingLeases h2 WHERE h2.InvoiceID = h.InvoiceID AND (h2.ContractDetailID < h.ContractDetailID OR (h2.ContractDetailID = h.ContractDetailID AND h2.DetailID <= h.DetailID))), 'Lease charge', h.GLID, h.DeptID, h.BranchID, h.DivisionID, h.BalanceSheetGroupID, h.Amount, h.TaxFlagID, h.TaxFlag, h.TaxCodeID, h.Taxable, h.TaxExemptCodeID, @Lines + (SELECT COUNT(*) FROM SCBillingLeases h2 WHERE h2.InvoiceID = h.InvoiceID AND (h2.ContractDetailID < h.ContractDetailID OR (h2.ContractDetailID = h.ContractDetailID AND h2.DetailID <= h.DetailID))), @vs_UserID, @vs_UserID
+    FROM SCBillingLeases h WHERE h.InvoiceID = @vi_InvoiceID;
+    SET @Lines = ISNULL((SELECT MAX(DetailID) FROM ARInvoiceDetails WHERE InvoiceID = @vi_InvoiceID), 0);
+    INSERT INTO ARInvoiceDetails (InvoiceID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, TaxFlagID, TaxFlag, TaxCodeID, Taxable, TaxExemptCodeID, LineNumber, CreatorID, UpdatorID)
+    SELECT @vi_InvoiceID, @Lines + (SELECT COUNT(*) FROM SCBillingContractMiscCharges h2 WHERE h2.InvoiceID = h.InvoiceID AND h2.BillingContractMiscChargeID <= h.BillingContractMiscChargeID), h.Description, h.GLID, h.DeptID, h.BranchID, h.DivisionID, h.BalanceSheetGroupID, h.Amount, h.TaxFlagID, h.TaxFlag, h.TaxCodeID, h.Taxable, h.TaxExemptCodeID, @Lines + (SELECT COUNT(*) FROM SCBillingContractMiscCharges h2 WHERE h2.InvoiceID = h.InvoiceID AND h2.BillingContractMiscChargeID <= h.BillingContractMiscChargeID), @vs_UserID, @vs_UserID
+    FROM SCBillingContractMiscCharges h WHERE h.InvoiceID = @vi_InvoiceID;
+    UPDATE SCContracts SET UnearnedBalance = ISNULL(UnearnedBalance, 0) + ISNULL((SELECT SUM(ISNULL(b.BaseAmount, 0) + ISNULL(b.DiscAmount, 0))
+            FROM SCBillingContracts b WHERE b.InvoiceID = @vi_InvoiceID AND b.ContractID = SCContracts.ContractID AND b.Accrual = 1
+            AND ISNULL(b.SumIndividualBaseRates, 0) = 0), 0)
+    WHERE ContractID IN (SELECT ContractID FROM SCBillingContracts WHERE InvoiceID = @vi_InvoiceID AND Accrual = 1);
+    EXEC AR_PostInvoice @vi_InvoiceID = @vi_InvoiceID;
 END
 GO
 CREATE PROCEDURE SC_PostQBillingToProposal @vs_UserID varchar(50), @vi_BillingID int, @vs_ProposalNumber varchar(15), @vs_Type varchar(2) = 'P',
@@ -1178,11 +1190,13 @@ BEGIN
         (SELECT MAX(s.BeginDate) FROM SCContractScheduleRates s WHERE s.ContractID = d.ContractID AND s.ScheduleType = 3
             AND s.ParentDetailID = d.ContractDetailID) AS MaxBaseScheduleDate, NULL AS MaxBaseScheduleDate_CycleOf,
         ISNULL(d.ProrateStartAmount, 0) AS ProrateStartAmount, ISNULL(d.ProrateEndAmount, 0) AS ProrateEndAmount,
-        (SELECT MAX(be.BaseToDate) FROM SCBillingEquipments be WHERE be.SCContractDetailID = d.ContractDetailID) AS BaseBilledThruDate,
+        (SELECT MAX(be.BaseToDate) FROM SCBillingEquipments be INNER JOIN SCBillingContracts b ON b.InvoiceID = be.InvoiceID
+            AND b.ContractDetailID = be.ContractDetailID WHERE be.SCContractDetailID = d.ContractDetailID AND b.Void = 0) AS BaseBilledThruDate,
         d.BaseBilledThruDateInitial,
         (SELECT MAX(ae.BaseToDate) FROM SCAccrualEquipments ae WHERE ae.SCContractDetailID = d.ContractDetailID) AS BaseAccruedThruDate,
         d.BaseAccruedThruDateInitial,
-        (SELECT MAX(be.OverageToDate) FROM SCBillingEquipments be WHERE be.SCContractDetailID = d.ContractDetailID) AS OverageBilledThruDate,
+        (SELECT MAX(be.OverageToDate) FROM SCBillingEquipments be INNER JOIN SCBillingContracts b ON b.InvoiceID = be.InvoiceID
+            AND b.ContractDetailID = be.ContractDetailID WHERE be.SCContractDetailID = d.ContractDetailID AND b.Void = 0) AS OverageBilledThruDate,
         d.OverageBilledThruDateInitial, e.WarrantyDate, d.BillCodeID, sla.ServiceHourCodeID,
         ISNULL(d.CombineWithParentBaseAmount, 0) AS CombineWithParentBaseAmount, d.SubLeaseMajor, d.SubLeaseMinor, d.LeasePaymentStartDate,
         d.LeasePaymentEndDate, d.LeaseFinancedAmount, d.LeasePaymentAmount, d.LeaseInterestRate, d.LeasePrincipalBalance, d.LeaseTerm, d.LeaseRate,

@@ -656,7 +656,20 @@ CREATE TABLE SCBillingContracts (
     CycleMethod int NULL DEFAULT (0),
     BilledBaseAmount money NULL DEFAULT (0),
     MinBaseFromDate datetime NULL,
-    BillingContractID int NULL
+    BillingContractID int NULL,
+    NonAdjustedBaseLastBillingDate datetime NULL,
+    NonAdjustedBaseNextBillingDate datetime NULL,
+    NonAdjustedBaseBillingStartDate datetime NULL,
+    NonAdjustedOverageLastBillingDate datetime NULL,
+    NonAdjustedOverageNextBillingDate datetime NULL,
+    NonAdjustedOverageBillingStartDate datetime NULL,
+    BaseBillingCycleID int NULL,
+    OverageBillingCycleID int NULL,
+    CurNonAdjustedBaseAmount money NULL DEFAULT (0),
+    BaseRatePeriod float NULL DEFAULT (0),
+    BaseRatePeriodType int NULL DEFAULT (0),
+    ContractStatusID int NULL,
+    PrevContractStatusID int NULL
 );
 GO
 CREATE TABLE SCBillingCycles (

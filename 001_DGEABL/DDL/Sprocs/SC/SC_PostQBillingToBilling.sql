@@ -16,7 +16,10 @@ BEGIN
         ContractAdjBaseTaxFlag, ContractAdjOverageAmount, ContractAdjOverageGLID, ContractAdjOverageDeptID, ContractAdjOverageTaxFlagID,
         ContractAdjOverageTaxFlag, LeaseAmount, LeaseTaxFlagID, LeaseTaxFlag, LeaseGLID, LeaseDeptID, LeaseSumIndividualAmounts,
         LeaseUseIndividualTaxCodes, UseIndividualTaxCodes, TaxCodeID, TaxExemptCodeID, Taxable, BranchID, DivisionID, BalanceSheetGroupID,
-        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID, BillingContractID)
+        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID, BillingContractID,
+        NonAdjustedBaseLastBillingDate, NonAdjustedBaseNextBillingDate, NonAdjustedBaseBillingStartDate, NonAdjustedOverageLastBillingDate,
+        NonAdjustedOverageNextBillingDate, NonAdjustedOverageBillingStartDate, CurNonAdjustedBaseAmount, BaseRatePeriod, BaseRatePeriodType,
+        ContractStatusID)
     SELECT
         @vi_InvoiceID, 0, ContractDetailID, ContractID, ExtendedTypeID, PONumber, BaseFromDate, BaseToDate, BaseCyclesBilled, BaseBillingTypeID,
         SumIndividualBaseRates, BaseAmount, MGBaseAmount, DiscAmount, OverageFromDate, OverageToDate, OverageCyclesBilled, Copies, ExpCopies,
@@ -26,8 +29,17 @@ BEGIN
         ContractAdjBaseTaxFlag, ContractAdjOverageAmount, ContractAdjOverageGLID, ContractAdjOverageDeptID, ContractAdjOverageTaxFlagID,
         ContractAdjOverageTaxFlag, LeaseAmount, LeaseTaxFlagID, LeaseTaxFlag, LeaseGLID, LeaseDeptID, LeaseSumIndividualAmounts,
         LeaseUseIndividualTaxCodes, UseIndividualTaxCodes, TaxCodeID, TaxExemptCodeID, Taxable, BranchID, DivisionID, BalanceSheetGroupID,
-        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID, BillingContractID
+        LeaseDivisionID, LeaseBalanceSheetGroupID, Accrual, ProrateBillNow, ProrateBillNowOverages, CreatorID, UpdatorID, BillingContractID,
+        NonAdjustedBaseLastBillingDate, NonAdjustedBaseNextBillingDate, NonAdjustedBaseBillingStartDate, NonAdjustedOverageLastBillingDate,
+        NonAdjustedOverageNextBillingDate, NonAdjustedOverageBillingStartDate, CurNonAdjustedBaseAmount, BaseRatePeriod, BaseRatePeriodType,
+        ContractStatusID
     FROM SCQBillingContracts WHERE BillingID = @vi_BillingID;
+    -- a void puts the contract back as it was: its cycles and the status it had before this billing
+    UPDATE SCBillingContracts SET PrevContractStatusID = ContractStatusID,
+        ContractStatusID = (SELECT c.ContractStatusID FROM SCContracts c WHERE c.ContractID = SCBillingContracts.ContractID),
+        BaseBillingCycleID = (SELECT c.BaseBillingCycleID FROM SCContracts c WHERE c.ContractID = SCBillingContracts.ContractID),
+        OverageBillingCycleID = (SELECT c.OverageBillingCycleID FROM SCContracts c WHERE c.ContractID = SCBillingContracts.ContractID)
+    WHERE InvoiceID = @vi_InvoiceID;
     INSERT INTO SCBillingEquipments (
         InvoiceID, ContractDetailID, EquipmentDetailID, EquipmentID, ItemID, Description, SCContractDetailInstance, ContractDetailTypeID,
         SCContractDetailID, ParentBillingEquipmentID, ParentSCContractDetailID, CombineWithParentBaseAmount, BaseAmount, Copies, MeterCount,
