@@ -353,5 +353,22 @@ namespace DG.EA.Tests {
             Assert.Equal(revenue, Balance(Account("4100", 16)));
             Assert.Equal(start.AddMonths(1), SC.Contracts[c.ContractID].BaseNextBillingDate);
         }
+
+        [Fact]
+        public void ContractMeterGroupKeepsItsMetersAndOverageTiers() {
+            int eq = NewMeteredEquipment("E46M", out int meterID);
+            int cust = Connection.GetSingleDBValueInt("CustomerID", "SCEquipments", "EquipmentID = " + eq);
+            CoSCContract c = NewContract("K46M", cust, eq, 50m, new DateTime(2024, 1, 1));
+            var group = new CoSCContractMeterGroup { ContractMeterGroup = "MG46", Description = "Black copies", CoveredCopies = 1000, CreditRate = 0 };
+            group.Meters.Add(new CoSCContractDetailMeter { ContractDetail = c.Details[0], ContractDetailID = c.Details[0].ContractDetailID, EquipmentID = eq, MeterID = meterID, Active = true });
+            group.Meters.ReCalculateCounts();
+            group.Overages.Add(new CoSCContractMeterGroupOverage { DetailID = 1, RangeEnding = 5000, Rate = 0.02 });
+            group.Overages.Add(new CoSCContractMeterGroupOverage { DetailID = 2, RangeEnding = 0, Rate = 0.015 });
+            c.ContractMeterGroups.Add(group);
+            c.Save();
+            CoSCContractMeterGroup loaded = SC.Contracts[c.ContractID].ContractMeterGroups[0];
+            Assert.Equal(("MG46", 1000.0, 1, 2), (loaded.ContractMeterGroup, loaded.CoveredCopies, loaded.Meters.Count, loaded.Overages.Count));
+            Assert.Equal((meterID, 0.015), (loaded.Meters[0].MeterID, loaded.Overages[1].Rate));
+        }
     }
 }
