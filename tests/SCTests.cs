@@ -370,5 +370,25 @@ namespace DG.EA.Tests {
             Assert.Equal(("MG46", 1000.0, 1, 2), (loaded.ContractMeterGroup, loaded.CoveredCopies, loaded.Meters.Count, loaded.Overages.Count));
             Assert.Equal((meterID, 0.015), (loaded.Meters[0].MeterID, loaded.Overages[1].Rate));
         }
+
+        [Fact]
+        public void ContractAdjustmentAndBillGroupRideOnTheBilling() {
+            int cust = NewCustomer("C46A"), eq = NewEquipment("E46A", cust, NewItem("I46A"));
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            var adj = SC.CreateContractAdjustmentCode();
+            adj.ContractAdjCode = "ADJ46"; adj.Description = "Service fee"; adj.BasePercent = 0.1; adj.BaseMaximumFee = 1000m; adj.BaseGLID = Account("4300", 16);
+            adj.Save();
+            var group = SC.CreateContractBillGroup();
+            group.BillGroup = "BG46"; group.Description = "Monthly group";
+            int groupID = SC.InsertContractBillGroup(group);
+            CoSCContract c = NewContract("K46A", cust, eq, 200m, start);
+            c.ContractAdjCodeID = adj.ContractAdjCodeID; c.BillGroupID = groupID;
+            c.Save();
+            double fees = Balance(Account("4300", 16));
+            int invoiceID = Bill(c.ContractID, start);
+            Assert.Equal((currency)220m, Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + invoiceID));
+            Assert.Equal(fees - 20, Balance(Account("4300", 16)));
+            Assert.Equal(groupID, SC.Contracts[c.ContractID].BillGroupID);
+        }
     }
 }

@@ -1350,7 +1350,7 @@ CREATE TABLE SCContractAdjustmentCodes (
     UpdatorID varchar(255) NULL,
     CreatorID varchar(255) NULL,
     LastUpdate datetime NULL DEFAULT (GETDATE()),
-    ContractAdjCodeID int NULL
+    ContractAdjCodeID int IDENTITY(1,1) NOT NULL PRIMARY KEY
 );
 GO
 CREATE TABLE SCContractBaseDistCodeDetails (
