@@ -36,6 +36,34 @@ BEGIN
 	SELECT @JournalID, DetailID * 10 + 2, 'Tax', GLID, BranchID, DivisionID, BalanceSheetGroupID, Amount, @vs_UserID
 	FROM APVoucherTaxDetails WHERE VoucherID = @vi_VoucherID AND GLID IS NOT NULL AND Amount <> 0;
 
+	-- a P/O voucher's lines (POVoucherDetails, their cost rows for stocked lines): the share of the received cost clears the
+	-- receipt's account, what the voucher adds to it goes to the purchase account (the stock, whose cost PO_PostVoucher adjusts)
+	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
+	SELECT @JournalID, Line, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, @vs_UserID FROM (
+		SELECT c.VoucherDetailCostID * 10 + 3 Line, d.Description, d.ReceiptGLID GLID, d.ReceiptDeptID DeptID, c.ReceiptBranchID BranchID,
+			c.ReceiptDivisionID DivisionID, c.ReceiptBalanceSheetGroupID BalanceSheetGroupID,
+			CASE WHEN r.Quantity <> 0 THEN ROUND(r.Amount * c.Quantity / r.Quantity, 2) ELSE c.Amount END Amount
+		FROM POVoucherDetailCosts c INNER JOIN POVoucherDetails d ON d.VoucherID = c.VoucherID AND d.DetailID = c.DetailID
+			LEFT JOIN POReceiptDetailCosts r ON r.ReceiptDetailCostID = c.ReceiptDetailCostID
+		WHERE c.VoucherID = @vi_VoucherID
+		UNION ALL
+		SELECT c.VoucherDetailCostID * 10 + 4, d.Description, d.PurchaseGLID, d.PurchaseDeptID, c.PurchaseBranchID, c.PurchaseDivisionID,
+			c.PurchaseBalanceSheetGroupID, c.Amount - CASE WHEN r.Quantity <> 0 THEN ROUND(r.Amount * c.Quantity / r.Quantity, 2) ELSE c.Amount END
+		FROM POVoucherDetailCosts c INNER JOIN POVoucherDetails d ON d.VoucherID = c.VoucherID AND d.DetailID = c.DetailID
+			LEFT JOIN POReceiptDetailCosts r ON r.ReceiptDetailCostID = c.ReceiptDetailCostID
+		WHERE c.VoucherID = @vi_VoucherID
+		UNION ALL
+		SELECT d.DetailID * 10 + 5, d.Description, d.ReceiptGLID, d.ReceiptDeptID, d.ReceiptBranchID, d.ReceiptDivisionID, d.ReceiptBalanceSheetGroupID,
+			CASE WHEN rd.Quantity <> 0 THEN ROUND(rd.Amount * d.Quantity / rd.Quantity, 2) ELSE 0 END
+		FROM POVoucherDetails d LEFT JOIN POReceiptDetails rd ON rd.ReceiptID = d.ReceiptID AND rd.DetailID = d.ReceiptDetailID
+		WHERE d.VoucherID = @vi_VoucherID AND d.Stocked = 0
+		UNION ALL
+		SELECT d.DetailID * 10 + 6, d.Description, d.PurchaseGLID, d.PurchaseDeptID, d.PurchaseBranchID, d.PurchaseDivisionID, d.PurchaseBalanceSheetGroupID,
+			d.Amount - CASE WHEN rd.Quantity <> 0 THEN ROUND(rd.Amount * d.Quantity / rd.Quantity, 2) ELSE 0 END
+		FROM POVoucherDetails d LEFT JOIN POReceiptDetails rd ON rd.ReceiptID = d.ReceiptID AND rd.DetailID = d.ReceiptDetailID
+		WHERE d.VoucherID = @vi_VoucherID AND d.Stocked = 0
+	) l WHERE GLID IS NOT NULL AND Amount <> 0;
+
 	SET @Sum = ISNULL((SELECT SUM(Amount) FROM GLJournalDetails WHERE JournalID = @JournalID), 0);
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, Amount, CreatorID)
 	VALUES (@JournalID, 1, @Description, @GLID, @BranchID, -@Sum, @vs_UserID);
