@@ -81,7 +81,7 @@ namespace DG.EA.Tests {
         public static int DatePeriod => CoConnection.Instance.GL.MakeDatePeriod(CoConnection.Instance.AP.GetPostPeriod(), DateTime.Today);
         public static int Period => CoConnection.Instance.GL.MakePostPeriod(CoConnection.Instance.AP.GetPostPeriod(), DatePeriod);
 
-        static int Account(string number, string name, int type) {
+        internal static int Account(string number, string name, int type) {
             CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
             a.AccountNumber = number; a.AccountName = name; a.AccountTypeID = type; a.Active = true;
             return CoConnection.Instance.GL.InsertAccount(a);
@@ -162,18 +162,51 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void VoucherForReceiptVouchersItsCosts() {
-            POSOWorld.Make();
-            int receiptID = Receive(NewOrder(3));
-            CoAPVoucher v = CoConnection.Instance.PO.CreateVoucher();
-            v.Module = "P/O"; v.VoucherType = "I"; v.VendorID = POSOWorld.VendorID; v.InvoiceNumber = "INV-" + receiptID;
-            v.TransDate = DateTime.Today; v.DueDate = DateTime.Today; v.DatePeriod = POSOWorld.DatePeriod; v.Period = POSOWorld.Period;
-            string desc = string.Empty; int termID = DG.DB.Utils.Basic.IDNull;
-            v.LoadDetailsByReceiptID(receiptID, v.VoucherType, ref desc, ref termID);
+            CoPOOrder po = AccruingOrder();
+            int receiptID = Receive(NewOrder(3, po));
+            CoAPVoucher v = Voucher(receiptID);
             Assert.Equal(1, v.PODetails.Count);
             int id = v.Save();
             Assert.Equal(3, Connection.GetSingleDBValueDouble("Vouchered", "POReceiptDetails", "ReceiptID = " + receiptID));
             Assert.Equal(0, Connection.GetSingleDBValueDouble("UnVouchered", "POReceipts", "ReceiptID = " + receiptID));
             Assert.Equal(30, Connection.GetSingleDBValueDouble("Total", "APVouchers", "VoucherID = " + id));
+            // the vendor's payable takes the total, and the account that the receipt credited gives it up
+            Assert.Equal(-30, Balance(v.GLID));
+            Assert.Equal(30, Balance(po.GLID));
+        }
+
+        [Fact]
+        public void VoucherAboveTheReceivedCostPutsTheDifferenceOnTheStock() {
+            CoPOOrder po = AccruingOrder();
+            CoAPVoucher v = Voucher(Receive(NewOrder(2, po)));
+            double stock = Balance(POSOWorld.InventoryGLID);
+            v.PODetails[0].Price = 11; v.PODetails[0].PopulateCosts();
+            v.Save();
+            Assert.Equal(-22, Balance(v.GLID));
+            Assert.Equal(20, Balance(po.GLID));
+            Assert.Equal(stock + 2, Balance(POSOWorld.InventoryGLID));
+        }
+
+        static int _accounts;
+        static double Balance(int id) => (double)CoGLAccounts.GetFromID(id).Balance;
+
+        /// <summary>An order whose receipts credit an account of their own.</summary>
+        static CoPOOrder AccruingOrder() {
+            POSOWorld.Make();
+            CoPOOrder po = CoConnection.Instance.PO.CreateOrder();
+            po.GLID = POSOWorld.Account("2195" + ++_accounts, "Received not vouchered", 9);
+            return po;
+        }
+
+        /// <summary>A voucher of the receipt's open lines, payable to an account of its own.</summary>
+        static CoAPVoucher Voucher(int receiptID) {
+            CoAPVoucher v = CoConnection.Instance.PO.CreateVoucher();
+            v.Module = "P/O"; v.VoucherType = "I"; v.VendorID = POSOWorld.VendorID; v.InvoiceNumber = "INV-" + receiptID;
+            v.TransDate = DateTime.Today; v.DueDate = DateTime.Today; v.DatePeriod = POSOWorld.DatePeriod; v.Period = POSOWorld.Period;
+            v.GLID = POSOWorld.Account("2095" + ++_accounts, "Payables", 8);
+            string desc = string.Empty; int termID = DG.DB.Utils.Basic.IDNull;
+            v.LoadDetailsByReceiptID(receiptID, v.VoucherType, ref desc, ref termID);
+            return v;
         }
 
         [Fact]
