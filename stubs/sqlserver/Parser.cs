@@ -286,6 +286,7 @@ namespace SqlServerStandIn
                 var prev = t[i - 1];
                 if (u == "SELECT" && (prev.Is("UNION") || prev.Is("ALL") || prev.Is("EXCEPT") || prev.Is("INTERSECT") || createView || (kw == "INSERT" && !seenSelect))) { seenSelect = true; continue; }
                 if ((u == "EXEC" || u == "EXECUTE") && kw == "INSERT" && !seenSelect) { seenSelect = true; continue; }
+                if (u == "SELECT" && kw == "WITH" && !seenSelect) { seenSelect = true; continue; }
                 if (u == "SET" && ((kw == "UPDATE" && !seenSet) || kw == "ALTER")) { seenSet = true; continue; }
                 if ((u == "IF" && kw == "DROP") || (u == "ROLLBACK" && prev.Is("WITH"))) continue;
                 if ((kw == "GRANT" || kw == "REVOKE" || kw == "DENY") && (u == "EXEC" || u == "EXECUTE" || u == "SELECT" || u == "INSERT" || u == "UPDATE" || u == "DELETE" || u == "CREATE" || u == "ALTER")) continue;
