@@ -185,7 +185,10 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>SELECT @a = expr, @b = expr FROM ...: the last row sets the variables.</summary>
+        /// <summary>
+        /// SELECT @a = expr, @b = expr FROM ...: the last row sets the variables. When an expression
+        /// reads one of the variables (SELECT @s = @s + x FROM ...), the rows are taken one at a time.
+        /// </summary>
         bool SelectAssign(List<Tok> toks, Scope sc)
         {
             int i = 1;
@@ -215,7 +218,16 @@ namespace SqlServerStandIn
                 if (depth == 0 && cases == 0 && x.IsOp(",")) itemStart = true;
                 rewritten.Add(x);
             }
+            bool reads = rewritten.Any(x => x.Kind == TokKind.Var && names.Contains(x.Text.ToLowerInvariant()));
             rewritten.AddRange(toks.Skip(i));
+            if (reads)
+            {
+                int n = 0;
+                for (ResultSet one; (one = Query(rewritten, sc, out _, n)) != null && one.Rows.Count > 0; n++)
+                    for (int k = 0; k < names.Count; k++) Assign(sc, names[k], one.Rows[0][k]);
+                s.LastRowCount = n;
+                return true;
+            }
             var rs = Query(rewritten, sc, out _);
             s.LastRowCount = rs == null ? 0 : rs.Rows.Count;
             if (rs != null && rs.Rows.Count > 0)
@@ -226,36 +238,20 @@ namespace SqlServerStandIn
             return true;
         }
 
-        /// <summary>Translates and runs one statement; returns its result set or null.</summary>
-        ResultSet Query(List<Tok> toks, Scope sc, out int changes)
+        /// <summary>Translates and runs one statement; returns its result set or null. With row, only that row (from 0) of it.</summary>
+        ResultSet Query(List<Tok> toks, Scope sc, out int changes, int? row = null)
         {
-            var tr = new Translator(s);
+            Translator tr = null;
+            tr = new Translator(s) { ColumnsOf = sql => Columns(sql, tr, sc) };
             var sqls = tr.Translate(toks);
+            if (row != null) sqls[0] = "SELECT * FROM (" + sqls[0] + ") LIMIT 1 OFFSET " + row;
             if (tr.NeedsDatabases) s.RefreshDatabases();
             ResultSet result = null;
             changes = -1;
             foreach (var sql in sqls)
             {
-                using (var cmd = s.Db.CreateCommand())
+                using (var cmd = Command(sql, tr, sc))
                 {
-                    cmd.CommandText = sql;
-                    foreach (var name in tr.Vars)
-                    {
-                        object value;
-                        switch (name)
-                        {
-                            case "@__identity": value = s.LastIdentity; break;
-                            case "@__scope_identity": value = sc.Identity; break;
-                            case "@__rowcount": value = s.LastRowCount; break;
-                            case "@__trancount": value = s.TranCount; break;
-                            case "@__version": value = "Microsoft SQL Server stand-in " + Session.Version + " (SQLite " + s.Db.ServerVersion + ")"; break;
-                            default:
-                                if (!sc.Vars.TryGetValue(name, out var v)) throw new StandInException("Must declare the scalar variable \"" + name + "\".");
-                                value = v.Value;
-                                break;
-                        }
-                        cmd.Parameters.Add(new SqliteParameter(name, V.ToDb(value)));
-                    }
                     var outer = Current;
                     Current = this;
                     try
@@ -288,6 +284,38 @@ namespace SqlServerStandIn
                     sc.Identity = s.LastIdentity = Convert.ToInt32(s.Scalar("SELECT last_insert_rowid()"));
             }
             return result;
+        }
+
+        SqliteCommand Command(string sql, Translator tr, Scope sc)
+        {
+            var cmd = s.Db.CreateCommand();
+            cmd.CommandText = sql;
+            foreach (var name in tr.Vars)
+            {
+                object value;
+                switch (name)
+                {
+                    case "@__identity": value = s.LastIdentity; break;
+                    case "@__scope_identity": value = sc.Identity; break;
+                    case "@__rowcount": value = s.LastRowCount; break;
+                    case "@__trancount": value = s.TranCount; break;
+                    case "@__version": value = "Microsoft SQL Server stand-in " + Session.Version + " (SQLite " + s.Db.ServerVersion + ")"; break;
+                    default:
+                        if (!sc.Vars.TryGetValue(name, out var v)) throw new StandInException("Must declare the scalar variable \"" + name + "\".");
+                        value = v.Value;
+                        break;
+                }
+                cmd.Parameters.Add(new SqliteParameter(name, V.ToDb(value)));
+            }
+            return cmd;
+        }
+
+        /// <summary>The column names of a translated query (for PIVOT).</summary>
+        string[] Columns(string sql, Translator tr, Scope sc)
+        {
+            using (var cmd = Command("SELECT * FROM (" + sql + ") LIMIT 0", tr, sc))
+            using (var r = cmd.ExecuteReader())
+                return Enumerable.Range(0, r.FieldCount).Select(r.GetName).ToArray();
         }
 
         static ResultSet Read(SqliteDataReader r)

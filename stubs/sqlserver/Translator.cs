@@ -30,6 +30,8 @@ namespace SqlServerStandIn
         public string InsertSchema, InsertTable;
         /// <summary>The other databases that the statement reaches.</summary>
         public readonly HashSet<string> Databases = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Runs a translated query and gives its column names (set by the engine, for PIVOT).</summary>
+        public Func<string, string[]> ColumnsOf;
 
         public Translator(Session session) { s = session; }
 
@@ -82,6 +84,34 @@ namespace SqlServerStandIn
             var p = Plus(L, 0, L.Count);
             L.Clear();
             L.AddRange(p);
+            Pivot(L);
+        }
+
+        /// <summary>
+        /// FROM src PIVOT (agg(v) FOR c IN ([a], [b])) AS p becomes FROM (SELECT others, agg(CASE WHEN c = 'a'
+        /// THEN v END) AS [a], ... FROM src GROUP BY others) AS p, where others are src's other columns.
+        /// </summary>
+        void Pivot(List<Node> L)
+        {
+            int i = L.FindIndex(n => n.Is("PIVOT"));
+            if (i < 0 || i + 1 >= L.Count || !L[i + 1].IsGroup) return;
+            int from = L.FindLastIndex(i, n => n.Is("FROM")), select = L.FindLastIndex(from, n => n.Is("SELECT"));
+            var spec = L[i + 1].Kids;
+            int f = spec.FindIndex(n => n.Is("FOR"));
+            if (from < 0 || f != 2 || !spec[1].IsGroup || f + 3 >= spec.Count || !spec[f + 2].Is("IN")) throw new StandInException("Incorrect syntax near 'PIVOT'.");
+            string agg = spec[0].T.Text, value = Lexer.Emit(spec[1].Kids).Trim(), column = spec[f + 1].T.Name;
+            string source = Lexer.Emit(L.GetRange(from + 1, i - from - 1));
+            string with = L[0].Is("WITH") && select > 0 ? Lexer.Emit(L.GetRange(0, select)) : "";
+            var others = ColumnsOf(with + " SELECT * FROM " + source)
+                .Where(c => !c.Equals(column, StringComparison.OrdinalIgnoreCase) && !c.Equals(value.Trim('[', ']'), StringComparison.OrdinalIgnoreCase))
+                .Select(c => "[" + c + "]").ToList();
+            var cells = Lexer.SplitCommas(spec[f + 3].Kids).Select(k => k[0].T.Name)
+                .Select(c => agg + "(CASE WHEN [" + column + "] = '" + c.Replace("'", "''") + "' THEN " + value + " END) AS [" + c + "]");
+            string sql = "(SELECT " + string.Join(", ", others.Concat(cells)) + " FROM " + source
+                + (others.Count > 0 ? " GROUP BY " + string.Join(", ", others) : "") + ")";
+            var toks = Lexer.Lex(sql);
+            L.RemoveRange(from + 1, i + 1 - from);
+            L.InsertRange(from + 1, Lexer.Tree(toks, 0, toks.Count));
         }
 
         void Names(List<Node> L)
