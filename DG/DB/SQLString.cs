@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -42,9 +43,13 @@ namespace DG.DB {
         /// by its literal (literals) or by @Name, added to parameters once.
         /// </summary>
         internal string Render(bool literals, List<DBParam> parameters) {
-            return Placeholder.Replace(_sql.ToString(), m => {
+            string sql = _sql.ToString();
+            return Placeholder.Replace(sql, m => {
                 DBParam p = Find(m.Groups[1].Value);
                 if (p == null) return m.Value;
+                // Within a string literal (SQL that the statement runs with EXECUTE) no parameter
+                // reaches, so the value is written in, its quotes doubled.
+                if (sql.Take(m.Index).Count(c => c == '\'') % 2 == 1) return p.Literal().Replace("'", "''");
                 if (p.Raw || literals) return p.Literal();
                 if (!parameters.Contains(p)) parameters.Add(p);
                 return p.Name;
