@@ -4,6 +4,7 @@ using DG.DB.Utils;
 using DG.EA.BL;
 using DG.Exceptions;
 using Xunit;
+using WebRightState = DG.EA.BL.CoARCustomerContact.CWebFeatures.WebRightState;
 
 namespace DG.EA.Tests {
     [Collection("Company")]
@@ -74,17 +75,31 @@ namespace DG.EA.Tests {
 
             CoCMContact keep = NewContact("CM-K", "Smith", "smith@example.com", "(555) 010-2000");
             CoCMContact gone = NewContact("CM-G", "Smyth", "smyth@example.com", "555 0102 001");
+            Connection.Execute("INSERT INTO WebARCustomerFeatures (CustomerID, Features) VALUES (" + cust.CustomerID + ", 5)");
             CoARCustomerContact cc = gone.CreateCustomerContact(cust.CustomerID);
+            Assert.Equal((WebRightState.NotGranted, WebRightState.Denied), (cc.WebFeatures.Values["ServiceCalls"], cc.WebFeatures.Values["Aging"]));
+            cc.WebFeatures.Values["ServiceCalls"] = WebRightState.Granted;
             cc.ContactTypeID = type.ContactTypeID;
             gone.CustomerContacts.Add(cc);
             gone.Save();
             var read = CM.CreateContact();
             read.Load(gone.ContactID);
-            Assert.Equal(("CM-CUST", "Buyer-T"), (read.CustomerContacts[0].CustomerNumber, read.CustomerContacts[0].ContactType));
+            Assert.Equal(("CM-CUST", "Buyer-T", 4), (read.CustomerContacts[0].CustomerNumber, read.CustomerContacts[0].ContactType, read.CustomerContacts[0].WebFeatures.FeaturesMask));
+            Assert.Equal((WebRightState.Granted, WebRightState.NotGranted, WebRightState.Denied),
+                (read.CustomerContacts[0].WebFeatures.Values["ServiceCalls"], read.CustomerContacts[0].WebFeatures.Values["AccountHistory"], read.CustomerContacts[0].WebFeatures.Values["Quotes"]));
 
             Assert.NotEqual("", CoCMContact.CheckForDuplicates("smith@example.com", "555-010-2000", "Other"));
             Assert.Equal("", CoCMContact.CheckForDuplicates("smith@example.com", "555-010-2000", "Other", keep.ContactID));
             Assert.Equal("", CoCMContact.CheckForDuplicates("nobody@example.com", "555-010-2000", "Smith"));
+
+            read.WebPass = "web-secret";
+            read.Email = "smith@example.com";
+            Assert.Throws<InformationalException>(() => read.Save());
+            read.Email = "smyth@example.com";
+            read.Save();
+            var web = CM.CreateContact();
+            web.Load(gone.ContactID);
+            Assert.Equal((true, CoCMContact.PASSPLACEHOLDER, "smyth@example.com"), (web.WebPassIsSet, web.WebPass, web.WebLogin));
 
             CoAPVendor v = CoConnection.Instance.AP.CreateVendor();
             v.VendorNumber = "CM-V1"; v.VendorName = "Contact vendor"; v.Active = true; v.ContactID = keep.ContactID; v.PurchaseContactID = keep.ContactID;
