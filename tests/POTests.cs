@@ -11,10 +11,14 @@ namespace DG.EA.Tests {
     /// </summary>
     internal static class POSOWorld {
         static bool _made;
-        public static int CustomerID, VendorID, WarehouseID, BinID, ItemID, InventoryGLID, CategoryID, InventoryCodeID, SalesCodeID;
+        public static int CustomerID, VendorID, WarehouseID, BinID, ItemID, SerialItemID, InventoryGLID, CategoryID, InventoryCodeID, SalesCodeID;
 
         public static void Make() {
             if (_made) return;
+            // The sales currency and shipment stores lie beside the program and are keyed by order and
+            // shipment number: a new company starts without them.
+            foreach (string store in new[] { "SalesOrderCurrencyStore.json", "ShipmentStore.json" })
+                System.IO.File.Delete(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(DG.Environment.Common.ExecutingAppPath), store));
             CoConnectionInstance co = CoConnection.Instance;
             InventoryGLID = Account("14950", "PO/SO inventory", 3);
             int adj = Account("59950", "PO/SO inventory adjustments", 19);
@@ -55,13 +59,22 @@ namespace DG.EA.Tests {
             um.TextID = "POEA"; um.Description = "Each"; um.Active = true;
             um.Save();
 
-            CoICItem item = co.IC.CreateItem();
-            item.UMID = um.ID;
-            item.Item = "POSO-WIDGET"; item.Description = "Widget"; item.CategoryID = CategoryID; item.InventoryCodeID = InventoryCodeID; item.SalesCodeID = SalesCodeID;
-            item.Cost = 10; item.Active = true;
-            item.Save();
-            ItemID = item.ItemID;
+            ItemID = Item("POSO-WIDGET", um.ID, false);
+            SerialItemID = Item("POSO-SERIAL", um.ID, true);
             _made = true;
+        }
+
+        static int Item(string number, int umID, bool serialized) {
+            CoICItem item = CoConnection.Instance.IC.CreateItem();
+            item.UMID = umID; item.Serialized = serialized;
+            item.Item = number; item.Description = number; item.CategoryID = CategoryID; item.InventoryCodeID = InventoryCodeID; item.SalesCodeID = SalesCodeID;
+            item.Cost = 10; item.Active = true;
+            // The vendor's cost fixes what a purchase line costs, whatever the stock's average cost is.
+            CoICItemVendor iv = item.Vendors.Create();
+            iv.VendorID = VendorID; iv.Cost = 10; iv.PurchaseUM = "POEA"; iv.ConvFactor = 1; iv.Preferred = true;
+            item.Vendors.Add(iv);
+            item.Save();
+            return item.ItemID;
         }
 
         /// <summary>Today's date period and post period, as the AP period set-up makes them.</summary>
@@ -93,6 +106,20 @@ namespace DG.EA.Tests {
             Assert.Equal(1, loaded.Details.Count);
             Assert.Equal(5, loaded.Details[0].Quantity);
         }
+
+        [Fact]
+        public void QuoteModeOrderKeepsToTheQuoteOrderTables() {
+            POSOWorld.Make();
+            double orders = Connection.GetSingleDBValueDouble("COUNT(*)", "POOrders", "1 = 1");
+            CoPOOrder q = CoConnection.Instance.PO.CreateOrder();
+            q.SetToQPOMode();
+            int id = NewOrder(3, q);
+            var loaded = new CoPOOrder();
+            loaded.SetToQPOMode();
+            loaded.Load(id);
+            Assert.Equal(3, loaded.Details[0].Quantity);
+            Assert.Equal(orders, Connection.GetSingleDBValueDouble("COUNT(*)", "POOrders", "1 = 1"));
+        }
     
         [Fact]
         public void ReceiptOfPurchaseOrderPutsStockOnHand() {
@@ -117,6 +144,20 @@ namespace DG.EA.Tests {
             Assert.Equal(CoConstPurchases.BASETYPEID_RTVSHIPMENT, CoConnection.Instance.PO.GetPOBaseTypeID(id));
             Assert.True(rtv.Details[0].IsRTVReturn);
             Assert.Equal(-2, rtv.Details[0].Quantity);
+        }
+
+        [Fact]
+        public void ReturnLineOfAnOrderShipsStockBackToTheVendor() {
+            Stock(2);
+            double onHand = Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            int poID = NewOrder(-1);
+            CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
+            r.LoadFromPO(poID, CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_RTVSHIPMENT);
+            r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
+            Assert.Equal(-1, r.Details[0].Quantity);
+            r.Save();
+            Assert.Equal(onHand - 1, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
+            Assert.Equal(-1, Connection.GetSingleDBValueDouble("Received", "POOrderDetails", "POID = " + poID));
         }
 
         [Fact]
@@ -158,18 +199,78 @@ namespace DG.EA.Tests {
             return Receive(NewOrder(qty));
         }
 
-        static int Receive(int poID) {
+        /// <summary>Buys and receives one unit of the serialized item under the serial number.</summary>
+        internal static void StockSerial(string serial) {
+            POSOWorld.Make();
+            CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
+            r.LoadFromPO(NewOrder(1, null, POSOWorld.SerialItemID), CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
+            r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
+            r.Details[0].SerialNumber = serial;
+            r.Save();
+        }
+
+        /// <summary>Receives the order's open lines, or only qty of its one line.</summary>
+        static int Receive(int poID, double qty = 0) {
             CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
             r.LoadFromPO(poID, CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
             r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
+            if (qty != 0) { r.Details[0].Quantity = qty; r.Details[0].Bins[0].Quantity = qty; }
             return r.Save();
         }
 
-        static int NewOrder(double qty, CoPOOrder po = null) {
+        [Fact]
+        public void OrderLinesThatDoNotAddUpAreRejectedAndNothingIsWritten() {
+            POSOWorld.Make();
+            double orders = Connection.GetSingleDBValueDouble("COUNT(*)", "POOrders", "1 = 1");
+            CoPOOrder po = CoConnection.Instance.PO.CreateOrder();
+            po.VendorID = POSOWorld.VendorID;
+            CoPOOrderDetail d = po.CreateOrderDetail();
+            d.SetFromItem(POSOWorld.ItemID, POSOWorld.VendorID, true, 5, po.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID);
+            po.Details.Add(d);
+            d.Bins[0].Quantity = 3;
+            Assert.Throws<DG.Exceptions.InformationalException>(() => po.Save());
+            d.Bins[0].Quantity = 5;
+            d.Received = 6;
+            Assert.Throws<ApplicationException>(() => po.Save());
+            Assert.Equal(orders, Connection.GetSingleDBValueDouble("COUNT(*)", "POOrders", "1 = 1"));
+        }
+
+        [Fact]
+        public void ReversedReceiptTakesTheStockBackAndReopensTheLine() {
+            POSOWorld.Make();
+            double onHand = Connection.GetSingleDBValueNZDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            int poID = NewOrder(2);
+            int receiptID = Receive(poID);
+            CoPOReceipt rev = CoConnection.Instance.PO.CreateReceipt();
+            rev.LoadFromReceipt(receiptID, true);
+            rev.TransDate = DateTime.Today; rev.DatePeriod = POSOWorld.DatePeriod; rev.Period = POSOWorld.Period;
+            rev.Save();
+            Assert.Equal(onHand, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Received", "POOrderDetails", "POID = " + poID));
+            Assert.Equal(1, Connection.GetSingleDBValueInt("StatusID", "POOrders", "POID = " + poID));
+        }
+
+        [Fact]
+        public void RevisionCarriesTheOpenRemainderToTheNextMinor() {
+            POSOWorld.Make();
+            int poID = NewOrder(10);
+            Receive(poID, 4);
+            Assert.Equal(2, Connection.GetSingleDBValueInt("DetailStatusID", "POOrderDetails", "POID = " + poID));
+            var po = new CoPOOrder();
+            po.Load(poID);
+            int revID = po.Save(true);
+            Assert.NotEqual(poID, revID);
+            Assert.Equal("1", po.POMinor);
+            Assert.Equal(6, Connection.GetSingleDBValueDouble("Quantity", "POOrderDetails", "POID = " + revID));
+            Assert.Equal(6, Connection.GetSingleDBValueDouble("Canceled", "POOrderDetails", "POID = " + poID));
+            Assert.Equal(3, Connection.GetSingleDBValueInt("StatusID", "POOrders", "POID = " + poID));
+        }
+
+        static int NewOrder(double qty, CoPOOrder po = null, int itemID = 0) {
             po = po ?? CoConnection.Instance.PO.CreateOrder();
             po.VendorID = POSOWorld.VendorID;
             CoPOOrderDetail d = po.CreateOrderDetail();
-            d.SetFromItem(POSOWorld.ItemID, POSOWorld.VendorID, true, qty, po.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID);
+            d.SetFromItem(itemID == 0 ? POSOWorld.ItemID : itemID, POSOWorld.VendorID, true, qty, po.BranchID, POSOWorld.WarehouseID, POSOWorld.BinID);
             po.Details.Add(d);
             return po.Save();
         }

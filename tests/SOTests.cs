@@ -19,15 +19,39 @@ namespace DG.EA.Tests {
             return so;
         }
 
+        /// <summary>A tax code of one authority that taxes the TAXABLE flag at the rate.</summary>
+        static int TaxCode(string code, double rate) {
+            CoSh sh = CoConnection.Instance.SH;
+            CoShTaxAuthority a = sh.CreateTaxAuthority();
+            a.TaxAuthority = code + "-A"; a.Description = code; a.Rate = rate; a.Active = true;
+            a.Details.Add(new CoSHTaxAuthorityTaxFlag { TaxFlagID = 2 });
+            a.Save();
+            CoShTaxCode c = sh.CreateTaxCode();
+            c.TaxCode = code; c.Description = code; c.Active = true;
+            c.Details.Add(a);
+            return c.Save();
+        }
+
         [Fact]
-        public void SalesOrderSavesWithItsLinesAndTotal() {
+        public void SalesOrderSavesWithItsLinesTaxAndTotal() {
             CoSOOrder so = NewOrder(3);
+            so.TaxCodeID = TaxCode("SOTAX10", 0.1);
+            so.TaxDetails = CoConnection.Instance.SH.GetTaxDetails(so.TaxCodeID);
+            so.Details[0].TaxFlagID = 2; so.Details[0].TaxFlag = 1; so.Details[0].Amount = 60;
+            TaxEngine.CalcTax(so);
+            CoShAgent agent = CoConnection.Instance.SH.CreateAgent();
+            agent.AgentNumber = "SOREP" + so.TransDate.Ticks % 100000; agent.LastName = "Rep"; agent.PrefFullName = "Second Rep";
+            var rep = so.AltSalesReps.Create();
+            rep.SalesRepID = CoConnection.Instance.SH.InsertAgent(agent);
+            so.AltSalesReps.Add(rep);
             so.Save();
             CoSOOrder loaded = SO.SalesOrders[so.SOID];
             Assert.Equal(POSOWorld.CustomerID, loaded.CustomerID);
             Assert.Equal(1, loaded.Details.Count);
             Assert.Equal(60, (double)loaded.Details[0].Amount);
-            Assert.Equal(60, (double)loaded.Total);
+            Assert.Equal(6, Connection.GetSingleDBValueDouble("Tax", "SOOrders", "SOID = " + so.SOID));
+            Assert.Equal(rep.SalesRepID, loaded.AltSalesReps[0].SalesRepID);
+            Assert.Equal(66, (double)loaded.Total);
         }
     
         [Fact]
@@ -138,6 +162,86 @@ namespace DG.EA.Tests {
             Assert.True(Connection.GetSingleDBValueBool("Void", "SOFulfills", "FulfillID = " + f.FulfillID));
             Assert.NotEqual(f.FulfillID, fix.FulfillID);
             Assert.Equal(2, Connection.GetSingleDBValueDouble("Shipped", "SOOrderDetails", "SOID = " + so.SOID));
+        }
+    
+        [Fact]
+        public void ReturnAuthorizationTakesTheItemBackOnCredit() {
+            POTests.Stock(1);
+            double onHand = Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            CoSOOrder rma = NewOrder(-1, SO.CreateRMAOrder());
+            rma.Save();
+            Assert.Equal(2, SO.GetSOBaseTypeID(rma.SOID));
+            Assert.True(SO.RMAOrders[rma.SOID].Details[0].IsRMAReturn);
+            CoSOFulfill f = Fulfill(rma.SOID);
+            Assert.Equal(-20, Connection.GetSingleDBValueDouble("Total", "ARInvoices", "InvoiceID = " + f.InvoiceID));
+            Assert.Equal(onHand + 1, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
+        }
+    
+        [Fact]
+        public void ForeignCurrencyOrderKeepsItsPricesAndShipsItsFreight() {
+            POTests.Stock(1);
+            CoSOOrder so = NewOrder(1);
+            so.Currency = new privilix.mivonex.common.Currency("EUR"); so.ConversionRate = 2m; so.Freight = 8;
+            so.Save();
+            Assert.Equal(10, Connection.GetSingleDBValueDouble("Price", "SOOrderDetails", "SOID = " + so.SOID));
+            CoSOOrder loaded = SO.SalesOrders[so.SOID];
+            Assert.Equal("EUR", loaded.Currency.IsoCurrencyCode);
+            Assert.Equal(20, (double)loaded.Details[0].Price);
+            Assert.Equal(8, (double)loaded.UnShippedFreight);
+
+            CoSOShip ship = SO.CreateShipment;
+            ship.CreateFromSalesOrder(so.SOID, false);
+            ship.Freight = 8;
+            ship.Save();
+            var shipped = SO.CreateShipment;
+            shipped.Load(ship.ShipmentID);
+            Assert.Equal("EUR", shipped.TransactionCurrency.IsoCurrencyCode);
+            Assert.Equal(0, (double)SO.SalesOrders[so.SOID].UnShippedFreight);
+        }
+    
+        [Fact]
+        public void FulfillmentOfMoreThanWasOrderedIsFlagged() {
+            POTests.Stock(3);
+            CoSOOrder so = NewOrder(2);
+            so.Save();
+            CoSOFulfill f = SO.Fulfills.Create();
+            f.CreateFromSalesOrder(so.SOID);
+            f.Details[0].Quantity = 3;
+            f.ValidateAndConsolidate();
+            var messages = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < f.ValidateMessage.Count; i++) messages.Add(f.ValidateMessage[i].Message);
+            Assert.Contains(messages, m => m.Contains("more than was ordered"));
+            Assert.Contains(messages, m => m.Contains("bin distribution does not match"));
+        }
+    
+        [Fact]
+        public void OrderTotalLeavesOutCanceledAndUnbilledLinesAndTakesDiscountAndFreight() {
+            CoSOOrder so = NewOrder(4);
+            so.Details[0].Canceled = 1;
+            CoSOOrderDetail free = so.Details.Create();
+            free.SetFromItem(POSOWorld.ItemID, POSOWorld.CustomerID, so.TransDate, 1, DG.DB.Utils.Basic.IDNull, DG.DB.Utils.Basic.IDNull, so.BranchID, 1, DG.DB.Utils.Basic.IDNull);
+            free.Price = 50; free.Bill = false;
+            so.Details.Add(free);
+            so.DiscountRate = 0.1; so.Freight = 5;
+            so.Save();
+            // 3 billed of 4 at 20 = 60, less 10% = 54, plus 5 freight; the unbilled line adds nothing.
+            Assert.Equal(59, (double)SO.SalesOrders[so.SOID].Total);
+        }
+    
+        [Fact]
+        public void SerializedUnitIsAllocatedOnTheOrderAndFulfilledByItsNumber() {
+            string serial = "PSN" + DateTime.Now.Ticks % 100000000;
+            POTests.StockSerial(serial);
+            Assert.Equal(1, Connection.GetSingleDBValueDouble("SUM(Quantity)", "ICInventory", "SerialNumber = '" + serial + "'"));
+            CoSOOrder so = SO.CreateOrder();
+            so.CustomerID = POSOWorld.CustomerID; so.BillToID = POSOWorld.CustomerID; so.WarehouseID = POSOWorld.WarehouseID;
+            CoSOOrderDetail d = so.Details.Create();
+            d.SetFromItem(POSOWorld.SerialItemID, POSOWorld.CustomerID, so.TransDate, 1, DG.DB.Utils.Basic.IDNull, POSOWorld.WarehouseID, so.BranchID, 1, DG.DB.Utils.Basic.IDNull);
+            d.Bins[0].SerialNumber = serial;
+            so.Details.Add(d);
+            so.Save();
+            Fulfill(so.SOID);
+            Assert.Equal(0, Connection.GetSingleDBValueNZDouble("SUM(Quantity)", "ICInventory", "SerialNumber = '" + serial + "'"));
         }
     }
 }
