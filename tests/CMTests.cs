@@ -41,6 +41,10 @@ namespace DG.EA.Tests {
             Assert.Equal((1, "VIP-T"), (loaded.Categories.Count, loaded.Categories[0].Category));
             Assert.Equal(("PG-1", "Pager-CM", true), (loaded.Devices[0].Identification, loaded.Devices[0].DeviceTypeDescription, loaded.Devices[0].DefaultDevice));
 
+            Assert.False(Connection.GetResults(CoCMContact.GetQuery(true), out Results rs));
+            Assert.True(Connection.GetResults(CoCMContact.GetQuery(false), out rs));
+            Connection.CloseResults(rs);
+
             CoCMActivity a = CM.Activities.Create();
             a.ContactID = c.ContactID; a.ActivityTypeID = activityTypeID; a.ScheduledDate = DateTime.Today; a.ActivityNotes = "First call";
             a.Save();
