@@ -17,13 +17,18 @@ BEGIN
     DECLARE @Neg float;
     DECLARE @Cost money;
     DECLARE @Total money;
+    DECLARE @GLJournalID int, @CostGLID int, @CostDeptID int, @AppliedGLID int, @AppliedDeptID int, @ICGLID int, @BranchID int, @DivisionID int,
+        @GroupID int, @BinICGLID int, @BinBranchID int, @BinDivisionID int, @BinGroupID int;
     -- the fulfilled quantities leave their bins (returns come back in at their return cost)
     SET @Row = (SELECT MIN(FulfillDetailBinID) FROM SOFulFillDetailBins WHERE FulfillID = @vi_FulfillID);
     WHILE @Row IS NOT NULL
     BEGIN
         SELECT @DetailID = b.DetailID, @ItemID = d.ItemID, @Serial = d.SerialNumber, @Stocked = ISNULL(d.Stocked, 1), @WarehouseID = b.WarehouseID,
             @BinID = b.BinID, @StockTypeID = b.StockTypeID, @Qty = ISNULL(b.Quantity, 0),
-            @Cost = CASE WHEN b.OverriddenCost = 1 THEN b.ReturnCost ELSE NULLIF(b.OrigCost, 0) END
+            @Cost = CASE WHEN b.OverriddenCost = 1 THEN b.ReturnCost ELSE NULLIF(b.OrigCost, 0) END, @CostGLID = d.CostGLID, @CostDeptID = d.CostDeptID,
+            @AppliedGLID = d.CostAppliedGLID, @AppliedDeptID = d.CostAppliedDeptID, @ICGLID = d.IntercompanyGLID, @BranchID = d.BranchID,
+            @DivisionID = d.DivisionID, @GroupID = d.BalanceSheetGroupID, @BinICGLID = b.IntercompanyGLID, @BinBranchID = b.BranchID,
+            @BinDivisionID = b.DivisionID, @BinGroupID = b.BalanceSheetGroupID
         FROM SOFulFillDetailBins b INNER JOIN SOFulFillDetails d ON d.FulfillID = b.FulfillID AND d.DetailID = b.DetailID
         WHERE b.FulfillDetailBinID = @Row;
         IF @Stocked = 1 AND @ItemID IS NOT NULL AND @BinID IS NOT NULL AND @Qty <> 0
@@ -35,6 +40,22 @@ BEGIN
                 @vi_TransactionTypeID = @vi_FulfillTranactionTypeID, @vi_TransactionID = @vi_FulfillID, @vi_DetailID = @DetailID,
                 @vs_TransactionNumber = @vs_FulfillNumber, @vs_Description = @vs_Description, @vs_UserID = @vs_UserID, @rm_TotalCost = @Total OUTPUT;
             UPDATE SOFulFillDetailBins SET Cost = -@Total / @Qty WHERE FulfillDetailBinID = @Row;
+            -- the cost that leaves the bin is the line's cost of goods: its cost account at the line's branch against the cost
+            -- applied account (the stock's) at the bin's, across balance sheet groups through the intercompany accounts of bin and line
+            IF @Total <> 0 AND @CostGLID > 0 AND @AppliedGLID > 0
+            BEGIN
+                IF @GLJournalID IS NULL
+                    EXEC GL_PostJournal @vs_UserID = @vs_UserID, @vd_Date = @vd_Date, @vi_DatePeriod = @vi_DatePeriod, @vi_Period = @vi_Period,
+                        @vs_Module = 'S/O', @vs_Source = @vs_FulfillType, @vs_Reference = @vs_FulfillNumber, @vs_Description = @vs_Description,
+                        @ri_JournalID = @GLJournalID OUTPUT, @vi_TransTypeID = @vi_FulfillTranactionTypeID;
+                INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
+                SELECT @GLJournalID, @Row * 10 + n, @vs_Description, GLID, DeptID, BranchID, DivisionID, GroupID, Amount, @vs_UserID FROM (
+                    SELECT 1 n, @AppliedGLID GLID, @AppliedDeptID DeptID, @BinBranchID BranchID, @BinDivisionID DivisionID, @BinGroupID GroupID, @Total Amount
+                    UNION ALL SELECT 2, @CostGLID, @CostDeptID, @BranchID, @DivisionID, @GroupID, -@Total
+                    UNION ALL SELECT 3, @BinICGLID, NULL, @BinBranchID, @BinDivisionID, @BinGroupID, -@Total
+                    UNION ALL SELECT 4, @ICGLID, NULL, @BranchID, @DivisionID, @GroupID, @Total) l
+                WHERE n < 3 OR (@BinGroupID <> @GroupID AND @BinICGLID IS NOT NULL AND @ICGLID IS NOT NULL);
+            END
         END
         SET @Row = (SELECT MIN(FulfillDetailBinID) FROM SOFulFillDetailBins WHERE FulfillID = @vi_FulfillID AND FulfillDetailBinID > @Row);
     END
@@ -42,6 +63,9 @@ BEGIN
             AND b.DetailID = SOFulFillDetails.DetailID)
     WHERE FulfillID = @vi_FulfillID AND EXISTS (SELECT 1 FROM SOFulFillDetailBins b WHERE b.FulfillID = SOFulFillDetails.FulfillID
             AND b.DetailID = SOFulFillDetails.DetailID AND b.Cost IS NOT NULL);
+    UPDATE GLAccounts SET Balance = ISNULL(Balance, 0) + ISNULL((SELECT SUM(d.Amount) FROM GLJournalDetails d WHERE d.JournalID = @GLJournalID
+        AND d.GLID = GLAccounts.AccountID), 0)
+    WHERE AccountID IN (SELECT GLID FROM GLJournalDetails WHERE JournalID = @GLJournalID);
     -- the order lines take the fulfilled, shipped and billed quantities
     UPDATE SOOrderDetailBins SET
         Fulfilled = ISNULL(Fulfilled, 0) + ISNULL((SELECT SUM(b.Quantity) FROM SOFulFillDetailBins b WHERE b.FulfillID = @vi_FulfillID
