@@ -32,10 +32,18 @@ namespace DG.EA.Tests {
             return CoConnection.Instance.GL.InsertAccount(a);
         }
 
-        static CoICWarehouse NewWarehouse(out int standardBin, out int defectiveBin) {
+        static int NewBranch() {
+            CoGLBranch b = CoConnection.Instance.GL.CreateBranch();
+            b.BranchNumber = Uniq("BR"); b.BranchName = "Branch " + b.BranchNumber;
+            return b.Save();
+        }
+
+        static double Balance(int glID) => Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + glID);
+
+        static CoICWarehouse NewWarehouse(out int standardBin, out int defectiveBin, int branchID = 0) {
             CoICWarehouse w = IC.CreateWarehouse();
             w.Warehouse = Uniq("WH"); w.Description = "Warehouse " + w.Warehouse; w.WarehouseTypeID = 1;
-            w.BranchID = DG.Environment.Common.BranchID; w.CostingTypeID = 1; w.Active = true;
+            w.BranchID = branchID == 0 ? DG.Environment.Common.BranchID : branchID; w.CostingTypeID = 1; w.Active = true;
             w.Save();
             standardBin = NewBin(w.WarehouseID, 1); defectiveBin = NewBin(w.WarehouseID, 2);
             w = IC.Warehouses[w.WarehouseID];
@@ -52,7 +60,7 @@ namespace DG.EA.Tests {
         }
 
         /// <summary>A receipt (R), issue (I) or cost adjustment (CA) journal of one line, saved and posted.</summary>
-        static int PostJournal(string type, int itemID, int warehouseID, int binID, double qty, double cost, int physicalInventoryID = 0, string serial = "") {
+        static int PostJournal(string type, int itemID, int warehouseID, int binID, double qty, double cost, int physicalInventoryID = 0, string serial = "", int groupID = 0) {
             CoICJournal j = IC.CreateJournal();
             CoGLPeriod p = IC.GetPostPeriod();
             j.JournalNumber = "(Next)"; j.JournalType = type; j.TransDate = DateTime.Today; j.Description = "Journal " + type;
@@ -60,6 +68,7 @@ namespace DG.EA.Tests {
             j.Period = CoConnection.Instance.GL.MakePostPeriod(p, j.DatePeriod);
             CoICJournalDetail d = j.CreateJournalDetail();
             d.ItemID = itemID; d.Quantity = qty; d.Cost = cost; d.StockTypeID = 1; d.PhysicalInventoryID = physicalInventoryID; d.SerialNumber = serial;
+            d.BalanceSheetGroupID = groupID;
             CoICInventoryCode code = IC.Items[itemID].InventoryCode;
             if (code != null) { d.InventoryGLID = code.InventoryGLID; d.GLID = code.AdjGLID; }
             int wh = warehouseID;
@@ -214,8 +223,7 @@ namespace DG.EA.Tests {
         }
 
         static CoICItem NewStockItem(string prefix) {
-            int gl = NewAccount(1);
-            CoICInventoryCode inv = IC.CreateInventoryCode(); inv.InventoryCode = Uniq("V"); inv.InventoryGLID = gl; inv.AdjGLID = gl; inv.Active = true;
+            CoICInventoryCode inv = IC.CreateInventoryCode(); inv.InventoryCode = Uniq("V"); inv.InventoryGLID = NewAccount(1); inv.AdjGLID = NewAccount(1); inv.Active = true;
             int invID = IC.InsertInventoryCode(inv);
             return NewItem(prefix, NewUnit("EA"), NewCategory(), i => i.InventoryCodeID = invID);
         }
@@ -229,10 +237,14 @@ namespace DG.EA.Tests {
         [Fact]
         public void JournalsTransfersTransferOrdersAndRequests() {
             CoICItem item = NewStockItem("T");
-            CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
+            int branch2 = NewBranch();
+            CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _, branch2);
             int receipt = PostJournal("R", item.ItemID, w1.WarehouseID, bin1, 10, 3);
             PostJournal("I", item.ItemID, w1.WarehouseID, bin1, -2, 0);
             Assert.Equal(8, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
+            int stockGL = item.InventoryCode.InventoryGLID;
+            Assert.Equal((24.0, -24.0), (Balance(stockGL), Balance(item.InventoryCode.AdjGLID)));
+            double AtBranch2() => Connection.GetSingleDBValueNZDouble("SUM(Amount)", "GLJournalDetails", "GLID = " + stockGL + " AND BranchID = " + branch2);
             CoICJournal loadedJournal = IC.CreateJournal();
             loadedJournal.Load(receipt);
             Assert.Equal("R", loadedJournal.JournalType);
@@ -252,8 +264,10 @@ namespace DG.EA.Tests {
             int moveID = SaveTransfer(t);
             Assert.Equal(5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
             Assert.Equal(3, IC.GetOnHandQuantitybyBin(item.ItemID, w2.WarehouseID, bin2));
+            Assert.Equal((9.0, 24.0), (AtBranch2(), Balance(stockGL)));
             IC.CreateTransfer().Void(moveID);
             Assert.Equal(8, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID));
+            Assert.Equal(0, AtBranch2());
             Assert.NotEqual(0, Connection.GetSingleDBValueInt("VoidID", "ICTransfers", "TransferID = " + moveID));
             SaveTransfer(t);
 
@@ -279,6 +293,33 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void StockOfAnotherBalanceSheetGroupIsSettledThroughTheIntercompanyAccounts() {
+            CoICItem item = NewStockItem("IG");
+            int branch = NewBranch(), dueFrom = NewAccount(4), dueTo = NewAccount(9);
+            int[] groups = new int[2];
+            for (int i = 0; i < 2; i++) {
+                CoGLBalanceSheetGroup g = CoConnection.Instance.GL.BalanceSheetGroups.Create();
+                g.BalanceSheetGroupNumber = Uniq("G"); g.BalanceSheetGroupName = "Company " + i; g.GLReceivableAccountID = dueFrom; g.GLPayableAccountID = dueTo;
+                if (i == 1) g.Details.Add(new CoGLBalanceSheetGroupDetail { BranchID = branch, DivisionID = CoConnection.Instance.GL.Divisions.MainDivisionID });
+                groups[i] = g.Save();
+            }
+            // a new branch joins the main group: this one belongs to the second company only
+            Connection.Execute("DELETE FROM GLBalanceSheetGroupDetails WHERE BranchID = " + branch + " AND BalanceSheetGroupID <> " + groups[1]);
+            DG.DB.Utils.Core.SetRegValueEZInt(DG.DB.Utils.Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 1);
+            CoConnection.Instance.GL = new CoGL();
+            try {
+                // the line's company buys the stock that the bin's company keeps: each group's lines balance
+                CoICWarehouse w = NewWarehouse(out int bin, out _, branch);
+                PostJournal("R", item.ItemID, w.WarehouseID, bin, 2, 5, groupID: groups[0]);
+                Assert.Equal((10.0, -10.0, 10.0, -10.0), (Balance(item.InventoryCode.InventoryGLID), Balance(item.InventoryCode.AdjGLID), Balance(dueFrom), Balance(dueTo)));
+                Assert.Equal(-10, Connection.GetSingleDBValueDouble("Amount", "GLJournalDetails", "GLID = " + dueTo + " AND BalanceSheetGroupID = " + groups[1]));
+            } finally {
+                DG.DB.Utils.Core.SetRegValueEZInt(DG.DB.Utils.Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 0);
+                CoConnection.Instance.GL = new CoGL();
+            }
+        }
+
+        [Fact]
         public void PhysicalInventoryCountIsRecordedAndPostedByItsAdjustment() {
             CoICItem item = NewStockItem("PI");
             CoICWarehouse w = NewWarehouse(out int bin, out _);
@@ -296,6 +337,7 @@ namespace DG.EA.Tests {
             PostJournal("I", item.ItemID, w.WarehouseID, bin, -1.5, 0, piID);
             Assert.Equal("Y", Connection.GetSingleDBValueString("Posted", "ICPhysicalInventory", "PhysicalInventoryID = " + piID));
             Assert.Equal(4.5, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w.WarehouseID));
+            Assert.Equal((9.0, -9.0), (Balance(item.InventoryCode.InventoryGLID), Balance(item.InventoryCode.AdjGLID)));
         }
 
         [Fact]
@@ -358,9 +400,9 @@ namespace DG.EA.Tests {
             PostJournal("R", part.ItemID, w.WarehouseID, bin, 10, 3);
             CoICMfg mfg = IC.Mfgs.Create(CoICMfg.eMfgType.mfgAS);
             mfg.ItemID = kit.ItemID; mfg.Quantity = 1; mfg.StockTypeID = 1; mfg.JobID = jobID; mfg.WorkOrderID = woID;
-            mfg.InventoryGLID = part.InventoryCode.InventoryGLID; mfg.AdjGLID = mfg.InventoryGLID;
+            mfg.InventoryGLID = NewAccount(1); mfg.AdjGLID = mfg.InventoryGLID;
             CoICMfgMaterial mat = mfg.Materials.Create();
-            mat.ItemID = part.ItemID; mat.Quantity = 2; mat.StockTypeID = 1; mat.GLID = mfg.InventoryGLID;
+            mat.ItemID = part.ItemID; mat.Quantity = 2; mat.StockTypeID = 1; mat.GLID = part.InventoryCode.InventoryGLID;
             mat.Bins.Add(BinOf(part.ItemID, w.WarehouseID, bin, 2));
             mfg.Bins.Add(BinOf(kit.ItemID, w.WarehouseID, bin, 1));
             Periods(out DateTime date, out int datePeriod, out int period);
@@ -374,6 +416,7 @@ namespace DG.EA.Tests {
             Assert.Equal(6, (double)IC.Items[kit.ItemID].AvgCost);
             Assert.Equal(6, (double)IC.Mfgs[mfgID].Material);
             Assert.Equal(1, IC.WorkOrders[woID].Finished);
+            Assert.Equal((6.0, 24.0), (Balance(mfg.InventoryGLID), Balance(mat.GLID)));
         }
 
         [Fact]

@@ -103,12 +103,19 @@ namespace DG.EA.Tests {
         public void FulfillmentShipsStockAndInvoicesTheOrder() {
             POTests.Stock(4);
             double onHand = Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            int cogsGL = Connection.GetSingleDBValueInt("CostOfGoodsGLID", "ICSalesCodes", "SalesCodeID = " + POSOWorld.SalesCodeID);
+            double Balance(int gl) => Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + gl);
+            double stock = Balance(POSOWorld.InventoryGLID), cogs = Balance(cogsGL);
             CoSOOrder so = NewOrder(2);
             so.Save();
             CoSOFulfill f = Fulfill(so.SOID);
             Assert.True(f.InvoiceID > 0);
             Assert.Equal(onHand - 2, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
             Assert.Equal(2, Connection.GetSingleDBValueDouble("Shipped", "SOOrderDetails", "SOID = " + so.SOID));
+            // the stock leaves at the cost the fulfillment took, to the sales code's cost of goods
+            double cost = Connection.GetSingleDBValueDouble("Cost", "SOFulFillDetails", "FulfillID = " + f.FulfillID);
+            Assert.True(cost > 0);
+            Assert.Equal((stock - cost, cogs + cost), (Balance(POSOWorld.InventoryGLID), Balance(cogsGL)));
         }
     
         [Fact]
