@@ -123,8 +123,9 @@ namespace DG.EA.Tests {
     
         [Fact]
         public void ReceiptOfPurchaseOrderPutsStockOnHand() {
-            POSOWorld.Make();
-            int poID = NewOrder(4);
+            CoPOOrder po = AccruingOrder();
+            int poID = NewOrder(4, po);
+            double stock = Balance(POSOWorld.InventoryGLID);
             CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
             r.LoadFromPO(poID, DG.DB.Utils.Core.BaseTypes.btPO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
             r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
@@ -132,6 +133,9 @@ namespace DG.EA.Tests {
             int receiptID = r.Save();
             Assert.True(receiptID > 0);
             Assert.Equal(4, Connection.GetSingleDBValueDouble("Received", "POOrderDetails", "POID = " + poID));
+            // the stock takes the received cost from the order's receipt account
+            Assert.Equal(stock + 40, Balance(POSOWorld.InventoryGLID));
+            Assert.Equal(-40, Balance(po.GLID));
         }
 
         [Fact]
@@ -170,9 +174,9 @@ namespace DG.EA.Tests {
             Assert.Equal(3, Connection.GetSingleDBValueDouble("Vouchered", "POReceiptDetails", "ReceiptID = " + receiptID));
             Assert.Equal(0, Connection.GetSingleDBValueDouble("UnVouchered", "POReceipts", "ReceiptID = " + receiptID));
             Assert.Equal(30, Connection.GetSingleDBValueDouble("Total", "APVouchers", "VoucherID = " + id));
-            // the vendor's payable takes the total, and the account that the receipt credited gives it up
+            // the vendor's payable takes the total, and the account that the receipt credited is cleared
             Assert.Equal(-30, Balance(v.GLID));
-            Assert.Equal(30, Balance(po.GLID));
+            Assert.Equal(0, Balance(po.GLID));
         }
 
         [Fact]
@@ -183,7 +187,7 @@ namespace DG.EA.Tests {
             v.PODetails[0].Price = 11; v.PODetails[0].PopulateCosts();
             v.Save();
             Assert.Equal(-22, Balance(v.GLID));
-            Assert.Equal(20, Balance(po.GLID));
+            Assert.Equal(0, Balance(po.GLID));
             Assert.Equal(stock + 2, Balance(POSOWorld.InventoryGLID));
         }
 
@@ -270,9 +274,9 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void ReversedReceiptTakesTheStockBackAndReopensTheLine() {
-            POSOWorld.Make();
+            CoPOOrder po = AccruingOrder();
             double onHand = Connection.GetSingleDBValueNZDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
-            int poID = NewOrder(2);
+            int poID = NewOrder(2, po);
             int receiptID = Receive(poID);
             CoPOReceipt rev = CoConnection.Instance.PO.CreateReceipt();
             rev.LoadFromReceipt(receiptID, true);
@@ -281,6 +285,7 @@ namespace DG.EA.Tests {
             Assert.Equal(onHand, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
             Assert.Equal(0, Connection.GetSingleDBValueDouble("Received", "POOrderDetails", "POID = " + poID));
             Assert.Equal(1, Connection.GetSingleDBValueInt("StatusID", "POOrders", "POID = " + poID));
+            Assert.Equal(0, Balance(po.GLID));
         }
 
         [Fact]
