@@ -105,8 +105,12 @@ namespace DG.EA.Tests {
             double onHand = Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
             int cogsGL = Connection.GetSingleDBValueInt("CostOfGoodsGLID", "ICSalesCodes", "SalesCodeID = " + POSOWorld.SalesCodeID);
             double Balance(int gl) => Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + gl);
-            double stock = Balance(POSOWorld.InventoryGLID), cogs = Balance(cogsGL);
+            int salesGL = Connection.GetSingleDBValueInt("SalesGLID", "ICSalesCodes", "SalesCodeID = " + POSOWorld.SalesCodeID);
+            int receivable = POSOWorld.Account("11950", "PO/SO receivable", 2);
+            double stock = Balance(POSOWorld.InventoryGLID), cogs = Balance(cogsGL), sales = Balance(salesGL), owed = Balance(receivable);
+            double invoiced = Connection.GetSingleDBValueDouble("Invoices", "ARCustomers", "CustomerID = " + POSOWorld.CustomerID);
             CoSOOrder so = NewOrder(2);
+            so.GLID = receivable;
             so.Save();
             CoSOFulfill f = Fulfill(so.SOID);
             Assert.True(f.InvoiceID > 0);
@@ -116,6 +120,11 @@ namespace DG.EA.Tests {
             double cost = Connection.GetSingleDBValueDouble("Cost", "SOFulFillDetails", "FulfillID = " + f.FulfillID);
             Assert.True(cost > 0);
             Assert.Equal((stock - cost, cogs + cost), (Balance(POSOWorld.InventoryGLID), Balance(cogsGL)));
+            // the invoice credits the line's sales account and charges the total to the receivable, on a balanced journal
+            int journal = Connection.GetSingleDBValueInt("MAX(JournalID)", "GLJournalDetails", "GLID = " + receivable);
+            Assert.Equal((sales - 40, owed + 40, 0d), (Balance(salesGL), Balance(receivable),
+                Connection.GetSingleDBValueDouble("SUM(Amount)", "GLJournalDetails", "JournalID = " + journal)));
+            Assert.Equal(invoiced + 40, Connection.GetSingleDBValueDouble("Invoices", "ARCustomers", "CustomerID = " + POSOWorld.CustomerID));
         }
     
         [Fact]

@@ -31,6 +31,11 @@ BEGIN
 	SELECT @JournalID, DetailID * 10 + 1, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, @CustomerID, -Amount, @UserID
 	FROM ARInvoiceDetails WHERE InvoiceID = @vi_InvoiceID AND GLID IS NOT NULL AND Amount <> 0;
 
+	-- an S/O invoice keeps no lines of its own: the fulfillment lines that bill it credit their sales accounts
+	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, CustomerID, Amount, CreatorID)
+	SELECT @JournalID, DetailID * 10 + 1, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, @CustomerID, -BillAmount, @UserID
+	FROM SOFulFillDetails WHERE InvoiceID = @vi_InvoiceID AND GLID IS NOT NULL AND BillAmount <> 0;
+
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, CustomerID, Amount, CreatorID)
 	SELECT @JournalID, DetailID * 10 + 2, 'Cost', CostGLID, CostDeptID, BranchID, DivisionID, BalanceSheetGroupID, @CustomerID, Cost, @UserID
 	FROM ARInvoiceDetails WHERE InvoiceID = @vi_InvoiceID AND CostGLID IS NOT NULL AND CostAppliedGLID IS NOT NULL AND Cost <> 0;
