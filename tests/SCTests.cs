@@ -340,5 +340,35 @@ namespace DG.EA.Tests {
             CoSCBillingContract accrual = SC.PreviewCalcAccrualForContract(SC.Contracts[c.ContractID], start.AddMonths(2));
             Assert.Equal((currency)200m, accrual.AccrualBaseAmount);
         }
+
+        [Fact]
+        public void VoidedBillingCreditsTheInvoiceAndResetsTheContract() {
+            int cust = NewCustomer("C47V"), eq = NewEquipment("E47V", cust, NewItem("I47V"));
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            CoSCContract c = NewContract("K47V", cust, eq, 70m, start);
+            double revenue = Balance(Account("4100", 16));
+            int invoiceID = Bill(c.ContractID, start);
+            int creditID = SC.VoidBilling(invoiceID, true, Periods(start).period, null, start, "Billed in error", "");
+            Assert.Equal((currency)(-70m), Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + creditID));
+            Assert.Equal(revenue, Balance(Account("4100", 16)));
+            Assert.Equal(start.AddMonths(1), SC.Contracts[c.ContractID].BaseNextBillingDate);
+        }
+
+        [Fact]
+        public void ContractMeterGroupKeepsItsMetersAndOverageTiers() {
+            int eq = NewMeteredEquipment("E46M", out int meterID);
+            int cust = Connection.GetSingleDBValueInt("CustomerID", "SCEquipments", "EquipmentID = " + eq);
+            CoSCContract c = NewContract("K46M", cust, eq, 50m, new DateTime(2024, 1, 1));
+            var group = new CoSCContractMeterGroup { ContractMeterGroup = "MG46", Description = "Black copies", CoveredCopies = 1000, CreditRate = 0 };
+            group.Meters.Add(new CoSCContractDetailMeter { ContractDetail = c.Details[0], ContractDetailID = c.Details[0].ContractDetailID, EquipmentID = eq, MeterID = meterID, Active = true });
+            group.Meters.ReCalculateCounts();
+            group.Overages.Add(new CoSCContractMeterGroupOverage { DetailID = 1, RangeEnding = 5000, Rate = 0.02 });
+            group.Overages.Add(new CoSCContractMeterGroupOverage { DetailID = 2, RangeEnding = 0, Rate = 0.015 });
+            c.ContractMeterGroups.Add(group);
+            c.Save();
+            CoSCContractMeterGroup loaded = SC.Contracts[c.ContractID].ContractMeterGroups[0];
+            Assert.Equal(("MG46", 1000.0, 1, 2), (loaded.ContractMeterGroup, loaded.CoveredCopies, loaded.Meters.Count, loaded.Overages.Count));
+            Assert.Equal((meterID, 0.015), (loaded.Meters[0].MeterID, loaded.Overages[1].Rate));
+        }
     }
 }

@@ -40,7 +40,8 @@ namespace DG.DB {
 
         /// <summary>
         /// The text with each placeholder replaced: a prepared value by its text, any other value
-        /// by its literal (literals) or by @Name, added to parameters once.
+        /// by its literal (literals) or by @Name, added to parameters once. A value that a word
+        /// follows directly ("[@ID]AND") is kept apart from it by a space; prepared text is not.
         /// </summary>
         internal string Render(bool literals, List<DBParam> parameters) {
             string sql = _sql.ToString();
@@ -50,9 +51,12 @@ namespace DG.DB {
                 // Within a string literal (SQL that the statement runs with EXECUTE) no parameter
                 // reaches, so the value is written in, its quotes doubled.
                 if (sql.Take(m.Index).Count(c => c == '\'') % 2 == 1) return p.Literal().Replace("'", "''");
-                if (p.Raw || literals) return p.Literal();
+                int end = m.Index + m.Length;
+                string gap = end < sql.Length && (char.IsLetterOrDigit(sql[end]) || sql[end] == '_') ? " " : "";
+                if (p.Raw) return p.Literal();
+                if (literals) return p.Literal() + gap;
                 if (!parameters.Contains(p)) parameters.Add(p);
-                return p.Name;
+                return p.Name + gap;
             });
         }
     }
