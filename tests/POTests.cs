@@ -81,7 +81,7 @@ namespace DG.EA.Tests {
         public static int DatePeriod => CoConnection.Instance.GL.MakeDatePeriod(CoConnection.Instance.AP.GetPostPeriod(), DateTime.Today);
         public static int Period => CoConnection.Instance.GL.MakePostPeriod(CoConnection.Instance.AP.GetPostPeriod(), DatePeriod);
 
-        static int Account(string number, string name, int type) {
+        internal static int Account(string number, string name, int type) {
             CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
             a.AccountNumber = number; a.AccountName = name; a.AccountTypeID = type; a.Active = true;
             return CoConnection.Instance.GL.InsertAccount(a);
@@ -123,8 +123,9 @@ namespace DG.EA.Tests {
     
         [Fact]
         public void ReceiptOfPurchaseOrderPutsStockOnHand() {
-            POSOWorld.Make();
-            int poID = NewOrder(4);
+            CoPOOrder po = AccruingOrder();
+            int poID = NewOrder(4, po);
+            double stock = Balance(POSOWorld.InventoryGLID);
             CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
             r.LoadFromPO(poID, DG.DB.Utils.Core.BaseTypes.btPO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
             r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
@@ -132,6 +133,9 @@ namespace DG.EA.Tests {
             int receiptID = r.Save();
             Assert.True(receiptID > 0);
             Assert.Equal(4, Connection.GetSingleDBValueDouble("Received", "POOrderDetails", "POID = " + poID));
+            // the stock takes the received cost from the order's receipt account
+            Assert.Equal(stock + 40, Balance(POSOWorld.InventoryGLID));
+            Assert.Equal(-40, Balance(po.GLID));
         }
 
         [Fact]
@@ -162,18 +166,51 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void VoucherForReceiptVouchersItsCosts() {
-            POSOWorld.Make();
-            int receiptID = Receive(NewOrder(3));
-            CoAPVoucher v = CoConnection.Instance.PO.CreateVoucher();
-            v.Module = "P/O"; v.VoucherType = "I"; v.VendorID = POSOWorld.VendorID; v.InvoiceNumber = "INV-" + receiptID;
-            v.TransDate = DateTime.Today; v.DueDate = DateTime.Today; v.DatePeriod = POSOWorld.DatePeriod; v.Period = POSOWorld.Period;
-            string desc = string.Empty; int termID = DG.DB.Utils.Basic.IDNull;
-            v.LoadDetailsByReceiptID(receiptID, v.VoucherType, ref desc, ref termID);
+            CoPOOrder po = AccruingOrder();
+            int receiptID = Receive(NewOrder(3, po));
+            CoAPVoucher v = Voucher(receiptID);
             Assert.Equal(1, v.PODetails.Count);
             int id = v.Save();
             Assert.Equal(3, Connection.GetSingleDBValueDouble("Vouchered", "POReceiptDetails", "ReceiptID = " + receiptID));
             Assert.Equal(0, Connection.GetSingleDBValueDouble("UnVouchered", "POReceipts", "ReceiptID = " + receiptID));
             Assert.Equal(30, Connection.GetSingleDBValueDouble("Total", "APVouchers", "VoucherID = " + id));
+            // the vendor's payable takes the total, and the account that the receipt credited is cleared
+            Assert.Equal(-30, Balance(v.GLID));
+            Assert.Equal(0, Balance(po.GLID));
+        }
+
+        [Fact]
+        public void VoucherAboveTheReceivedCostPutsTheDifferenceOnTheStock() {
+            CoPOOrder po = AccruingOrder();
+            CoAPVoucher v = Voucher(Receive(NewOrder(2, po)));
+            double stock = Balance(POSOWorld.InventoryGLID);
+            v.PODetails[0].Price = 11; v.PODetails[0].PopulateCosts();
+            v.Save();
+            Assert.Equal(-22, Balance(v.GLID));
+            Assert.Equal(0, Balance(po.GLID));
+            Assert.Equal(stock + 2, Balance(POSOWorld.InventoryGLID));
+        }
+
+        static int _accounts;
+        static double Balance(int id) => (double)CoGLAccounts.GetFromID(id).Balance;
+
+        /// <summary>An order whose receipts credit an account of their own.</summary>
+        static CoPOOrder AccruingOrder() {
+            POSOWorld.Make();
+            CoPOOrder po = CoConnection.Instance.PO.CreateOrder();
+            po.GLID = POSOWorld.Account("2195" + ++_accounts, "Received not vouchered", 9);
+            return po;
+        }
+
+        /// <summary>A voucher of the receipt's open lines, payable to an account of its own.</summary>
+        static CoAPVoucher Voucher(int receiptID) {
+            CoAPVoucher v = CoConnection.Instance.PO.CreateVoucher();
+            v.Module = "P/O"; v.VoucherType = "I"; v.VendorID = POSOWorld.VendorID; v.InvoiceNumber = "INV-" + receiptID;
+            v.TransDate = DateTime.Today; v.DueDate = DateTime.Today; v.DatePeriod = POSOWorld.DatePeriod; v.Period = POSOWorld.Period;
+            v.GLID = POSOWorld.Account("2095" + ++_accounts, "Payables", 8);
+            string desc = string.Empty; int termID = DG.DB.Utils.Basic.IDNull;
+            v.LoadDetailsByReceiptID(receiptID, v.VoucherType, ref desc, ref termID);
+            return v;
         }
 
         [Fact]
@@ -237,9 +274,9 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void ReversedReceiptTakesTheStockBackAndReopensTheLine() {
-            POSOWorld.Make();
+            CoPOOrder po = AccruingOrder();
             double onHand = Connection.GetSingleDBValueNZDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
-            int poID = NewOrder(2);
+            int poID = NewOrder(2, po);
             int receiptID = Receive(poID);
             CoPOReceipt rev = CoConnection.Instance.PO.CreateReceipt();
             rev.LoadFromReceipt(receiptID, true);
@@ -248,6 +285,7 @@ namespace DG.EA.Tests {
             Assert.Equal(onHand, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
             Assert.Equal(0, Connection.GetSingleDBValueDouble("Received", "POOrderDetails", "POID = " + poID));
             Assert.Equal(1, Connection.GetSingleDBValueInt("StatusID", "POOrders", "POID = " + poID));
+            Assert.Equal(0, Balance(po.GLID));
         }
 
         [Fact]

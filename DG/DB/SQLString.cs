@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -43,12 +44,15 @@ namespace DG.DB {
         /// follows directly ("[@ID]AND") is kept apart from it by a space; prepared text is not.
         /// </summary>
         internal string Render(bool literals, List<DBParam> parameters) {
-            string text = _sql.ToString();
-            return Placeholder.Replace(text, m => {
+            string sql = _sql.ToString();
+            return Placeholder.Replace(sql, m => {
                 DBParam p = Find(m.Groups[1].Value);
                 if (p == null) return m.Value;
+                // Within a string literal (SQL that the statement runs with EXECUTE) no parameter
+                // reaches, so the value is written in, its quotes doubled.
+                if (sql.Take(m.Index).Count(c => c == '\'') % 2 == 1) return p.Literal().Replace("'", "''");
                 int end = m.Index + m.Length;
-                string gap = end < text.Length && (char.IsLetterOrDigit(text[end]) || text[end] == '_') ? " " : "";
+                string gap = end < sql.Length && (char.IsLetterOrDigit(sql[end]) || sql[end] == '_') ? " " : "";
                 if (p.Raw) return p.Literal();
                 if (literals) return p.Literal() + gap;
                 if (!parameters.Contains(p)) parameters.Add(p);
