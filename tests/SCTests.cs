@@ -261,6 +261,7 @@ namespace DG.EA.Tests {
         internal static int Bill(int contractID, DateTime date) {
             SC.InsertAutoQBillings(date, Account("1200", 2), new List<int> { contractID });
             string where = " WHERE qc.ContractID = " + contractID;
+            SC.RefreshMeters(Basic.IDNull, QFrom, where);
             SC.ValidateBillingQueue(Basic.IDNull, QFrom, where);
             SC.MoveValidatedToReady(QFrom, where, date);
             var (dp, period) = Periods(date);
@@ -389,6 +390,51 @@ namespace DG.EA.Tests {
             Assert.Equal((currency)220m, Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + invoiceID));
             Assert.Equal(fees - 20, Balance(Account("4300", 16)));
             Assert.Equal(groupID, SC.Contracts[c.ContractID].BillGroupID);
+        }
+
+        /// <summary>A monthly contract whose meter group covers 500 copies a month and bills more at 0.01 a copy.</summary>
+        static CoSCContract NewOverageContract(string number, DateTime start, out int eq) {
+            eq = NewMeteredEquipment("E" + number, out int meterID);
+            int cust = Connection.GetSingleDBValueInt("CustomerID", "SCEquipments", "EquipmentID = " + eq);
+            CoSCContract c = NewContract("K" + number, cust, eq, 40m, start);
+            c.OverageBillingCycleID = c.BaseBillingCycleID; c.OverageLastBillingDate = start; c.OverageNextBillingDate = start.AddMonths(1);
+            var overageCode = new CoSCContractOvgDistCode { ContractOvgType = "OV" + number, Description = "Copy overage", Active = true };
+            CoSCContractOvgDist line = overageCode.CreateContractOvgTypeDistribution();
+            line.DistributionGLID = Account("4500", 16); line.Distribution = 1;
+            overageCode.OverageDistributions.Add(line);
+            overageCode.Save();
+            var group = new CoSCContractMeterGroup { ContractMeterGroup = "MG" + number, Description = "Copies", CoveredCopies = 500, OverageDistID = overageCode.ContractOvgTypeID,
+                OverageMethodID = (int)Types.BillingContractOverageMethod.USED_SUBTRACT_COVERED };
+            group.Meters.Add(new CoSCContractDetailMeter { ContractDetail = c.Details[0], ContractDetailID = c.Details[0].ContractDetailID, EquipmentID = eq, MeterID = meterID, Active = true });
+            group.Meters.ReCalculateCounts();
+            group.Overages.Add(new CoSCContractMeterGroupOverage { DetailID = 1, RangeEnding = 0, Rate = 0.01 });
+            c.ContractMeterGroups.Add(group);
+            c.Save();
+            return c;
+        }
+
+        [Fact]
+        public void OverageWithoutAReadingWaitsUntilItsWarningIsOverridden() {
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+            CoSCContract c = NewOverageContract("47W", start, out _);
+            SC.InsertAutoQBillings(start.AddMonths(1), Account("1200", 2), new List<int> { c.ContractID });
+            string where = " WHERE qc.ContractID = " + c.ContractID;
+            SC.ValidateBillingQueue(Basic.IDNull, QFrom, where);
+            Assert.Equal("W", Connection.GetSingleDBValueString("Status", "SCQBillingContracts", "ContractID = " + c.ContractID));
+            SC.OverrideWarningsInBillingQueue(QFrom, where);
+            Assert.Equal("V", Connection.GetSingleDBValueString("Status", "SCQBillingContracts", "ContractID = " + c.ContractID));
+        }
+
+        [Fact]
+        public void OverageBillsTheCopiesBeyondTheCovered() {
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+            CoSCContract c = NewOverageContract("47O", start, out int eq);
+            Read(eq, start, 1000);
+            Read(eq, start.AddMonths(1), 2600);
+            double revenue = Balance(Account("4500", 16));
+            int invoiceID = Bill(c.ContractID, start.AddMonths(1));
+            Assert.Equal(revenue - 11, Balance(Account("4500", 16)));
+            Assert.Equal((currency)11m, Connection.GetSingleDBValueCurrency("SELECT SUM(OverageAmount) FROM SCBillingContracts WHERE InvoiceID = " + invoiceID));
         }
     }
 }

@@ -899,10 +899,24 @@ GO
 CREATE PROCEDURE SC_BillingRefreshMeterReadings @vs_BillingIDs varchar(4000) = '', @vs_UserID varchar(50) = NULL, @vi_BillingMeterID int = NULL
 AS
 BEGIN
-    -- each queued meter takes the latest valid reading up to the end of its overage period
-    UPDATE SCQBillingMeters SET EndMeterReadingID = (SELECT TOP 1 r.MeterReadingID FROM MTMeterReadings r
+    -- queued meters and their base cycles are written under their meter group; they take its billing and contract line here
+    UPDATE SCQBillingMeters SET BillingID = (SELECT g.BillingID FROM SCQBillingMeterGroups g WHERE g.BillingMeterGroupID = SCQBillingMeters.BillingMeterGroupID),
+        ContractDetailID = (SELECT g.ContractDetailID FROM SCQBillingMeterGroups g WHERE g.BillingMeterGroupID = SCQBillingMeters.BillingMeterGroupID)
+    WHERE BillingID IS NULL;
+    UPDATE SCQBillingMeterBaseCycleCharges SET
+        BillingID = (SELECT g.BillingID FROM SCQBillingMeterGroups g WHERE g.BillingMeterGroupID = SCQBillingMeterBaseCycleCharges.BillingMeterGroupID),
+        ContractDetailID = (SELECT g.ContractDetailID FROM SCQBillingMeterGroups g
+            WHERE g.BillingMeterGroupID = SCQBillingMeterBaseCycleCharges.BillingMeterGroupID)
+    WHERE BillingID IS NULL;
+    -- each queued meter takes the latest valid readings on or before the start and up to the end of its overage period
+    UPDATE SCQBillingMeters SET BeginMeterReadingID = (SELECT TOP 1 r.MeterReadingID FROM MTMeterReadings r
+            INNER JOIN MTMeterReadingGroups g ON g.MeterReadingGroupID = r.MeterReadingGroupID
+        WHERE r.MeterID = SCQBillingMeters.MeterID AND r.IsValid = 1 AND r.OverriddenByID IS NULL AND g.ReadingDate <= SCQBillingMeters.OverageFromDate
+        ORDER BY g.ReadingDate DESC, r.MeterReadingID DESC),
+        EndMeterReadingID = (SELECT TOP 1 r.MeterReadingID FROM MTMeterReadings r
             INNER JOIN MTMeterReadingGroups g ON g.MeterReadingGroupID = r.MeterReadingGroupID
         WHERE r.MeterID = SCQBillingMeters.MeterID AND r.IsValid = 1 AND r.OverriddenByID IS NULL
+            AND g.ReadingDate > SCQBillingMeters.OverageFromDate
             AND (SCQBillingMeters.OverageToDate IS NULL OR g.ReadingDate <= DATEADD(day, 1, SCQBillingMeters.OverageToDate))
         ORDER BY g.ReadingDate DESC, r.MeterReadingID DESC), UpdatorID = @vs_UserID, LastUpdate = GETDATE()
     WHERE (ISNULL(@vi_BillingMeterID, 0) > 0 AND BillingMeterID = @vi_BillingMeterID)
@@ -912,6 +926,15 @@ GO
 CREATE PROCEDURE SC_BillingValidate @vs_BillingIDs varchar(4000) = '', @vs_BillingContractIDs varchar(4000) = '', @vi_BillingMeterID int = NULL
 AS
 BEGIN
+    -- queued meters and their base cycles are written under their meter group; they take its billing and contract line here
+    UPDATE SCQBillingMeters SET BillingID = (SELECT g.BillingID FROM SCQBillingMeterGroups g WHERE g.BillingMeterGroupID = SCQBillingMeters.BillingMeterGroupID),
+        ContractDetailID = (SELECT g.ContractDetailID FROM SCQBillingMeterGroups g WHERE g.BillingMeterGroupID = SCQBillingMeters.BillingMeterGroupID)
+    WHERE BillingID IS NULL;
+    UPDATE SCQBillingMeterBaseCycleCharges SET
+        BillingID = (SELECT g.BillingID FROM SCQBillingMeterGroups g WHERE g.BillingMeterGroupID = SCQBillingMeterBaseCycleCharges.BillingMeterGroupID),
+        ContractDetailID = (SELECT g.ContractDetailID FROM SCQBillingMeterGroups g
+            WHERE g.BillingMeterGroupID = SCQBillingMeterBaseCycleCharges.BillingMeterGroupID)
+    WHERE BillingID IS NULL;
     -- a queued contract line is valid when every meter it bills has a reading; otherwise it waits with a warning
     UPDATE SCQBillingContracts SET
         Status = CASE WHEN EXISTS (SELECT 1 FROM SCQBillingMeters m WHERE m.BillingID = SCQBillingContracts.BillingID AND m.EndMeterReadingID IS NULL)
@@ -1015,6 +1038,15 @@ GO
 CREATE PROCEDURE SC_Billing_LoadForPhase2 @vi_BillingID int
 AS
 BEGIN
+    -- queued meters and their base cycles are written under their meter group; they take its billing and contract line here
+    UPDATE SCQBillingMeters SET BillingID = (SELECT g.BillingID FROM SCQBillingMeterGroups g WHERE g.BillingMeterGroupID = SCQBillingMeters.BillingMeterGroupID),
+        ContractDetailID = (SELECT g.ContractDetailID FROM SCQBillingMeterGroups g WHERE g.BillingMeterGroupID = SCQBillingMeters.BillingMeterGroupID)
+    WHERE BillingID IS NULL;
+    UPDATE SCQBillingMeterBaseCycleCharges SET
+        BillingID = (SELECT g.BillingID FROM SCQBillingMeterGroups g WHERE g.BillingMeterGroupID = SCQBillingMeterBaseCycleCharges.BillingMeterGroupID),
+        ContractDetailID = (SELECT g.ContractDetailID FROM SCQBillingMeterGroups g
+            WHERE g.BillingMeterGroupID = SCQBillingMeterBaseCycleCharges.BillingMeterGroupID)
+    WHERE BillingID IS NULL;
     -- the queued billing with all its charges, one result set a level, each ordered by its contract line
     SELECT * FROM SCQBillings WHERE BillingID = @vi_BillingID;
     -- the queued contracts with their contract's dates, cycle lengths and adjustment fees; an overage billed to the separate
@@ -1067,7 +1099,27 @@ BEGIN
     SELECT * FROM SCQBillingMeterGroupOverageCycleCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterGroupDetailID, CycleChargeDetailID;
     SELECT * FROM SCQBillingMeterGroupOverageCycleCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterGroupDetailID, OverageFromDate;
     SELECT * FROM SCQBillingMeterGroupOverages WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterGroupDetailID, RangeEnding;
-    SELECT * FROM SCQBillingMeters WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterGroupDetailID, MeterDetailID;
+    -- the queued meters with their readings: the copies between the begin and end readings, less the credits given in between
+    SELECT m.*, br.Actual AS BeginMeterActual, bg.ReadingDate AS BeginMeterDate, er.Actual AS EndMeterActual, eg.ReadingDate AS EndMeterDate,
+        er.Actual - ISNULL(br.Actual, 0) AS DifferenceCopies, cr.Credits AS CreditCopies, er.Actual - ISNULL(br.Actual, 0) - ISNULL(cr.Credits, 0) AS CountedCopies,
+        ISNULL(cdm.ProrateStartAutoCalculate, 0) AS ProrateStartAutoCalculate, cdm.StartCoveredCopies, cdm.ProrateStartCoveredCopies,
+        ISNULL(cdm.ProrateEndAutoCalculate, 0) AS ProrateEndAutoCalculate, cdm.EndCoveredCopies, cdm.ProrateEndCoveredCopies,
+        (SELECT TOP 1 h.BeginMeterActual FROM SCBillingMeters h WHERE h.MeterID = m.MeterID ORDER BY h.BillingMeterID) AS FirstBilledMeterReadingActual,
+        (SELECT TOP 1 hg.ReadingDate FROM SCBillingMeters h INNER JOIN MTMeterReadings hr ON hr.MeterReadingID = h.BeginMeterReadingID
+            INNER JOIN MTMeterReadingGroups hg ON hg.MeterReadingGroupID = hr.MeterReadingGroupID
+            WHERE h.MeterID = m.MeterID ORDER BY h.BillingMeterID) AS FirstBilledMeterReadingDate,
+        (SELECT TOP 1 h.EndMeterActual FROM SCBillingMeters h WHERE h.MeterID = m.MeterID ORDER BY h.BillingMeterID DESC) AS LastBilledMeterReadingActual,
+        (SELECT TOP 1 h.EndMeterReadingDate FROM SCBillingMeters h WHERE h.MeterID = m.MeterID ORDER BY h.BillingMeterID DESC) AS LastBilledMeterReadingDate
+    FROM SCQBillingMeters m
+        LEFT JOIN MTMeterReadings br ON br.MeterReadingID = m.BeginMeterReadingID
+        LEFT JOIN MTMeterReadingGroups bg ON bg.MeterReadingGroupID = br.MeterReadingGroupID
+        LEFT JOIN MTMeterReadings er ON er.MeterReadingID = m.EndMeterReadingID
+        LEFT JOIN MTMeterReadingGroups eg ON eg.MeterReadingGroupID = er.MeterReadingGroupID
+        LEFT JOIN (SELECT r.MeterID, g.ReadingDate, SUM(ISNULL(r.Credits, 0)) AS Credits FROM MTMeterReadings r
+            INNER JOIN MTMeterReadingGroups g ON g.MeterReadingGroupID = r.MeterReadingGroupID GROUP BY r.MeterID, g.ReadingDate) cr
+            ON cr.MeterID = m.MeterID AND cr.ReadingDate > bg.ReadingDate AND cr.ReadingDate <= eg.ReadingDate
+        LEFT JOIN SCContractDetailMeters cdm ON cdm.ContractDetailID = m.SCContractDetailID AND cdm.MeterID = m.MeterID
+    WHERE m.BillingID = @vi_BillingID ORDER BY m.ContractDetailID, m.MeterGroupDetailID, m.MeterDetailID;
     SELECT * FROM SCQBillingMeterBaseCycleCharges WHERE BillingID = @vi_BillingID ORDER BY ContractDetailID, MeterDetailID;
     SELECT q.ContractDetailID, q.MeterGroupDetailID, q.MeterDetailID, h.BaseFromDate, h.BaseToDate, h.DistBilledCoveredCopies, h.DistBaseAmount
     FROM SCQBillingMeters q INNER JOIN SCBillingMeterBaseCycleCharges h ON h.BillingMeterID = q.BillingMeterID
