@@ -427,7 +427,7 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void OverageBillsTheCopiesBeyondTheCovered() {
-            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-2);
             CoSCContract c = NewOverageContract("47O", start, out int eq);
             Read(eq, start, 1000);
             Read(eq, start.AddMonths(1), 2600);
@@ -435,6 +435,10 @@ namespace DG.EA.Tests {
             int invoiceID = Bill(c.ContractID, start.AddMonths(1));
             Assert.Equal(revenue - 11, Balance(Account("4500", 16)));
             Assert.Equal((currency)11m, Connection.GetSingleDBValueCurrency("SELECT SUM(OverageAmount) FROM SCBillingContracts WHERE InvoiceID = " + invoiceID));
+            // the next run bills the next month's base at the contract's rate and the copies since the last reading
+            Read(eq, start.AddMonths(2), 3700);
+            invoiceID = Bill(c.ContractID, start.AddMonths(2));
+            Assert.Equal((currency)46m, Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + invoiceID));
         }
     }
 }
