@@ -11,6 +11,7 @@ namespace SqlServerStandIn
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         static readonly Regex Canonical = new Regex(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d\d\d$");
         static readonly Regex DateLike = new Regex(@"^(\d{4}-\d\d-\d\d([ T]\d\d?:\d\d(:\d\d(\.\d{1,7})?)?)?|\d{1,2}/\d{1,2}/\d{4}( \d{1,2}:\d\d(:\d\d(\.\d{1,3})?)?( ?[AaPp][Mm])?)?)$");
+        static readonly Regex TimeOnly = new Regex(@"^\d{1,2}:\d\d(:\d\d(\.\d{1,3})?)?( ?[AaPp][Mm])?$");
         static readonly string[] Formats =
         {
             DateFormat, "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ss.FFFFFFF",
@@ -21,7 +22,7 @@ namespace SqlServerStandIn
         public static string DateText(DateTime d) => d.ToString(DateFormat, Inv);
 
         /// <summary>Rewrites a string literal that holds a date into the stored date form, so text comparison orders dates.</summary>
-        public static string NormalizeDateLiteral(string s) => DateLike.IsMatch(s) && TryDate(s, out var d) ? DateText(d) : null;
+        public static string NormalizeDateLiteral(string s) => (DateLike.IsMatch(s) || TimeOnly.IsMatch(s)) && TryDate(s, out var d) ? DateText(d) : null;
 
         public static bool TryDate(object o, out DateTime d)
         {
@@ -31,6 +32,7 @@ namespace SqlServerStandIn
             var s = o as string;
             if (s == null) return false;
             s = Regex.Replace(s.Trim(), @"\s+", " ");
+            if (TimeOnly.IsMatch(s)) s = "1900-01-01 " + s; // a time alone falls on SQL Server's day 0
             return DateTime.TryParseExact(s, Formats, Inv, DateTimeStyles.AllowWhiteSpaces, out d) || DateTime.TryParse(s, Inv, DateTimeStyles.None, out d);
         }
 
