@@ -597,7 +597,8 @@ CREATE TABLE ICMfgMaterials (
     AssetAccumDeprRemovalCost money NULL DEFAULT (0),
     AdjAmount money NULL DEFAULT (0),
     Material money NULL DEFAULT (0),
-    Cost money NULL DEFAULT (0)
+    Cost money NULL DEFAULT (0),
+    Amount money NULL DEFAULT (0)
 );
 GO
 CREATE TABLE ICMfgs (

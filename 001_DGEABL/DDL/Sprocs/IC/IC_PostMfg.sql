@@ -53,7 +53,7 @@ BEGIN
             @vi_TransactionTypeID = @TransTypeID, @vi_TransactionID = @vi_mfgID, @vi_DetailID = @DetailID, @vs_TransactionNumber = @Number,
             @vs_Description = @Description, @vs_UserID = @User, @rm_TotalCost = @Total OUTPUT;
         SET @Material = @Material - @Total;
-        UPDATE ICMfgMaterials SET Cost = ISNULL(Cost, 0) - @Total WHERE MfgID = @vi_mfgID AND DetailID = @DetailID;
+        UPDATE ICMfgMaterials SET Cost = ISNULL(Cost, 0) - @Total, Amount = ISNULL(Amount, 0) - @Total WHERE MfgID = @vi_mfgID AND DetailID = @DetailID;
         INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, DivisionID, BalanceSheetGroupID, Amount, CreatorID)
         SELECT @GLJournalID, @Row * 10 + n, @Description, GLID, DeptID, BranchID, DivisionID, GroupID, Amount, @User FROM (
             SELECT 1 n, @GLID GLID, @DeptID DeptID, @BinBranchID BranchID, @BinDivisionID DivisionID, @BinGroupID GroupID, @Total Amount
