@@ -83,6 +83,35 @@ namespace DG.EA.Tests {
             Assert.Equal("Good42", condition.Name);
         }
 
+        [Fact]
+        public void SubComponentsAreBuiltIntoTheHostAndFollowIt() {
+            int cust = NewCustomer("C42S"), host = NewEquipment("E42S", cust, NewItem("I42S"));
+            int finisher = NewEquipment("E42T", NewCustomer("C42T"), NewItem("I42T")), toner = NewItem("I42U");
+            CoSCEquipment e = SC.CreateEquipment();
+            e.Load(host);
+            CoSCEquipmentSubComponents subs = e.get_Subcomponents(true);
+            foreach (var (eq, item, qty) in new[] { (finisher, 0, 1), (0, toner, 2) }) {
+                CoSCEquipmentSubComponent sub = SC.CreateEquipmentSubComponent();
+                sub.ParentEquipmentID = host; sub.ChildEquipmentID = eq; sub.ChildItemID = item; sub.Quantity = qty; sub.Added = true;
+                subs.AddSubComponent(sub);
+            }
+            var (dp, period) = Periods(DateTime.Today);
+            subs.CreateBuild(DateTime.Today, dp, period, "(Next)", "Finisher and toner", Basic.IDNull, Basic.IDNull, "", false, false);
+            subs.Save();
+            Assert.Equal(2, Connection.GetSingleDBValueInt("COUNT(*)", "SCEquipmentBuildDetails", "BuildID = " + subs.Build.BuildID));
+            e = SC.CreateEquipment();
+            e.Load(host);
+            subs = e.get_Subcomponents();
+            Assert.Equal(("E42T", "I42U", 2), (subs.Item(0).EquipmentNumber, subs.Item(1).Item, subs.Item(1).Quantity));
+            CoSCEquipment child = SC.CreateEquipment();
+            child.Load(finisher);
+            Assert.Equal(host, child.ParentID);
+            // the attached finisher moves with its host
+            e.Address = "5 Oak St";
+            e.Save();
+            Assert.Equal("5 Oak St", Connection.GetSingleDBValueString("Address", "SCEquipments", "EquipmentID = " + finisher));
+        }
+
         internal static int NewMeteredEquipment(string number, out int meterID) {
             var type = new CoMTMeterType { MeterType = "BW" + number, Description = "Black and white", Active = true };
             var e = SC.CreateEquipment();
@@ -439,6 +468,33 @@ namespace DG.EA.Tests {
             Read(eq, start.AddMonths(2), 3700);
             invoiceID = Bill(c.ContractID, start.AddMonths(2));
             Assert.Equal((currency)46m, Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + invoiceID));
+        }
+            [Fact]
+        public void ProposalContractPostsToAProposalThenToABillingFromIt() {
+            int cust = NewCustomer("C47Q"), eq = NewEquipment("E47Q", cust, NewItem("I47Q"));
+            DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            CoSCContract c = NewContract("K47Q", cust, eq, 80m, start);
+            c.ContractStatusID = (int)CoSCContracts.contractStatusEnum.csProposal;
+            c.Save();
+            SC.InsertAutoQBillings(start, Account("1200", 2), new List<int> { c.ContractID });
+            string where = " WHERE qc.ContractID = " + c.ContractID;
+            SC.ValidateBillingQueue(Basic.IDNull, QFrom, where);
+            SC.MoveValidatedToReady(QFrom, where, start);
+            Assert.Empty(SC.GetProgressIndicatorRecordsForPostQBillingsToBillings(QFrom, where, 10));
+            var records = SC.GetProgressIndicatorRecordsForPostQBillingsToProposals(QFrom, where, 10);
+            Assert.Equal(1, SC.PostQBillingsToProposals(start, "P47", records, null));
+            int billingID = records[0].ID;
+            int proposalID = Connection.GetSingleDBValueInt("ProposalID", "SCProposals", "BillingID = " + billingID);
+            Assert.Equal(c.ContractID, Connection.GetSingleDBValueInt("ContractID", "SCProposalContracts", "ProposalID = " + proposalID));
+            Assert.Equal(proposalID, Connection.GetSingleDBValueInt("ProposalID", "SCQBillings", "BillingID = " + billingID));
+
+            var (dp, period) = Periods(start);
+            int invoiceID = SC.PostQBillingsToBillings(start, dp, period, "B47Q", QFrom, where, 6, true, records, null);
+            Assert.Equal(1, invoiceID);
+            invoiceID = Connection.GetSingleDBValueInt("InvoiceID", "SCProposals", "ProposalID = " + proposalID);
+            Assert.Equal((currency)80m, Connection.GetSingleDBValueCurrency("SELECT Total FROM ARInvoices WHERE InvoiceID = " + invoiceID));
+            Assert.StartsWith("Originated from Proposal: ", Connection.GetSingleDBValueString("Description", "ARInvoices", "InvoiceID = " + invoiceID));
+            Assert.Equal(6, SC.Contracts[c.ContractID].ContractStatusID);
         }
     }
 }

@@ -86,6 +86,7 @@ BEGIN
     IF @vi_bDeleted = 1
     BEGIN
         DELETE FROM SCEquipmentSubcomponents WHERE SubcomponentID = @vi_lSubcomponentID;
+        UPDATE SCEquipments SET ParentID = NULL WHERE EquipmentID = @vi_lChildEquipmentID;
         SET @vi_Identity = @vi_lSubcomponentID;
         RETURN @vi_Identity;
     END
@@ -103,6 +104,8 @@ BEGIN
         WHERE SubcomponentID = @vi_lSubcomponentID;
         SET @vi_Identity = @vi_lSubcomponentID;
     END
+    -- an attached equipment belongs to its host
+    UPDATE SCEquipments SET ParentID = @vi_lParentEquipmentID WHERE EquipmentID = @vi_lChildEquipmentID;
     RETURN @vi_Identity;
 END
 GO

@@ -2337,7 +2337,7 @@ GO
 CREATE TABLE SCEquipmentSubcomponents (
     ChildEquipmentID int NULL,
     ChildItemID int NULL,
-    SubcomponentID int NULL,
+    SubcomponentID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     ParentEquipmentID int NULL,
     Permanent bit NULL DEFAULT (0),
     Quantity int NULL DEFAULT (0),
