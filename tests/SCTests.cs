@@ -84,32 +84,57 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
-        public void SubComponentsAreBuiltIntoTheHostAndFollowIt() {
-            int cust = NewCustomer("C42S"), host = NewEquipment("E42S", cust, NewItem("I42S"));
-            int finisher = NewEquipment("E42T", NewCustomer("C42T"), NewItem("I42T")), toner = NewItem("I42U");
-            CoSCEquipment e = SC.CreateEquipment();
-            e.Load(host);
-            CoSCEquipmentSubComponents subs = e.get_Subcomponents(true);
-            foreach (var (eq, item, qty) in new[] { (finisher, 0, 1), (0, toner, 2) }) {
-                CoSCEquipmentSubComponent sub = SC.CreateEquipmentSubComponent();
-                sub.ParentEquipmentID = host; sub.ChildEquipmentID = eq; sub.ChildItemID = item; sub.Quantity = qty; sub.Added = true;
-                subs.AddSubComponent(sub);
+        public void SubComponentsAreBuiltIntoTheHostWithTheirHistory() {
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.SalesRegKey, "EnableTracking", 1);
+            CoDBUtilities.ClientRegistry.ClearCache();
+            try {
+                CoShTGDataManager dm = new CoTG().CreateDataManager(DG.Utils.Consts.CO_UPDATE, DG.Utils.Consts.DialogOpenMode.CO_OPENADDNEW, Basic.IDNull);
+                dm.TrackingConfigName = "EQH42"; dm.TrackingConfigDescription = "Equipment history"; dm.TrackingGroupID = 1;
+                Assert.True(dm.Save());
+                int Tracked(string number) {
+                    var item = CoConnection.Instance.IC.CreateItem();
+                    item.Item = number; item.Description = "Item " + number; item.TrackingConfigEquipID = dm.TrackingConfigID;
+                    item.Save();
+                    return item.ItemID;
+                }
+                int cust = NewCustomer("C42S"), host = NewEquipment("E42S", cust, Tracked("I42S"));
+                int finisher = NewEquipment("E42T", NewCustomer("C42T"), Tracked("I42T")), toner = NewItem("I42U");
+                CoSCEquipment e = SC.CreateEquipment();
+                e.Load(host);
+                CoSCEquipmentSubComponents subs = e.get_Subcomponents(true);
+                foreach (var (eq, item, qty) in new[] { (finisher, 0, 1), (0, toner, 2) }) {
+                    CoSCEquipmentSubComponent sub = SC.CreateEquipmentSubComponent();
+                    sub.ParentEquipmentID = host; sub.ChildEquipmentID = eq; sub.ChildItemID = item; sub.Quantity = qty; sub.Added = true;
+                    subs.AddSubComponent(sub);
+                }
+                var (dp, period) = Periods(DateTime.Today);
+                subs.CreateBuild(DateTime.Today, dp, period, "(Next)", "Finisher and toner", Basic.IDNull, Basic.IDNull, "", false, false);
+                Assert.Equal(2, subs.Build.TrackingEquipments.Count);
+                subs.Save();
+                Assert.Equal(2, Connection.GetSingleDBValueInt("COUNT(*)", "SCEquipmentBuildDetails", "BuildID = " + subs.Build.BuildID));
+                string history = "SELECT v.ShEntryTypeID FROM SCEquipmentHistory h INNER JOIN ShTrackingValueGroups v ON v.ShTrackingValueGroupID = h.ShTrackingValueGroupID"
+                    + " WHERE h.TransactionTypeID = 66 AND h.Reference = " + Basic.SQLQuotedString(subs.Build.BuildNumber) + " AND h.EquipmentID = ";
+                Assert.Equal((110, 111), (Connection.GetSingleDBValueInt(history + host), Connection.GetSingleDBValueInt(history + finisher)));
+                e = SC.CreateEquipment();
+                e.Load(host);
+                subs = e.get_Subcomponents();
+                Assert.Equal(("E42T", "I42U", 2), (subs.Item(0).EquipmentNumber, subs.Item(1).Item, subs.Item(1).Quantity));
+                CoSCEquipment child = SC.CreateEquipment();
+                child.Load(finisher);
+                Assert.Equal(host, child.ParentID);
+                // the attached finisher moves with its host
+                e.Address = "5 Oak St";
+                e.Save();
+                Assert.Equal("5 Oak St", Connection.GetSingleDBValueString("Address", "SCEquipments", "EquipmentID = " + finisher));
+                // a build can turn the host into another item
+                int upgrade = NewItem("I42V");
+                subs.CreateBuild(DateTime.Today, dp, period, "(Next)", "Upgrade", Basic.IDNull, Basic.IDNull, "", false, false, upgrade);
+                subs.Save();
+                Assert.Equal(upgrade, Connection.GetSingleDBValueInt("ItemID", "SCEquipments", "EquipmentID = " + host));
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.SalesRegKey, "EnableTracking", 0);
+                CoDBUtilities.ClientRegistry.ClearCache();
             }
-            var (dp, period) = Periods(DateTime.Today);
-            subs.CreateBuild(DateTime.Today, dp, period, "(Next)", "Finisher and toner", Basic.IDNull, Basic.IDNull, "", false, false);
-            subs.Save();
-            Assert.Equal(2, Connection.GetSingleDBValueInt("COUNT(*)", "SCEquipmentBuildDetails", "BuildID = " + subs.Build.BuildID));
-            e = SC.CreateEquipment();
-            e.Load(host);
-            subs = e.get_Subcomponents();
-            Assert.Equal(("E42T", "I42U", 2), (subs.Item(0).EquipmentNumber, subs.Item(1).Item, subs.Item(1).Quantity));
-            CoSCEquipment child = SC.CreateEquipment();
-            child.Load(finisher);
-            Assert.Equal(host, child.ParentID);
-            // the attached finisher moves with its host
-            e.Address = "5 Oak St";
-            e.Save();
-            Assert.Equal("5 Oak St", Connection.GetSingleDBValueString("Address", "SCEquipments", "EquipmentID = " + finisher));
         }
 
         internal static int NewMeteredEquipment(string number, out int meterID) {
