@@ -191,6 +191,27 @@ namespace DG.EA.Tests {
             return wo;
         }
 
+        [Fact]
+        public void WarrantyWizardGroupsTheCallsMaterialsByItemAndEquipment() {
+            int cust = NewCustomer("C42W"), eq = NewEquipment("E42W", cust, NewItem("I42W"));
+            CoSCCall call = NewCall("SC42W", eq, cust, NewTechnician("T42W")).Calls[0];
+            int drum = NewItem("I42X"), fuser = NewItem("I42Y");
+            var wizard = new CoSCEqWarrantyWizard();
+            Assert.False(wizard.DisplayWizard);
+            foreach (var (item, qty, invalid) in new[] { (drum, 1, ""), (drum, 2, ""), (fuser, 1, "No warranty set-up") }) {
+                CoSCQReportMaterial m = call.Report.Materials.Create();
+                m.ItemID = item; m.Quantity = qty; m.ConvFactor = 1;
+                wizard.AddCallMaterial(ref m, ref call, false, invalid != "", "", invalid);
+            }
+            Assert.True(wizard.DisplayWizard);
+            Assert.Equal(2, wizard.MaterialGroups.Count);
+            CoSCEqWarrantyMaterialGroup drums = wizard.MaterialGroupItem(0), fusers = wizard.MaterialGroupItem(1);
+            Assert.Equal((drum, eq, 3, true), (drums.ItemID, drums.EquipmentID, drums.Quantity, drums.Selected));
+            Assert.Equal((false, true, "No warranty set-up"), (fusers.Selected, fusers.InvalidMaterialConfiguration, fusers.InvalidConfigurationNotes));
+            // no warranty covers either part, so neither can be claimed
+            Assert.True(drums.Locked && fusers.Locked);
+        }
+
         static string CallStatus(int callID) => Connection.GetSingleDBValueString("Status", "SCCalls", "CallID = " + callID);
 
         [Fact]
