@@ -21,6 +21,7 @@ INSERT INTO ShEntryTypes (ShEntryTypeID, EntryName, Description, TypeID, Active)
 INSERT INTO ShEntryTypes (ShEntryTypeID, EntryName, Description, TypeID, EquipmentHistoryDescription, TransActionTypeID, Active) VALUES (110, 'Equipment Build', 'Equipment build', 3, 'Equipment build', 66, 1);
 INSERT INTO ShEntryTypes (ShEntryTypeID, EntryName, Description, TypeID, EquipmentHistoryDescription, TransActionTypeID, Active) VALUES (111, 'Accessory Added', 'Accessory added by an equipment build', 3, 'Accessory added', 66, 1);
 INSERT INTO ShEntryTypes (ShEntryTypeID, EntryName, Description, TypeID, EquipmentHistoryDescription, TransActionTypeID, Active) VALUES (112, 'Accessory Removed', 'Accessory removed by an equipment build', 3, 'Accessory removed', 66, 1);
+INSERT INTO ShEntryTypes (ShEntryTypeID, EntryName, Description, TypeID, EquipmentHistoryDescription, TransActionTypeID, Active) VALUES (114, 'Serial Number Changed', 'Serial number of an equipment item changed', 3, 'Serial number changed', 66, 1);
 SET IDENTITY_INSERT ShEntryTypes OFF;
 INSERT INTO ShEntryTypeGroups (ShEntryTypeID, ShTrackingGroupID) VALUES (500, 4);
 INSERT INTO ShEntryTypeGroups (ShEntryTypeID, ShTrackingGroupID) VALUES (510, 9);

@@ -6,7 +6,7 @@ namespace DG.DB.Utils.LinkedBE {
             /// <summary>A serialized item used as parts and labor on equipment.</summary>
             public const int EntryType_PartsAndLabor = 1;
             /// <summary>The serial number of an equipment's item was changed.</summary>
-            public const int EntryType_EquipmentItemChanged = 113;
+            public const int EntryType_EquipmentItemChanged = 114;
         }
     }
 }
