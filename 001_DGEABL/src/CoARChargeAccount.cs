@@ -659,6 +659,10 @@ namespace DG.EA.BL
             oCCProcessor.oCC.TransactionNumber = TransactionNumber;
 
             oCCProcessor.oCC.Amount = (double)Amount;
+            // The Level 3 line items that the caller built go with an eligible sale.
+            oCCProcessor.oCC.IsLevel3Charge = IsLevel3Eligible;
+            oCCProcessor.oCC.Level3LineItemsVisa = _level3LineItemsVisa;
+            oCCProcessor.oCC.Level3LineItemsMC = _level3LineItemsMC;
 
             bool bResult = false;
 
