@@ -20,6 +20,8 @@ namespace SageGatewayStandIn {
         /// <summary>1: in the open batch, 2: settled, 3: voided.</summary>
         public int StatusCode = 1;
         public DateTime Date = DateTime.Now;
+        /// <summary>The Level 3 line items posted for a sale, kept with it.</summary>
+        public List<Dictionary<string, object>> LineItems = new List<Dictionary<string, object>>();
     }
 
     /// <summary>The outcome of a call: approved, or declined with a code and message.</summary>
@@ -122,6 +124,24 @@ namespace SageGatewayStandIn {
             Result r = Approve(new Txn { Merchant = sMerchant, Kind = "Void", IsACH = t.IsACH, Amount = t.Amount, Last4 = t.Last4, PaymentType = t.PaymentType, OriginalReference = t.Reference });
             r.Message = "VOIDED";
             return r;
+        }
+
+        /// <summary>
+        /// Keeps the Level 3 line items of a sale that is not voided. Their description and product
+        /// code take only letters, digits, spaces and a few marks; anything else is refused.
+        /// </summary>
+        public Result AddLineItems(Txn t, List<Dictionary<string, object>> items) {
+            if (t.Kind != "Sale" || t.StatusCode == 3) return Result.Decline(5, "NO SUCH SALE");
+            if (items.Count == 0) return Result.Decline(12, "NO LINE ITEMS");
+            foreach (Dictionary<string, object> item in items) {
+                foreach (var f in new[] { ("ItemDescription", ".,:;|=^-'$#!?%&/\\"), ("ProductCode", "'-.,") }) {
+                    string sText = item.ContainsKey(f.Item1) ? Convert.ToString(item[f.Item1]) : "";
+                    char bad = sText.FirstOrDefault(c => !char.IsLetterOrDigit(c) && c != '_' && !char.IsWhiteSpace(c) && f.Item2.IndexOf(c) < 0);
+                    if (sText.Length == 0 || bad != '\0') return Result.Decline(14, "INVALID " + f.Item1 + (bad != '\0' ? " CHARACTER '" + bad + "'" : ""));
+                }
+            }
+            t.LineItems.AddRange(items);
+            return new Result { Approved = true, Message = items.Count + " LINE ITEMS ACCEPTED", Txn = t };
         }
 
         public Txn FindTxn(string sMerchant, string sReference) {

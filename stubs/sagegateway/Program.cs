@@ -155,9 +155,9 @@ namespace SageGatewayStandIn {
         }
 
         private static DataSet DetailRows(Txn t, bool bACH) {
-            string[] columns = { "reference", "status_code", "transaction_type", "amount", "order_number", "date" };
+            string[] columns = { "reference", "status_code", "transaction_type", "amount", "order_number", "date", "line_items" };
             if (t == null || t.IsACH != bACH) return OneTable(columns);
-            return OneTable(columns, new object[] { t.Reference, t.StatusCode.ToString(), t.Kind, t.Amount.ToString("0.00"), t.OrderNumber, t.Date.ToString("s") });
+            return OneTable(columns, new object[] { t.Reference, t.StatusCode.ToString(), t.Kind, t.Amount.ToString("0.00"), t.OrderNumber, t.Date.ToString("s"), t.LineItems.Count.ToString() });
         }
         #endregion
 
@@ -188,10 +188,11 @@ namespace SageGatewayStandIn {
             } else if (req.HttpMethod == "POST" && bLineItems) {
                 Txn t = _gw.FindTxn(m, sRef);
                 if (t == null) { Json(ctx, 404, "000404", "NO SUCH CHARGE", null); return; }
-                Dictionary<string, object> items = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(sBody);
-                int n = items == null ? 0 : items.Values.OfType<System.Collections.ArrayList>().Sum(a => a.Count);
-                if (n == 0) { Json(ctx, 400, "000012", "NO LINE ITEMS", sRef); return; }
-                Json(ctx, 200, "000000", n + " LINE ITEMS ACCEPTED", sRef);
+                // {"Visa": [ {...}, ... ]} or {"MasterCard": [ ... ]}
+                Dictionary<string, object> body = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(sBody) ?? new Dictionary<string, object>();
+                r = _gw.AddLineItems(t, body.Values.OfType<System.Collections.ArrayList>().SelectMany(a => a.OfType<Dictionary<string, object>>()).ToList());
+                Console.WriteLine("  " + r.Message);
+                Json(ctx, r.Approved ? 200 : 400, r.Code, r.Message, sRef);
                 return;
             } else if (req.HttpMethod == "POST" && sRef == null) {
                 string sKind = req.QueryString["type"] == "Authorization" ? "Authorization" : "Sale";
