@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -137,6 +138,132 @@ namespace DG.EA.Tests {
             sale.oCC.Amount = 45;
             Assert.True(sale.ProcessCard(), sale.oCC.ResultMessage);
             Assert.False(sale.ProcessCard());
+        }
+
+        [Fact]
+        public void Level3SaleSendsItsLineItemsCleanedOfInvalidCharacters() {
+            CoARChargeAccount visa = ChargeAccount(VaultCard("4111111111111111", DateTime.Today.AddYears(1)));
+            visa.IsLevel3Eligible = true;
+            visa.Level3LineItemsVisa = new Level3LineItemsVisa { Visa = new List<Visa> {
+                new Visa { ItemDescription = "Toner <black> \"XL\" 50%", ProductCode = "TN-450#/B", Quantity = 2, UnitCost = 10, LineItemTotal = 20 },
+                new Visa { ItemDescription = " ", ProductCode = "", Quantity = 1, UnitCost = 5, LineItemTotal = 5 } } };
+            Assert.True(visa.ProcessCharge(25, "S"), visa.ResultDescription);
+            Assert.EndsWith("2 LINE ITEMS ACCEPTED", visa.ResultDescription);
+
+            CoARChargeAccount mc = ChargeAccount(VaultCard("5555555555554444", DateTime.Today.AddYears(1)));
+            mc.ChargeAccountTypeID = (int)CCPInterface.Globals.ChargeAccountTypeE.MasterCard;
+            mc.IsLevel3Eligible = true;
+            mc.Level3LineItemsMC = new Level3LineItemsMC { MasterCard = new List<MasterCard> {
+                new MasterCard { ItemDescription = "Drum unit {DR-420}", ProductCode = "DR_420", Quantity = 1, UnitCost = 60, ExtendedItemAmount = 60 } } };
+            Assert.True(mc.ProcessCharge(60, "S"), mc.ResultDescription);
+            Assert.EndsWith("1 LINE ITEMS ACCEPTED", mc.ResultDescription);
+            // The line items were posted for the sale: the reversal still finds the sale.
+            Assert.True(mc.ProcessCharge(60, "V"), mc.ResultDescription);
+        }
+
+        [Fact]
+        public void ChargingAgainReplacesTheEarlierChargeAndARefundGoesToTheVaultedCard() {
+            CoARChargeAccount ca = ChargeAccount(VaultCard("4111111111111111", DateTime.Today.AddYears(1)));
+            Assert.True(ca.ProcessCharge(30, "S"), ca.ResultDescription);
+            string first = ca.TransactionNumber;
+            Assert.True(ca.ProcessCharge(35, "S"), ca.ResultDescription);
+            Assert.NotEqual(first, ca.TransactionNumber);
+            // The first charge was deleted at the gateway before the second: nothing is left to reverse.
+            ca.TransactionNumber = first;
+            Assert.False(ca.ProcessCharge(30, "V"));
+            Assert.Equal("NO SUCH SALE", ca.ResultDescription);
+
+            Assert.True(ca.ProcessCharge(10, "C"), ca.ResultDescription);
+            Assert.Matches("^<TID></TID><VAN>.+</VAN>$", ca.TransactionNumber);
+        }
+
+        [Fact]
+        public void VaultedBankAccountIsChargedVoidedAndCredited() {
+            var timer = new Timer { Interval = 300 };
+            timer.Tick += (s, e) => { // the bank account dialog
+                Form f = Application.OpenForms.Cast<Form>().LastOrDefault();
+                if (f == null) return;
+                timer.Stop();
+                TextBox[] boxes = f.Controls[0].Controls.OfType<TextBox>().ToArray();
+                boxes[0].Text = "021000021";
+                boxes[1].Text = "123456789";
+                ((Button)f.AcceptButton).PerformClick();
+            };
+            timer.Start();
+            Processor p = NewProcessor();
+            p.oCC.IsACHType = true;
+            Assert.True(p.Vault.EnterCard(), p.oCC.ResultMessage);
+            Assert.Equal("XXXXXXXXXXXX6789", p.oCC.MaskedCardNumber);
+            CoARChargeAccount ca = ChargeAccount(p.oCC.PaymentAccountID);
+            ca.ChargeAccountTypeID = p.oCC.ChargeAccountTypeID;
+            Assert.True(ca.ProcessCharge(120, "S"), ca.ResultDescription);
+            Assert.True(ca.ProcessCharge(120, "V"), ca.ResultDescription);
+            Assert.Contains("VOIDED", ca.ResultDescription);
+            Assert.True(ca.ProcessCharge(20, "C"), ca.ResultDescription);
+            Assert.False(ca.ProcessCharge(20, "A"));
+        }
+
+        [Fact]
+        public void ChargeAccountPaysAReceiptAndVoidingTheReceiptReversesTheCharge() {
+            CoAR ar = CoConnection.Instance.AR;
+            CoARCustomer c = ar.CreateCustomer();
+            c.CustomerNumber = "CCP100";
+            c.CustomerName = "Card Customer";
+            c.BranchID = Connection.GetSingleDBValueInt("BranchID", "GLBranches", "MainBranch = 1");
+            c.Active = true;
+            ar.UpdateCustomer(c.CustomerID, c);
+            CoARChargeAccount saved = c.ChargeAccounts.Create(CoARChargeAccount.enumChargeAccountDestType.cadtARCustomer);
+            saved.CustomerID = c.CustomerID;
+            saved.NameOnAccount = "Card Customer";
+            saved.ChargeAccountTypeID = (int)CCPInterface.Globals.ChargeAccountTypeE.Visa;
+            saved.PaymentAccountID = VaultCard("4111111111111111", DateTime.Today.AddYears(1));
+            saved.ExpDate = DateTime.Today.AddYears(2);
+            saved.AccountNumber = "XXXXXXXXXXXX1111";
+            saved.ChargeAccountInfo = "Visa 1111";
+            saved.SaveChargeAccount();
+
+            CoARChargeAccounts accounts = new CoARChargeAccounts();
+            accounts.Load(c.CustomerID);
+            CoARReceipt r = ar.CreateReceipt();
+            r.ReceiptType = "R";
+            r.ReceiptNumber = "(Next)";
+            r.CustomerID = c.CustomerID;
+            r.TransDate = DateTime.Today;
+            r.DatePeriod = r.Period = CoConnection.Instance.GL.MakeDatePeriod(ar.GetPostPeriod(), r.TransDate);
+            r.Method = "Credit Card";
+            r.GLID = GLAccount("1000", 1);
+            r.UnappliedGLID = GLAccount("2100", 9);
+            r.Amount = 75;
+            r.BranchID = c.BranchID;
+            r.ChargeAccount = accounts[0];
+            r.ChargeAccountInfo = r.ChargeAccount.ChargeAccountInfo;
+            r.ChargeAccount.TransactionNumber = "<TID></TID><VAN></VAN>";
+            Assert.True(r.ChargeAccount.ProcessCharge(r.Amount, "S", "CCP100 - Card Customer"), r.ChargeAccount.ResultDescription);
+            r.EFTReference = r.ChargeAccount.TransactionNumber;
+            int id = ar.PostReceipt(r);
+
+            CoARChargeAccount kept = new CoARChargeAccount();
+            kept.LoadByTransaction(id, CoARChargeAccount.enumChargeAccountDestType.cadtARReceiptTransaction);
+            Assert.Equal(saved.PaymentAccountID, kept.PaymentAccountID);
+            Assert.Equal(r.EFTReference, kept.TransactionNumber);
+
+            ar.VoidReceipt(id, 0, true, DateTime.Today);
+            string voidRef = Connection.GetSingleDBValueString("EFTReference", "ARReceipts", "SubType = 'Rev' AND CustomerID = " + c.CustomerID);
+            Assert.Matches("^<TID></TID><VAN>.+</VAN>$", voidRef);
+            Assert.NotEqual(r.EFTReference, voidRef);
+            // The sale is voided at the gateway: voiding the receipt's charge again is refused.
+            Assert.False(kept.ProcessCharge(75, "V"));
+        }
+
+        private static int GLAccount(string number, int typeID) {
+            int id = CoGLAccount.GetIDForNumber(number);
+            if (id != DG.DB.Utils.Basic.IDNull) return id;
+            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
+            a.AccountNumber = number;
+            a.AccountName = "Account " + number;
+            a.AccountTypeID = typeID;
+            a.Active = true;
+            return CoConnection.Instance.GL.InsertAccount(a);
         }
 
         [Fact]
