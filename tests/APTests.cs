@@ -1,20 +1,13 @@
 using System;
 using DG.EA.BL;
 using Xunit;
+using static DG.EA.Tests.CompanyFixture;
 
 namespace DG.EA.Tests {
     [Collection("Company")]
     public class APTests {
         static CoAP AP => CoConnection.Instance.AP;
         static CoGL GL => CoConnection.Instance.GL;
-
-        internal static int Account(string number, int typeID) {
-            int id = CoGLAccounts.GetIDForNumber(number);
-            if (id != DG.DB.Utils.Basic.IDNull) return id;
-            CoGLAccount a = GL.CreateAccount();
-            a.AccountNumber = number; a.AccountName = "Account " + number; a.AccountTypeID = typeID;
-            return GL.InsertAccount(a);
-        }
 
         static int Vendor(string number) {
             CoAPVendor v = AP.CreateVendor();

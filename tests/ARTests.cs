@@ -4,6 +4,7 @@ using DG.DB;
 using DG.DB.Utils;
 using DG.Utils;
 using Xunit;
+using static DG.EA.Tests.CompanyFixture;
 
 namespace DG.EA.Tests {
     [Collection("Company")]
@@ -19,17 +20,6 @@ namespace DG.EA.Tests {
             c.Active = true;
             AR.UpdateCustomer(c.CustomerID, c);
             return c;
-        }
-
-        static int Account(string number, int typeID) {
-            int id = CoGLAccount.GetIDForNumber(number);
-            if (id != DG.DB.Utils.Basic.IDNull) return id;
-            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
-            a.AccountNumber = number;
-            a.AccountName = "Account " + number;
-            a.AccountTypeID = typeID;
-            a.Active = true;
-            return CoConnection.Instance.GL.InsertAccount(a);
         }
 
         static int MainID(string table, string key, string flag) =>

@@ -3,6 +3,7 @@ using DG.DB;
 using DG.EA.BL;
 using DG.Utils;
 using Xunit;
+using static DG.EA.Tests.CompanyFixture;
 
 namespace DG.EA.Tests {
     [Collection("Company")]
@@ -12,7 +13,7 @@ namespace DG.EA.Tests {
         static double Balance(int id) => (double)CoGLAccounts.GetFromID(id).Balance;
 
         static int BankAccount(string number) {
-            int id = APTests.Account(number, 1);
+            int id = Account(number, 1);
             if (CB.Accounts[id] != null) return id;
             CoCBAccount a = CB.CreateAccount();
             a.AccountID = id; a.BankName = "First Bank"; a.CheckNumber = "500";
@@ -33,7 +34,7 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void BankAccountCheckTransferAndRegister() {
-            int bank = BankAccount("1100-CB"), savings = BankAccount("1110-CB"), expense = APTests.Account("6400-CB", 19);
+            int bank = BankAccount("1100-CB"), savings = BankAccount("1110-CB"), expense = Account("6400-CB", 19);
             Assert.Equal("First Bank", CB.Accounts[bank].BankName);
             CB.SetCheckNumber(bank, 501);
             Assert.Equal(501, CB.GetCheckNumber(bank));
@@ -61,7 +62,7 @@ namespace DG.EA.Tests {
             Assert.Equal(bankBefore - 115, Balance(bank));
             Assert.Equal(savingsBefore + 40, Balance(savings));
 
-            int undeposited = APTests.Account("1200-CB", 4);
+            int undeposited = Account("1200-CB", 4);
             CoCBJournal deposit = Journal(bank, "DE", 37, -60);
             CoCBJournalReceipt r = deposit.CreateJournalReceipt();
             r.ReceiptID = 9001; r.GLID = undeposited; r.Amount = -60;
@@ -78,7 +79,7 @@ namespace DG.EA.Tests {
     
         [Fact]
         public void PostJournalRejectsUnbalancedReusedNumberAndUndistributedReceipts() {
-            int bank = BankAccount("1100-CB"), expense = APTests.Account("6400-CB", 19);
+            int bank = BankAccount("1100-CB"), expense = Account("6400-CB", 19);
             CoCBJournal j = Journal(bank, "WD", 116, 30);
             CoGLJournalDetail d = j.CreateJournalDetail();
             d.GLID = expense; d.Amount = 29.99; d.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
@@ -90,7 +91,7 @@ namespace DG.EA.Tests {
 
             CoCBJournal deposit = Journal(bank, "DE", 37, -20);
             CoCBJournalReceipt r = deposit.CreateJournalReceipt();
-            r.GLID = APTests.Account("1200-CB", 4); r.Amount = -20;
+            r.GLID = Account("1200-CB", 4); r.Amount = -20;
             deposit.Receipts.Add(r);
             Assert.Contains("empty", Assert.Throws<ApplicationException>(() => CB.PostJournal(deposit)).Message);
             r.Distributions.Add(new CoCBDistribution { BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID, Amount = -19 });

@@ -11,6 +11,7 @@ using DG.DB;
 using DG.EA.BL;
 using Xunit;
 using Core = DG.DB.Utils.Core;
+using static DG.EA.Tests.CompanyFixture;
 
 namespace DG.EA.Tests {
     /// <summary>
@@ -231,8 +232,8 @@ namespace DG.EA.Tests {
             r.TransDate = DateTime.Today;
             r.DatePeriod = r.Period = CoConnection.Instance.GL.MakeDatePeriod(ar.GetPostPeriod(), r.TransDate);
             r.Method = "Credit Card";
-            r.GLID = GLAccount("1000", 1);
-            r.UnappliedGLID = GLAccount("2100", 9);
+            r.GLID = Account("1000", 1);
+            r.UnappliedGLID = Account("2100", 9);
             r.Amount = 75;
             r.BranchID = c.BranchID;
             r.ChargeAccount = accounts[0];
@@ -253,17 +254,6 @@ namespace DG.EA.Tests {
             Assert.NotEqual(r.EFTReference, voidRef);
             // The sale is voided at the gateway: voiding the receipt's charge again is refused.
             Assert.False(kept.ProcessCharge(75, "V"));
-        }
-
-        private static int GLAccount(string number, int typeID) {
-            int id = CoGLAccount.GetIDForNumber(number);
-            if (id != DG.DB.Utils.Basic.IDNull) return id;
-            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
-            a.AccountNumber = number;
-            a.AccountName = "Account " + number;
-            a.AccountTypeID = typeID;
-            a.Active = true;
-            return CoConnection.Instance.GL.InsertAccount(a);
         }
 
         [Fact]

@@ -42,6 +42,15 @@ namespace DG.EA.Tests {
                 throw new InvalidOperationException("Admin could not log in.");
         }
 
+        /// <summary>The GL account of that number, inserted active when it does not exist yet.</summary>
+        public static int Account(string number, int typeID) {
+            int id = CoGLAccount.GetIDForNumber(number);
+            if (id != DG.DB.Utils.Basic.IDNull) return id;
+            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
+            a.AccountNumber = number; a.AccountName = "Account " + number; a.AccountTypeID = typeID; a.Active = true;
+            return CoConnection.Instance.GL.InsertAccount(a);
+        }
+
         public static CoCompanyConfig NewConfig(string database) {
             var cc = new CoCompanyConfig { Database = database, ICCostMethod = "A", HomeCountry = Consts.Countries.US };
             cc.Company.CompanyName = "Test Company " + database;

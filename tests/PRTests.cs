@@ -2,6 +2,7 @@ using System;
 using DG.DB;
 using DG.EA.BL;
 using Xunit;
+using static DG.EA.Tests.CompanyFixture;
 
 namespace DG.EA.Tests {
     [Collection("Company")]
@@ -46,7 +47,7 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void CheckPostsToPaymentAndVoids() {
-            int id = Employee("E-PR2"), bank = APTests.Account("1000-PR", 1), wages = APTests.Account("6500-PR", 19);
+            int id = Employee("E-PR2"), bank = Account("1000-PR", 1), wages = Account("6500-PR", 19);
             double bankBefore = Balance(bank), wagesBefore = Balance(wages);
             CoPRCheck c = PR.CreateCheck();
             c.EmployeeID = id; c.GLID = bank; c.CheckDate = DateTime.Today; c.CheckNumber = "7001"; c.Description = "Wages"; c.Amount = 300;

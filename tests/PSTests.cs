@@ -2,6 +2,7 @@ using System;
 using DG.DB;
 using DG.EA.BL;
 using Xunit;
+using static DG.EA.Tests.CompanyFixture;
 
 namespace DG.EA.Tests {
     [Collection("Company")]
@@ -11,7 +12,7 @@ namespace DG.EA.Tests {
 
         [Fact]
         public void RegisterShiftDetailsAndReceipt() {
-            int cash = APTests.Account("1050-PS", 1);
+            int cash = Account("1050-PS", 1);
             CoPSRegister reg = PS.CreateRegister();
             reg.Number = "R-PS1"; reg.Name = "Front"; reg.ReceiptAccountID = cash; reg.Active = true;
             PS.InsertRegister(reg);
@@ -31,7 +32,7 @@ namespace DG.EA.Tests {
             CoARReceipt r = CoConnection.Instance.AR.CreateReceipt();
             r.ReceiptType = "R"; r.ReceiptNumber = "(Next)"; r.CustomerID = c.CustomerID; r.TransDate = DateTime.Today;
             r.DatePeriod = r.Period = GL.MakeDatePeriod(CoConnection.Instance.AR.GetPostPeriod(), r.TransDate);
-            r.Method = "Cash"; r.GLID = cash; r.UnappliedGLID = APTests.Account("2150-PS", 9); r.Amount = 40;
+            r.Method = "Cash"; r.GLID = cash; r.UnappliedGLID = Account("2150-PS", 9); r.Amount = 40;
             r.BranchID = GL.Branches.DefaultBranchID; r.DivisionID = GL.Divisions.MainDivisionID;
             r.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
             int receiptID = PS.PostReceipt(r);

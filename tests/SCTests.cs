@@ -6,6 +6,7 @@ using DG.EA.BL.services;
 using DG.DB.Utils;
 using Xunit;
 using Basic = DG.DB.Utils.Basic;
+using static DG.EA.Tests.CompanyFixture;
 
 namespace DG.EA.Tests {
     [Collection("Company")]
@@ -255,14 +256,6 @@ namespace DG.EA.Tests {
             SC.PostCancel(c.ID, cancel, DateTime.Now, "no longer needed");
             Assert.Equal("X", CallStatus(c.ID));
             Assert.Throws<DG.Exceptions.InformationalException>(() => SC.ScheduleCall(c.ID));
-        }
-
-        internal static int Account(string number, int typeID) {
-            int id = CoGLAccount.GetIDForNumber(number);
-            if (id != Basic.IDNull) return id;
-            CoGLAccount a = CoConnection.Instance.GL.CreateAccount();
-            a.AccountNumber = number; a.AccountName = "Account " + number; a.AccountTypeID = typeID; a.Active = true;
-            return CoConnection.Instance.GL.InsertAccount(a);
         }
 
         /// <summary>A monthly service contract for one equipment at the given base rate, billed from the start date.</summary>
