@@ -35,13 +35,13 @@ namespace DG.EA.Tests {
         }
 
         /// <summary>Stores the settings as the settings dialog does, for the logged-in company.</summary>
-        public void SaveSettings() {
+        public void SaveSettings(string bankcardRoot = "bankcard/v1/charges{0}") {
             string company = DG.Environment.Common.Company;
             foreach (var s in new[] {
                     ("SageVaultURL", Url + "web_services/wsVault/wsVault.asmx"), ("SageCCVaultTransURL", Url + "web_services/wsVault/wsVaultBankcard.asmx"),
                     ("SageACHVaultTransURL", Url + "web_services/wsVault/wsVaultVirtualCheck.asmx"), ("SageTransURL", Url + "web_services/vterm_extensions/transaction_processing.asmx"),
                     ("SageReportingURL", Url + "web_services/vterm_extensions/reporting.asmx"), ("SageHostedPaymentsURL", Url + "VirtualPaymentTerminal/frmPayment.aspx"),
-                    ("SageBankcardRootURL", Url + "bankcard/v1/charges{0}"), ("SageMerchantID", MERCHANT_ID), ("SageMerchantKey", MERCHANT_KEY) }) {
+                    ("SageBankcardRootURL", Url + bankcardRoot), ("SageMerchantID", MERCHANT_ID), ("SageMerchantKey", MERCHANT_KEY) }) {
                 SQLString sql = new SQLString();
                 sql.Append("DELETE FROM CoSystem..CoCompanyRegValues WHERE CompanyID = [@CompanyID] AND [Name] = [@Name]\r\n" +
                            "INSERT INTO CoSystem..CoCompanyRegValues (CompanyID, [Name], [Value]) VALUES ([@CompanyID], [@Name], [@Value])");
@@ -93,6 +93,50 @@ namespace DG.EA.Tests {
             Assert.True(ca.ProcessCharge(25.5, "V"), ca.ResultDescription);
             Assert.Contains("VOIDED", ca.ResultDescription);
             Assert.NotEqual(sale, ca.TransactionNumber);
+        }
+
+        [Fact]
+        public void HostCreatesTheConfigureObjectFromTheRowsOfVault6() {
+            CoARCCVault v = CoDBUtilities.ClientRegistry.CCVault;
+            Type t = Type.GetType(v.GetConfigureCreateObjectString + ", " + v.CCVaultFileName);
+            Processor p = (Processor)Activator.CreateInstance(t, (Processor.enmVaultSystems)v.CCVaultID, DG.Environment.Common.Company);
+            p.oCC.ExpDate = DateTime.Today.AddYears(1);
+            Assert.True(p.Vault.InitialDataTransfer("4111111111111111"), p.oCC.ResultMessage);
+            CoARMerchantService ms = new CoARMerchantService();
+            ms.Load(v.CCVaultID);
+            Assert.Equal(v.GetConfigureCreateObjectString, ms.GetProcessCreateObjectString());
+        }
+
+        [Fact]
+        public void VoidOfACompletedAuthorizationVoidsTheSale() {
+            CoARChargeAccount ca = ChargeAccount(VaultCard("4111111111111111", DateTime.Today.AddYears(1)));
+            Assert.True(ca.ProcessCharge(50, "A"), ca.ResultDescription);
+            string auth = ca.TransactionNumber;
+            ca.PaymentAccountID = ""; // the sale completes the authorization
+            Assert.True(ca.ProcessCharge(45, "S"), ca.ResultDescription);
+            string sale = ca.TransactionNumber;
+            Assert.NotEqual(auth, sale);
+            Assert.True(ca.ProcessCharge(45, "V"), ca.ResultDescription);
+            ca.TransactionNumber = sale;
+            Assert.False(ca.ProcessCharge(45, "C")); // voided: nothing is left to credit
+            Assert.Equal("NO SUCH SALE", ca.ResultDescription);
+        }
+
+        [Fact]
+        public void WrongBankcardRootUrlIsNotAnApproval() {
+            _gw.SaveSettings("bankcard/v1/charge{0}");
+            CoARChargeAccount ca = ChargeAccount(VaultCard("4111111111111111", DateTime.Today.AddYears(1)));
+            Assert.False(ca.ProcessCharge(10, "S"));
+            Assert.Contains("NOT FOUND", ca.ResultDescription);
+        }
+
+        [Fact]
+        public void ReadCardShowsItsMaskedNumberAndExpiry() {
+            Processor p = NewProcessor();
+            p.oCC.PaymentAccountID = VaultCard("5555555555554444", new DateTime(2031, 7, 1));
+            Assert.True(p.Vault.GetCardData(), p.oCC.ResultMessage);
+            Assert.Equal("4444", p.oCC.MaskedCardNumber);
+            Assert.Equal(new DateTime(2031, 7, 1), p.oCC.ExpDate);
         }
 
         [Fact]

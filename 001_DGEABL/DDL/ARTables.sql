@@ -864,6 +864,6 @@ CREATE TABLE ARQFinChargeDetailDistributions (
 );
 GO
 INSERT INTO ARChargeMethods (ChargeMethodID, ChargeMethod) VALUES (1, 'Charge Account');
-INSERT INTO ARMerchantServices (MerchantServiceID, MerchantService, MerchantServiceFileName, ConfigureClass, ProcessClass, AccountTypeFlag) VALUES (1, 'Sage', 'CCPInterface', 'Sage', 'Sage', 3);
-INSERT INTO ARCCVaults (CCVaultID, CCVaultName, CCVaultFileName, ConfigureClass, AccountTypeFlag) VALUES (1, 'Sage', 'CCPInterface', 'Sage', 3);
+INSERT INTO ARMerchantServices (MerchantServiceID, MerchantService, MerchantServiceFileName, ConfigureClass, ProcessClass, AccountTypeFlag) VALUES (6, 'Sage', 'CCPInterface', 'Processor', 'Processor', 3);
+INSERT INTO ARCCVaults (CCVaultID, CCVaultName, CCVaultFileName, ConfigureClass, AccountTypeFlag) VALUES (6, 'Sage', 'CCPInterface', 'Processor', 3);
 GO

@@ -435,14 +435,20 @@ namespace CCPInterface {
 
                 Response_v1 resp = oReq.GetResponse(_sHostedPaymentsURL);
 
-                // Only the result code and message are recorded; no card fields on _oCC are
-                // changed here.
+                // On success the masked number and expiry are copied to _oCC, as in GetVaultAddData.
                 if (resp.VaultStatusQueryResponse.Response.ResponseIndicator == "A") {
                     nSageRC = 0;
                 } else {
                     nSageRC = SageUtils.GetIntFromString(resp.VaultStatusQueryResponse.Response.ResponseCode);
                 }
                 restext = SageUtils.StringNZ(resp.VaultStatusQueryResponse.Response.ResponseMessage);
+
+                if (nSageRC == 0) {
+                    _oCC.ExpDate = new DateTime((2000 + int.Parse(resp.VaultStatusQueryResponse.VaultResponse.ExpirationDate.Substring(2, 2))),
+                                                 int.Parse(resp.VaultStatusQueryResponse.VaultResponse.ExpirationDate.Substring(0, 2)),
+                                                 1);
+                    _oCC.MaskedCardNumber = resp.VaultStatusQueryResponse.VaultResponse.Last4;
+                }
 
             } catch (Exception ex) {
                 nSageRC = (int)SageRC.OTHER_ERROR;
@@ -578,11 +584,13 @@ namespace CCPInterface {
                 myTrans.Url = _sTransURL;
 
                 // Completes an earlier authorisation. It depends on AuthorizationNumber and the
-                // VAN held in TransactionNumber from that authorisation.
+                // VAN held in TransactionNumber from that authorisation; the sale's reference then
+                // replaces that VAN.
                 myData = myTrans.BANKCARD_PRIOR_AUTH_SALE(_sMerchantID, _sMerchantKey, _oCC.Amount.ToString("0.00"), "", "", _oCC.AuthorizationNumber, GetVANFromTrans(_oCC.TransactionNumber));
                 bApproved = (myData.Tables[0].Rows[0]["APPROVAL_INDICATOR"].ToString() == "A");
                 nSageRC = bApproved ? (int)SageRC.SUCCESS : SageUtils.GetIntFromString(myData.Tables[0].Rows[0]["CODE"].ToString());
                 restext = myData.Tables[0].Rows[0]["MESSAGE"].ToString();
+                _oCC.TransactionNumber = GetTransNumber("", StringManip.StringNZ(myData.Tables[0].Rows[0]["REFERENCE"]));
 
             } catch (Exception ex) {
                 restext = ex.Message;
@@ -1090,9 +1098,9 @@ namespace CCPInterface {
             {
                 // a 404 on the void is okay because the default response from the void transaction is "successful".
                 HttpWebResponse wexResponse = wex.Response as HttpWebResponse;
-                // A 404 on any verb returns true without calling SetResults, so _oCC keeps its
-                // previous results.
-                if (wexResponse != null && wexResponse.StatusCode == HttpStatusCode.NotFound)
+                // A 404 on the DELETE returns true without calling SetResults, so _oCC keeps its
+                // previous results; on any other verb it is an error.
+                if (verb == "DELETE" && wexResponse != null && wexResponse.StatusCode == HttpStatusCode.NotFound)
                 {
                     return true;
                 }
