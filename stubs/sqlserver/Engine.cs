@@ -123,6 +123,9 @@ namespace SqlServerStandIn
                 case "commit": s.Commit(); break;
                 case "rollback": s.Rollback(); break;
                 case "proc": CreateProc(st); break;
+                case "trigger":
+                    s.Exec("INSERT OR REPLACE INTO tsql_triggers (name, tablename, definition) VALUES (@p0, @p1, @p2)", st.Name, st.Table, st.Text);
+                    break;
                 case "dropproc":
                     s.Exec("DELETE FROM tsql_procs WHERE name = @p0", st.Name);
                     break;
@@ -175,7 +178,9 @@ namespace SqlServerStandIn
         {
             if (toks.Count == 0) return;
             if (toks[0].Is("SELECT") && SelectAssign(toks, sc)) return;
-            var rs = Query(toks, sc, out int changes);
+            string table = Target(toks), trigger = table == null ? null : s.Scalar("SELECT definition FROM tsql_triggers WHERE tablename = @p0", table) as string;
+            var rs = Query(toks, sc, out int changes, returning: trigger != null);
+            if (trigger != null) { Fire(trigger, table, rs, sc); rs = null; }
             if (toks[0].Is("DROP") && toks.Count > 2 && toks[1].Is("VIEW")) s.Exec("DELETE FROM tsql_views WHERE name = @p0", toks[toks.Count - 1].Name);
             if (rs != null && rs.Names.Length > 0) { Results.Add(rs); s.LastRowCount = rs.Rows.Count; }
             else
@@ -183,6 +188,31 @@ namespace SqlServerStandIn
                 s.LastRowCount = changes;
                 if (changes >= 0 && (toks[0].Is("INSERT") || toks[0].Is("UPDATE") || toks[0].Is("DELETE"))) Affected = Math.Max(Affected, 0) + changes;
             }
+        }
+
+        /// <summary>The table that an INSERT or UPDATE statement names, or null.</summary>
+        static string Target(List<Tok> toks)
+        {
+            int i = toks[0].Is("UPDATE") ? 1 : !toks[0].Is("INSERT") ? -1 : toks.Count > 1 && toks[1].Is("INTO") ? 2 : 1;
+            if (i < 0) return null;
+            while (i + 2 < toks.Count && toks[i + 1].IsOp(".") && toks[i + 2].IsName) i += 2;
+            return i < toks.Count ? toks[i].Name : null;
+        }
+
+        /// <summary>
+        /// Runs a table's AFTER INSERT, UPDATE trigger once the statement has written rows (their rowids in rows), with
+        /// those rows as the table inserted. Its own statements count no rows, as with SET NOCOUNT ON.
+        /// </summary>
+        void Fire(string definition, string table, ResultSet rows, Scope sc)
+        {
+            if (rows.Rows.Count == 0) return;
+            s.Exec("DROP TABLE IF EXISTS temp.inserted");
+            s.Exec("CREATE TEMP TABLE inserted AS SELECT * FROM [" + table + "] WHERE rowid IN (" + string.Join(",", rows.Rows.Select(r => r[0])) + ")");
+            if (!s.Procs.TryGetValue(definition, out var def)) s.Procs[definition] = def = new Parser(definition).Procedure();
+            int affected = Affected;
+            RunList(def.Body, new Scope { Depth = sc.Depth + 1 });
+            Affected = affected;
+            s.Exec("DROP TABLE temp.inserted");
         }
 
         /// <summary>
@@ -238,13 +268,17 @@ namespace SqlServerStandIn
             return true;
         }
 
-        /// <summary>Translates and runs one statement; returns its result set or null. With row, only that row (from 0) of it.</summary>
-        ResultSet Query(List<Tok> toks, Scope sc, out int changes, int? row = null)
+        /// <summary>
+        /// Translates and runs one statement; returns its result set or null. With row, only that row (from 0) of it; with
+        /// returning, the rowids that an INSERT or UPDATE wrote.
+        /// </summary>
+        ResultSet Query(List<Tok> toks, Scope sc, out int changes, int? row = null, bool returning = false)
         {
             Translator tr = null;
             tr = new Translator(s) { ColumnsOf = sql => Columns(sql, tr, sc) };
             var sqls = tr.Translate(toks);
             if (row != null) sqls[0] = "SELECT * FROM (" + sqls[0] + ") LIMIT 1 OFFSET " + row;
+            if (returning) sqls[0] += " RETURNING rowid";
             if (tr.NeedsDatabases) s.RefreshDatabases();
             ResultSet result = null;
             changes = -1;
@@ -259,7 +293,7 @@ namespace SqlServerStandIn
                         using (var r = cmd.ExecuteReader())
                         {
                             if (r.FieldCount > 0 && result == null) result = Read(r);
-                            changes = r.RecordsAffected;
+                            changes = returning ? result.Rows.Count : r.RecordsAffected;
                         }
                     }
                     catch (SqliteException e) when (e.Message.Contains("cannot reference objects in database") && toks[0].Is("CREATE") && toks[1].Is("VIEW"))

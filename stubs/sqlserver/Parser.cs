@@ -8,11 +8,11 @@ namespace SqlServerStandIn
     sealed class St
     {
         public string K;               // sql, block, if, while, declare, set, return, exec, execsql, begintran, commit, rollback,
-                                       // proc, createdb, dropdb, dropproc, use, raise, break, continue, noop
+                                       // proc, trigger, createdb, dropdb, dropproc, use, raise, break, continue, noop
         public List<Tok> T;            // statement, condition or expression tokens
         public List<St> Body;
         public St Then, Else;
-        public string Name, Db, RetVar, Text;
+        public string Name, Db, RetVar, Text, Table;
         public bool Compound;
         public List<Decl> Decls;
         public List<Arg> Args;
@@ -199,11 +199,12 @@ namespace SqlServerStandIn
                 case "ALTER":
                     {
                         string what = p + 1 < t.Count ? t[p + 1].Text.ToUpperInvariant() : "";
-                        if (what == "PROC" || what == "PROCEDURE" || what == "FUNCTION")
+                        if (what == "PROC" || what == "PROCEDURE" || what == "FUNCTION" || what == "TRIGGER")
                         {
-                            var st = new St { K = "proc", Text = "CREATE" + text.Substring(t[p].End) };
+                            var st = new St { K = what == "TRIGGER" ? "trigger" : "proc", Text = "CREATE" + text.Substring(t[p].End) };
                             p += 2;
                             st.Name = DottedName(out _);
+                            if (At("ON")) { p++; st.Table = DottedName(out _); }
                             p = t.Count;
                             return st;
                         }

@@ -120,6 +120,7 @@ namespace SqlServerStandIn
             exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_procs (name varchar PRIMARY KEY COLLATE TSQL, definition text)");
             exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_principals (name varchar PRIMARY KEY COLLATE TSQL, login varchar COLLATE TSQL, isrole int)");
             exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_views (name varchar PRIMARY KEY COLLATE TSQL, dbs varchar, definition text)");
+            exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_triggers (name varchar PRIMARY KEY COLLATE TSQL, tablename varchar COLLATE TSQL, definition text)");
             exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_rolemembers (role varchar COLLATE TSQL, member varchar COLLATE TSQL, PRIMARY KEY (role, member))");
             if (master) exec("CREATE TABLE IF NOT EXISTS " + schema + ".tsql_logins (name varchar PRIMARY KEY COLLATE TSQL, password varchar, dbname varchar, createdate datetime)");
         }
