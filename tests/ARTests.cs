@@ -11,7 +11,7 @@ namespace DG.EA.Tests {
     public class ARTests {
         static CoAR AR => CoConnection.Instance.AR;
 
-        static CoARCustomer NewCustomer(string number, currency creditLimit) {
+        internal static CoARCustomer NewCustomer(string number, currency creditLimit) {
             CoARCustomer c = AR.CreateCustomer();
             c.CustomerNumber = number;
             c.CustomerName = "Customer " + number;
@@ -75,7 +75,7 @@ namespace DG.EA.Tests {
             Assert.Throws<DG.Exceptions.InformationalException>(() => AR.WriteOffUncollectableInvoice(id));
         }
 
-        static CoARReceipt NewReceipt(CoARCustomer c, currency amount, params int[] invoiceIDs) {
+        internal static CoARReceipt NewReceipt(CoARCustomer c, currency amount, params int[] invoiceIDs) {
             CoARReceipt r = AR.CreateReceipt();
             r.ReceiptType = "R";
             r.ReceiptNumber = "(Next)";
@@ -181,6 +181,27 @@ namespace DG.EA.Tests {
             saved.InitData(Connection.GetSingleDBValueInt("ConsolidatedBillingID", "ARConsolidatedBillings", "CustomerID = " + c.CustomerID));
             Assert.Equal((currency)100, saved.Total);
             Assert.Equal(2, saved.Details.Count);
+        }
+
+        [Fact]
+        public void ABilledInvoiceIsNotOfferedAgainUntilItsBillingIsVoided() {
+            CoARCustomer c = NewCustomer("ARC510", 0);
+            CoARInvoice inv = NewInvoice(c, "I", 40);
+            inv.ConsolidateBill = true;
+            var ids = new List<int> { inv.Save() };
+            new CoARConsolidatedBillings().CreateBatchBillings(ids, "B510", "Monthly", System.DateTime.Today, false);
+
+            var again = new CoARConsolidatedBilling();
+            again.InitNew(c.CustomerID, inv.ARBranchID, System.DateTime.Today);
+            again.AddInvoice(ids[0]);
+            Assert.Equal(0, again.Details.Count);
+            var batch = new CoARConsolidatedBillings();
+            batch.CreateBatchBillings(ids, "B511", "Monthly", System.DateTime.Today, false);
+            Assert.Equal(0, batch.Count);
+
+            again.VoidBilling(Connection.GetSingleDBValueInt("ConsolidatedBillingID", "ARConsolidatedBillings", "CustomerID = " + c.CustomerID));
+            again.InitNew(c.CustomerID, inv.ARBranchID, System.DateTime.Today);
+            Assert.Equal(1, again.Details.Count);
         }
 
         [Fact]

@@ -11,6 +11,8 @@ BEGIN
 		+ 'FROM ' + @vs_TempTableName + ' x INNER JOIN ARInvoices i ON i.InvoiceID = x.InvoiceID '
 		+ 'INNER JOIN ARCustomers c ON c.CustomerID = i.BillToID LEFT JOIN SHTerms t ON t.TermID = c.TermID '
 		+ 'LEFT JOIN ShTransactionTypes tt ON tt.TransactionTypeID = i.TransactionTypeID '
+		+ 'WHERE i.Consolidate = 1 AND i.ConsolidatedBillingID IS NULL AND i.VoidID IS NULL '
+		+ 'AND i.InvoiceID NOT IN (SELECT VoidID FROM ARInvoices WHERE VoidID IS NOT NULL) '
 		+ 'ORDER BY i.BillToID, i.ARBranchID, i.InvoiceID';
 	EXEC (@sql);
 END;

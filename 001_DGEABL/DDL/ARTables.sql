@@ -298,6 +298,16 @@ CREATE TABLE ARConsolidatedBillingDetails (
 	LastUpdate datetime NULL DEFAULT (GETDATE())
 );
 GO
+-- An invoice is on the billing of its detail row until that row is voided (with the billing or on a revision).
+CREATE TRIGGER ARConsolidatedBillingDetails_Invoice ON ARConsolidatedBillingDetails AFTER INSERT, UPDATE
+AS
+BEGIN
+	SET NOCOUNT ON;
+	UPDATE i SET ConsolidatedBillingID = CASE WHEN d.Void = 1 THEN NULL ELSE d.ConsolidatedBillingID END
+	FROM ARInvoices i INNER JOIN inserted d ON d.InvoiceID = i.InvoiceID
+	WHERE ISNULL(d.Void, 0) = 0 OR i.ConsolidatedBillingID = d.ConsolidatedBillingID;
+END;
+GO
 CREATE TABLE ARCustomerTypes (
 	CustomerTypeID int NOT NULL PRIMARY KEY,
 	CustomerType varchar(255) NULL,
