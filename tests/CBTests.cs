@@ -76,6 +76,24 @@ namespace DG.EA.Tests {
             CB.UpdateRegister(ids, "Y");
             Assert.Equal("Y", Connection.GetSingleDBValueString("Cleared", "CBRegister", "RegisterID = " + registerID));
         }
+
+        [Fact]
+        public void DepositOfAPostedARReceiptDebitsTheBankAndCreditsUndepositedFunds() {
+            int bank = BankAccount("1100-CB"), undeposited = Account("1200-CB", 4);
+            CoARReceipt ar = ARTests.NewReceipt(ARTests.NewCustomer("CBC100", 0), 80);
+            ar.GLID = undeposited;
+            int receiptID = CoConnection.Instance.AR.PostReceipt(ar);
+            double bankBefore = Balance(bank), undepositedBefore = Balance(undeposited);
+
+            CoCBJournal deposit = Journal(bank, "DE", 37, -80);
+            CoCBJournalReceipt r = deposit.CreateJournalReceipt();
+            r.ReceiptID = receiptID; r.GLID = undeposited; r.Amount = -80;
+            r.LoadDistributionsFromCBReceipt(receiptID);
+            deposit.Receipts.Add(r);
+            CB.PostJournal(deposit);
+            Assert.Equal(bankBefore + 80, Balance(bank));
+            Assert.Equal(undepositedBefore - 80, Balance(undeposited));
+        }
     
         [Fact]
         public void PostJournalRejectsUnbalancedReusedNumberAndUndistributedReceipts() {
