@@ -75,6 +75,27 @@ namespace DG.EA.Tests {
             Assert.Throws<DG.Exceptions.InformationalException>(() => AR.WriteOffUncollectableInvoice(id));
         }
 
+        [Fact]
+        public void InvoiceWithFreightPostsItsTotalToAR() {
+            CoARCustomer c = NewCustomer("ARC240", 0);
+            CoARInvoice Freighted(int discountGLID) {
+                CoARInvoice inv = NewInvoice(c, "I", 200);
+                inv.GLID = Account("1202", 2);
+                inv.Freight = 35;
+                inv.FreightGLID = Account("4950", 16);
+                inv.DiscountRate = 0.0925;
+                inv.DiscountGLID = discountGLID;
+                inv.DistributeFreightToLineItems(inv);
+                return inv;
+            }
+            // 200 less a discount of 18.50 plus 35 freight: a discount without its account is refused.
+            Assert.Contains("no account", Assert.ThrowsAny<System.Exception>(() => Freighted(0).Save()).Message);
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + Account("1202", 2)));
+            int id = Freighted(Account("4960", 16)).Save();
+            Assert.Equal(216.50, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + id));
+            Assert.Equal(216.50, Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + Account("1202", 2)));
+        }
+
         static CoARReceipt NewReceipt(CoARCustomer c, currency amount, params int[] invoiceIDs) {
             CoARReceipt r = AR.CreateReceipt();
             r.ReceiptType = "R";

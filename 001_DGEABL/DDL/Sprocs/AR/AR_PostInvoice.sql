@@ -16,12 +16,17 @@ BEGIN
 	DECLARE @GLID int;
 	DECLARE @BranchID int;
 	DECLARE @Total money;
-	DECLARE @Sum money;
 
 	SELECT @UserID = CreatorID, @Date = Date, @DatePeriod = DatePeriod, @Period = Period, @Module = ISNULL(Module, 'A/R'), @Type = Type,
 		@Number = LEFT(InvoiceNumber, 15), @Description = Description, @TransTypeID = TransactionTypeID, @CustomerID = CustomerID,
 		@GLID = GLID, @BranchID = ISNULL(ARBranchID, BranchID), @Total = ISNULL(Total, 0)
 	FROM ARInvoices WHERE InvoiceID = @vi_InvoiceID;
+
+	IF EXISTS (SELECT 1 FROM ARInvoices WHERE InvoiceID = @vi_InvoiceID AND ((FreightGLID IS NULL AND Freight <> 0) OR (DiscountGLID IS NULL AND Discount <> 0)))
+	BEGIN
+		RAISERROR('The invoice''s freight or discount has no account.', 16, 1);
+		RETURN;
+	END;
 
 	EXEC GL_PostJournal @vs_UserID = @UserID, @vd_Date = @Date, @vi_DatePeriod = @DatePeriod, @vi_Period = @Period, @vs_Module = @Module,
 		@vs_Source = @Type, @vs_Reference = @Number, @vs_Description = @Description, @vb_Reversing = 0, @ri_JournalID = @JournalID OUTPUT,
@@ -56,9 +61,8 @@ BEGIN
 	SELECT @JournalID, 6, 'Discount', DiscountGLID, DiscountDeptID, BranchID, @CustomerID, Discount, @UserID
 	FROM ARInvoices WHERE InvoiceID = @vi_InvoiceID AND DiscountGLID IS NOT NULL AND Discount <> 0;
 
-	SET @Sum = ISNULL((SELECT SUM(Amount) FROM GLJournalDetails WHERE JournalID = @JournalID), 0);
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, CustomerID, Amount, CreatorID)
-	VALUES (@JournalID, 1, @Description, @GLID, @BranchID, @CustomerID, -@Sum, @UserID);
+	VALUES (@JournalID, 1, @Description, @GLID, @BranchID, @CustomerID, @Total, @UserID);
 
 	UPDATE GLAccounts SET Balance = ISNULL(Balance, 0) + ISNULL((SELECT SUM(d.Amount) FROM GLJournalDetails d WHERE d.JournalID = @JournalID AND d.GLID = GLAccounts.AccountID), 0)
 	WHERE AccountID IN (SELECT GLID FROM GLJournalDetails WHERE JournalID = @JournalID);
