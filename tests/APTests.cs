@@ -136,6 +136,15 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
+        public void CheckOfTwoVouchersHasTheirSum() {
+            int vendorID = Vendor("V-APT11"), expense = Account("6300-AP", 19);
+            CoAPCheck c = AP.CreateCheck();
+            c.LoadInvoice(Voucher(vendorID, "I", 30, expense).Save(), 0, 0, DateTime.Today, out int hold);
+            c.LoadInvoice(Voucher(vendorID, "I", 45, expense).Save(), 0, 0, DateTime.Today, out hold);
+            Assert.Equal(75, (double)c.Amount);
+        }
+
+        [Fact]
         public void PostPaymentChecksTypeAndApplyDepositAndKeepsPrepaymentOpen() {
             int vendorID = Vendor("V-APT5"), cash = Account("1000-AP", 1), payable = Account("2000-AP", 8);
             CoGLPeriod p = AP.GetPostPeriod();

@@ -451,15 +451,14 @@ namespace DG.EA.BL
 							td = 0;
 						}
 						
-						// Amount is overwritten per row, so with several rows the check amount
-						// ends up as the last row's due less discount.
-						Amount = currency.ConvertTo(d - td);
+						// Each voucher loaded adds its due less discount to the check amount.
+						Amount += currency.ConvertTo(d - td);
 					}
 					else
 					{
 						// Past the discount date the discount already recorded on the voucher is
 						// still deducted from what is paid.
-						Amount = currency.ConvertTo(d - tdtd);
+						Amount += currency.ConvertTo(d - tdtd);
 					}
 
 					objApp = new CoARAPReceivablePayableApplication()
