@@ -145,6 +145,13 @@ namespace DG.EA.Tests {
         static double[] GLBalances() => System.Array.ConvertAll(new[] { Account("1000", 1), Account("1200", 2), Account("2100", 9) }, id => Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + id));
 
         [Fact]
+        public void RemarkSavedOnAReceiptReadsBack() {
+            int id = AR.PostReceipt(NewReceipt(NewCustomer("ARC330", 0), 20));
+            new CoShNotesSvc().SaveNoteForARReceipt(new CoShNote("Paid at the counter", DG.DB.Utils.Basic.IDNull, 0, true), id);
+            Assert.Equal("Paid at the counter", Connection.GetSingleDBValueString("Remarks", "ARReceipts", "ReceiptID = " + id));
+        }
+
+        [Fact]
         public void FinanceChargesCalculateAndPostAnInvoice() {
             CoARCustomer c = AR.CreateCustomer();
             c.CustomerNumber = "ARC400";
