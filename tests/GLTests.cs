@@ -180,6 +180,30 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void RecurringRunWithUnbalancedEntryStopsOnTheBalanceCheck() {
+            int cash = NewAccount("1000-U", 1), rent = NewAccount("6000-U", 19);
+            CoGLStandard std = GL.CreateStandard();
+            std.StandardNumber = "STD-U"; std.Description = "Unbalanced"; std.NextDate = DateTime.Today.AddDays(-1);
+            std.PostingCycleID = CoConnection.Instance.SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "MONTHLY-U", Months = 1 });
+            std.Details = NewJournal(rent, cash, 50).Details;
+            std.Details[1].Amount = (currency)(-45);
+            int stdID = std.Save();
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 1);
+            CoConnection.Instance.GL = new CoGL();
+            try {
+                var recurring = new CoGLRecurringJournalEntries();
+                recurring.RetrieveList(DateTime.Today);
+                CoGLPeriod p = GL.GetPostPeriod();
+                var e = Assert.Throws<DG.Exceptions.InformationalException>(() => recurring.PostEntries(DateTime.Today, GL.MakePostPeriod(p, GL.MakeDatePeriod(p, DateTime.Today))));
+                Assert.Equal("Journal entry debits and credits must balance.", e.Message);
+            } finally {
+                CoGLStandard.Delete(stdID);
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 0);
+                CoConnection.Instance.GL = new CoGL();
+            }
+        }
+
+        [Fact]
         public void IntercompanyLinesBalanceEachGroup() {
             int cash = NewAccount("1000-I", 1), dueFrom = NewAccount("1400-I", 4), dueTo = NewAccount("2400-I", 9);
             int[] groups = new int[2];

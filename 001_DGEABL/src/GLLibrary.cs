@@ -997,13 +997,15 @@ namespace DG.EA.BL
                 // Count the number of entries that have 0 balances, those are accounted
                 System.Collections.IDictionaryEnumerator iter = accounted.GetEnumerator();
                 // Only groups whose remaining balance is zero count as settled when the outer loop
-                // tests whether it is done.
+                // tests whether it is done; a pass that settles none ends it.
+                int settled = count;
                 count = 0;
                 while (iter.MoveNext())
                 {
                     if ((currency)((DictionaryEntry)(iter.Current)).Value == (currency)((double)0))
                         count++;
                 }
+                if (count == settled) break;
             }
             return previewArray;
         }
