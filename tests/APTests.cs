@@ -15,7 +15,7 @@ namespace DG.EA.Tests {
             return AP.InsertVendor(v);
         }
 
-        static CoAPVoucher Voucher(int vendorID, string type, double amount, int expenseID) {
+        internal static CoAPVoucher Voucher(int vendorID, string type, double amount, int expenseID) {
             CoAPVoucher vo = AP.CreateVoucher();
             CoGLPeriod p = AP.GetPostPeriod();
             vo.Module = "A/P"; vo.VoucherType = type; vo.VendorID = vendorID;

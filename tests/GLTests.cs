@@ -340,9 +340,9 @@ namespace DG.EA.Tests {
 
         static int NextPeriod(int period) => period % 100 == 12 ? (period / 100 + 1) * 100 + 1 : period + 1;
 
-        static void AddEuroRate(DateTime day, double rate) {
-            var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ('EUR', [@To], [@Date], [@Rate])");
-            sql.addString("@To", privilix.mivonex.common.Currency.OperatingCurrency.IsoCurrencyCode); sql.addDate("@Date", day); sql.addDouble("@Rate", rate);
+        static void AddRate(string from, DateTime day, double rate) {
+            var sql = new SQLString("INSERT INTO currency.ExchangeRates (FromIsoCode, ToIsoCode, Date, Rate) VALUES ([@From], [@To], [@Date], [@Rate])");
+            sql.addString("@From", from); sql.addString("@To", privilix.mivonex.common.Currency.OperatingCurrency.IsoCurrencyCode); sql.addDate("@Date", day); sql.addDouble("@Rate", rate);
             Connection.ExecuteSQLString(sql);
         }
 
@@ -351,7 +351,7 @@ namespace DG.EA.Tests {
             var usd = privilix.mivonex.common.Currency.OperatingCurrency;
             var eur = new privilix.mivonex.common.Currency("EUR");
             DateTime day = new DateTime(2001, 3, 2);
-            AddEuroRate(day, 1.25);
+            AddRate("EUR", day, 1.25);
             var rates = new privilix.mivonex.bl.currency.CurrencyExchangeService();
             Assert.Equal(1.25m, rates.GetExchangeRate(eur, usd, day));
             Assert.Null(rates.GetExchangeRate(eur, usd, day.AddDays(1)));
@@ -364,8 +364,8 @@ namespace DG.EA.Tests {
         public void ForeignPaymentPostsExchangeGainOnReceivedGoods() {
             POSOWorld.Make();
             DateTime received = DateTime.Today.AddDays(-1), paid = DateTime.Today;
-            AddEuroRate(received, 1.30);
-            AddEuroRate(paid, 1.25);
+            AddRate("EUR", received, 1.30);
+            AddRate("EUR", paid, 1.25);
             int ap = NewAccount("2000-FX", 8), apEur = NewAccount("2000-FX-EUR", 8), gainLoss = NewAccount("7900-FX", 20), cash = NewAccount("1000-FX", 1);
             Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", ap);
             Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GainLossGLID, "GainLossGLID", gainLoss);
@@ -377,6 +377,21 @@ namespace DG.EA.Tests {
             // 30 received at 1.30 and paid at 1.25: a gain of 1.50.
             Assert.Equal(1.5, Balance(gainLoss));
             Assert.Equal(-1.5, Balance(apEur));
+        }
+
+        [Fact]
+        public void ForeignPaymentOfVoucherWithoutReceiptsBooksNoGainOrLoss() {
+            POSOWorld.Make();
+            AddRate("CHF", DateTime.Today, 1.09);
+            int ap = NewAccount("2000-NR", 8), apChf = NewAccount("2000-NR-CHF", 8), gainLoss = NewAccount("7900-NR", 20), cash = NewAccount("1000-NR", 1);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", ap);
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.GainLossGLID, "GainLossGLID", gainLoss);
+            try {
+                PayVoucher(APTests.Voucher(POSOWorld.VendorID, "I", 400, NewAccount("6100-NR", 19)).Save(), "CHF", DateTime.Today, cash, ap);
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.APGLID, "APGLID", 0);
+            }
+            Assert.Equal((-400.0, 0.0, 0.0), (Balance(cash), Balance(gainLoss), Balance(apChf)));
         }
 
         static void PayReceivedGoodsInEuro(DateTime received, DateTime paid, int cash, int ap) {
@@ -394,12 +409,14 @@ namespace DG.EA.Tests {
             v.Module = "P/O"; v.VoucherType = "I"; v.VendorID = POSOWorld.VendorID; v.InvoiceNumber = "FX-" + receiptID; v.TransDate = received;
             string desc = ""; int termID = Basic.IDNull;
             v.LoadDetailsByReceiptID(receiptID, v.VoucherType, ref desc, ref termID);
-            int voucherID = v.Save();
+            PayVoucher(v.Save(), "EUR", paid, cash, ap);
+        }
 
+        static void PayVoucher(int voucherID, string currency, DateTime paid, int cash, int ap) {
             CoAPCheck c = CoConnection.Instance.AP.CreateCheck();
             c.VendorID = POSOWorld.VendorID;
             c.LoadInvoice(voucherID, 0, 0, paid, out int hold);
-            CoAPPayment pay = CoConnection.Instance.AP.CreatePayment(new privilix.mivonex.common.Currency("EUR"));
+            CoAPPayment pay = CoConnection.Instance.AP.CreatePayment(new privilix.mivonex.common.Currency(currency));
             pay.PaymentNumber = "(Next)"; pay.PaymentType = "P"; pay.VendorID = POSOWorld.VendorID; pay.Method = "CH"; pay.CheckNumber = "FX1";
             pay.TransDate = pay.CheckDate = paid; pay.DatePeriod = GL.MakeDatePeriod(GL.GetPostPeriod(), paid); pay.Period = GL.MakePostPeriod(GL.GetPostPeriod(), pay.DatePeriod);
             pay.GLID = cash; pay.UnappliedGLID = ap; pay.Amount = c.Amount;

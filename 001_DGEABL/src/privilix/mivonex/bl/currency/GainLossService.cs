@@ -33,6 +33,9 @@ namespace privilix.mivonex.bl.currency
 
 			var paymentExchangeRate = GetPaymentExchangeRate(p);
 			var receiptExchangeRate = GetReceiptExchangeRate(p);
+			// With no receipts there is no receipt rate to compare, so no gain or loss.
+			if (receiptExchangeRate == decimal.Zero)
+				return decimal.Zero;
 
 			// Receipt rate is the opening rate and payment rate the closing one: receipts at 1.30,
 			// payment at 1.25 and an amount of 100 give (1.30 - 1.25) * 100 = 5.
@@ -97,8 +100,7 @@ namespace privilix.mivonex.bl.currency
 				amount = receipts.Sum(r => r.amount);
 			}
 
-			// With no receipts the average is zero, so the gain or loss becomes minus the payment
-			// rate times the amount.
+			// With no receipts the average is zero, which the caller takes as no gain or loss.
 			if (amount != decimal.Zero)
 				return total / amount;
 
