@@ -1230,9 +1230,6 @@ CREATE TABLE SCCalls (
     LastCallDate datetime NULL,
     LastCallType varchar(255) NULL,
     EquipContactPhone varchar(255) NULL,
-    DispatchDate datetime NULL,
-    Dispatcher varchar(255) NULL,
-    DispatcherID varchar(255) NULL,
     CurrentEquipAddressStreet varchar(255) NULL,
     CurrentEquipAddressCity varchar(255) NULL,
     CurrentEquipAddressState varchar(255) NULL,
@@ -2123,7 +2120,9 @@ GO
 CREATE TABLE SCDispatches (
     CallID int NULL,
     TechnicianID int NULL,
-    ReportLaborID int NULL
+    ReportLaborID int NULL,
+    Date datetime NULL,
+    CreatorID varchar(50) NULL
 );
 GO
 CREATE TABLE SCEquipmentBuildDetails (

@@ -12,7 +12,8 @@ BEGIN
     VALUES (@ri_ReportLaborID, @vi_CallID, @vi_TechnicianID,
         CASE WHEN @CallTechID IS NULL OR @CallTechID = @vi_TechnicianID THEN 0 ELSE 1 END, @vd_Date, @vs_UserID, 0, @vs_UserID, @vs_UserID,
         GETDATE());
-    INSERT INTO SCDispatches (CallID, TechnicianID, ReportLaborID) VALUES (@vi_CallID, @vi_TechnicianID, @ri_ReportLaborID);
+    INSERT INTO SCDispatches (CallID, TechnicianID, ReportLaborID, Date, CreatorID)
+    VALUES (@vi_CallID, @vi_TechnicianID, @ri_ReportLaborID, @vd_Date, @vs_UserID);
     IF NOT EXISTS (SELECT 1 FROM SCCallTechnicians WHERE CallID = @vi_CallID AND TechnicianID = @vi_TechnicianID)
     BEGIN
         INSERT INTO SCCallTechnicians (CallID, TechnicianID, Assist, CreatorID, UpdatorID)
