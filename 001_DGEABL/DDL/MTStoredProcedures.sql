@@ -16,14 +16,15 @@ CREATE PROCEDURE MT_FormulaTemplate_Insert @vi_FormulaTemplateID int OUTPUT, @vs
 AS
 BEGIN
     INSERT INTO MTFormulaTemplates (Description, Formula, CreatorID, UpdatorID, CreateDate, LastUpdate)
-    VALUES (@vs_Description, @vs_Formula, @vs_UpdatorID, @vs_UpdatorID, GETDATE(), GETDATE());
+    VALUES (@vs_Description, LEFT(@vs_Formula, CHARINDEX(',', @vs_Formula + ',') - 1), @vs_UpdatorID, @vs_UpdatorID, GETDATE(), GETDATE());
     SET @vi_FormulaTemplateID = SCOPE_IDENTITY();
 END
 GO
 CREATE PROCEDURE MT_FormulaTemplate_Update @vi_FormulaTemplateID int, @vs_Description varchar(50), @vs_Formula varchar(255), @vs_UpdatorID varchar(50)
 AS
 BEGIN
-    UPDATE MTFormulaTemplates SET Description = @vs_Description, Formula = @vs_Formula, UpdatorID = @vs_UpdatorID, LastUpdate = GETDATE()
+    UPDATE MTFormulaTemplates SET Description = @vs_Description, Formula = LEFT(@vs_Formula, CHARINDEX(',', @vs_Formula + ',') - 1),
+        UpdatorID = @vs_UpdatorID, LastUpdate = GETDATE()
     WHERE FormulaTemplateID = @vi_FormulaTemplateID;
 END
 GO
