@@ -152,7 +152,7 @@ namespace DG.EA.BL
                     SQL += DG.DB.Utils.Basic.SQLQuotedString(this.State) + ",";
                     SQL += DG.DB.Utils.Basic.SQLQuotedString(this.Zip) + ",";
                     SQL += DG.DB.Utils.Basic.SQLQuotedString(this.Country) + ",";
-                    // Booleans are stored as -1 for true and 0 for false; the same mapping is used
+                    // Booleans are written as -1 for true and 0 for false; the same mapping is used
                     // in the UPDATE, so both paths must change together.
                     SQL += (this.Active ? -1 : 0).ToString() + ",";
                     SQL += (this.Preferred ? -1 : 0).ToString() + ",";

@@ -1880,7 +1880,7 @@ namespace DG.EA.BL
                 //-------------------------------------------------------------------
 
                 strSQLFromBase.Reset();
-                // Revised is stored as -1 for a revision and 0 for a plain cancel.
+                // Revised is written as -1 for a revision and 0 for a plain cancel.
                 strSQLFromBase.Append("UPDATE POOrders SET Revised = " + (bRevised == true ? (-1).ToString() : (0).ToString()) + "," +
                 "UpdatorID = [@UpdatorID], LastUpdate = GETDATE()" +
                 "WHERE POID = [@POID]");

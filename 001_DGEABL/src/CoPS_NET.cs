@@ -71,7 +71,7 @@ namespace DG.EA.BL
             strSQL += reg.WarehouseID + ",";
             strSQL += reg.SalesBinID + ",";
             strSQL += reg.ReturnBinID + ",";
-            // Booleans are stored as -1 for true and 0 for false. UpdateRegister uses the same
+            // Booleans are written as -1 for true and 0 for false. UpdateRegister uses the same
             // convention, so keep the two in step.
             strSQL += (reg.UseBinDefaults ? -1 : 0) + ",";
             strSQL += (reg.Active ? -1 : 0) + ",";

@@ -35,7 +35,7 @@ namespace DG.EA.BL
 				sSQL += " MaxSubjectLength, MaxMessageLength, Active, CreatorID, UpdatorID, CreateDate, LastUpdate) VALUES (";
 				sSQL = sSQL + DG.DB.Utils.Basic.SQLQuotedString(dt.Description) + ",";
 				sSQL = sSQL + DG.DB.Utils.Basic.SQLQuotedString(dt.Address) + ",";
-				// True flags are stored as -1 and false as 0.
+				// True flags are written as -1 and false as 0.
 				sSQL = sSQL + (dt.CheckMaxLength ? -1 : 0).ToString() + ",";
 				sSQL = sSQL + (dt.CheckMaxSubjectLength ? -1 : 0).ToString() + ",";
 				sSQL = sSQL + (dt.CheckMaxMessageLength ? -1 : 0).ToString() + ",";

@@ -190,9 +190,8 @@ namespace DG.EA.BL
                 // than a plain number. The GL IDs are always written as their integer value.
                 strSQL.Append(Basic.IDToString(IC.InventoryDeptID) + ",");
                 strSQL.Append(IC.AdjGLID.ToString() + ",");
-                // Booleans are stored as -1 for true and 0 for false, and every Active or flag
-                // column in this class follows that rule. Readers that test for 1 will not match a
-                // true value.
+                // Booleans are written as -1 for true and 0 for false, and every Active or flag
+                // column in this class follows that rule.
                 strSQL.Append((IC.Active ? -1 : 0).ToString() + ",");
                 strSQL.Append(Basic.SQLQuotedString(Common.AppUserName) + ",");
                 strSQL.Append(Basic.SQLQuotedString(Common.AppUserName) + ",");

@@ -194,7 +194,7 @@ namespace DG.EA.BL
                     strSQL += "\r\nSELECT "; 
                     strSQL += "\r\nDelayCode = " + DG.DB.Utils.Basic.SQLQuotedString(DelayCode) + ",";
                     strSQL += "\r\nDescription = " + DG.DB.Utils.Basic.SQLQuotedString(Description) + ",";
-                    // True is stored as -1.
+                    // True is written as -1.
                     strSQL += "\r\nActive = " + (Active ? -1 : 0) + ","; //-1 = "True" else "False"
                     strSQL += "\r\nCreatorID = " + DG.DB.Utils.Basic.SQLQuotedString(Environment.Common.AppUserName) + ",";
                     strSQL += "\r\nUpdatorID = " + DG.DB.Utils.Basic.SQLQuotedString(Environment.Common.AppUserName);

@@ -1381,7 +1381,7 @@ namespace DG.EA.BL
         }
 
         /// <summary>
-        /// Bill is stored as -1 for true and 0 for false.
+        /// Bill is written as -1 for true and 0 for false.
         /// </summary>
         public static void SC_UpdateContractBillFlag(int lContractID, bool blnBillFlag)
         {

@@ -497,6 +497,12 @@ namespace SqlServerStandIn
                 }
                 outItems.Add(Column(it, it == identity, idCol != null, table, schema ?? (temp ? "temp" : null), extra));
             }
+            // SQL Server stores any non-zero value written to a bit column as 1
+            var bits = items.Where(it => it.Count > 1 && !it[1].IsGroup && V.Family(it[1].T.Name) == "bit").Select(it => "[" + it[0].T.Name + "]").ToList();
+            foreach (var ev in bits.Count > 0 ? new[] { "INSERT", "UPDATE" } : new string[0])
+                extra.Add("CREATE TRIGGER " + ((schema ?? (temp ? "temp" : null)) is string sch ? "[" + sch + "]." : "") + "[" + table + "$bit" + ev + "] AFTER " + ev
+                    + " ON [" + table + "] WHEN " + string.Join(" OR ", bits.Select(b => "NEW." + b + " NOT IN (0, 1)")) + " BEGIN UPDATE [" + table + "] SET "
+                    + string.Join(", ", bits.Select(b => b + " = TSQL_CONVERT('bit', " + b + ")")) + " WHERE rowid = NEW.rowid; END");
             var head = L.GetRange(0, g);
             if (temp && !head.Any(n => n.Is("TEMP"))) head.Insert(1, Node.W("TEMP"));
             var body = new List<Node>();
