@@ -43,6 +43,7 @@ namespace DG.EA.Tests {
             int ctID = SC.InsertCallType(ct);
             ct.Description = "Repair call";
             SC.UpdateCallType(ctID, ct);
+            Assert.Equal(ctID, Connection.GetSingleDBValueInt("CallTypeID", "SCCallTypes", "Active = 1 AND CallType = 'CT41'"));
             var loaded = SC.CreateCallType();
             loaded.Load(ctID);
             Assert.Equal(("CT41", "Repair call", 90), (loaded.CallType, loaded.Description, loaded.EstDuration));
@@ -173,6 +174,16 @@ namespace DG.EA.Tests {
             Assert.Contains("1600", body);
         }
 
+        [Fact]
+        public void FormulaTemplateLoadsWithTheMeterTypesItWasSavedWith() {
+            int bw = new CoMTMeterType { MeterType = "BW43F", Description = "Black and white", Active = true }.Save();
+            int color = new CoMTMeterType { MeterType = "CL43F", Description = "Color", Active = true }.Save();
+            var t = new CoMTFormulaTemplate { Description = "Total 43", Formula = "?+?, " + bw + ", " + color };
+            var loaded = new CoMTFormulaTemplate();
+            loaded.Load(t.Save());
+            Assert.Equal((2, bw, color), (loaded.Count, loaded.GetItem(0).MeterTypeID, loaded.GetItem(1).MeterTypeID));
+        }
+
         internal static int NewTechnician(string number) {
             var agent = CoConnection.Instance.SH.CreateAgent();
             agent.AgentNumber = number; agent.LastName = "Tech " + number; agent.Active = true; agent.ActiveTechnician = true;
@@ -221,8 +232,12 @@ namespace DG.EA.Tests {
             int call = NewCall("SC44", eq, cust, tech).Calls[0].ID;
             SC.ScheduleCall(call);
             Assert.Equal("S", CallStatus(call));
-            SC.PostDispatch(tech, call, DateTime.Now.AddHours(-2));
+            DateTime dispatched = DateTime.Today.AddHours(7);
+            SC.PostDispatch(tech, call, dispatched);
             Assert.Equal("D", CallStatus(call));
+            var loaded = SC.CreateCall();
+            loaded.Load(call);
+            Assert.Equal((dispatched, "Administrator"), (loaded.DispatchDate, loaded.Dispatcher));
             int labor = Connection.GetSingleDBValueInt("ReportLaborID", "SCDispatches", "CallID = " + call);
             DateTime arrived = DateTime.Today.AddHours(9);
             SC.PostArrival(call, arrived, labor);
