@@ -165,6 +165,26 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ReturnToVendorOrderShipsWhatWasTransferredAndCreditsTheVendor() {
+            Stock(2);
+            CoPOOrder rtv = AccruingOrder(CoConnection.Instance.PO.CreateRTVOrder());
+            int poID = NewOrder(-2, rtv);
+            double onHand = Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            CoICTransfer t = CoConnection.Instance.IC.CreateTransfer();
+            t.CreateFromRTVPO(poID, false, POSOWorld.WarehouseID);
+            t.TransferNumber = "(Next)"; t.TransDate = DateTime.Today; t.DatePeriod = POSOWorld.DatePeriod; t.Period = POSOWorld.Period;
+            t.Save();
+            CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
+            r.LoadFromPO(poID, CoConstPurchases.BASETYPEID_RTVSHIPMENT, CoConstPurchases.TRANSACTIONTYPEID_RTVSHIPMENT);
+            r.TransDate = DateTime.Today; r.DatePeriod = POSOWorld.DatePeriod; r.Period = POSOWorld.Period;
+            Assert.Equal(-2, Assert.Single(r.Details).Quantity);
+            r.Save();
+            Assert.Equal(onHand - 2, Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID));
+            // the vendor owes the returned cost back: the order's account is debited
+            Assert.Equal(20, Balance(rtv.GLID));
+        }
+
+        [Fact]
         public void VoucherForReceiptVouchersItsCosts() {
             CoPOOrder po = AccruingOrder();
             int receiptID = Receive(NewOrder(3, po));
@@ -195,9 +215,9 @@ namespace DG.EA.Tests {
         static double Balance(int id) => (double)CoGLAccounts.GetFromID(id).Balance;
 
         /// <summary>An order whose receipts credit an account of their own.</summary>
-        static CoPOOrder AccruingOrder() {
+        static CoPOOrder AccruingOrder(CoPOOrder po = null) {
             POSOWorld.Make();
-            CoPOOrder po = CoConnection.Instance.PO.CreateOrder();
+            po = po ?? CoConnection.Instance.PO.CreateOrder();
             po.GLID = POSOWorld.Account("2195" + ++_accounts, "Received not vouchered", 9);
             return po;
         }

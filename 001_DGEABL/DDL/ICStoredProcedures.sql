@@ -420,9 +420,21 @@ GO
 CREATE PROCEDURE IC_PostPOTransactionLinks @vi_TransferID int, @vi_POID int
 AS
 BEGIN
-    UPDATE POOrderDetailBins SET Transferred = ISNULL(Transferred, 0) +
+    -- a return's stock moved out for the vendor counts, in the order's (negative) sign, as transferred and as transferred and
+    -- shipped, which the RTV shipment takes, on the order's bins and lines
+    UPDATE POOrderDetailBins SET Transferred = ISNULL(Transferred, 0) -
+        (SELECT SUM(d.Quantity) FROM ICTransferDetails d WHERE d.TransferID = @vi_TransferID AND d.PODetailBinID = POOrderDetailBins.PODetailBinID),
+        TransferredAndShipped = ISNULL(TransferredAndShipped, 0) -
         (SELECT SUM(d.Quantity) FROM ICTransferDetails d WHERE d.TransferID = @vi_TransferID AND d.PODetailBinID = POOrderDetailBins.PODetailBinID)
     WHERE PODetailBinID IN (SELECT PODetailBinID FROM ICTransferDetails WHERE TransferID = @vi_TransferID AND PODetailBinID IS NOT NULL);
+    UPDATE POOrderDetails SET Transferred = ISNULL(Transferred, 0) -
+        (SELECT SUM(d.Quantity) FROM ICTransferDetails d INNER JOIN POOrderDetailBins b ON b.PODetailBinID = d.PODetailBinID
+            WHERE d.TransferID = @vi_TransferID AND b.POID = POOrderDetails.POID AND b.DetailID = POOrderDetails.DetailID),
+        TransferredAndShipped = ISNULL(TransferredAndShipped, 0) -
+        (SELECT SUM(d.Quantity) FROM ICTransferDetails d INNER JOIN POOrderDetailBins b ON b.PODetailBinID = d.PODetailBinID
+            WHERE d.TransferID = @vi_TransferID AND b.POID = POOrderDetails.POID AND b.DetailID = POOrderDetails.DetailID)
+    WHERE EXISTS (SELECT 1 FROM ICTransferDetails d INNER JOIN POOrderDetailBins b ON b.PODetailBinID = d.PODetailBinID
+            WHERE d.TransferID = @vi_TransferID AND b.POID = POOrderDetails.POID AND b.DetailID = POOrderDetails.DetailID);
 END
 GO
 CREATE PROCEDURE TO_GetAvailableTransferOrdersLinks @vi_ItemID int, @vi_ShipToCustomerID int = NULL, @vi_DestWarehouseID int = NULL

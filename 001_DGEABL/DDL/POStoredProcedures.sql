@@ -70,9 +70,13 @@ BEGIN
         SET @Row = (SELECT MIN(POShipmentDetailBinID) FROM POShipmentDetailBins WHERE ShipmentID = @vi_ShipmentID AND POShipmentDetailBinID > @Row);
     END
     UPDATE POOrderDetailBins SET Shipped = ISNULL(Shipped, 0) +
+        (SELECT SUM(b.Quantity) FROM POShipmentDetailBins b WHERE b.ShipmentID = @vi_ShipmentID AND b.PODetailBinID = POOrderDetailBins.PODetailBinID),
+        TransferredAndShipped = ISNULL(TransferredAndShipped, 0) +
         (SELECT SUM(b.Quantity) FROM POShipmentDetailBins b WHERE b.ShipmentID = @vi_ShipmentID AND b.PODetailBinID = POOrderDetailBins.PODetailBinID)
     WHERE PODetailBinID IN (SELECT PODetailBinID FROM POShipmentDetailBins WHERE ShipmentID = @vi_ShipmentID AND PODetailBinID IS NOT NULL);
     UPDATE POOrderDetails SET Shipped = ISNULL(Shipped, 0) +
+        (SELECT SUM(d.Quantity) FROM POShipmentDetails d WHERE d.ShipmentID = @vi_ShipmentID AND d.POOrderDetailID = POOrderDetails.POOrderDetailID),
+        TransferredAndShipped = ISNULL(TransferredAndShipped, 0) +
         (SELECT SUM(d.Quantity) FROM POShipmentDetails d WHERE d.ShipmentID = @vi_ShipmentID AND d.POOrderDetailID = POOrderDetails.POOrderDetailID)
     WHERE POOrderDetailID IN (SELECT POOrderDetailID FROM POShipmentDetails WHERE ShipmentID = @vi_ShipmentID AND POOrderDetailID IS NOT NULL);
     UPDATE POShipmentDetails SET QuantityReversed = ISNULL(QuantityReversed, 0) -
