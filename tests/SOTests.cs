@@ -163,6 +163,29 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
+        public void ShippedOrderIsInvoicedForWhatWasShippedAndItsLinesClose() {
+            POTests.Stock(3);
+            double OnHand() => Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
+            double onHand = OnHand();
+            CoSOOrder so = NewOrder(3);
+            so.Save();
+            // two shipments: one unit, then the rest
+            for (int i = 0; i < 2; i++) {
+                CoSOShip ship = SO.CreateShipment;
+                ship.CreateFromSalesOrder(so.SOID, false);
+                if (i == 0) { ship.Details[0].Quantity = 1; ship.Details[0].Bins[0].Quantity = 1; }
+                ship.Save();
+            }
+            CoSOFulfill f = Fulfill(so.SOID);
+            Assert.Equal(60, Connection.GetSingleDBValueDouble("Total", "ARInvoices", "InvoiceID = " + f.InvoiceID));
+            Assert.Equal(onHand - 3, OnHand());
+            Assert.Equal((3d, 3d, 3d, 2), (Connection.GetSingleDBValueDouble("Shipped", "SOOrderDetails", "SOID = " + so.SOID),
+                Connection.GetSingleDBValueDouble("Fulfilled", "SOOrderDetails", "SOID = " + so.SOID),
+                Connection.GetSingleDBValueDouble("Billed", "SOOrderDetails", "SOID = " + so.SOID),
+                Connection.GetSingleDBValueInt("DetailStatusID", "SOOrderDetails", "SOID = " + so.SOID)));
+        }
+
+        [Fact]
         public void CorrectingFulfillmentVoidsTheOriginal() {
             POTests.Stock(2);
             CoSOOrder so = NewOrder(2);

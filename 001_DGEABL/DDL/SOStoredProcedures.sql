@@ -33,7 +33,7 @@ BEGIN
             @BinID = b.BinID, @StockTypeID = b.StockTypeID, @ShippedBinID = b.ShippedBinID, @Qty = ISNULL(b.ShipQuantity, 0)
         FROM SOFulFillDetailBins b INNER JOIN SOFulFillDetails d ON d.FulfillID = b.FulfillID AND d.DetailID = b.DetailID
         WHERE b.FulfillDetailBinID = @Row;
-        IF @Stocked = 1 AND @ItemID IS NOT NULL AND @BinID IS NOT NULL AND @ShippedBinID IS NOT NULL AND @Qty <> 0
+        IF @Stocked = 1 AND @ItemID IS NOT NULL AND @BinID IS NOT NULL AND @ShippedBinID > 0 AND @Qty <> 0
         BEGIN
             SELECT @ShippedWarehouseID = WarehouseID FROM ICBins WHERE BinID = @ShippedBinID;
             EXEC IC_Move @vi_ItemID = @ItemID, @vi_FromWarehouseID = @WarehouseID, @vi_FromBinID = @BinID, @vi_FromStockTypeID = @StockTypeID,
@@ -308,7 +308,8 @@ GO
 CREATE PROCEDURE SO_GetItemsToFulfill @vi_SOID int, @vi_DefaultWarehouseID int = NULL, @vi_PicketID int = NULL
 AS
 BEGIN
-    -- the order's open quantities by bin (or by line where a line has no bins): group 1 is still to ship, group 2 is to come back
+    -- the order's open quantities by bin (or by line where a line has no bins): group 1 is still to ship, group 2 is to come back,
+    -- and each shipment with goods shipped but not yet fulfilled is a group 3 of its own
     DECLARE @SONumber varchar(50);
     DECLARE @Ship int;
     DECLARE @Return int;
@@ -324,20 +325,35 @@ BEGIN
                 AND CASE WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
                     ELSE b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.Shipped, 0) END < 0) THEN 1 ELSE 0 END;
     SET @ReturnIndex = @Ship;
-    SELECT g.GroupTypeID, NULL AS ShipmentID, @SONumber AS SONumber
-    FROM (SELECT 1 AS GroupTypeID WHERE @Ship = 1 UNION ALL SELECT 2 AS GroupTypeID WHERE @Return = 1) g
-    ORDER BY g.GroupTypeID;
-    SELECT CASE WHEN d.Quantity < 0 THEN 2 ELSE 1 END AS GroupTypeID, CASE WHEN d.Quantity < 0 THEN @ReturnIndex ELSE 0 END AS GroupIndex,
-        '' AS GroupNumber, CAST(d.SOID AS varchar(20)) + '-' + CAST(d.DetailID AS varchar(20)) AS DetailGroupID,
+    -- what shipments shipped and no fulfillment has fulfilled yet, by the shipment's own bins (which fulfil nothing), where the goods
+    -- are now: in the shipped bin that the shipment moved them to, if it had one; a fulfillment's bin names such a bin as its original
+    DECLARE @Shipped TABLE (ShipmentID int, FulfillID int, DetailID int, FulfillDetailBinID int, SODetailBinID int, WarehouseID int, BinID int,
+        StockTypeID int, Quantity float);
+    INSERT INTO @Shipped (ShipmentID, FulfillID, DetailID, FulfillDetailBinID, SODetailBinID, WarehouseID, BinID, StockTypeID, Quantity)
+    SELECT sd.ShipmentID, sd.FulfillID, sd.DetailID, sb.FulfillDetailBinID, sb.SODetailBinID, ISNULL(shb.WarehouseID, sb.WarehouseID),
+        ISNULL(shb.BinID, sb.BinID), sb.StockTypeID, sb.ShipQuantity - ISNULL(sb.ShipQuantityFulFilled, 0) - ISNULL(sb.ShipQuantityReversed, 0)
+    FROM SOFulFillDetails sd INNER JOIN SOFulFillDetailBins sb ON sb.FulfillID = sd.FulfillID AND sb.DetailID = sd.DetailID
+        LEFT JOIN ICBins shb ON shb.BinID = sb.ShippedBinID
+    WHERE sd.SOID = @vi_SOID AND sd.ShipmentID IS NOT NULL AND ISNULL(sb.Quantity, 0) = 0
+        AND sb.ShipQuantity - ISNULL(sb.ShipQuantityFulFilled, 0) - ISNULL(sb.ShipQuantityReversed, 0) > 0;
+    SELECT g.GroupTypeID, g.ShipmentID, @SONumber AS SONumber
+    FROM (SELECT 1 AS GroupTypeID, NULL AS ShipmentID WHERE @Ship = 1 UNION ALL SELECT 2, NULL WHERE @Return = 1
+        UNION ALL SELECT DISTINCT 3, ShipmentID FROM @Shipped) g
+    ORDER BY g.GroupTypeID, g.ShipmentID;
+    SELECT CASE WHEN d.Quantity < 0 THEN 2 WHEN k.Shipped = 1 THEN 3 ELSE 1 END AS GroupTypeID, CASE WHEN d.Quantity < 0 THEN @ReturnIndex
+            WHEN k.Shipped = 1 THEN @Ship + @Return + (SELECT COUNT(DISTINCT x.ShipmentID) FROM @Shipped x WHERE x.ShipmentID < sh.ShipmentID)
+            ELSE 0 END AS GroupIndex,
+        '' AS GroupNumber,
+        CAST(d.SOID AS varchar(20)) + '-' + CAST(d.DetailID AS varchar(20)) + ISNULL('-' + CAST(sh.ShipmentID AS varchar(20)), '') AS DetailGroupID,
         d.SOID, @SONumber AS SONumber, d.DetailID, ISNULL(d.IsReturn, 0) AS IsReturn, ISNULL(d.IsRMAReturn, 0) AS IsRMAReturn, d.ItemID, i.Item,
         ISNULL(i.Serialized, 0) AS Serialized, ISNULL(b.SerialNumber, '') AS SerialNumber, i.InventoryCodeID, i.SalesCodeID,
         d.Quantity AS SOQuantity, ISNULL(d.Canceled, 0) AS SOCanceled, ISNULL(d.Shipped, 0) AS SOShipped, ISNULL(d.Fulfilled, 0) AS SOFulfilled,
         ISNULL(d.BackOrdered, 0) AS SOBackOrdered, d.Quantity AS SOOrderQuantity, ISNULL(d.Canceled, 0) AS SOOrderCanceled,
         ISNULL(d.Shipped, 0) AS SOOrderShipped, ISNULL(d.Fulfilled, 0) AS SOOrderFulfilled, ISNULL(d.Billed, 0) AS SOOrderBilled,
         ISNULL(d.PreBilled, 0) AS SOOrderPreBilled,
-        CASE WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
+        CASE WHEN k.Shipped = 1 THEN sh.Quantity WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
             ELSE b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.BackOrdered, 0) - ISNULL(b.Shipped, 0) END AS Quantity,
-        CASE WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
+        CASE WHEN k.Shipped = 1 THEN sh.Quantity WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
             ELSE b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.BackOrdered, 0) - ISNULL(b.Shipped, 0) END AS BinQuantity,
         ISNULL(b.BackOrdered, ISNULL(d.BackOrdered, 0)) AS BackOrdered, d.UMID, d.UM, ISNULL(d.Price, 0) AS Price, ISNULL(d.Discount, 0) AS Discount,
         d.TaxFlagID, ISNULL(d.TaxFlag, 0) AS TaxFlag, d.EquipmentID, d.ContractID, d.ContractDetailID, d.ContractDetailLinkFlag, '' AS LocationNotes,
@@ -347,29 +363,34 @@ BEGIN
         d.CostDeptID, d.CostAppliedGLID, ISNULL(b.CalculatedOutCost, ISNULL(d.CalculatedOutCost, 0)) AS CalculatedOutCost,
         ISNULL(b.OutCost, ISNULL(d.OutCost, 0)) AS OutCost, ISNULL(b.OverrideOutCost, ISNULL(d.OverrideOutCost, 0)) AS OverrideOutCost,
         ISNULL(d.UnitCost, 0) AS UnitCost, ISNULL(d.Cost, 0) AS Cost, d.Description, ISNULL(iw.StandardQty, 0) AS StandardQty,
-        ISNULL(b.StockTypeID, ISNULL(d.StockTypeID, 1)) AS StockTypeID, NULL AS SourceDetailID, NULL AS SourceFulFillID, d.Remarks, d.Notes,
+        ISNULL(b.StockTypeID, ISNULL(d.StockTypeID, 1)) AS StockTypeID, sh.DetailID AS SourceDetailID, sh.FulfillID AS SourceFulFillID, d.Remarks, d.Notes,
         d.ParentID, ISNULL(d.RollUpPrice, 0) AS RollUpPrice, ISNULL(d.Hidden, 0) AS Hidden, ISNULL(d.SortOrder, 0) AS SortOrder,
         ISNULL(d.Depth, 0) AS Depth, d.LineNumber, d.ParentKitID, ISNULL(d.DisplayPrice, 0) AS DisplayPrice, d.KitComponentQuantity,
         d.KitComponentWeighting, ISNULL(d.TrackKitDiscount, 0) AS TrackKitDiscount, d.ContractItemLimitID, ISNULL(d.BranchID, o.BranchID) AS SOBranchID,
-        ISNULL(b.WarehouseID, CASE WHEN ISNULL(d.Stocked, 0) = 1 THEN @vi_DefaultWarehouseID ELSE NULL END) AS WarehouseID, w.Warehouse,
-        w.Description AS WarehouseDesc, w.WarehouseTypeID, w.BranchID AS WarehouseBranchID, b.BinID, bi.Bin, bi.Description AS BinDesc,
-        bi.StockTypeID AS BinStockTypeID, b.SODetailBinID, ISNULL(b.Quantity, 0) AS SOBinQuantity, ISNULL(b.Canceled, 0) AS SOBinCanceled,
-        ISNULL(b.Fulfilled, 0) AS SOBinFulfilled, ISNULL(b.Shipped, 0) AS SOBinShipped, ISNULL(b.BackOrdered, 0) AS SOBinBackOrdered,
-        NULL AS FulFillDetailBinID, b.Notes AS BinNotes, b.ReturnCodeID, ISNULL(b.OverriddenCost, 0) AS OverriddenCost, ISNULL(b.ReturnCost, 0) AS ReturnCost,
+        ISNULL(sh.WarehouseID, ISNULL(b.WarehouseID, CASE WHEN ISNULL(d.Stocked, 0) = 1 THEN @vi_DefaultWarehouseID ELSE NULL END)) AS WarehouseID,
+        w.Warehouse, w.Description AS WarehouseDesc, w.WarehouseTypeID, w.BranchID AS WarehouseBranchID, ISNULL(sh.BinID, b.BinID) AS BinID, bi.Bin,
+        bi.Description AS BinDesc, ISNULL(sh.StockTypeID, bi.StockTypeID) AS BinStockTypeID, b.SODetailBinID, ISNULL(b.Quantity, 0) AS SOBinQuantity,
+        ISNULL(b.Canceled, 0) AS SOBinCanceled, ISNULL(b.Fulfilled, 0) AS SOBinFulfilled, ISNULL(b.Shipped, 0) AS SOBinShipped,
+        ISNULL(b.BackOrdered, 0) AS SOBinBackOrdered, sh.FulfillDetailBinID AS FulFillDetailBinID, b.Notes AS BinNotes, b.ReturnCodeID,
+        ISNULL(b.OverriddenCost, 0) AS OverriddenCost, ISNULL(b.ReturnCost, 0) AS ReturnCost,
         ISNULL(b.OrigCost, 0) AS OrigCost, b.OrigVendorID, b.OrigReceiptDetailBinID, ISNULL(b.OrigReceiptCost, 0) AS OrigReceiptCost,
-        b.OrigFulfillDetailBinID, b.OrigReportMaterialBinID
+        ISNULL(sh.FulfillDetailBinID, b.OrigFulfillDetailBinID) AS OrigFulfillDetailBinID, b.OrigReportMaterialBinID
     FROM SOOrderDetails d
         INNER JOIN SOOrders o ON o.SOID = d.SOID
         INNER JOIN ICItems i ON i.ItemID = d.ItemID
         LEFT JOIN SOOrderDetailBins b ON b.SOID = d.SOID AND b.DetailID = d.DetailID
-        LEFT JOIN ICWarehouses w ON w.WarehouseID = ISNULL(b.WarehouseID, CASE WHEN ISNULL(d.Stocked, 0) = 1 THEN @vi_DefaultWarehouseID ELSE NULL END)
-        LEFT JOIN ICBins bi ON bi.BinID = b.BinID
+        CROSS JOIN (SELECT 0 AS Shipped UNION ALL SELECT 1) k
+        LEFT JOIN @Shipped sh ON k.Shipped = 1 AND sh.SODetailBinID = b.SODetailBinID
+        LEFT JOIN ICWarehouses w
+            ON w.WarehouseID = ISNULL(sh.WarehouseID, ISNULL(b.WarehouseID, CASE WHEN ISNULL(d.Stocked, 0) = 1 THEN @vi_DefaultWarehouseID ELSE NULL END))
+        LEFT JOIN ICBins bi ON bi.BinID = ISNULL(sh.BinID, b.BinID)
         LEFT JOIN ICItemWarehouses iw ON iw.ItemID = d.ItemID AND iw.WarehouseID = b.WarehouseID
     WHERE d.SOID = @vi_SOID AND d.Quantity <> 0 AND ISNULL(d.DetailStatusID, 1) = 1
         AND (d.Quantity < 0 OR ISNULL(@vi_PicketID, 0) <= 0 OR b.PicketID = @vi_PicketID)
-        AND CASE WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
+        AND CASE WHEN k.Shipped = 1 THEN ISNULL(sh.Quantity, 0)
+            WHEN b.SODetailBinID IS NULL THEN d.Quantity - ISNULL(d.Canceled, 0) - ISNULL(d.Shipped, 0)
             WHEN d.Quantity < 0 THEN b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.Shipped, 0)
             ELSE b.Quantity - ISNULL(b.Canceled, 0) - ISNULL(b.BackOrdered, 0) - ISNULL(b.Shipped, 0) END <> 0
-    ORDER BY d.SOID, d.DetailID, b.SODetailBinID;
+    ORDER BY d.SOID, d.DetailID, k.Shipped, sh.ShipmentID, b.SODetailBinID;
 END
 GO

@@ -66,17 +66,30 @@ BEGIN
     UPDATE GLAccounts SET Balance = ISNULL(Balance, 0) + ISNULL((SELECT SUM(d.Amount) FROM GLJournalDetails d WHERE d.JournalID = @GLJournalID
         AND d.GLID = GLAccounts.AccountID), 0)
     WHERE AccountID IN (SELECT GLID FROM GLJournalDetails WHERE JournalID = @GLJournalID);
-    -- the order lines take the fulfilled, shipped and billed quantities
+    -- the order lines take the fulfilled, shipped and billed quantities; a bin of goods that a shipment shipped names the shipment's
+    -- bin (which fulfils nothing) as its original: the shipment's bin and line take it as fulfilled, and it does not ship again
+    UPDATE SOFulFillDetailBins SET ShipQuantityFulFilled = ISNULL(ShipQuantityFulFilled, 0) + (SELECT SUM(b.Quantity) FROM SOFulFillDetailBins b
+            WHERE b.FulfillID = @vi_FulfillID AND b.OrigFulfillDetailBinID = SOFulFillDetailBins.FulfillDetailBinID)
+    WHERE ISNULL(Quantity, 0) = 0 AND FulfillDetailBinID IN (SELECT OrigFulfillDetailBinID FROM SOFulFillDetailBins WHERE FulfillID = @vi_FulfillID);
+    UPDATE SOFulFillDetails SET ShipQuantityFulFilled = ISNULL(ShipQuantityFulFilled, 0) + (SELECT SUM(b.Quantity) FROM SOFulFillDetailBins b
+            INNER JOIN SOFulFillDetailBins s ON s.FulfillDetailBinID = b.OrigFulfillDetailBinID AND ISNULL(s.Quantity, 0) = 0
+            WHERE b.FulfillID = @vi_FulfillID AND s.FulfillID = SOFulFillDetails.FulfillID AND s.DetailID = SOFulFillDetails.DetailID)
+    WHERE EXISTS (SELECT 1 FROM SOFulFillDetailBins b INNER JOIN SOFulFillDetailBins s ON s.FulfillDetailBinID = b.OrigFulfillDetailBinID
+            AND ISNULL(s.Quantity, 0) = 0
+            WHERE b.FulfillID = @vi_FulfillID AND s.FulfillID = SOFulFillDetails.FulfillID AND s.DetailID = SOFulFillDetails.DetailID);
     UPDATE SOOrderDetailBins SET
         Fulfilled = ISNULL(Fulfilled, 0) + ISNULL((SELECT SUM(b.Quantity) FROM SOFulFillDetailBins b WHERE b.FulfillID = @vi_FulfillID
             AND b.SODetailBinID = SOOrderDetailBins.SODetailBinID), 0),
         Shipped = ISNULL(Shipped, 0) + ISNULL((SELECT SUM(b.ShipQuantity) FROM SOFulFillDetailBins b WHERE b.FulfillID = @vi_FulfillID
-            AND b.SODetailBinID = SOOrderDetailBins.SODetailBinID AND b.ShippedBinID IS NULL), 0)
+            AND b.SODetailBinID = SOOrderDetailBins.SODetailBinID AND b.ShippedBinID IS NULL AND NOT EXISTS (SELECT 1 FROM SOFulFillDetailBins s
+                WHERE s.FulfillDetailBinID = b.OrigFulfillDetailBinID AND ISNULL(s.Quantity, 0) = 0)), 0)
     WHERE SODetailBinID IN (SELECT SODetailBinID FROM SOFulFillDetailBins WHERE FulfillID = @vi_FulfillID AND SODetailBinID IS NOT NULL);
     UPDATE SOOrderDetails SET
         Shipped = ISNULL(Shipped, 0) + ISNULL((SELECT SUM(d.Quantity) FROM SOFulFillDetails d WHERE d.FulfillID = @vi_FulfillID
             AND d.SOID = SOOrderDetails.SOID AND d.SODetailID = SOOrderDetails.DetailID
-            AND (d.ShipmentID IS NULL OR d.ShipmentID IN (SELECT ShipmentID FROM SOShipments WHERE FulFillID = @vi_FulfillID))), 0),
+            AND (d.ShipmentID IS NULL OR d.ShipmentID IN (SELECT ShipmentID FROM SOShipments WHERE FulFillID = @vi_FulfillID))
+            AND NOT EXISTS (SELECT 1 FROM SOFulFillDetailBins b INNER JOIN SOFulFillDetailBins s ON s.FulfillDetailBinID = b.OrigFulfillDetailBinID
+                WHERE b.FulfillID = d.FulfillID AND b.DetailID = d.DetailID AND ISNULL(s.Quantity, 0) = 0)), 0),
         Fulfilled = ISNULL(Fulfilled, 0) + ISNULL((SELECT SUM(d.Quantity) FROM SOFulFillDetails d WHERE d.FulfillID = @vi_FulfillID
             AND d.SOID = SOOrderDetails.SOID AND d.SODetailID = SOOrderDetails.DetailID), 0),
         Billed = ISNULL(Billed, 0) + ISNULL((SELECT SUM(d.BillQuantity) FROM SOFulFillDetails d WHERE d.FulfillID = @vi_FulfillID

@@ -5,10 +5,11 @@ BEGIN
     DECLARE @SubTotal money;
     SELECT @SONumber = SONumber FROM SOOrders WHERE SOID = @vi_SOID;
     IF @SONumber IS NULL RETURN;
-    -- the order's line states: 1 active, 2 closed, 3 canceled
+    -- the order's line states: 1 active, 2 closed (shipped and fulfilled), 3 canceled
     UPDATE SOOrderDetails SET DetailStatusID = CASE
             WHEN Quantity <> 0 AND ABS(ISNULL(Canceled, 0)) >= ABS(Quantity) THEN 3
-            WHEN Quantity <> 0 AND ABS(ISNULL(Shipped, 0)) >= ABS(Quantity - ISNULL(Canceled, 0)) THEN 2
+            WHEN Quantity <> 0 AND ABS(ISNULL(Shipped, 0)) >= ABS(Quantity - ISNULL(Canceled, 0))
+                AND ABS(ISNULL(Fulfilled, 0)) >= ABS(Quantity - ISNULL(Canceled, 0)) THEN 2
             ELSE 1 END
     WHERE SOID = @vi_SOID;
     -- a billed line's amount is its open quantity at its price less its discount
