@@ -55,11 +55,11 @@ BEGIN
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, CustomerID, Amount, CreatorID)
 	SELECT @JournalID, 5, 'Freight', FreightGLID, FreightDeptID, BranchID, @CustomerID, -Freight, @UserID
-	FROM ARInvoices WHERE InvoiceID = @vi_InvoiceID AND FreightGLID IS NOT NULL AND Freight <> 0;
+	FROM ARInvoices WHERE InvoiceID = @vi_InvoiceID AND Freight <> 0;
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, DeptID, BranchID, CustomerID, Amount, CreatorID)
 	SELECT @JournalID, 6, 'Discount', DiscountGLID, DiscountDeptID, BranchID, @CustomerID, Discount, @UserID
-	FROM ARInvoices WHERE InvoiceID = @vi_InvoiceID AND DiscountGLID IS NOT NULL AND Discount <> 0;
+	FROM ARInvoices WHERE InvoiceID = @vi_InvoiceID AND Discount <> 0;
 
 	INSERT INTO GLJournalDetails (JournalID, DetailID, Description, GLID, BranchID, CustomerID, Amount, CreatorID)
 	VALUES (@JournalID, 1, @Description, @GLID, @BranchID, @CustomerID, @Total, @UserID);
