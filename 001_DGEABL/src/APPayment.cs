@@ -678,7 +678,7 @@ namespace DG.EA.BL
                     if (iMode == 1) oApplyArDist.TempAmount = oApplyArDist.Amount;
 
                     // We're done
-                    if (oApplyArDist.TempAmount == 0) break;
+                    if (oApplyArDist.TempAmount == 0) continue;
                     var lMasterArDetailCount = oMaster.Distributions.Count;
                     for (int q = 0, loopTo = lMasterArDetailCount - 1; q <= loopTo; q++)
                     {
