@@ -27,7 +27,8 @@ namespace DG.EA.BL
             CoShTaxDetail td = null;
             string sSQL = string.Empty;
 
-            sSQL = "SELECT TaxAuthorityID, TaxCodeID, TaxExemptCodeID, GLID, Rate, TaxFlags, DetailType, Taxable " +
+            sSQL = "SELECT TaxAuthorityID, TaxCodeID, TaxExemptCodeID, GLID, Rate, TaxFlags, DetailType, Taxable, " +
+                    "TaxFlagID, InvoiceExceptionID, ItemUnitExceptionID, TaxFlagExceptionID " +
                     "FROM ARInvoiceTaxDetails WHERE InvoiceID = " + lInvoiceID.ToString();
 
             // The results are closed after the loop whether or not the query returned rows, so rs
@@ -46,9 +47,8 @@ namespace DG.EA.BL
                     td.LiabilityGLID        = rs.FieldValueInt("GLID");
                     td.Rate                 = rs.FieldValueDouble("Rate");
                     td.TaxFlags             = rs.FieldValueInt("TaxFlags");
-                    // TaxFlagID and the three exception IDs are read through NZ readers even
-                    // though the SELECT list does not name them, so their values depend on how
-                    // NZFieldValueInt treats a column absent from the result.
+                    // TaxFlagID and the three exception IDs can be null, so they are read
+                    // through NZ readers.
                     td.TaxFlagID            = rs.NZFieldValueInt("TaxFlagID");
                     td.InvoiceExceptionID   = rs.NZFieldValueInt("InvoiceExceptionID");
                     td.ItemUnitExceptionID  = rs.NZFieldValueInt("ItemUnitExceptionID");
