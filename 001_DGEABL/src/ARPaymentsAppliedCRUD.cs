@@ -206,10 +206,24 @@ EXECUTE(@Query)";
                 sql.Append(pivot);
                 sql.addInt("@ContactID", iContactID);
                 sql.addInt("@CustomerID", iCustomerID);
-                global::DG.DB.Connection.ExecuteSQLStringWithRs(sql, out var rs);
-                // The first four columns are CustomerID, WebFeatures, CustomerNumber and
-                // CustomerName. Feature columns start at index 4.
-                InitRs(rs, 4);
+                global::DG.DB.Results rs = null;
+                try
+                {
+                    if (global::DG.DB.Connection.ExecuteSQLStringWithRs(sql, out rs))
+                    {
+                        // The first four columns are CustomerID, WebFeatures, CustomerNumber and
+                        // CustomerName. Feature columns start at index 4.
+                        InitRs(rs, 4);
+                    }
+                    else
+                    {
+                        _Values = new global::System.Collections.Generic.Dictionary<string, WebRightState>();
+                    }
+                }
+                finally
+                {
+                    global::DG.DB.Connection.CloseResults(rs);
+                }
             }
 
             public void InitCustomer(CoARCustomer oCust)
