@@ -52,13 +52,12 @@ namespace DG.EA.BL
 				DoEvents();
 			}
 
-			// An empty batch ends the loop, so any batches after two adjacent GO lines are not
-			// run.
-			while (strSQLString.Length > 0)
+			// An empty batch is skipped; the loop runs until no text remains to split.
+			while (strSQLString.Length > 0 || strIn.Length > 0)
 			{
 				DoEvents();
 
-				if (strSQLString[0] != '\0')
+				if (strSQLString.Length > 0 && strSQLString[0] != '\0')
 				{
 
 					DoEvents();
