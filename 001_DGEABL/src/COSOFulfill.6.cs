@@ -373,7 +373,7 @@ namespace DG.EA.BL
                     iCurrent = i;  //save current record
                     iSODetailID = objFFDetail.SODetailID;
                     iSOID = objFFDetail.SOID;
-                    objShipTo = objFFDetail.ShipTo;
+                    objShipTo = _objDetails[i].ShipTo;
 
                     //If there is more serial number and consolidated detail no longer matches the Serial number
                     //of the current detail, then do not consolidate it
