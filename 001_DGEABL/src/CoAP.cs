@@ -302,14 +302,14 @@ namespace DG.EA.BL
                             {
                                 var d = p.CreateDepositDetail();
                                 d.ApplyToID = rsCD.NZFieldValueInt("VoucherID");
-                                d.ReceivablePayableApplication.ApplyToBaseTypeID = CoARAPReceivablePayable.enumBaseTypeID.btARInvoice;
+                                d.ReceivablePayableApplication.ApplyToBaseTypeID = CoARAPReceivablePayable.enumBaseTypeID.btAPVoucher;
                                 
                                 // A detail applies either to a voucher or, when VoucherID is
                                 // empty, to another payment. The base type is switched to match.
                                 if (d.ApplyToID == Basic.IDNull)
                                 {
                                     d.ApplyToID = rsCD.NZFieldValueInt("ApplyToPaymentID");
-                                    d.ReceivablePayableApplication.ApplyToBaseTypeID = CoARAPReceivablePayable.enumBaseTypeID.btARReceipt;
+                                    d.ReceivablePayableApplication.ApplyToBaseTypeID = CoARAPReceivablePayable.enumBaseTypeID.btAPPayment;
                                 }
 
                                 d.TermDiscountGLID = rsCD.NZFieldValueInt("TermDiscountGLID");
