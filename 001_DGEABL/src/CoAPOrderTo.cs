@@ -118,6 +118,7 @@ namespace DG.EA.BL
         public void Save()
         {
             bool bTransActive = false;
+            bool bNewID = false;
             string SQL = String.Empty;
             SQLStatement stmt = null;
             try
@@ -137,9 +138,10 @@ namespace DG.EA.BL
 
                 if (this.OrderToID == 0)
                 {
-                    // The new ID is taken from the counter before the INSERT text is built, so the
-                    // object carries its ID from here on, even if a later step throws.
+                    // The new ID is taken from the counter before the INSERT text is built; it is
+                    // cleared again if the transaction is rolled back.
                     this.OrderToID = DG.DB.Utils.Core.GetCounter("APOrderTos", "OrderToID");
+                    bNewID = true;
                     SQL = "INSERT INTO APOrderTos (OrderToID, OrderTo, Description, VendorID, Attn, Address, City, State, Zip, Country,";
                     SQL += " Active, Preferred, CreatorID, UpdatorID, CreateDate, LastUpdate) VALUES (";
                     SQL += this.OrderToID.ToString() + ",";
@@ -210,6 +212,10 @@ namespace DG.EA.BL
                 if (bTransActive)
                 {
                     DG.DB.Connection.RollbackTrans("APOrderTosSave", bTransActive);
+                    if (bNewID)
+                    {
+                        this.OrderToID = 0;
+                    }
                 }
             }
         }
