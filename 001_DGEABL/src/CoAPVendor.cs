@@ -1142,6 +1142,10 @@ namespace DG.EA.BL
                     // below. This keeps the database matching the in-memory collection, including
                     // any removals.
                     Connection.ExecuteStatement(sqlStatement, SQLStatement.StatementType.Update);
+                    if (_objVendorOrderTos == null)
+                    {
+                        LoadOrderTos();
+                    }
 
                     sqlStatement.Reset("APOrderTos");
                     sqlStatement.Where.addInt("@VendorID", lVendorID);
