@@ -598,6 +598,7 @@ namespace DG.EA.BL
 									oResTax.MoveNext();
 								}
 							}
+							Connection.CloseResults( oResTax );
 
 							#endregion
 
@@ -628,6 +629,7 @@ namespace DG.EA.BL
 									oResTax.MoveNext();
 								}
 							}
+							Connection.CloseResults( oResTax );
 
 							#endregion
 
@@ -680,8 +682,10 @@ namespace DG.EA.BL
 						",	i.Serialized" +
 						",	i.InventoryCodeID" +
 						",	i.ExpenseCodeID" +
+						",	prd.PODetailID [PODetailID] " +
 						" FROM POVoucherDetails d " +
-						"   LEFT JOIN ICItems i ON d.ItemID=i.ItemID ");
+						"   LEFT JOIN ICItems i ON d.ItemID=i.ItemID " +
+						"   LEFT JOIN POReceiptDetails prd ON prd.ReceiptID = d.ReceiptID AND prd.DetailID = d.ReceiptDetailID ");
 				}
 
 				oSQL.Append(" WHERE d.VoucherID = [@VoucherID] " +
@@ -737,9 +741,10 @@ namespace DG.EA.BL
 						oPOD.KitComponentWeighting = oResDetails.NZFieldValueDouble("KitComponentWeighting");
 						oPOD.TrackKitDiscount = oResDetails.FieldValueBool("TrackKitDiscount");
 
+						oPOD.PODetailID = oResDetails.NZFieldValueInt("PODetailID");
+
 						if ( bLoadForGUI )
 						{
-							oPOD.PODetailID = oResDetails.NZFieldValueInt("PODetailID");
 							oPOD.LineNumber = oResDetails.NZFieldValueString("LineNumber");
 							oPOD.ItemMfgNumber = oResDetails.NZFieldValueString("VendorMfgNumber");
 							oPOD.ReceiptNumber = oResDetails.NZFieldValueString("ReceiptNumber");
@@ -2892,7 +2897,7 @@ namespace DG.EA.BL
 			{
 				// Lines whose number contains "." are skipped. For example, "1", "2" and "2.1"
 				// give "3", and an empty list gives "1".
-				if ( PODetails[iCount].LineNumber.Contains(".") == false )
+				if ( !String.IsNullOrEmpty( PODetails[iCount].LineNumber ) && PODetails[iCount].LineNumber.Contains(".") == false )
 				{
 					int iCurrSeq = System.Convert.ToInt32( PODetails[iCount].LineNumber );
 
