@@ -494,7 +494,8 @@ namespace DG.EA.BL
                     NextDate,
                     EndDate,
                     TargetDay,
-                    AllowEAgentPosting
+                    AllowEAgentPosting,
+                    TransactionTypeID
                 FROM APVouchersRecurring
                 WHERE RecurringVoucherID = [@VoucherID]
                     AND Type = 'I'
@@ -539,6 +540,7 @@ namespace DG.EA.BL
             this.EndDate = rs.NZFieldValueDateTime("EndDate");
             this.TargetDay = rs.NZFieldValueInt("TargetDay");
             AllowEAgentPosting = rs.NZFieldValueBool("AllowEAgentPosting");
+            this.TransactionTypeID = rs.NZFieldValueInt("TransactionTypeID");
 
             #endregion //Load Voucher
 
@@ -689,6 +691,7 @@ namespace DG.EA.BL
                     v.TaxCodeID,
                     v.Taxable,
                     v.TaxExemptCodeID,
+                    v.TransactionTypeID,
                     rv.AllowEAgentPosting
                 FROM APQVouchers v
                 LEFT JOIN APVouchersRecurring rv ON rv.RecurringVoucherID = v.RecurringVoucherID
@@ -729,6 +732,7 @@ namespace DG.EA.BL
             this.Taxable = rs.FieldValueBool("Taxable");
             this.TaxExemptCodeID = rs.NZFieldValueID("TaxExemptCodeID");
             this.AllowEAgentPosting = rs.NZFieldValueBool("AllowEAgentPosting");
+            this.TransactionTypeID = rs.NZFieldValueInt("TransactionTypeID");
 
             #endregion //Load Voucher
 
@@ -1015,7 +1019,11 @@ namespace DG.EA.BL
             finally
             {
                 if (bStartedTrans)
+                {
                     Connection.RollbackTrans("Save", bStartedTrans);
+                    if (NewVoucher)
+                        this.QVoucherID = Basic.IDNull;
+                }
             }
             return iRetVal;
         } //[SaveQVoucher]
@@ -1237,7 +1245,7 @@ namespace DG.EA.BL
                 sql.Append(@"
                     SELECT RecurringVoucherID
                     FROM APVouchersRecurring
-                    WHERE VoucherNumber = [@VoucherNumber]");
+                    WHERE RecurringVoucherNumber = [@VoucherNumber]");
                 sql.addString("@VoucherNumber", sVoucherNumber);
 
                 if (Connection.ExecuteSQLStringWithRs(sql, out rs))
