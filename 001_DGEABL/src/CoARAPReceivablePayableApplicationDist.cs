@@ -61,6 +61,11 @@ namespace DG.EA.BL
                     ApplyToReceivablePayableDistributionID = ApplyToReceivablePayableDistribution.Save(ApplyToReceivablePayableDistribution.ReceivablePayableID, "ARAPReceivablePayableDistributions", false);
                     ApplyToReceivablePayableID = ApplyToReceivablePayableDistribution.ReceivablePayableID;
                 }
+                else if (ApplyToReceivablePayableDistributionID == Basic.IDNull && ApplyToReceivablePayableDistribution != null)
+                {
+                    ApplyToReceivablePayableDistributionID = ApplyToReceivablePayableDistribution.ID;
+                    ApplyToReceivablePayableID = ApplyToReceivablePayableDistribution.ReceivablePayableID;
+                }
 
                 sqlState.Reset(sARAPReceivablePayableApplicationsTableName);
                 sqlState.addInt("ReceivablePayableID", lngReceivablePayableID);
