@@ -1202,11 +1202,10 @@ namespace DG.EA.BL
             strCount.Append("UNION SELECT Count(*) [Count] FROM SCContracts WHERE Active = 1 AND (ChargeAccountID = [@ChargeAccountID] OR OvgBillToChargeAccountID = [@ChargeAccountID]) HAVING Count(*) > 0");
 
             strCount.addInt("@ChargeAccountID", ChargeAccountID);
-            if (Connection.ExecuteSQLStringWithRs(strCount, out rs))
-            {
-                return true;
-            }
-            return false;
+            bool bInUse = Connection.ExecuteSQLStringWithRs(strCount, out rs);
+            Connection.CloseResults(rs);
+            rs = null;
+            return bInUse;
         }
 
         /// <summary>
