@@ -2036,6 +2036,11 @@ EXECUTE(@Query)
                     lCustomerID = this._lngCustomerID;
                 }
 
+                if(_objCustomPrices == null)
+                {
+                    LoadCustomPricing();
+                }
+
                 // If no CustPrice level exists, create a new price level for this customer
                 if(_objCustomPrices.Count > 0 & _lCustomPriceLevelID == Basic.IDNull)
                 {
