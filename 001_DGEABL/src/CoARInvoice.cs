@@ -311,6 +311,7 @@ namespace DG.EA.BL
                 this.FreightDeptID = objResults.NZFieldValueInt("FreightDeptID");
                 this.GLID = objResults.FieldValueInt("GLID");
                 this.InvoiceNumber = objResults.FieldValueString("InvoiceNumber");
+                this.Source = objResults.NZFieldValueString("Source").Trim();
                 this.InvoiceType = objResults.FieldValueString("Type").Trim();
                 this.Module = objResults.FieldValueString("Module").Trim();
                 this.MailToAttn = objResults.FieldValueString("MailToAttn");
@@ -717,7 +718,12 @@ namespace DG.EA.BL
                 // Set Description to 'Void <invoicetype>'
                 Description = "Void " + InvoiceType + " " + InvoiceNumber;
 
-                // Change Invoice Type.
+                // Change Invoice Type. A source that names the type (S/C "I") follows it, so
+                // the reversal of a service contract invoice is a service contract credit memo.
+                if (Source == InvoiceType)
+                {
+                    Source = strReversingType;
+                }
                 InvoiceType = strReversingType;
 
                 // Reverse references.
