@@ -252,7 +252,6 @@ namespace DG.EA.BL
                 stmt.addString("Description", this._strDescription);
                 // ZN writers store 0 as NULL, matching the NZ reads in Load.
                 stmt.addZNInt("BasePriceLevelID", this._lngBasePriceLevelID);
-                stmt.addZNInt("MasterBasePriceLevelID", this._lngMasterBasePriceLevelID);
                 stmt.addInt("HierarchyLevel", this._lngHierarchyLevel);
                 stmt.addZNInt("CustomerID", this._lngCustomerID);
                 stmt.addBool("DefPrice", this._blnDefPrice);
@@ -270,6 +269,7 @@ namespace DG.EA.BL
                     {
                         this._lngMasterBasePriceLevelID = lngNewID;
                     }
+                    stmt.addZNInt("MasterBasePriceLevelID", this._lngMasterBasePriceLevelID);
                     stmt.addInt("PriceLevelID", lngNewID);
                     stmt.addString("CreatorID", Env.Common.AppUserName);
                     stmt.addPreparedString("CreateDate", "GETDATE()");
@@ -278,6 +278,7 @@ namespace DG.EA.BL
                 else
                 {
                     lngNewID = this._lngPriceLevelID;
+                    stmt.addZNInt("MasterBasePriceLevelID", this._lngMasterBasePriceLevelID);
                     stmt.Where.Append("PriceLevelID = [@PriceLevelID]");
                     stmt.Where.addInt("@PriceLevelID", lngNewID);
                     Connection.ExecuteStatement(stmt, SQLStatement.StatementType.UPDATE);
