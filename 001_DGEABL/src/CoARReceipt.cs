@@ -650,7 +650,7 @@ namespace DG.EA.BL
 				// moved onto the largest distribution, and only if one was recorded.
 				if (FeeTotal != - Fee && ReceivablePayable.LargestApplicationIndex != DG.Utils.Consts.INDEX_INVALID)
 				{
-					ReceivablePayable.Distributions[ReceivablePayable.LargestApplicationIndex].Fee -= FeeTotal - Fee;
+					ReceivablePayable.Distributions[ReceivablePayable.LargestApplicationIndex].Fee -= FeeTotal + Fee;
 				}
 			}
 			
@@ -719,12 +719,12 @@ namespace DG.EA.BL
 						// of 0 dollars for apply distributions
 						AppDist.TempAmount = AppDist.Amount;
 					}
-					// This break leaves the distribution loop for this detail, so any later
-					// distributions of the same detail are skipped in this pass.
+					// A distribution with nothing left is skipped; later distributions of the same
+					// detail are still placed in this pass.
 					if (AppDist.TempAmount == 0)
 					{
-						//Last loop set the values to zero, it will just exit this loop "For iDist"
-						break;
+						//Last loop set the values to zero, go on to the next "For iDist"
+						continue;
 					}
 					for (int m = 0; m <= oMaster.Distributions.Count - 1; m++)
 					{
