@@ -325,6 +325,7 @@ namespace DG.EA.BL
 		 DG.DB.SQLString ss = new DG.DB.SQLString();
 		 ss.Append("SELECT * FROM CBJournalReceipts ");
 		 ss.Append( " WHERE JournalID = [@JournalID] " );
+		 ss.Append( " ORDER BY DetailID " );
 		 ss.Append("\r\n");
 		 ss.Append("SELECT * FROM CBJournalReceiptDistributions ");
 		 ss.Append(" WHERE JournalID = [@JournalID] ");
