@@ -74,6 +74,7 @@ namespace DG.EA.BL {
 					blnRet = count == 1;
 				}
 			}
+			Connection.CloseResults(rs);
 			return blnRet;
 		}
 
@@ -84,7 +85,7 @@ namespace DG.EA.BL {
 		public void Delete(int lActivityID) {
 			string strSQL = string.Empty;
 
-			CheckRights("CMActivities" , CO_RIGHTS_ENUM.coRgBrowse);
+			CheckRights("CMActivities" , CO_RIGHTS_ENUM.CO_DELETE);
 
 			// We only delete non parent items
 			strSQL = "DELETE a FROM CMActivities a WHERE ActivityID = " + lActivityID + " AND NOT EXISTS (SELECT 1 FROM CMActivities WHERE ParentID = a.ActivityID)";
