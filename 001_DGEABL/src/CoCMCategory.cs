@@ -127,7 +127,7 @@ namespace DG.EA.BL {
 		public void Delete(int lCategoryID) {
 			string strSQL = string.Empty;
 
-			CheckRights("CMCategories" , CO_RIGHTS_ENUM.coRgBrowse);
+			CheckRights("CMCategories" , CO_RIGHTS_ENUM.CO_DELETE);
 
 			strSQL = "DELETE CMCategories WHERE CategoryID = " + lCategoryID;
 			Connection.Execute(strSQL);
