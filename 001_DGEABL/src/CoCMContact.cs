@@ -560,22 +560,25 @@ EXECUTE(@Query)";
             webFeatureSQL.Append(query);
             webFeatureSQL.addInt("@ContactID", _lContactID);
 
-            DG.DB.Results results;
-            DG.DB.Connection.ExecuteSQLStringWithRs(webFeatureSQL, out results);
-
-            while (results.HasMoreRecords())
+            DG.DB.Results results = null;
+            if (DG.DB.Connection.ExecuteSQLStringWithRs(webFeatureSQL, out results))
             {
-                var customerID = results.FieldValueInt("CustomerID");
-                for (int ctrl = 0; ctrl < _objCustomerContacts.Count; ctrl++)
+                while (results.HasMoreRecords())
                 {
-                    if (_objCustomerContacts[ctrl].CustomerID == customerID)
+                    var customerID = results.FieldValueInt("CustomerID");
+                    for (int ctrl = 0; ctrl < _objCustomerContacts.Count; ctrl++)
                     {
-                        _objCustomerContacts[ctrl].WebFeatures.InitRs(results, 4);
+                        if (_objCustomerContacts[ctrl].CustomerID == customerID)
+                        {
+                            _objCustomerContacts[ctrl].WebFeatures.InitRs(results, 4);
+                        }
                     }
+                    results.MoveNext();
                 }
-                results.MoveNext();
             }
 
+            //Close results
+            DG.DB.Connection.CloseResults(results);
         }
 
         //------------------------------------------------------------
@@ -1253,6 +1256,7 @@ FROM CMContacts c
             {
                 duplicateWarning = "";
             }
+            DG.DB.Connection.CloseResults(rsCheckForDuplicates);
             return duplicateWarning;//for controller, if you get this return message and the hide check box is false, a warning will return to the client
         }
     }
