@@ -50,6 +50,9 @@ namespace DG.EA.BL
         {
             string strSQL = string.Empty;
             string ddlPath = string.Empty;
+            bool bCreatedExecLogin = false;
+            bool bCreatedReadLogin = false;
+            bool bCreatedSystemDatabase = false;
 
             try
             {
@@ -58,8 +61,8 @@ namespace DG.EA.BL
 SELECT SERVERPROPERTY('IsIntegratedSecurityOnly') AS [Authentication Mode]");
                 // SERVERPROPERTY('IsIntegratedSecurityOnly') returns 1 when the server accepts
                 // only Windows logins, and the SQL logins created next could not be used then.
-                // This throw is inside the try, so the catch below still runs and drops any
-                // existing system database and both logins before it rethrows.
+                // This throw is inside the try, so the catch below still runs, but it drops only
+                // what this call created, which is nothing yet.
                 if (Connection.GetSingleDBValueInt(sqlString.getSQLString()) == 1)
                 {
                     throw new FatalInformationalException("SQL Server must have mixed mode authentication enabled to proceed.");
@@ -70,11 +73,14 @@ SELECT SERVERPROPERTY('IsIntegratedSecurityOnly') AS [Authentication Mode]");
                 // failure.
                 strSQL = "sp_addlogin " + Common.DEFAULTSQLEXECUSERNAME + ", " + Basic.SQLQuotedString("<EXEC_LOGIN_PASSWORD>");
                 Connection.Execute(strSQL);
+                bCreatedExecLogin = true;
 
                 strSQL = "sp_addlogin " + Common.DEFAULTSQLREADUSERNAME + ", " + Basic.SQLQuotedString("<READ_LOGIN_PASSWORD>");
                 Connection.Execute(strSQL);
+                bCreatedReadLogin = true;
 
                 DG.DB.Utils.General.CreateDatabase(Common.SystemDatabaseName, strDataDeviceFilename, lDataSize, strLogDeviceFilename, lLogSize);
+                bCreatedSystemDatabase = true;
                 // sp_adduser and sp_addrolemember act on the current database, so the switch must
                 // come before them.
                 Connection.ChangeDatabase(Common.SystemDatabaseName);
@@ -121,22 +127,34 @@ SELECT SERVERPROPERTY('IsIntegratedSecurityOnly') AS [Authentication Mode]");
             }
             catch (Exception e)
             {
-                // This undoes whichever steps had already run. Every drop is guarded by IF EXISTS,
-                // so the same batch works whether the failure came before or after the database
-                // and logins were created.
-                strSQL = "IF EXISTS (SELECT name FROM dbo.sysdatabases WHERE name = " + Basic.SQLQuotedString(Common.SystemDatabaseName) + ") \r\n" +
-                            "DROP DATABASE " + Common.SystemDatabaseName + "";
-                strSQL += "\r\n";
-                strSQL += "IF EXISTS (SELECT name FROM syslogins WHERE name LIKE " + Basic.SQLQuotedString(Common.DEFAULTSQLEXECUSERNAME) + ") \r\n" +
-                            "EXEC sp_droplogin " + Common.DEFAULTSQLEXECUSERNAME + "";
-                strSQL += "\r\n";
-                strSQL += "IF EXISTS (SELECT name FROM syslogins WHERE name LIKE " + Basic.SQLQuotedString(Common.DEFAULTSQLREADUSERNAME) + ") \r\n" +
-                            "EXEC sp_droplogin " + Common.DEFAULTSQLREADUSERNAME + "";
-                strSQL += "\r\n";
+                // This undoes only the steps this call completed, so a system database and logins
+                // that existed before the call are left in place.
+                strSQL = string.Empty;
+                if (bCreatedSystemDatabase)
+                {
+                    strSQL += "IF EXISTS (SELECT name FROM dbo.sysdatabases WHERE name = " + Basic.SQLQuotedString(Common.SystemDatabaseName) + ") \r\n" +
+                                "DROP DATABASE " + Common.SystemDatabaseName + "";
+                    strSQL += "\r\n";
+                }
+                if (bCreatedExecLogin)
+                {
+                    strSQL += "IF EXISTS (SELECT name FROM syslogins WHERE name LIKE " + Basic.SQLQuotedString(Common.DEFAULTSQLEXECUSERNAME) + ") \r\n" +
+                                "EXEC sp_droplogin " + Common.DEFAULTSQLEXECUSERNAME + "";
+                    strSQL += "\r\n";
+                }
+                if (bCreatedReadLogin)
+                {
+                    strSQL += "IF EXISTS (SELECT name FROM syslogins WHERE name LIKE " + Basic.SQLQuotedString(Common.DEFAULTSQLREADUSERNAME) + ") \r\n" +
+                                "EXEC sp_droplogin " + Common.DEFAULTSQLREADUSERNAME + "";
+                    strSQL += "\r\n";
+                }
                 // The connection moves to master first, because SQL Server cannot drop a database
                 // this connection is using.
                 Connection.ChangeDatabase(Common.MasterDatabaseName);
-                Connection.Execute(strSQL);
+                if (strSQL.Length > 0)
+                {
+                    Connection.Execute(strSQL);
+                }
 
                 // The original message is appended to the text, and the original exception is kept
                 // as the inner exception.
