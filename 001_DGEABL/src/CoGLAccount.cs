@@ -147,6 +147,10 @@ namespace DG.EA.BL
                     // sets it before saving.
                     _oTGProperties = oTG.CreateEntryType(TG_ENTRY_MODE_EDIT, Consts.DialogOpenMode.Edit, TG_WHERE_USED_GL_CUSTOMIZE, -1, value, TG_PARENT_GL_MODULE, _lngAccountID);
                 }
+                if (_oTGProperties != null)
+                {
+                    _bCreateTGPropertiesCalled = true;
+                }
             }
         }
 
