@@ -102,6 +102,9 @@ namespace DG.EA.BL
 				_blnActive = rst.FieldValueBool("Active");
 				_lNoteID = rst.NZFieldValueInt("NoteID");
 				_lNoteFlag = rst.FieldValueInt("NoteFlag");
+				_oDeprCycle = null;
+				_objAssetCode = null;
+				_objItem = null;
 
                 // Reads the decimal scale (the count of digits after the point) from byte 2 of the
                 // flags word that decimal.GetBits returns. For example, 12.345m has a scale of 3,
