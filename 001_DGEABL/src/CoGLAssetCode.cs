@@ -280,8 +280,9 @@ namespace DG.EA.BL
 		/// </summary>
 		public static bool Delete(int lItemID)
 		{
-			// lItemID is concatenated straight into the SQL. This method does no rights check and
-			// runs outside any transaction.
+			Core.CheckRights("GLAssetCodes", Core.CO_RIGHTS_ENUM.CO_DELETE);
+			// lItemID is concatenated straight into the SQL. This method runs outside any
+			// transaction.
 			Connection.Execute("DELETE FROM GLAssetCodes WHERE AssetCodeID = " + lItemID);
 			// The method always returns false, whatever rows were deleted.
 			return false;
