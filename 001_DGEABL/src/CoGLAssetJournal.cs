@@ -255,7 +255,7 @@ namespace DG.EA.BL {
         // Daily mode uses whole 30-day blocks between the start and the day before dEnd, with any
         // remainder dropped. For example, 75 days count as 2 blocks, so a monthly amount of 200
         // gives 400.
-        curResult = (currency)((double)(currency)((int)(dEnd.AddDays(-1) - dStart).TotalDays / 30.0) * (double)curRecoveryAmount);
+        curResult = (currency)((double)(currency)((int)(dEnd.AddDays(-1) - dStart).TotalDays / 30) * (double)curRecoveryAmount);
       }
 
       // If the asset is disposed of before the cycle ends, the whole remaining book value is
