@@ -154,6 +154,7 @@ namespace DG.EA.BL
                     oResults.MoveNext();
                 }
             }
+            Connection.CloseResults(oResults);
         }
 
         /// <summary>
