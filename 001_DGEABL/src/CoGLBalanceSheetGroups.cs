@@ -355,11 +355,12 @@ namespace DG.EA.BL
         }
 
         /// <summary>
-        /// The last match cache is not reset, so a combination found before a refresh keeps its old
-        /// group until a different combination is looked up.
+        /// The last match cache is reset, so a combination found before a refresh is looked up
+        /// again in the reloaded details.
         /// </summary>
         public void RefreshBalanceSheetGroups()
         {
+            _lastBalanceSheetGroupID = Basic.IDNull;
             _Details = new List<CoGLBalanceSheetGroupDetail>();
             LoadAllBalanceSheetGroupDetails();
         }
