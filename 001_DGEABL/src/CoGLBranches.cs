@@ -373,6 +373,8 @@ namespace DG.EA.BL
 
             if (Connection.GetResults(sSQL, out rs))
             {
+                try
+                {
                 while (rs.HasMoreRecords())
                 {
                     CoGLBranch objBranch = new CoGLBranch();
@@ -388,6 +390,11 @@ namespace DG.EA.BL
                     objBranch = null;
 
                     rs.MoveNext();
+                }
+                }
+                finally
+                {
+                    Connection.CloseResults(rs);
                 }
             }
 
