@@ -133,6 +133,7 @@ namespace DG.EA.BL {
                     rs.MoveNext();
                 }
             }
+            Connection.CloseResults(rs);
         }
         //------------------------------------------------------------------------
         public static int GetIDForNumber(string strDistributionCode) {
