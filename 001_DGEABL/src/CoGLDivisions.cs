@@ -137,6 +137,7 @@ namespace DG.EA.BL {
             CoCollection<CoGLDivision> oCol = new CoCollection<CoGLDivision>();
             Results rs = null;
             string strSQL = "SELECT d.* FROM GLDivisions d ";
+            try {
             if (Connection.GetResults(strSQL, out rs)) {
                 while (rs.HasMoreRecords()) {
                     CoGLDivision od = new CoGLDivision();
@@ -150,6 +151,9 @@ namespace DG.EA.BL {
                     od = null;
                     rs.MoveNext();
                 }
+            }
+            } finally {
+                Connection.CloseResults(rs);
             }
             return oCol;
         }
