@@ -92,6 +92,8 @@ namespace DG.EA.BL
                 _oDBFiles.Dispose();
                 _oDBFiles = null;
             }
+            _bHasDBFiles = false;
+            _lDBFileHeaderID = 1;
         }
 
         /// <summary>
@@ -153,6 +155,7 @@ namespace DG.EA.BL
             // The header result is closed here, but not if reading a field throws.
             Connection.CloseResults(oRsGLJournal);
 
+            Details = new CoCollection<CoGLJournalDetail>();
             //Commence loading journal details.
             Results oRsGLJournalDetails = null;
             string sSQLGLJournalDetails = " SELECT jd.* ";
@@ -227,6 +230,7 @@ namespace DG.EA.BL
                         oRsGLJournalDetails.MoveNext();
                     }
                 }
+                Connection.CloseResults(oRsGLJournalDetails);
         }
 
         /// <summary>
