@@ -89,6 +89,7 @@ namespace  DG.EA.BL
     public void 
     Load(bool bPartialLoad, bool bQMode)
       {
+      Details   = new CoCollection<CoGLJournalDetail>();
       Load(bPartialLoad, bQMode, StandardID);
       }
 
