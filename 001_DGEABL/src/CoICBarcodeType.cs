@@ -57,6 +57,7 @@ namespace DG.EA.BL
       if (Connection.GetResults("SELECT * FROM ICBarcodeTypes WHERE BarcodeTypeID = " + Convert.ToString(lBarcodeTypeID), out rs))
       {
         _lTypeID = lBarcodeTypeID;
+        blnReturnValue = true;
         BarCodeType = rs.FieldValueString("BarcodeType");
         Description = rs.FieldValueString("Description");
       }
