@@ -117,6 +117,7 @@ namespace DG.EA.BL
             oRT.VendorNumber = VendorNumber;
             oRT.VendorName = VendorName;
             oRT.LinkNowQuantity = LinkNowQuantity;
+            oRT.QuantityAvailable = QuantityAvailable;
             oRT.Quantity = Quantity;
             oRT.Canceled = Canceled;
             oRT.Received = Received;
