@@ -314,11 +314,14 @@ namespace DG.EA.BL
             }
             else if ((!(dblNewQuantity == 0) | blnQuantityCanBeZero) & bAutoAllocateQtyToMultipleBins)
             {
-                // With a zero dblConvFactor the remaining quantity stays 0, so every bin is set to
-                // 0 below.
+                // With a zero dblConvFactor the new quantity is used unscaled.
                 if (dblConvFactor != 0)
                 {
                     dblRemainingNewQty = dblNewQuantity * dblConvFactor;
+                }
+                else
+                {
+                    dblRemainingNewQty = dblNewQuantity;
                 }
 
                 for (int i = 0; i < this._col.Count; i++)
