@@ -2096,6 +2096,10 @@ namespace DG.EA.BL
                     // The total extended cost is turned back into a per-unit cost.
                     curValue = (currency)((double)curValue / dblQuantity);
                 }
+                else
+                {
+                    blnError = true;
+                }
                 Connection.CloseResults(Rs);
             }
             else
@@ -2289,6 +2293,9 @@ namespace DG.EA.BL
             _strOEMNumber = oRVal.OEMNumber;
             _bReturnable = oRVal.Returnable;
             _iCoreChargeItemID = oRVal.CoreChargeItemID;
+            _iStockingSetSize = oRVal.StockingSetSize;
+            _isServiceableAsItem = oRVal.IsServiceableAsAnItem;
+            _baseDistributionCodeID = oRVal.BaseDistributionCodeID;
         }
 
         public int DefaultConfig => this._lDefaultConfigID;
@@ -2481,7 +2488,7 @@ namespace DG.EA.BL
         }
 
         /// <summary>
-        /// bNoResults appends a false condition to the last join and returns the column layout with
+        /// bNoResults adds a false WHERE condition and returns the column layout with
         /// no rows. The inner joins require a unit, category, out-cost group and tax flag on every
         /// item.
         /// </summary>
@@ -2506,7 +2513,7 @@ namespace DG.EA.BL
             strSQL.Append("     LEFT JOIN SCContractBaseDistCodes bdc ON i.BaseDistributionCodeID = bdc.BaseDistributionCodeID ");
             if (bNoResults)
             {
-                strSQL.Append(" AND i.ItemID = -1 ");
+                strSQL.Append(" WHERE i.ItemID = -1 ");
             }
             strSQL.Append(" ORDER BY i.Item  ");
             return strSQL.ToString();
