@@ -379,8 +379,6 @@ namespace DG.EA.BL
 					// load.
 					this.InitializeValues();
 				}
-
-				bRetVal = true;
 			}
 
 			_bIsDirty = false;
