@@ -512,10 +512,9 @@ namespace DG.EA.BL
             this.AdjustmentCodeID = oRVal.AdjustmentCodeID;
             this.EntryModeFlag = oRVal.EntryModeFlag;
 
-            // Copies the sign-adjusted type, not the stored one. A source line of type 52 with a
-            // negative quantity gives the copy 81, and that copy then reports 52 at the same
-            // quantity.
-            this._lSerializedEntryTypeID = oRVal.Serialized_EntryTypeID;
+            // Copies the stored type, not the sign-adjusted one, so the copy reports the same
+            // type as the source at the same quantity.
+            this._lSerializedEntryTypeID = oRVal._lSerializedEntryTypeID;
             this._lEquipmentID = oRVal.EquipmentID;
         }
 
