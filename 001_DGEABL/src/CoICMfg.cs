@@ -166,6 +166,7 @@ namespace DG.EA.BL
                 _lngAdjGLID = rs.FieldValueInt("AdjGLID");
                 _lngAdjDeptID = rs.NZFieldValueInt("AdjDeptID");
                 _curAdjAmount = rs.FieldValueCurrency("AdjAmount");
+                _curStdOverhead = rs.FieldValueCurrency("StdOverhead");
                 _lngLaborGLID = rs.FieldValueInt("LaborGLID");
                 _lngLaborDeptID = rs.NZFieldValueInt("LaborDeptID");
                 _curLabor = rs.FieldValueCurrency("Labor");
@@ -323,6 +324,7 @@ namespace DG.EA.BL
             _objGL = new CoGL();
 
             Load(null);
+            _eMfgType = eType;
         }
         internal void InitData(CoICMfg.eMfgType eType, bool blnPersist, DG.DB.Results RS)
         {
@@ -664,6 +666,7 @@ namespace DG.EA.BL
             {
                 if ((_lngInventoryDeptID != DG.DB.Utils.Basic.IDNull) && (_objInventoryDeptID == null))
                 {
+                    _objInventoryDeptID = new CoGLDept();
                     _objInventoryDeptID.Load(_lngInventoryDeptID);
                 }
 
@@ -760,6 +763,7 @@ namespace DG.EA.BL
             {
                 if ((_lngAdjDeptID != DG.DB.Utils.Basic.IDNull) && (_objAdjDeptID == null))
                 {
+                    _objAdjDeptID = new CoGLDept();
                     _objAdjDeptID.Load(_lngAdjDeptID);
                 }
 
@@ -875,6 +879,7 @@ namespace DG.EA.BL
             {
                 if ((_lngLaborDeptID != DG.DB.Utils.Basic.IDNull) && (_objLaborDeptID == null))
                 {
+                    _objLaborDeptID = new CoGLDept();
                     _objLaborDeptID.Load(_lngLaborDeptID);
                 }
 
@@ -995,6 +1000,7 @@ namespace DG.EA.BL
             {
                 if ((_lngOverheadDeptID != DG.DB.Utils.Basic.IDNull) && (_objOverheadDeptID == null))
                 {
+                    _objOverheadDeptID = new CoGLDept();
                     _objOverheadDeptID.Load(_lngOverheadDeptID);
                 }
                 return (_objOverheadDeptID);
