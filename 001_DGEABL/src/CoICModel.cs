@@ -520,6 +520,9 @@ namespace DG.EA.BL
                 _lDBFileHeaderID = 1;
                 _lNoteID = 0;
                 _lNoteFlag = 0;
+                _dtIntroductionDate = DateNull;
+                _dtMfgDiscontinuedDate = DateNull;
+                _dtServiceDiscontinuedDate = DateNull;
             }
             else
             {
