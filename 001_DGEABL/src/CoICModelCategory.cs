@@ -24,18 +24,20 @@ namespace DG.EA.BL
 
         /// <summary>
         /// Fields change only when a row is found, so a miss keeps previous values; the result is
-        /// always false whatever is found.
+        /// true when the row is found and false otherwise.
         /// </summary>
         public bool Load(int lModelCategoryID)
 		{
 			DG.DB.Results oResults = null;
 			DG.DB.Command cmd = null;
+			bool bFound = false;
             cmd = new Command();
             cmd.SetProcedure("IC_ModelCategories_Load",1);
             cmd.AddInt("@vi_ModelCategoryID",lModelCategoryID);
 			if (Connection.ExecuteCommandWithRs(cmd,out oResults))
 			{
 				_lModelCategoryID = lModelCategoryID;
+				bFound = true;
 				
 				ModelCategory = oResults.FieldValueString("ModelCategory");
 				Description = oResults.FieldValueString("Description");
@@ -44,7 +46,7 @@ namespace DG.EA.BL
 			Connection.CloseResults(oResults);
 			cmd = null;
 
-			return false;
+			return bFound;
 		}
 		
 		public int Save()
