@@ -126,6 +126,8 @@ namespace DG.EA.BL
                 this._lLastBranchID = lBranchID;
             }
 
+            int lWarehouseID = this._lLastWarehouseID;
+
             // Falls back to the default warehouse only when the branch has no warehouse mapped for
             // this code and the default's costing type is one this code's flag allows.
             if ((this._lLastWarehouseID <= 0) && (lDefaultWarehouseID > 0))
@@ -139,13 +141,13 @@ namespace DG.EA.BL
                 // type's bit is set in it.
                 if ((this._lCostingTypeFlag & (DG.EA.BL.CoDBUtilities.GetWarehouseCostingTypeFlag(this._lLastDefaultWarehouseCostingTypeID))) != 0)
                 {
-                    // This overwrites the cached branch result, so later calls for the same branch
-                    // return the default warehouse without checking the flag again.
-                    this._lLastWarehouseID = lDefaultWarehouseID;
+                    // The default applies to this call only; the cached branch result is kept, so
+                    // later calls for the same branch check their own default again.
+                    lWarehouseID = lDefaultWarehouseID;
                 }
             }
 
-            return this._lLastWarehouseID;
+            return lWarehouseID;
         }
 
         public int GetWarehouseIDFromBranchID(int lBranchID)
