@@ -173,7 +173,7 @@ namespace DG.EA.BL
 		/// </summary>
 		public void Remove(int lIndex)
 		{
-			if (_oParentGroup != null)
+			if (_oParentGroup != null && _oParentGroup.Parent != null)
 			{
 				CoICTransactionWarranty oTransactionWarranty = _oTransactionWarranty[lIndex];
 				_oParentGroup.Parent.InteralRemoveTransactionWarranty(ref oTransactionWarranty);
