@@ -1343,7 +1343,7 @@ namespace DG.EA.BL
 			}
 				// If there is no meter reading, prohibit meter calculations.
 			else if (_lWarrantyMeterTypeID > 0
-				&& _oMTMeterReading.Actual < 0)
+				&& (_oMTMeterReading == null || _oMTMeterReading.Actual < 0))
 			{
 				bReturn = false;
 			}
