@@ -816,7 +816,6 @@ namespace DG.EA.BL
                 }
 
 
-				bRetVal = true;
 			}
 
             _bIsDirty = false;
