@@ -342,7 +342,7 @@ namespace DG.EA.BL
 			SQLStatement sqlS = null;
 			bool bTrn = false;
 			Command objC = null;
-			double dBinQty = 0;
+			decimal dBinQty = 0;
 			bool bPO = false;
 
 			try
@@ -361,7 +361,7 @@ namespace DG.EA.BL
 					dBinQty = 0;
 					for (int j = 0; j < Details[i].Bins.Count; j++)
 					{
-						dBinQty += Details[i].Bins[j].Quantity;
+						dBinQty += (decimal)Details[i].Bins[j].Quantity;
 
 						// Intercompany accounts are looked up only when the line and its bin sit
 						// in different balance sheet groups; where every bin shares the line's
@@ -380,9 +380,9 @@ namespace DG.EA.BL
 						}
 					}
 					// Bin quantities must add up exactly to the line quantity. For example, bins
-					// of 3 and 2 pass a line of 5. The test is exact double equality, so
-					// fractional splits whose sum is not exact are rejected.
-					if (dBinQty != Details[i].Quantity)
+					// of 3 and 2 pass a line of 5. The sum is kept in decimal, so fractional
+					// splits such as tenths add up exactly.
+					if (dBinQty != (decimal)Details[i].Quantity)
 					{
 						throw new InformationalException("The quantity distribution of the bins does not match.\r\n\r\n - Line Item: '" + i.ToString() + "' - Item number: '" + Details[i].Item + "'");
 					}
