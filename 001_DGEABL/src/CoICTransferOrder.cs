@@ -422,10 +422,10 @@ namespace DG.EA.BL
                 }
 
                 Connection.CloseResults(rs);
+                return true;
             }
 
-            // This returns false even when the row loaded, so callers cannot use the return value
-            // to detect success.
+            // This returns false when no row was found.
             return false;
         }
 
