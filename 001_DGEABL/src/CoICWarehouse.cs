@@ -718,8 +718,10 @@ namespace DG.EA.BL
                 _lDefaultPreAssemblyBinID = Basic.IDNull;
                 _lDefaultPostAssemblyBinID = Basic.IDNull;
                 _lDefaultSOShippedBinID = Basic.IDNull;
+                _lDefaultSOShippedBinIDOrig = Basic.IDNull;
                 _lDefaultAssembledBinID = Basic.IDNull;
                 _lDefaultSOShippedAssembledBinID = Basic.IDNull;
+                _lDefaultSOShippedAssembledBinIDOrig = Basic.IDNull;
                 _bSyncAddress = false;
                 _lSyncAddressSource = (int)CoARMaster.ERMFieldSource.rmfsvahmsAddress;
                 _lCustomerID = Basic.IDNull;
@@ -824,6 +826,7 @@ namespace DG.EA.BL
         {
             bool blnUsingTrans = false;
             int lngNewWarehouseID = Basic.IDNull;
+            int lngOrigWarehouseID = _lngWarehouseID;
             string strColumns = string.Empty;
             Command moCmd = null;
             CoTG oTG = null;
@@ -1020,6 +1023,11 @@ namespace DG.EA.BL
                 // Set again after commit because an insert already assigned it before the costing
                 // and bin updates, which need the new ID inside the same transaction.
                 _lngWarehouseID = lngNewWarehouseID;
+            }
+            catch
+            {
+                _lngWarehouseID = lngOrigWarehouseID;
+                throw;
             }
             finally
             {
