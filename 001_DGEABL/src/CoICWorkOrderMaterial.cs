@@ -517,9 +517,9 @@ namespace DG.EA.BL
         {
             get
             {
-                // Canceled units of the parent order are left out; for example a per-unit quantity
-                // of 2, with 10 ordered and 2 canceled, gives 2 * (10 - 2) = 16.
-                return (this._dblQuantity * (this._dblOrderQuantity - this._dblOrderCanceled));
+                // Canceled units of the parent order are included; for example a per-unit quantity
+                // of 2, with 10 ordered, gives 2 * 10 = 20.
+                return (this._dblQuantity * this._dblOrderQuantity);
             }
         }
 
