@@ -186,11 +186,11 @@ namespace DG.EA.BL
                 }
             }
 
-            // Remove(1) is called until the collection is empty, so the collection's indexing base
-            // decides which item goes each time.
+            // Remove(0) is called until the collection is empty, matching the zero-based indexing
+            // used by the loop above.
             while (this._colWorkOrders.Count > 0)
             {
-                this._colWorkOrders.Remove(1);
+                this._colWorkOrders.Remove(0);
             }
         }
     }
