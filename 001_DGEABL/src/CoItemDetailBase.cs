@@ -182,8 +182,8 @@ namespace DG.EA.BL
 					for (int i = 0; i < this.KitComponents.Count; i++) {
 						oDetail = (CoItemDetailBase)(this.KitComponents[i]);
 
-						// This loop does not skip zero-quantity parts, so the division can run
-						// with KitComponentQuantity at zero.
+						// Zero-quantity parts are skipped, so the division never runs on zero.
+						if (oDetail.KitComponentQuantity == 0) continue;
 						cRemainingPricePer = cPriceRemaining / oDetail.KitComponentQuantity;
 						if (oDetail.Price > curMaxPrice && Numeric.RoundCurrency((currency)cRemainingPricePer) == cRemainingPricePer) {
 							lMaxIndex = i;
@@ -203,6 +203,7 @@ namespace DG.EA.BL
 					for (int i = 0; i < ((CoSOFulfillDetail)this).UnSplitDetails.Count; i++) {
 						oDetail = ((CoSOFulfillDetail)this).UnSplitDetails[i];
 
+						if (oDetail.KitComponentQuantity == 0) continue;
 						cRemainingPricePer = cPriceRemaining / oDetail.KitComponentQuantity;
 						if (oDetail.Price > curMaxPrice && Numeric.RoundCurrency((currency)cRemainingPricePer) == cRemainingPricePer) {
 							lMaxIndex = i;
@@ -327,7 +328,7 @@ namespace DG.EA.BL
 			get {
 				currency cKitCost = 0;
 				foreach (CoItemDetailBase oItemDetailBase in this.KitComponents) {
-					cKitCost += Numeric.RoundCurrency(oItemDetailBase.Price * oItemDetailBase.Quantity);
+					cKitCost += Numeric.RoundCurrency(oItemDetailBase.Price * oItemDetailBase.KitComponentQuantity);
 				}
 				return cKitCost;
 			}
@@ -399,9 +400,10 @@ namespace DG.EA.BL
 						LEFT JOIN SCContractDetails cd ON c.ContractID = cd.ContractID
 					LEFT JOIN SCEquipments e ON cd.EquipmentID = e.EquipmentID
 					WHERE c.ContractID = {0} AND e.EquipmentID = {1}", contractID, equipmentID));
-				// When contract and equipment are both given, whatever the lookup returns replaces
+				// When contract and equipment are both given, a branch found by the lookup replaces
 				// the header branch.
-				returnValue = branchFromContractAndEquipment;
+				if (branchFromContractAndEquipment != 0)
+					returnValue = branchFromContractAndEquipment;
 			} else if (contractID != DG.DB.Utils.Basic.IDNull) {
 				//In the scenario where only the Contract is provided attempt to get the branch from the contract
 				returnValue = Connection.GetSingleDBValueNZInt("BranchID", "SCContracts", string.Format("ContractID = {0}", contractID));
