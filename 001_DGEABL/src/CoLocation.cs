@@ -21,8 +21,9 @@ namespace DG.EA.BL
         /// </summary>
 		public void Clear()
 		{
-			// Number is not reset by Clear, so it survives a Clear.
+			// Number is reset by Clear along with the other fields.
 			_ID = 0;
+			_Number = "";
 			_Name = "";
 			_strAttention = "";
 			_Street = "";
