@@ -74,6 +74,10 @@ namespace DG.EA.BL
 
 			if (Connection.ExecuteCommandWithRs(oCmd, out rs))
 			{
+				if (rs.HasMoreRecords())
+				{
+					_oFTDetailsList.Clear();
+				}
 				while (rs.HasMoreRecords())
 				{
 					oDetail = new CoMTFormulaTemplateDetail();
