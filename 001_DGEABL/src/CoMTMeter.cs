@@ -71,12 +71,12 @@ namespace DG.EA.BL
             if (_oVirtualMeter == null)
             {
                 _oVirtualMeter = new CoCollection<DGObject<string>>();
-                if (_sMeterFormula.Length < 1)
+                if (_sMeterFormula.Length > 0)
                 {
                     sTempArr = _sMeterFormula.Split(',');
                     for (int i = 0; i < sTempArr.Length; i++)
                     {
-                        _oVirtualMeter.Add(sTempArr[i], sTempArr[i]);
+                        _oVirtualMeter.Add(sTempArr[i]);
                     }
                 }
             }
@@ -95,7 +95,7 @@ namespace DG.EA.BL
             {
                 return bRetVal;
             }
-            for (int i = 0; i < VirtualMeter().Count; i++)
+            for (int i = 1; i < VirtualMeter().Count; i++)
             {
                 if (lMeterTypeID == Convert.ToInt32((string)VirtualMeter()[i]))
                 {
@@ -245,6 +245,10 @@ namespace DG.EA.BL
 
             _oMeterType = new CoMTMeterType();
             _oMeterType.Load(MeterTypeID);
+            if (oRsIN == null)
+            {
+                Connection.CloseResults(oRs);
+            }
             oRs = null;
             return true;
         }
@@ -421,7 +425,7 @@ namespace DG.EA.BL
             }
             sMeterTypeArr = MeterFormula.Split(',');
             string sMeasures = sMeterTypeArr[0];
-            for (int i = 0; i < sMeterTypeArr.Length; i++)
+            for (int i = 1; i < sMeterTypeArr.Length; i++)
             {
                 if (_oParentList == null)
                 {
