@@ -347,8 +347,8 @@ namespace DG.EA.BL {
             
             if (oRsIN == null)
                 DBConnection.CloseResults(oRs);
-            else 
-                oRs = null;
+            else if (oRs != null)
+                DBConnection.CloseResults(oRs);
 
             oCmd = null;
             // Fields were assigned directly, so a freshly loaded group starts clean.
