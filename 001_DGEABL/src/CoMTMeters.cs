@@ -156,7 +156,7 @@ namespace DG.EA.BL
         public bool SaveMeter(int lEquipmentID)
         {
             //DevTrack 12256 - Must find out if meter types are being duplicated
-            FindMeterTypeConflicts(lEquipmentID);
+            FindMeterTypeConflicts((lEquipmentID > 0 || this.Count == 0) ? lEquipmentID : this[0].EquipmentID);
 
             for (int m = 0; m < this.Count; m++)
             {
@@ -179,7 +179,7 @@ namespace DG.EA.BL
         public bool SaveModelMeter(int lModelID)
         {
             //DevTrack 12256 - Must find out if meter types are being duplicated
-            FindModelMeterTypeConflicts(lModelID);
+            FindModelMeterTypeConflicts((lModelID > 0 || this.Count == 0) ? lModelID : this[0].ModelID);
 
             for (int m = 0; m < this.Count; m++)
             {
