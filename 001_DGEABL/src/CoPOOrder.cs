@@ -1778,7 +1778,7 @@ namespace DG.EA.BL
             if (_oDBFiles == null & bEnableInit == true)
             {
                 _oDBFiles = new CoSHDBFiles();
-                if (POMode == true)
+                if (RTVMode == false)
                 {
                     _oDBFiles.InitData((int)DG.DB.Utils.Core.SH_DB_FILE_SOURCES_ENUM.shFPOReceipts, this, _lDBFileHeaderID);
                 }
@@ -2172,6 +2172,7 @@ namespace DG.EA.BL
                         }
 
                         oDetail = null;
+                        oDetailBin = null;
                     }
 
                     //If not adding to (a) duplicate detail, look for a detail for same item that is an addable detail
@@ -2766,9 +2767,10 @@ namespace DG.EA.BL
             {
                 if (!(Details[i].LineNumber.Contains(".")))
                 {
-                    // Any undotted line number must parse as an integer, or Convert throws.
-                    int lLineNumber = Convert.ToInt32(this.Details[i].LineNumber);
-                    lMaxLineNumber = Math.Max(lMaxLineNumber, lLineNumber);
+                    // Undotted line numbers that are blank or not whole numbers are skipped.
+                    int lLineNumber;
+                    if (int.TryParse(this.Details[i].LineNumber, out lLineNumber))
+                        lMaxLineNumber = Math.Max(lMaxLineNumber, lLineNumber);
                 }
             }
             lMaxLineNumber += 1;
