@@ -1433,7 +1433,7 @@ namespace DG.EA.BL
 				objPODetail.KitComponents.Add(objSubComp);
 
 				objSubComp.SetLineNumber();
-				objSubComp.InitializingObject = true;
+				objSubComp.InitializingObject = false;
 				objSubComps.Add(objSubComp);
 			}
 
@@ -1471,7 +1471,7 @@ namespace DG.EA.BL
 					// Otherwise each component's weighting is its share of the total cost, e.g. 30
 					// of 120 gives 0.25, and the kit's displayed price is spread by these
 					// weightings.
-					objSubComps[i].KitComponentWeighting = ((double) objSubComps[i].Price * objSubComps[i].KitComponentQuantity) / dTotCost;
+					objSubComps[i].KitComponentWeighting = dTotCost != 0 ? ((double) objSubComps[i].Price * objSubComps[i].KitComponentQuantity) / dTotCost : 1.0 / objSubComps.Count;
 				}
 
 				objPODetail.Price = objPODetail.DistributePriceToKitComponents(objPODetail.DisplayPrice, 0);
