@@ -200,6 +200,7 @@ namespace DG.EA.BL
                     // columns that are expected to be present.
                     ReqDate = m_rs.NZFieldValueDateTime("ReqDate");
                     TermID = m_rs.NZFieldValueInt("TermID");
+                    ReplyDate = m_rs.NZFieldValueDateTime("ReplyDate");
                     ShipMethodID = m_rs.NZFieldValueInt("ShipMethodID");
                     PurchaserID = m_rs.NZFieldValueInt("PurchaserID");
                     OrderToName = m_rs.FieldValueString("OrderToName");
