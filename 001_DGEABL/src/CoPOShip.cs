@@ -1033,7 +1033,7 @@ namespace DG.EA.BL
 								// remaining bin with its quantity set to the unit, and the bin is
 								// dropped once emptied. With bins A=2 and B=1, units 1 and 2 come
 								// from A and unit 3 from B.
-								if (clsDetailBins2.Count > 0)
+								if (clsDetailBins2 != null && clsDetailBins2.Count > 0)
 								{
 									clsDetail.Bins.Add(clsDetailBins2[0].CopyOf());
 									clsDetail.Bins[0].Quantity = clsDetail.Quantity;
@@ -1132,7 +1132,7 @@ namespace DG.EA.BL
 
 							//non-stocked use the quantity as it is and will be rejected if no warehouse is specified,
 							//so treat non-stocked items as regular items
-							if (clsDetail.Stocked)
+							if (clsDetail.Stocked && clsDetailBins2 != null)
 							{
 								// Stocked lines take locked copies of every remaining bin.
 								// Non-stocked lines get no bins, so the bin check in Save skips
