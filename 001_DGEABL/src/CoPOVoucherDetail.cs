@@ -615,8 +615,8 @@ namespace DG.EA.BL
 				objKitVDetail.TrackKitDiscount = false;
 				objParentDetail.KitComponents.Add(objKitVDetail);
 				objKitVDetail.SetLineNumber();
-				// InitializingObject is still true on every returned line.
-				objKitVDetail.InitializingObject = true;
+				// InitializingObject is cleared on every returned line.
+				objKitVDetail.InitializingObject = false;
 				objKitVouchDetails.Add(objKitVDetail);
 			}
 			return objKitVouchDetails;
