@@ -175,7 +175,7 @@ namespace DG.EA.BL
                 strSQL += reg.RegisterID + ",";
                 strSQL += shift.CashierID + ",";
                 // The beginning cash is rounded to currency before it goes into the SQL text.
-                strSQL += (double)Numeric.RoundCurrency(shift.BeginningCash) + ",";
+                strSQL += ((double)Numeric.RoundCurrency(shift.BeginningCash)).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
                 strSQL += Basic.SQLQuotedString(Common.AppUserName) + ",";
                 strSQL += Basic.SQLQuotedString(Common.AppUserName) + "); ";
 
