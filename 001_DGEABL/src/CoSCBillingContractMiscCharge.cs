@@ -140,7 +140,10 @@ namespace DG.EA.BL
 
             // If we are inverting, lets go back as we are doing our calcs below off positive
             if (bInvertAmount)
+            {
                 Amount = -Amount;
+                decMinMaxDefaultAmount = -decMinMaxDefaultAmount;
+            }
 
             // If we modified based on percentages, we need to now proportionally apply to each cycle charge
             DG.DB.currency decRunningTotal = 0;
@@ -154,11 +157,13 @@ namespace DG.EA.BL
                 {
                     CoSCBillingContractMiscChargeCycleCharge oCycleCharge = CycleCharges.Item(iIndex);
                     // Each cycle keeps its share of the old total, for example 40 out of 100
-                    // capped to 80 gives 32. An old total of zero gives a zero divisor here.
-                    oCycleCharge.Amount = DG.Utils.Numeric.RoundCurrency((DG.DB.currency)((oCycleCharge.Amount / decMinMaxDefaultAmount) * Amount));
-                    // Only positive amounts can be chosen, so when every cycle is zero or negative
-                    // the index stays invalid.
-                    if (oCycleCharge.Amount > decLargestAmount)
+                    // capped to 80 gives 32. An old total of zero leaves the cycle at zero.
+                    if (decMinMaxDefaultAmount == 0)
+                        oCycleCharge.Amount = 0;
+                    else
+                        oCycleCharge.Amount = DG.Utils.Numeric.RoundCurrency((DG.DB.currency)((oCycleCharge.Amount / decMinMaxDefaultAmount) * Amount));
+                    // The first cycle is taken when no larger amount has been found yet.
+                    if (oCycleCharge.Amount > decLargestAmount || iIndexOfLargestAmount == DG.Utils.Consts.INDEX_INVALID)
                     {
                         decLargestAmount = oCycleCharge.Amount;
                         iIndexOfLargestAmount = iIndex;
@@ -167,11 +172,11 @@ namespace DG.EA.BL
                 }
 
                 // Now if we are off final roll, we auto-adjust the largest amount to be off the difference
-                if (decRunningTotal != Amount)
+                if (decRunningTotal != Amount && iIndexOfLargestAmount != DG.Utils.Consts.INDEX_INVALID)
                 {
                     // The rounding remainder goes to the largest cycle, for example three cycles
-                    // of 33.33 against a total of 100 have 0.01 added to the largest. If no
-                    // largest was found, the index is invalid.
+                    // of 33.33 against a total of 100 have 0.01 added to the largest. With no
+                    // cycles there is nothing to adjust.
                     CycleCharges.Item(iIndexOfLargestAmount).Amount -= (decRunningTotal - Amount);
                 }
             }
