@@ -535,7 +535,7 @@ namespace DG.EA.BL {
         throw new InformationalException("We have not upgraded Absolute distributions at this point in time");
       }
 
-      if (curDistributed != this.Amount) {
+      if (curDistributed != this.Amount && firstNonFixedIndex != INDEX_INVALID) {
         // The rounding difference goes only to the first shared line, never to a per-copy line.
         this.Distributions[firstNonFixedIndex].Amount += (this.Amount - curDistributed);
       }
