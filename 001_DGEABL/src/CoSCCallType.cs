@@ -151,6 +151,7 @@ namespace DG.EA.BL
 
             try
             {
+                DG.DB.Utils.Core.CheckRights("SCCallTypes", DG.DB.Utils.Core.CO_RIGHTS_ENUM.Delete);
                 Connection.BeginTrans("SC_DeleteCallType", ref oTrans);
                 strSQL = "DELETE FROM SCCallTypes WHERE CallTypeID = " + iCallTypeID.ToString() + "; ";
                 Connection.Execute(strSQL);
