@@ -268,6 +268,7 @@ namespace DG.EA.BL
             // true.
             for (int i = 0; i < oNewCodeToValidate.BaseDistributions.Count; i++)
             {
+                bFoundMatch = false;
                 for (int ii = 0; ii < oExistingCode.BaseDistributions.Count; ii++)
                 {
                     // A pair counts as different when either accrual account differs, but a match
@@ -282,9 +283,8 @@ namespace DG.EA.BL
                         bFoundMatch = true;
                     }
                 }
-                // bFoundMatch and bFoundDiff are never reset between new lines, so once any
-                // earlier new line has matched, no later line can make this return false; once any
-                // pair has differed, every later unmatched line returns false.
+                // bFoundMatch is reset for each new line, but bFoundDiff is never reset, so once
+                // any pair has differed, every later unmatched line returns false.
                 if (!bFoundMatch && bFoundDiff)
                 {
                     return false;
