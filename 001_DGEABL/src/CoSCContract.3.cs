@@ -28,6 +28,7 @@ namespace DG.EA.BL {
                 _lngContractID = 0; _lDefaultConfigID = -1; _lDBFileHeaderID = 1;
                 EnableAgentUsageAlert = true;
                 PooledUsageLimit = false;
+                return;
             } else {
                 _lngContractID = rs.FieldValueInt("ContractID");
                 ContractMajor = rs.FieldValueString("ContractMajor");
