@@ -669,7 +669,7 @@ namespace DG.EA.BL
 					{
 						meterGroupCount++;
 					}
-					if (objMG.ApplyToExpiration)
+					if (!objMG.Deleted && objMG.ApplyToExpiration)
 					{
 						iTotRetainedCopies = Convert.ToInt32(iTotRetainedCopies + objMG.CoveredCopies);
 						if (objMG.UseOverages)
@@ -680,8 +680,8 @@ namespace DG.EA.BL
 					objMG = null;
 				}
 
-				// Deleted groups are left out of the count but still counted through
-				// ApplyToExpiration and UseOverages.
+				// Deleted groups are left out of the count and of the ApplyToExpiration and
+				// UseOverages totals.
 				if (iMGCnt != meterGroupCount)
 				{
 					strMessage = "The overage settings are not configured on all the expiration by copy meter groups.";
