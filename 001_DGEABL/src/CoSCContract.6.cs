@@ -592,14 +592,14 @@ namespace DG.EA.BL
             {
                 int lAccDay;
                 // A positive registry day moves the accrual date onto that day of its month.
-                // TimeSpan adds days to the first of the month, so a value of 7 lands on the 8th.
+                // One day less than the value is added to the first of the month, so 7 lands on the 7th.
                 lAccDay = DG.DB.Utils.Core.GetRegValueEZInt(DG.DB.Utils.Core.REG_SUBKEY_ENUM.AcctProtectSubKey, "AccrualStartDay");
                 if (lAccDay > 0)
                 {
                     DateTime dtDate;
 
                     dtDate = DateUtils.DateTruncate(this.BaseLastAccrualDate, DateUtils.DatePart.Month);
-                    dtDate = dtDate.Add(new TimeSpan(lAccDay, 0, 0, 0));
+                    dtDate = dtDate.Add(new TimeSpan(lAccDay - 1, 0, 0, 0));
                     this.BaseLastAccrualDate = dtDate;
                 }
             }
