@@ -737,6 +737,9 @@ namespace DG.EA.BL
 						// after the whole group was deleted. Any removed tier therefore leaves no
 						// gap and no orphaned row.
 						tmpOverage.DetailID = i + 1;
+						// Every tier is re-inserted after the group delete, changed or not.
+						bool bIsDirty = true;
+						tmpOverage.SetIsDirty(ref bIsDirty);
 						tmpOverage.Save();
 					}
 					DG.DB.Connection.CommitTrans("CoSCContractMeterGroupOverages.Save", ref bAutonomous);
