@@ -35,6 +35,7 @@ namespace DG.EA.BL
 		string strProcName = "";
 		string strProcDetails = "";
 		int lTempContractID = Basic.IDNull;
+		int lngOrigContractID = _lngContractID;
 		bool blnRecordExists = false;
 
 		CoTG objTG = null;
@@ -995,6 +996,7 @@ namespace DG.EA.BL
 			if (blnTransNotOpen)
 			{
 				Connection.RollbackTrans("CoSCContractSaveSCContracts", blnTransNotOpen);
+				_lngContractID = lngOrigContractID;
 			}
 		}
 
