@@ -139,8 +139,8 @@ namespace DG.EA.BL
 						// These steps find the last day of the month before the buyout month; that
 						// day count is the length of the partial period.
 						tempDate = dBuyOutDate.AddDays(-1);
-						tempDate = tempDate.AddMonths(1);
-						tempDate = tempDate.AddDays(-dBuyOutDate.AddDays(-1).Day);
+						tempDate = tempDate.AddDays(1 - tempDate.Day);
+						tempDate = tempDate.AddMonths(1).AddDays(-1);
 						iTempCheck = tempDate.Day;
 
 						if (dBuyOutDate.Day == dPaymentDate.Day)
@@ -174,17 +174,17 @@ namespace DG.EA.BL
 					//** if last period - recalc the principal and interest amounts to make the balance = 0 *//
 					if (iDetailID == iTerm - 1 && !bBalloonPayment)
 					{
-						if (cTotalPayments != cAmountFinanced)
+						if (cTotalPayments != cTempBalance)
 						{
-							if (cTotalPayments > cAmountFinanced)
+							if (cTotalPayments > cTempBalance)
 							{
-								cPrincipalAmount = (currency)(cPrincipalAmount - System.Math.Abs(cAmountFinanced - cTotalPayments));
-								cInterestAmount = (currency)(cInterestAmount + System.Math.Abs(cAmountFinanced - cTotalPayments));
+								cPrincipalAmount = (currency)(cPrincipalAmount - System.Math.Abs(cTempBalance - cTotalPayments));
+								cInterestAmount = (currency)(cInterestAmount + System.Math.Abs(cTempBalance - cTotalPayments));
 							}
 							else
 							{
-								cPrincipalAmount = (currency)(cPrincipalAmount + System.Math.Abs(cAmountFinanced - cTotalPayments));
-								cInterestAmount = (currency)(cInterestAmount - System.Math.Abs(cAmountFinanced - cTotalPayments));
+								cPrincipalAmount = (currency)(cPrincipalAmount + System.Math.Abs(cTempBalance - cTotalPayments));
+								cInterestAmount = (currency)(cInterestAmount - System.Math.Abs(cTempBalance - cTotalPayments));
 							}
 						}
 						cBalanceAmount = 0;
