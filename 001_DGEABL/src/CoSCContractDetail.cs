@@ -1848,6 +1848,9 @@ namespace DG.EA.BL
                 }
                 this._iParentContractDetailID = oRVal.ParentContractDetailID;
                 this._iContractDetailTypeID = oRVal.ContractDetailTypeID;
+                this._sAssetNumber = oRVal.AssetNumber;
+                this._iLeaseTerminationCodeID = oRVal.LeaseTerminationCodeID;
+                this.LeaseBalanceSheetGroupID = oRVal.LeaseBalanceSheetGroupID;
                 this._bCombineWithParentBaseAmount = oRVal.CombineWithParentBaseAmount;
 
                 this._sSubLeaseNumberMajor = oRVal.SubLeaseNumberMajor;
@@ -1997,6 +2000,7 @@ namespace DG.EA.BL
                     if (_oContractDetailMiscCharges[ii].Deleted || !this._oContractDetailMiscCharges[ii].BillingEnabled || (this._oContractDetailMiscCharges[ii].BillFrequencyID == MiscChargeBillFrequencies.BillForPeriod && this._oContractDetailMiscCharges[ii].BillEndDate != DateNull && this._oContractDetailMiscCharges[ii].BillEndDate < dStartDate))
                     {
                         _oContractDetailMiscCharges.Remove(ii);
+                        ii--;
                     }
                     else
                     {
