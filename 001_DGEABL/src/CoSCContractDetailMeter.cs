@@ -609,7 +609,7 @@ namespace DG.EA.BL
 			if(_lContractDetailID > 0)
 			{
 				oDBCmd = new DG.DB.Command();
-				oDBCmd.SetProcedure("SC_ContractDetailGroupMeters_Update", 13);
+				oDBCmd.SetProcedure("SC_ContractDetailGroupMeters_Update", 17);
 				
 				oDBCmd.AddID("@vi_ContractDetailID", _lContractDetailID);
 				oDBCmd.AddZNID("@vi_ContractMeterGroupID", _lContractMeterGroupID);
