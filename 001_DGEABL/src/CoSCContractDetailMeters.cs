@@ -356,7 +356,7 @@ namespace DG.EA.BL
 				}
 			}	
 			//'Look for deleted meters in the database loaded contract detail meters
-			for(int i = 0; i < oContractDetailMeters.Count; i++)
+			for(int i = 0; oEquip != null && i < oContractDetailMeters.Count; i++)
 			{
 				oContractDetailMeter = oContractDetailMeters[i];
 				bFoundMeter = false;
