@@ -359,10 +359,12 @@ namespace DG.EA.BL
             if ((iCount > 1) || (_arrRemovedEquipment[2, iCount] != 0))
             {
                 iCount += 1;
-                // Array.Copy treats a 2-D array as flat and in row-major order. Adding a column
-                // therefore moves existing values between slots.
+                // Values are copied slot by slot so that adding a column keeps each value in its
+                // own row and slot.
                 var arrTempArray = new int[3, iCount + 1];
-                Array.Copy(_arrRemovedEquipment, arrTempArray, Math.Min(_arrRemovedEquipment.Length, arrTempArray.Length));
+                for (int r = 0; r <= _arrRemovedEquipment.GetUpperBound(0); r++)
+                    for (int c = 0; c <= _arrRemovedEquipment.GetUpperBound(1); c++)
+                        arrTempArray[r, c] = _arrRemovedEquipment[r, c];
                 _arrRemovedEquipment = arrTempArray;
             }
 
@@ -733,16 +735,16 @@ namespace DG.EA.BL
         }
 
         /// <summary>
-        /// Enumerates the backing field directly, unlike the other members, which go through _col.
+        /// Enumerates through _col, like the other members.
         /// </summary>
         public System.Collections.Generic.IEnumerator<CoSCContractDetail> GetEnumerator()
         {
-            return _m_col.GetEnumerator();
+            return _col.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return _m_col.GetEnumerator();
+            return _col.GetEnumerator();
         }
 
         #endregion
