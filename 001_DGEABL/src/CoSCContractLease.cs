@@ -339,6 +339,7 @@ namespace DG.EA.BL
             bool flag = false;
             CoSHAmortization oAmort = null;
             bool cancel = false;
+            bool isNew = this._lLeaseID == DG.DB.Utils.Basic.IDNull;
             try
             {
                 DG.DB.Results oRes = null;
@@ -478,6 +479,10 @@ namespace DG.EA.BL
                 if (cancel)
                 {
                     Connection.RollbackTrans(ME_NAME, cancel);
+                    if (isNew)
+                    {
+                        this._lLeaseID = DG.DB.Utils.Basic.IDNull;
+                    }
                 }
                 oAmort = null;
             }
@@ -711,7 +716,7 @@ namespace DG.EA.BL
         public string Description
         {
             get =>
-                this.Description;
+                this._strLeaseNumber;
         }
 
         public int GLAccountID
