@@ -415,6 +415,7 @@ namespace DG.EA.BL
 
         public void AnalyzeWorkOrder(CoSCWorkOrder oWorkOrder)
         {
+            _oWorkOrder = oWorkOrder;
         }
 
         public void AddCallWithLaborCoverage(CoSCCall oCall)
