@@ -143,6 +143,7 @@ namespace DG.EA.BL
                     if (_col[i].CurrentAndActive)
                     {
                         ret = _col[i];
+                        break;
                     }
                 }
                 return ret;
