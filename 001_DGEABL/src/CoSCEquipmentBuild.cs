@@ -330,6 +330,9 @@ namespace DG.EA.BL
                 // keeps its old values, but detail rows with that ID are still read.
                 _lBuildID = lBuildID;
                 EquipmentID = oRS.FieldValueInt("EquipmentID");
+                BranchID = oRS.FieldValueInt("BranchID");
+                Period = oRS.FieldValueInt("Period");
+                DatePeriod = oRS.FieldValueInt("DatePeriod");
                 BuildNumber = oRS.FieldValueString("BuildNumber");
                 BuildDate = oRS.FieldValueDateTime("Date");
                 WarehouseID = oRS.NZFieldValueInt("WarehouseID");
@@ -402,6 +405,7 @@ namespace DG.EA.BL
             int lRtn = 0;  // Return code
             bool bTrans = false;  // Transfer code set to off
             SQLStatement oSQL = null;  // SQL statement
+            bool bNewBuild = (BuildID == 0);
             try
             {
                 Results oRS = null;
@@ -619,6 +623,10 @@ namespace DG.EA.BL
                 if (bTrans)
                 {
                     RollbackTrans("CoSCEquipmentBuildSaveEquipmentBuild", bTrans);
+                    if (bNewBuild)
+                    {
+                        _lBuildID = 0;
+                    }
                 }
             }
             return lRtn;
