@@ -99,13 +99,14 @@ namespace DG.EA.BL
                 oCmd.AddBool("@vb_Active", _bActive);
                 // Execute and fetch the result
                 Connection.ExecuteCommand(oCmd);
-                // The returned ID is not copied into _lID, so a second Save on the same object
-                // passes the old ID again.
+                // The returned ID is copied into _lID once committed, so a second Save on the same
+                // object updates the same row.
                 lRtn = oCmd.ParameterID("@SCEquipmentConditionID");
                 // Release held resources
                 oCmd = null;
                 // Commit the transaction
                 Connection.CommitTrans("CoSCEquipmentCondition.Save", ref bTrans);
+                _lID = lRtn;
             }
             finally
             {
