@@ -89,9 +89,8 @@ namespace DG.EA.BL
                 }
                 else
                 {
-                    // An empty cached collection goes through the call with bCreateIfEmpty set to
-                    // false and so returns null, whatever bCreateIfEmpty was.
-                    ret = get_ChildSubcomponents();
+                    // An empty cached collection returns null, whatever bCreateIfEmpty was.
+                    ret = null;
                 }
             }
             else
@@ -347,9 +346,10 @@ namespace DG.EA.BL
                 }
                 else
                 {
-                    // This select does not list SubcomponentID, so the NZ read below sets the ID
-                    // from a missing column; what it returns depends on Results.
-                    sSql = "SELECT sub.ParentEquipmentID,"
+                    // This select lists SubcomponentID, so the NZ read below sets the ID from the
+                    // row.
+                    sSql = "SELECT sub.SubcomponentID,"
+                         + " sub.ParentEquipmentID,"
                          + " sub.ChildItemID,"
                          + " sub.Permanent,"
                          + " sub.Quantity,"
@@ -363,7 +363,7 @@ namespace DG.EA.BL
                          + " sub.Consumed,"
                          + " sub.Cost"
                          + " FROM SCEquipmentSubcomponents sub"
-                         + " INNER JOIN ICItems i ON i.ItemID = sub.ItemID"
+                         + " INNER JOIN ICItems i ON i.ItemID = sub.ChildItemID"
                          + " LEFT JOIN ICModels mo ON i.ModelID = mo.ModelID"
                          + " LEFT JOIN ICMakes ma ON ma.MakeID = mo.MakeID"
                         + " WHERE sub.SubcomponentID=" + lSubcomponentID.ToString();
