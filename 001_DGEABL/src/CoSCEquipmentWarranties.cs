@@ -134,6 +134,7 @@ namespace DG.EA.BL
 			_dtTransactionDate = dtTransActionDate;
 			// Indicate that data stored in the object if out of sync we need to reload
 			_bEquipmentLoadCalled = false;
+			bAlreadyLoaded_LoadAllWarranties = false;
 			// Store the meter reading group
 			_oMeterReadingGroup = oMRG;
 			// Recreate the EquipmentTWList to include available warranty types
@@ -185,7 +186,7 @@ namespace DG.EA.BL
 		{
 			int i = 0;
 			int upper = _oTransactionWarrantyGroups.Count;
-			while (i <= upper)
+			while (i < upper)
 			{
 				if (_oTransactionWarrantyGroups.get_Item(i) == oTWG)
 				{
@@ -277,7 +278,7 @@ namespace DG.EA.BL
 			int j = 0;
 			CoICTransactionWarrantyGroup oTWG = _oTransactionWarrantyGroups.get_Item(lIndex);
 			// Remove the warranty tracking entries off the estimate object first
-			for (j = 0; j < oTWG.TransactionWarranties.Count; j++)
+			for (j = oTWG.TransactionWarranties.Count - 1; j >= 0; j--)
 			{
 				// Remove the transaction warranty from the list
 				oTWG.TransactionWarranties.Remove(j);
@@ -518,6 +519,7 @@ namespace DG.EA.BL
 
             // Every load replaces the whole group list. Calling any of the load methods discards
             // groups from an earlier load, including groups added through Add.
+            bAlreadyLoaded_LoadAllWarranties = false;
             _oTransactionWarrantyGroups.Clear();
 
 			if (Connection.GetResults(strQuery, out rs))
