@@ -216,8 +216,8 @@ namespace DG.EA.BL
                             }
                             _ = DB.Connection.CloseResults(rs2);
 
-                            // Equipments must stay ordered by EquipmentDetailID, because the meter
-                            // loading below finds equipment by position in this list.
+                            // Equipments are ordered by EquipmentDetailID, and each keeps its
+                            // stored EquipmentDetailID so the meter loading below can find it.
                             _ = DB.Connection.GetResults("SELECT * FROM SCAccrualEquipments WHERE AccrualID = " + lAccrualID.ToString() + " AND ContractDetailID = " + rs.FieldValueInt("ContractDetailID").ToString() + " ORDER BY EquipmentDetailID", out rs2);
                             if (rs2.HasMoreRecords())
                             {
@@ -227,6 +227,7 @@ namespace DG.EA.BL
                                 {
                                     CoSCBillingEquipment eqm = contract.CreateBillingEquipment();
                                     eqm.EquipmentID = rs2.NZFieldValueInt("EquipmentID");
+                                    eqm.EquipmentDetailID = rs2.FieldValueInt("EquipmentDetailID");
                                     eqm.ItemID = rs2.NZFieldValueInt("ItemID");
                                     eqm.LocationID = rs2.NZFieldValueInt("LocationID");
                                     eqm.Description = rs2.FieldValueString("Description");
@@ -242,6 +243,8 @@ namespace DG.EA.BL
                                     eqm.BaseToDate = rs2.NZFieldValueDateTime("BaseToDate");
                                     eqm.BillBaseFromDate = rs2.NZFieldValueDateTime("BillBaseFromDate");
                                     eqm.BillBaseToDate = rs2.NZFieldValueDateTime("BillBaseToDate");
+                                    if (eqm.BillBaseToDate != Basic.DateNull)
+                                        eqm.BillBaseToDate = eqm.BillBaseToDate.AddDays(1);
                                     eqm.BranchID = rs2.FieldValueInt("BranchID");
                                     eqm.DivisionID = rs2.FieldValueInt("DivisionID");
                                     eqm.BalanceSheetGroupID = CoConnection.Instance.GL.BalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(eqm.BranchID, eqm.DivisionID, "SCAccrualEquipment");
@@ -382,18 +385,17 @@ namespace DG.EA.BL
                                         while (rs3.HasMoreRecords())
                                         {
                                             if (iEquipmentID != rs3.FieldValueInt("EquipmentID") || iEquipmentDetailID != rs3.FieldValueInt("EquipmentDetailID"))
-                                                iEquipment++;
+                                            {
+                                                iEquipment = 0;
+                                                while (contract.Equipments[iEquipment++].EquipmentDetailID != rs3.FieldValueInt("EquipmentDetailID")) { }
+                                            }
 
                                             iEquipmentID = rs3.FieldValueInt("EquipmentID"); iEquipmentDetailID = rs3.FieldValueInt("EquipmentDetailID");
 
                                             CoSCBillingMeter met = new();
-                                            // Each new (EquipmentID, EquipmentDetailID) pair moves
-                                            // to the next entry of contract.Equipments. This only
-                                            // lines up because both the equipment query above and
-                                            // this query order by EquipmentDetailID, so the nth
-                                            // distinct equipment here is the nth equipment loaded.
-                                            // The first row always advances the counter from 0 to
-                                            // 1 unless both its IDs are 0.
+                                            // Each new (EquipmentID, EquipmentDetailID) pair looks
+                                            // up the entry of contract.Equipments with the same
+                                            // EquipmentDetailID.
                                             CoSCBillingEquipment eqm = contract.Equipments[iEquipment - 1];
                                             met.MeterID = rs3.FieldValueInt("MeterID");
                                             met.MeterDetailID = rs3.FieldValueInt("MeterDetailID");
@@ -473,7 +475,7 @@ namespace DG.EA.BL
                 _ = DB.Connection.CloseResults(rs2);
             }
 
-            return false;
+            return true;
         }
 
         /// <summary>
