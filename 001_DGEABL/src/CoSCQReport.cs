@@ -313,13 +313,16 @@ namespace DG.EA.BL
                     else
                     {
                         // A hold starting at or before the current end joins the span, and the
-                        // span end moves to this hold's end. For example, 9:00-10:00 and
-                        // 9:30-11:00 become one span, 9:00-11:00.
+                        // span end moves to this hold's end when that is later. For example,
+                        // 9:00-10:00 and 9:30-11:00 become one span, 9:00-11:00.
                         if (dtHold == Basic.DateNull)
                         {
                             dtHold = dtHoldStart;
                         }
-                        dtHoldEnd = dtHoldEndTemp;
+                        if (dtHoldEnd == Basic.DateNull || dtHoldEndTemp > dtHoldEnd)
+                        {
+                            dtHoldEnd = dtHoldEndTemp;
+                        }
                     }
                 }
             }
