@@ -778,10 +778,16 @@ namespace DG.EA.BL
 					oSQL.Where.Append("ReportLaborID = [@ReportLaborID]");
 					oSQL.Where.addInt("@ReportLaborID", iReportLaborID);
 					DG.DB.Connection.ExecuteStatement(oSQL, DG.DB.SQLStatement.StatementType.xlUpdate);
+
+					DG.DB.SQLStatement oDelSQL = new DG.DB.SQLStatement();
+					oDelSQL.Reset("SCQReportInterrupts");
+					oDelSQL.Where.Append("ReportLaborID = [@ReportLaborID]");
+					oDelSQL.Where.addInt("@ReportLaborID", iReportLaborID);
+					DG.DB.Connection.ExecuteStatement(oDelSQL, DG.DB.SQLStatement.StatementType.xlDelete);
 				}
 
-				// Interrupts are inserted with DetailID numbered 1..n in collection order. Only
-				// inserts run here, with no delete of existing rows.
+				// Interrupts are inserted with DetailID numbered 1..n in collection order. Existing
+				// rows for an already saved entry are removed first.
 				for (int i = 0; i < GetInterrupts().Count; i++)
 				{
 					oSQL.Reset("SCQReportInterrupts");
@@ -1009,11 +1015,11 @@ namespace DG.EA.BL
 			{
 				// When billing by customer distance, mileage is billable only if travel time
 				// exists; otherwise billable mileage is zero.
+				if (!bFirstTime_CalcMileage)
+					dblMilesFromCustomer_CalcMileage = DG.DB.Connection.GetSingleDBValueNZDouble("Miles", "ARCustomers", "CustomerID = " + lLocationID.ToString());
+
 				if (bTravelTimeExists)
 				{
-					if (!bFirstTime_CalcMileage)
-						dblMilesFromCustomer_CalcMileage = DG.DB.Connection.GetSingleDBValueNZDouble("Miles", "ARCustomers", "CustomerID = " + lLocationID.ToString());
-
 					dblMilesFromCustomer = dblMilesFromCustomer_CalcMileage;
 					dblBillableMileage = dblMilesFromCustomer;
 				}
