@@ -385,8 +385,6 @@ namespace DG.EA.BL
 				InitializeValues();
 			}
 
-			bValue = true;
-
 			Connection.CloseResults(oRs);
 			return bValue;
 		}
