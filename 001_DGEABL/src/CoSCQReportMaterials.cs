@@ -95,8 +95,8 @@ namespace DG.EA.BL
         }
 
         /// <summary>
-        /// Moves item i to the end of the list. Any move-order link pointing at position i or later
-        /// is lowered by one to follow the shift.
+        /// Moves item i to the end of the list. A move-order link pointing at position i follows the
+        /// item to the end; any link pointing later is lowered by one to follow the shift.
         /// </summary>
         public void MoveToEnd(int i)
         {
@@ -110,7 +110,11 @@ namespace DG.EA.BL
             {
                 if (this[lCnt].MoveOrderDetail && this[lCnt].MoveOrderLinkedDetailIndex != Consts.INDEX_INVALID)
                 {
-                    if (this[lCnt].MoveOrderLinkedDetailIndex >= i)
+                    if (this[lCnt].MoveOrderLinkedDetailIndex == i)
+                    {
+                        this[lCnt].MoveOrderLinkedDetailIndex = Count - 1;
+                    }
+                    else if (this[lCnt].MoveOrderLinkedDetailIndex > i)
                     {
                         this[lCnt].MoveOrderLinkedDetailIndex--;
                     }
@@ -140,7 +144,11 @@ namespace DG.EA.BL
             {
                 if (this[lCnt].MoveOrderDetail && this[lCnt].MoveOrderLinkedDetailIndex != Consts.INDEX_INVALID)
                 {
-                    if (this[lCnt].MoveOrderLinkedDetailIndex >= i)
+                    if (this[lCnt].MoveOrderLinkedDetailIndex == i)
+                    {
+                        this[lCnt].MoveOrderLinkedDetailIndex = Consts.INDEX_INVALID;
+                    }
+                    else if (this[lCnt].MoveOrderLinkedDetailIndex > i)
                     {
                         this[lCnt].MoveOrderLinkedDetailIndex--;
                     }
