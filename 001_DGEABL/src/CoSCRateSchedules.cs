@@ -219,7 +219,8 @@ namespace DG.EA.BL
 					_lBillingCycleID = rs.FieldValueInt("BillingCycleID");
 					_bActive = rs.FieldValueBool("Active");
 
-					// Items are appended to whatever the collection already holds.
+					// Items already held are dropped before the loaded ones are added.
+					_colRateSchedules.Clear();
 					while (rs.HasMoreRecords())
 					{
 						rsSchedule = new CoSCRateSchedule();
@@ -331,14 +332,24 @@ namespace DG.EA.BL
 
 			Connection.BeginTrans("CoSCRateSchedules.Delete", ref lWeCreatedTrans);
 
-			// Detail rows are removed first, so none are left under a schedule that is gone.
-			sSQL = "DELETE FROM SCRateScheduleDetails WHERE ScheduleID = " + lScheduleID;
-			Connection.Execute(sSQL);
+			try
+			{
+				// Detail rows are removed first, so none are left under a schedule that is gone.
+				sSQL = "DELETE FROM SCRateScheduleDetails WHERE ScheduleID = " + lScheduleID;
+				Connection.Execute(sSQL);
 
-			sSQL = "DELETE FROM SCRateSchedules WHERE ScheduleID = " + lScheduleID;
-			Connection.Execute(sSQL);
+				sSQL = "DELETE FROM SCRateSchedules WHERE ScheduleID = " + lScheduleID;
+				Connection.Execute(sSQL);
 
-			Connection.CommitTrans("CoSCRateSchedules.Delete", ref lWeCreatedTrans);
+				Connection.CommitTrans("CoSCRateSchedules.Delete", ref lWeCreatedTrans);
+			}
+			finally
+			{
+				if (lWeCreatedTrans)
+				{
+					Connection.RollbackTrans("CoSCRateSchedules.Delete", lWeCreatedTrans);
+				}
+			}
 		}
 
 		public void Add(ref CoSCRateSchedule Item, bool bLoading)
