@@ -428,10 +428,10 @@ WHERE bg.ReportBillGroupID =[@BillGroupID]");
 								}
 							}
 							
-							// Bin quantities must add up exactly to the material quantity. The
-							// comparison is an exact double comparison, so fractional sums such as
-							// 0.1 + 0.2 against 0.3 can fail.
-							if (ldblTotalBinQty != vReportMaterial.Quantity)
+							// Bin quantities must add up to the material quantity. Both sides are
+							// compared as decimals, so fractional sums such as 0.1 + 0.2 against
+							// 0.3 match.
+							if ((decimal)ldblTotalBinQty != (decimal)vReportMaterial.Quantity)
 							{
 								throw new InformationalException("The quantity distribution of the bins does not match.\r\n\r\n - Line Item: '" + x.ToString() + "' - Item number: '" + vReportMaterial.Item + "'");
 							}
