@@ -389,7 +389,9 @@ namespace DG.EA.BL
                 for (int i = 0; i < this.m_col.Count; i++)
                 {
                     // Save Details
-                    ((CoICItemContractRate)this.m_col[i]).Save(this._nItemID);
+                    CoICItemContractRate objRate = (CoICItemContractRate)this.m_col[i];
+                    int nRateID = objRate.Save(this._nItemID);
+                    if (!objRate.Deleted) objRate.ItemContractRateID = nRateID;
                 }
 
                 Connection.CommitTrans(MHW, ref bBeganTrans);
