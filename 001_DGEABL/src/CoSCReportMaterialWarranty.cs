@@ -364,8 +364,8 @@ namespace DG.EA.BL
                 else
                 {
                     InitializeValues();
+                    _LoadRet = false;
                 }
-                _LoadRet = true;
             }
             // Runs on both branches, so it is also reached when oRs was never assigned.
             Connection.CloseResults(oRs);
