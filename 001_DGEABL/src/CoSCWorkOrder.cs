@@ -1924,7 +1924,7 @@ namespace DG.EA.BL
 
             #region Build CoCall LaborRange Collections
 
-            for (int iCoSCCall = 0; iCoSCCall < _objCalls.Count; iCoSCCall++)
+            for (int iCoSCCall = 0; iCoSCCall < Calls.Count; iCoSCCall++)
             {
 
                 //Build a list of calls to ignore
@@ -2368,12 +2368,13 @@ namespace DG.EA.BL
                             }
                             else
                             {
+                                sum = (currency)0;
                                 for (int k = 0; k < Calls[j].Report.Materials.Count; k++)
                                 {
                                     if (Calls[j].Report.Materials[k].Bill == false)
                                     {
-                                        // sum is never reset between calls, so each later call's
-                                        // total includes the materials of earlier calls.
+                                        // sum is reset for each call, so each call's total
+                                        // includes only its own materials.
                                         sum += (currency)((double)(Calls[j].Report.Materials[k].Price - (currency)(Calls[j].Report.Materials[k].Discount * (double)Calls[j].Report.Materials[k].Price)) * Calls[j].Report.Materials[k].Quantity);
                                     }
                                 }
@@ -2407,7 +2408,7 @@ namespace DG.EA.BL
                                     arrContracts[1, ArrayCount] = Calls[j].ContractID.ToString();
                                     arrContracts[2, ArrayCount] = Calls[j].ContractNumber;
                                     //Bug 8876 & 9278 - Mismatch In Money Format caused it to fails since Datatype of the Balance is Currency on this object.Defaulting to 0 Dollars caused the issue - changed it to double format.
-                                    arrContracts[3, ArrayCount] = dBalance.ToString();
+                                    arrContracts[3, ArrayCount] = (dBalance - (double)total).ToString();
                                 }
                                 else
                                 {
