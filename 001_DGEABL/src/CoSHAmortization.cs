@@ -109,7 +109,7 @@ namespace DG.EA.BL
                         Connection.CloseResults(rs);
 
                         //Principal Remaining
-                        sSQL = "SELECT MAX(EndBalance) AS EndBalance FROM " + _sCurTableName + " Where LinkID = " + lLinkID + " And InvoiceID Is Null ";
+                        sSQL = "SELECT SUM(AllocatedPrincipal) AS EndBalance FROM " + _sCurTableName + " Where LinkID = " + lLinkID + " And InvoiceID Is Null ";
                         Connection.GetResults(sSQL, out rs);
                         _curAmountRemaining = rs.NZFieldValueCurrency("EndBalance");
                         Connection.CloseResults(rs);
