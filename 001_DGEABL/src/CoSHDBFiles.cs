@@ -326,7 +326,7 @@ namespace DG.EA.BL
 				}
 				Connection.CloseResults(oResults);
 				oCommand = null;
-				_bRelatedLoaded = true;
+				_bRevisionLoaded = true;
 			}
 		}
 		// ---
@@ -727,6 +727,7 @@ namespace DG.EA.BL
 			this._oFilesRelated = new CoCollection<CoShDBFile>();
 
 			this._oFilesRevision = new CoCollection<CoShDBFile>();
+			_bRevisionLoaded = false;
 		}
 		// ---
 		public bool GetFilesFromDB()
@@ -834,12 +835,12 @@ namespace DG.EA.BL
 			if (this._oFiles != null)
 			{
 				iCount = this._oFiles.Count;
-				for (i = 0; i < iCount; i++, iCount = _lCount)
+				for (i = iCount - 1; i >= 0; i--)
 				{
 					this.Remove(i);
 				}
 			}
-			_lCount = 0;
+			_lCount = _oFiles.Count;
 		}
 
 		// ---
@@ -856,6 +857,7 @@ namespace DG.EA.BL
 					this._oFilesRevision.Remove(0);
 				}
 			}
+			_bRevisionLoaded = false;
 		}
 
 		// ---
