@@ -65,7 +65,7 @@ namespace DG.EA.BL
 			if (_lID == 0) {
 				Connection.ExecuteStatement(objSQL, SQLStatement.StatementType.INSERT, false);
 
-				Connection.GetResults("SELECT ImageID " +
+				Connection.GetResults("SELECT MAX(ImageID) AS ImageID " +
 									  "FROM SHImages " +
 									  "WHERE Name = " + DB.Utils.Basic.SQLQuotedString(_sName), 
 									  out objRs);
@@ -94,7 +94,8 @@ namespace DG.EA.BL
 				return false;
 			}
 
-			if (Connection.GetResults("SELECT Name, Description, Image, FileName FROM SHImages WHERE ImageID = " + lImageID.ToString(), out objRs))
+			bool bLoaded = Connection.GetResults("SELECT Name, Description, Image, FileName FROM SHImages WHERE ImageID = " + lImageID.ToString(), out objRs);
+			if (bLoaded)
 			{
 				_sName = objRs.FieldValueString("Name");
 				_sDescription = objRs.FieldValueString("Description");
@@ -103,7 +104,7 @@ namespace DG.EA.BL
 				_lID = lImageID;
 			}
 			Connection.CloseResults(objRs);
-			return true;
+			return bLoaded;
 		}
 
 		public bool Delete(int lImageID)
