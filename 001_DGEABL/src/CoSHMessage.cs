@@ -28,15 +28,17 @@ namespace DG.EA.BL
 
 		public bool Load(int lMessageID) {
 			Results objRS = null;
+			bool bFound = false;
 
 			if (Connection.GetResults("SELECT MessageName, Message FROM SHMessages WHERE MessageID = " + lMessageID.ToString(), out objRS)) {
 				_sName = objRS.FieldValueString("MessageName");
 				_sMessage = objRS.FieldValueString("Message");
+				bFound = true;
 				_lMessageID = lMessageID;
 			}
 
 			Connection.CloseResults(objRS);
-			return true;
+			return bFound;
 		}
 		
 		public int Save() {
