@@ -241,9 +241,9 @@ namespace DG.EA.BL
                 sqlStatement.addString("UpdatorID", Common.AppUserName);
                 sqlStatement.addPreparedString("LastUpdate", "GETDATE()");
 
-                // _selectedUsers is read from the field, not the property, so it can still be null
-                // here when SelectedUsers was never touched.
-                if (this._bIsEncrypted == true && PermitAllUsers == false && this._selectedUsers.Count > 0)
+                // The count is read through the property, which creates the collection when
+                // SelectedUsers was never touched.
+                if (this._bIsEncrypted == true && PermitAllUsers == false && this.SelectedUsers.Count > 0)
                 {
                     StringBuilder sbUsers = new StringBuilder();
                     string cipheredString = null;
