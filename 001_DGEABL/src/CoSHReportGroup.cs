@@ -191,11 +191,12 @@ namespace DG.EA.BL {
       SQLStatement sqlStat = null;
 
       try {
-        // Non-positive IDs are ignored without error, and no rights check is made here.
+        // Non-positive IDs are ignored without error, before any rights check.
         if (iReportDefinitionGroupID <= 0) {
           //no record to delete
           return;
         }
+        Core.CheckRights("SHReportGroups", Core.CO_RIGHTS_ENUM.CO_RIGHTS_DELETE);
         sqlStat = new SQLStatement();
         Connection.BeginTrans("DeleteRPReportDefinitionGroup", ref inTrans);
 
