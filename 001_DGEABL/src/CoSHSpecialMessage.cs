@@ -176,6 +176,8 @@ namespace DG.EA.BL
             set
             {
                 _bDelete = value;
+                if (!value)
+                    return;
                 // An unsaved note has no row to delete, so it is only cleared.
                 if (ID == 0)
                 {
