@@ -873,10 +873,11 @@ namespace DG.EA.BL
                     // This would include the qty that was shipped if a RMA or if only a partial qty has been returned.
                     if (cFulfillBin.ShipQuantity != cFulfillBin.Quantity)
                     {
+                        lngSourceCheckOutBinID = Basic.IDNull;
                         if (_objDetails[i].SourceDetailLinks.Count > 0)
                         {
                             // The first source link gives the original check-out bin.
-                            // lngSourceCheckOutBinID is not reset between bins or lines.
+                            // lngSourceCheckOutBinID is reset for each bin.
                             lngSourceCheckOutBinID = _objDetails[i].SourceDetailLinks.Item(0).SourceFulFillDetailBinID;
                         }
                         if (!_objDetails[i].IsReturn)
