@@ -179,6 +179,7 @@ ORDER By d.DetailID, d.ParentID");
 				colParentRatioAll.Add(oRs.FieldValueInt("DetailID"), new CoSOParentRatio(oRs.NZFieldValueInt("ParentID"), oRs.NZFieldValueDouble("Ratio")));
 				oRs.MoveNext();
 			}
+			Connection.CloseResults(oRs);
 
 			//Determine the fulfillments to ratio
 			CoSOFulfillDetail oChild = null;
@@ -355,7 +356,7 @@ ORDER By d.DetailID, d.ParentID");
 
 				// 1st make sure a detail line has an equipment detail if it has a parent
 				if (!bVoiding && this.Details[i].ParentID != Basic.IDNull && this.Details[i].ContractDetailLinkFlag != 1
-					&& this.Details.Parent(i).get_Equipment() != null)
+					&& this.Details.Parent(i) != null && this.Details.Parent(i).get_Equipment() != null)
 				{
 					bool bFound = false;	// default to not found
 
