@@ -984,6 +984,7 @@ namespace DG.EA.BL
 		public void BeginState()
 		{
 			_oClone = (CoSOFulfillDetail)Clone();
+			_oClone.ClearEquipmentOnTerminate = false;
 		}
 
 		public void RollbackState()
@@ -1784,7 +1785,7 @@ namespace DG.EA.BL
 					double dblQuantity = Math.Abs(objDetail.Quantity);
 					objDetail.Quantity = intQtyDirection;
 					objDetail.BillQuantity = objDetail.Quantity;
-					objDetail.ShipQuantity = objDetail.ShipQuantity;
+					objDetail.ShipQuantity = objDetail.Quantity;
 					for(double j=0; j<dblQuantity;j++)
 					{
 						objDetail.KitComponentQuantity = 1;
@@ -1807,8 +1808,8 @@ namespace DG.EA.BL
 			double dblParentKitPrice = (double)objSODetail.Price;
 			for(int i = 0; i < UnSplitDetails.Count; i++)
 			{
-				// The sum of component prices times per-kit quantity. Zero would make the
-				// weightings below divide by zero.
+				// The sum of component prices times per-kit quantity. A zero sum gives zero
+				// weightings below.
 				dblDisplayPriceSum = dblDisplayPriceSum + ((double)UnSplitDetails[i].Price *  UnSplitDetails[i].KitComponentQuantity);
 			}
 
@@ -1829,11 +1830,11 @@ namespace DG.EA.BL
 				{
 					// Each split serialized line carries its share of the weighting, divided by
 					// the kit quantity.
-					objSubItems[i].KitComponentWeighting = ((double)objSubItems[i].Price * objSubItems[i].KitComponentQuantity) / dblDisplayPriceSum / (objSubItems[i].Serialized ? objSODetail.Quantity : 1);
+					objSubItems[i].KitComponentWeighting = (dblDisplayPriceSum == 0) ? 0 : ((double)objSubItems[i].Price * objSubItems[i].KitComponentQuantity) / dblDisplayPriceSum / (objSubItems[i].Serialized ? objSODetail.Quantity : 1);
 				}
 				for(int i = 0; i < UnSplitDetails.Count; i++)
 				{
-					UnSplitDetails[i].KitComponentWeighting = ((double)UnSplitDetails[i].Price * UnSplitDetails[i].KitComponentQuantity) / dblDisplayPriceSum;
+					UnSplitDetails[i].KitComponentWeighting = (dblDisplayPriceSum == 0) ? 0 : ((double)UnSplitDetails[i].Price * UnSplitDetails[i].KitComponentQuantity) / dblDisplayPriceSum;
 				}
 				//Price of the Parent Kit is the actual selling price
 				objSODetail.Price = objSODetail.DistributePriceToKitComponents(objSODetail.DisplayPrice, objSODetail.Discount);
@@ -1942,7 +1943,7 @@ namespace DG.EA.BL
 					if(CoDBUtilities.ClientRegistry.EnableCostingOnNonInventorySalesItems && _oCoreChargeItem.Item_obj.SalesCode.CostOfGoodsAppliedGLID != Basic.IDNull)
 					{
 						_oCoreChargeItem.UnitCost = _oCoreChargeItem.Item_obj.Cost;
-						_oCoreChargeItem.Cost = Math.Round(_oCoreChargeItem.UnitCost * _oCoreChargeItem.Quantity);
+						_oCoreChargeItem.Cost = Math.Round(_oCoreChargeItem.UnitCost * _oCoreChargeItem.Quantity, 2);
 					}
 
 					_oCoreChargeItem.CalcOutCosts(iSalesRepID, dtTransDate, true);
