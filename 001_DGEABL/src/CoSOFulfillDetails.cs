@@ -267,9 +267,9 @@ namespace DG.EA.BL
 
             CoCollectionTreeNode<CoSOFulfillDetail> node = null;
 
-            // Index zero is skipped as well as negatives, so the line at index zero never passes
-            // rollup down.
-            if (lIndex > 0) // price may not be on if you are the top level parent
+            // Negative indexes are skipped, so only lines stored in the collection pass rollup
+            // down.
+            if (lIndex >= 0) // price may not be on if you are the top level parent
             {
                 node = _col.get_Node(lIndex);
                 for (int i = 0; i < node.oChildren.Count; i++)
