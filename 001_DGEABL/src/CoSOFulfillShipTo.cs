@@ -197,8 +197,9 @@ namespace DG.EA.BL {
       ShipmentNotes = oShipTo.ShipmentNotes;
       ShipmentExists = oShipTo.ShipmentExists;
       IsDefault = oShipTo.IsDefault;
-      // The package collection is shared with the source, not copied, so changes show in both.
-      _objPackages = oShipTo.Packages;
+      // Any package collection is shared with the source, not copied, so changes show in both.
+      _objPackages = oShipTo._objPackages;
+      _strTrackingNumbers = oShipTo._strTrackingNumbers;
     }
 
     /// <summary>
