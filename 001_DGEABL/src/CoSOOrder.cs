@@ -326,6 +326,7 @@ namespace DG.EA.BL
 		{
 			bool inTrans = false;
 			int lKey = 0;
+			int lOrigSOID = _lngSOID;
 			string strSQL = string.Empty;
 			DG.DB.Results rs = null;
 			int i = 0;
@@ -754,6 +755,7 @@ namespace DG.EA.BL
 				if (inTrans)
 				{
 					Connection.RollbackTrans("CoSOOrder.Save", inTrans);
+					_lngSOID = lOrigSOID;
 					//------ clear unsaved new detail IDs
 					for (i = 0; i < Details.Count; i++)
 					{
@@ -1719,6 +1721,8 @@ WHERE o.SOID = [@SOID]
 				TaxDetails.Add(oCurrent, sCurrentKey);
 				TaxDetails.Cache.Add(oCurrent.CopyOf());
 			}
+
+			Connection.CloseResults(rs);
 		}
 
 
