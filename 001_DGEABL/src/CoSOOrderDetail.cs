@@ -532,8 +532,8 @@ namespace DG.EA.BL
                 for (int j = 0; j < colComponents.Count; j++)
                 {
                     // Each component's share of the total component worth. Example: 20 out of 80
-                    // gives 0.25. If every component is priced at 0, this divides by zero.
-                    colComponents[j].KitComponentWeighting =
+                    // gives 0.25. If every component is priced at 0, the weighting is 0.
+                    colComponents[j].KitComponentWeighting = (dblTotalWorthOfComponents == 0) ? 0 :
                         ((Double)colComponents[j].Price * colComponents[j].KitComponentQuantity)
                         / dblTotalWorthOfComponents;
                 }
