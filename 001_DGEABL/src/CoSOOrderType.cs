@@ -217,10 +217,10 @@ namespace DG.EA.BL
 			{
 				if( bTransBegan )
 				{
-					// A failed insert resets the ID to 0, which is not IDNull, so the next Save
-					// goes down the update path.
+					// A failed insert resets the ID to IDNull, so the next Save
+					// goes down the insert path again.
 					if( bNew )
-						_lID = 0;
+						_lID = Basic.IDNull;
 					Connection.RollbackTrans( "CoSOOrderType_Save", bTransBegan );
 				}
 			}
