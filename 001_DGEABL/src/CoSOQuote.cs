@@ -376,8 +376,8 @@ WHERE q.QuoteID = [@QuoteID]
 					if (taxDetail != null)
                     {
 						TaxDetails.Add(taxDetail, sTempKey);
-						// Groups stored inside the loop also get a copy in Cache. The last group,
-						// added below, gets none.
+						// Each stored group also gets a copy in Cache, including the last group
+						// added below.
 						TaxDetails.Cache.Add(taxDetail.CopyOf());
 					}
 
@@ -413,7 +413,10 @@ WHERE q.QuoteID = [@QuoteID]
 			if (sTempKey != "" && sKey != "" && taxDetail != null)
             {
 				TaxDetails.Add(taxDetail, sKey);
+				TaxDetails.Cache.Add(taxDetail.CopyOf());
 			}
+
+			Connection.CloseResults(resResults);
 		}
 
 		/// <summary>
