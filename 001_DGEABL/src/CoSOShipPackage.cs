@@ -114,7 +114,8 @@ namespace DG.EA.BL
             if (ShipmentPackageID == 0)
             {
                 lpSQL.addString("CreatorID", Common.AppUserName);
-                Connection.ExecuteStatement(lpSQL, SQLStatement.StatementType.stInsertRecord);
+                lngResultID = Connection.ExecuteStatement(lpSQL, SQLStatement.StatementType.stInsertRecord);
+                ShipmentPackageID = lngResultID;
             }
             else
             {
@@ -122,6 +123,7 @@ namespace DG.EA.BL
                 lpSQL.Where.Append("ShipmentPackageID = [@ShipmentPackageID]");
                 lpSQL.Where.addInt("@ShipmentPackageID", ShipmentPackageID);
                 Connection.ExecuteStatement(lpSQL, SQLStatement.StatementType.stUpdateRecords);
+                lngResultID = ShipmentPackageID;
             }
 
             lpSQL = null;
