@@ -413,7 +413,7 @@ namespace DG.EA.BL
                     int onHoldCodeID = oReport.Call.OnHoldCodeID;
                     DateTime responseCalcOverrideDate = DB.Utils.Basic.DateNull;
                     DB.Results results = null;
-                    DB.SQLString sqlStatement = new DB.SQLString("SELECT ResponseCalcOverrideDate FROM SCCalls WHERE CallID = " + oReport.CallID.ToString());
+                    DB.SQLString sqlStatement = new DB.SQLString("SELECT ResponseCalcOverrideDate FROM SCCalls WHERE CallID = " + lCallID.ToString());
                     if (DB.Connection.ExecuteSQLStringWithRs(sqlStatement, out results))
                     {
                         responseCalcOverrideDate = results.NZFieldValueDateTime("ResponseCalcOverrideDate");
