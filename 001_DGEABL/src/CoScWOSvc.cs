@@ -304,7 +304,7 @@ namespace DG.EA.BL
                 st.Where.Append("CallID = [@CallID]");
                 // On the insert path oCall.ID is still IDNull here, because it is only set a few
                 // lines below.
-                st.Where.addInt("@CallID", oCall.ID);
+                st.Where.addInt("@CallID", lCallID);
                 Connection.ExecuteStatement(st, SQLStatement.StatementType.CO_UPDATE);
             }
 
