@@ -1445,8 +1445,8 @@ namespace DG.EA.BL
             if (Connection.ExecuteCommandWithRs(cmd, out oRs))
             {
               // Sized from the revision currently loaded, e.g. revision 3 gives 4 slots. A history
-              // with more rows than that throws IndexOutOfRangeException, and unused slots keep
-              // their default values.
+              // with more rows than that throws IndexOutOfRangeException, and unused slots are
+              // trimmed once the rows have been read.
               tCleanup = new WinBL.typDBFileCleanup[_lRevision + 1];
               bDoCleanup = true;
               while (oRs.HasMoreRecords())
@@ -1459,6 +1459,7 @@ namespace DG.EA.BL
                 oRs.MoveNext();
               }
               Connection.CloseResults(oRs);
+              Array.Resize(ref tCleanup, lCnt);
 
               // delete file link id from database
               cmd = new Command();
