@@ -3,6 +3,7 @@ using DG.Resources;
 using DG.Utils;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace DG.EA.BL
@@ -94,7 +95,7 @@ namespace DG.EA.BL
 		{
 			string saySQL;
 			saySQL = "DELETE shServiceHours " +
-				"WHERE ServiceHourCodeID = " + _lServiceHourCodeID + " " + 
+				"WHERE ServiceHourCodeID = " + lServiceHourCodeID + " " + 
 				"AND DayOfWeek IS NULL";
 			Connection.Execute(saySQL);
 		}
@@ -126,11 +127,11 @@ namespace DG.EA.BL
 					{
 						strSQL += "0, ";
 					}
-					strSQL += "'" + obj.dtDate.ToString("M/d/yyyy") + "', ";
+					strSQL += "'" + obj.dtDate.ToString("M/d/yyyy", CultureInfo.InvariantCulture) + "', ";
 					if (obj.bOpen)
 					{
-						strSQL += "'" + obj.dtOpenTime.ToString("HH:mm") + "', ";
-						strSQL += "'" + obj.dtCloseTime.ToString("HH:mm") + "', ";
+						strSQL += "'" + obj.dtOpenTime.ToString("HH:mm", CultureInfo.InvariantCulture) + "', ";
+						strSQL += "'" + obj.dtCloseTime.ToString("HH:mm", CultureInfo.InvariantCulture) + "', ";
 					}
 					else
 					{
