@@ -157,7 +157,7 @@ namespace DG.EA.BL
                         oNode = oNode.NextNode;
                     }
 
-                    if (icounter == 100000)
+                    if (icounter > 100000)
                     {
                         throw new ApplicationException("Infinitely iterative conditional operation.  Please do not panic.  It's not your fault.  Contact DORROREL support.");
                     }
@@ -284,7 +284,7 @@ namespace DG.EA.BL
                 oObj = oObj.NextNode;
             }
 
-            if (icounter == _lCount + 1)
+            if (icounter > _lCount + 1)
             {
                 throw (new ApplicationException("Infinitely iterative conditional operation." +
                     "  Please do not panic, it's not your fault.  Contact DORROREL Support."));
