@@ -269,12 +269,13 @@ namespace DG.EA.BL
         sqlStatement.addInt("TaxFlags", this.TaxFlags);
         sqlStatement.addZNInt("InvoiceExceptionID", this.InvoiceExceptionID);
         sqlStatement.addZNInt("AuthorityTypeID", this.AuthorityTypeID);
+        sqlStatement.addZNString("AuthorityLinkID", this.AuthorityLinkID);
         sqlStatement.addZNInt("VendorID", this.VendorID);
         sqlStatement.addBool("Active", this.Active);
         sqlStatement.addString("UpdatorID", Common.AppUserName);
         sqlStatement.addPreparedString("LastUpdate", "GETDATE()");
         sqlStatement.addInt("TaxConsumptionTypeID", this.TaxConsumptionTypeID);
-        sqlStatement.addInt("VatInputLiabilityGLID", this.VatInputLiabilityGLID);
+        sqlStatement.addZNInt("VatInputLiabilityGLID", this.VatInputLiabilityGLID);
         sqlStatement.addZNInt("TaxBillingCycleID", this.TaxBillingCycleID);
         sqlStatement.addZNDate("TaxCycleStart", this.TaxCycleStart);
         sqlStatement.addZNDate("TaxCycleEnd", this.TaxCycleEnd);
