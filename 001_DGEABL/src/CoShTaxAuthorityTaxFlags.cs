@@ -140,9 +140,12 @@ namespace DG.EA.BL
 
     private void AddNoneTaxFlag(int taxAuthorityID)
     {
-      // If a NONE entry already exists, even a soft-deleted one, no second entry is added.
+      // If a NONE entry already exists, even a soft-deleted one, it is undeleted and no second entry is added.
       if (this.DoesItContainNoneFlag)
+      {
+        this.TaxFlagExists(1);
         return;
+      }
       this.Add(new CoSHTaxAuthorityTaxFlag()
       {
         Deleted = false,
