@@ -281,6 +281,7 @@ namespace DG.EA.BL
             // amount.
             DG.DB.currency cLineBasisWithLimit = (DG.DB.currency)0, cReturnLineBasis = (DG.DB.currency)0;
             int lPositive = 0;
+            double dOriginalLineBasis = (double)cLineBasis * dQuantity;
             // A procedure-based exception ignores the limit type, the tax limit and the ranges
             // entirely; dRate is not passed on to it.
             if (_bUsesProc)
@@ -317,7 +318,7 @@ namespace DG.EA.BL
                     }
                     else
                     {
-                        cReturnLineBasis = (DG.DB.currency)((double)cLineBasis * dQuantity * lPositive);
+                        cReturnLineBasis = (DG.DB.currency)dOriginalLineBasis;
                     }
                 }
                 else
@@ -350,7 +351,7 @@ namespace DG.EA.BL
             }
 
             // Check if the exception changed the basis. 
-            bAlteredByException = !((double)cReturnLineBasis == (double)cLineBasis * dQuantity);
+            bAlteredByException = !((double)cReturnLineBasis == dOriginalLineBasis);
 
             return cReturnLineBasis;
         }
