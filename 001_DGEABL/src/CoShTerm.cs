@@ -145,8 +145,7 @@ namespace DG.EA.BL
 
 		public CoShTerm Clone()
 		{
-			// DueDay, DueMonths and DueMinPeriod are not copied and keep their defaults of 1, 0
-			// and 0 in the clone.
+			// DueDay, DueMonths and DueMinPeriod are copied along with the other settings.
 			CoShTerm oNew = new CoShTerm();
 
 			oNew.TermID = TermID;
@@ -155,6 +154,9 @@ namespace DG.EA.BL
 			oNew.DiscountRate = DiscountRate;
 			oNew.DiscountPeriod = DiscountPeriod;
 			oNew.DuePeriod = DuePeriod;
+			oNew.DueDay = DueDay;
+			oNew.DueMonths = DueMonths;
+			oNew.DueMinPeriod = DueMinPeriod;
 			oNew.Active = Active;
 
 			return oNew;
