@@ -46,22 +46,19 @@ namespace DG.EA.BL
 				sSQL = sSQL + DG.DB.Utils.Basic.SQLQuotedString(DG.Environment.Common.AppUserName) + ",";
 				sSQL += "getdate(),";
 				sSQL += "getdate()); ";
+				sSQL += "SELECT CAST(SCOPE_IDENTITY() AS int) AS DeviceTypeID; ";
 
-				Connection.Execute(sSQL);
-
-				// The id is read after the commit, by description, so the query returns a row with
-				// that description, which may not be the one just added if descriptions repeat; 0
-				// is returned if no row is found.
-				Connection.CommitTrans("CoTM.InsertDeviceType", ref bTransactionOpen);
-
+				// The id is read in the same batch as the insert, before the commit, so it is the
+				// id of the row just added; 0 is returned if no row is found.
 				Results rs = null;
-				sSQL = "SELECT DeviceTypeID FROM TMDeviceTypes WHERE Description = " + DG.DB.Utils.Basic.SQLQuotedString(dt.Description);
 
 				if (Connection.GetResults(sSQL, out rs))
 				{
 					lDeviceTypeID = rs.FieldValueInt("DeviceTypeID");
 				}
 				Connection.CloseResults(rs);
+
+				Connection.CommitTrans("CoTM.InsertDeviceType", ref bTransactionOpen);
 			}
 			finally
 			{
