@@ -181,7 +181,7 @@ namespace DG.EA.BL
 				_bUsesDST = rs.FieldValueBool("UsesDST");
 				_sDaylightName = rs.FieldValueString("DaylightName");
 				_lDaylightBias = rs.FieldValueInt("DaylightBias");
-				_lTimeZoneTransitionID = rs.FieldValueInt("TimeZoneTransitionID");
+				_lTimeZoneTransitionID = rs.NZFieldValueInt("TimeZoneTransitionID");
 				_bActive = rs.FieldValueBool("Active");
 				_sCreatorID = rs.FieldValueString("CreatorID");
 				_sUpdatorID = rs.FieldValueString("UpdatorID");
