@@ -277,7 +277,7 @@ namespace DG.EA.BL
 			if ((_iKnownZones & ZONE_INFO_CLIENT) == ZONE_INFO_CLIENT)
 			{
 				if (bGMT)
-					sOut = sOut + "UTC: " + AdjustTime(dtIn, _oClientZone.CurrentBias).ToString() + "\r\n";
+					sOut = sOut + "UTC: " + AdjustTime(dtIn, -_oClientZone.CurrentBias).ToString() + "\r\n";
 
 				if (bServerTime)
 					sOut = sOut + Strings.StringGet(ME_NAME, "ServerTime", Ops.GENERAL, Array.Empty<object>()) + " " + UIToDB(dtIn).ToString() + "\r\n";
