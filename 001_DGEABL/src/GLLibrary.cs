@@ -342,12 +342,12 @@ namespace DG.EA.BL
                 cmd.AddString("@vs_Reference", jnl.Reference, 15);
                 cmd.AddString("@vs_Description", jnl.Description, 255);
                 // The main journal is always posted as non-reversing, with the link kept through
-                // @vi_ReversingID. This posts @vb_CloseYear as true whatever bCloseYear is; only
-                // the reversal uses the argument.
+                // @vi_ReversingID. Both this journal and the reversal post @vb_CloseYear from
+                // bCloseYear.
                 cmd.AddBool("@vb_Reversing", false);
                 cmd.AddID("@ri_JournalID", 0, Command.ParameterDirection.dgPDOutput);
                 cmd.AddZNID("@vi_ReversingID", lPostedReversingID);
-                cmd.AddBool("@vb_CloseYear", true);
+                cmd.AddBool("@vb_CloseYear", bCloseYear);
                 cmd.AddZNID("@vi_TransTypeID", Basic.IDNull);
                 cmd.AddBool("@vb_ReduceIntercompanyBalances", jnl.ReduceIntercompanyBalances);
 
@@ -864,15 +864,16 @@ namespace DG.EA.BL
                     bool bSkip = false;
                     // go to the next one that is accounted
                     if (accounted.ContainsKey(key1)) bSkip = ((currency)accounted[key1] == (currency)0);
-                    // The second pass settles a negative group against other negative groups in
+                    // The second pass settles each positive group against negative groups in
                     // partial amounts. accounted holds each group's remaining balance.
-                    while (bSkip && (double)val1 < 0)
+                    while (bSkip || (double)val1 < 0)
                     {
                         if (iter1.MoveNext())
                         {
                             x = ((DictionaryEntry)(iter1.Current));
                             key1 = ((int)(x.Key));
                             val1 = ((currency)(x.Value));
+                            bSkip = accounted.ContainsKey(key1) && ((currency)accounted[key1] == (currency)0);
                             continue;
                         }
                         else
@@ -915,8 +916,8 @@ namespace DG.EA.BL
                             jd1.BalanceSheetGroupNumber = bs2.BalanceSheetGroupNumber;
                             jd1.BalanceSheetGroupName = bs2.BalanceSheetGroupName;
                             // The line amount is the smaller of the two remaining balances.
-                            // Example: val1 = -30 and val2 = -50 gives 30 > 50 false, so -val1 =
-                            // 30.
+                            // Example: val1 = 30 and val2 = -50 gives 30 > 50 false, so -val1 =
+                            // -30.
                             jd1.Amount = ((double)val1) > (-((double)val2)) ? val2 : -val1;
                             //for receivables
                             if (!bReverseAccounts)
