@@ -171,9 +171,9 @@ namespace DG.EA.BL
                 if (!usage.HasValue || !adjustedYield.HasValue)
                     return null;
 
-                // This is integer division, so it returns 0 whenever usage is less than the
-                // adjusted yield, for example 9000 / 10000 = 0.
-                return usage.GetValueOrDefault() / adjustedYield.GetValueOrDefault();
+                // Usage is scaled by 100 before the integer division, for example
+                // 9000 * 100 / 10000 = 90.
+                return usage.GetValueOrDefault() * 100 / adjustedYield.GetValueOrDefault();
             }
         }
 
@@ -223,7 +223,7 @@ namespace DG.EA.BL
 
         public bool UsageShortageWarning
         {
-            get { return MetMinimumExpected; }
+            get { return !MetMinimumExpected; }
         }
 
         public bool IsLinkedConsumable
@@ -256,7 +256,7 @@ namespace DG.EA.BL
                 }
                 else
                 {
-                    if (!MetMinimumExpected)
+                    if (!MetMinimumExpected && UsageShortage.HasValue)
                         return string.Format(_usagewarning, UsageShortage.Value.ToString("N0"));
                     else
                         return "";
