@@ -235,6 +235,7 @@ namespace DG.EA.BL
 					timeCard.EndingOdometer = objResults.NZFieldValueDouble("EndOdometer");
 				}
 			}
+			DG.DB.Connection.CloseResults(objResults);
 
 			return timeCard;
 		}
