@@ -891,6 +891,7 @@ namespace DG.EA.BL
 					// then recomputes.
 					oBE.SetStartAndEndDates(oBillingContract, oBE.StartDate, oBE.BillStartDate, oBE.EndDate, oBE.BillEndDate);
 
+					bool bProrateEndAutoCalcForced = false;
 					if (oBillingContract.IssueCredit)
 					{
 						if (oBE.BillEndDateEx >= oBillingContract.ExpDateEx)
@@ -898,6 +899,7 @@ namespace DG.EA.BL
 							oBE.EndDate = oBillingContract.ExpDateEx;
 							oBE.BillEndDate = oBillingContract.ExpDateEx;
 							oBE.ProrateEndAutoCalc = true;
+							bProrateEndAutoCalcForced = true;
 							oBE.SetStartAndEndDates(oBillingContract, oBE.StartDate, oBE.BillStartDate, oBE.EndDate, oBE.BillEndDate);
 						}
 					}
@@ -917,7 +919,7 @@ namespace DG.EA.BL
 					// Auto proration applies only when there is a bill start or end date. With no
 					// date, the flag is cleared whatever the stored value.
 					oBE.ProrateStartAutoCalc = rs2.FieldValueBool("ProrateStartAutoCalc") && (oBE.BillStartDate != Basic.DateNull);
-					oBE.ProrateEndAutoCalc = rs2.FieldValueBool("ProrateEndAutoCalc") && (oBE.BillEndDate != Basic.DateNull);
+					oBE.ProrateEndAutoCalc = (rs2.FieldValueBool("ProrateEndAutoCalc") || bProrateEndAutoCalcForced) && (oBE.BillEndDate != Basic.DateNull);
 					oBE.NextBaseScheduleDetailID = rs2.NZFieldValueInt("NextBaseScheduleDetailID");
 
 					oBE.NextBaseMethod = -1;
