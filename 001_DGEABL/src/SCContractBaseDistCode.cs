@@ -134,6 +134,8 @@ namespace DG.EA.BL
 				" WHERE d.BaseDistributionCodeID = " + this.BaseDistributionCodeID.ToString()
 				+ " ORDER BY d.AccrualGLID, d.AccrualDeptID, d.BillingDiscGLID, d.AccrualDiscGLID ;";
 
+			try
+			{
 			if (Connection.GetResults(sql, out objResultSet))
 			{
 				// BaseDists is not cleared here, so loaded lines are added after whatever the
@@ -181,6 +183,11 @@ namespace DG.EA.BL
 					
 					objResultSet.MoveNext();
 				}
+			}
+			}
+			finally
+			{
+				Connection.CloseResults(objResultSet);
 			}
 		}
 
