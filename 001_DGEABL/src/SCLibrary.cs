@@ -205,7 +205,7 @@ namespace DG.EA.BL
                 }
                 if (oSCEquipment != null)
                 {
-                    if (sReferenceNumb == "" || oSCEquipment.ID != Basic.IDNull)
+                    if (sReferenceNumb == "" || oSCEquipment.ID == Basic.IDNull)
                     {
                         oSCEquipment.TGHistoryProperties(lSerialized_EntryTypeID);
                     }
@@ -506,6 +506,9 @@ namespace DG.EA.BL
             }
             Connection.CloseResults(rs);
 
+            CoShServiceHours oSH = null;
+            try
+            {
             Connection.BeginTrans("SC_PostArrival", ref bToDBrollback);
 
             Stmt.Reset("SCQReportLabors");
@@ -516,7 +519,7 @@ namespace DG.EA.BL
 
             Connection.ExecuteStatement(Stmt, SQLStatement.StatementType.Update);
 
-            CoShServiceHours oSH = CoConnection.Instance.SH.CreateServiceHours();
+            oSH = CoConnection.Instance.SH.CreateServiceHours();
 
             //response time in hours, based on the customer's service hours
             double dCustomerWorkResponseTime = Math.Round(oSH.CustomerWorkDateDiff(lServiceHourCodeID, dtDate, arrivalDateTime, lCustomerTimeZoneCodeID) / 60.0, 4);
@@ -528,11 +531,19 @@ namespace DG.EA.BL
             Connection.ExecuteStatement(Stmt, SQLStatement.StatementType.Update);
 
             Connection.CommitTrans("SC_PostArrival", ref bToDBrollback);
+            }
+            finally
+            {
+                if (bToDBrollback)
+                {
+                    Connection.RollbackTrans("SC_PostArrival", bToDBrollback);
+                }
 
             if (oSH != null)
             {
                 oSH.Dispose();
                 oSH = null;
+            }
             }
 
             Stmt = null;
