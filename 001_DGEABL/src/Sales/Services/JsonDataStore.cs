@@ -18,8 +18,8 @@ namespace DG.EA.BL.Sales.Services
         }
 
         /// <summary>
-        /// Any read or parse failure, including a missing file, is logged to the console and yields
-        /// an empty dictionary, so callers cannot tell "no file" from "bad file".
+        /// Any read or parse failure is logged to the console; a missing file yields an empty
+        /// dictionary, while any other failure is rethrown to the caller.
         /// </summary>
         public IDictionary<string, U> Get()
         {
@@ -34,6 +34,8 @@ namespace DG.EA.BL.Sales.Services
             catch (Exception e)
             {
                 Console.WriteLine("Data store could not be loaded: " + _Path + " | " + e.Message);
+                if (!(e is FileNotFoundException || e is DirectoryNotFoundException))
+                    throw;
                 return new Dictionary<string, U>();
             }
         }
