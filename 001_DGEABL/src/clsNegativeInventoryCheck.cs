@@ -1,5 +1,6 @@
 using DG;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Runtime.InteropServices;
@@ -98,6 +99,7 @@ namespace DG.EA.BL
             sb.Append(String.Empty);
             CoICInventorySerialized objSerial = null;
             bool bFail = false;
+            Dictionary<string, double> oPendingAvailability = new Dictionary<string, double>();
 
             messageType = 0;
             messageText = string.Empty;
@@ -159,6 +161,15 @@ namespace DG.EA.BL
                     if (oMoves[iX].Quantity < 0)
                     {
 						ResultingInventoryQuantity(oMoves[iX].ItemID, oMoves[iX].WarehouseID, oMoves[iX].BinID, oMoves[iX].StockTypeID, oMoves[iX].Quantity, oMoves[iX].DBAllocated, ref dblRemainingQuantity, ref dblRemainingAvailability, onlyCheckAvailability);
+						// Earlier moves of this document from the same item and warehouse also draw on availability.
+						if (oMoves[iX].StockTypeID == 1)
+						{
+							string sKey = oMoves[iX].ItemID.ToString() + "|" + oMoves[iX].WarehouseID.ToString();
+							double dblPrior = 0;
+							oPendingAvailability.TryGetValue(sKey, out dblPrior);
+							dblRemainingAvailability += dblPrior;
+							oPendingAvailability[sKey] = dblPrior + oMoves[iX].Quantity + oMoves[iX].DBAllocated;
+						}
 						//check the proposed quantity on hand against the options set
                         if (_blnCheckQuantity)
                         {
