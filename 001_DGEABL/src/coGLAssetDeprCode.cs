@@ -50,6 +50,7 @@ namespace DG.EA.BL
 					if (Connection.GetResults("SELECT * FROM GLAssetDeprCodes WHERE AssetDeprCodeID = " + lID, out rs))
 					{
 						_lngAssetDeprCodeID = rs.FieldValueInt("AssetDeprCodeID");
+						_objDetails = null;
 						_strAssetDeprCode = rs.NZFieldValueString("AssetDeprCode");
 						_strDescription = rs.NZFieldValueString("Description");
 						_blnActive = rs.FieldValueBool("Active");
