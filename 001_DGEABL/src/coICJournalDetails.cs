@@ -93,6 +93,7 @@ namespace DG.EA.BL
             // coming back null.
             SQL.Append("   LEFT JOIN GLDepts d ON jd.DeptID = d.DeptID");
             SQL.Append(" WHERE jd.JournalID = [@lJournalID] ");
+            SQL.Append(" ORDER BY jd.DetailID");
 
             SQL.addInt("@lJournalID", lJournalID);
 
