@@ -602,7 +602,7 @@ namespace DG.EA.BL
                 bin2.Quantity = rd.Quantity;
                 bin2.ConvFactor = 1;
                 rd.StockTypeID = bin2.StockTypeID;
-                rd.Bins.Add(bin2);
+                rd.Bins.Add(bin2.CopyOf());
               }
 
               this.Details.Add(rd);
@@ -2068,8 +2068,9 @@ namespace DG.EA.BL
                 //do not count decimal numbers
                 if (!Details[i].LineNumber.Contains(".") )
                 {    
-                  int enteredLineNumber = Convert.ToInt32(Details[i].LineNumber);
-                  lineCounter = Math.Max(lineCounter, enteredLineNumber);
+                  int enteredLineNumber;
+                  if (int.TryParse(Details[i].LineNumber, out enteredLineNumber))
+                    lineCounter = Math.Max(lineCounter, enteredLineNumber);
                 }
             }
             lineCounter++;
@@ -2087,6 +2088,7 @@ namespace DG.EA.BL
 
 			CoPOReceiptDetail det = null;
 			bool nonSerializedKitComponentsExist = false;
+			CoPOReceiptDetail nonSerializedKitComponent = null;
 			RowsToUpdate = new List<int>();
 
 			// An invalid index changes nothing and reports no reload.
@@ -2159,7 +2161,7 @@ namespace DG.EA.BL
 									det.Quantity = (orgChanged.IsReturn ^ _bIsReversal) ? -1 : 1;
 								}
 
-								_Order.Details[(int)det.PODetailIndex].QtyToBeReceived = GetSerializedQtyToBeReceived(det.PODetailID);
+								Order.Details[(int)det.PODetailIndex].QtyToBeReceived = GetSerializedQtyToBeReceived(det.PODetailID);
 								det.Bins.CalculateBinDistributions(det.Quantity, det.ConvFactor, true, true);
 
 								// Index for grid update
@@ -2168,6 +2170,7 @@ namespace DG.EA.BL
 							else
 							{
 								nonSerializedKitComponentsExist = true;
+								nonSerializedKitComponent = det;
 							}
 						}
 					}
@@ -2178,8 +2181,8 @@ namespace DG.EA.BL
 			{
 				if (nonSerializedKitComponentsExist)
 				{
-					// det holds the last row the loop visited, not the component that was found.
-					orgChanged = det;
+					// The component that was found carries the kit's ID as its parent.
+					orgChanged = nonSerializedKitComponent;
 				}
 
 				CoPOReceiptDetail kitDet = null;
