@@ -333,7 +333,7 @@ namespace DG.EA.BL
 
         private void UnloadMessages(int iMessageTypeID)
         {
-            _oMessages.RemoveAll(cmp => cmp.MessageTypeID == iMessageTypeID);
+            _oMessages.RemoveAll(cmp => cmp.EquipmentMessage && cmp.MessageTypeID == iMessageTypeID);
         }
 
         /// <summary>
