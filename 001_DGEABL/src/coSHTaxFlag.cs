@@ -21,11 +21,18 @@ namespace DG.EA.BL
 
             sql.addString("@TaxFlag", sTaxFlag);
 
-            if (DG.DB.Connection.ExecuteSQLStringWithRs(sql, out results))
+            try
             {
-                // The id is read by column position, so the select must keep TaxFlagID as its
-                // first column.
-                Load(results.FieldValueInt(0));
+                if (DG.DB.Connection.ExecuteSQLStringWithRs(sql, out results))
+                {
+                    // The id is read by column position, so the select must keep TaxFlagID as its
+                    // first column.
+                    Load(results.FieldValueInt(0));
+                }
+            }
+            finally
+            {
+                DG.DB.Connection.CloseResults(results);
             }
         }
 
