@@ -935,7 +935,7 @@ namespace DG.EA.BL
             // bin is the fallback. bCheckStockingCodeID is true, so a special-order or drop-ship
             // bin also sets the matching stocking code. The branch variable is only a placeholder
             // for the ref parameter.
-            return FindItemDefaultBinBase(lStockTypeID, "SOF", lngItemID, ref lWarehouseID, ref binId, false, lStockingCodeID, true);
+            return FindItemDefaultBinBase(lStockTypeID, "SOF", lngItemID, ref lWarehouseID, ref binId, bRequireBin, lStockingCodeID, true);
         }
         public CoICDetailBin FindItemDefaultBinAndStockingCode(int lStockTypeID, int lngItemID, int lngItemStockingCodeID, int lWarehouseID, int lWarehouseStockingCodeID, ref CoICItemWarehouse objItemWarehouse)
         {
