@@ -661,9 +661,8 @@ WHERE i.InvoiceID = [@InvoiceID]");
                 // subtracts that previous value.
                 if ( strFundsMode != "AI" )
                 {
-                    // Type is compared here before trimming, while InvoiceType is stored trimmed.
-                    // A padded "CM" value would therefore fail this test.
-                    if (dtmReceiptDate <= TermDiscDate && rstInvoice.FieldValueString("Type") != "CM" )
+                    // Type is compared here after trimming, in the same way InvoiceType is stored.
+                    if (dtmReceiptDate <= TermDiscDate && rstInvoice.FieldValueString("Type").TrimEnd() != "CM" )
                     {
                         // The discount is AdjTotal times TermDiscountRate, rounded to currency,
                         // less the TermDiscount already recorded on the invoice. Example: AdjTotal
@@ -772,7 +771,7 @@ WHERE i.VoucherID = [@InvoiceID]");
                         //* Always calculate the term discount as if we KNEW what the amount was going to be.
                         //* Now determine if we are to assume the amount covers the full amount on the invoice.
                         //* if so, we ignore the term discount.
-                        if (dtmPaymentDate <= TermDiscDate && rstInvoice.FieldValueString("Type") != "CM" )
+                        if (dtmPaymentDate <= TermDiscDate && rstInvoice.FieldValueString("Type").TrimEnd() != "CM" )
                         {
                             DG.DB.currency curBaseAmount = -ReceivablePayableApplication.ApplyToReceivablePayable.TermDiscountBaseAmount;
                             // The rate is applied to the TermDiscountBaseAmount of the linked
