@@ -57,6 +57,9 @@ namespace DG.EA.BL
 		{
 			bool bCloseRS = false;
 
+			if (lItemID > 0)
+				_lngItemID = lItemID;
+
 			if (rs == null && lItemID > 0 && lVendorID > 0)
 			{
 				bCloseRS = true;
