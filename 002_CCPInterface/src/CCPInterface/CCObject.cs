@@ -26,7 +26,7 @@ namespace CCPInterface {
         private bool _bIsLevel3Charge;
         public string NameOnAccount {//Name On Charge Account
             get { return (_sNameOnAccount != null ? _sNameOnAccount : ""); }
-            set { _sNameOnAccount = value; }
+            set { _sNameOnAccount = (value != null ? value : ""); }
         }
         public string CustomerName {
             get { return (_sCustomerName != null ? _sCustomerName : ""); }
@@ -105,8 +105,8 @@ namespace CCPInterface {
         public bool IsLevel3Charge { get { return _bIsLevel3Charge; } set { _bIsLevel3Charge = value; } }
         public enmChargeType ChargeType = enmChargeType.eUnspecified;
         /// <summary>
-        /// These name parts read the backing field directly rather than NameOnAccount, so a null
-        /// assigned to NameOnAccount throws here instead of becoming "".
+        /// These name parts read the backing field directly rather than NameOnAccount; a null
+        /// assigned to NameOnAccount is stored as "", so they see an empty name.
         /// </summary>
         public string FirstName {
             get {
