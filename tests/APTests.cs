@@ -54,6 +54,18 @@ namespace DG.EA.Tests {
             AP.DeleteVendor(id);
             Assert.Null(AP.Vendors[id]);
         }
+
+        [Fact]
+        public void VendorSavedWithoutReadingItsOrderTosKeepsThem() {
+            CoAPVendor v = AP.CreateVendor();
+            v.VendorNumber = "V-APT13"; v.VendorName = "Order-to kept"; v.Active = true;
+            CoAPOrderTo ot = v.OrderTos.Create(); ot.OrderTo = "MAIN"; v.OrderTos.Add(ot);
+            int id = AP.InsertVendor(v);
+            CoAPVendor loaded = AP.Vendors[id];
+            loaded.VendorName = "Order-to still kept";
+            AP.UpdateVendor(id, loaded);
+            Assert.Equal(1, DG.DB.Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM APOrderTos WHERE VendorID = " + id));
+        }
     
         [Fact]
         public void VoucherSavePostsHoldsAndVoids() {
