@@ -121,6 +121,23 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void RecurringVoucherFoundByNumberKeepsItsTransactionTypeWhenSavedAgain() {
+            CoAPVoucherRecurring r = AP.CreateVoucherRecurring();
+            r.Module = "A/P"; r.VoucherType = "I"; r.VendorID = Vendor("V-APT12"); r.GLID = Account("2000-AP", 8);
+            r.RecurringVoucherNumber = "RV-APT12"; r.InvoiceNumber = "LEASE"; r.Description = "Lease"; r.Amount = 300; r.TransactionTypeID = 40;
+            CoAPVoucherRecurringDetail d = r.CreateAPVoucherRecurringDetail();
+            d.GLID = Account("6200-AP", 19); d.Description = "Copier lease"; d.Amount = 300; d.BranchID = r.BranchID; d.DivisionID = GL.Divisions.MainDivisionID;
+            r.Details.Add(d);
+            int id = r.Save();
+            Assert.Equal(id, CoAPVoucherRecurring.GetIDForNumber("RV-APT12"));
+            var loaded = new CoAPVoucherRecurring();
+            loaded.Load(id, false);
+            loaded.Save();
+            Assert.Equal(40, DG.DB.Connection.GetSingleDBValueInt("TransactionTypeID", "APVouchersRecurring", "RecurringVoucherID = " + id));
+            CoAPVoucherRecurring.Delete(id);
+        }
+
+        [Fact]
         public void CheckPaysVoucherAndVoidRestoresIt() {
             int vendorID = Vendor("V-APT4"), expense = Account("6300-AP", 19), payable = Account("2000-AP", 8), cash = Account("1000-AP", 1);
             int voucherID = Voucher(vendorID, "I", 200, expense).Save();
