@@ -390,6 +390,21 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void AServiceContractInvoiceIsVoidedAfterLoading() {
+            CoARCustomer c = NewCustomer("ARC231", 0);
+            CoARInvoice sc = NewInvoice(c, "I", 45);
+            sc.Module = "S/C";
+            sc.Source = "I";
+            sc.PopulateReceivablePayableDistributions(sc);
+            int id = sc.Save();
+            CoARInvoice inv = AR.CreateInvoice();
+            inv.Load(id);
+            int voidID = inv.Void(0, System.DateTime.Today);
+            Assert.Equal(voidID, Connection.GetSingleDBValueInt("VoidID", "ARInvoices", "InvoiceID = " + id));
+            Assert.Equal(0, Connection.GetSingleDBValueDouble("Due", "ARInvoices", "InvoiceID = " + id));
+        }
+
+        [Fact]
         public void CustomerSavesHoldsChecksCreditAndDeletes() {
             CoARCustomer c = NewCustomer("ARC100", 500);
             c.Aliases = new List<string> { " Acme ", "ACME", "Acme Two" };
