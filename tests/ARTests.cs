@@ -141,6 +141,24 @@ namespace DG.EA.Tests {
             Assert.Equal(gl, GLBalances());
         }
 
+        [Fact]
+        public void AReceiptFeeSpreadOverTwoDivisionsAddsUpToTheFee() {
+            CoARCustomer c = NewCustomer("ARC301", 0);
+            CoARInvoice inv = NewInvoice(c, "I", 50);
+            CoARInvoiceDetail d = inv.CreateInvoiceDetail();
+            d.Description = "Services north"; d.GLID = Account("4000", 16); d.Amount = 50; d.BranchID = inv.BranchID;
+            d.DivisionID = new CoGLDivision { DivisionNumber = "D-ARFEE", DivisionName = "Fee north" }.Save();
+            d.BalanceSheetGroupID = MainID("GLBalanceSheetGroups", "BalanceSheetGroupID", "IsMainBalanceSheetGroup");
+            inv.Details.Add(d);
+            inv.Total = inv.AdjTotal = inv.Due = 100;
+            int id = inv.Save();
+            CoARReceipt r = NewReceipt(c, 100, id);
+            r.Fee = 0.05m; r.FeeGLID = Account("6950", 19);
+            int receiptID = AR.PostReceipt(r);
+            int rp = Connection.GetSingleDBValueInt("ReceivablePayableID", "ARReceipts", "ReceiptID = " + receiptID);
+            Assert.Equal(-0.05, Connection.GetSingleDBValueDouble("SELECT SUM(Fee) FROM ARAPReceivablePayableDistributions WHERE ReceivablePayableID = " + rp), 4);
+        }
+
         // Cash, receivables and unapplied receipts.
         static double[] GLBalances() => System.Array.ConvertAll(new[] { Account("1000", 1), Account("1200", 2), Account("2100", 9) }, id => Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + id));
 
