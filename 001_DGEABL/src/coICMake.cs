@@ -136,6 +136,10 @@ namespace DG.EA.BL
                                   );
                     }
                 }
+                if (_oTGProperties != null)
+                {
+                    _bCreateTGPropertiesCalled = true;
+                }
             }
         }
 
