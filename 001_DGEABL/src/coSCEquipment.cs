@@ -686,6 +686,7 @@ namespace DG.EA.BL
                     oTG = new CoTG();
                     _oTGProperties = oTG.CreateEntryType(3, Consts.DialogOpenMode.Edit, 500, Basic.IDNull, value, 4, _lEquipmentID, Basic.IDNull, null, this);
                 }
+                if (_oTGProperties != null) _bCreateTGPropertiesCalled = true;
                 oTG = null;
             }
         }
