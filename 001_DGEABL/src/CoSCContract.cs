@@ -1176,6 +1176,11 @@ namespace DG.EA.BL
 						505, -1, value, (int)TrackingInputs.TI_CONTRACT, _lngContractID);
 				}
 
+				if (_oTGProperties != null)
+				{
+					_bCreateTGPropertiesCalled = true;
+				}
+
 				objTempTG = null;
 			}
 		}
