@@ -71,8 +71,8 @@ namespace DG.EA.Tests {
                 string dataFile = string.Empty, logFile = string.Empty;
                 engine.InitializeSQLServer(server, ref dataFile, 10, ref logFile, 5);
                 Assert.Throws<FatalInformationalException>(() => engine.InitializeSQLServer(server, ref dataFile, 10, ref logFile, 5));
-                Assert.False(engine.SQLServerIsInitialized());
-                engine.InitializeSQLServer(server, ref dataFile, 10, ref logFile, 5);
+                Assert.True(engine.SQLServerIsInitialized());
+                Connection.ChangeDatabase(Env.SystemDatabaseName);
                 Assert.Throws<Exception>(() => engine.TerminateSQLServer(server));
                 Connection.ChangeDatabase(Env.MasterDatabaseName);
                 engine.TerminateSQLServer(server);
