@@ -301,6 +301,17 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void StraightLineFromActivationChargesWholeThirtyDayBlocks() {
+            // Activated after the last depreciation date, with 75 days to the next one: two whole 30-day blocks of 200.
+            DateTime start = new DateTime(2026, 7, 1);
+            var a = new CoGLAsset();
+            a.Load(NewAsset("SL", 1, start).AssetID);
+            a.LastDeprDate = start.AddDays(-1); a.NextDeprDate = start.AddDays(76);
+            a.Save();
+            Assert.Equal(-400, (double)QueueDepreciation(a, start).Details[0].AccumDepAmount);
+        }
+
+        [Fact]
         public void PostPeriodRules() {
             var p = new CoGLPeriod { Year = 2030, Period = 6, AllowPast = false, AllowFuture = true };
             Assert.Equal(203006, GL.MakePostPeriod(p, 203003));
