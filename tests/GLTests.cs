@@ -312,6 +312,25 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void DepreciationCodeLoadedOverAnotherSavesItsOwnLines() {
+            var ids = new int[2];
+            var accounts = new int[2];
+            for (int i = 0; i < 2; i++) {
+                accounts[i] = NewAccount("6500-DC" + i, 19);
+                var c = new coGLAssetDeprCode { AssetDeprCode = "DEP-DC" + i, Description = "Depreciation", Active = true };
+                c.Details.Add(new CoGLAssetDeprCodeDetail { GLID = accounts[i], DeptID = Basic.IDNull, Distribution = 100 });
+                c.Save();
+                ids[i] = c.ID;
+            }
+            var code = new coGLAssetDeprCode();
+            code.Load(ids[0]);
+            Assert.Equal(accounts[0], code.Details[0].GLID);
+            code.Load(ids[1]);
+            code.Save();
+            Assert.Equal(accounts[1], Connection.GetSingleDBValueInt("GLID", "GLAssetDeprCodeDetails", "AssetDeprCodeID = " + ids[1]));
+        }
+
+        [Fact]
         public void PostPeriodRules() {
             var p = new CoGLPeriod { Year = 2030, Period = 6, AllowPast = false, AllowFuture = true };
             Assert.Equal(203006, GL.MakePostPeriod(p, 203003));
