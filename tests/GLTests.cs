@@ -180,6 +180,25 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void StandardReloadedAndSavedKeepsOneSetOfLines() {
+            int cash = NewAccount("1000-SR", 1), rent = NewAccount("6000-SR", 19);
+            CoGLStandard std = GL.CreateStandard();
+            std.StandardNumber = "STD-SR"; std.Description = "Rent"; std.NextDate = DateTime.Today.AddYears(1);
+            std.PostingCycleID = CoConnection.Instance.SC.InsertBillingCycle(new CoSCBillingCycle { BillingCycle = "MONTHLY-SR", Months = 1 });
+            std.Details = NewJournal(rent, cash, 40).Details;
+            int stdID = std.Save();
+            try {
+                var loaded = GL.CreateStandard();
+                loaded.Load(false, false, stdID);
+                loaded.Load(false, false);
+                loaded.Save();
+                Assert.Equal(2, Connection.GetSingleDBValueInt("COUNT(*)", "GLStandardDetails", "StandardID = " + stdID));
+            } finally {
+                CoGLStandard.Delete(stdID);
+            }
+        }
+
+        [Fact]
         public void RecurringRunWithUnbalancedEntryStopsOnTheBalanceCheck() {
             int cash = NewAccount("1000-U", 1), rent = NewAccount("6000-U", 19);
             CoGLStandard std = GL.CreateStandard();
