@@ -258,6 +258,41 @@ namespace DG.EA.Tests {
             }
         }
 
+        [Fact]
+        public void IntercompanyLinesNeverPairTwoOwingGroups() {
+            // Groups 0 and 1 paid -60 and -40 of what group 2 took in (+100): each line must bring its group toward zero.
+            int cash = NewAccount("1000-IN", 1), dueFrom = NewAccount("1400-IN", 4), dueTo = NewAccount("2400-IN", 9);
+            int[] groups = new int[3];
+            for (int i = 0; i < 3; i++) {
+                CoGLBalanceSheetGroup g = GL.BalanceSheetGroups.Create();
+                g.BalanceSheetGroupNumber = "IN" + i; g.BalanceSheetGroupName = "Company " + i;
+                g.GLReceivableAccountID = dueFrom; g.GLPayableAccountID = dueTo;
+                groups[i] = g.Save();
+            }
+            CoGLJournal j = NewJournal(cash, cash, 100);
+            j.Details[0].BalanceSheetGroupID = groups[2];
+            j.Details[1].BalanceSheetGroupID = groups[0]; j.Details[1].Amount = (currency)(-60);
+            CoGLJournalDetail d = j.CreateJournalDetail();
+            d.GLID = cash; d.Description = "Line"; d.Amount = (currency)(-40); d.BalanceSheetGroupID = groups[1];
+            j.Details.Add(d);
+
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 1);
+            CoConnection.Instance.GL = new CoGL();
+            try {
+                CoCollection<CoGLJournalDetail> lines = GL.PreviewIntercompanyJournalDetails(j.Details, false);
+                var net = new double[3];
+                for (int i = 0; i < lines.Count; i++) {
+                    int g = Array.IndexOf(groups, lines[i].BalanceSheetGroupID);
+                    Assert.True(g == 2 ? (double)lines[i].Amount < 0 : (double)lines[i].Amount > 0);
+                    net[g] += (double)lines[i].Amount;
+                }
+                Assert.Equal(new[] { 60.0, 40.0, -100.0 }, net);
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 0);
+                CoConnection.Instance.GL = new CoGL();
+            }
+        }
+
         // An asset bought for 12000 at the start of this month, depreciated monthly over 60 months; accounts are "<n>-<tag>".
         static CoGLAsset NewAsset(string tag, int method, DateTime start) {
             int asset = NewAccount("1500-" + tag, 5), accum = NewAccount("1550-" + tag, 6), expense = NewAccount("6500-" + tag, 19), cash = NewAccount("1000-" + tag, 1);
