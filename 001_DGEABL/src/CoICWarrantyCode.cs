@@ -617,7 +617,6 @@ namespace DG.EA.BL
 				{
 					InitializeValues();
 				}
-				bRVal = true;
 			}
 			
 			// Loading always leaves the object clean and not deleted, whichever branch ran.
