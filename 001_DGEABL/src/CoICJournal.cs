@@ -160,8 +160,8 @@ namespace DG.EA.BL
                 Core.CheckRights("ICAdjustments", Core.CO_RIGHTS_ENUM.securityInsert);
 
                 // The bins of each line must add up to exactly the line quantity, compared as
-                // doubles with no tolerance. For example, bins of 3 and 2 pass a line of 5, but a
-                // line of 4 throws and nothing is written.
+                // decimals, so fractional splits such as tenths add up. For example, bins of 3 and
+                // 2 pass a line of 5, but a line of 4 throws and nothing is written.
                 for (int iDetailIdx = 0; iDetailIdx < Details.Count; iDetailIdx++)
                 {
                     dblCalcQtyTotal = 0;
@@ -208,7 +208,7 @@ namespace DG.EA.BL
                         }
                     }
 
-                    if (Details[iDetailIdx].Quantity != dblCalcQtyTotal)
+                    if ((decimal)Details[iDetailIdx].Quantity != (decimal)dblCalcQtyTotal)
                     {
                         throw new InformationalException("The quantity distribution of the bins does not match.\r\n\r\n - Line Item: '" + (iDetailIdx + 1) + "' - Item number: '" + Details[iDetailIdx].Item + "'");
                     }
