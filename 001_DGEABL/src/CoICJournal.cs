@@ -415,17 +415,19 @@ namespace DG.EA.BL
         }
 
         /// <summary>
-        /// Fills the header only when a row is found, but reloads the details either way. It always
-        /// returns false, even when the journal was found.
+        /// Fills the header only when a row is found, but reloads the details either way. It
+        /// returns true when the journal was found.
         /// </summary>
         public bool Load(int lJournalID)
         {
 
             Results objRst = null;
+            bool bFound = false;
 
             if (Connection.GetResults("SELECT * FROM ICJournal WHERE JournalID = " + lJournalID, out objRst))
             {
                 _lID = lJournalID;
+                bFound = true;
                 this.JournalNumber = objRst.FieldValueString("JournalNumber");
                 // Trimmed so JournalType compares equal to "R", "I" or "CA" even when the column
                 // pads the value with spaces.
@@ -444,7 +446,7 @@ namespace DG.EA.BL
 
             LoadDetails(lJournalID);
 
-            return false;
+            return bFound;
         }
 
         void LoadDetails(int lJournalID)
