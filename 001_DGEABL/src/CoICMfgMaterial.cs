@@ -245,7 +245,7 @@ namespace DG.EA.BL
             }
 
             // make sure the bins total the quantity of the material
-            if (_dblQuantity != dblReturn)
+            if ((decimal)_dblQuantity != (decimal)dblReturn)
             {
                 throw new InformationalException("The quantity of the bin distributions does not match the material used.");
             }
