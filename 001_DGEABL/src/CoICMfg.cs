@@ -1365,10 +1365,10 @@ namespace DG.EA.BL
                 }
             }
 
-            // This is an exact double comparison. Bin quantities must add up to precisely
-            // _dblQuantity, so any rounding drift in fractional quantities also raises this error.
+            // Bin quantities must add up to _dblQuantity. The sums are compared as decimals, so
+            // fractional splits such as tenths add up exactly.
             // The exception is meant to abort the caller's transaction.
-            if (_dblQuantity != dblDetQuantity)
+            if ((decimal)_dblQuantity != (decimal)dblDetQuantity)
             {
                 throw new InformationalException("The quantity of the bin distributions does not match the quantity manufactured.");
             }
@@ -1424,7 +1424,7 @@ namespace DG.EA.BL
                     }
                 }
 
-                if (_dblQuantity != dblDetQuantity)
+                if ((decimal)_dblQuantity != (decimal)dblDetQuantity)
                 {
                     throw new InformationalException("The quantity of the bin distributions does not match the material used.");
                 }
