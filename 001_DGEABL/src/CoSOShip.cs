@@ -731,8 +731,9 @@ namespace DG.EA.BL {
 					}
 
 					// For stocked or binned lines, the bins must add up exactly to the line
-					// quantity. The check uses exact floating-point equality.
-					if (total != Details[i].Quantity)
+					// quantity. The sums are compared as decimals, so fractional splits such as
+					// tenths add up exactly.
+					if ((decimal)total != (decimal)Details[i].Quantity)
 					{
 						throw new InformationalException("The quantity distribution of the bins does not match.\r\n\r\n - Line Item: '" + i + "' - Item number: '" + Details[i].Item + "'");
 					}
@@ -776,7 +777,7 @@ namespace DG.EA.BL {
 					{
 						ValidateMessage.AddValues(Strings.MessageStringGet(ME_NAME, "YouMayNotShipMoreThanWasOrderedItemNumberMOsoshipDetailsIItem", new object[] { Details[iLoop].Item }) + "\r\n", -1);
 					}
-					if (dblBinsToShipQuantity != Details[iLoop].Quantity && Details[iLoop].Stocked)
+					if ((decimal)dblBinsToShipQuantity != (decimal)Details[iLoop].Quantity && Details[iLoop].Stocked)
 					{
 						ValidateMessage.AddValues(Strings.MessageStringGet(ME_NAME, "TheBinDistributionDoesNotMatchTheQuantityToShipItemNumberMOsoshipDetailsIItem", new object[] { Details[iLoop].Item }) + "\r\n", -1);
 					}
