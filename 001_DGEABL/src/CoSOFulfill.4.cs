@@ -730,10 +730,9 @@ namespace DG.EA.BL
                         }
                     }
 
-                    // Bin quantities must add up exactly to the line quantity. This is a direct
-                    // double comparison, so fractional quantities that do not sum exactly will
-                    // fail here.
-                    if (dblTotal != Details[i].Quantity)
+                    // Bin quantities must add up exactly to the line quantity. The sums are
+                    // compared as decimals, so fractional splits such as tenths add up exactly.
+                    if ((decimal)dblTotal != (decimal)Details[i].Quantity)
                     {
                         throw new InformationalException("The quantity distribution of the bins does not match.\r\n\r\n" + strLineItem);
                     }
@@ -745,7 +744,7 @@ namespace DG.EA.BL
 
                     // The bill quantity check is skipped for zero-quantity lines, because no
                     // amounts were distributed to their bins.
-                    if (dblRemainingBillQtyDist != Details[i].BillQuantity && Details[i].Quantity != 0)
+                    if ((decimal)dblRemainingBillQtyDist != (decimal)Details[i].BillQuantity && Details[i].Quantity != 0)
                     {
                         throw new InformationalException("The bill quantity distribution of the bins does not match.\r\n\r\n" + strLineItem);
                     }
