@@ -442,8 +442,9 @@ namespace DG.EA.BL
                     }
                 }
                 // For stocked items the bins, converted by ConvFactor, must add up exactly to the
-                // line quantity in stocking units. This is an exact floating-point comparison.
-                if (Quantity * ConvFactor != dblTotal)
+                // line quantity in stocking units. The sums are compared as decimals, so
+                // fractional splits such as tenths add up exactly.
+                if ((decimal)(Quantity * ConvFactor) != (decimal)dblTotal)
                 {
                     sErrMsg += Item + ": " + Strings.MessageStringGet(ME_NAME, "TheBinDistributionDoesNotMatchTheQuantity") + "\n";
                     bRetVal = false;
