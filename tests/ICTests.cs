@@ -215,6 +215,40 @@ namespace DG.EA.Tests {
             Assert.Equal(2, IC.Items[item.ItemID].Warehouses[0].StockMin);
         }
 
+        [Fact]
+        public void ReusingAWarehouseObjectForANewWarehouseKeepsTheShippedBinsProtected() {
+            CoICWarehouse w = NewWarehouse(out _, out _);
+            int shipped = NewBin(w.WarehouseID, 1);
+            w.DefaultSOShippedBinID = shipped;
+            w.Save();
+            Assert.Equal(2, Connection.GetSingleDBValueInt("ProtectionFlag", "ICBins", "BinID = " + shipped));
+
+            w = IC.Warehouses[w.WarehouseID];
+            w.Load(null, false);
+            w.Warehouse = Uniq("WH"); w.WarehouseTypeID = 1; w.BranchID = DG.Environment.Common.BranchID; w.CostingTypeID = 1;
+            w.Save();
+            Assert.Equal(2, Connection.GetSingleDBValueInt("ProtectionFlag", "ICBins", "BinID = " + shipped));
+        }
+
+        [Fact]
+        public void ANewWarehouseWhoseSaveFailedIsInsertedByTheNextSave() {
+            int branch = NewBranch();
+            Connection.Execute("DELETE FROM GLBalanceSheetGroupDetails WHERE BranchID = " + branch);
+            DG.DB.Utils.Core.SetRegValueEZInt(DG.DB.Utils.Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 1);
+            CoConnection.Instance.GL = new CoGL();
+            try {
+                CoICWarehouse w = IC.CreateWarehouse();
+                w.Warehouse = Uniq("WH"); w.WarehouseTypeID = 1; w.BranchID = branch; w.CostingTypeID = 1; w.Active = true;
+                Assert.ThrowsAny<Exception>(() => w.Save());
+                w.BranchID = DG.Environment.Common.BranchID;
+                w.Save();
+                Assert.Equal(1, Connection.GetSingleDBValueInt("COUNT(*)", "ICWarehouses", "Warehouse = '" + w.Warehouse + "'"));
+            } finally {
+                DG.DB.Utils.Core.SetRegValueEZInt(DG.DB.Utils.Core.REG_SUBKEY_ENUM.Reg_UseMultipleBalanceSheets, "UseMultipleBalanceSheets", 0);
+                CoConnection.Instance.GL = new CoGL();
+            }
+        }
+
         static void Periods(out DateTime date, out int datePeriod, out int period) {
             CoGLPeriod p = IC.GetPostPeriod();
             date = DateTime.Today;
