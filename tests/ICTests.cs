@@ -327,6 +327,31 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void TransferOfTenthsSplitOverTwoBinsIsSaved() {
+            CoICItem item = NewStockItem("TT");
+            CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
+            int bin1b = NewBin(w1.WarehouseID, 1);
+            PostJournal("R", item.ItemID, w1.WarehouseID, bin1, 1, 3);
+            PostJournal("R", item.ItemID, w1.WarehouseID, bin1b, 1, 3);
+
+            CoICTransfer t = IC.CreateTransfer();
+            t.BranchID = w1.BranchID; t.Description = "Tenths";
+            CoICTransferDetail d = t.CreateTransferDetail();
+            d.ItemID = item.ItemID; d.Quantity = 0.3; d.WarehouseID = w2.WarehouseID; d.BinID = bin2; d.StockTypeID = 1; d.SourceStockTypeID = 1;
+            d.BranchID = w2.BranchID; d.DivisionID = CoConnection.Instance.GL.Divisions.MainDivisionID;
+            d.BalanceSheetGroupID = CoConnection.Instance.GL.BalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(d.BranchID, d.DivisionID, "ICTransfer");
+            foreach (var (binID, qty) in new[] { (bin1, 0.1), (bin1b, 0.2) }) {
+                int wh = w1.WarehouseID;
+                CoICDetailBin src = IC.FindItemDefaultBin("ICTS", item.ItemID, ref wh);
+                src.BinID = binID; src.Populate(); src.Quantity = qty; d.Bins.Add(src);
+            }
+            t.Details.Add(d);
+            SaveTransfer(t);
+            Assert.Equal(0.3, IC.GetOnHandQuantitybyBin(item.ItemID, w2.WarehouseID, bin2), 6);
+            Assert.Equal(1.7, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w1.WarehouseID), 6);
+        }
+
+        [Fact]
         public void StockOfAnotherBalanceSheetGroupIsSettledThroughTheIntercompanyAccounts() {
             CoICItem item = NewStockItem("IG");
             int branch = NewBranch(), dueFrom = NewAccount(4), dueTo = NewAccount(9);
