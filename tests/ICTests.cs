@@ -479,6 +479,30 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ManufacturingOverheadIsReadBackWithTheJob() {
+            CoICItem part = NewStockItem("OP");
+            CoICItem kit = NewItem("OK", part.UMID, part.CategoryID, i => i.InventoryCodeID = part.InventoryCodeID);
+            CoICWarehouse w = NewWarehouse(out int bin, out _);
+            PostJournal("R", part.ItemID, w.WarehouseID, bin, 4, 3);
+            CoICMfg mfg = IC.Mfgs.Create(CoICMfg.eMfgType.mfgAS);
+            mfg.ItemID = kit.ItemID; mfg.Quantity = 2; mfg.StockTypeID = 1; mfg.StdOverhead = 1.25;
+            mfg.InventoryGLID = NewAccount(1); mfg.AdjGLID = mfg.InventoryGLID;
+            CoICMfgMaterial mat = mfg.Materials.Create();
+            mat.ItemID = part.ItemID; mat.Quantity = 2; mat.StockTypeID = 1; mat.GLID = part.InventoryCode.InventoryGLID;
+            mat.Bins.Add(BinOf(part.ItemID, w.WarehouseID, bin, 2));
+            mfg.Bins.Add(BinOf(kit.ItemID, w.WarehouseID, bin, 2));
+            Periods(out DateTime date, out int datePeriod, out int period);
+            string error = "";
+            Assert.True(mfg.UpdateAndValidateAllIncludingSubAssemblies(period, datePeriod, date, mfg.InventoryGLID, 0, NewAccount(1), 0,
+                w.BranchID, CoConnection.Instance.GL.Divisions.MainDivisionID, ref error), error);
+            int mfgID = mfg.Save();
+
+            CoICMfg loaded = IC.Mfgs[mfgID];
+            Assert.Equal(2.5, (double)loaded.Overhead);
+            Assert.Equal(8.5, (double)loaded.Amount);
+        }
+
+        [Fact]
         public void PicketsOpenAndVoidOnTransferOrders() {
             CoICItem item = NewStockItem("PK");
             CoICWarehouse w1 = NewWarehouse(out int bin1, out _), w2 = NewWarehouse(out int bin2, out _);
