@@ -311,7 +311,7 @@ namespace DG.EA.BL
 
         /// <summary>
         /// Marks every descendant of the line to roll its price up. Passing false does nothing, so
-        /// roll-up is never cleared here, and index 0 is skipped as in SetChildrenHidden.
+        /// roll-up is never cleared here.
         /// </summary>
         public void SetChildrenRollup( int lIndex, bool bRollUpPrice )
         {
@@ -319,7 +319,7 @@ namespace DG.EA.BL
 
             CoCollectionTreeNode<CoSOOrderDetail> node = null;
 
-            if( lIndex > 0 )
+            if( lIndex >= 0 )
             {
                 node = _colSOOrderDetails.get_Node( lIndex );
                 for( int i = 0; i < node.oChildren.Count;i ++ )
