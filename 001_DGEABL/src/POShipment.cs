@@ -1018,7 +1018,7 @@ namespace DG.EA.BL {
 			if (ShipmentPackageID == 0)
 			{
 				oStatement.addString("CreatorID", DG.Environment.Common.AppUserName);
-				DG.DB.Connection.ExecuteStatement(oStatement, DG.DB.SQLStatement.StatementType.Insert);
+				ShipmentPackageID = DG.DB.Connection.ExecuteStatement(oStatement, DG.DB.SQLStatement.StatementType.Insert);
 			}
 			else
 			{
