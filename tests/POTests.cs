@@ -139,6 +139,15 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ReceiptOfUnnumberedOrderLineGivesTheNextLineNumber() {
+            POSOWorld.Make();
+            CoPOReceipt r = CoConnection.Instance.PO.CreateReceipt();
+            r.LoadFromPO(NewOrder(2), CoConstPurchases.BASETYPEID_PO, CoConstPurchases.TRANSACTIONTYPEID_PURCHASERECEIPT);
+            Assert.Equal("", r.Details[0].LineNumber);
+            Assert.Equal("1", r.GetNextLineNumber());
+        }
+
+        [Fact]
         public void ReturnToVendorOrderSavesAsReturnLines() {
             POSOWorld.Make();
             int id = NewOrder(-2, CoConnection.Instance.PO.CreateRTVOrder());
