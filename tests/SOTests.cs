@@ -163,6 +163,21 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
+        public void ShipmentSavedAgainKeepsOnePackageRow() {
+            POTests.Stock(1);
+            CoSOOrder so = NewOrder(1);
+            so.Save();
+            CoSOShip ship = SO.CreateShipment;
+            ship.CreateFromSalesOrder(so.SOID, false);
+            CoSOShipPackage pack = ship.Packages.Create();
+            pack.TrackingNumber = "1Z-AGAIN-" + so.SOID; pack.Weight = 1;
+            ship.Packages.Add(pack);
+            ship.Save();
+            ship.Save();
+            Assert.Equal(1, Connection.GetSingleDBValueDouble("COUNT(*)", "SOShipmentPackages", "ShipmentID = " + ship.ShipmentID));
+        }
+
+        [Fact]
         public void ShippedOrderIsInvoicedForWhatWasShippedAndItsLinesClose() {
             POTests.Stock(3);
             double OnHand() => Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
