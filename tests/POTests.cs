@@ -259,6 +259,19 @@ namespace DG.EA.Tests {
             Assert.Equal(2, Connection.GetSingleDBValueDouble("Quantity", "POOrderDetailBins", "POID = " + poID + " AND BinID = " + POSOWorld.BinID));
         }
 
+        [Fact]
+        public void QuoteSavedAgainKeepsItsReplyDate() {
+            POSOWorld.Make();
+            CoPOQuote q = CoConnection.Instance.PO.CreateQuote();
+            q.VendorID = POSOWorld.VendorID; q.BranchID = CoConnection.Instance.GL.Branches.DefaultBranchID; q.TransDate = DateTime.Today;
+            q.ReplyDate = DateTime.Today.AddDays(3);
+            int quoteID = q.Save();
+            CoPOQuote loaded = CoConnection.Instance.PO.CreateQuote();
+            loaded.Load(quoteID);
+            loaded.Save();
+            Assert.Equal(DateTime.Today.AddDays(3), Connection.GetSingleDBValueNZDateTime("ReplyDate", "POQuotes", "QuoteID = " + quoteID));
+        }
+
         /// <summary>Buys and receives qty of the world's item into its bin.</summary>
         internal static int Stock(double qty) {
             POSOWorld.Make();
