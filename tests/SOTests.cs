@@ -178,6 +178,17 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ConsolidatedFulfillmentKeepsTheTrackingNumbersOfItsShipTo() {
+            CoSOOrder so = NewOrder(1);
+            so.Save();
+            CoSOFulfill f = SO.Fulfills.Create();
+            f.CreateFromSalesOrder(so.SOID);
+            f.ShipTos[0].TrackingNumbers = "1Z-SHIPTO-" + so.SOID;
+            // the consolidated copy is what the fulfillment saves to its shipment row
+            Assert.Equal("1Z-SHIPTO-" + so.SOID, f.ValidateAndConsolidate().ShipTos[0].TrackingNumbers);
+        }
+
+        [Fact]
         public void ShippedOrderIsInvoicedForWhatWasShippedAndItsLinesClose() {
             POTests.Stock(3);
             double OnHand() => Connection.GetSingleDBValueDouble("OnHandQty", "ICItemWarehouses", "ItemID = " + POSOWorld.ItemID + " AND WarehouseID = " + POSOWorld.WarehouseID);
