@@ -70,6 +70,7 @@ namespace DG.EA.BL
 
             try
             {
+                DG.DB.Utils.Core.CheckRights("SCCancelCodes", DG.DB.Utils.Core.CO_RIGHTS_ENUM.Delete);
                 Connection.BeginTrans("SC_DeleteCancelCode", ref oTrans);
                 strSQL = "DELETE FROM SCCancelCodes WHERE CancelCodeID = " + lCancelCodeID.ToString() + "; ";
                 Connection.Execute(strSQL);
