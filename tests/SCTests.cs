@@ -456,6 +456,26 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ContractMeterGroupKeepsItsOtherTiersWhenOneIsRemoved() {
+            int eq = NewMeteredEquipment("E46T", out int meterID);
+            int cust = Connection.GetSingleDBValueInt("CustomerID", "SCEquipments", "EquipmentID = " + eq);
+            CoSCContract c = NewContract("K46T", cust, eq, 50m, new DateTime(2024, 1, 1));
+            var group = new CoSCContractMeterGroup { ContractMeterGroup = "MG46T", Description = "Black copies", CoveredCopies = 1000, CreditRate = 0 };
+            group.Meters.Add(new CoSCContractDetailMeter { ContractDetail = c.Details[0], ContractDetailID = c.Details[0].ContractDetailID, EquipmentID = eq, MeterID = meterID, Active = true });
+            group.Meters.ReCalculateCounts();
+            group.Overages.Add(new CoSCContractMeterGroupOverage { DetailID = 1, RangeEnding = 5000, Rate = 0.02 });
+            group.Overages.Add(new CoSCContractMeterGroupOverage { DetailID = 2, RangeEnding = 0, Rate = 0.015 });
+            c.ContractMeterGroups.Add(group);
+            c.Save();
+            CoSCContract loaded = SC.Contracts[c.ContractID];
+            loaded.ContractMeterGroups[0].Overages.Remove(1);
+            loaded.Save();
+            CoSCContractMeterGroup reloaded = SC.Contracts[c.ContractID].ContractMeterGroups[0];
+            Assert.Equal(1, reloaded.Overages.Count);
+            Assert.Equal((5000.0, 0.02), (reloaded.Overages[0].RangeEnding, reloaded.Overages[0].Rate));
+        }
+
+        [Fact]
         public void ContractAdjustmentAndBillGroupRideOnTheBilling() {
             int cust = NewCustomer("C46A"), eq = NewEquipment("E46A", cust, NewItem("I46A"));
             DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
