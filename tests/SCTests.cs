@@ -476,6 +476,17 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void AmortizationLastRowPaysOffTheBalance() {
+            var schedule = new CoSCContractAmortization();
+            DateTime start = new DateTime(2024, 1, 1);
+            // 1000 at 12% a year, three payments of 340: the rows pay 330 and 333.30 of principal
+            schedule.CalculateAmortizationSchedule(start, start, start, 0, 3, 0.12, 340m, 1000m, Basic.DateNull);
+            Assert.Equal(3, schedule.Details.Count);
+            Assert.Equal(((currency)336.70m, (currency)3.30m, (currency)0m),
+                (schedule.Details[2].PrincipalAmount, schedule.Details[2].InterestAmount, schedule.Details[2].BalanceAmount));
+        }
+
+        [Fact]
         public void ContractAdjustmentAndBillGroupRideOnTheBilling() {
             int cust = NewCustomer("C46A"), eq = NewEquipment("E46A", cust, NewItem("I46A"));
             DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
