@@ -487,6 +487,15 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void CreditMiscChargeCappedAtItsMaximumSplitsTheCapOverItsCycles() {
+            var mc = new CoSCBillingContractMiscCharge { Amount = -150m, PercentMaximumAmount = 100m, PercentMaximumAmountIsSet = true };
+            mc.CycleCharges.Add(new CoSCBillingContractMiscChargeCycleCharge { Amount = -100m });
+            mc.CycleCharges.Add(new CoSCBillingContractMiscChargeCycleCharge { Amount = -50m });
+            mc.ApplyMinMaxLogic(true);
+            Assert.Equal(((currency)(-100m), (currency)(-66.67m), (currency)(-33.33m)), (mc.Amount, mc.CycleCharges[0].Amount, mc.CycleCharges[1].Amount));
+        }
+
+        [Fact]
         public void ContractAdjustmentAndBillGroupRideOnTheBilling() {
             int cust = NewCustomer("C46A"), eq = NewEquipment("E46A", cust, NewItem("I46A"));
             DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
