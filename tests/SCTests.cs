@@ -373,6 +373,19 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void RenewalStartsAccrualsOnTheSetDayOfTheMonth() {
+            int cust = NewCustomer("C48R"), eq = NewEquipment("E48R", cust, NewItem("I48R"));
+            CoSCContract c = SC.Contracts[NewContract("K48R", cust, eq, 90m, new DateTime(2024, 1, 1), true).ContractID];
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.SC, "AccrualStartDay", 7);
+            try {
+                c.Renew();
+                Assert.Equal(new DateTime(2025, 1, 7), c.BaseLastAccrualDate);
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.SC, "AccrualStartDay", 0);
+            }
+        }
+
+        [Fact]
         public void ServiceReportLaborBillsThroughTheWorkOrder() {
             int cust = NewCustomer("C45"), eq = NewEquipment("E45", cust, NewItem("I45")), tech = NewTechnician("T45");
             CoSCWorkOrder wo = NewCall("SC45", eq, cust, tech);
