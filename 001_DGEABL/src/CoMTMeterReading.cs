@@ -1389,7 +1389,7 @@ namespace DG.EA.BL
 
 			if(IsVirtualMeter)
 			{
-				for(int n=0;n<Meter.VirtualMeter().Count;n++)
+				for(int n=1;n<Meter.VirtualMeter().Count;n++)
 				{
 					oMRTemp = _oParentGroup.GetMeterReadingByTypeID(Convert.ToInt32(Meter.VirtualMeter().get_Item(n)));
 					if(oMRTemp == null)
