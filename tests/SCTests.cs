@@ -86,6 +86,16 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void EquipmentConditionSavedTwiceUpdatesItsRow() {
+            var condition = new CoSCEquipmentCondition { Name = "Fair42", Description = "Fair" };
+            int id = condition.Save();
+            condition.Description = "Fair, scratched";
+            Assert.Equal(id, condition.Save());
+            Assert.Equal(1, Connection.GetSingleDBValueInt("COUNT(*)", "SCEquipmentConditions", "ConditionName = 'Fair42'"));
+            Assert.Equal("Fair, scratched", Connection.GetSingleDBValueString("Description", "SCEquipmentConditions", "SCEquipmentConditionID = " + id));
+        }
+
+        [Fact]
         public void SubComponentsAreBuiltIntoTheHostWithTheirHistory() {
             Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.SalesRegKey, "EnableTracking", 1);
             CoDBUtilities.ClientRegistry.ClearCache();
