@@ -149,6 +149,20 @@ namespace DG.EA.Tests {
             }
         }
 
+        [Fact]
+        public void EquipmentBuildLoadedAndSavedAgainKeepsItsPeriods() {
+            int eq = NewEquipment("E42B", NewCustomer("C42B"), NewItem("I42B"));
+            var (dp, period) = Periods(DateTime.Today);
+            var build = new CoSCEquipmentBuild { EquipmentID = eq, BuildNumber = "B42B", BuildDate = DateTime.Today, Period = period, DatePeriod = dp, Description = "Toner" };
+            int id = build.Save();
+            var loaded = new CoSCEquipmentBuild();
+            loaded.Load(id);
+            loaded.Description = "Toner and drum";
+            loaded.Save();
+            string where = "BuildID = " + id;
+            Assert.Equal((period, dp), (Connection.GetSingleDBValueInt("Period", "SCEquipmentBuilds", where), Connection.GetSingleDBValueInt("DatePeriod", "SCEquipmentBuilds", where)));
+        }
+
         internal static int NewMeteredEquipment(string number, out int meterID) {
             var type = new CoMTMeterType { MeterType = "BW" + number, Description = "Black and white", Active = true };
             var e = SC.CreateEquipment();
