@@ -434,6 +434,27 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void BillableMileageByCustomerDistanceIsTheCustomersMiles() {
+            var customer = CoConnection.Instance.AR.CreateCustomer();
+            customer.CustomerNumber = "C45M"; customer.CustomerName = "Customer C45M"; customer.Miles = 25;
+            customer.Save();
+            Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.REG_SUBKEY_DISPATCHER, "DefaultMileageToCustomersDistance", 1);
+            CoDBUtilities.ClientRegistry.ClearCache();
+            try {
+                var labor = new CoSCQReportLabor();
+                double mileage = 0, billable = 0;
+                // no travel time yet, so nothing is billable
+                labor.CalcMileage(customer.CustomerID, 100, 140, ref mileage, ref billable, false, false);
+                Assert.Equal((40.0, 0.0), (mileage, billable));
+                labor.CalcMileage(customer.CustomerID, 100, 140, ref mileage, ref billable, false, true);
+                Assert.Equal((40.0, 25.0), (mileage, billable));
+            } finally {
+                Core.SetRegValueEZInt(Core.REG_SUBKEY_ENUM.REG_SUBKEY_DISPATCHER, "DefaultMileageToCustomersDistance", 0);
+                CoDBUtilities.ClientRegistry.ClearCache();
+            }
+        }
+
+        [Fact]
         public void WorkOrderSavesItsCallsAndACallMovesToAnotherWorkOrder() {
             int cust = NewCustomer("C49"), eq = NewEquipment("E49", cust, NewItem("I49")), tech = NewTechnician("T49");
             CoSCWorkOrder wo = NewCall("SC49", eq, cust, tech);
