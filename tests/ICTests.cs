@@ -249,6 +249,29 @@ namespace DG.EA.Tests {
             }
         }
 
+        [Fact]
+        public void ReceiptSplitOverBinsInTenthsPosts() {
+            CoICItem item = NewStockItem("FB");
+            CoICWarehouse w = NewWarehouse(out int standard, out _);
+            int second = NewBin(w.WarehouseID, 1);
+            CoICJournal j = IC.CreateJournal();
+            Periods(out DateTime date, out int datePeriod, out int period);
+            j.JournalNumber = "(Next)"; j.JournalType = "R"; j.TransDate = date; j.DatePeriod = datePeriod; j.Period = period; j.Description = "Split receipt";
+            CoICJournalDetail d = j.CreateJournalDetail();
+            d.ItemID = item.ItemID; d.Quantity = 0.3; d.Cost = 10; d.StockTypeID = 1;
+            d.InventoryGLID = item.InventoryCode.InventoryGLID; d.GLID = item.InventoryCode.AdjGLID;
+            foreach (var (binID, qty) in new[] { (standard, 0.1), (second, 0.2) }) {
+                int wh = w.WarehouseID;
+                CoICDetailBin bin = IC.FindItemDefaultBin("ICR", item.ItemID, ref wh);
+                bin.BinID = binID; bin.Populate(); bin.Quantity = qty;
+                d.Bins.Add(bin);
+            }
+            j.Details.Add(d);
+            Assert.True(j.Save() > 0);
+            Assert.Equal(0.3, IC.GetOnHandQuantitybyWarehouse(item.ItemID, w.WarehouseID), 6);
+            Assert.Equal(0.2, IC.GetOnHandQuantitybyBin(item.ItemID, w.WarehouseID, second), 6);
+        }
+
         static void Periods(out DateTime date, out int datePeriod, out int period) {
             CoGLPeriod p = IC.GetPostPeriod();
             date = DateTime.Today;
