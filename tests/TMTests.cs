@@ -32,6 +32,17 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void InsertedDeviceTypeGetsItsOwnIDWhenDescriptionsRepeat() {
+            CoTMDeviceType dt = TM.CreateDeviceType();
+            dt.Description = "Pager-T"; dt.MaxMessageLength = 80; dt.Active = true;
+            int first = TM.InsertDeviceType(dt);
+            dt.MaxMessageLength = 120;
+            int second = TM.InsertDeviceType(dt);
+            Assert.NotEqual(first, second);
+            Assert.Equal(120, Connection.GetSingleDBValueInt("MaxMessageLength", "TMDeviceTypes", "DeviceTypeID = " + second));
+        }
+
+        [Fact]
         public void WorkflowQueueDequeues() {
             Connection.Execute("INSERT INTO CoQueues (ID, TextID, Description, NextQueueID) VALUES (9001, 'NEW', 'New orders', 9002)");
             Connection.Execute("INSERT INTO CoQueues (ID, TextID, Description) VALUES (9002, 'DONE', 'Done')");
