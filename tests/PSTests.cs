@@ -52,6 +52,24 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
+        public void RegisterOpensWithCentsInBeginningCashUnderACommaDecimalCulture() {
+            CoPSRegister reg = PS.CreateRegister();
+            reg.Number = "R-PS3"; reg.Name = "Side"; reg.ReceiptAccountID = Account("1050-PS", 1); reg.Active = true;
+            PS.InsertRegister(reg);
+            CoPSRegisterShift shift = PS.CreateShift();
+            shift.CashierID = 1; shift.BeginningCash = 150.25m;
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                PS.OpenRegister(reg, shift);
+            } finally {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal(150.25, Connection.GetSingleDBValueDouble("BeginningCash", "PSRegisterShift", "ShiftID = " + shift.ShiftID));
+            PS.CloseRegister(reg.RegisterID, shift.ShiftID);
+        }
+
+        [Fact]
         public void PostReceiptRejectsUnknownTypesAndRegistersWithoutShiftsHaveNoTransactions() {
             CoARReceipt r = CoConnection.Instance.AR.CreateReceipt();
             r.ReceiptType = "X";
