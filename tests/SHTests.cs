@@ -107,6 +107,16 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ItemUnitTaxLimitKeepsTheSignOfACreditLine() {
+            // Per-unit tax limit 100: neither line reaches it, so the credit line lowers the basis.
+            int iUnit = NewException("UNITLIM", 1, 100, 0, 0);
+            CoARInvoice inv = Invoice(NewTaxCode("TX7", 0.07, new CoSHTaxAuthorityTaxFlag { ItemUnitExceptionID = iUnit }));
+            Line(inv, 2, 300);
+            Line(inv, 2, -100);
+            Assert.Equal(14m, CalcTax(inv));
+        }
+
+        [Fact]
         public void TaxCodesAreFoundByTheirState() {
             CoSh sh = CoConnection.Instance.SH;
             string state = Uniq("S");
