@@ -236,6 +236,13 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void EncryptedNoteTypeForChosenUsersSavesBeforeAnyUserIsChosen() {
+            var type = new CoSHNoteType { NoteType = Uniq("PRIVATE"), Description = "Private", IsEncrypted = true, PermitAllUsers = false, IsSelectable = true };
+            int typeID = type.Save();
+            Assert.Equal(type.NoteType, Connection.GetSingleDBValueString("NoteType", "SHNoteTypes", "NoteTypeID = " + typeID));
+        }
+
+        [Fact]
         public void QueuedDocumentIsApprovedMovedToHistoryAndQueuedAgain() {
             var q = new CoSHDocumentQueuer { TypeID = 1, Reference = Uniq("INV"), DocumentID = 5, DocSendMethodID = 2, Address = "ap@example.com", CustomerID = 1, BranchID = 1 };
             int id = q.QueueDocument();
