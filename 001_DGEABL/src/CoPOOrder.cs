@@ -428,6 +428,10 @@ namespace DG.EA.BL
                     objTG = new CoTG();
                     _oTGProperties = objTG.CreateEntryType(3, DG.Utils.Consts.DialogOpenMode.Edit, GetTGE_PROPERTIES_ID, DG.DB.Utils.Basic.IDNull, value, GetTG_PROPERTIES_ID, ID);
                 }
+                if (_oTGProperties != null)
+                {
+                    _bCreateTGPropertiesCalled = true;
+                }
             }
         }
 
