@@ -2383,6 +2383,10 @@ namespace DG.EA.BL
                         _oTGProperties = oTG.CreateEntryType(3, DG.Utils.Consts.DialogOpenMode.DialogEdit,
                                          513, Basic.IDNull, value, 14, _lngItemID);
                     }
+                    if (_oTGProperties != null)
+                    {
+                        _bCreateTGPropertiesCalled = true;
+                    }
 
                 }
             }
