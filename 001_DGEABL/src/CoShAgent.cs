@@ -177,7 +177,6 @@ namespace DG.EA.BL
                         if (_oTGProperties != null)
                         {
                             _oTGProperties.Parent = this;
-                            return;
                         }
                     }
                 }
@@ -189,6 +188,10 @@ namespace DG.EA.BL
                     oTG = new CoTG();
                    _oTGProperties = oTG.CreateEntryType((int)TG_CONSTANTS.CONTAINER_SH, Consts.DialogOpenMode.TG_FULL_DIALOG_MODE, 
                        TG_CONSTANTS.GROUP_SH_AGENT, -1, value, (int)TG_CONSTANTS.ENTITY_AGENT, this._lngAgentID);
+                }
+                if (_oTGProperties != null)
+                {
+                    _bCreateTGPropertiesCalled = true;
                 }
             }
             get
@@ -983,9 +986,9 @@ namespace DG.EA.BL
                 // registry setting is above zero.
                 if (Convert.ToDouble(Core.GetRegValue(0, "Config\\S/H", "EnableCustomProperties")) > 0)
                 {
-                    // The flag is set only once TGProperties has built an entry set. An agent
-                    // whose properties were never touched therefore leaves its stored values
-                    // alone.
+                    // The flag is set only once TGProperties or the TrackingConfigID setter has
+                    // built an entry set. An agent whose properties were never touched therefore
+                    // leaves its stored values alone.
                     if (this._bCreateTGPropertiesCalled)
                     {
                         // TGProperties can return null here only when TrackingConfigID was set to
