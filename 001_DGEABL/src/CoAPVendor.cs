@@ -235,7 +235,6 @@ namespace DG.EA.BL
                             if (_oTGProperties != null)
                             {
                                 _oTGProperties.Parent = this;
-                                return;
                             }
                         }
                     }
@@ -246,7 +245,6 @@ namespace DG.EA.BL
                         if (_oTGProperties != null)
                         {
                             _oTGProperties.Parent = this;
-                            return;
                         }
                     }
                 }
@@ -257,6 +255,10 @@ namespace DG.EA.BL
                     // on this path; Save sets it before saving.
                     oTG = new CoTG();
                     _oTGProperties = oTG.CreateEntryType(3, DialogOpenMode.Modal, (int)DG.Environment.CoAPConnection.COA_TG_APP_USAGES_ENUM.PURCHASING__PO_Vendors, DG.DB.Utils.Basic.IDNull, value, (int)DG.Environment.CoAPConnection.TaskReferenceEnum.PURCHASE_ORDERS__Vendors, _lngVendorID);
+                }
+                if (_oTGProperties != null)
+                {
+                    _bCreateTGPropertiesCalled = true;
                 }
             }
         }
