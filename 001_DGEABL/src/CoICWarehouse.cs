@@ -651,6 +651,10 @@ namespace DG.EA.BL
                     // saving.
                     _oTGProperties = oTG.CreateEntryType((int)CoTG.eTGOwnerType.tgotWarehouse, Consts.DialogOpenMode.Edit, 509, -1, value, (int)DG.Environment.Common.EATables.EATableICWarehouse, _lngWarehouseID);
                 }
+                if (_oTGProperties != null)
+                {
+                    _bCreateTGPropertiesCalled = true;
+                }
             }
         }
         public int TrackingValueGroupID { get; set; } = Basic.IDNull;
@@ -1000,8 +1004,9 @@ namespace DG.EA.BL
                     moSQL.Where.addInt("@ProtectionFlag", (int)CoIC.eProtectionFlag.pfProtectedNotUsable);
                     Connection.ExecuteStatement(moSQL, SQLStatement.StatementType.stUPDATE);
                 }
-                // Custom properties are saved only if the TGProperties getter created them during
-                // this object's life; otherwise existing property values are left alone.
+                // Custom properties are saved only if the TGProperties getter or the
+                // TrackingConfigID setter created them during this object's life; otherwise
+                // existing property values are left alone.
                 if (Core.GetRegValueEZBool(Core.REG_SUBKEY_ENUM.MODULEOPTIONS, "EnableCustomProperties") && _bCreateTGPropertiesCalled == true)
                 {
                     // Reading TGProperties here cannot create a new entry type because
