@@ -391,6 +391,10 @@ namespace DG.EA.BL
                     _oTGProperties = objTG.CreateEntryType((int)TGDisplayMode.GroupMode, DialogOpenMode.eRead, 504, -1,
                         value, 5, _lngCustomerID);
                 }
+                if(_oTGProperties != null)
+                {
+                    _bCreateTGPropertiesCalled = true;
+                }
                 objTG = null;
             }
         }
