@@ -3205,6 +3205,10 @@ WHERE cd.ParentContractDetailID IS NOT NULL ");
                     // A non-default config starts from an empty value group (-1).
                     _oTGProperties = oTG.CreateEntryType(DG.Utils.Consts.CO_COLLECT | DG.Utils.Consts.CO_UPDATE, DG.Utils.Consts.DialogOpenMode.Modal, 516, -1, value, DG.Tracking.DB.CoProcessID.PROCESSIDS.SCC_CONTRACTDETAIL, this.ContractDetailID);
                 }
+                if (_oTGProperties != null)
+                {
+                    _bCreateTGPropertiesCalled = true;
+                }
             }
         }
 
