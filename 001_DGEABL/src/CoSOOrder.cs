@@ -906,6 +906,10 @@ namespace DG.EA.BL
 					oTG = new CoTG();
 					_oTGProperties = oTG.CreateEntryType(3, DG.Utils.Consts.DialogOpenMode.CreateNew, GetTGE_PROPERTIES_ID, -1, value, GetTG_PROPERTIES_ID, ID);
 				}
+				if ((_oTGProperties != null))
+				{
+					_bCreateTGPropertiesCalled = true;
+				}
 			}
 		}
 
