@@ -402,6 +402,10 @@ namespace DG.EA.BL
 						value,
 						3, _lModelID );
 				}
+				if(_oTGProperties != null)
+				{
+					_bCreateTGPropertiesCalled = true;
+				}
 			}
 		}
 
