@@ -1486,7 +1486,8 @@ namespace DG.EA.BL
 				{
 					// A line's bins, converted to stock units, must add up to the line quantity
 					// times its factor, for example bins of 2 and 1 at a factor of 12 for a line
-					// of 3 at 12. The comparison is exact on doubles.
+					// of 3 at 12. Both sides are compared as decimals, so fractional splits such as
+					// tenths add up exactly.
 					if ((this.Details[i].Stocked) || (this.Details[i].Bins.Count > 0))
 					{
 						// Ensure the split is correct
@@ -1496,7 +1497,7 @@ namespace DG.EA.BL
 							dblTotal += (this.Details[i].Bins[j].Quantity * this.Details[i].Bins[j].ConvFactor);
 						}
 
-						if (dblTotal != (this.Details[i].Quantity * this.Details[i].ConvFactor))
+						if ((decimal)dblTotal != (decimal)(this.Details[i].Quantity * this.Details[i].ConvFactor))
 						{
 							throw new InformationalException("The quantity distribution of the bins does not match.\r\n\r\n - Line Item: '" + Details[i].LineNumber + "' - Item number: '" + Details[i].Item + "'");
 						}
