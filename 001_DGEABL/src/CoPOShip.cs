@@ -566,10 +566,10 @@ namespace DG.EA.BL
 								dblTotQuantity+=Details[i].Bins[j].Quantity*Details[i].Bins[j].ConvFactor;
 							}
 
-							// Both sides are compared in converted units with exact double
-							// equality. A line of 3 with ConvFactor 12 needs bins totalling 36,
+							// Both sides are compared in converted units as decimals, so tenths
+							// add up exactly. A line of 3 with ConvFactor 12 needs bins totalling 36,
 							// e.g. 2×12 + 1×12. The line index in the message is zero-based.
-							if (dblTotQuantity != Details[i].Quantity*Details[i].ConvFactor)
+							if ((decimal)dblTotQuantity != (decimal)(Details[i].Quantity*Details[i].ConvFactor))
 							{
 								throw new InformationalException("The quantity distribution of the bins does not match.\r\n\r\n" + 
 									" - Line Item: '" + i.ToString() + "'" +
