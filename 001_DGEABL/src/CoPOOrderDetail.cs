@@ -779,8 +779,9 @@ namespace DG.EA.BL
 
 				// The check compares stock-unit totals: each bin adds (Quantity - CanceledQty) *
 				// ConvFactor, e.g. 10 ordered, 2 canceled, factor 12 must sum to 96 across bins,
-				// otherwise the save is rejected with this message.
-				if (Bins.Count > 0 && dTotBinQty != (Quantity - Canceled) * ConvFactor)
+				// otherwise the save is rejected with this message. Both sides are compared as
+				// decimals, so fractional splits such as tenths add up exactly.
+				if (Bins.Count > 0 && (decimal)dTotBinQty != (decimal)((Quantity - Canceled) * ConvFactor))
 				{
 					throw new InformationalException("The quantity distribution of the bins does not match." + "\r\n" + "\r\n" + " - Line Item: '" + lDetailID.ToString() + "' - Item number: '" + Item + "'");
 				}
