@@ -1063,7 +1063,7 @@ namespace DG.EA.BL
                             dblTotalQuantity = dblTotalQuantity + _objBins[Index].Quantity;
                         }
 
-                        if (dblTotalQuantity != Quantity)
+                        if ((decimal)dblTotalQuantity != (decimal)Quantity)
                             throw new InformationalException("The quantity distribution of the bins does not match." + System.Environment.NewLine + System.Environment.NewLine + " - Line Item: '"
                                 + DetailID + "' - Item number: '" + Item_obj.Item + "'");
                     }
@@ -1948,9 +1948,10 @@ namespace DG.EA.BL
 
                 if (Bins.Count > 0)
                 {
-                    // The bins' total quantity must equal the line Quantity exactly, or the save
-                    // throws. The rows already written by this call are not rolled back here.
-                    if (dblTotalQty != Quantity)
+                    // The bins' total quantity must equal the line Quantity, compared as decimals
+                    // so tenths add up, or the save throws. The rows already written by this call
+                    // are not rolled back here.
+                    if ((decimal)dblTotalQty != (decimal)Quantity)
                         throw new InformationalException("The quantity distribution of the bins does not match." + System.Environment.NewLine + System.Environment.NewLine + " - Line Item: '"
                                     + DetailID + "' - Item number: '" + Item_obj.Item + "'");
                 }
