@@ -201,6 +201,7 @@ namespace DG.EA.BL
 		/// </summary>
 		public static bool Delete(int lItemID)
 		{
+			Core.CheckRights("GLAssetDeprCodes", Core.CO_RIGHTS_ENUM.CO_DELETE);
 			//Do delete
 			Connection.Execute("DELETE FROM GLAssetDeprCodeDetails WHERE AssetDeprCodeID = " + lItemID + " " +
 								"DELETE FROM GLAssetDeprCodes WHERE AssetDeprCodeID = " + lItemID);
