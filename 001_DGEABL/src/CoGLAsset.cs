@@ -996,6 +996,7 @@ namespace DG.EA.BL
 
 		public static bool Delete(int lItemID)
 		{
+			DG.DB.Utils.Core.CheckRights("GLAssets", DG.DB.Utils.Core.CO_RIGHTS_ENUM.CO_RIGHTS_DELETE);
 			DG.DB.Connection.Execute("DELETE FROM GLAssets WHERE AssetID = " + lItemID.ToString());
 			return false;
 		}
