@@ -102,8 +102,7 @@ namespace DG.EA.BL {
                 this.DistributionCodeID.ToString() +
                 " ORDER BY cd.Distribution ";
 
-            // Lines are appended to Details without clearing it first, so loading twice into the
-            // same object doubles the lines.
+            Details = new CoCollection<CoGLDistributionCodeDetail>();
             if (Connection.GetResults(strSQL, out rs)) {
                 while (rs.HasMoreRecords()) {
                     CoGLDistributionCodeDetail DetailObj = new CoGLDistributionCodeDetail();
