@@ -286,7 +286,7 @@ namespace DG.EA.BL {
       int sinPerAvailable = 0;
       double sinMonthsAvailable = 0;
       currency curYearStartAmt = 0;
-      currency curashousermnt = 0;
+      currency curYearAmt = 0;
       double curTotalAcc = 0;
       int lDatePeriod = 0;
       double monthLastYrdep = 0;
@@ -376,31 +376,31 @@ namespace DG.EA.BL {
             monthLastYrdep = 13 - sinPerAvailable;
             break;
           case 5:
-            DateTime supper;
-            supper = CurrentYearStart.AddYears(1);
-            monthLastYrdep = (int)(supper.AddDays(-1) - oAsset.ActivatedDate).TotalDays / 365.25 * 12;
+            DateTime NextYearStart;
+            NextYearStart = CurrentYearStart.AddYears(1);
+            monthLastYrdep = (int)(NextYearStart.AddDays(-1) - oAsset.ActivatedDate).TotalDays / 365.25 * 12;
             break;
         }
 
         // The yearly charge is scaled to the months used; for example, 6 months give a balance ×
         // rate / 2.
-        curashousermnt = (currency)((double)curYearStartAmt * dcDecRate / (12 / monthLastYrdep));
+        curYearAmt = (currency)((double)curYearStartAmt * dcDecRate / (12 / monthLastYrdep));
       }
       else
       {
-        curashousermnt = (currency)((double)curYearStartAmt * dcDecRate);
+        curYearAmt = (currency)((double)curYearStartAmt * dcDecRate);
       }
 
-      DateTime sathing = oAsset.ActivatedDate;
-      sathing = sathing.AddMonths(oAsset.RecoveryPeriodBook);
+      DateTime dtTemp = oAsset.ActivatedDate;
+      dtTemp = dtTemp.AddMonths(oAsset.RecoveryPeriodBook);
       // Estimates the years left from the posting year to the end of the recovery period. The
       // conventions below add the part-year fractions.
-      curTotalAcc = sathing.Year - PrevYearStart.Year;
+      curTotalAcc = dtTemp.Year - PrevYearStart.Year;
 
       if (sinMonthsAvailable == 12)
       {
-        sathing = oAsset.NextDeprDate;
-        if (sathing.Month != 1)
+        dtTemp = oAsset.NextDeprDate;
+        if (dtTemp.Month != 1)
         {
           curTotalAcc = curTotalAcc + 1;
         }
@@ -436,8 +436,8 @@ namespace DG.EA.BL {
           curTotalAcc = curTotalAcc + (sinPerAvailable - 1) / 12.0;
           break;
         case 5:
-          sathing = oAsset.ActivatedDate;
-          curTotalAcc = (sathing.AddMonths(oAsset.RecoveryPeriodBook) - PrevYearStart).TotalDays / 365.25;
+          dtTemp = oAsset.ActivatedDate;
+          curTotalAcc = (dtTemp.AddMonths(oAsset.RecoveryPeriodBook) - PrevYearStart).TotalDays / 365.25;
           break;
       }
 
@@ -446,59 +446,59 @@ namespace DG.EA.BL {
       // When no recovery time is left, the whole opening balance is charged.
       if (curTotalAcc <= 0)
       {
-        curashousermnt = curYearStartAmt;
+        curYearAmt = curYearStartAmt;
       }
       else
       {
         // After the first year, the charge switches to straight-line over the remaining time
         // whenever that gives more than declining balance.
-        if (!blnAccelerated && ((double)curYearStartAmt / curTotalAcc) > (double)curashousermnt)
+        if (!blnAccelerated && ((double)curYearStartAmt / curTotalAcc) > (double)curYearAmt)
         {
-          curashousermnt = (currency)((double)curYearStartAmt / curTotalAcc);
+          curYearAmt = (currency)((double)curYearStartAmt / curTotalAcc);
         }
       }
 
       // The charge never takes the balance below salvage value. If the balance is already at or
       // below salvage, the charge is zero.
-      if ((double)curashousermnt > ((double)curYearStartAmt - (double)oAsset.SalvageValue))
+      if ((double)curYearAmt > ((double)curYearStartAmt - (double)oAsset.SalvageValue))
       {
         if ((double)curYearStartAmt - (double)oAsset.SalvageValue > 0)
         {
-          curashousermnt = (currency)((double)curYearStartAmt - (double)oAsset.SalvageValue);
+          curYearAmt = (currency)((double)curYearStartAmt - (double)oAsset.SalvageValue);
         }
         else
         {
-          curashousermnt = 0;
+          curYearAmt = 0;
           curresult = 0;
         }
       }
 
       if (blnAccelerated)
       {
-        curresult = (currency)((double)curashousermnt / sinPerUtilized);
+        curresult = (currency)((double)curYearAmt / sinPerUtilized);
       }
       else if (curTotalAcc <= 1 && sinPerUtilized != 12)
       {
-        curresult = (currency)((double)curashousermnt / (12 - sinPerUtilized));
+        curresult = (currency)((double)curYearAmt / (12 - sinPerUtilized));
       }
       else
       {
-        curresult = (currency)((double)curashousermnt / 12);
+        curresult = (currency)((double)curYearAmt / 12);
       }
 
       // With monthly cycles in the last period or at the end of recovery, the rest of the year's
       // charge is booked, minus what was already taken this year.
-      if (sinMonthsAvailable == 1 && (double)curashousermnt > 0)
+      if (sinMonthsAvailable == 1 && (double)curYearAmt > 0)
       {
         bool bApplyYearRemainder = true;
         if (!lPostPeriod.ToString().EndsWith("12"))
         {
-          sathing = oAsset.ActivatedDate;
-          bApplyYearRemainder = sathing.AddMonths(oAsset.RecoveryPeriodBook) <= oAsset.NextDeprDate;
+          dtTemp = oAsset.ActivatedDate;
+          bApplyYearRemainder = dtTemp.AddMonths(oAsset.RecoveryPeriodBook) <= oAsset.NextDeprDate;
         }
         if (bApplyYearRemainder)
         {
-          curresult = (currency)((double)curashousermnt - (double)oAsset.DepThisYear(ref PrevYearStart));
+          curresult = (currency)((double)curYearAmt - (double)oAsset.DepThisYear(ref PrevYearStart));
         }
       }
 
@@ -507,7 +507,7 @@ namespace DG.EA.BL {
       if (oAsset.DeprCycle.Months + (oAsset.DeprCycle.Years * 12) == 1)
         return (currency)(-(double)curresult);
       else
-        return (currency)(-(double)curashousermnt);
+        return (currency)(-(double)curYearAmt);
 
     }
 
