@@ -1886,9 +1886,9 @@ EXECUTE(@Query)
                         stmt.addString("State", objAddress.State);
                         stmt.addString("Zip", objAddress.Zip);
                         stmt.addString("Country", objAddress.Country);
-                        // Only warehouses that sync and whose sync source is 2 follow the
+                        // Only warehouses that sync and whose sync source is the customer follow the
                         // customer's main address and name.
-                        stmt.Where.Append("CustomerID = [@CustomerID] AND SyncAddress = 1 AND SyncAddressSource = " + 2.ToString());
+                        stmt.Where.Append("CustomerID = [@CustomerID] AND SyncAddress = 1 AND SyncAddressSource = " + ((int)CoSH_Constants.WarehouseAddressSource.Customer).ToString());
                         stmt.Where.addInt("@CustomerID", _lTempCustomerID);
                         Connection.ExecuteStatement(stmt, SQLStatement.StatementType.Update, false);
                         objAddress = null;
