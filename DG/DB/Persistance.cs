@@ -25,7 +25,7 @@ namespace DG.DB {
 
         /// <summary>The value a member gets for NULL: "", DateNull, or the type's zero.</summary>
         private static object Empty(Type t) =>
-            t == typeof(string) ? string.Empty : t == typeof(DateTime) ? (object)Basic.DateNull : t.IsValueType ? Activator.CreateInstance(t) : null;
+            t == typeof(string) ? string.Empty : t == typeof(DateTime) ? Basic.DateNull : t.IsValueType ? Activator.CreateInstance(t) : null;
 
         /// <summary>Sets every SQLField member of the object from the current row.</summary>
         public static void Load(object o, Results rs) {

@@ -98,10 +98,10 @@ namespace SqlServerStandIn
                     case "quarter": return (long)(y.Year * 4 + (y.Month - 1) / 3 - x.Year * 4 - (x.Month - 1) / 3);
                     case "month": return (long)(y.Year * 12 + y.Month - x.Year * 12 - x.Month);
                     case "week": return (long)((y.Date.AddDays(-(int)y.DayOfWeek) - x.Date.AddDays(-(int)x.DayOfWeek)).Days / 7);
-                    case "hour": return (long)(Trunc(y, TimeSpan.TicksPerHour) - Trunc(x, TimeSpan.TicksPerHour));
-                    case "minute": return (long)(Trunc(y, TimeSpan.TicksPerMinute) - Trunc(x, TimeSpan.TicksPerMinute));
-                    case "second": return (long)(Trunc(y, TimeSpan.TicksPerSecond) - Trunc(x, TimeSpan.TicksPerSecond));
-                    case "millisecond": return (long)(Trunc(y, TimeSpan.TicksPerMillisecond) - Trunc(x, TimeSpan.TicksPerMillisecond));
+                    case "hour": return Trunc(y, TimeSpan.TicksPerHour) - Trunc(x, TimeSpan.TicksPerHour);
+                    case "minute": return Trunc(y, TimeSpan.TicksPerMinute) - Trunc(x, TimeSpan.TicksPerMinute);
+                    case "second": return Trunc(y, TimeSpan.TicksPerSecond) - Trunc(x, TimeSpan.TicksPerSecond);
+                    case "millisecond": return Trunc(y, TimeSpan.TicksPerMillisecond) - Trunc(x, TimeSpan.TicksPerMillisecond);
                     default: return (long)(y.Date - x.Date).Days;
                 }
             }
@@ -127,19 +127,19 @@ namespace SqlServerStandIn
         }
 
         [SqliteFunction(Name = "DATEPART", Arguments = 2, FuncType = FunctionType.Scalar)]
-        sealed class DatePartF : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? (object)DBNull.Value : DatePart(S(a[0]), D(a[1])); }
+        sealed class DatePartF : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? DBNull.Value : DatePart(S(a[0]), D(a[1])); }
 
         [SqliteFunction(Name = "YEAR", Arguments = 1, FuncType = FunctionType.Scalar)]
-        sealed class Year : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? (object)DBNull.Value : (long)D(a[0]).Year; }
+        sealed class Year : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? DBNull.Value : (long)D(a[0]).Year; }
 
         [SqliteFunction(Name = "MONTH", Arguments = 1, FuncType = FunctionType.Scalar)]
-        sealed class Month : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? (object)DBNull.Value : (long)D(a[0]).Month; }
+        sealed class Month : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? DBNull.Value : (long)D(a[0]).Month; }
 
         [SqliteFunction(Name = "DAY", Arguments = 1, FuncType = FunctionType.Scalar)]
-        sealed class Day : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? (object)DBNull.Value : (long)D(a[0]).Day; }
+        sealed class Day : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? DBNull.Value : (long)D(a[0]).Day; }
 
         [SqliteFunction(Name = "LEN", Arguments = 1, FuncType = FunctionType.Scalar)]
-        sealed class Len : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? (object)DBNull.Value : (long)S(a[0]).TrimEnd(' ').Length; }
+        sealed class Len : SqliteFunction { public override object Invoke(object[] a) => Null(a) ? DBNull.Value : (long)S(a[0]).TrimEnd(' ').Length; }
 
         /// <summary>STR(number [, length [, decimals]]): right-aligned text, stars when it does not fit.</summary>
         [SqliteFunction(Name = "STR", Arguments = -1, FuncType = FunctionType.Scalar)]

@@ -224,8 +224,7 @@ namespace SqlServerStandIn
                         if (what == "DATABASE" || what == "PROC" || what == "PROCEDURE" || what == "FUNCTION")
                         {
                             p += 2;
-                            var st = new St { K = what == "DATABASE" ? "dropdb" : "dropproc", Name = DottedName(out var db), Db = db };
-                            return st;
+                            return new St { K = what == "DATABASE" ? "dropdb" : "dropproc", Name = DottedName(out var db), Db = db };
                         }
                         if (what == "LOGIN" || what == "USER" || what == "ROLE") { p = SqlEnd(p); return new St { K = "noop" }; }
                         break;

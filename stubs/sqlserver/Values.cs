@@ -155,8 +155,8 @@ namespace SqlServerStandIn
             switch (v)
             {
                 case long l: return l >= int.MinValue && l <= int.MaxValue ? (object)(int)l : l;
-                case double f: return Math.Abs(f) < 7.9e27 ? (object)Convert.ToDecimal(f) : f;
-                case string s: return Canonical.IsMatch(s) && TryDate(s, out var d) ? (object)d : s;
+                case double f: return Math.Abs(f) < 7.9e27 ? Convert.ToDecimal(f) : f;
+                case string s: return Canonical.IsMatch(s) && TryDate(s, out var d) ? d : s;
                 default: return v;
             }
         }
