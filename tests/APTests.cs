@@ -165,6 +165,19 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
+        public void CheckLoadedAndSavedAgainKeepsItsBalanceSheetGroup() {
+            CoAPCheck c = AP.CreateCheck();
+            c.VendorID = Vendor("V-APT14"); c.UnappliedGLID = Account("2000-AP", 8); c.Amount = 25; c.Unapplied = 25;
+            c.BranchID = GL.Branches.DefaultBranchID; c.DivisionID = GL.Divisions.MainDivisionID;
+            c.BalanceSheetGroupID = GL.BalanceSheetGroups.MainBalanceSheetGroupID;
+            int checkID = c.Save();
+            CoAPCheck loaded = AP.CreateCheck();
+            loaded.Load(checkID);
+            loaded.Save();
+            Assert.Equal(GL.BalanceSheetGroups.MainBalanceSheetGroupID, DG.DB.Connection.GetSingleDBValueInt("BalanceSheetGroupID", "APChecks", "CheckID = " + checkID));
+        }
+
+        [Fact]
         public void CheckOfTwoVouchersHasTheirSum() {
             int vendorID = Vendor("V-APT11"), expense = Account("6300-AP", 19);
             CoAPCheck c = AP.CreateCheck();

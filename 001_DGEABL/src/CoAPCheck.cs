@@ -101,6 +101,7 @@ namespace DG.EA.BL
 				UnappliedGLID = objResults.NZFieldValueID("UnappliedGLID");
 				BranchID = objResults.NZFieldValueID("BranchID");
 				DivisionID = objResults.NZFieldValueID("DivisionID");
+				BalanceSheetGroupID = objResults.NZFieldValueID("BalanceSheetGroupID");
 				Name = objResults.FieldValueString("Name");
 				Address = objResults.FieldValueString("Address");
 				City = objResults.FieldValueString("City");
