@@ -178,6 +178,24 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void QueuedCheckLoadedInMasterModeReadsItsQueuedApplications() {
+            int vendorID = Vendor("V-APT15");
+            // A voucher ahead of the paid one keeps the queued IDs apart from the posted ones they are compared with.
+            Voucher(vendorID, "I", 15, Account("6300-AP", 19)).Save();
+            int voucherID = Voucher(vendorID, "I", 60, Account("6300-AP", 19)).Save();
+            CoAPCheck c = AP.CreateCheck();
+            c.VendorID = vendorID; c.UnappliedGLID = Account("2000-AP", 8);
+            c.BranchID = GL.Branches.DefaultBranchID; c.DivisionID = GL.Divisions.MainDivisionID;
+            c.LoadInvoice(voucherID, 0, 0, DateTime.Today, out int hold);
+            c.Save();
+            var rp = new CoARAPReceivablePayable { QMode = true };
+            rp.Load(c.ReceivablePayableID, CoARAPReceivablePayable.enumBaseTypeID.btAPPayment, false, true);
+            CoARAPReceivablePayableApplication app = Assert.Single(rp.Applications);
+            Assert.Equal(voucherID, app.ApplyToID);
+            Assert.Equal(60, (double)app.Amount);
+        }
+
+        [Fact]
         public void CheckOfTwoVouchersHasTheirSum() {
             int vendorID = Vendor("V-APT11"), expense = Account("6300-AP", 19);
             CoAPCheck c = AP.CreateCheck();
