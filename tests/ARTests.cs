@@ -159,6 +159,14 @@ namespace DG.EA.Tests {
             Assert.Equal(-0.05, Connection.GetSingleDBValueDouble("SELECT SUM(Fee) FROM ARAPReceivablePayableDistributions WHERE ReceivablePayableID = " + rp), 4);
         }
 
+        [Fact]
+        public void AChargeAccountMovedWithoutKeepingItsReferenceReadsAsChanged() {
+            var ca = new CoARChargeAccount();
+            ca.CreateClone();
+            ca.SetNewChargeAccountDest((int)CoARChargeAccount.enumChargeAccountDestType.cadtSOOrderTransaction, false);
+            Assert.True(ca.IsDirty());
+        }
+
         // Cash, receivables and unapplied receipts.
         static double[] GLBalances() => System.Array.ConvertAll(new[] { Account("1000", 1), Account("1200", 2), Account("2100", 9) }, id => Connection.GetSingleDBValueDouble("Balance", "GLAccounts", "AccountID = " + id));
 

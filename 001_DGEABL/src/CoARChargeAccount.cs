@@ -692,12 +692,13 @@ namespace DG.EA.BL
         }
 
         /// <summary>
-        /// Marks the reference as preserved before the destination changes. SaveTransaction then
-        /// links the existing transaction to the new target instead of only updating it.
+        /// Marks the reference as preserved or not, as bPreserveRef asks, before the destination
+        /// changes. When preserved, SaveTransaction links the existing transaction to the new
+        /// target instead of only updating it.
         /// </summary>
         public void SetNewChargeAccountDest(int iNewDest, bool bPreserveRef)
         {
-            _bPreserveRef = true;
+            _bPreserveRef = bPreserveRef;
             _nChargeAccountDestType = (enumChargeAccountDestType)iNewDest;
         }
 
