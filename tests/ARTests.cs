@@ -416,6 +416,24 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void AProposalLoadsItsReportDefinitionsWithTheirExportFormats() {
+            Connection.Execute("INSERT INTO RPReportDefinitions (ReportDefinition, Description) VALUES ('ARPROP', 'Proposal layout')");
+            int def = Connection.GetSingleDBValueInt("ReportDefinitionID", "RPReportDefinitions", "ReportDefinition = 'ARPROP'");
+            Connection.Execute("INSERT INTO SHCrystalExportFormats (CrystalExportFormatID, FormatName) VALUES (931, 'PDF')");
+            Connection.Execute("INSERT INTO RPReportDefinitionGroups (ReportDefinitionGroup, PrimaryReportDefinitionID) VALUES ('ARPROP', " + def + ")");
+            int group = Connection.GetSingleDBValueInt("ReportDefinitionGroupID", "RPReportDefinitionGroups", "ReportDefinitionGroup = 'ARPROP'");
+            Connection.Execute("INSERT INTO RPReportDefinitionGroupDetails (ReportDefinitionGroupID, ReportDefinitionID, CrystalExportFormatID) VALUES (" + group + ", " + def + ", 931)");
+            Connection.Execute("INSERT INTO SCProposals (ProposalID, ProposalNumber, ReportDefinitionGroupID) VALUES (9301, 'P9301', " + group + ")");
+
+            CoARInvoice inv = AR.CreateInvoice();
+            inv.LoadReportDefinitions(9301, true);
+            Assert.Equal(def, inv.PrimaryReportDefinitionID);
+            Assert.Equal(1, inv.ReportDefinitions.Count);
+            Assert.Equal(931, inv.ReportDefinitions[0].CrystalExportFormatID);
+            Assert.Equal("PDF", inv.ReportDefinitions[0].FormatName);
+        }
+
+        [Fact]
         public void AServiceContractInvoiceIsVoidedAfterLoading() {
             CoARCustomer c = NewCustomer("ARC231", 0);
             CoARInvoice sc = NewInvoice(c, "I", 45);

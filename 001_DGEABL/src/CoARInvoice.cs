@@ -539,10 +539,11 @@ namespace DG.EA.BL
                         "INNER JOIN RPReportDefinitionGroups rg ON rg.ReportDefinitionGroupID = prop.ReportDefinitionGroupID " +
                         "LEFT JOIN RPReportDefinitions def ON rg.PrimaryReportDefinitionID = def.ReportDefinitionID " +
                         "WHERE prop.ProposalID = " + invoiceID + "\r\n";
-                strSQL += "SELECT prop.ProposalID InvoiceID, prop.ProposalNumber InvoiceNumber, prop.[Description], def.ReportDefinitionID, def.ReportDefinition, def.[Description] ReportDefinitionDescription, def.ReportFileName, def.UseCustomReportFolder, def.IsSystem " +
+                strSQL += "SELECT gDetail.ReportDefinitionGroupDetailID InvoiceReportDefinitionGroupDetailID, prop.ProposalID InvoiceID, prop.ProposalNumber InvoiceNumber, prop.[Description], def.ReportDefinitionID, def.ReportDefinition, def.[Description] ReportDefinitionDescription, def.ReportFileName, def.UseCustomReportFolder, def.IsSystem, gDetail.CrystalExportFormatID, format.FormatName " +
                         "FROM SCProposals prop " +
                         "INNER JOIN RPReportDefinitionGroupDetails gDetail ON prop.ReportDefinitionGroupID = gDetail.ReportDefinitionGroupID " +
                         "LEFT JOIN RPReportDefinitions def ON gDetail.ReportDefinitionID = def.ReportDefinitionID " +
+                        "LEFT JOIN SHCrystalExportFormats format ON gDetail.CrystalExportFormatID = format.CrystalExportFormatID " +
                         "WHERE prop.ProposalID = " + invoiceID + "\r\n";
             }
             else
