@@ -21,14 +21,21 @@ namespace DG.EA.BL.AR.adapters.queries
 
             var aliases = new List<string>();
 
-            // The nested execute variant is used here, and rs is not closed in this method.
-            if (DB.Connection.ExecuteNestedSQLStringWithRs(sql, out rs))
+            // The nested execute variant is used here; rs is closed even when a read throws.
+            try
             {
-                while (rs.HasMoreRecords())
+                if (DB.Connection.ExecuteNestedSQLStringWithRs(sql, out rs))
                 {
-                    aliases.Add(rs.FieldValueString("Alias"));
-                    rs.MoveNext();
+                    while (rs.HasMoreRecords())
+                    {
+                        aliases.Add(rs.FieldValueString("Alias"));
+                        rs.MoveNext();
+                    }
                 }
+            }
+            finally
+            {
+                DB.Connection.CloseResults(rs);
             }
 
             return aliases;

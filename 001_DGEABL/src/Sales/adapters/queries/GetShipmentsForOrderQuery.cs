@@ -29,15 +29,22 @@ namespace DG.EA.BL.Sales.adapters.queries
 
 			// If the query fails or finds nothing, the ID list stays empty and an empty list is
 			// returned.
-			if (Connection.ExecuteNestedSQLStringWithRs(sqlString, out nestedRs))
+			try
 			{
-				while (nestedRs.HasMoreRecords())
+				if (Connection.ExecuteNestedSQLStringWithRs(sqlString, out nestedRs))
 				{
-					shipmentids.Add(nestedRs.FieldValueID("ShipmentID"));
-					// MoveNext must run on every pass, or HasMoreRecords never turns false and the
-					// loop never ends.
-					nestedRs.MoveNext();
+					while (nestedRs.HasMoreRecords())
+					{
+						shipmentids.Add(nestedRs.FieldValueID("ShipmentID"));
+						// MoveNext must run on every pass, or HasMoreRecords never turns false and the
+						// loop never ends.
+						nestedRs.MoveNext();
+					}
 				}
+			}
+			finally
+			{
+				Connection.CloseResults(nestedRs);
 			}
 
 			var lstShipments = new List<IShipment>();
