@@ -375,6 +375,14 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void AnAmountIsSpreadOverBinsByEachBinsShareOfTheQuantity() {
+            var bins = new CoICDetailBins();
+            bins.Add(new CoICDetailBin { Quantity = 1 }); bins.Add(new CoICDetailBin { Quantity = 2 });
+            bins.DistributeAmountToBins(1000, 3);
+            Assert.Equal((333.33, 666.67), ((double)bins[0].DistAmount, (double)bins[1].DistAmount));
+        }
+
+        [Fact]
         public void StockOfAnotherBalanceSheetGroupIsSettledThroughTheIntercompanyAccounts() {
             CoICItem item = NewStockItem("IG");
             int branch = NewBranch(), dueFrom = NewAccount(4), dueTo = NewAccount(9);

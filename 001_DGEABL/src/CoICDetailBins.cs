@@ -237,7 +237,7 @@ namespace DG.EA.BL
         /// <summary>
         /// Splits curAmount by each bin's share of dblQuantity, rounded to two decimals. The last
         /// bin takes the remainder so the total matches exactly. For example, 100.00 over
-        /// quantities 1, 1, 1 of 3 gives 33.00, 33.00, 34.00.
+        /// quantities 1, 1, 1 of 3 gives 33.33, 33.33, 33.34.
         /// </summary>
         public void DistributeAmountToBins(currency curAmount, double dblQuantity)
         {
@@ -268,9 +268,8 @@ namespace DG.EA.BL
                     }
                     else
                     {
-                        // The ratio is rounded before multiplying, so shares are whole percentages
-                        // of curAmount.
-                        curDist = (currency)((double)curAmount * System.Math.Round((double)bin.Quantity / dblQuantity, 2));
+                        // The bin's share of curAmount is rounded to the cent after multiplying.
+                        curDist = (currency)System.Math.Round((double)curAmount * ((double)bin.Quantity / dblQuantity), 2);
                     }
 
                     bin.DistAmount = curDist;
