@@ -188,6 +188,14 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void AWarrantyVoidLoadsOnlyWhenItsRowIsThere() {
+            var v = new CoICTransactionWarrantyVoid { Quantity = 1, VoidingReason = "Returned" };
+            int id = v.Save();
+            Assert.True(new CoICTransactionWarrantyVoid().Load(id));
+            Assert.False(new CoICTransactionWarrantyVoid().Load(id + 1000000));
+        }
+
+        [Fact]
         public void WarehouseBinsDefaultsAndOnHand() {
             CoICWarehouse w = NewWarehouse(out int standard, out int defective);
             int special = NewBin(w.WarehouseID, 1);

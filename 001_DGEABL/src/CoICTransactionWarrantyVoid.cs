@@ -253,10 +253,6 @@ namespace DG.EA.BL
                 {
                     this.InitializeValues();
                 }
-
-                // Any ID of 1 or more returns true, including when no row comes back and the
-                // fields are reset to defaults.
-                bReturn = true;
             }
 
             this._bIsDirty = false;
