@@ -108,6 +108,16 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void OrderTypeLoadsOnlyWhenItsRowIsThere() {
+            var t = new CoPOOrderType { OrderType = "Blanket", Description = "Blanket order" };
+            int id = t.Save();
+            var loaded = new CoPOOrderType();
+            Assert.True(loaded.Load(id));
+            Assert.Equal("Blanket order", loaded.Description);
+            Assert.False(new CoPOOrderType().Load(id + 1000000));
+        }
+
+        [Fact]
         public void QuoteModeOrderKeepsToTheQuoteOrderTables() {
             POSOWorld.Make();
             double orders = Connection.GetSingleDBValueDouble("COUNT(*)", "POOrders", "1 = 1");

@@ -32,9 +32,9 @@ namespace DG.EA.BL
                 return false;
             }
             
-            // Returns true whenever the id is not IDNull, even if no row matches; in that case the
-            // fields keep their current values.
-            if (DG.DB.Connection.GetResults("SELECT * FROM POOrderTypes WHERE OrderTypeID = " + lOrderTypeID.ToString(), out m_rs))
+            // Returns false when no row matches; in that case the fields keep their current values.
+            bool found = DG.DB.Connection.GetResults("SELECT * FROM POOrderTypes WHERE OrderTypeID = " + lOrderTypeID.ToString(), out m_rs);
+            if (found)
             {
                 _lID = m_rs.FieldValueInt("OrderTypeID");
                 _sOrderType = m_rs.FieldValueString("OrderType");
@@ -48,7 +48,7 @@ namespace DG.EA.BL
             // The results are closed whether or not a row was read.
             DG.DB.Connection.CloseResults(m_rs);
 
-            return true;
+            return found;
         }
 
         public int Save()
