@@ -294,6 +294,14 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
+        public void KitPriceIsSpreadOverItsPartsInCents() {
+            CoSOOrderDetail kit = new CoSOOrderDetail();
+            for (int i = 0; i < 2; i++) kit.KitComponents.Add(new CoSOOrderDetail { KitComponentQuantity = 1, KitComponentWeighting = 0.5 });
+            kit.CalculateNewKitPurchasePrice(25, 0);
+            Assert.Equal((12.5, 12.5), ((double)kit.KitComponents[0].Price, (double)kit.KitComponents[1].Price));
+        }
+
+        [Fact]
         public void SerializedUnitIsAllocatedOnTheOrderAndFulfilledByItsNumber() {
             string serial = "PSN" + DateTime.Now.Ticks % 100000000;
             POTests.StockSerial(serial);

@@ -123,8 +123,8 @@ namespace DG.EA.BL
 			// Check the total of the new prices of the components and compare to the kit price
 			double dblKitCompsTotal = 0;
 			oDetail = null;
-			// Part prices are rounded to as many decimals as the kit's current Price carries.
-			int roundPrecision = Numeric.GetDecimalPrecision(Price);
+			// Part prices are rounded to as many decimals as the kit price carries, at least cents.
+			int roundPrecision = Numeric.GetDecimalPrecision(DisplayPrice, 2);
 			// A fulfil line prices its unsplit details and then copies those prices onto the
 			// matching kit parts. Any other line prices its kit parts directly.
 			if (!(this is CoSOFulfillDetail)) {
