@@ -265,6 +265,14 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
+        public void ForeignCurrencyOrderKeepsItsDiscountAfterSaving() {
+            CoSOOrder so = NewOrder(1);
+            so.Currency = new privilix.mivonex.common.Currency("EUR"); so.ConversionRate = 2m; so.Discount = 4;
+            so.Save();
+            Assert.Equal(4, (double)so.Discount);
+        }
+    
+        [Fact]
         public void FulfillmentOfMoreThanWasOrderedIsFlagged() {
             POTests.Stock(3);
             CoSOOrder so = NewOrder(2);

@@ -13,6 +13,8 @@ namespace DG.EA.BL.Sales.DTOs
 
         public decimal Freight { get; set; }
 
+        public decimal Discount { get; set; }
+
         public List<SalesOrderDetailCurrencyModel> Details { get; set; }
 
         public List<SalesOrderTaxDetailCurrencyModel> TaxDetails { get; set; }

@@ -31,7 +31,8 @@ namespace DG.EA.BL.Sales.mappers
                 SONumber = new string(order.SONumber.ToCharArray()),
                 IsoCurrencyCode = new string(order.Currency.IsoCurrencyCode.ToCharArray()),
                 ConversionRate = order.ConversionRate,
-                Freight = Convert.ToDecimal(order.Freight)
+                Freight = Convert.ToDecimal(order.Freight),
+                Discount = Convert.ToDecimal(order.Discount)
             };
 
             if (order.Details != null)

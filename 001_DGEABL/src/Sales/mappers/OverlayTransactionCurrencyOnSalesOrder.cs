@@ -22,8 +22,8 @@ namespace DG.EA.BL.Sales.mappers
     internal class OverlayTransactionCurrencyOnSalesOrder : IOverlayTransactionCurrencyOnSalesOrder
     {
         /// <summary>
-        /// A null currency model leaves the order unchanged; otherwise header currency, rate and
-        /// freight are always replaced.
+        /// A null currency model leaves the order unchanged; otherwise header currency, rate,
+        /// freight and discount are always replaced.
         /// </summary>
         public CoSOOrder InPlaceMap((CoSOOrder order, SalesOrderCurrencyModel currencyModel) input)
         {
@@ -38,6 +38,7 @@ namespace DG.EA.BL.Sales.mappers
             overlay.Currency = new Currency(input.currencyModel.IsoCurrencyCode);
             overlay.ConversionRate = input.currencyModel.ConversionRate;
             overlay.Freight = (currency)input.currencyModel.Freight;
+            overlay.Discount = (currency)input.currencyModel.Discount;
 
             // The order's own SONumber is used for matching, so saved models must carry the same
             // number, which RefreshContextFromSalesOrder sets.
