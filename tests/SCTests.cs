@@ -333,6 +333,14 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void ContractLoadsByItsNumber() {
+            int cust = NewCustomer("C46N"), eq = NewEquipment("E46N", cust, NewItem("I46N"));
+            CoSCContract c = NewContract("K46N", cust, eq, 120m, new DateTime(2024, 1, 1));
+            string number = Connection.GetSingleDBValueString("ContractNumber", "SCContracts", "ContractID = " + c.ContractID);
+            Assert.Equal(c.ContractID, SC.Contracts[number].ContractID);
+        }
+
+        [Fact]
         public void ContractBillingQueuesValidatesAndPostsTheBaseCharge() {
             int cust = NewCustomer("C47"), eq = NewEquipment("E47", cust, NewItem("I47"));
             DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);

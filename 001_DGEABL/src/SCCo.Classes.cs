@@ -48,7 +48,7 @@ namespace DG.EA.BL
         {
             get
             {
-                return getthis(sKey);
+                return this[CoSCContract.GetIdForNumber(sKey)];
             }
         }
         private CoSCContract getthis(string str)
