@@ -341,6 +341,21 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void RateScheduleCloneSavesTheDetailChangedOnIt() {
+            var s = new CoSCRateSchedules { Schedule = "RS46", Description = "Yearly increase", Active = true };
+            var d = new CoSCRateSchedule { BillingCycleNumber = 12, RateIncreaseValue = 3 };
+            s.Add(ref d);
+            int id = s.Save();
+            var loaded = new CoSCRateSchedules();
+            loaded.Load(id);
+            CoSCRateSchedules clone = loaded.Clone();
+            clone.Item(0).RateIncreaseValue = 5;
+            clone.Item(0).IsDirty = true;
+            clone.Save();
+            Assert.Equal(5, Connection.GetSingleDBValueDouble("RateIncreaseValue", "SCRateScheduleDetails", "ScheduleID = " + id));
+        }
+
+        [Fact]
         public void ContractBillingQueuesValidatesAndPostsTheBaseCharge() {
             int cust = NewCustomer("C47"), eq = NewEquipment("E47", cust, NewItem("I47"));
             DateTime start = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);

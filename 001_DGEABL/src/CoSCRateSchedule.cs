@@ -40,7 +40,8 @@ namespace DG.EA.BL
 			_iMethod = oRVal.Method;
 			_dbRateIncreaseValue = oRVal.RateIncreaseValue;
 			_iRoundNoDigits = oRVal.RoundNoDigits;
-			// Parent is copied as a reference together with the values.
+			// Parent is copied as a reference together with the values; a collection that takes
+			// the copy sets itself as its parent.
 			_oParent = oRVal.Parent;
 		}
 

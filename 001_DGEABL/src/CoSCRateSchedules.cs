@@ -46,6 +46,7 @@ namespace DG.EA.BL
 			{
 				rsRateSchedule = new CoSCRateSchedule();
 				rsRateSchedule.Assign(oRVal.Item(i));
+				rsRateSchedule.Parent = this;
 				// Added as loading, so building the copy does not mark this collection dirty; the
 				// source's flag is copied at the end.
 				Add(ref rsRateSchedule, true);
