@@ -208,6 +208,15 @@ namespace DG.EA.Tests {
             Assert.Equal((2, bw, color), (loaded.Count, loaded.GetItem(0).MeterTypeID, loaded.GetItem(1).MeterTypeID));
         }
 
+        [Fact]
+        public void MeterReadingGroupResyncsWithItsOwnEquipment() {
+            int eq = NewMeteredEquipment("E43R", out int meterID);
+            var g = new CoMTMeterReadingGroup();
+            g.LoadNewByEquipment(eq);
+            g.ResyncWithEquipment();
+            Assert.Equal((1, meterID, false), (g.Count, g[0].MeterID, g[0].Deleted));
+        }
+
         internal static int NewTechnician(string number) {
             var agent = CoConnection.Instance.SH.CreateAgent();
             agent.AgentNumber = number; agent.LastName = "Tech " + number; agent.Active = true; agent.ActiveTechnician = true;

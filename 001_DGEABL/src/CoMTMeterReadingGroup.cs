@@ -569,7 +569,9 @@ namespace DG.EA.BL {
         }
 
         public void ResyncWithEquipment() {
-            ResyncWithEquipment(null);
+            CoSCEquipment oEquip = new CoSCEquipment();
+            oEquip.Load(_lEquipmentID);
+            ResyncWithEquipment(oEquip);
         }
 
         private void PostToHistory(int nMode) {
