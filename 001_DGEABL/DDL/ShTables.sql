@@ -71,7 +71,7 @@ CREATE TABLE SHChangeOrders (
 );
 GO
 CREATE TABLE SHChangeOrderStatuses (
-	ChangeOrderStatusID int NOT NULL PRIMARY KEY,
+	ChangeOrderStatusID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	ChangeOrderStatus varchar(255) NULL,
 	Description varchar(255) NULL,
 	SystemStatus bit NULL DEFAULT (0),
@@ -84,7 +84,7 @@ CREATE TABLE SHChangeOrderStatuses (
 );
 GO
 CREATE TABLE SHChangeOrderTypes (
-	ChangeOrderTypeID int NOT NULL PRIMARY KEY,
+	ChangeOrderTypeID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
 	ChangeOrderType varchar(255) NULL,
 	Description varchar(255) NULL,
 	SystemType bit NULL DEFAULT (0),
