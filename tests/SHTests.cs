@@ -11,6 +11,8 @@ using Env = DG.Environment.Common;
 namespace DG.EA.Tests {
     [Collection("Company")]
     public class SHTests {
+        readonly CompanyFixture fixture;
+        public SHTests(CompanyFixture f) { fixture = f; }
         const int TAXABLE_FLAG_ID = 2, TAXABLE_BIT = 1;
 
         /// <summary>A tax code holding one authority at the rate that taxes the TAXABLE flag.</summary>
@@ -203,6 +205,24 @@ namespace DG.EA.Tests {
             Assert.True(system.LoadByCode("ScheduledResponseReset"));
             Assert.False(sh.DeleteOnHoldCode(system.ID));
             Assert.True(system.Load(system.ID));
+        }
+
+        [Fact]
+        public void ChangeOrderStatusIsDeletedOnlyWithDeleteRights() {
+            const int KEEP = (int)(Core.CO_RIGHTS_ENUM.CO_SELECT | Core.CO_RIGHTS_ENUM.CO_INSERT | Core.CO_RIGHTS_ENUM.CO_UPDATE);
+            var status = new CoSHChangeOrderStatus { ChangeOrderStatus = Uniq("PENDING"), Description = "Pending" };
+            status.Save();
+            var u = new CoUser { UserID = "coclerk", UserName = "Change order clerk", Active = true, RequireStrongPassword = false };
+            u.PasswordSetAndValidate("pw1");
+            u.Permissions.Add(new CoPermission { SecuredObjectID = "SHChangeOrderStatuses", Rights = KEEP });
+            CoLists.Co_InsertUser(u);
+            try {
+                Assert.True(fixture.Engine.OpenConnection(fixture.Server, CompanyFixture.COMPANY, "coclerk", "pw1", 0, 0, string.Empty, 0, 0));
+                Assert.Throws<InsufficientRightsException>(() => status.Delete());
+            } finally {
+                fixture.Login();
+            }
+            Assert.Equal(1, Connection.GetSingleDBValueNZInt("COUNT(*)", "SHChangeOrderStatuses", "ChangeOrderStatusID = " + status.ChangeOrderStatusID));
         }
 
         [Fact]

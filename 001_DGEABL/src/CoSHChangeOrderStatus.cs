@@ -100,6 +100,7 @@ namespace DG.EA.BL {
         public void Delete() {
             //do not allow deletion of system statuses
             if(this._bSystemStatus == false) {
+                Core.CheckRights("SHChangeOrderStatuses", Core.CO_RIGHTS_ENUM.OBJ_DELETEONLY);
                 SQLStatement oSQLStatement = new SQLStatement("SHChangeOrderStatuses");
                 // SystemStatus = 0 in the filter also protects rows that became system statuses
                 // after this object was loaded.
