@@ -109,6 +109,19 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void TaxExceptionKeepsAChangedState() {
+            var ex = new CoShTaxException { ExceptionCode = "STATE", ExceptionDescription = "State", State = "NY", Active = true };
+            int id = ex.Save();
+            ex = new CoShTaxException();
+            ex.Load(id);
+            ex.State = "NJ";
+            ex.Save();
+            var loaded = new CoShTaxException();
+            loaded.Load(id);
+            Assert.Equal("NJ", loaded.State);
+        }
+
+        [Fact]
         public void ItemUnitTaxLimitKeepsTheSignOfACreditLine() {
             // Per-unit tax limit 100: neither line reaches it, so the credit line lowers the basis.
             int iUnit = NewException("UNITLIM", 1, 100, 0, 0);

@@ -150,7 +150,7 @@ namespace DG.EA.BL
                 sSql = sSql + ", BasisRangeBegin = " + _dBasisRangeBegin.ToString();
                 sSql = sSql + ", BasisRangeEnd = " + _dBasisRangeEnd.ToString();
                 sSql = sSql + ", Active = " + (_bActive ? -1 : 0).ToString();
-                // State is not part of the update; it is only written when the record is inserted.
+                sSql = sSql + ", State = " + DG.DB.Utils.Basic.SQLQuotedString(_sState);
                 sSql = sSql + " Where ExceptionCodeID = " + lExceptionCodeID.ToString();
 
                 DG.DB.Connection.Execute(sSql);
