@@ -197,6 +197,20 @@ namespace DG.EA.Tests {
         }
 
         [Fact]
+        public void NewSalesRepKeepsItsCostCodes() {
+            int group = new CoICOutCostGroup { OutCostGroup = Uniq("FREIGHT"), Description = "Freight", Active = true }.Save();
+            int code = new CoICOutCostCode { OutCostCode = Uniq("TRUCK"), Description = "Truck", OutCostGroupID = group, Rate = 0.05, Active = true }.Save();
+            CoShAgent agent = CoConnection.Instance.SH.CreateAgent();
+            agent.AgentNumber = Uniq("REP"); agent.LastName = "Seller"; agent.ActiveSalesRep = true;
+            agent.OutCostCodes.AddOutCostCode(code, new DateTime(2024, 1, 1), new DateTime(2024, 12, 31));
+            agent.Save();
+            var loaded = new CoShAgent();
+            loaded.Load(agent.AgentID);
+            Assert.Equal(1, loaded.OutCostCodes.Count);
+            Assert.Equal(code, loaded.OutCostCodes[0].OutCostCodeID);
+        }
+
+        [Fact]
         public void TermDueDateRules() {
             CoSh sh = CoConnection.Instance.SH;
             // A due period wins over the day of month; a day past the month's end takes its last

@@ -973,7 +973,7 @@ namespace DG.EA.BL
                 this.SaveTMDevices(lAgentID);
                 // Cost codes are written only while the agent is a sales rep, and only if they
                 // were loaded through OutCostCodes.
-                if (ActiveSalesRep) this.SaveOutCostCodes();
+                if (ActiveSalesRep) this.SaveOutCostCodes(lAgentID);
 
                 Connection.CommitTrans("SH_Agent_Save", ref blnTransStarted);
 
@@ -1453,10 +1453,11 @@ namespace DG.EA.BL
             stmt = null;
         }
 
-        private void SaveOutCostCodes()
+        private void SaveOutCostCodes(int lngAgentID)
         {
             if (_oOutCostCodes != null)
             {
+                _oOutCostCodes.AgentID = lngAgentID;
                 _oOutCostCodes.Save();
             }
         }
