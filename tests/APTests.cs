@@ -89,6 +89,17 @@ namespace DG.EA.Tests {
         }
     
         [Fact]
+        public void VoucherPayableSavedAgainKeepsOneScheduleRowPerPayment() {
+            CoAPVoucher vo = Voucher(Vendor("V-APT16"), "I", 80, Account("6100-AP", 19));
+            vo.Save();
+            var rp = new CoARAPReceivablePayable();
+            rp.Load(vo.ReceivablePayableID, CoARAPReceivablePayable.enumBaseTypeID.btAPVoucher);
+            Assert.Single(rp.Schedule.Payments);
+            rp.Save();
+            Assert.Equal(1, DG.DB.Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM ARAPSchedule WHERE ReceivablePayableID = " + vo.ReceivablePayableID));
+        }
+
+        [Fact]
         public void RecurringVoucherPostsAndMovesToItsNextDate() {
             int vendorID = Vendor("V-APT3"), expense = Account("6200-AP", 19);
             DateTime first = DateTime.Today.AddDays(-1);

@@ -994,8 +994,12 @@ namespace DG.EA.BL{
                 //Save any scheduled payments
                 if (_Schedule != null)
                 {
-                    // Every payment is inserted, never updated. Saving the same schedule twice
-                    // therefore repeats the rows unless the old ones were removed first.
+                    // The stored payments are replaced by the ones held here, so saving the same
+                    // schedule again does not repeat its rows.
+                    sq.Reset("ARAPSchedule");
+                    sq.Where.Append("ReceivablePayableID = [@ReceivablePayableID]");
+                    sq.Where.addInt("@ReceivablePayableID", _lngReceivablePayableID);
+                    DG.DB.Connection.ExecuteStatement(sq, DG.DB.SQLStatement.StatementType.stDelete);
                     for (int i = 0; i < Schedule.Payments.Count; i++)
                     {
                         DG.EA.BL.CoARAPSchedulePayment pay = Schedule.Payments[i];
