@@ -307,8 +307,8 @@ namespace DG.EA.BL
         strSQL.addInt("@CustomerID", objBalance.CustomerID);
 
         Results objResults;
-        // When the query fails, no invoice is attached to this customer. Save later reads
-        // objBalance.Invoice for every detail.
+        // When the query fails, no invoice can be attached to this customer, so false is
+        // returned and Save posts nothing.
         if (Connection.GetNestedResults(strSQL.getSQLString(), out objResults))
         {
           CoARInvoice objInvoice = new CoARInvoice();
@@ -411,6 +411,7 @@ namespace DG.EA.BL
           objBalance.Invoice = objInvoice;
           objInvoice = null;
         }
+        else { return false; }
       }
       return true;
     }
